@@ -1,0 +1,281 @@
+namespace HADS
+{
+    using Agilent.Physics;
+    using System;
+    using System.Collections.Generic;
+
+    /// <summary>
+    /// Shared base for noise correction: derives the detector-dependent part of the noise
+    /// correction from RBW, VBW, averaging and sweep settings.
+    /// </summary>
+    public abstract class NoiseCorrectionCompensatorBase : CompensatorHw
+    {
+        public const int FREQBANDGROUPS = 2;
+        public const int MAXDETECTORS = 3;
+
+        public NoiseCorrectionCompensatorBase()
+        {
+        }
+
+        public abstract void CalculateDANL(NoiseCorrectionCompensatorParams parms, List<DataBucket> bucketList, SweepSegmentLookupTable segmentTable, int startIdx, bool flagError);
+        /// <summary>
+        /// Returns one dB offset per detector, three slots in all; slots at or beyond NumDetectors
+        /// stay 0.0. Each offset already includes 10*log10(NBW factor * RBW), so for a Gaussian RBW
+        /// of 1 kHz about 30.24 dB is added.
+        /// </summary>
+        protected virtual double[] CalculateMarkerNoiseCorrection(NoiseCorrectionCompensatorParams parms)
+        {
+            double[] numArray = new double[3];
+            double num2 = 0.0;
+            double num3 = 0.0;
+            double num4 = 0.0;
+            double num5 = 0.0;
+            double num6 = 0.0;
+            double num7 = 0.0;
+            double num8 = 0.0;
+            double num9 = 0.0;
+            double num10 = 3.1415926535897931;
+            double num11 = 0.0;
+            double num12 = 0.0;
+            double num13 = 0.0;
+            double num14 = 0.0;
+            double num15 = 0.0;
+            double num16 = 0.0;
+            double num17 = 0.0;
+            double num18 = 0.0;
+            double num19 = 0.0;
+            double num20 = 0.0;
+            DetectorMode mode = DetectorMode.RMSAVG;
+            VBWAverageType log = VBWAverageType.Power;
+            num12 = parms.RBW;
+            num13 = parms.VBW;
+            log = parms.AvgType;
+            AcquisitionType sweptMode = parms.SweptMode;
+            num14 = parms.Span;
+            num15 = parms.SweepTime;
+            // The number of point intervals is clamped to at least 1, so a sweep with one point or
+            // none does not divide by zero below.
+            num11 = parms.SweepPoints - 1;
+            if (num11 < 1.0)
+            {
+                num11 = 1.0;
+            }
+            // In FFT modes the noise bandwidth factor comes from the params; in swept modes it
+            // depends on the RBW filter shape.
+            if ((sweptMode == AcquisitionType.FFTMeasurement) || (sweptMode == AcquisitionType.FFTSweep))
+            {
+                num19 = parms.NBWFactor;
+            }
+            else
+            {
+                switch (parms.RBWType)
+                {
+                    case RBWType.Gaussian:
+                        num19 = 1.0559;
+                        break;
+
+                    case RBWType.FFT:
+                        num19 = 1.013;
+                        break;
+
+                    default:
+                        num19 = 1.0;
+                        break;
+                }
+            }
+            num2 = 10.0 * Math.Log10(num19 * num12);
+            for (int i = 0; i < parms.NumDetectors; i++)
+            {
+                if (i == 0)
+                {
+                    mode = parms.Detector1;
+                }
+                else if (i == 1)
+                {
+                    mode = parms.Detector2;
+                }
+                else
+                {
+                    mode = parms.Detector3;
+                }
+                switch (mode)
+                {
+                    case DetectorMode.Normal:
+                    case DetectorMode.SampleWB:
+                    case DetectorMode.SampleNB:
+                    case DetectorMode.EnvelopeNB:
+                        switch (log)
+                        {
+                            case VBWAverageType.Voltage:
+                                num6 = 2.7182799999999998;
+                                num9 = 4.3499999999999996;
+                                num20 = 0.0;
+                                break;
+
+                            case VBWAverageType.Log:
+                                num6 = 2.1933199999999999;
+                                num9 = 4.8600000000000003;
+                                num20 = -1.049;
+                                break;
+
+                            case VBWAverageType.Power:
+                                num6 = 1.75381;
+                                num9 = 5.5700000000000003;
+                                num20 = -2.5059999999999998;
+                                break;
+                        }
+                        if ((sweptMode != AcquisitionType.FFTMeasurement) && (sweptMode != AcquisitionType.FFTSweep))
+                        {
+                            // Truncation makes this count a whole number of at least 1 for any
+                            // positive RBW/VBW, so it never divides by zero.
+                            num17 = Math.Truncate(1.3 + ((0.38 * num12) / num13));
+                            num3 = 10.0 * Math.Log10(Math.Log(num6 + ((1.35 * num14) / ((num17 * num12) * num11))));
+                        }
+                        else
+                        {
+                            num4 = ((2.0 * num10) * 1.499) * num12;
+                            num5 = 10.0 * Math.Log10(Math.Log(num6 + ((num4 * num15) / num11)));
+                            num7 = (num9 / Math.Sqrt(1.0 + ((1.056 * num12) / (num13 * num10)))) * this.norminv(1.0 - (1.0 / (2.0 + (((3.0 * num13) * num15) / num11))));
+                            // Blends the two estimates with a fourth-power norm, so the smaller of
+                            // (num5 - num20) and num7 dominates; for example 1 and 1 give about
+                            // 0.84 above num20.
+                            num3 = num20 + (1.0 / Math.Pow(Math.Pow(num5 - num20, -4.0) + Math.Pow(num7, -4.0), 0.25));
+                        }
+                        break;
+
+                    case DetectorMode.PosPeak:
+                    case DetectorMode.AVPeak:
+                        switch (log)
+                        {
+                            case VBWAverageType.Voltage:
+                                num8 = 0.79098999999999999;
+                                break;
+
+                            case VBWAverageType.Log:
+                                num8 = 0.91900000000000004;
+                                break;
+
+                            case VBWAverageType.Power:
+                                num8 = 1.16365;
+                                break;
+                        }
+                        if ((sweptMode != AcquisitionType.FFTMeasurement) && (sweptMode != AcquisitionType.FFTSweep))
+                        {
+                            num17 = Math.Truncate(1.3 + ((0.38 * num12) / num13));
+                            num18 = num8 + (((1.35 * num14) * num17) / (num12 * num11));
+                            // The argument of Math.Log stays in (0,1) only while num18 is above
+                            // 0.5; smaller values yield NaN.
+                            num3 = 10.0 * Math.Log10(-Math.Log(1.0 - (1.0 / (2.0 * num18))));
+                        }
+                        else
+                        {
+                            num16 = 1.0 / Math.Sqrt((1.0 / Math.Pow(((2.0 * num10) * 1.499) * num12, 2.0)) + (1.0 / Math.Pow((num13 * num10) / 2.0, 2.0)));
+                            num18 = num8 + (num16 * num15) / num11;
+                            num3 = 10.0 * Math.Log10(-Math.Log(1.0 - (1.0 / (2.0 * num18))));
+                        }
+                        break;
+
+                    // Averaging detectors get a fixed offset for each averaging scale; log
+                    // averaging in an FFT measurement uses -1.351 instead of -1.049.
+                    case DetectorMode.RMSAVG:
+                    case DetectorMode.CAvg:
+                    case DetectorMode.EnvelopeWB:
+                        switch (log)
+                        {
+                            case VBWAverageType.Voltage:
+                                num3 = 0.0;
+                                break;
+
+                            case VBWAverageType.Log:
+                                num3 = -1.049;
+                                if (sweptMode == AcquisitionType.FFTMeasurement)
+                                {
+                                    num3 = -1.351;
+                                }
+                                break;
+
+                            case VBWAverageType.Power:
+                                num3 = -2.5059999999999998;
+                                break;
+                        }
+                        break;
+
+                    case DetectorMode.QPeak:
+                        num3 = -1.049;
+                        break;
+
+                    // The offset steps at RBW thresholds of 1410 and 70700 and is then lowered by
+                    // 6.4 dB, so the result is -3.542, -0.651 or 0.37 dB before the RBW term.
+                    case DetectorMode.Voltmeter:
+                        if (num12 < 1410.0)
+                        {
+                            num3 = 2.8580000000000001;
+                        }
+                        else if (num12 <= 70700.0)
+                        {
+                            num3 = 5.7489999999999997;
+                        }
+                        else
+                        {
+                            num3 = 6.7699999999999996;
+                        }
+                        num3 -= 6.4000000000000004;
+                        break;
+
+                    default:
+                        num3 = 0.0;
+                        break;
+                }
+                num3 += num2;
+                numArray[i] = num3;
+            }
+            return numArray;
+        }
+
+        /// <summary>
+        /// Rational approximation of the inverse standard normal CDF, with separate fits for each
+        /// tail and for the centre region.
+        /// </summary>
+        protected double norminv(double p)
+        {
+            double[] numArray = new double[] { -39.696830286653759, 220.94609842452049, -275.92851044696868, 138.357751867269, -30.66479806614716, 2.5066282774592391 };
+            double[] numArray2 = new double[] { -54.476098798224058, 161.58583685804089, -155.6989798598866, 66.80131188771972, -13.280681552885721 };
+            double[] numArray3 = new double[] { -0.0077848940024302925, -0.32239645804113648, -2.400758277161838, -2.5497325393437338, 4.3746641414649678, 2.9381639826987831 };
+            double[] numArray4 = new double[] { 0.0077846957090414623, 0.32246712907003982, 2.4451341371429958, 3.7544086619074162 };
+            double num = 0.0;
+            double num2 = 0.0;
+            double num3 = 0.0;
+            // The tails below 0.02425 and above 0.97575 use the log-based variable; the upper tail
+            // mirrors the lower one by sign.
+            if ((p > 0.0) && (p < 0.02425))
+            {
+                num = Math.Sqrt((-2.0 * Math.Log(p)));
+                num3 = (((((numArray3[0] * num + numArray3[1]) * num + numArray3[2]) * num + numArray3[3]) * num + numArray3[4]) * num + numArray3[5]) / ((((numArray4[0] * num + numArray4[1]) * num + numArray4[2]) * num + numArray4[3]) * num + 1.0);
+            }
+            else if ((p > 0.97575) && (p < 1.0))
+            {
+                num = Math.Sqrt(-2.0 * Math.Log(1.0 - p));
+                num3 = -(((((numArray3[0] * num + numArray3[1]) * num + numArray3[2]) * num + numArray3[3]) * num + numArray3[4]) * num + numArray3[5]) / ((((numArray4[0] * num + numArray4[1]) * num + numArray4[2]) * num + numArray4[3]) * num + 1.0);
+            }
+            else if ((p >= 0.02425) && (p <= 0.97575))
+            {
+                num = p - 0.5;
+                num2 = num * num;
+                num3 = (((((numArray[0] * num2 + numArray[1]) * num2 + numArray[2]) * num2 + numArray[3]) * num2 + numArray[4]) * num2 + numArray[5]) * num / (((((numArray2[0] * num2 + numArray2[1]) * num2 + numArray2[2]) * num2 + numArray2[3]) * num2 + numArray2[4]) * num2 + 1.0);
+            }
+            else if (p == 0.0)
+            {
+                num3 = -1.7976931348623157E+308;
+            }
+            else if (p == 1.0)
+            {
+                num3 = 1.7976931348623157E+308;
+            }
+            else
+            {
+                num3 = -999.0;
+            }
+            return num3;
+        }
+    }
+}

@@ -1,0 +1,123 @@
+namespace HADS
+{
+    /// <summary>
+    /// Each latch reads 0 when its PLL is unlocked and non-zero when locked.
+    /// </summary>
+    public class SRCCPllLockStatus : LogicalMeasHW
+    {
+        // Presto PLL and lock status
+        public Latch FeldsparCclkPllLockStatus;
+        public Latch FeldsparLvdsPllLockStatus;
+        public Latch Fpga100MHzPllLockStatus;
+        public Latch FpgaLvdsPllLockStatus;
+        public Latch Fpga200MHzPllLockStatus;
+
+
+        /// <summary>
+        /// Stops at the first unlocked PLL, so the later latches are not read. It is true if any of
+        /// the five reads 0.
+        /// </summary>
+        public bool AnyUnlocked
+        {
+            get
+            {
+                int latchvalue = 0;
+
+                FeldsparCclkPllLockStatus.Get(ref latchvalue);
+                if (latchvalue == 0)
+                    return true;
+
+                FeldsparLvdsPllLockStatus.Get(ref latchvalue);
+                if (latchvalue == 0)
+                    return true;
+
+                Fpga100MHzPllLockStatus.Get(ref latchvalue);
+                if (latchvalue == 0)
+                    return true;
+
+                FpgaLvdsPllLockStatus.Get(ref latchvalue);
+                if (latchvalue == 0)
+                    return true;
+
+                Fpga200MHzPllLockStatus.Get(ref latchvalue);
+                if (latchvalue == 0)
+                    return true;
+
+                return false;
+            }
+        }
+
+
+        /// <summary>
+        /// These return the raw latch value (0 = unlocked) rather than a bool.
+        /// </summary>
+        public int FeldsparCclkPllLock
+        {
+            get
+            {
+                int lock_status = get_lockedStatus(FeldsparCclkPllLockStatus);
+                return lock_status;
+            }
+        }
+
+
+        public int FeldsparLvdsPllLock
+        {
+            get
+            {
+                int lock_status = get_lockedStatus(FeldsparLvdsPllLockStatus);
+                return lock_status;
+            }
+        }
+
+        public int Fpga100MHzPllLock
+        {
+            get
+            {
+                int lock_status = get_lockedStatus(Fpga100MHzPllLockStatus);
+                return lock_status;
+            }
+        }
+
+
+        public int FpgaLvdsPllLock
+        {
+            get
+            {
+                int lock_status = get_lockedStatus(FpgaLvdsPllLockStatus);
+                return lock_status;
+            }
+        }
+
+
+        public int Fpga200MHzPllLock
+        {
+            get
+            {
+                int lock_status = get_lockedStatus(Fpga200MHzPllLockStatus);
+                return lock_status;
+            }
+        }
+
+
+        public override void Bind(HardwareManager hwMgr)
+        {
+
+            FeldsparCclkPllLockStatus.Bind(hwMgr);
+            FeldsparLvdsPllLockStatus.Bind(hwMgr);
+            Fpga100MHzPllLockStatus.Bind(hwMgr);
+            FpgaLvdsPllLockStatus.Bind(hwMgr);
+            Fpga200MHzPllLockStatus.Bind(hwMgr);
+        }
+
+        /// <summary>
+        /// Returns 0 if Get leaves the value unchanged, which reads the same as unlocked.
+        /// </summary>
+        private int get_lockedStatus(Latch latch)
+        {
+            int result = 0;
+            latch.Get(ref result);
+            return result;
+        }
+    }
+}
