@@ -91,7 +91,7 @@ namespace HADS
             }
         }
 
-        public override void Bind(Agilent.Physics.HardwareManager hwMgr)
+        public override void Bind(HardwareManager hwMgr)
         {
             ml_LvdsMarkMux.Bind(hwMgr);
         }

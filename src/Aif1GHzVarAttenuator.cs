@@ -30,7 +30,7 @@ namespace HADS
             }
         }  
     
-        public override void Bind(Agilent.Physics.HardwareManager hardwareManager)
+        public override void Bind(HardwareManager hardwareManager)
         {
             // Add each attenuation step of the hardware range to value map
             BindBaseLatches(hardwareManager);

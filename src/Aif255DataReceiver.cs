@@ -1088,6 +1088,14 @@ namespace HADS
             }
         }
 
+        /// <summary> Marker numbers that MarkerSelect takes (the value is the marker's number).
+        /// </summary>
+        public enum MarkerNumber : byte
+        {
+            Marker4 = 4,
+            Marker5 = 5
+        }
+
         /// <summary> Marker select
         /// </summary>
         public byte MarkerSelect
@@ -1200,7 +1208,7 @@ namespace HADS
         /// <summary> Binds all aif255 modules.
         /// </summary>
         /// <param name="hwMgr"></param>
-        public override void Bind(Agilent.Physics.HardwareManager hwMgr)
+        public override void Bind(HardwareManager hwMgr)
         {
             ml_DataBusControl.Bind(hwMgr);
 

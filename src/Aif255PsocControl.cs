@@ -252,7 +252,7 @@ namespace HADS
                         PSoCRunStateErrorCodes error = PSoCRunStateErrorStatus;
                         // The error status is checked before the timeout, so a reported error wins
                         // over a timeout on the same poll.
-                        if (error != PSoCRunStateErrorCodes.PSoC_No_Error)
+                        if (error != PSoCRunStateErrorCodes.Error_Okay)
                         {
                             insertError(ReportEnumType.ER_MISMATCH, string.Format("Aif255PSocControl.SetPSoCARunState() - {0} - {1} error occurred in PSoC run state ({2}) while transitioning to PSoC run state ({3})",
                                 (int)error, error.ToString("G"), currentRunState, targetRunState));

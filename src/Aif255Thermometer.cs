@@ -26,7 +26,7 @@ namespace HADS
 			get 
 			{
 				ushort u16Temp = 0;
-				ml_Temperature.Get(out u16Temp);
+				ml_Temperature.Get(ref u16Temp);
                 // Raw count times scale; at the default 1.0, a count of 250 returns 250.0.
                 return (double)u16Temp * m_ScaleFactor;
 			}

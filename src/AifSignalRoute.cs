@@ -6,7 +6,6 @@ using Agilent.Physics;
 using HADS;
 using Agilent.Physics.NativeWrapper;
 using Agilent.SAPhysics.IQPairs;
-using Agilent.Physics.AbortHandler;
 
 namespace HADS
 {

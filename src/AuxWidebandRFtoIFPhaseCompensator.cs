@@ -32,7 +32,7 @@ namespace HADS
         /// </summary>
         /// <param name="hardwareManager">hardware manager</param>
         /// <returns>returns true if rebind is successful</returns>
-        public override bool ReBind(Agilent.Physics.HardwareManager.HardwareManager hardwareManager)
+        public override bool ReBind(HardwareManager hardwareManager)
         {
             // Both delegates are cleared first, so a failed rebind leaves no delegate pointing at
             // a stale receiver.

@@ -232,7 +232,7 @@ namespace HADS
                 Trig1OutMuxLatch.Set(1);
 
                 if (m_DifTrigger != null)
-                    m_DifTrigger.SetupGateArmSignal((ushort)DifTrigger.DifTrigMux.SweepArmGateOut, 0, 0, 0);
+                    m_DifTrigger.SetupGateArmSignal((ushort)DifTrigger.DifTrigMux.CardTrig1, 0, 0, 0);
 
                 if (m_ToronadoTrigger != null)
                     m_ToronadoTrigger.EnableBBIQTriggerInterpolator(true);
@@ -266,7 +266,7 @@ namespace HADS
                         Trig1OutMuxLatch.Set(1);
 
                         if (m_DifTrigger != null)
-                            m_DifTrigger.SetupGateArmSignal((ushort)DifTrigger.DifTrigMux.SweepArmGateOut, 0, 0, 0);
+                            m_DifTrigger.SetupGateArmSignal((ushort)DifTrigger.DifTrigMux.CardTrig1, 0, 0, 0);
 
                         if (m_ToronadoTrigger != null)
                             m_ToronadoTrigger.EnableBBIQTriggerInterpolator(true);
@@ -406,7 +406,7 @@ namespace HADS
                         Trig2OutMuxLatch.Set((int)TrigOutputMux.GateTrigNotSynched);
         
                         if (m_DifTrigger != null)
-                            m_DifTrigger.SetupGateTrigSignal((ushort)DifTrigger.DifTrigMux.SweepTrigGateOut, 0, 0, 0);
+                            m_DifTrigger.SetupGateTrigSignal((ushort)DifTrigger.DifTrigMux.CardTrig2, 0, 0, 0);
                     }
                     else
                     {
@@ -417,7 +417,7 @@ namespace HADS
                         Trig1OutMuxLatch.Set((int)TrigOutputMux.GateArmNotSynched);
         
                         if (m_DifTrigger != null)
-                            m_DifTrigger.SetupGateArmSignal((ushort)DifTrigger.DifTrigMux.SweepArmGateOut, 0, 0, 0);
+                            m_DifTrigger.SetupGateArmSignal((ushort)DifTrigger.DifTrigMux.CardTrig1, 0, 0, 0);
                         
                     }
                     break;

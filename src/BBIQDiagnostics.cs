@@ -33,7 +33,7 @@ namespace HADS
 				ushort version = 0;
 				if ((FPGAVersion != null) && FPGAVersion.Bound)
 				{
-					FPGAVersion.Get(out version);
+					FPGAVersion.Get(ref version);
 				}
 
 				// Returns 0 when the version latch is missing or unbound, so IsAnalogControlRev1

@@ -237,7 +237,7 @@ namespace HADS
                 uint uiReadInterruptStatuses = 0;
                 if ((InterruptsStatusLatch != null) && InterruptsStatusLatch.Bound)
                 {
-                    InterruptsStatusLatch.Get(out uiReadInterruptStatuses);
+                    InterruptsStatusLatch.Get(ref uiReadInterruptStatuses);
                 }
                 return uiReadInterruptStatuses;
             }

@@ -165,7 +165,7 @@ namespace HADS
 			if ((latch != null) && latch.Bound)
 			{
 				int lsb = 0;
-				latch.Get(out lsb);
+				latch.Get(ref lsb);
 				// Each count is 1.22 mV; 1000 counts give 1.22 V.
 				value = ((double)lsb) * 1.22e-3;
 			}
@@ -179,7 +179,7 @@ namespace HADS
 			if ((latch != null) && latch.Bound)
 			{
 				int lsb = 0;
-				latch.Get(out lsb);
+				latch.Get(ref lsb);
 				// Scaled as 5 V over 4096 counts; 2048 counts give 2.5 V.
 				value = ((double)lsb) * (1.0 * 5);
                 value = value / 4096;       
@@ -193,7 +193,7 @@ namespace HADS
 			if ((latch != null) && latch.Bound)
 			{
 				int lsb = 0;
-				latch.Get(out lsb);
+				latch.Get(ref lsb);
 
 				// 0.122 mV per count; 1000 counts give 0.122 A.
 				value = ((double)lsb) * 1.22e-1 / 1000.0;

@@ -77,7 +77,7 @@ namespace HADS
         /// RelayControlLatch, SpiRelayControlLatch and the LED latch fields must be assigned before
         /// this call, or it throws.
         /// </summary>
-        public override void Bind(Agilent.Physics.HardwareManager hwMgr)
+        public override void Bind(HardwareManager hwMgr)
         {
             this.RelayControlLatch.Bind(hwMgr);
             this.SpiRelayControlLatch.Bind(hwMgr);

@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 using SCPILibrary;
 using Agilent.PhysicsServices.CommonUtils.LogMessage;
 using Agilent.SA.UICommon.Registry;
-using Synthesizer;
+using static HADS.Synthesizer;
 
 using Agilent.PhysicsServices.SA120PhysicsServices.Alignment.Support;
 using HADS.SigAcq;

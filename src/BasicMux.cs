@@ -128,7 +128,7 @@ namespace HADS
                     if (settleNow)
                     {
                         FlushIoBuffers();
-                        Physics.Timing.SystemTimer.Tarry(SettlingInMilliSecs / 1000.0);
+                        Agilent.Physics.Timing.SystemTimer.Tarry(SettlingInMilliSecs / 1000.0);
                     }
                     else
                     {

@@ -146,7 +146,7 @@ namespace HADS
 
         #endregion
         
-        public virtual void SetSwitchPosition(PositionEnum arg, bool settleNow)
+        public virtual void SetSwitchPosition(PositionEnum arg, bool settleNow = false)
         {
             if (m_ValidHardware)
             {
@@ -184,7 +184,7 @@ namespace HADS
                         if (settleNow)
                         {
                             FlushIoBuffers();
-                            Physics.Timing.SystemTimer.Tarry(SettlingInMilliSecs / 1000.0);
+                            Agilent.Physics.Timing.SystemTimer.Tarry(SettlingInMilliSecs / 1000.0);
                         }
                         else
                         {
@@ -211,7 +211,7 @@ namespace HADS
                         if (settleNow)
                         {
                             FlushIoBuffers();
-                            Physics.Timing.SystemTimer.Tarry(SettlingInMilliSecs / 1000.0);
+                            Agilent.Physics.Timing.SystemTimer.Tarry(SettlingInMilliSecs / 1000.0);
                         }
                         else
                         {

@@ -8,7 +8,6 @@ using Agilent.Physics;
 using Agilent.SAPhysics;
 using Agilent.SAPhysics.AlignData;
 using Agilent.SAPhysics.AlignData.CalFiles;
-using HwMgr = Agilent.Physics.HardwareManager;
 
 using HADS.CALSourceEnums;
 using HADS.SigAcq;
@@ -524,7 +523,7 @@ namespace HADS
 				string serialNumber = "";
 				// The serial number is the header string of the first EEPROM whose hardware id
 				// starts with "0149"; with none, an empty string is returned.
-				HwMgr.Devices.ManagedEepromHeader[] allHdrs = HwMgr.HardwareManager.Instance.GetEepromHeaders();
+				System.Collections.Generic.List<HwMgr.Devices.ManagedEepromHeader> allHdrs = HwMgr.HardwareManager.Instance.GetEepromHeaders();
 				foreach (HwMgr.Devices.ManagedEepromHeader hdr in allHdrs)
 				{
 					if (hdr.HardwareIdString.StartsWith("0149")) 

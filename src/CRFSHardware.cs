@@ -2,7 +2,7 @@ using System;
 using Agilent.Physics;
 using Agilent.Physics.Timing;
 using Agilent.CommonBaseband.HWControl;
-using Agilent.CommonBaseband.HWControl.Feldspar;
+using static Agilent.CommonBaseband.HWControl.Feldspar;
 
 
 

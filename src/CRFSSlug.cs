@@ -1,4 +1,3 @@
-using HwMgr = Agilent.Physics.HardwareManager;
 using System.Xml.Serialization;
 
 namespace HADS

@@ -1,6 +1,5 @@
 using System;
 
-using HwMgr = Agilent.Physics.HardwareManager;
 
 namespace HADS
 {

@@ -1,4 +1,3 @@
-using Agilent.Physics.AbortHandler;
 using Agilent.Physics.Timing;
 using Agilent.Physics;
 

@@ -4,7 +4,6 @@ using Agilent.Physics.Logging;
 using Agilent.SAPhysics.AlignData;
 using Agilent.SAPhysics.AlignData.CalFiles;
 using Agilent.SAPhysics.Calibration;
-using HardwareManager=Agilent.Physics.HardwareManager.HardwareManager;
 using System.Net;
 
 namespace HADS

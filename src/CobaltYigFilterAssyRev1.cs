@@ -2,7 +2,6 @@ using System;
 using Agilent.Physics.Logging;
 using Agilent.SAPhysics.AlignData;
 using Agilent.SAPhysics.AlignData.CalFiles;
-using HardwareManager = Agilent.Physics.HardwareManager.HardwareManager;
 
 namespace HADS
 {

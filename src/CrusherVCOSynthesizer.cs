@@ -939,7 +939,7 @@ namespace HADS
                     else
                     {
                         CrusherVCOSynthLODataAcqSegment lastSegment = (CrusherVCOSynthLODataAcqSegment)loSegments[i - 1];
-                        lastGain = (int)lastSegment.LoopGain;
+                        lastGain = LoopGain(lastSegment);
                         double lastNF = lastSegment.Stop.FracNFreq / lastSegment.RefFreq;
 
                         fIntegrator = CalcPDAC(lastLoopCoeffs, lastNF);
@@ -1031,7 +1031,7 @@ namespace HADS
                 }
                 else
                 {
-                    loopGain = segment.LoopGain;
+                    loopGain = LoopGain(segment);
                 }
                 UInt16 stepStrobeCount = (UInt16)(segment.StepStrobeCount > 1 ? segment.StepStrobeCount : 1);
 
@@ -1084,7 +1084,7 @@ namespace HADS
                     m_GateBackupStep = (NFDeltaInfo)fracNSweep[i].GateBackupStep;
                 }
                 
-                segmentControl.Sync = (UInt16)(segment.Sync == SyncTrigger.NO_SYNC ? 0 : 0x3);
+                segmentControl.Sync = (UInt16)(segment.Sync == HADS.Sync.Auto ? 0 : 0x3);
 
                 segmentControl.LOReadyEnable = segment.LOReadyEnable ? (UInt16)1 : (UInt16)0;
                 segmentControl.SetSampleAndHold = (UInt16)0;

@@ -279,7 +279,7 @@ namespace HADS
           redo = false;
           
           #region "Calculate Start, Stop, SweepTime, SweepRate, Start.Freq, Stop.Freq..."
-          if (this.SegmentType == SegmentType.Sweep)
+          if (this.SegmentType == SegmentType.DataAcq)
           {
             if (m_DataAcqStart.Freq != m_DataAcqStop.Freq)
             {
@@ -551,7 +551,7 @@ namespace HADS
         } // end of switch statement
       } while (mult011Lockout == true);
 
-      if ((this.SegmentType == SegmentType.Sweep)
+      if ((this.SegmentType == SegmentType.DataAcq)
           && ((LOSweepMode.Swept == m_SweepMode)
               || (LOSweepMode.Stepped == m_SweepMode)))
       {

@@ -1357,6 +1357,48 @@ namespace HADS
             throw new Exception("DDSSynthesizer::Tune() Cannot execute on this object");
         }
 
+        /// <summary>
+        /// Makes the data acquisition LO segment of each sweep segment from the factors row of its
+        /// band break (harmonic, LO band, RF band, LO multiplier chain). The maximum sweep rate is
+        /// that of the segment's LO mode and gating; band lock and LO dithering follow the
+        /// synthesizer and the sweep segment.
+        /// </summary>
+        /// <param name="segments">The sweep segments; their LO segments are replaced.</param>
+        public override void PreviewFullSweep(List<SweepSegmentInfo> segments)
+        {
+            foreach (SweepSegmentInfo seg in segments)
+            {
+                seg.LOSegments.Clear();
+
+                InternalTable factors = SegmentBandFactors(seg);
+
+                DDSSynthLODataAcqSegment loSegment = new DDSSynthLODataAcqSegment(seg.NBuckets,
+                                                                                  SegmentIFFreq(factors),
+                                                                                  factors.LOHarmonic,
+                                                                                  factors.LOBand,
+                                                                                  seg.LOMode);
+                loSegment.LOBandIndex = seg.BandBreakIndex;
+                loSegment.RFBand = factors.RFBand;
+                loSegment.LOMultiplier = factors.LOMultiplier;
+                loSegment.LOMultiplierHarmonic = factors.LOMultiplierHarmonic;
+                loSegment.FirstLOMultiplier = GetFirstLOMultiplierSetting(seg.BandBreakIndex);
+                loSegment.VDubbyaMultiplier = GetVDubbyaMultiplierSetting(seg.BandBreakIndex);
+                // The LO multiplier is the product of the first, second and V-band multipliers.
+                loSegment.SecondLOMultiplier = Math.Max(1, factors.LOMultiplier / (loSegment.FirstLOMultiplier * loSegment.VDubbyaMultiplier));
+                loSegment.BandLock = (-1 != BandLock);
+                loSegment.LoDitherOn = seg.LODitherOn;
+                loSegment.MaximumSweepRate = MaximumDDSSweepRate(GateMethod, loSegment.LOMode, loSegment.NoiseFilterOn);
+
+                AddDataAcqSegment(seg, loSegment);
+            }
+        }
+
+        /// <summary>The segment page is programmed by the synthesizer revisions.</summary>
+        protected override void ProgramSegmentPage()
+        {
+            throw new Exception("DDSSynthesizer::ProgramSegmentPage() Cannot execute on this object");
+        }
+
         #endregion
 
         #region Exported Methods

@@ -663,7 +663,7 @@ namespace HADS
                         FirstSegment = Segment;
                     // Only data segments outside TG state get a transition after them. The last
                     // such segment of the last sweep is only recorded, for the wrap-around below.
-                    if (Segment.SegmentType == SegmentType.Data && !Segment.TGState)
+                    if (Segment.SegmentType == SegmentType.DataAcq && !Segment.TGState)
                     {
                         //Add transition segment to end of sweep
                         if (Sweep.LOSegments.Count - 1 == SegIndex)
@@ -794,7 +794,7 @@ namespace HADS
                     {
                         LODataAcqSegment lo_segment = LOSegments.CurrentPage[i];
 
-                        if ((lo_segment.SegmentType == SegmentType.Data) && ((lo_segment.SweepMode & LOSweepMode.Tune) == 0) && ((lo_segment.SweepMode & LOSweepMode.ZeroSpan) == 0))
+                        if ((lo_segment.SegmentType == SegmentType.DataAcq) && ((lo_segment.SweepMode & LOSweepMode.Tune) == 0) && ((lo_segment.SweepMode & LOSweepMode.ZeroSpan) == 0))
                         {
                             numNonZeroSpanSegs++;
                         }
@@ -1246,7 +1246,7 @@ namespace HADS
                     WriteGriffin(98, 0x10000);
                     
                     PhysicsTrace.Trace(TraceEventType.Critical, buf.ToString());
-                    PhysicsTrace.Trace(TraceEventType.Critical, "DDSSynthesizerRev0::InitGriffinFastPort() - Skew training error. Repeat with new initial delay value. Next delay value:{0}", NewVal);
+                    PhysicsTrace.Trace(TraceEventType.Critical, String.Format("DDSSynthesizerRev0::InitGriffinFastPort() - Skew training error. Repeat with new initial delay value. Next delay value:{0}", NewVal));
                     Retry++;
                 }
             } while (SkewTestOk && Retry < 6);
@@ -1693,7 +1693,7 @@ namespace HADS
         {
             LODataAcqSegment TransitionRecord = (LODataAcqSegment)fromLOSegment.Clone();
             TransitionRecord.SegmentType = SegmentType.Transition;
-            TransitionRecord.Sync = Sync.Auto;
+            TransitionRecord.Sync = HADS.Sync.Auto;
             TransitionRecord.LOReadyEnable = false;
 
 
@@ -1834,7 +1834,7 @@ namespace HADS
 
                 if (loSegmentPlus.LOReadyEnable)     //The user want the ReadyForInterrupt after SegmentMeas miniTime
                     segCtrl.LOReadyEnable = 1;   //This should be TRUE if it was not forced to false somewhere else. 
-                if ((loSegmentPlus.LOSegmentErrorMode & HADS.LOSegmentErrorMode.Hardware) != 0)    //Unlock triggers Ready interrupt
+                if ((loSegmentPlus.LOSegmentErrorMode & HADS.LOSegmentErrorMode.LockError) != 0)    //Unlock triggers Ready interrupt
                     segCtrl.ErrorMode = 1;
                 if (loSegmentPlus.ExtendLOReady) //The user wants the ready signal to be held low until the next segment begins.
                     segCtrl.ExtendLOReady = 1;
@@ -1896,7 +1896,7 @@ namespace HADS
                 bool LOBlankEnable = false;
                 if (GateMethod == GateMethod.LO)
                 {
-                    if (!loSegmentPlus.HwAccListSweep && loSegmentPlus.SegmentType == SegmentType.Data)
+                    if (!loSegmentPlus.HwAccListSweep && loSegmentPlus.SegmentType == SegmentType.DataAcq)
                     {
                         if (loSegmentPlus.TGState || loSegmentPlus.RFPreselStepMode)
                         {
@@ -2465,7 +2465,7 @@ namespace HADS
             {
                 DDSSynthLODataAcqSegment ddsLoSegment = loSegment as DDSSynthLODataAcqSegment;
 
-                if (ddsLoSegment.SegmentType == SegmentType.Data)
+                if (ddsLoSegment.SegmentType == SegmentType.DataAcq)
                 {
                     LOMode mode = ddsLoSegment.LOMode;
 

@@ -8,7 +8,6 @@ using Agilent.Physics.Backend;
 using Agilent.Physics.HardwareManagement;
 using Agilent.Physics.UninstrumentedCommand;
 using Agilent.Physics.Utilities;
-using Agilent.Physics.AbortHandler;
 using Agilent.PhysicsServices;
 
 

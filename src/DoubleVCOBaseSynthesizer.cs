@@ -171,7 +171,7 @@ namespace HADS
 		protected override void SetupInitialTransitionSegment(ref LODataAcqSegment transitionLOSegment)
 		{
 			transitionLOSegment.SweepRate = 2e12;
-			transitionLOSegment.Sync = Sync.Auto;
+			transitionLOSegment.Sync = HADS.Sync.Auto;
 			transitionLOSegment.ApplyDelayCompensation = true;
 			transitionLOSegment.LOReadyEnable = false;
 			transitionLOSegment.LOMode = LOMode.Fast;
@@ -212,7 +212,7 @@ namespace HADS
 		protected override double GetSecondLOFreq(double segmentStartFreq, double segmentStopFreq, Moving2ndLOSelectEnum arg, int segmentIndex)
 		{	
 			double secondLOFreq = Default2ndLoFreq;
-			if (arg == Moving2ndLOSelectEnum.NotMove || this.Name.IndexOf("PredictSettings") >= 0)
+			if (arg == Moving2ndLOSelectEnum.NoMove || this.Name.IndexOf("PredictSettings") >= 0)
 				return secondLOFreq;
 
 			// Zero span or fixed tune
@@ -617,7 +617,7 @@ namespace HADS
 				// LoopGain Control
 				LoLoopGainControlLatch.Set(LoopGain(loSegment));
 
-				if (loSegment.SegmentType == SegmentType.Normal)
+				if (loSegment.SegmentType == SegmentType.DataAcq)
 				{
 					// sigmaDeltaOrder is taken only from Normal segments. If every segment is a
 					// transition, dither is set to 0.
@@ -685,7 +685,7 @@ namespace HADS
 					segControl.LastSegment = 1;
 				}
 
-				if (loSegment.Sync == Sync.Auto)
+				if (loSegment.Sync == HADS.Sync.Auto)
 				{
 					segControl.SyncMode = (byte) SyncMode.Auto; //SynthLO_SyncMode_Auto
 				}

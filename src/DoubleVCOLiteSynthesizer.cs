@@ -794,18 +794,18 @@ namespace HADS
         /// </summary>
         private void NarrowBandBreaksRowChanged(object sender, CalFileChangedEventArgs e)
         {
-            BandBreaksRowChanged(sm_NarrowBandBreaksDict, e, "DoubleVCOLiteNarrowIFBandBreaks");
+            BandBreaksRowChanged(sm_NarrowBandBreaksDict, e, "DoubleVCOLiteNarrowIFBandBreaks", false, -1);
         }
 
         private void WideBandBreaksRowChanged(object sender, CalFileChangedEventArgs e)
         {
-            BandBreaksRowChanged(sm_WideBandBreaksDict, e, "DoubleVCOLiteWideIFBandBreaks");
+            BandBreaksRowChanged(sm_WideBandBreaksDict, e, "DoubleVCOLiteWideIFBandBreaks", false, -1);
         }
 
         private void LOBandBreaksRowChanged(object sender, CalFileChangedEventArgs e)
         {
             // The extra true argument is passed for the LO band break table only.
-            BandBreaksRowChanged(sm_LOBandBreaksDict, e, "DoubleVCOLiteSynthBandBreaksLOFreq",true);
+            BandBreaksRowChanged(sm_LOBandBreaksDict, e, "DoubleVCOLiteSynthBandBreaksLOFreq", true, -1);
         }
         
         #endregion

@@ -89,7 +89,7 @@ namespace HADS
             if (curBand == MixFreqBandRouteSelectEnum.RFBand0)
             {
                 // UHF/RF Path
-                if ((m_FESignalRoute.PreampRoute == FESignalRoute.PreampRouteSelectEnum.Preamp) || (m_FESignalRoute.PreampRoute == FESignalRoute.PreampRouteSelectEnum.Bypass))
+                if ((m_FESignalRoute.PreampRoute == FESignalRoute.PreampRouteSelectEnum.Preamp) || (m_FESignalRoute.PreampRoute == FESignalRoute.PreampRouteSelectEnum.PreampBypass))
                 {
                     if (m_RFPreampGain != null)
                         feGainInDb += m_RFPreampGain.CurrentValueInDB;

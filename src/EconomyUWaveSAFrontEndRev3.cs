@@ -211,14 +211,14 @@ namespace HADS
                     switch (m_PreampRoute)
                     {
                         // Preamp and RFPreampOnly take the same setting in this band.
-                        case PreampRouteSelectEnum.Preamp:
+                        case FESignalRoute.PreampRouteSelectEnum.Preamp:
                             m_RFPreampGain.CurrentValueInDB = m_RFPreampGain.MaxValueInDB;
                             break;
-                        case PreampRouteSelectEnum.RFPreampOnly:
+                        case FESignalRoute.PreampRouteSelectEnum.RFPreampOnly:
                             m_RFPreampGain.CurrentValueInDB = m_RFPreampGain.MaxValueInDB;
                             break;
                         // Bypass drives the gain to its minimum, not to an off state.
-                        case PreampRouteSelectEnum.PreampBypass:
+                        case FESignalRoute.PreampRouteSelectEnum.PreampBypass:
                             m_RFPreampGain.CurrentValueInDB = m_RFPreampGain.MinValueInDB;
                             break;
                     }
@@ -229,13 +229,13 @@ namespace HADS
                     // raises its gain. RFPreampOnly sets it to minimum, the same as Bypass.
                     switch (m_PreampRoute)
                     {
-                        case PreampRouteSelectEnum.Preamp:
+                        case FESignalRoute.PreampRouteSelectEnum.Preamp:
                             m_RFPreampGain.CurrentValueInDB = m_RFPreampGain.MaxValueInDB;
                             break;
-                        case PreampRouteSelectEnum.RFPreampOnly:
+                        case FESignalRoute.PreampRouteSelectEnum.RFPreampOnly:
                             m_RFPreampGain.CurrentValueInDB = m_RFPreampGain.MinValueInDB;
                             break;
-                        case PreampRouteSelectEnum.PreampBypass:
+                        case FESignalRoute.PreampRouteSelectEnum.PreampBypass:
                             m_RFPreampGain.CurrentValueInDB = m_RFPreampGain.MinValueInDB;
                             break;
                     }
@@ -249,13 +249,13 @@ namespace HADS
                     {
                         // Only the full Preamp route raises the microwave preamp. RFPreampOnly and
                         // Bypass both set it to minimum.
-                        case PreampRouteSelectEnum.Preamp:
+                        case FESignalRoute.PreampRouteSelectEnum.Preamp:
                             m_UWPreampGain.CurrentValueInDB = m_UWPreampGain.MaxValueInDB;
                             break;
-                        case PreampRouteSelectEnum.RFPreampOnly:
+                        case FESignalRoute.PreampRouteSelectEnum.RFPreampOnly:
                             m_UWPreampGain.CurrentValueInDB = m_UWPreampGain.MinValueInDB;
                             break;
-                        case PreampRouteSelectEnum.PreampBypass:
+                        case FESignalRoute.PreampRouteSelectEnum.PreampBypass:
                             m_UWPreampGain.CurrentValueInDB = m_UWPreampGain.MinValueInDB;
                             break;
                     }

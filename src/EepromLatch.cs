@@ -41,6 +41,20 @@ namespace HADS
         }
 
         /// <summary>
+        /// EEPROM latch given by a key of the framework's register-key table (LatchKey) and an
+        /// element of that register. As for Latch, its name is "key.element", e.g.
+        /// "ADR_REFDB_EEPROM_POTS_ADJUST.0", and Bind ties it to the model EEPROM latch of that
+        /// name. The latch type does not enter the name.
+        /// </summary>
+        /// <param name="key">Register key</param>
+        /// <param name="element">Element index within the register</param>
+        /// <param name="type">Latch type</param>
+        public EepromLatch(string key, int element, Latch.LatchType type)
+            : this(key + "." + element.ToString(System.Globalization.CultureInfo.InvariantCulture))
+        {
+        }
+
+        /// <summary>
         /// If the latch is the first latch in an EE-SPROM device, this property returns the header descriptor of the device. If the
         /// latch is not the first latch in a device, null is returned.
         /// </summary>

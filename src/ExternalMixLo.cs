@@ -45,25 +45,25 @@ namespace HADS
         const double    sm_FreqIncrement = 25e6;
 
         // Control ports
-        public LogicalMeasHW.Dac12Bit m_LO2SweptPowerControlDac = null;
+        public Dac12Bit m_LO2SweptPowerControlDac = null;
 
-        public LogicalMeasHW.Latch m_ExtLOSweepEnableLatch = null;
-        public LogicalMeasHW.Latch m_ExtLORamAddressLatch = null;
-        public LogicalMeasHW.Latch m_ExtLORamWriteLatch = null;
-        public LogicalMeasHW.Latch m_ExtLORamReadLatch = null;
-        public LogicalMeasHW.Latch m_ExtLO2DacReadBackLatch = null;
+        public Latch m_ExtLOSweepEnableLatch = null;
+        public Latch m_ExtLORamAddressLatch = null;
+        public Latch m_ExtLORamWriteLatch = null;
+        public Latch m_ExtLORamReadLatch = null;
+        public Latch m_ExtLO2DacReadBackLatch = null;
 
-        public LogicalMeasHW.Latch m_ExtLOResetSweepStrobeLatch = null;
-        public LogicalMeasHW.Latch m_ExtLOStartFreqLatch = null;
-        public LogicalMeasHW.Latch m_ExtLOStopFreqLatch = null;
-        public LogicalMeasHW.Latch m_ExtLONextStartFreqLatch = null;
-        public LogicalMeasHW.Latch m_ExtLOSweepRateLatch = null;
-        public LogicalMeasHW.Latch m_ExtLOCurrentFreqLatch = null;
+        public Latch m_ExtLOResetSweepStrobeLatch = null;
+        public Latch m_ExtLOStartFreqLatch = null;
+        public Latch m_ExtLOStopFreqLatch = null;
+        public Latch m_ExtLONextStartFreqLatch = null;
+        public Latch m_ExtLOSweepRateLatch = null;
+        public Latch m_ExtLOCurrentFreqLatch = null;
 
-        public LogicalMeasHW.Latch m_UWMixer2IFLOLatch = null;
-        public LogicalMeasHW.Latch m_LOFreqDoubler = null;
-        public LogicalMeasHW.Latch m_UWMixer2In = null;
-        public LogicalMeasHW.Latch m_SwitchControlAllLatch = null;
+        public Latch m_UWMixer2IFLOLatch = null;
+        public Latch m_LOFreqDoubler = null;
+        public Latch m_UWMixer2In = null;
+        public Latch m_SwitchControlAllLatch = null;
         
         protected HardwareStatistics m_hardwareStatistics = null;
         protected ExternalMixerUSB m_ExternalMixerUSB;
@@ -470,7 +470,7 @@ namespace HADS
             this.m_SwitchControlAllLatch.Bind(hwMgr);
 
             // Control ports
-            this.m_LO2SweptPowerControlDac = (hwMgr.GetHardware("LO2SweptPowerControlDac") as LogicalMeasHW.Dac12Bit);
+            this.m_LO2SweptPowerControlDac = (hwMgr.GetHardware("LO2SweptPowerControlDac") as Dac12Bit);
 
             // Register a notification from the cal file for 1x value changes.
 
@@ -1337,7 +1337,7 @@ namespace HADS
                 LODataAcqSegment segment = (LODataAcqSegment)segmentInfo.LOSegments[n];
                 LODataAcqSegment nextSegment;
 
-                if (segment.SegmentType == LODataAcqSegmentTypeEnum.Sweep)
+                if (segment.SegmentType == SegmentType.DataAcq)
                 {
                     if (n < (segmentInfo.LOSegments.Count - 1))
                     {

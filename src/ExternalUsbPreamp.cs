@@ -13,7 +13,6 @@ using Agilent.Physics.Timing;
 using Agilent.SAPhysics.AlignData;
 using Agilent.SAPhysics.AlignData.CalFiles;
 using Agilent.CommonBaseband.HWControl;
-using HwMgr = Agilent.Physics.HardwareManager;
 using System.Collections.Generic;
 
 using System.IO;

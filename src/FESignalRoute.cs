@@ -358,8 +358,8 @@ namespace HADS
         private Agilent.Physics.CRFSourceRFIO[] m_RfioSignalOutputs;
         private bool m_SequencedOutput;
 
-        private Agilent.Physics.IFMuxInput m_IFMuxInput;
-        private Agilent.Physics.IFMuxOutput m_IFMuxOutput;
+        private IFMuxInput m_IFMuxInput;
+        private IFMuxOutput m_IFMuxOutput;
         private Agilent.Physics.IFTypes m_IFType;
 
         // settings for signal input path
@@ -469,7 +469,7 @@ namespace HADS
         /// <summary>
         /// IF Mux Input configured
         /// </summary>
-        public Agilent.Physics.IFMuxInput IFMuxInput
+        public IFMuxInput IFMuxInput
         {
             get { return m_IFMuxInput; }
             set { m_IFMuxInput = value; }
@@ -478,7 +478,7 @@ namespace HADS
         /// <summary>
         /// IF Mux Output configured
         /// </summary>
-        public Agilent.Physics.IFMuxOutput IFMuxOutput
+        public IFMuxOutput IFMuxOutput
         {
             get { return m_IFMuxOutput; }
             set { m_IFMuxOutput = value; }
@@ -679,8 +679,8 @@ namespace HADS
             m_RfioSignalOutputs = null;
             m_SequencedOutput  = false;
 
-            m_IFMuxInput = Agilent.Physics.IFMuxInput.NotUsed;
-            m_IFMuxOutput = Agilent.Physics.IFMuxOutput.NotUsed;
+            m_IFMuxInput = IFMuxInput.NotUsed;
+            m_IFMuxOutput = IFMuxOutput.NotUsed;
             m_IFType = Agilent.Physics.IFTypes.DirectDigitizeIF;
             m_DCCoupled = false;
             m_MechAttenSetting = 0;

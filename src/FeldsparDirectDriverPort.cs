@@ -122,6 +122,14 @@ namespace HADS
         }
 
         /// <summary>
+        /// This hardware reports no FIFO fill level, so no data is reported as waiting.
+        /// </summary>
+        public override uint CheckFifo(uint target, int msTimeout, System.Threading.WaitHandle abortEvent)
+        {
+            return 0;
+        }
+
+        /// <summary>
         /// Reads length 32-bit words by DMA into a pinned buffer. Any target other than channel B
         /// reads from DMA channel 2 (channel A).
         /// </summary>

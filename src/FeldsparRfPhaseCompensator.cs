@@ -116,7 +116,7 @@ namespace HADS {
         /// <param name="hwMgr">
         /// The hardware manager from which hardware can be retrieved.
         /// </param>
-        public override void Bind(HwMgr.HardwareManager hwMgr) {
+        public override void Bind(HardwareManager hwMgr) {
             ReBind(hwMgr);
         }
 
@@ -126,7 +126,7 @@ namespace HADS {
         /// <param name="hardwareManager">
         /// The hardware manager from which hardware can be retrieved.
         /// </param>
-        public override bool ReBind(HwMgr.HardwareManager hardwareManager)
+        public override bool ReBind(HardwareManager hardwareManager)
         {
             m_ReceiverApi = hardwareManager.GetHardware(ReceiverApiName) as ReceiverApiWrapper;
 

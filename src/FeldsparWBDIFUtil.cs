@@ -66,10 +66,9 @@ namespace HADS
                 }
                 catch   // return a default of 2 GB
                 {
-                    // MemorySize already holds 2048 * 1048576 here and is multiplied by 1048576
-                    // again on return, so the value returned is 2048 * 1048576 * 1048576.
+                    // The default is 2048 * 1048576 = 2147483648 bytes.
                     multiplier = 1048576;
-                    MemorySize = 2048 * multiplier;
+                    MemorySize = 2048;
                 }
                 return MemorySize * multiplier;
             }

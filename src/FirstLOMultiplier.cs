@@ -376,7 +376,7 @@ namespace HADS
         }
 
         /// <summary>
-        /// Works from the first FirstLO segment of the sweep segment; if there is none,
+        /// Works from the first data acquisition LO segment of the sweep segment; if there is none,
         /// firstLOSegment stays null and the first dereference throws. Everything is skipped when
         /// no first multiplier filter is bound.
         /// </summary>
@@ -385,7 +385,7 @@ namespace HADS
             LODataAcqSegment firstLOSegment = null;
             foreach (LODataAcqSegment loSegment in segment.LOSegments)
             {
-                if (loSegment.SegmentType == LODataAcqSegment.LOSegmentTypeEnum.FirstLO) 
+                if (loSegment.SegmentType == SegmentType.DataAcq) 
                 {
                     firstLOSegment = loSegment;
                     break;

@@ -210,7 +210,7 @@ namespace HADS
                         if (settleNow)
                         {
                             FlushIoBuffers();
-                            Physics.Timing.SystemTimer.Tarry(m_SettlingInMilliSecs / 1000.0);
+                            Agilent.Physics.Timing.SystemTimer.Tarry(m_SettlingInMilliSecs / 1000.0);
                         }
                         else
                         {
@@ -258,7 +258,7 @@ namespace HADS
                         if (settleNow)
                         {
                             FlushIoBuffers();
-                            Physics.Timing.SystemTimer.Tarry(m_SettlingInMilliSecs / 1000.0);
+                            Agilent.Physics.Timing.SystemTimer.Tarry(m_SettlingInMilliSecs / 1000.0);
                         }
                         else
                         {

@@ -88,6 +88,27 @@ namespace HADS
 			public const uint SRQEnable = 1;
 		}
 
+		/// <summary>
+		/// Interrupt enable/clear bits of the reference board; each is the status bit of the event
+		/// it arms. The RF/PPS names tell that event. The lock and frequency-valid names tell the
+		/// state in which they are armed, so their bit is the opposite edge: VCXOLockedIntEnable
+		/// (armed while locked) is the unlock bit 0x1000.
+		/// </summary>
+		public enum InterruptEnums : uint
+		{
+			ExternalRFReferenceDetectedIntEnable			= 0x00000002,
+			ExternalRFReferenceNoLongerDetectedIntEnable	= 0x00000004,
+			ExternalPPSReferenceDetectedEnable				= 0x00000008,
+			ExternalPPSReferenceNoLongerDetectedIntEnable	= 0x00000010,
+			VCXOLockOKIntEnable								= 0x00000800,
+			VCXOLockedIntEnable								= 0x00001000,
+			SecondLOLockOKIntEnable							= 0x00020000,
+			SecondLOUnlockedIntEnable						= 0x00040000,
+			ExternalFreqRefNotValidEnable					= 0x08000000,
+			ExternalFreqRefValidEnable						= 0x10000000,
+			InternalREFTimebaseDACUpdated					= 0x80000000
+		}
+
 		public const int						InternalReferenceLatchValue				= 0;
 		public const int						ExternalReferenceLatchValue				= 2;
 		public const int						Internal100MHZPllLatchValue				= 0;

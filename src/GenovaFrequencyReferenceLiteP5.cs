@@ -59,7 +59,7 @@ namespace HADS
             // The mux must be selected before the ADC read, or the sample comes from the previous
             // selection.
             DiagMuxLatch.Set(diagMuxSelection);
-            DiagADCChan3Latch.Get(out value);
+            DiagADCChan3Latch.Get(ref value);
 
             return ((double)value * DiagADCCountToVoltScaling * scalingValue);
 
@@ -69,7 +69,7 @@ namespace HADS
             UInt32 value = 0;
 
             DiagMuxLatch.Set(diagMuxSelection);
-            DiagADCChan3Latch.Get(out value);
+            DiagADCChan3Latch.Get(ref value);
 
             return (uint)value;
         }

@@ -488,7 +488,7 @@ namespace HADS
             {
                 UInt32 regValue;
 
-                RealTimeStatusLatch.Get(out regValue);
+                RealTimeStatusLatch.Get(ref regValue);
 
                 // RF detection is checked first, so when both RF and PPS bits are set the RF
                 // reference wins.

@@ -377,7 +377,7 @@ namespace HADS
             {
                 uint realtimeStatus = 0;
                 DetectedRefSource detected = DetectedRefSource.None;
-                this.RealTimeStatusLatch.Get(out realtimeStatus);
+                this.RealTimeStatusLatch.Get(ref realtimeStatus);
                 // Only RF detection is checked here; a PPS-only reference reads as None.
                 if ((realtimeStatus & (uint)RealTimeStatus.RealTimeExtRFRefDetectedStatus) != 0)
                     detected = DetectedRefSource.ExternalRF;
@@ -459,7 +459,7 @@ namespace HADS
             // Runs with SRQ disabled and pending interrupts cleared, so no interrupt can fire
             // while the mask is being rebuilt from the real-time status snapshot.
             InterruptClear = 0;
-            this.RealTimeStatusLatch.Get(out realtimeStatus);
+            this.RealTimeStatusLatch.Get(ref realtimeStatus);
 
             //
             // Setup the interrupts starting with the VCOX and 1st and 2nd LO's
@@ -627,7 +627,7 @@ namespace HADS
             m_ext10MHzTimer.SetDelay(0.5);
             do
             {
-                this.RealTimeStatusLatch.Get(out realtimeStatus);
+                this.RealTimeStatusLatch.Get(ref realtimeStatus);
             } while (((realtimeStatus & (uint)RealTimeStatus.RealTimeInternal10MHzNoSignalStatus) != 0) &&
                      (!m_ext10MHzTimer.DelayDone()));
         }
@@ -844,14 +844,14 @@ namespace HADS
                 // not generally clear what is happening with the several 'ram' shadow
                 // latches.... potential that they need to be primed??..read twice ??
                 uint vCPLLdacValue = 0;
-                Ref10MHZTuneDacShadowLatch.Get(out vCPLLdacValue);
+                Ref10MHZTuneDacShadowLatch.Get(ref vCPLLdacValue);
 
                 int tempValue = 0;
                 // If the update status is non-zero, the shadow latch is read a second time, and
                 // that later value is the one published.
-                TimebaseDACUpdateStatusLatch.Get(out tempValue);
+                TimebaseDACUpdateStatusLatch.Get(ref tempValue);
                 if (tempValue != 0)
-                    Ref10MHZTuneDacShadowLatch.Get(out vCPLLdacValue);
+                    Ref10MHZTuneDacShadowLatch.Get(ref vCPLLdacValue);
                 InterruptClear = (uint)InterruptEnums.InternalREFTimebaseDACUpdated;
                 InterruptEnableMask = InterruptEnableMask | (uint)InterruptEnums.InternalREFTimebaseDACUpdated;
 

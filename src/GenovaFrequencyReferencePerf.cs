@@ -918,8 +918,8 @@ namespace HADS
             Ref100MHZPLLUnlockSrc = false;      // Genova Reference Board Support
             RefPLL100MHzSteeringDisable = false;
             Ref100MHZPLLAmpMode = GenovaFrequencyReference.Vcxo100MHzPLLMode.NarrowLoopBW;
-            Ref100MHZLoCenterPotValue = ReadDigitalPotEEPROM((int)GenovaFrequencyReference.DigPotSelection.RefLoCenteringPot);
-            Ref300MHZALCPotValue = ReadDigitalPotEEPROM((int)GenovaFrequencyReference.DigPotSelection.LOMultALCLevelPot);
+            Ref100MHZLoCenterPotValue = ReadDigitalPotEEPROM(GenovaFrequencyReference.LO100MHZCENTERPOTVALUE);
+            Ref300MHZALCPotValue = ReadDigitalPotEEPROM(GenovaFrequencyReference.ALC300MHZPOTVALUE);
             m_RefTimebaseDACBitness = 16;
             m_IsExtRefLockBWPathWideAvailable = true;
             SetupInterruptRegister();
@@ -1572,7 +1572,7 @@ namespace HADS
             {
                 switch (i)
                 {
-                    case (int)GenovaFrequencyReference.PotsData.DateTimeIndex:
+                    case (int)CalFileIndices.DateTimeIndex:
                         file[i] = EepromConverter.ConvertEepromDataToCalData(potsData.DateTime);
                         break;
                     case (int)EepromCalDataEnum.RefLOCenteringPotIndex:
@@ -1601,7 +1601,7 @@ namespace HADS
                 val = file[i];
                 switch (i)
                 {
-                    case (int)GenovaFrequencyReference.PotsData.DateTimeIndex:
+                    case (int)CalFileIndices.DateTimeIndex:
                         potsData.DateTime = (ulong)EepromConverter.ConvertCalDataToEepromData(val, EepromConverter.EepromDataType.UInt64);
                         break;
                     case (int)EepromCalDataEnum.RefLOCenteringPotIndex:
@@ -1629,10 +1629,10 @@ namespace HADS
             byte[] data = new byte[1];
             switch (digPotSelection)
             {
-                case (int)GenovaFrequencyReference.DigPotSelection.RefLoCenteringPot:
+                case GenovaFrequencyReference.LO100MHZCENTERPOTVALUE:
                     Ref100MHZVCXOTankEeprom.Get(1, data, 0);
                     break;
-                case (int)GenovaFrequencyReference.DigPotSelection.LOMultALCLevelPot:
+                case GenovaFrequencyReference.ALC300MHZPOTVALUE:
                     Ref300MHZALCEeprom.Get(1, data, 0);
                     break;
                 default:

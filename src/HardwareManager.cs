@@ -688,13 +688,12 @@ namespace HADS
                 // SBCard Suffix,  "ILB", "ILBSlot", "ILBSubchannel"
                 regex = new Regex("^(?<prefix>\\w+)_(?<bus>\\d)(?<slot>\\w\\w)(?<subchnl>\\w)");
                 string busNumber = regex.Match(lhwo.Name).Result("${bus}");
-                // The slot is parsed as decimal although named hex, so letter digits make
-                // uint.Parse throw. Example "X_1023": bus 1, slot 02, subchannel 3 gives
+                // The slot is hex. Example "X_1023": bus 1, slot 02, subchannel 3 gives
                 // (1<<8)|(2<<3)|3 = 275.
                 string slotInHex = regex.Match(lhwo.Name).Result("${slot}");
                 string subchannel = regex.Match(lhwo.Name).Result("${subchnl}");
                 retVal = (uint.Parse(busNumber) << (int)BusAddressConstants.BusUpshift) | 
-                    (uint.Parse(slotInHex) << (int)BusAddressConstants.SlotUpshift) |
+                    (uint.Parse(slotInHex, System.Globalization.NumberStyles.HexNumber) << (int)BusAddressConstants.SlotUpshift) |
                     uint.Parse(subchannel);
             }
             else if (suffix.Length == 1)

@@ -141,7 +141,7 @@ namespace HADS
             }
         }
 
-        public override void Bind(Agilent.PhysicsServices.HardwareControl.HardwareManager hwMgr)
+        public override void Bind(HardwareManager hwMgr)
         {
             base.Bind(hwMgr);
             m_ToronadoDigitalIf = hwMgr.GetHardware(DifName) as ToronadoDigitalIf;

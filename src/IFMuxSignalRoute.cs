@@ -240,7 +240,7 @@ namespace HADS
                 }
 
                 // Get the actual freq from the latch.
-                this.m_IFMuxArbIFVcoFreq.Get(out ulongFrequency);
+                this.m_IFMuxArbIFVcoFreq.Get(ref ulongFrequency);
                 // The stored value is read back from the latch, so the getter returns the
                 // frequency actually applied after clamping and gridding rather than the request.
                 this.m_ArbAuxIFOutFreq = (ulongFrequency * GRID) - fixedFreq;

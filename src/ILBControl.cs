@@ -144,7 +144,7 @@ namespace HADS
 
                     // tell the hardware to isolate the TE board from the ILB and set the port to output as we are going to drive it
                     byte zero = 0;
-                    JTAGIoPort.Set((UInt32)1, BitConverter.GetBytes((Int16)zero), (UInt32)0);
+                    JTAGIoPort.Set(1, BitConverter.GetBytes((Int16)zero), 0);
 
                     switch (deviceType)
                     {

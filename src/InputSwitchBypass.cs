@@ -87,7 +87,7 @@ namespace HADS
 			get
 			{
 				Boolean bypassRouted = false;
-				if (SwitchPosition == PositionEnum.Open)//Using OpenPosition(false) as bypass switch 
+				if (SwitchPosition == PositionEnum.Opened)//Using OpenPosition(false) as bypass switch 
 				{
 					bypassRouted = true;
 				}

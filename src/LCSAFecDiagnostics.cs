@@ -46,7 +46,7 @@ namespace HADS
                 // Check pointer and bind status before accessing register read value
                 if (this.LCFecFPGAVersion != null && this.LCFecFPGAVersion.Bound)
                 {
-                    this.LCFecFPGAVersion.Get(out value);
+                    this.LCFecFPGAVersion.Get(ref value);
                 }
 
                 return value;

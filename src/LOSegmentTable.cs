@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Agilent.SAPhysics.AlignData;
-using Agilent.Physics.AbortHandler;
+using Agilent.Physics;
 
 namespace HADS
 {

@@ -15,7 +15,7 @@ namespace HADS
             SafeState = 3          // idle state
         };
 
-        public override void Bind(Agilent.Physics.HardwareManager hwMgr)
+        public override void Bind(HardwareManager hwMgr)
         {
             base.Bind(hwMgr); 
             m_RTCMSelect.Bind(hwMgr);

@@ -1,5 +1,4 @@
 using System;
-using HwMgr = Agilent.SAPhysics.HardwareManager;
 using Agilent.Physics;
 
 namespace HADS
@@ -98,6 +97,129 @@ namespace HADS
             // This constructor takes the latch as already bound and reads its size immediately, so
             // a null unmanagedLatch throws here.
             m_NumberOfBytes     = m_InternalLatch.NumBytes; 
+        }
+
+        /// <summary>
+        /// Latch given by address, frame, access mode and width instead of a name. Its name is made
+        /// of all four, "Address0x{address:X2}.Frame{first}.{second}.{mode}.{numberOfBytes}", e.g.
+        /// new Latch(new Latch.Address(0x10), new Latch.Frame(0, 1), Latch.ReadWriteMode.Read, 2)
+        /// is "Address0x10.Frame0.1.Read.2", and Bind ties it to the model latch of that name.
+        /// Latches made with equal arguments therefore share one model latch.
+        /// </summary>
+        /// <param name="address">Latch address</param>
+        /// <param name="frame">Frame within the address</param>
+        /// <param name="mode">Access mode</param>
+        /// <param name="numberOfBytes">Width in bytes</param>
+        public Latch(Address address, Frame frame, ReadWriteMode mode, int numberOfBytes)
+            : this(String.Format(System.Globalization.CultureInfo.InvariantCulture, "Address0x{0:X2}.Frame{1}.{2}.{3}.{4}",
+                                 address.Value, frame.First, frame.Second, mode, numberOfBytes))
+        {
+        }
+
+        /// <summary>
+        /// Latch given by a key of the framework's register-key table (LatchKey) and an element of
+        /// that register. Its name is "key.element", e.g. "ADR_REFDB_SRQ_STATUS.0", and Bind ties
+        /// it to the model latch of that name. The latch type does not enter the name.
+        /// </summary>
+        /// <param name="key">Register key</param>
+        /// <param name="element">Element index within the register</param>
+        /// <param name="type">Latch type</param>
+        public Latch(string key, int element, LatchType type)
+            : this(key + "." + element.ToString(System.Globalization.CultureInfo.InvariantCulture))
+        {
+        }
+
+        /// <summary>
+        /// Latch given by a register key and a field key of the same table; its name is
+        /// "key.field", e.g. "ADR_REFDB_2400MPLL_DISABLE_LATCH.DISABLE_LATCH_VALUE".
+        /// </summary>
+        /// <param name="key">Register key</param>
+        /// <param name="field">Field key within the register</param>
+        /// <param name="type">Latch type</param>
+        public Latch(string key, string field, LatchType type)
+            : this(key + "." + field)
+        {
+        }
+
+        /// <summary>
+        /// Address of a latch given by address and frame
+        /// </summary>
+        public class Address
+        {
+            private int m_Value;
+
+            /// <summary>
+            /// Address constructor
+            /// </summary>
+            /// <param name="value">Address</param>
+            public Address(int value)
+            {
+                m_Value = value;
+            }
+
+            /// <summary>
+            /// Address value
+            /// </summary>
+            public int Value
+            {
+                get { return m_Value; }
+            }
+        }
+
+        /// <summary>
+        /// Frame within a latch address, given as two numbers
+        /// </summary>
+        public class Frame
+        {
+            private int m_First;
+            private int m_Second;
+
+            /// <summary>
+            /// Frame constructor
+            /// </summary>
+            /// <param name="first">First frame number</param>
+            /// <param name="second">Second frame number</param>
+            public Frame(int first, int second)
+            {
+                m_First = first;
+                m_Second = second;
+            }
+
+            /// <summary>
+            /// First frame number
+            /// </summary>
+            public int First
+            {
+                get { return m_First; }
+            }
+
+            /// <summary>
+            /// Second frame number
+            /// </summary>
+            public int Second
+            {
+                get { return m_Second; }
+            }
+        }
+
+        /// <summary>
+        /// Access mode of a latch given by address and frame
+        /// </summary>
+        public enum ReadWriteMode
+        {
+            Read,
+            Write,
+            ReadWrite,
+            ReadOnWrite
+        }
+
+        /// <summary>
+        /// Type of a latch given by a register key
+        /// </summary>
+        public enum LatchType
+        {
+            ByteQueueType,
+            IndirectType
         }
 
         /// <summary>

@@ -13,7 +13,6 @@ using Agilent.SAPhysics.AlignData.CalFiles;
 using Agilent.SAPhysics.AlignData;
 using Agilent.Physics;
 using Agilent.Physics.Logging;
-using HwMgr = Agilent.SAPhysics.HardwareManager;
 using Agilent.CommonBaseband.HWControl;
 
 using System.ComponentModel.Design;

@@ -367,7 +367,7 @@ namespace HADS
 
          if ((preampRouteSelection == FESignalRoute.PreampRouteSelectEnum.LowNoiseAndFrontEndPreamp) || (preampRouteSelection == FESignalRoute.PreampRouteSelectEnum.LowNoisePreamp))
          {
-            if (m_FESignalRoute.MixFreqBandRoute == MixFreqBandRouteSelectEnum.LowBand)
+            if (m_FESignalRoute.MixFreqBandRoute == MixFreqBandRouteSelectEnum.RFBand0)
             {
                if (preampRouteSelection == FESignalRoute.PreampRouteSelectEnum.LowNoisePreamp)
                {
@@ -399,7 +399,7 @@ namespace HADS
 
                      // The electronic attenuator route takes precedence, and the segment's preamp
                      // mode is then not consulted.
-                     if (elecAttenRouteSelection == FESignalRoute.ElecAttenRouteSelectEnum.RFP0byPassP1HiEAtten)
+                     if (elecAttenRouteSelection == FESignalRoute.ElecAttenRouteSelectEnum.ElecAtten)
                      {
                         eAtten = true;
                      }
@@ -603,7 +603,7 @@ namespace HADS
       protected override double GetPreampGain()
       {
          double defLnPreampGain = 0.0;
-         if(m_FESignalRoute.MixFreqBandRoute == MixFreqBandRouteSelectEnum.LowBand)
+         if(m_FESignalRoute.MixFreqBandRoute == MixFreqBandRouteSelectEnum.RFBand0)
          {
              defLnPreampGain += m_lowNoiseInputSwitch.LowNoisePreampRouteGain;
          }
@@ -671,7 +671,7 @@ namespace HADS
           if (enalbeLNPreamp == true)
           {
 
-              if (band == MixFreqBandRouteSelectEnum.LowBand) 
+              if (band == MixFreqBandRouteSelectEnum.RFBand0) 
               {
                   response = m_tempLowBandLowNoisePreampSystGainInC;
               }

@@ -24,7 +24,7 @@ namespace HADS
             }
         }
 
-        public override void Bind(Agilent.Physics.HardwareManager hardwareManager)
+        public override void Bind(HardwareManager hardwareManager)
         {
             // Get the proper interfaces
             m_TempSensor.Bind(hardwareManager);

@@ -6,6 +6,7 @@ using Agilent.Physics;
 using Agilent.SAPhysics;
 using Agilent.SAPhysics.AlignData;
 using Agilent.SAPhysics.AlignData.CalFiles;
+using CalFiles = Agilent.SAPhysics.AlignData.CalFiles;
 
 using System.Diagnostics;
 

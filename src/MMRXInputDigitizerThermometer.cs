@@ -210,7 +210,7 @@ namespace HADS
         /// <summary>
         /// MMRXInputDigitizerThermometer.Bind
         /// </summary>
-        override public void Bind(Agilent.Physics.HardwareManager hardwareManager)
+        override public void Bind(HardwareManager hardwareManager)
         {
             m_MMRXInputDigitizerReceiver = (HADS.SigAcq.MMRXInputDigitizerReceiver)hardwareManager.GetHardware("MMRXInputDigitizerReceiver");
             ml_spiControl.Bind(hardwareManager);

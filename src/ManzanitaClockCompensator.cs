@@ -3,7 +3,7 @@ using System.Linq;
 using Agilent.PhysicsServices;
 using Agilent.Physics.HardwareManager;
 using System.Diagnostics.CodeAnalysis;
-using Agilent.Physics.AbortHandler;
+using Agilent.Physics;
 using Agilent.PhysicsServices.state;
 using Agilent.SAPhysics.AlignData;
 using Agilent.SAPhysics.AlignData.CalFiles;

@@ -153,7 +153,7 @@ namespace HADS
 
 		/* Public Methods */
 
-		public override void Bind(Agilent.Physics.HardwareManager.HardwareManager hardwareManager)
+		public override void Bind(HardwareManager hardwareManager)
 		{
 			BindBaseLatches(hardwareManager);
 

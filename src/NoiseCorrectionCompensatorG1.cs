@@ -116,7 +116,7 @@ namespace HADS
                     // measured offset from the reference setting.
                     num4 = this.m_GainComp.GetMeasuredAifAttenValueInDB((int) num32);
                     num5 = num4 - this.m_GainComp.GetMeasuredAifAttenValueInDB((int) referenceAifAttenValueInDB);
-                    if (invalidBand == MixFreqBandRouteSelectEnum.LowBand)
+                    if (invalidBand == MixFreqBandRouteSelectEnum.RFBand0)
                     {
                         num13 = numArray[0];
                     }

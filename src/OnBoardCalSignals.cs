@@ -21,8 +21,8 @@ namespace HADS
         public Latch Cal50Or322SwitchLatch;
         public Latch CalDCDriveLevelLatch;
 
-        protected Agilent.Physics.HardwareManager.BasicSwitch m_ECalSwitch;
-        protected Agilent.Physics.HardwareManager.BasicSwitch m_Cal322AmpSwitch;
+        protected BasicSwitch m_ECalSwitch;
+        protected BasicSwitch m_Cal322AmpSwitch;
         protected RFIOControl m_RFIOControl;
         protected SignalRouting m_Ecal50MhzCwSignal;
 
@@ -293,6 +293,11 @@ namespace HADS
             CalToronado2StepCal,
             CalWideBandCw,
             Cal300MHzCwEcal,
+            /// <summary>
+            /// Base band converter loop through; the cable is permanently connected, so there is
+            /// nothing to switch.
+            /// </summary>
+            BBCLoopThru,
         }
 
         /// <summary>
@@ -343,8 +348,8 @@ namespace HADS
             CalDCDriveLevelLatch.Bind(hwMgr);
 
             // Non required latches
-            m_ECalSwitch = hwMgr.GetHardware("ECalSwitch") as HardwareManager.BasicSwitch;
-            m_Cal322AmpSwitch = hwMgr.GetHardware("Cal322AmpSwitch") as HardwareManager.BasicSwitch;
+            m_ECalSwitch = hwMgr.GetHardware("ECalSwitch") as BasicSwitch;
+            m_Cal322AmpSwitch = hwMgr.GetHardware("Cal322AmpSwitch") as BasicSwitch;
             m_RFIOControl = hwMgr.GetHardware("RFIOControl") as RFIOControl;
             m_Ecal50MhzCwSignal = hwMgr.GetHardware("ECal50MHzCwSignal") as SignalRouting;
 
@@ -481,7 +486,7 @@ namespace HADS
             if (state)
             {
                 if (m_Cal322AmpSwitch != null)
-                    m_Cal322AmpSwitch.SwitchPosition = HardwareManager.BasicSwitch.PositionEnum.Closed;
+                    m_Cal322AmpSwitch.SwitchPosition = BasicSwitch.PositionEnum.Closed;
                 // A drive level of 2048 is noted in the existing comment as 1.1 V; the setter
                 // steps through zero first.
                 Cal322CombDriveLevel = 2048;  // amplitude value of 2048 is 1.1 Volts
@@ -489,7 +494,7 @@ namespace HADS
             else
             {
                 if (m_Cal322AmpSwitch != null)
-                    m_Cal322AmpSwitch.SwitchPosition = HardwareManager.BasicSwitch.PositionEnum.Opened;
+                    m_Cal322AmpSwitch.SwitchPosition = BasicSwitch.PositionEnum.Opened;
                 Cal322CombDriveLevel = 0;
             }
             CalSwitchSettlingTimeInMilliSecs = 8;
@@ -507,13 +512,13 @@ namespace HADS
             if (state)
             {
                 if (m_Cal322AmpSwitch != null)
-                    m_Cal322AmpSwitch.SwitchPosition = HardwareManager.BasicSwitch.PositionEnum.Closed;
+                    m_Cal322AmpSwitch.SwitchPosition = BasicSwitch.PositionEnum.Closed;
                 Cal322CombDriveLevel = 2048;  // amplitude value of 2048 is 1.1 Volts
             }
             else
             {
                 if (m_Cal322AmpSwitch != null)
-                    m_Cal322AmpSwitch.SwitchPosition = HardwareManager.BasicSwitch.PositionEnum.Opened;
+                    m_Cal322AmpSwitch.SwitchPosition = BasicSwitch.PositionEnum.Opened;
                 Cal322CombDriveLevel = 0;
             }
             CalSwitchSettlingTimeInMilliSecs = 8;

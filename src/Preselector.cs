@@ -13,13 +13,6 @@ using Agilent.PhysicsServices.AlignDataService;
 
 namespace HADS
 {
-    // Segment min, max and step sweep (from Gen2/3/4 view)
-    public class PreselectorSegment
-    {
-        public double FreqMax;
-        public double FreqMin;
-        public double FreqStep;
-    }
     // Baseclass for preselectors
     // This object controls Preselector only
     public abstract class Preselector : SweptLogicalMeasHW

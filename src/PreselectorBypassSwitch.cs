@@ -89,7 +89,7 @@ namespace HADS
             SwitchPosition = PositionEnum.Closed;
     
 			// Verify the Switch is properly closed
-            BypassStatus.Get(out connectState);
+            BypassStatus.Get(ref connectState);
             // Any nonzero bit in the 0x3 mask counts as connected, so a partial close still
             // passes.
             if ((connectState & (uint)SwitchState.ByassConnected) != 0)

@@ -1,5 +1,5 @@
 using System;
-using Agilent.Physics.AbortHandler;
+using Agilent.Physics;
 
 namespace HADS
 {

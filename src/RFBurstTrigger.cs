@@ -374,7 +374,7 @@ namespace HADS
             for (trigDacHi = startVal; trigDacHi >= m_BctTriggerLevelDac.MinDacValue; trigDacHi--)
             {
                 m_BctTriggerLevelDac.CurrentDacValue = trigDacHi;
-                Latch.Data val = m_BctTriggerDacReadBack.Value;
+                ulong val = m_BctTriggerDacReadBack.Value;
                 // A single read of 1 only marks a candidate. The inner loop below confirms it
                 // before the edge is accepted.
                 if (val == 1)
@@ -408,7 +408,7 @@ namespace HADS
             for (trigDacLo = startVal; trigDacLo <= m_BctTriggerLevelDac.MaxDacValue; trigDacLo++)
             {
                 m_BctTriggerLevelDac.CurrentDacValue = trigDacLo;
-                Latch.Data val = m_BctTriggerDacReadBack.Value;
+                ulong val = m_BctTriggerDacReadBack.Value;
                 if (val == 0)
                 {
                     int i;

@@ -27,7 +27,7 @@ namespace HADS
     /// Class to provide access/update/save to nv memory on rfio8
     /// </summary>
 
-    public class RFIO8EepromAccess : Physics.LogicalHardware.LogicalMeasHW
+    public class RFIO8EepromAccess : LogicalMeasHW
     {
         protected const uint MIN_PROG_FPGA_VER = 0x400;
         protected const uint SPARE_TIRE_FPGA_VER = 0x400;

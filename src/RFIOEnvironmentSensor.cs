@@ -52,7 +52,7 @@ namespace HADS
 				
 				for (int i = 0; i < 70; i++)
 				{
-					ml_RdyVt.Get(out u8Ready);
+					ml_RdyVt.Get(ref u8Ready);
 					if (u8Ready == 0)
                     {
 						break;
@@ -62,7 +62,7 @@ namespace HADS
 				}
 				if (u8Ready == 0)
 				{
-					ml_VtData.Get(out u32Temperature);
+					ml_VtData.Get(ref u32Temperature);
                     // This is raw/2048 minus 4096; for example raw 8392704 gives 4098 - 4096 =
                     // 2.0.
                     tempCen = ((double)u32Temperature / (1 << 11) - (1 << 12));
@@ -90,7 +90,7 @@ namespace HADS
                 // Polls up to 80 times, a bit longer than the temperature wait.
                 for (int i = 0; i < 80; i++)
                 {
-                    ml_RdyCap.Get(out u8Ready);
+                    ml_RdyCap.Get(ref u8Ready);
                     if (u8Ready == 0)
                     {
                         break;
@@ -100,7 +100,7 @@ namespace HADS
 
                 if (u8Ready == 0)
                 {
-                    ml_CapData.Get(out u32Humidity);
+                    ml_CapData.Get(ref u32Humidity);
 
                     //Comalabe to 2's complement value.  Covert offset unipolar to bipolar scheme.
                     u32Humidity = u32Humidity - 0x800000;

@@ -70,7 +70,7 @@ namespace HADS
                 {
                     m_DiagMode = value;
                     m_DiagModeSwitch.SwitchPosition = value ?
-                        BasicSwitch.PositionEnum.LISNIntf : BasicSwitch.PositionEnum.InsertionLoss;
+                        BasicSwitch.PositionEnum.Closed : BasicSwitch.PositionEnum.Opened;
                 }
             }
         }
@@ -151,7 +151,7 @@ namespace HADS
                     m_UserPort1Direction = value;
                     m_UserPort1DirectionSwitch.SwitchPosition =
                         value == LISNUserPortDirection.FromLISN ?
-                        BasicSwitch.PositionEnum.LISNIntf : BasicSwitch.PositionEnum.InsertionLoss;
+                        BasicSwitch.PositionEnum.Closed : BasicSwitch.PositionEnum.Opened;
                 }
             }
         }
@@ -172,7 +172,7 @@ namespace HADS
                     m_UserPort2Direction = value;
                     m_UserPort2DirectionSwitch.SwitchPosition =
                         value == LISNUserPortDirection.FromLISN ?
-                        BasicSwitch.PositionEnum.LISNIntf : BasicSwitch.PositionEnum.InsertionLoss;
+                        BasicSwitch.PositionEnum.Closed : BasicSwitch.PositionEnum.Opened;
                 }
             }
         }
@@ -193,7 +193,7 @@ namespace HADS
                     m_Transceiver1Mode = value;
                     m_UserPort1ModeSwitch.SwitchPosition =
                         value == LISNTransceiverMode.Enabled ?
-                        BasicSwitch.PositionEnum.LISNIntf : BasicSwitch.PositionEnum.InsertionLoss;
+                        BasicSwitch.PositionEnum.Closed : BasicSwitch.PositionEnum.Opened;
                 }
             }
         }
@@ -214,7 +214,7 @@ namespace HADS
                     m_Transceiver2Mode = value;
                     m_UserPort2ModeSwitch.SwitchPosition =
                         value == LISNTransceiverMode.Enabled ?
-                        BasicSwitch.PositionEnum.LISNIntf : BasicSwitch.PositionEnum.InsertionLoss;
+                        BasicSwitch.PositionEnum.Closed : BasicSwitch.PositionEnum.Opened;
                 }
             }
         }
@@ -277,7 +277,7 @@ namespace HADS
                     {
                         m_Rf210dbBypassed = value;
                         m_RF210DBThruSwitch.SwitchPosition = value ?
-                            BasicSwitch.PositionEnum.Bypass : BasicSwitch.PositionEnum.Normal;
+                            BasicSwitch.PositionEnum.Closed : BasicSwitch.PositionEnum.Opened;
                     }
                 }
             }
@@ -298,7 +298,7 @@ namespace HADS
                         m_Rf2InputLED = value;
                         // The LED switch is inverted: true selects Off and false selects On.
                         m_RF2InputLEDSwitch.SwitchPosition = value ?
-                            BasicSwitch.PositionEnum.Off : BasicSwitch.PositionEnum.On;
+                            BasicSwitch.PositionEnum.Opened : BasicSwitch.PositionEnum.Closed;
                     }
                 }
             }

@@ -518,13 +518,13 @@ namespace HADS
                     RFPreselectorSegment rfpSeg = new RFPreselectorSegment();
                     // Automatic band choice applies only without a band lock. It needs either
                     // BandLock 0 with an LO segment in RF band 0, or BandLock -1 with the segment
-                    // routed Through. Otherwise the segment stays inactive unless a lock applies
+                    // routed to RF band 0. Otherwise the segment stays inactive unless a lock applies
                     // below.
                     if ((RFPreselBandLock == Agilent.Physics.RFPresel_BandLockEnum.RFPRESEL_BAND_NONE)
                         &&
-                        ((BandLock == 0 && losegment.RFBand == 0) || (BandLock == -1 && segment.MixFreqBandRoute == RFPreselector.FilterPathEnum.Through)))
+                        ((BandLock == 0 && losegment.RFBand == 0) || (BandLock == -1 && segment.MixFreqBandRoute == MixFreqBandRouteSelectEnum.RFBand0)))
                     {
-                        if (losegment.SegmentType == SegmentType.dataAcq)
+                        if (losegment.SegmentType == SegmentType.DataAcq)
                         {
                             rfpSeg.RFPreselectorActive = true;
                             rfpSeg.RFPreselPreampMode = rFPreSelPreamp;
@@ -612,7 +612,7 @@ namespace HADS
                             // set the overload DAC and tuning. If none is found, the last one
                             // indexed is used.
                             losegment = (LODataAcqSegment)segment.LOSegments[rfp_ptr + x];
-                            if (losegment.SegmentType == SegmentType.dataAcq)
+                            if (losegment.SegmentType == SegmentType.DataAcq)
                                 break;
                         }
 

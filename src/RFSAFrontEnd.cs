@@ -253,7 +253,7 @@ namespace HADS
 		/// Method to set hardware bounds
 		/// </summary>
 		/// <param name="hdwMgr">Agilent.Physics.HardwareManager</param>
-		public override void Bind(Agilent.Physics.HardwareManager hdwMgr)
+		public override void Bind(HardwareManager hdwMgr)
 		{
 			base.Bind(hdwMgr);
 			// The handler keeps the mixer bias DAC table in step when the MixerBias cal file row

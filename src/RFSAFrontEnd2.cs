@@ -229,7 +229,7 @@ namespace HADS
 		/// Method to set hardware bounds
 		/// </summary>
 		/// <param name="hdwMgr">Agilent.Physics.HardwareManager</param>
-		public override void Bind(Agilent.Physics.HardwareManager hdwMgr)
+		public override void Bind(HardwareManager hdwMgr)
 		{
 			base.Bind(hdwMgr);
 			SwitchControl2AllLatch.Bind(hdwMgr);

@@ -1,6 +1,7 @@
 using Agilent.Physics;
 using Agilent.Physics.Logging;
 using Agilent.SAPhysics.AlignData;
+using CalFiles = Agilent.SAPhysics.AlignData.CalFiles;
 using System;
 using System.Globalization;
 using System.Net;

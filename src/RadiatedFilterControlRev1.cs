@@ -269,8 +269,8 @@ namespace HADS
                     m_PreampState = value;
                     // Both preamp switches always move together, to Position1 when the state is on
                     // and Position0 when it is off.
-                    m_preampHighSwitch.SwitchPosition = m_PreampState ? BasicSwitch.PositionEnum.Position1 : BasicSwitch.PositionEnum.Position0;
-                    m_preampLowSwitch.SwitchPosition = m_PreampState ? BasicSwitch.PositionEnum.Position1 : BasicSwitch.PositionEnum.Position0;
+                    m_preampHighSwitch.SwitchPosition = m_PreampState ? BasicSwitch.PositionEnum.Closed : BasicSwitch.PositionEnum.Opened;
+                    m_preampLowSwitch.SwitchPosition = m_PreampState ? BasicSwitch.PositionEnum.Closed : BasicSwitch.PositionEnum.Opened;
                     // There is a wait after switching the preamps, so callers see a delay on every
                     // state change.
                     SystemTimer.Tarry(0.02);

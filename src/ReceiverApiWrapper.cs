@@ -215,7 +215,7 @@ namespace HADS {
         [XmlIgnore]
         public IFeldsparAlignment Calibrator { get { return m_Calibrator; } set { m_Calibrator = value; } }
 
-        public override void Bind(HwMgr.HardwareManager hwMgr)
+        public override void Bind(HardwareManager hwMgr)
         {
             // Both branches set the maximum to the sandbox clock, so the maximum always equals
             // FpgaSandboxClockRate.
@@ -565,7 +565,7 @@ namespace HADS {
             }
         }
 
-        public bool ApplyFlatness(int sChannel, bool extendWindow)
+        public bool ApplyFlatness(int sChannel = 0, bool extendWindow = false)
         {
             uint channel = (uint)sChannel;
             // Recomputes when the data changed or the window choice differs from the last computed

@@ -42,7 +42,7 @@ namespace HADS
                 }
                 foreach (double[] row in m_PhaseData[mode])
                 {
-                    newSet.m_PhaseData[mode].Add(row);
+                    newSet.m_PhaseData[mode].Add((double[])row.Clone());
                 }
             }
             return newSet;

@@ -1,5 +1,5 @@
 using System;
-using Agilent.CommonBaseband.HWControl.Filter;
+using static Agilent.CommonBaseband.HWControl.Filter;
 
 namespace HADS
 {

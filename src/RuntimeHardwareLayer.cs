@@ -149,13 +149,13 @@ namespace HADS
         {
           switch (m_PreampRoute)
           {
-            case PreampRouteSelectEnum.Preamp:
-            case PreampRouteSelectEnum.LowNoiseAndFrontEndPreamp:
+            case FESignalRoute.PreampRouteSelectEnum.Preamp:
+            case FESignalRoute.PreampRouteSelectEnum.LowNoiseAndFrontEndPreamp:
               SetHBPreampSwitch(true);
               break;
 
-            case PreampRouteSelectEnum.LowNoisePreamp:
-            case PreampRouteSelectEnum.PreampBypass:
+            case FESignalRoute.PreampRouteSelectEnum.LowNoisePreamp:
+            case FESignalRoute.PreampRouteSelectEnum.PreampBypass:
               SetHBPreampSwitch(false);
               break;
           }

@@ -71,6 +71,38 @@ namespace HADS
 			WBOutDisabled
 		}
 
+		/// <summary>
+		/// Row indices of the AifMainGainAdjustDac calibration file (row 0 holds the column
+		/// headers). Rows 1-11 are the dithered settings and rows 12-22 the same eleven filter
+		/// combinations without dither, in the same order as the rows SAAifSignalRoute reads from
+		/// that file.
+		/// </summary>
+		public enum MainGainAdjustDacTable
+		{
+			IFBypassAaNarrowDefaultWbOut = 1,
+			IFBypassAaNarrowWidePrefilter = 2,
+			IFBypassAaNarrowLcNarrowPrefilter = 3,
+			IFBypassAaNarrowLcWidePrefilter = 4,
+			IFBypassAaNarrowBypassPrefilter = 5,
+			IFSawAaNarrowDefaultWbOut = 6,
+			IFSawAaNarrowWidePrefilter = 7,
+			IFSawAaNarrowLcNarrowPrefilter = 8,
+			IFSawAaNarrowLcWidePrefilter = 9,
+			IFSawAaNarrowBypassPrefilter = 10,
+			IFBypassAaWideBypassPrefilter = 11,
+			IFBypassAaNarrowDefaultWbOutNoDither = 12,
+			IFBypassAaNarrowWidePrefilterNoDither = 13,
+			IFBypassAaNarrowLcNarrowPrefilterNoDither = 14,
+			IFBypassAaNarrowLcWidePrefilterNoDither = 15,
+			IFBypassAaNarrowBypassPrefilterNoDither = 16,
+			IFSawAaNarrowDefaultWbOutNoDither = 17,
+			IFSawAaNarrowWidePrefilterNoDither = 18,
+			IFSawAaNarrowLcNarrowPrefilterNoDither = 19,
+			IFSawAaNarrowLcWidePrefilterNoDither = 20,
+			IFSawAaNarrowBypassPrefilterNoDither = 21,
+			IFBypassAaWideBypassPrefilterNoDither = 22
+		}
+
 		[Category("Router Parameters"),
 		 Description("Current IF BW in Hz.  Set by IFBW parameters"),
 		 ReadOnly(true)]

@@ -384,9 +384,9 @@ namespace HADS
 					switch(MixFreqBandRoute)
 					{
 						case MixFreqBandRouteSelectEnum.RFBand0:
-						case MixFreqBandRouteSelectEnum.HiBand1:
-						case MixFreqBandRouteSelectEnum.HiBand2:
-						case MixFreqBandRouteSelectEnum.HiBand3:
+						case MixFreqBandRouteSelectEnum.RFBand1:
+						case MixFreqBandRouteSelectEnum.RFBand2:
+						case MixFreqBandRouteSelectEnum.RFBand3:
 							// Turn on the SecondLO when we're below ~1.66 or above ~1.2
 							// or when firstIFRoute is First_IF = Equal_322_pt_5 then fourth lo output is routes to
 							// switched iFilter for alternative IFFrequency = 322.5Mhz

@@ -414,7 +414,7 @@ namespace HADS
 						break;
 					}
 					m_TGCalRoute = value;
-					m_RFCalInputSwitch.SwitchPosition = Agilent.Physics.HardwareManager.BasicSwitch.PositionEnum.Closed;
+					m_RFCalInputSwitch.SwitchPosition = BasicSwitch.PositionEnum.Closed;
 				}
 			}
 		}
@@ -535,7 +535,7 @@ namespace HADS
 		/// Bind. Each hardware lookup uses "as", so a missing item or one of the wrong type leaves
 		/// the field null.
 		/// </summary>
-		public override void Bind(Agilent.Physics.HardwareManager.HardwareManager hwMgr)
+		public override void Bind(HardwareManager hwMgr)
 		{
 			RFControlAllLatch.Bind(hwMgr);
 			RFInputCalSwitchLatch.Bind(hwMgr);

@@ -24,7 +24,7 @@ namespace HADS
             }
         }
 
-		public override void Bind(Agilent.Physics.HardwareManager hwMgr)
+		public override void Bind(HardwareManager hwMgr)
 		{
 			base.Bind(hwMgr);
 			SAFrontEndLiteJTAGioPort.Bind(hwMgr);

@@ -1026,7 +1026,7 @@ namespace HADS
                 {
                     if (!m_FESignalRoute.AutoFEGainEnabled)
                     {
-                        if (m_FESignalRoute.ElecAttenRoute == FESignalRoute.ElecAttenRouteSelectEnum.ElecAttenIn)
+                        if (m_FESignalRoute.ElecAttenRoute == FESignalRoute.ElecAttenRouteSelectEnum.ElecAtten)
                         {
                             // The nominal elec atten is subtracted and then added back, less the
                             // measured value. The net effect is minus the measured attenuation.
@@ -1188,7 +1188,7 @@ namespace HADS
                 // band 0 has some gains associated with electrical atten and preamps
                 if (m_FESignalRoute.ECalRoute != FESignalRoute.ECalRouteSelectEnum.ECal)
                 {
-                    if (m_FESignalRoute.ElecAttenRoute == FESignalRoute.ElecAttenRouteSelectEnum.ElecAttenIn)
+                    if (m_FESignalRoute.ElecAttenRoute == FESignalRoute.ElecAttenRouteSelectEnum.ElecAtten)
                     {
                         totalFEGain -= m_FESignalRoute.ElecAttenValueInDB;
                         totalFEGain += m_FESignalRoute.ElecAttenValueInDB - 
@@ -4395,7 +4395,7 @@ namespace HADS
                             m_CurrentSystemGainTempInC = m_tempLowBandPreampSystGainInC;
                             m_CurrentSysGainAifPathGainDelta = m_LowBandPreampSysGainAifPathGainDelta;
                         }
-                        else if (electronicAttenState == FESignalRoute.ElecAttenRouteSelectEnum.ElecAttenIn)
+                        else if (electronicAttenState == FESignalRoute.ElecAttenRouteSelectEnum.ElecAtten)
                         {
                             m_CurrentSystemGainInDB = LowBandElecAttenSystemGainInDB(m_IFType, m_DualIFSetting);
                             m_CurrentSystemGainTempInC = m_tempLowBandEAttenSystGainInC;
@@ -4415,7 +4415,7 @@ namespace HADS
                             bool rfpreselPreamp = false;
                             bool rfpreselElecAtten = false;
                             RFPreselectorSegment pRFPreselectorSegment = (RFPreselectorSegment)segment.RFPreselectorSegments[0];
-                            if (electronicAttenState == FESignalRoute.ElecAttenRouteSelectEnum.ElecAttenIn)
+                            if (electronicAttenState == FESignalRoute.ElecAttenRouteSelectEnum.ElecAtten)
                             {
                                 rfpreselElecAtten = true;
                             }

@@ -27,7 +27,7 @@ namespace HADS
         /// Bind
         /// </summary>
         /// <param name="hwMgr"></param>
-        public override void Bind(Agilent.Physics.HardwareManager hwMgr)
+        public override void Bind(HardwareManager hwMgr)
         {
             // The base bind runs first so that members it sets, such as m_MechAttenuator and
             // m_RFPreampGain, are available to the checks below.
@@ -62,7 +62,7 @@ namespace HADS
             // is no route the result stays 0.
             gain -= ExternalAttenInDB;   // account for any preset attenuation
 
-            if (m_FESignalRoute.ElecAttenRoute == FESignalRoute.ElecAttenRouteSelectEnum.Eatten)
+            if (m_FESignalRoute.ElecAttenRoute == FESignalRoute.ElecAttenRouteSelectEnum.ElecAtten)
             {
                 // With the electronic attenuator in the path, the combined mechanical plus
                 // electronic setting indexes the single measured-attenuation table. The sum is

@@ -33,7 +33,7 @@ namespace HADS
         /// Bind
         /// </summary>
         /// <param name="hwMgr"></param>
-        public override void Bind(Agilent.Physics.HardwareManager hwMgr)
+        public override void Bind(HardwareManager hwMgr)
         {
             base.Bind(hwMgr);
 

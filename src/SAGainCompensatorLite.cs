@@ -120,7 +120,7 @@ namespace HADS
 
             gain -= ExternalAttenInDB;   // account for any preset attenuation
 
-            if (m_FESignalRoute.ElecAttenRoute == FESignalRoute.ElecAttenRouteSelectEnum.Eatten)
+            if (m_FESignalRoute.ElecAttenRoute == FESignalRoute.ElecAttenRouteSelectEnum.ElecAtten)
             {
                 gain -= GetMeasuredMechAttenValueInDB((int)(m_FESignalRoute.MechAttenValueInDB + m_FESignalRoute.ElecAttenValueInDB));
             }

@@ -1,6 +1,5 @@
 using System.Threading;
 
-using HwMgr = Agilent.Physics.HardwareManager;
 using System.Xml.Serialization;
 
 namespace HADS

@@ -52,7 +52,7 @@ namespace HADS
 			/// are packed back into it. The offsets here must match the 12-byte length given to the
 			/// base constructor.
 			/// </summary>
-			public override void Synchronize (Agilent.Physics.NativeWrapper.EepromCalData.EepromCalDataSyncOptions direction)
+			public override void Synchronize (EepromCalData.EepromCalDataSyncOptions direction)
 			{
 				if(direction == EepromCalData.EepromCalDataSyncOptions.FromByteArrayToFields)
 				{
@@ -430,7 +430,7 @@ namespace HADS
 				// Channel 2 is read directly, with no mux select, unlike the readings that go
 				// through ReadDiagADC.
 				UInt32 tuneCount = 0;
-				DiagADCChan2Latch.Get(out tuneCount);
+				DiagADCChan2Latch.Get(ref tuneCount);
 				return (tuneCount*DiagADCCountToVoltScaling*
 						Diag2400MHzADCTuningVoltScaling);//6 becuase of voltage divider 
 			}
@@ -450,7 +450,7 @@ namespace HADS
 				// When the latch is not bound, 0 is returned rather than reading the hardware.
 				if( REFDB_CpldCodeRev.Bound)
 				{
-					REFDB_CpldCodeRev.Get(out controlCodeVersion);
+					REFDB_CpldCodeRev.Get(ref controlCodeVersion);
 				}
 				return (controlCodeVersion);
 			}
@@ -662,7 +662,7 @@ namespace HADS
 			// The mux must be selected before channel 0 is read. Swapping these two lines would
 			// read whichever source was selected before.
 			DiagMuxLatch.Set(diagMuxSelection);
-			DiagADCChan0Latch.Get(out diagADCCount);
+			DiagADCChan0Latch.Get(ref diagADCCount);
 			return (diagADCCount*DiagADCCountToVoltScaling*scalingValue);					
 		}
 
@@ -712,7 +712,7 @@ namespace HADS
 					WriteLoPhaseDetSenseAdjust(file);
 					break;
 				default:
-					PhysicsTrace.Trace(TraceEventType.Information, "GenovaFrequencyReference::WriteCalFile: File number {0} not supported",fileN);
+					PhysicsTrace.Trace(TraceEventType.Information, String.Format("GenovaFrequencyReference::WriteCalFile: File number {0} not supported",fileN));
 					break;
 			}
 
@@ -732,7 +732,7 @@ namespace HADS
 					ReadLoPhaseDetSenseAdjust(file);
 					break;
 				default:
-					PhysicsTrace.Trace(TraceEventType.Information, "GenovaFrequencyReference::ReadCalFile: File number {0} not supported",fileN);
+					PhysicsTrace.Trace(TraceEventType.Information, String.Format("GenovaFrequencyReference::ReadCalFile: File number {0} not supported",fileN));
 					break;
 			}
 		}
@@ -1018,7 +1018,7 @@ namespace HADS
 			get 
 			{
 				UInt32 countReading = 0;
-				DiagADCChan4Latch.Get(out countReading);
+				DiagADCChan4Latch.Get(ref countReading);
 				// No extra scaling is applied: the count is converted straight to volts.
 				return countReading*DiagADCCountToVoltScaling;
 			}
@@ -1034,7 +1034,7 @@ namespace HADS
 			get 
 			{
 				UInt32 countReading = 0;
-				DiagADCChan5Latch.Get(out countReading);
+				DiagADCChan5Latch.Get(ref countReading);
 				return countReading*DiagADCCountToVoltScaling*
 										Diag8pt2VoltLowNoiseSupplyScaling;
 			}
@@ -1051,7 +1051,7 @@ namespace HADS
 			get 
 			{
 				UInt32 countReading = 0;
-				DiagADCChan7Latch.Get(out countReading);
+				DiagADCChan7Latch.Get(ref countReading);
 				return countReading*DiagADCCountToVoltScaling*
 					Diag26VoltLowNoiseSupplyScaling;
 			}
@@ -1068,7 +1068,7 @@ namespace HADS
 			get 
 			{
 				UInt32 countReading = 0;
-				DiagADCChan6Latch.Get(out countReading);
+				DiagADCChan6Latch.Get(ref countReading);
 				return countReading*DiagADCCountToVoltScaling;
 			}
 		}

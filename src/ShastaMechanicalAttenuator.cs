@@ -5,6 +5,7 @@ using Agilent.Physics.Logging;
 using Agilent.Physics.Timing;
 using Agilent.SAPhysics.AlignData;
 using Agilent.SAPhysics.AlignData.CalFiles;
+using CalFiles = Agilent.SAPhysics.AlignData.CalFiles;
 
 namespace HADS 
 {

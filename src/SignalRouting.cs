@@ -80,7 +80,7 @@ namespace HADS
                 if (SettleIndividually)
                 {
                     FlushIoBuffers();
-                    Physics.Timing.SystemTimer.Tarry(RouteHandlers[i].SettlingInMillisecs / 1000.0);
+                    Agilent.Physics.Timing.SystemTimer.Tarry(RouteHandlers[i].SettlingInMillisecs / 1000.0);
                 }
             }
             // The group settling time is added after all the switches and handlers, only when the
@@ -88,7 +88,7 @@ namespace HADS
             if (settleNow)
             {
                 FlushIoBuffers();
-                Physics.Timing.SystemTimer.Tarry(SettlingInMillisecs / 1000.0);
+                Agilent.Physics.Timing.SystemTimer.Tarry(SettlingInMillisecs / 1000.0);
             }
         }
     }

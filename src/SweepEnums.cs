@@ -4,6 +4,10 @@ namespace HADS
     {
         PFD,
         XOR,
+        /// <summary>
+        /// The loop is run by the fractional-N synthesizer.
+        /// </summary>
+        FracN,
     }
 
     /// <summary>

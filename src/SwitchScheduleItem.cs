@@ -66,7 +66,7 @@ namespace HADS
                 // 1 and open to 0; otherwise closed maps to 0 and open to 1.
                 if (SwitchPositions[systemGain] == true)
                 {
-                    if (m_Switch.SwitchLogic == BasicSwitch.SwitchLogicEnum.NegativeTrue)
+                    if (m_Switch.SwitchLogic == BasicSwitch.SenseEnum.Negative)
                     {
                         value = 1;
                     }
@@ -77,7 +77,7 @@ namespace HADS
                 }
                 else
                 {
-                    if (m_Switch.SwitchLogic == BasicSwitch.SwitchLogicEnum.NegativeTrue)
+                    if (m_Switch.SwitchLogic == BasicSwitch.SenseEnum.Negative)
                     {
                         value = 0;
                     }

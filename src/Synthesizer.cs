@@ -555,7 +555,7 @@ namespace HADS
 
                 for (int page = 0; page < LOSegments.NumPages; page++)
                 {
-                    List<LODataAcqSegment> pageList = LOSegments.GetPage(page);
+                    IList<LODataAcqSegment> pageList = LOSegments.GetPage(page);
 
                     foreach (LODataAcqSegment segment in pageList)
                     {
@@ -702,6 +702,116 @@ namespace HADS
             }
 
             return mixStatus;
+        }
+
+        /// <summary>
+        /// The synthesizer factors row (harmonic, bands, multipliers, sweep rates) of a sweep
+        /// segment's band break; the band break and factor tables share their keys. With software
+        /// preselection the segment is made the active one first, and the tables are bound again
+        /// when that changes the image shift.
+        /// </summary>
+        /// <param name="segment">The sweep segment, whose BandBreakIndex selects the row.</param>
+        /// <returns>The factors row of the segment.</returns>
+        protected InternalTable SegmentBandFactors(SweepSegmentInfo segment)
+        {
+            if (null != SoftwarePreselection)
+            {
+                SoftwarePreselectionConfig.PreselectorMixerState mixerState = SoftwarePreselection.ImageShift;
+                SoftwarePreselection.ActiveSegment = segment;
+                if (SoftwarePreselection.ImageShift != mixerState)
+                {
+                    m_BandTableStale = true;
+                }
+            }
+
+            if (m_BandTableStale)
+            {
+                BindDataTables();
+            }
+
+            InternalTable factors = null;
+            if (null == m_InternalBandFactors || !m_InternalBandFactors.TryGetValue(segment.BandBreakIndex, out factors))
+            {
+                throw new Exception(string.Format("Synthesizer::PreviewFullSweep(); no synthesizer factors for band break {0}", segment.BandBreakIndex));
+            }
+            return factors;
+        }
+
+        /// <summary>
+        /// The first IF of an LO segment: none while LO frequencies are specified, the IF the
+        /// external mixer band table was built for under external mixing, and otherwise the IF,
+        /// raised by the second LO where the LO harmonic is 0 (the band whose LO is above the RF).
+        /// </summary>
+        /// <param name="factors">The synthesizer factors row of the segment.</param>
+        /// <returns>The IF frequency for the LO segment.</returns>
+        protected double SegmentIFFreq(InternalTable factors)
+        {
+            double ifFreq = 0.0;
+
+            if (!SpecifyLOFreqs)
+            {
+                if (ExternalMixingEnabled && null != m_ExtMixBandInfo)
+                {
+                    ifFreq = m_ExtMixBandInfo.IFreqInfo;
+                }
+                else if (0 == factors.LOHarmonic)
+                {
+                    ifFreq = m_CurrentIFreq + SecondLOFreq;
+                }
+                else
+                {
+                    ifFreq = m_CurrentIFreq;
+                }
+            }
+            return ifFreq;
+        }
+
+        /// <summary>
+        /// Completes a data acquisition LO segment made by PreviewFullSweep and attaches it to its
+        /// sweep segment: the gating and TG settings of the sweep, the data acquisition span and
+        /// time (for TG or RF preselector stepping from the centre of the first bucket to the
+        /// centre of the last), the mixing direction, then Apply.
+        /// </summary>
+        /// <param name="segment">The sweep segment.</param>
+        /// <param name="loSegment">Its LO segment, with harmonic, bands and sweep rate set.</param>
+        protected void AddDataAcqSegment(SweepSegmentInfo segment, LODataAcqSegment loSegment)
+        {
+            loSegment.GateMethod = GateMethod;
+            loSegment.GateType = GateType;
+            loSegment.TGState = TGState;
+            loSegment.RFPreselStepMode = RFPreselStepMode;
+            loSegment.GateLengthUISecs = segment.GateLengthSecs;
+            loSegment.ResBw = segment.ResBw;
+
+            double span = segment.StopFreq - segment.StartFreq;
+            if ((loSegment.TGState || loSegment.RFPreselStepMode) && 1 < segment.NBuckets)
+            {
+                loSegment.DataAcqStart.Freq = segment.StartFreq + (span / (2 * (segment.NBuckets - 1)));
+                loSegment.DataAcqStop.Freq = segment.StopFreq - (span / (2 * (segment.NBuckets - 1)));
+                loSegment.ApplyDelayCompensation = false;
+            }
+            else
+            {
+                loSegment.DataAcqStart.Freq = segment.StartFreq;
+                loSegment.DataAcqStop.Freq = segment.StopFreq;
+            }
+
+            // The data acquisition time is the segment time scaled by the part of the span it
+            // covers; a zero span takes the whole sweep time.
+            if (0 != span)
+            {
+                loSegment.DataAcqSweepTime = segment.SweepTime * (loSegment.DataAcqStop.Freq - loSegment.DataAcqStart.Freq) / span;
+            }
+            else
+            {
+                loSegment.DataAcqSweepTime = segment.SweepTime;
+            }
+
+            loSegment.PosNegMixing = DeterminePositiveOrNegativeMixing(loSegment.LOHarmonic,
+                                                                       loSegment.LOMultiplierHarmonic,
+                                                                       loSegment.RFBand);
+            loSegment.Apply();
+            segment.LOSegments.Add(loSegment);
         }
 
         #region PSFilteredBands

@@ -2,7 +2,6 @@ using Agilent.Physics;
 using Agilent.SAPhysics;
 using System;
 using System.Linq;
-using Agilent.Physics.AbortHandler;
 using Agilent.SAPhysics.AlignData;
 using Agilent.SAPhysics.Alignment.HardwareControl;
 using Agilent.Physics.NativeWrapper;
@@ -193,7 +192,7 @@ public double GetSystemDelay(TriggerSource trigger)
             {
                 // Preselector delay only counts for bands above RFBand0, the only ones that route
                 // through it.
-                if (m_FESignalRoute.MixFreqBandRoute > FESignalRoute.MixFreqBandRouteSelectNum.RFBand0)
+                if (m_FESignalRoute.MixFreqBandRoute > MixFreqBandRouteSelectEnum.RFBand0)
                 {
                     systemDelay += m_Preselector.SystemDelay;
                 }
@@ -241,7 +240,7 @@ public double GetIQTriggerLatency(IFTypes ifType, TriggerSource trigger)
 
             if (m_Preselector != null)
             {
-                if (m_FESignalRoute.MixFreqBandRoute > FESignalRoute.MixFreqBandRouteSelectNum.RFBand0)
+                if (m_FESignalRoute.MixFreqBandRoute > MixFreqBandRouteSelectEnum.RFBand0)
                 {
                     systemDelay += m_Preselector.SystemDelay;
                 }

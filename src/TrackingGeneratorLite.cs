@@ -485,11 +485,11 @@ namespace HADS
                         // LO backus settings
                         loSegment.Apply();
 
-                        // TG hardware is applied only for FIXED LO segments, and it always uses
+                        // TG hardware is applied only for data-acquisition LO segments, and it always uses
                         // the first TG segment of the sweep segment. For such segments,
                         // InternalTGSegments therefore needs to be filled by PreviewFullSweep
                         // before this runs.
-                        if (loSegment.SegmentType == LODataAcqSegment.LOLockType.FIXED)
+                        if (loSegment.SegmentType == SegmentType.DataAcq)
                         {
                             // TG backus settings
                             InternalTGSegment tgSegment = (InternalTGSegment)(aSegment.InternalTGSegments[0]);

@@ -602,7 +602,7 @@ namespace HADS
             }
             get
             {
-                uint tempValue = 0;
+                ulong tempValue = 0;
                 tempValue = ControlFastLockLatch.Value;
                 return (int)tempValue;
             }
@@ -1267,6 +1267,45 @@ namespace HADS
 
         #region Base Tuning Functions
 
+        /// <summary>
+        /// Makes the data acquisition LO segment of each sweep segment from the factors row of its
+        /// band break (harmonics, LO band, RF band, sweep rates). Dual-loop modes run in Mode0, as
+        /// in Tune with a fixed band; the narrow-loop modes (Mode0 and Mode2, and StepTuned and
+        /// ConstantBandwidth) take the SLN sweep rate of the row, every other mode the SLW rate.
+        /// </summary>
+        /// <param name="segments">The sweep segments; their LO segments are replaced.</param>
+        public override void PreviewFullSweep(List<SweepSegmentInfo> segments)
+        {
+            foreach (SweepSegmentInfo seg in segments)
+            {
+                seg.LOSegments.Clear();
+
+                InternalTable factors = SegmentBandFactors(seg);
+
+                // Not Applicable to DC Coupled Instruments
+                LOMode loMode = Synthesizer.DualLoop(seg.LOMode) ? LOMode.Mode0 : seg.LOMode;
+
+                VCOSynthLODataAcqSegment loSegment = DataAcqSegmentHelper(seg.NBuckets,
+                                                                          SegmentIFFreq(factors),
+                                                                          factors.LOHarmonic,
+                                                                          factors.VCOHarmonic,
+                                                                          loMode);
+                loSegment.LOBandIndex = seg.BandBreakIndex;
+                loSegment.LOBand = factors.LOBand;
+                loSegment.RFBand = factors.RFBand;
+                if (LOMode.Mode0 == loMode || LOMode.Mode2 == loMode ||
+                    LOMode.StepTuned == loMode || LOMode.ConstantBandwidth == loMode)
+                {
+                    loSegment.MaximumSweepRate = factors.MaxSweepRateSLN;
+                }
+                else
+                {
+                    loSegment.MaximumSweepRate = factors.MaxSweepRateSLW;
+                }
+
+                AddDataAcqSegment(seg, loSegment);
+            }
+        }
 
         public override void PostPreviewFullSweep(IList<SweepSegmentInfo> segments)
         {
@@ -1312,7 +1351,7 @@ namespace HADS
                             lastSegment = loSegment;
                         }
 
-                        if (loSegment.SegmentType == SegmentType.Data)
+                        if (loSegment.SegmentType == SegmentType.DataAcq)
                         {
                             sweepSeg |= loSegment.SweepMode == LOSweepMode.Swept;
                             gatedSweepSeg |= loSegment.GateMethod == GateMethod.Hardware;
@@ -1450,7 +1489,7 @@ namespace HADS
                 for (int i = 0; i < allSegments.Count; i++)
                 {
                     LODataAcqSegment loASegment = (LODataAcqSegment)allSegments[i];
-                    if (loASegment.SegmentType == SegmentType.Data)
+                    if (loASegment.SegmentType == SegmentType.DataAcq)
                     {
                         myStr.Append(string.Format("RF:{0:e}", loASegment.Start.Freq));
                         myStr.Append(",");
@@ -1476,7 +1515,7 @@ namespace HADS
                 for (int i = 0; i < allSegments.Count; i++)
                 {
                     LODataAcqSegment loASegment = (LODataAcqSegment)allSegments[i];
-                    if (loASegment.SegmentType == SegmentType.Data)
+                    if (loASegment.SegmentType == SegmentType.DataAcq)
                     {
                         // SpecifyLOFreqs is switched on only to read LO-frequency band breaks for
                         // the edge trace, and it is restored afterwards.
@@ -2287,6 +2326,26 @@ namespace HADS
                 throw new Exception("LO Unlock");
         }
 
+        /// <summary>
+        /// Loads the current LO segment page into the segment RAM as InitializeFullSweep does:
+        /// fast lock is held on while the segments are programmed and the start counter is set
+        /// to the first segment.
+        /// </summary>
+        protected override void ProgramSegmentPage()
+        {
+            LODataAcqSegment[] loSegments = new List<LODataAcqSegment>(m_LOSegments.CurrentPage).ToArray();
+
+            ControlFastLock = 1;
+
+            ProgramLOController(loSegments);
+            m_LOSegments.SetLoadedPage();
+
+            m_FracN.SetSegment(m_DefaultStartCounterValue + 1);
+            StartCountLatch.Set(m_DefaultStartCounterValue);
+            StrobeLatch.Set(STROBE_START_COUNTER);
+            ControlFastLock = 0;
+        }
+
         // perform Fast Tune.
         public virtual void InitializeFullSweepFast(SweepSegmentInfo[] segments)
         {
@@ -2478,7 +2537,7 @@ namespace HADS
                 // The dither order is taken from the first data segment only. Once iDitherRunTotal
                 // is non-zero, later segments do not change it, and it is applied to the FracN
                 // once after the loop.
-                if (loSegment.SegmentType == SegmentType.Data && iDitherRunTotal == 0)
+                if (loSegment.SegmentType == SegmentType.DataAcq && iDitherRunTotal == 0)
                 {
                     if (loSegment.LoopControlBandWidth == 1)
                     {
@@ -2922,11 +2981,11 @@ namespace HADS
             }
             else if (PSFreqsInEffect)
             {
-                if (this.NarrowBandIFreq == m_CurrentIFreq)
+                if (Synthesizer.NarrowBandIFreq == m_CurrentIFreq)
                 {
                     m_bandBreakDict = sm_NarrowBandBreaksWithPSDict;
                 }
-                else if (this.FortyMHzIFBWIFFreq == m_CurrentIFreq)
+                else if (Synthesizer.FortyMHzIFBWIFFreq == m_CurrentIFreq)
                 {
                     m_bandBreakDict = sm_40MHzIFBWBandBreaksWithPSDict;
                 }
@@ -2942,7 +3001,7 @@ namespace HADS
             }
             else
             {
-                if (this.NarrowBandIFreq == m_CurrentIFreq)
+                if (Synthesizer.NarrowBandIFreq == m_CurrentIFreq)
                 {
                     // In the IF Bypass mode, the normal IF band gets changed to IF_ALT, but we program
                     // LO to look like we did normal IF (for the sake of RF Freq calculations).  However,
@@ -2957,7 +3016,7 @@ namespace HADS
                         m_bandBreakDict = sm_NarrowBandBreaksDict;
                     }
                 }
-                else if (this.FortyMHzIFBWIFFreq == m_CurrentIFreq)
+                else if (Synthesizer.FortyMHzIFBWIFFreq == m_CurrentIFreq)
                 {
                     if (mixerState == HADS.SigAcq.SoftwarePreselectionConfig.PreselectorMixerState.MixAlternate)
                     {
@@ -2968,7 +3027,7 @@ namespace HADS
                         m_bandBreakDict = sm_40MHzIFBWBandBreaksDict;
                     }
                 }
-                else if (this.WideBandIFreq == m_CurrentIFreq)
+                else if (Synthesizer.WideBandIFreq == m_CurrentIFreq)
                 {
                     if (mixerState == HADS.SigAcq.SoftwarePreselectionConfig.PreselectorMixerState.MixAlternate)
                     {
@@ -2979,7 +3038,7 @@ namespace HADS
                         m_bandBreakDict = sm_WideBandBreaksDict;
                     }
                 }
-                else if (this.UltraWideBandIFreq == m_CurrentIFreq)
+                else if (Synthesizer.UltraWideBandIFreq == m_CurrentIFreq)
                 {
                     m_bandBreakDict = sm_UltraWideBandBreaksDict;
                 }
@@ -3035,11 +3094,11 @@ namespace HADS
             }
             else if (PSFreqsInEffect)
             {
-                if (this.NarrowBandIFreq == IFFreq)
+                if (Synthesizer.NarrowBandIFreq == IFFreq)
                 {
                     retB = sm_NarrowBandBreaksWithPSDict;
                 }
-                else if (this.FortyMHzIFBWIFFreq == IFFreq)
+                else if (Synthesizer.FortyMHzIFBWIFFreq == IFFreq)
                 {
                     retB = sm_40MHzIFBWBandBreaksWithPSDict;
                 }
@@ -3052,19 +3111,19 @@ namespace HADS
             }
             else
             {
-                if (IFFreq == this.NarrowBandIFreq)
+                if (IFFreq == Synthesizer.NarrowBandIFreq)
                 {
                     retB = sm_NarrowBandBreaksDict;
                 }
-                else if (IFFreq == this.FortyMHzIFBWIFFreq)
+                else if (IFFreq == Synthesizer.FortyMHzIFBWIFFreq)
                 {
                     retB = sm_40MHzIFBWBandBreaksDict;
                 }
-                else if (IFFreq == this.WideBandIFreq)
+                else if (IFFreq == Synthesizer.WideBandIFreq)
                 {
                     retB = sm_WideBandBreaksDict;
                 }
-                else if (IFFreq == this.UltraWideBandIFreq)
+                else if (IFFreq == Synthesizer.UltraWideBandIFreq)
                 {
                     retB = sm_UltraWideBandBreaksDict;
                 }
@@ -3581,7 +3640,7 @@ namespace HADS
 
             double loDifference = Math.Abs(loSegment.Stop.LOFreq - nextLoSegment.Start.LOFreq);
             LODataAcqSegment transitionLOSegment;
-            double finalSegIfFreqForGatedLO = (PathModelOptions.Instance.ProductFamily.CompareTo("MXA") == 0) ? 500.0E6 : this.FortyMHzIFBWIFFreq;
+            double finalSegIfFreqForGatedLO = (PathModelOptions.Instance.ProductFamily.CompareTo("MXA") == 0) ? 500.0E6 : Synthesizer.FortyMHzIFBWIFFreq;
             // Insert the transition segments
             if (loSegment.LOBand != nextLoSegment.LOBand
                 || (loSegment.LOHarmonic != nextLoSegment.LOHarmonic)

@@ -74,7 +74,7 @@ namespace HADS
             LODataAcqSegment hwSegment = null;
             foreach (LODataAcqSegment loSegment in segment.LOSegments)
             {
-                if (loSegment.SegmentType == LODataAcqSegment.LOSegmentTypeEnum.Hardware)
+                if (loSegment.SegmentType == SegmentType.DataAcq)
                 {
                     hwSegment = loSegment;
                     break;
@@ -194,7 +194,7 @@ namespace HADS
 
                 foreach (LODataAcqSegment loSegment in segment.LOSegments)
                 {
-                    if (loSegment.SegmentType == LODataAcqSegment.LOSegmentTypeEnum.Hardware)
+                    if (loSegment.SegmentType == SegmentType.DataAcq)
                     {
                         hwSegment = loSegment;
                         break;
@@ -269,7 +269,7 @@ namespace HADS
                 SoftwarePreselectionType swpState = segment.SoftwarePreselectionState;
                 // A software preselection state, when present, takes priority over the image shift
                 // type. An image shift type with no case here leaves the mixer state at Normal.
-                if (swpState == SoftwarePreselectionType.None)
+                if (swpState == SoftwarePreselectionType.none)
                 {
                     switch (isType)
                     {
@@ -840,7 +840,7 @@ namespace HADS
         }
 
         /// <summary>
-        /// Two bands can merge only if every Peak LowIF state in the first band lies within the
+        /// Two bands can merge only if every Peak Swept IF state in the first band lies within the
         /// next band's Min and Max for the same state. For example, peak 12 merges with min 10 and
         /// max 14, but not with min 13. A missing Min or Max entry blocks the merge. This reads the
         /// container directly and does not rebuild dirty data.
@@ -853,7 +853,7 @@ namespace HADS
             foreach (var aStates in a.AttenStates)
             {
                 if ((aStates.Key.AttenType == VWMultiplierInputAttenData.AttenuationStateData.AttenuationType.Peak) &&
-                    (aStates.Key.IFPath == VWMultiplierInputAttenData.AttenuationStateData.IFType.LowIF))
+                    (aStates.Key.IFPath == VWMultiplierInputAttenData.AttenuationStateData.IFType.Swept))
                 {
                     // The key is copied so that changing AttenType does not alter the key already
                     // stored in a's dictionary.

@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 using Agilent.CommonBaseband.HWControl;
 using Agilent.ChillerManaged;
 using Agilent.Physics;
-using Agilent.Physics.AbortHandler;
 using Agilent.Physics.AlignDataLayer;
 using Agilent.Physics.DynamicBuffer;
 using Agilent.Physics.ExternalMixerUSBMonitor;
@@ -70,8 +69,8 @@ namespace HADS
         public Aif255DBFSDetector()
         {
             //peak detector
-            this.AdcNumBits = (uint)14;
-            this.AdcPosFullScale = (uint)8191;
+            this.AdcNumBits = (int)14;
+            this.AdcPosFullScale = (int)8191;
             this.AdcNegFullScale = (int)-8192;
         }
 

@@ -739,7 +739,7 @@ namespace HADS
 
             for (int count = 7; count < 9; count++)
             {
-                CalFile calFile;
+                BaseCalFile calFile;
                 // Loads in the order Band7N, Band7P, Band8N, Band8P into slots 8 to 11, matching
                 // the indexing in GetVWBandCorrections.
                 string fileName = String.Format("{0}_Band{1}N", this.TableName, count);

@@ -99,7 +99,7 @@ namespace HADS
 				//
 				switch ( this.SegmentType )
 				{
-					case SegmentType.Normal:
+					case SegmentType.DataAcq:
 						// light hammer normal segment
 						if ( m_DataAcqStart.Freq != m_DataAcqStop.Freq )
 						{
@@ -213,7 +213,7 @@ namespace HADS
 				{
 					RefSelect = RefDivide.SingleLoopDivide;
 					CalcNFIncrement( m_Start.FracNFreq, m_Stop.FracNFreq, m_SweepTime );
-					if ( SegmentType.Normal == this.SegmentType )
+					if ( SegmentType.DataAcq == this.SegmentType )
 					{
 						if ( LOSweepMode.Swept == m_SweepMode || LOSweepMode.Stepped == m_SweepMode )
 						{	
@@ -527,7 +527,7 @@ namespace HADS
 				// stops at the first count where the step clears the resolution limit and the step
 				// count fits.
 				m_NFStep = ( m_StepRateCount * nfIncrement ) / ( m_SweepTime * RefFreq * RefFreq );
-				stepNF = Math.Abs( m_NFStep ) * NFInfo.TwoRaisedTo48;
+				stepNF = Math.Abs( m_NFStep ) * NFflt64.TwoRaisedTo48;
 			} while ( ( m_StepRateCount <= (int)ConstValues.MaxStepRateCount ) && ( ( stepNF < base.IncrementResolutionLimit ) || ( this.StepCount > YTOSynthesizer.MaxStepCount ) ) );
 		}
 
@@ -568,7 +568,7 @@ namespace HADS
 			{
 				m_Stop.Freq = m_Start.Freq;
 
-				if ( SegmentType.Normal == this.SegmentType )
+				if ( SegmentType.DataAcq == this.SegmentType )
 				{
 					m_ApplyMaxSweepRate *= SweepRateReductionFactor;
 				}
@@ -587,7 +587,7 @@ namespace HADS
 			}
 			else
 			{
-				if ( SegmentType.Normal == this.SegmentType )
+				if ( SegmentType.DataAcq == this.SegmentType )
 				{
 					// In a normal swept segment the span is fixed, so acquisition time is
 					// lengthened instead. Example: 10 MHz at 1e9 Hz/s goes from 10 ms to about
@@ -630,7 +630,7 @@ namespace HADS
 			double mlifBhx = ( LOSweepMode.ZeroSpan == ( m_SweepMode & LOSweepMode.ZeroSpan ) ) ? m_DataAcqStart.LOFreq : m_Stop.LOFreq;
 
 			// MLIF limits
-			if ( this.SegmentType == SegmentType.Normal )
+			if ( this.SegmentType == SegmentType.DataAcq )
 			{
 				// get frequency dependent limits
 				m_SpurData = YTOSynthesizer.GetMLIFLimits( m_DataAcqStart.LOFreq, mlifBhx, ref minSpa, ref maxSpa );
@@ -714,7 +714,7 @@ namespace HADS
 				}
 
 				// check that the mlif is clear of spurs
-				if ( ( this.SegmentType != SegmentType.Normal ) || ( null != m_SpurData ) )
+				if ( ( this.SegmentType != SegmentType.DataAcq ) || ( null != m_SpurData ) )
 				{
 					break;
 				}
@@ -1041,7 +1041,7 @@ namespace HADS
 				NFflt64 nf = new NFflt64(this.NFStep);
 				// Uses the step value as the 48-bit field actually holds it, so rounding shows up
 				// in the actual time.
-				double actualPartNFStep = nf.getBits() / NFInfo.TwoRaisedTo48;
+				double actualPartNFStep = nf.getBits() / NFflt64.TwoRaisedTo48;
 				m_ActualSweepTime = Math.Abs( this.SweepTime * nfDif / ( actualPartNFStep * this.StepCount * this.RefFreq ) );
             }
 			else if ( 0 != ( LOSweepMode.Tune & m_SweepMode ) )

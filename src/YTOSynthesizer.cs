@@ -7,7 +7,6 @@ using System.Threading;
 
 using Agilent.Physics;
 using Agilent.Physics.Logging;
-using Agilent.Physics.AbortHandler;
 using Agilent.Physics.NativeWrapper;
 using Agilent.SA.BackusDsp;
 using Agilent.SAPhysics.AlignData;
@@ -984,6 +983,69 @@ namespace HADS
         public override void Tune(double centerFrequency, LOMode loMode)
         {
             throw new Exception(string.Format("YTOSynthesizer::Tune() Cannot execute on this object"));
+        }
+
+        /// <summary>
+        /// Makes the data acquisition LO segment of each sweep segment from the factors row of
+        /// its band break (harmonic, RF band). Dual-loop modes run single-loop wide while dual
+        /// loop is disabled; the maximum sweep rate is the fundamental rate of the LO mode times
+        /// the harmonic.
+        /// </summary>
+        /// <param name="segments">The sweep segments; their LO segments are replaced.</param>
+        public override void PreviewFullSweep(List<SweepSegmentInfo> segments)
+        {
+            foreach (SweepSegmentInfo seg in segments)
+            {
+                seg.LOSegments.Clear();
+
+                InternalTable factors = SegmentBandFactors(seg);
+
+                LOMode loMode = seg.LOMode;
+                if (!sm_DualLoopEnabled && Synthesizer.DualLoop(loMode))
+                {
+                    loMode = LOMode.SingleWide;
+                }
+
+                YTOSynthLODataAcqSegment loSegment = new YTOSynthLODataAcqSegment(seg.NBuckets, SegmentIFFreq(factors), factors.LOHarmonic, loMode);
+                loSegment.LOBandIndex = seg.BandBreakIndex;
+                loSegment.RFBand = factors.RFBand;
+                loSegment.MaximumSweepRate = MaxFundamentalSweepRate(loMode, GateMethod.FullGate == GateMethod) * Math.Max(1, Math.Abs(factors.LOHarmonic));
+
+                AddDataAcqSegment(seg, loSegment);
+            }
+        }
+
+        /// <summary>The segment page is programmed by the synthesizer revisions.</summary>
+        protected override void ProgramSegmentPage()
+        {
+            throw new Exception(string.Format("YTOSynthesizer::ProgramSegmentPage() Cannot execute on this object"));
+        }
+
+        /// <summary>
+        /// The maximum fundamental sweep rate (YTOLOMaxFundamentalSweepRates) of an LO mode:
+        /// SingleSlow SLN, DualSlow DLN, DualWide DLW and any other mode SLW; the single-loop
+        /// modes take their gated-LO rate when gated.
+        /// </summary>
+        private static double MaxFundamentalSweepRate(LOMode loMode, bool gated)
+        {
+            double rate;
+
+            switch (loMode)
+            {
+                case LOMode.SingleSlow:
+                    rate = gated ? sm_MaxFundamentalGatedLOSweepRateSLN : sm_MaxFundamentalSweepRateSLN;
+                    break;
+                case LOMode.DualSlow:
+                    rate = sm_MaxFundamentalSweepRateDLN;
+                    break;
+                case LOMode.DualWide:
+                    rate = sm_MaxFundamentalSweepRateDLW;
+                    break;
+                default:
+                    rate = gated ? sm_MaxFundamentalGatedLOSweepRateSLW : sm_MaxFundamentalSweepRateSLW;
+                    break;
+            }
+            return rate;
         }
 #if !FIRMWARE_1_65
         public virtual YTOSynthLODataAcqSegment OffsetLoopTuneAndLock(double LOTuneFreq, int SRDBiasDACval)

@@ -22,6 +22,10 @@ namespace HADS
     {
         #region Eeprom Calibration Data Class and Field Declaration
 
+        // EEPROM layout: the header/checksum ends where the base class puts the data, and each field is an 8-byte word.
+        private const int EEPROMHEADCHKSUMLEN = EepromCalData.CALDATAINDEX;
+        private const int GENSIZELEN = sizeof(UInt64);
+
         protected class EepromCalDataEnum
         {
             public const int MLPTDacSlopeIndex = 1;
@@ -4561,7 +4565,7 @@ namespace HADS
 
             // The checksum is stored in network byte order. The read side converts it back before
             // comparing.
-            eeData.CheckSum = IPAddress.HostToNetworkOrder((Int32)eeData.ComputeCheckSum());
+            eeData.CheckSum = IPAddress.HostToNetworkOrder(eeData.ComputeCheckSum());
 
             eeData.Write();
         }
@@ -4578,7 +4582,7 @@ namespace HADS
             eeData.Read();
 
             // A checksum mismatch throws before any file row is changed.
-            if (eeData.ComputeCheckSum() != IPAddress.NetworkToHostOrder((Int32)eeData.CheckSum))
+            if (eeData.ComputeCheckSum() != IPAddress.NetworkToHostOrder(eeData.CheckSum))
             {
                 throw new Exception(String.Format("YTOSynthesizerRev1::ReadMLPretuneDacCal: {0} Checksum failure", MLPTDacCalLatch.Name));
             }
@@ -4652,7 +4656,7 @@ namespace HADS
                 }
             }
 
-            eeData.CheckSum = IPAddress.HostToNetworkOrder((Int32)eeData.ComputeCheckSum());
+            eeData.CheckSum = IPAddress.HostToNetworkOrder(eeData.ComputeCheckSum());
 
             eeData.Write();
         }
@@ -4668,7 +4672,7 @@ namespace HADS
 
             eeData.Read();
 
-            if (IPAddress.NetworkToHostOrder((Int32)eeData.CheckSum) != eeData.ComputeCheckSum())
+            if (IPAddress.NetworkToHostOrder(eeData.CheckSum) != eeData.ComputeCheckSum())
             {
                 throw new Exception(String.Format("YTOSynthesizerRev1::ReadOLPretuneDacCal: {0} Checksum failure", OLPTDacCalLatch.Name));
             }
@@ -4769,7 +4773,7 @@ namespace HADS
                 }
             }
 
-            eeData.CheckSum = IPAddress.HostToNetworkOrder((Int32)eeData.ComputeCheckSum());
+            eeData.CheckSum = IPAddress.HostToNetworkOrder(eeData.ComputeCheckSum());
 
             eeData.Write();
         }
@@ -4785,7 +4789,7 @@ namespace HADS
 
             eeData.Read();
 
-            if (IPAddress.NetworkToHostOrder((Int32)eeData.CheckSum) != eeData.ComputeCheckSum())
+            if (IPAddress.NetworkToHostOrder(eeData.CheckSum) != eeData.ComputeCheckSum())
             {
                 throw new Exception(String.Format("YTOSynthesizerRev1::ReadSRDBiasDacDefaults: {0} Checksum failure", SRDBiasDacDefLatch.Name));
             }

@@ -11,7 +11,6 @@ using Agilent.SA.Physics.AlignmentHardware.CalFiles;
 using Agilent.SA.Physics.AlignmentHardware.Eeprom; 
 using Agilent.PhysicsServices;
 
-using LogicalMeasHW = Agilent.SA.Physics.LogicalHardware;
 using AlignData = Agilent.SAPhysics.AlignData;
 
 namespace HADS

@@ -10,7 +10,6 @@ using Agilent.PhysicsServices;
 using Agilent.SA.Physics.AlignmentHardware.CalFiles;
 using Agilent.SA.Physics.AlignmentHardware.Eeprom;
 
-using LogicalMeasHW = Agilent.SA.Physics.LogicalHardware;
 using AlignData = Agilent.SAPhysics.AlignData;  
 
 

@@ -1632,10 +1632,10 @@ namespace HADS
 							preselectorSegment.DelayCompStepAdjustScan = 0;
 
 							// A positive BandLock always enables the preselector. With BandLock at
-							// -1, every band except UWBand0 does. Segments that fail this test get
+							// -1, every band except RFBand0 does. Segments that fail this test get
 							// an inactive PreselectorSegment, so the preselector list still lines
 							// up one-to-one with the LO segments.
-							if (this.BandLock > 0 || (this.BandLock == -1 && segment.MixFreqBandRoute != MixFreqBandRouteSelectEnum.UWBand0))
+							if (this.BandLock > 0 || (this.BandLock == -1 && segment.MixFreqBandRoute != MixFreqBandRouteSelectEnum.RFBand0))
 							{
 								if (PreselectorAvailable(segment.MixFreqBandRoute))
 								{
@@ -2635,7 +2635,7 @@ namespace HADS
 					PreselectorSegment preselectorSegment = new PreselectorSegment();
 					preselectorSegment.ScanUpSweepRateNormal = m_scanUpRateNormal;
 					
-					if (this.BandLock > 0 || (this.BandLock == -1 && segment.MixFreqBandRoute != MixFreqBandRouteSelectEnum.UWBand0))
+					if (this.BandLock > 0 || (this.BandLock == -1 && segment.MixFreqBandRoute != MixFreqBandRouteSelectEnum.RFBand0))
 					{
                         if (PreselectorAvailable(segment.MixFreqBandRoute))
 						{

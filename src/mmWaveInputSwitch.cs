@@ -105,7 +105,7 @@ namespace HADS
                 uint uiReadInterruptStatuses = 0;
                 if ((InterruptStatusLatch != null) && InterruptStatusLatch.Bound)
                 {
-                    InterruptStatusLatch.Get(out uiReadInterruptStatuses);
+                    InterruptStatusLatch.Get(ref uiReadInterruptStatuses);
                 }
                 return uiReadInterruptStatuses;
             }

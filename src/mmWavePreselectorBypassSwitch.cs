@@ -95,7 +95,7 @@ namespace HADS
             SwitchPosition = PositionEnum.Closed;
 
 			// Verify the Switch is properly closed
-            BypassStatus.Get(out connectState);
+            BypassStatus.Get(ref connectState);
             // Either status bit counts as connected: a readback of 1, 2 or 3 sets the flag.
             if ((connectState & (uint)SwitchState.ByassConnected) != 0)
             {

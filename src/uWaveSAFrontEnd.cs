@@ -99,7 +99,7 @@ namespace HADS
 		/// Method to set hardware bounds
 		/// </summary>
 		/// <param name="hdwMgr">Agilent.Physics.HardwareManager</param>
-		public override void Bind(Agilent.Physics.HardwareManager hdwMgr)
+		public override void Bind(HardwareManager hdwMgr)
 		{
 			base.Bind(hdwMgr);
             // Left null when there is no "RFSwitch" hardware of type BasicSwitch, and then switch

@@ -10,7 +10,6 @@ using Agilent.Physics;
 using Agilent.Physics.NativeWrapper;
 using Agilent.PeripheralServices.PowerController;
 using Agilent.SAServices;
-using Agilent.Physics.AbortHandler;
 using Agilent.SAPhysics;
 using Agilent.Physics.USB;
 using Agilent.SAPhysics.DSPSignal;

@@ -13,7 +13,7 @@ namespace HADS.Manzanita
         /// Base binding comes before the field helpers, which reach the hardware through this
         /// register.
         /// </summary>
-        public override void Bind(Agilent.Physics.HardwareManager hwMgr)
+        public override void Bind(HardwareManager hwMgr)
         {
             base.Bind(hwMgr);
             LatchHelperHardwareManager lhHwMgr = new LatchHelperHardwareManager(hwMgr, this);

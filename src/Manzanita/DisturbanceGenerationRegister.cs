@@ -47,7 +47,7 @@ namespace HADS.Manzanita
         /// The shadow latch binds straight to the hardware manager rather than through the register
         /// adapter, because it is a separate latch and not a field of this register.
         /// </summary>
-        public override void Bind(Agilent.Physics.HardwareManager hwMgr)
+        public override void Bind(HardwareManager hwMgr)
         {
             base.Bind(hwMgr);
             m_shadowLatch.Bind(hwMgr);

@@ -49,7 +49,7 @@ namespace HADS.Manzanita
         /// The float helpers below wrap the mantissa and scale fields, so they are built only after
         /// those fields are bound.
         /// </summary>
-        public override void Bind(Agilent.Physics.HardwareManager hwMgr)
+        public override void Bind(HardwareManager hwMgr)
         {
             base.Bind(hwMgr);
             LatchHelperHardwareManager lhHwMgr = new LatchHelperHardwareManager(hwMgr, this);

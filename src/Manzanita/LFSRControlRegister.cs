@@ -15,7 +15,7 @@ namespace HADS.Manzanita
         {
 
         }
-        public override void Bind(Agilent.Physics.HardwareManager hwMgr)
+        public override void Bind(HardwareManager hwMgr)
         {
             base.Bind(hwMgr);
             LatchHelperHardwareManager lhHwMgr = new LatchHelperHardwareManager(hwMgr, this);

@@ -388,9 +388,9 @@ namespace HADS.Manzanita
 
         public void Read(ManzanitaVoltageTestSelectX1 testPoint, byte averages, byte slice, out double positiveVoltmeter, out double negativeVoltmeter)
         {
-            // X1 and X3 select one test point per bit (one-hot), e.g. point 3 gives 0b100. hi_z
+            // X1 and X3 select one test point per bit (one-hot), e.g. point 3 gives 0b100. None
             // clears all bits. The other selects write the enum value directly.
-            ulong tp = testPoint == ManzanitaVoltageTestSelectX1.hi_z ? 0 : (ulong)(1 << (int)(testPoint - 1));
+            ulong tp = testPoint == ManzanitaVoltageTestSelectX1.None ? 0 : (ulong)(1 << (int)(testPoint - 1));
             Query(ml_TestControlX1, tp, slice, Aif255DualVoltmeterMux.vTestX1, averages, out positiveVoltmeter, out negativeVoltmeter);
         }
 
@@ -403,7 +403,7 @@ namespace HADS.Manzanita
         {
             ulong tp = 1;
 
-            if (testPoint == ManzanitaVoltageTestSelectX3.hi_z)
+            if (testPoint == ManzanitaVoltageTestSelectX3.None)
                 tp = 0;
             else
                 tp <<= (int)(testPoint - 1);

@@ -380,8 +380,8 @@ namespace HADS.SigAcq
             result.BitPacking32Bits = true;     //Always packing two 12 bit samples in 32 bit like the GP
         }
 
-        public void ReadData(Agilent.SAPhysics.DSPSignal.CapturePlaybackSettings settings,
-                             Agilent.SAPhysics.DSPSignal.CapturePlaybackResults results)
+        public void ReadData(CapturePlaybackSettings settings,
+                             CapturePlaybackResults results)
         {
             bool read = true;
             if (ValidHardware && settings != null)

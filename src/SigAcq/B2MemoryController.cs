@@ -1,4 +1,3 @@
-using Agilent.Physics.AbortHandler;
 using System;
 using Agilent.CommonBaseband.HWControl;
 using Agilent.Physics.Data;

@@ -8,7 +8,6 @@ using Agilent.Physics.Logging;
 using Agilent.Physics;
 using Agilent.Physics.Servo;
 using System.Diagnostics;
-using Agilent.Physics.AbortHandler;
 using System.Xml.Serialization;
 using Agilent.SAPhysics.AlignData.CalFiles;
 using Agilent.SAPhysics.BBIQ;

@@ -14,7 +14,6 @@ using Agilent.Physics.NativeWrapper;
 using Agilent.Physics.Data.MsgData;
 using Agilent.Physics.Utility;
 using Agilent.SAPhysics.ExternalSourceDriver;
-using Agilent.Physics.AbortHandler;
 
 using Measurements;
 using HADS.MeasHWLogical;

@@ -51,24 +51,24 @@ namespace HADS.SigAcq
 		#endregion
 
 		// Latches
-		public Agilent.Physics.Latch ml_ExtTrigLevel1;
-		public Agilent.Physics.Latch ml_ExtTrigLevel2;
-		public Agilent.Physics.Latch ml_ExtSweepTrigMux;
-		public Agilent.Physics.Latch ml_ExtSweepTrigInv;
-		public Agilent.Physics.Latch ml_ExtSweepTrigQualMux;
-		public Agilent.Physics.Latch ml_ExtSweepTrigQualInv;
-		public Agilent.Physics.Latch ml_ExtSweepArmMux;
-		public Agilent.Physics.Latch ml_ExtSweepArmInv;
-		public Agilent.Physics.Latch ml_ExtSweepArmQualMux;
-		public Agilent.Physics.Latch ml_ExtSweepArmQualInv;
-		public Agilent.Physics.Latch ml_ExtGateArmMux;
-		public Agilent.Physics.Latch ml_ExtGateArmInv;
-		public Agilent.Physics.Latch ml_ExtGateArmQualMux;
-		public Agilent.Physics.Latch ml_ExtGateArmQualInv;
-		public Agilent.Physics.Latch ml_ExtGateTrigMux;
-		public Agilent.Physics.Latch ml_ExtGateTrigInv;
-		public Agilent.Physics.Latch ml_ExtGateTrigQualMux;
-		public Agilent.Physics.Latch ml_ExtGateTrigQualInv;
+		public Latch ml_ExtTrigLevel1;
+		public Latch ml_ExtTrigLevel2;
+		public Latch ml_ExtSweepTrigMux;
+		public Latch ml_ExtSweepTrigInv;
+		public Latch ml_ExtSweepTrigQualMux;
+		public Latch ml_ExtSweepTrigQualInv;
+		public Latch ml_ExtSweepArmMux;
+		public Latch ml_ExtSweepArmInv;
+		public Latch ml_ExtSweepArmQualMux;
+		public Latch ml_ExtSweepArmQualInv;
+		public Latch ml_ExtGateArmMux;
+		public Latch ml_ExtGateArmInv;
+		public Latch ml_ExtGateArmQualMux;
+		public Latch ml_ExtGateArmQualInv;
+		public Latch ml_ExtGateTrigMux;
+		public Latch ml_ExtGateTrigInv;
+		public Latch ml_ExtGateTrigQualMux;
+		public Latch ml_ExtGateTrigQualInv;
 		SABurstCarrierTrigger m_BurstCarrierTrigger;
 
 		//=============Constructor

@@ -8,9 +8,9 @@ namespace HADS.SigAcq
     public class DifTriggerLite : DifTrigger
     {
         // Latches
-        public Agilent.Physics.Latch ml_PxiTrigInOutSel;
-        public Agilent.Physics.Latch ml_PxiTrigInputMux;
-        public Agilent.Physics.Latch ml_PxiTrigInOutStatus;
+        public Latch ml_PxiTrigInOutSel;
+        public Latch ml_PxiTrigInputMux;
+        public Latch ml_PxiTrigInOutStatus;
 
         /// <summary>
         /// Read in Init, so Bind must run first and must find HWCapabilitiesContainer.

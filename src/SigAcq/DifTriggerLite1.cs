@@ -6,8 +6,8 @@ namespace HADS.SigAcq
     {
 
         // Latches
-        public Agilent.Physics.Latch ml_TgExternalSwitch;
-        public Agilent.Physics.Latch ml_TgIntsweepLatch;
+        public Latch ml_TgExternalSwitch;
+        public Latch ml_TgIntsweepLatch;
         public override void Bind(HardwareManager hwMgr)
         {
             // These latches are bound before the base Bind, and they are bound with no null check.

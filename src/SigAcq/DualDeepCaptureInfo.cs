@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 using Agilent.Physics;
 using Agilent.CommonBaseband.HWControl;
-using Agilent.CommonBaseband.HWControl.IFCalibration;
+using static Agilent.CommonBaseband.HWControl.IFCalibration;
 
 namespace HADS.SigAcq
 {

@@ -278,7 +278,7 @@ namespace HADS.SigAcq
 
             // Glitch-mask compensation applies only once a route has been chosen, and never when a
             // holdoff is set.
-            if (trigConfig.TriggerControlRoute != SacqTriggerConfig.TriggerControlRouteType.Undefined)
+            if (trigConfig.TriggerControlRoute != SacqTriggerConfig.TriggerControlRouteType.None)
             {
                 bool nonZeroTriggerHoldoff = false;
                 if (trigConfig.TriggerHoldoff > 0.0)
@@ -418,7 +418,7 @@ namespace HADS.SigAcq
 
             // Buffers are flushed and settling is waited on only after a route is set. With an
             // undefined route, nothing is waited on.
-            if (trigConfig.TriggerControlRoute != SacqTriggerConfig.TriggerControlRouteType.Undefined)
+            if (trigConfig.TriggerControlRoute != SacqTriggerConfig.TriggerControlRouteType.None)
             {
                 FlushIoBuffers();
                 HadsHardwareSettling.Instance.WaitForSettling(false, false);

@@ -20,13 +20,13 @@ namespace HADS.SigAcq
         /// </summary>
         private uint m_PretriggerSliceOffset = 0;
 
-        public override void Bind(Agilent.Physics.HardwareManager.HardwareManager hwMgr)
+        public override void Bind(HardwareManager hwMgr)
         {
             base.Bind(hwMgr);
             ReBind(hwMgr);
         }
 
-        public override bool ReBind(Agilent.Physics.HardwareManager.HardwareManager hwMgr)
+        public override bool ReBind(HardwareManager hwMgr)
         {
             // The "as" cast leaves m_Receiver null when the name in RTSAReceiver resolves to some
             // other hardware type. The null only surfaces later, when VerifyTrigger or
@@ -35,7 +35,7 @@ namespace HADS.SigAcq
             return base.ReBind(hwMgr);
         }
 
-        public override void SetupInternalTrigger(SacqTriggerConfig trigConfig, int chanIdx, AbortHandler.AbortHandler abortHandler)
+        public override void SetupInternalTrigger(SacqTriggerConfig trigConfig, int chanIdx, AbortHandler abortHandler)
         {
             SacqRealTimeSATriggerConfig rtTriggerConfig = trigConfig as SacqRealTimeSATriggerConfig;
 
@@ -84,7 +84,7 @@ namespace HADS.SigAcq
             }
         }
 
-        public override void SetupExternalTrigger(SacqTriggerConfig trigConfig, int chanIdx, AbortHandler.AbortHandler abortHandler)
+        public override void SetupExternalTrigger(SacqTriggerConfig trigConfig, int chanIdx, AbortHandler abortHandler)
         {
             // Explicitly handle any pretrigger offsets.
             SacqRealTimeSATriggerConfig rtTriggerConfig = trigConfig as SacqRealTimeSATriggerConfig;
@@ -123,7 +123,7 @@ namespace HADS.SigAcq
             trigConfig.TriggerDelaySec = triggerDelaySec;
         }
 
-        public override SacqReturnCODE VerifyTriggerArm(SacqTriggerConfig trigConfig, AbortHandler.AbortHandler abortHandler, int chanIdx)
+        public override SacqReturnCODE VerifyTriggerArm(SacqTriggerConfig trigConfig, AbortHandler abortHandler, int chanIdx)
         {
             // The waiting-to-arm state is signalled and locked for the whole arm, including the
             // pre-trigger wait. It is released only at the end of this method.
@@ -183,7 +183,7 @@ namespace HADS.SigAcq
             return result;
         }
 
-        public override SacqReturnCODE VerifyTrigger(AbortHandler.AbortHandler abortHandler, int chanIdx, int msTimeout)
+        public override SacqReturnCODE VerifyTrigger(AbortHandler abortHandler, int chanIdx, int msTimeout)
         {
             SacqReturnCODE result = SacqReturnCODE.sacqReturnOK;
             // FMT trigger path. The first-stage event is awaited only while the FMT state is
@@ -291,7 +291,7 @@ namespace HADS.SigAcq
         /// defaultReturn on success, or ABORTED or TRIGGER_TIMEOUT when those exceptions are
         /// thrown. A non-negative slice delay returns defaultReturn unchanged.
         /// </summary>
-        private SacqReturnCODE VerifySliceTrigger(AbortHandler.AbortHandler abortHandler, SacqReturnCODE defaultReturn)
+        private SacqReturnCODE VerifySliceTrigger(AbortHandler abortHandler, SacqReturnCODE defaultReturn)
         {
             SacqReturnCODE returnCode = defaultReturn;
 

@@ -547,7 +547,7 @@ namespace HADS.SigAcq
                 {
                     // The external route leaves slope inversion to the external path, so the
                     // receiver always uses a positive slope.
-                    case SacqTriggerConfig.TriggerControlRouteType.External:
+                    case SacqTriggerConfig.TriggerControlRouteType.ToFeldsparRxTrig:
                         chan.TriggerSlope = TriggerSlopes.Positive;
                         break;
 
@@ -583,7 +583,7 @@ namespace HADS.SigAcq
                     chan.TriggerLevel = CalculateInternalTriggerLevel(trigConfig, trigConfig.FeldsparMarkType, Math.Pow(10.0, (markTriggerLevel - 10.0) / 20.0));
                 }
                 
-                if (trigConfig.TriggerControlRoute == SacqTriggerConfig.TriggerControlRouteType.External)
+                if (trigConfig.TriggerControlRoute == SacqTriggerConfig.TriggerControlRouteType.ToFeldsparRxTrig)
                 {
                     chan.TriggerHoldoff = 0;
                     SetupTriggerDelayAndGlitchMask(trigConfig, chan, chanIdx, true);
@@ -812,7 +812,7 @@ namespace HADS.SigAcq
 
             // With an external route the receiver is neither flushed nor armed here; it is only
             // armed when ForceTriggerArm is set.
-            if (trigConfig.TriggerControlRoute != SacqTriggerConfig.TriggerControlRouteType.External)
+            if (trigConfig.TriggerControlRoute != SacqTriggerConfig.TriggerControlRouteType.ToFeldsparRxTrig)
             {
                 // To avoid attempting to allow the receiver data acquisition to settle with the old trigger
                 // path being present, any data currently in the FIFO must be flushed so that we can wait for
@@ -841,7 +841,7 @@ namespace HADS.SigAcq
                     }
 
                 }
-                if (trigConfig.TriggerControlRoute != SacqTriggerConfig.TriggerControlRouteType.External)
+                if (trigConfig.TriggerControlRoute != SacqTriggerConfig.TriggerControlRouteType.ToFeldsparRxTrig)
                 {
                     if (!m_ReceiverApi.ReceiverApi.ControlStream.Enabled)
                     {

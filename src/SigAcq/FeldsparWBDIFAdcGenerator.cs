@@ -2,7 +2,6 @@ using System;
 using Agilent.Physics;
 using Agilent.Physics.HardwareManager;
 using Agilent.Physics.AlignmentData;
-using Agilent.Physics.AbortHandler;
 
 namespace HADS.SigAcq
 {

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using Agilent.Physics;
 using Agilent.Physics.HardwareManager;
 using Agilent.Physics.AlignmentData;
-using Agilent.Physics.AbortHandler;
 using Agilent.SAPhysics.DSPSignal;
 
 namespace HADS.SigAcq

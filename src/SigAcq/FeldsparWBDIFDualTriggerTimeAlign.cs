@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using HADS.Radio;
-using Agilent.Physics.HardwareManager;
+using Agilent.Physics;
 using Agilent.CommonBaseband.HWControl;
 
 namespace HADS.SigAcq
@@ -132,7 +132,7 @@ namespace HADS.SigAcq
                         
                         // Marker5 is selected for the alignment pulse; finally switches back to
                         // Marker4.
-                        m_Aif255DataReceiver.MarkerSelect = (UInt32)Aif255DataReceiver.MarkerNumber.Marker5;                        
+                        m_Aif255DataReceiver.MarkerSelect = (byte)Aif255DataReceiver.MarkerNumber.Marker5;                        
                         {
                             DateTime time = DateTime.Now;
                             m_Aif255DataReceiver.MarkerDataNowAction = true;                                                      
@@ -179,7 +179,7 @@ namespace HADS.SigAcq
                 }
                 finally
                 {
-                    m_Aif255DataReceiver.MarkerSelect = (UInt32)Aif255DataReceiver.MarkerNumber.Marker4;
+                    m_Aif255DataReceiver.MarkerSelect = (byte)Aif255DataReceiver.MarkerNumber.Marker4;
 
                     n = 0;
                     // Always stops the receivers, clears Mark1 and restores correction, even after

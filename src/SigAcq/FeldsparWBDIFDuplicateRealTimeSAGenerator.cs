@@ -50,7 +50,7 @@ namespace HADS.SigAcq
             m_rtsaConfig = (SacqRealTimeSAConfig)configIn;
         }
 
-        public override void Bind(Agilent.Physics.HardwareManager hwMgr)
+        public override void Bind(HardwareManager hwMgr)
         {
             base.Bind(hwMgr);
             // ReBind fills the generator list and dual trigger, so it runs before the compensator
@@ -60,7 +60,7 @@ namespace HADS.SigAcq
             m_LowNcoControl = hwMgr.GetHardware("Aif255LowMixerNCOControl") as Aif255NCOControl;
         }
 
-        public override bool ReBind(Agilent.Physics.HardwareManager hwMgr)
+        public override bool ReBind(HardwareManager hwMgr)
         {
             base.ReBind(hwMgr);
             m_RTSAGenerators = hwMgr.GetHardwareList<FeldsparWBDIFRealTimeSAGenerator>("WBDIFDuplicatePeerRealTimeSAGenerator");

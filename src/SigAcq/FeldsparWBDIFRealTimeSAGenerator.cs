@@ -8,7 +8,7 @@ using System.Threading;
 
 using Agilent.CommonBaseband.HWControl;
 using Agilent.CommonBaseband.HWControl.Registers;
-using Agilent.CommonBaseband.HWControl.RTSA;
+using static Agilent.Physics.RTSA;
 using Agilent.Common.MemoryManager;
 using Agilent.Levski;
 using Agilent.Physics;

@@ -10,7 +10,7 @@ namespace HADS.SigAcq
     /// skipped when the latch is null or unbound, so simulated or partial setups read back zero or
     /// false.
     /// </summary>
-    public class MMRXInputDigitizerTrigger : Agilent.Physics.LogicalHardware.LogicalMeasHW
+    public class MMRXInputDigitizerTrigger : LogicalMeasHW
     {
         public Latch ml_DisablePretriggerData = null;
         public Latch ml_TriggerMux = null;

@@ -16,7 +16,7 @@ namespace HADS.SigAcq
         private double m_MaxSamplesAllowedByMemory;
         private const UInt32 SpdBytes = 64;
         private const UInt32 SpdChecksumByte = 63;
-        private const UInt32 SpdCheckLength = 63;
+        private const int SpdCheckLength = 63;
         private const UInt32 tRASByte = 30;
         private const UInt32 tRASMax = 18;
         private const UInt32 tRASMin = 4;

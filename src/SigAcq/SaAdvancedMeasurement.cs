@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Agilent.SAPhysics;
+using DSPSignal = Agilent.SAPhysics.DSPSignal;
 
 namespace HADS.SigAcq
 {

@@ -1,6 +1,5 @@
 using Agilent.SA.Physics.CommonStructures;
 using Agilent.Physics;
-using Agilent.Physics.AbortHandler;
 
 namespace HADS.SigAcq
 {

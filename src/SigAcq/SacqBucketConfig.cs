@@ -7,20 +7,6 @@ using System.Diagnostics;
 
 namespace HADS.SigAcq
 {
-    /// <summary>
-    /// Signature for a caller-supplied routine that fills in update-interval details from sweep
-    /// timing; its argument order has to match the call site wherever the stored delegate is
-    /// invoked.
-    /// </summary>
-    public delegate void UpdateIntervalDelegate(
-       double baseSweepTime,
-       double previousUpdateInterval,
-       long goalSamplesPerBucket,
-       double sampleRate,
-       double pieceFraction,
-       uint bucketLengthCount,
-       UpdateIntervalInfo hostInfo,
-       hwUpdateIntervalInfo hwInfo);
 
 
     /// <summary>

@@ -36,7 +36,7 @@ namespace HADS.SigAcq
                 {
                     switch (copyType)
                     {
-                        case SacqCopyType.DeepCopy:
+                        case SacqCopyType.Deep:
                             // A deep copy only fills slots where both sides already have a signal
                             // with data; other slots are left unchanged.
                             for (int i = 0; i < m_Signals.Length; i++)
@@ -48,7 +48,7 @@ namespace HADS.SigAcq
                             }
                         break;
 
-                        case SacqCopyType.ShallowCopy:
+                        case SacqCopyType.Shallow:
                         default:
                             for (int i = 0; i < m_Signals.Length; i++)
                             {

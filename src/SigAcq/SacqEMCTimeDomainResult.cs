@@ -45,7 +45,7 @@ namespace HADS.SigAcq
                 {
                     switch (copyType)
                     {
-                        case SacqCopyType.DeepCopy:
+                        case SacqCopyType.Deep:
                             for (int i = 0; i < m_Signals.Length; i++)
                             {
                                 if (m_Signals[i] != null && m_Signals[i].Data != null && src.m_Signals[i] != null && src.m_Signals[i].Data != null)
@@ -58,7 +58,7 @@ namespace HADS.SigAcq
                             System.Array.Copy(src.m_IfFlatnessCorrectionSignal, m_IfFlatnessCorrectionSignal, m_IfFlatnessCorrectionSignal.Length);
                             break;
 
-                        case SacqCopyType.ShallowCopy:
+                        case SacqCopyType.Shallow:
                         default:
                             for (int i = 0; i < m_Signals.Length; i++)
                             {

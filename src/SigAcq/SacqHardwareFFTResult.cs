@@ -1,4 +1,4 @@
-using Agilent.Physics.AbortHandler;
+using Agilent.Physics;
 using BlockMemoryManager;
 
 namespace HADS.SigAcq

@@ -44,7 +44,7 @@ namespace HADS.SigAcq
                 if (copyType != SacqCopyType.ShallowNoSignal)
                     switch (copyType)
                     {
-                        case SacqCopyType.DeepCopy:
+                        case SacqCopyType.Deep:
 
                             // A deep copy writes into the existing signal buffer; with no buffer
                             // of its own the result falls back to sharing the source signal.
@@ -63,7 +63,7 @@ namespace HADS.SigAcq
                             }
                             break;
 
-                        case SacqCopyType.ShallowCopy:
+                        case SacqCopyType.Shallow:
                         default:
                             m_Signal = src.m_Signal;
                             break;

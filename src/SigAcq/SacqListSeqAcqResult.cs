@@ -34,7 +34,7 @@ namespace HADS.SigAcq
                  {
                     switch (copyType)
                     {
-                        case SacqCopyType.DeepCopy:                            
+                        case SacqCopyType.Deep:                            
                             {
                                 // A new array of new elements is built, so later changes to the
                                 // source results do not reach this copy.
@@ -47,7 +47,7 @@ namespace HADS.SigAcq
                             }
                             break;
 
-                        case SacqCopyType.ShallowCopy:
+                        case SacqCopyType.Shallow:
                         default:
                         {                        
                             PwrAccResults = src.PwrAccResults;

@@ -6,13 +6,6 @@ using System.Diagnostics;
 namespace HADS.SigAcq
 {
     /// <summary>
-    /// Callback invoked when data is ready; the flag tells whether the whole acquisition has
-    /// finished.
-    /// </summary>
-    public delegate void DataAvailableDelegate(bool acquisitionComplete);
-    public delegate void AcquisitionCompleteDelegate();
-
-    /// <summary>
     /// Used to configure a list or sequence signal acquisition.
     /// </summary>
     public class SacqListSeqConfig : SacqBaseConfig

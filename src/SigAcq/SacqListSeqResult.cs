@@ -24,7 +24,7 @@ namespace HADS.SigAcq
 			    // shares the source acquisition array through the default case.
 			    switch (copyType)
 			    {
-			        case SacqCopyType.DeepCopy:
+			        case SacqCopyType.Deep:
 			            {
 			                // A deep copy needs a non-null source array; its length sets the
 			                // length of the new array.
@@ -37,7 +37,7 @@ namespace HADS.SigAcq
 			            }
 			            break;
 
-			        case SacqCopyType.ShallowCopy:
+			        case SacqCopyType.Shallow:
 			        default:
 			            {
 			                Acquisitions = src.Acquisitions;
@@ -48,7 +48,7 @@ namespace HADS.SigAcq
 			    if (copyType != SacqCopyType.ShallowNoSignal)
 			        switch (copyType)
 			        {
-			            case SacqCopyType.DeepCopy:
+			            case SacqCopyType.Deep:
 
 			                // A deep copy needs an existing m_Signal; unlike the IQ result there
 			                // is no fallback to sharing.
@@ -58,7 +58,7 @@ namespace HADS.SigAcq
 			                }
 			                break;
 
-			            case SacqCopyType.ShallowCopy:
+			            case SacqCopyType.Shallow:
 			            default:
 			                m_Signal = src.m_Signal;
 			                break;

@@ -5,7 +5,7 @@ namespace HADS.SigAcq
     /// <summary>
     /// Publishes the digitizer's fixed sample clock as its maximum sample rate.
     /// </summary>
-    public class SacqMMRXInputDigitizerCapabilitiesContainer : Agilent.Physics.LogicalHardware.LogicalMeasHW
+    public class SacqMMRXInputDigitizerCapabilitiesContainer : LogicalMeasHW
     {
         private double m_MMRXInputDigitizerSampleClockRate;
         private MMRXInputDigitizerReceiver m_MMRXInputDigitizerReceiver;

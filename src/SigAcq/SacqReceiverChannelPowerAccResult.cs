@@ -33,7 +33,7 @@ namespace HADS.SigAcq
                     // A deep copy needs a signal of our own to copy into; with a null source
                     // signal this falls to the reference branch and this result ends up with a
                     // null signal.
-                    if ((copyType == SacqCopyType.DeepSignal) && (castSource.m_ReceiverSignal != null))
+                    if ((copyType == SacqCopyType.Deep) && (castSource.m_ReceiverSignal != null))
                     {
                         // A failed copy is only traced; base fields are still copied below.
                         if (!m_ReceiverSignal.CopyFrom(castSource.m_ReceiverSignal))

@@ -338,7 +338,7 @@ namespace HADS.SigAcq
             m_T2Receiver.ReceiverApi.ReceiverApi.Stop();  // <- need to be sure everything is really stopped
             // The timeout of -1 passed here means the wait lasts until CaptureDone is raised or
             // the abort event is signalled.
-            m_T2Receiver.ReceiverApi.ReceiverApi.WaitForEvent(ReceiverEvents.CaptureDone, -1, abortHandler.getAbortEvent(out completed));
+            m_T2Receiver.ReceiverApi.ReceiverApi.WaitForEvent(ReceiverEvents.CaptureDone, -1, abortHandler.getAbortEvent(ref completed));
             m_T2Receiver.ReceiverApi.ReceiverApi.RxFpga.Command.Write(0xA);
 
             // SynchWithHW is normally false by now, so this call reaches only the base trigger

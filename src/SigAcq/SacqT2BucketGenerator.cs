@@ -377,7 +377,7 @@ namespace HADS.SigAcq
 
 				m_Result.ActualIFBW = m_T2DigitalIf.SetIfBandwidth(
 					m_Config.IfBw, m_Config.IfBwType, m_Config.SacqReqType);
-				m_Result.ActualIFType = IFTypes.PossibleValues.NarrowBandIF;
+				m_Result.ActualIFType = IFTypes.NarrowBandIF;
 
 				if (m_chirpConfig.UseChirpFilter == true)
 				{
@@ -608,7 +608,7 @@ namespace HADS.SigAcq
 				m_CaptureConfig.DiscardedCount = (uint)m_Config.DiscardBuckets;
 			}
 
-			if (GateMethod.PossibleValues.TriggeredModeHardware == m_Config.GateConfig.GateMethod)
+			if (GateMethod.TriggeredModeHardware == m_Config.GateConfig.GateMethod)
 				tgSupported = false;
 
 			if(!m_ToronadoTrigger.SetupTiming(timingConfig))
@@ -770,7 +770,7 @@ namespace HADS.SigAcq
 			}
 
 			m_Result.ActualIFBW = m_T2DigitalIf.SetIfBandwidth(m_Config.IfBw, m_Config.IfBwType, m_Config.SacqReqType, false);			// No side-effects for AnalogDemod
-			m_Result.ActualIFType = IFTypes.PossibleValues.NarrowBandIF;			
+			m_Result.ActualIFType = IFTypes.NarrowBandIF;			
 		
 			m_T2DigitalIf.MixMod = 0;
 
@@ -875,7 +875,7 @@ namespace HADS.SigAcq
 				m_Config.GateConfig.TrigData = SacqTriggerConfig.TrigDataType.Video;
 			}
 			
-			if (GateMethod.PossibleValues.TriggeredModeHardware == m_Config.GateConfig.GateMethod)
+			if (GateMethod.TriggeredModeHardware == m_Config.GateConfig.GateMethod)
 				tgSupported = false;
 
 			if(m_RosenFell_Active && m_Config.FirstBucketOdd)
@@ -1120,7 +1120,7 @@ namespace HADS.SigAcq
                 // so we don't need to check acquisition type
 				ret = m_T2DmaDriver.GetData(m_RawData, m_CaptureConfig.TotalPoints, true, abortHandler);
 
-				if(ret == true && m_Config.GateConfig.GateMethod != GateMethod.PossibleValues.TriggeredModeHardware && m_Config.TriggerConfig.StripChartMode == false)
+				if(ret == true && m_Config.GateConfig.GateMethod != GateMethod.TriggeredModeHardware && m_Config.TriggerConfig.StripChartMode == false)
 				{
 					ret = m_ToronadoTrigger.VerifySweepEnd(abortHandler);
 				}
@@ -1325,7 +1325,7 @@ namespace HADS.SigAcq
 			{
 				// The callback receives OK only when the copy succeeded.
 				retCode = (ret) ? (SacqReturnCODE)(SacqReturnCODE.sacqReturnOK) : 
-									(SacqReturnCODE)(SacqReturnCODE.sacqReturnACQUIRE_ERROR);
+									(SacqReturnCODE)(SacqReturnCODE.sacqReturnACQ_FAILURE);
 				
 				m_Config.UpdateIntervalMethod(thisIncDataSegment, thisCurrentIncBuckets, retCode);
 			}
@@ -1384,7 +1384,7 @@ namespace HADS.SigAcq
 				SacqBucketResult bucketResult = (SacqBucketResult) result;
 
 				result.ActualIFBW = m_T2DigitalIf.PreviewIfBandwidth(config.IfBw, config.IfBwType);
-				result.ActualIFType = IFTypes.PossibleValues.NarrowBandIF;
+				result.ActualIFType = IFTypes.NarrowBandIF;
 
 				result.DecimationRatio = m_T2DigitalIf.PreviewIQDecRate(config.IfBw, config.IfBwType, config.VideoDecimation);
 				result.IfBwDelay = m_T2DigitalIf.PreviewIfBwDelay(config.IfBw, config.IfBwType, SacqCaptureSELECT.sacqBUCKETcapture, config.SweepRate);
@@ -1413,7 +1413,7 @@ namespace HADS.SigAcq
 			{
 				if (this.ml_AdcSelect != null && this.ml_AdcSelect.Bound)
 				{
-					receiverConfig.IFType = IFTypes.PossibleValues.NarrowBandIF;
+					receiverConfig.IFType = IFTypes.NarrowBandIF;
 					this.ml_AdcSelect.Set(0);
 				}
 

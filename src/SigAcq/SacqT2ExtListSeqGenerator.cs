@@ -13,7 +13,7 @@ namespace HADS.SigAcq
             get { return true; }
         }
 
-        public override void Bind(Agilent.Physics.HardwareManager hwMgr)
+        public override void Bind(HardwareManager hwMgr)
         {
             base.Bind(hwMgr);
             m_T2ReceiverExt = hwMgr.GetHardware("T2Receiver") as T2ReceiverExt;

@@ -3,8 +3,8 @@ namespace HADS.SigAcq
     using Agilent.Common.MemoryManager;
     using Agilent.CommonBaseband.HWControl;
     using Agilent.CommonBaseband.HWControl.EMC;
-    using Agilent.CommonBaseband.HWControl.Filter;
-    using Agilent.CommonBaseband.HWControl.RxFpga;
+    using static Agilent.CommonBaseband.HWControl.Filter;
+    using static Agilent.CommonBaseband.HWControl.RxFpga;
     using Agilent.Physics;
     using Agilent.Physics.Timing;
     using Agilent.PhysicsDSPServices;

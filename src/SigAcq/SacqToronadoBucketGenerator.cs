@@ -402,7 +402,7 @@ namespace HADS.SigAcq {
       if (null != m_Config.UpdateIntervalMethod) {
         // The callback is always invoked when set; for interpolating captures success stays false
         // and a streaming error is reported.
-        hreturn = success ? SacqReturnCODE.sacqReturnOK : SacqReturnCODE.sacqReturnSTREAMING_ERROR;
+        hreturn = success ? SacqReturnCODE.sacqReturnOK : SacqReturnCODE.sacqReturnACQ_FAILURE;
         m_Config.UpdateIntervalMethod(incDataSegment, nextIncDataSegment, hreturn);
       }
     }
@@ -440,7 +440,7 @@ namespace HADS.SigAcq {
       // Sweep amplitude compensation only applies to Gaussian filters in a swept measurement
       // (positive sweep rate), for Normal, Average and RosenFell detectors, and not when
       // tracking-generator or RF preselector stepping is active.
-      if(((SacqBucketConfig.IfBwTypeValue)m_Config.IfBwType == SacqBucketConfig.IfBwTypeValue.Gaussian) &&
+      if((m_Config.IfBwType == IfBwTypeSELECT.ifbwGAUSSIAN) &&
         (0.0 < m_Config.SweepRate)) { // We're doing delayed decimation 
         if (m_Config.DetectionMode == DetectorMode.Normal || 
             m_Config.DetectionMode == DetectorMode.Average ||
@@ -704,7 +704,7 @@ namespace HADS.SigAcq {
       m_AmpErrorsRbwGain = 0.0;
       m_AmpErrorsOverSweepComp = 0.0;
 
-      if (((SacqBucketConfig.IfBwTypeValue)m_Config.IfBwType == SacqBucketConfig.IfBwTypeValue.Gaussian) &&
+      if ((m_Config.IfBwType == IfBwTypeSELECT.ifbwGAUSSIAN) &&
         (0.0 < m_Config.SweepRate)) { // We're doing delayed decimation 
         if (m_Config.DetectionMode == DetectorMode.Normal ||
             m_Config.DetectionMode == DetectorMode.Average ||
@@ -986,7 +986,7 @@ namespace HADS.SigAcq {
       m_OverloadDetector.Arm();
       if (null != this.m_rfpreselInputControl && 
           null != this.m_rfPreselector && 
-          m_rfPreselector.RFPreselectorRoute == Resources.RFPreselectorValue.MidAndHigh) {
+          m_rfPreselector.RFPreselectorRoute == RFPreselector.RFPreselectorRouteSelectEnum.Preselected) {
         m_rfpreselInputControl.ResetHardwareOverload();
       }
 
@@ -1126,7 +1126,7 @@ namespace HADS.SigAcq {
 
       if (null != m_rfpreselInputControl &&
           null != m_rfPreselector &&
-          m_rfPreselector.RFPreselectorRoute == Resources.RFPreselectorValue.MidAndHigh) {
+          m_rfPreselector.RFPreselectorRoute == RFPreselector.RFPreselectorRouteSelectEnum.Preselected) {
         m_rfpreselInputControl.QueryRFPreselOverloadStatus();
         m_rfpreselInputControl.ReportRFPreselOverloadStatus();
         m_Result.RFPreselOverloaded = m_rfpreselInputControl.RFPreselectorOverloaded;

@@ -169,7 +169,7 @@ namespace HADS.SigAcq
                     ref_DifContainer.IFFreq = 322500000;
                     ref_DifContainer.ADCScaleBits = 14;
                     ref_DifContainer.MaxCaptureSamples = m_ToronadoMemoryController.MaxCaptureSamples;
-                    ref_DifContainer.MaxIQPoints = (uint)ToronadoDigitalIf.MaxSamples;
+                    ref_DifContainer.MaxIQPoints = ToronadoDigitalIf.MaxSamples;
                     ref_DifContainer.MaxSampleRate = ToronadoDigitalIf.MaxSampleRate;
                     ref_DifContainer.MinSampleRate = ToronadoDigitalIf.MinSampleRate;
                     ref_DifContainer.SupportedAcquisitionRequests = supportedAcquisitionRequests;
@@ -199,7 +199,7 @@ namespace HADS.SigAcq
                 ref_DifContainer.IFFreq = 322500000;
                 ref_DifContainer.ADCScaleBits = 14;
                 ref_DifContainer.MaxCaptureSamples = m_ToronadoMemoryController.MaxCaptureSamples;
-                ref_DifContainer.MaxIQPoints = (uint)ToronadoDigitalIf.MaxSamples;
+                ref_DifContainer.MaxIQPoints = ToronadoDigitalIf.MaxSamples;
                 ref_DifContainer.MaxSampleRate = ToronadoDigitalIf.MaxSampleRate;
                 ref_DifContainer.MinSampleRate = ToronadoDigitalIf.MinSampleRate;
                 ref_DifContainer.SupportedAcquisitionRequests = supportedAcquisitionRequests;

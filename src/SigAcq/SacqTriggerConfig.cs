@@ -45,7 +45,8 @@ namespace HADS.SigAcq
             FeldsparReceiver,
             ToCardCageTrigger1,
             AuxWBDIF,
-            ExternalWBDIF // tactic card trigger loopback
+            ExternalWBDIF, // tactic card trigger loopback
+            None
             }
 
         public enum SyncScopeType

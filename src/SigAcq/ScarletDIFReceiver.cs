@@ -209,7 +209,7 @@ namespace HADS.SigAcq
         /// <summary>
         /// Every latch must be non-null before Bind; a missing one throws here.
         /// </summary>
-        public override void Bind(Agilent.Physics.HardwareManager.HardwareManager hardwareManager)
+        public override void Bind(HardwareManager hardwareManager)
         {
 
             ml_FPGA_Revision.Bind(hardwareManager);

@@ -1,5 +1,5 @@
 using Agilent.SAPhysics.DSPSignal;
-using Agilent.CommonBaseband.HWControl.IFCalibration;
+using static Agilent.CommonBaseband.HWControl.IFCalibration;
 using System;
 using Agilent.Physics.NativeWrapper;
 
@@ -43,19 +43,6 @@ namespace HADS.SigAcq
 
     }
 
-    /// <summary>
-    /// Struct that contains all the data need for LO spur generation.
-    /// </summary>
-    public struct FeldsparWBDIFDualIFCompensatorLOAlignInfo
-    {
-        public double alignLOResidualDelay;  // Delay in one channel to the previos channel (channel n at -n) 
-        public double alignLOLincearPhaseDifference; // Local Oscillator phase difference
-        public double alignLOFilterResidualDelay; //  Delay to be subtracted from all cross-channel correlation delays marked into compensator.
-        public Int32[] alignLOClusterPackingDelays; // Delays introduced in swAlgnRoutingtable by clusters are stored with all other similar compensator values used in spur generation.
-    }
-
-    public delegate void FireTriggerDelegate(object sender, EventArgs args);
-    public delegate void FireWaitForTriggerDelegate(object sender, object args);
     public delegate void FireWaitingToArmTriggerDelegate(object sender, EventArgs args);
 
     /// <summary>

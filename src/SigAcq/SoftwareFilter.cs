@@ -2,7 +2,7 @@ using System;
 
 using Agilent.CommonBaseband.DspLib;
 using Agilent.CommonBaseband.HWControl;
-using Agilent.CommonBaseband.HWControl.Filter;
+using static Agilent.CommonBaseband.HWControl.Filter;
 using Agilent.Physics.Timing;
 using Agilent.SAPhysics.DSPSignal;
 

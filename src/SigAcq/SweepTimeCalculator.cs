@@ -142,7 +142,7 @@ namespace HADS.SigAcq
                     if (ssif.LOSegments[j] is DDSSynthLODataAcqSegment)
 					{
                         DDSSynthLODataAcqSegment ddsds = ssif.LOSegments[j] as DDSSynthLODataAcqSegment;
-                        if (ddsds.SegmentType == LoSegmentType.Data)
+                        if (ddsds.SegmentType == SegmentType.DataAcq)
 						{
 							m_TotalSweepTime += ddsds.DataAcqSweepTime;
 							m_TotalDeadTime += (ddsds.SweepTime - ddsds.DataAcqSweepTime);
@@ -157,7 +157,7 @@ namespace HADS.SigAcq
 					else if (ssif.LOSegments[j] is VCOSynthLODataAcqSegment)
 					{
                         VCOSynthLODataAcqSegment vcods = ssif.LOSegments[j] as VCOSynthLODataAcqSegment;
-                        if (vcods.SegmentType == LoSegmentType.Data)
+                        if (vcods.SegmentType == SegmentType.DataAcq)
 						{
 							m_TotalSweepTime += vcods.DataAcqSweepTime;
 							m_TotalDeadTime += (vcods.SweepTime - vcods.DataAcqSweepTime);
@@ -173,7 +173,7 @@ namespace HADS.SigAcq
 					else if (ssif.LOSegments[j] is YTOSynthLODataAcqSegment)
 					{
 						YTOSynthLODataAcqSegment ytods = ssif.LOSegments[j] as YTOSynthLODataAcqSegment;
-						if (ytods.SegmentType == LoSegmentType.Data)
+						if (ytods.SegmentType == SegmentType.DataAcq)
 						{
 							m_TotalSweepTime += ytods.DataAcqSweepTime;
 							m_TotalDeadTime += (ytods.SweepTime - ytods.DataAcqSweepTime);

@@ -167,7 +167,7 @@ namespace HADS.SigAcq
         private const int COMPLETE_EVENT = 0;
         private const int ABORT_EVENT = 1;
 
-        private ToronadoIfBwTables m_IfBwInfoTable;
+        protected ToronadoIfBwTables m_IfBwInfoTable;
         
         private DetectorInfo[] m_DetectorInfo;
         
@@ -3199,35 +3199,50 @@ namespace HADS.SigAcq
 
         #region frequency counter
 
-        public int get_ZeroCrossCount()
+        public int ZeroCrossCount
         {
-            int count = 0;
-            this.ml_freqCount_zeroCrossCount.Get(ref count);
-            return count;
+            get
+            {
+                int count = 0;
+                this.ml_freqCount_zeroCrossCount.Get(ref count);
+                return count;
+            }
         }
 
-        public int get_DeltaPhase()
+        public int DeltaPhase
         {
-            int phase = 0;
-            this.ml_freqCount_deltaPhase.Get(ref phase);
-            return phase;
+            get
+            {
+                int phase = 0;
+                this.ml_freqCount_deltaPhase.Get(ref phase);
+                return phase;
+            }
         }
 
-        public uint get_CountPeriod()
+        public uint CountPeriod
         {
-            uint period = 0;
-            this.ml_freqCount_countPeriod.Get(ref period);
-            return period;
+            get
+            {
+                uint period = 0;
+                this.ml_freqCount_countPeriod.Get(ref period);
+                return period;
+            }
         }
 
-        public void set_FreqCountEnable(bool value)
+        public bool FreqCountEnable
         {
-            this.ml_freqCount_CntEn.Set((value) ? 1 : 0);
+            set
+            {
+                this.ml_freqCount_CntEn.Set((value) ? 1 : 0);
+            }
         }
 
-        public void set_FreqCountClear(bool value)
+        public bool FreqCountClear
         {
-            this.ml_freqCount_CntClr.Set((value) ? 1 : 0);
+            set
+            {
+                this.ml_freqCount_CntClr.Set((value) ? 1 : 0);
+            }
         }
 
         public bool get_CountDone()

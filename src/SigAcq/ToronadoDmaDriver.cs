@@ -496,7 +496,7 @@ namespace HADS.SigAcq
                     if (ml_CaptureEnable.Bound == true)
                     {
                         int enable = 0;
-                        ml_CaptureEnable.Get(out enable);
+                        ml_CaptureEnable.Get(ref enable);
                         enableResult = (enable == 1) ? true : false;
                     }
                 }
@@ -546,14 +546,14 @@ namespace HADS.SigAcq
                 uint cbSource = 0;
 
                 // Any source other than FastADCAcq counts as 4 bytes per point.
-                ml_Cb0Base.Get(out bufferBase);
+                ml_Cb0Base.Get(ref bufferBase);
                 // When pre-trigger was adjusted, triggerAddr stays 0, so the uint subtraction
                 // wraps and the result comes from the wrapped value.
                 if (m_Config.PreTriggerAdjusted == false)
                 {
-                    ml_Cb0Trigger.Get(out triggerAddr);
+                    ml_Cb0Trigger.Get(ref triggerAddr);
                 }
-                ml_CbSource.Get(out cbSource);
+                ml_CbSource.Get(ref cbSource);
 
                 return (triggerAddr - bufferBase) / SizeOfPoint((AcqSource)cbSource);
             }
@@ -900,7 +900,7 @@ namespace HADS.SigAcq
                 if (abortHandler != null)
                 {
                     // The handle must be added first so its wait index matches m_AbortEvent.
-                    waitHandles.Add(abortHandler.getAbortEvent(out eventSet));
+                    waitHandles.Add(abortHandler.getAbortEvent(ref eventSet));
 
                     if (eventSet == true)
                     {
@@ -1344,7 +1344,7 @@ namespace HADS.SigAcq
             uint totalBuckets = 0;
 
             // Determine total incremental buckets read, partial buckets being ignored...
-            ml_Dma0Remain.Get(out remainingBytes);
+            ml_Dma0Remain.Get(ref remainingBytes);
             // The division is integer before the cast, so partial buckets round down and the
             // ceiling has no effect.
             remainingBuckets = (uint)System.Math.Ceiling((double)(remainingBytes / (m_Config.Channels * SizeOfPoint(m_Config.AcqType))));

@@ -1311,7 +1311,7 @@ namespace HADS.SigAcq
 
             case GateSource.Frame:
                 {
-                    m_ToronadoTrigger.ml_FrameSyncSource.Set((byte)ToronadoTrigger.FrameSyncSource.FrameTrigger);
+                    m_ToronadoTrigger.ml_FrameSyncSource.Set((byte)ToronadoTrigger.FrameSyncMux.GateTrig);
                     ml_GateTrigMux.Set(GateConsts.FrameTrig);
                     SetTriggerPolarity(false);
                     // The frame period is split into whole samples plus a 16-bit fraction. For
@@ -1400,27 +1400,27 @@ namespace HADS.SigAcq
                                     {
                                         case SacqTriggerConfig.TrigDataType.ADC:
                                             ml_PreVbwTrigMode.Set(GateConsts.AdcToMag);
-                                            m_ToronadoTrigger.ml_FrameSyncSource.Set((uint)ToronadoTrigger.FrameSyncSource.MagTrigger);
+                                            m_ToronadoTrigger.ml_FrameSyncSource.Set((uint)ToronadoTrigger.FrameSyncMux.MagTrig);
                                             break;
                                         case SacqTriggerConfig.TrigDataType.LogMag:
                                             ml_PreVbwTrigMode.Set(GateConsts.LogMagToMag_VideoToAux);
-                                            m_ToronadoTrigger.ml_FrameSyncSource.Set((uint)ToronadoTrigger.FrameSyncSource.MagTrigger);
+                                            m_ToronadoTrigger.ml_FrameSyncSource.Set((uint)ToronadoTrigger.FrameSyncMux.MagTrig);
                                             break;
                                         case SacqTriggerConfig.TrigDataType.Phase:
                                             ml_PreVbwTrigMode.Set(GateConsts.LogMagToMag_PhaseToAux);
-                                            m_ToronadoTrigger.ml_FrameSyncSource.Set((uint)ToronadoTrigger.FrameSyncSource.AuxTrigger);
+                                            m_ToronadoTrigger.ml_FrameSyncSource.Set((uint)ToronadoTrigger.FrameSyncMux.AuxTrig);
                                             break;
                                         case SacqTriggerConfig.TrigDataType.Freq:
                                             ml_PreVbwTrigMode.Set(GateConsts.LogMagToMag_FreqToAux);
-                                            m_ToronadoTrigger.ml_FrameSyncSource.Set((uint)ToronadoTrigger.FrameSyncSource.AuxTrigger);
+                                            m_ToronadoTrigger.ml_FrameSyncSource.Set((uint)ToronadoTrigger.FrameSyncMux.AuxTrig);
                                             break;
                                         case SacqTriggerConfig.TrigDataType.Video:
                                             ml_PreVbwTrigMode.Set(GateConsts.LogMagToMag_VideoToAux);
-                                            m_ToronadoTrigger.ml_FrameSyncSource.Set((uint)ToronadoTrigger.FrameSyncSource.AuxTrigger);
+                                            m_ToronadoTrigger.ml_FrameSyncSource.Set((uint)ToronadoTrigger.FrameSyncMux.AuxTrig);
                                             break;
                                         default:
                                             ml_PreVbwTrigMode.Set(GateConsts.AdcToMag);
-                                            m_ToronadoTrigger.ml_FrameSyncSource.Set((uint)ToronadoTrigger.FrameSyncSource.MagTrigger);
+                                            m_ToronadoTrigger.ml_FrameSyncSource.Set((uint)ToronadoTrigger.FrameSyncMux.MagTrig);
                                             break;
                                     }
                                     m_ToronadoTrigger.SetFrameSyncGlitchMasks(gate.FrameGlitchMaskLow, gate.FrameGlitchMaskHigh);

@@ -143,7 +143,7 @@ namespace HADS.SigAcq {
                     string[] filterSet = new string[1]{"Flattop"};
                     widebandCont.Name = "ToronadoWidebandIQ";
                     widebandCont.MaxIFBw = 25.0e6;		// maximum IF BW supported
-                    widebandCont.MaxIQPoints = (uint)ToronadoDigitalIf.MaxSamples;
+                    widebandCont.MaxIQPoints = ToronadoDigitalIf.MaxSamples;
                     widebandCont.MaxCaptureSamples = m_ToronadoMemoryController.MaxCaptureSamples;
                     // When the memory controller reports zero capture samples on this product
                     // family, a fixed fallback capacity is used instead.
@@ -164,7 +164,7 @@ namespace HADS.SigAcq {
                     widebandCont = m_HWCapabilitiesContainer.GetNewDifCapabilityContainer();
                     widebandCont.Name = "ToronadoWidebandIQ";
                     widebandCont.MaxIFBw = 25.0e6;		// maximum IF BW supported
-                    widebandCont.MaxIQPoints = (uint)ToronadoDigitalIf.MaxSamples;
+                    widebandCont.MaxIQPoints = ToronadoDigitalIf.MaxSamples;
                     widebandCont.MaxCaptureSamples = m_ToronadoMemoryController.MaxCaptureSamples;
                     if (options.ProductFamily.Equals("CXA_m") && (m_ToronadoMemoryController.MaxCaptureSamples == 0)) {
                         widebandCont.MaxCaptureSamples = 0x2000000;

@@ -51,7 +51,7 @@ namespace HADS.SigAcq
                 // band 7 (UHF52 UW) also does not have an inverting mixer
 
                 // Spectral inversion flag & econUw invert flag is opposite
-                if (band != MixFreqBandRouteSelectEnum.LowBand && band != MixFreqBandRouteSelectEnum.UWBand1 && band != MixFreqBandRouteSelectEnum.UWBand7) {
+                if (band != MixFreqBandRouteSelectEnum.RFBand0 && band != MixFreqBandRouteSelectEnum.UWBand1 && band != MixFreqBandRouteSelectEnum.UWBand7) {
                     double[] destBuff = (double[]) m_IQResult.Signal.Data.Buffer;
                     int destIndex = m_IQResult.Signal.Data.Offset;
                     // Runs even when the base failed or did not fill the buffer, flipping whatever

@@ -55,7 +55,7 @@ namespace HADS.SigGen
         /// Bind to proper hardware.
         /// </summary>
         /// <param name="hwMgr"></param>
-        public override void Bind(Agilent.Physics.HardwareManager.HardwareManager hwMgr)
+        public override void Bind(HardwareManager hwMgr)
         {
             // StreamableLatch
             m_ABUSConfigLatch.Bind(hwMgr);

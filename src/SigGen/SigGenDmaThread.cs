@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
-using HwMgr = Agilent.Physics.HardwareManager;
 
 using Agilent.Physics;
 using Agilent.Physics.InstrObj;

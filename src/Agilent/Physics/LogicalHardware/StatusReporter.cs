@@ -9,8 +9,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Agilent.Physics.LogicalHardware
-{
     /// <summary>
     /// Singleton that holds the analyzer's shared hardware and measurement status flags. Every
     /// setter changes state under m_SetStatusLockObject and then raises one or more of the four
@@ -1835,4 +1833,3 @@ namespace Agilent.Physics.LogicalHardware
             }
         }
     }
-}

@@ -1,0 +1,39 @@
+// Stand-in for the host framework: the types of namespace Agilent.Common.MemoryManager that src/ uses, only the members it calls.
+// Plain stand-ins: they keep what they are given and do no instrument work.
+#pragma warning disable
+namespace Agilent.Common.MemoryManager
+{
+    /// <summary>A segment of a pooled array: Count elements from InnerLowerBound of the inner array.</summary>
+    public partial class ArraySegmentEx<T>
+    {
+        private T[] m_Array;
+        public ArraySegmentEx(T[] array, int lowerBound, int count) { m_Array = array; InnerLowerBound = lowerBound; Count = count; Length = count; }
+        public int Length { get; set; }
+        public T this[int index] { get => m_Array[InnerLowerBound + index]; set { m_Array[InnerLowerBound + index] = value; } }
+        public int Count { get; set; }
+        public T[] InnerArray() { return m_Array; }
+        public int InnerLowerBound { get; set; }
+        public uint MaxLength { get; set; }
+        public void Resize(T arg0) { }
+    }
+    public partial class CRFSArbMemoryConfigure
+    {
+        public enum DataType { IQModulation }
+        public partial class SequenceRecord
+        {
+            public bool Marker4Enabled { get; set; }
+            public bool Marker3Enabled { get; set; }
+            public bool Marker2Enabled { get; set; }
+            public bool Marker1Enabled { get; set; }
+        }
+    }
+    public partial class MemorySegment
+    {
+        public MemorySegment(uint arg0, global::Agilent.Physics.ArbDataFormat dataFormat, bool raw) { }
+        public MemorySegment() { }
+    }
+    public partial class Signal : global::Agilent.SAPhysics.DSPSignal.IQSignal
+    {
+    }
+
+}

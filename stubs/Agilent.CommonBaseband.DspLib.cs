@@ -1,0 +1,14 @@
+// Stand-in for the host framework: the types of namespace Agilent.CommonBaseband.DspLib that src/ uses, only the members it calls.
+// Plain stand-ins: they keep what they are given and do no instrument work.
+#pragma warning disable
+namespace Agilent.CommonBaseband.DspLib
+{
+    /// <summary>A complex number as the DSP library keeps it.</summary>
+    public struct Complex
+    {
+        public double re;
+        public double im;
+        public Complex(double real, double imaginary) { re = real; im = imaginary; }
+    }
+
+}

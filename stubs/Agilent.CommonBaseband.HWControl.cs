@@ -1,0 +1,882 @@
+// Stand-in for the host framework: the types of namespace Agilent.CommonBaseband.HWControl that src/ uses, only the members it calls.
+// Plain stand-ins: they keep what they are given and do no instrument work.
+#pragma warning disable
+namespace Agilent.CommonBaseband.HWControl
+{
+    /// <summary>A block of the receiver's capture memory.</summary>
+    public partial class CaptureMemorySegment
+    {
+    }
+    public partial class AbortException : global::System.Exception
+    {
+    }
+    public partial class Accumulation
+    {
+    }
+    /// <summary>The receiver hardware family a receiver API or setting is made for.</summary>
+    public enum HardwareType { UNKNOWN, B2, Wideband, ST, Monty, PEGASUS }
+    public partial class APD
+    {
+        public bool ApdRunning { get; set; }
+        public int FeldsparOffsetOutA { get; set; }
+        public int IShift { get; set; }
+    }
+    public partial class ChannelTypes
+    {
+        public int IQ { get; set; }
+    }
+    /// <summary>A filter given by its own taps; complex taps are interleaved, real part first.</summary>
+    public partial class CustomFilterSpec : global::Agilent.Physics.IFilterSpec
+    {
+        public int TapCount { get; set; }
+        public global::Agilent.CommonBaseband.HWControl.Filter.FilterModes Mode { get; set; }
+        public double Delay { get; set; }
+        public double[] Coef { get; set; }
+        /// <summary>Copies the taps (twice TapCount values when complex) into coef.</summary>
+        public void GetTimeCoef(double[] coef)
+        {
+            int count = TapCount * (Mode == global::Agilent.CommonBaseband.HWControl.Filter.FilterModes.Complex ? 2 : 1);
+            if (Coef != null)
+                global::System.Array.Copy(Coef, coef, global::System.Math.Min(count, global::System.Math.Min(Coef.Length, coef.Length)));
+        }
+    }
+    public partial class Dif40Calibration : global::NativeWrapper.IFeldsparAlignment
+    {
+        public object Path { get; set; }
+        public static global::Agilent.CommonBaseband.HWControl.Paths Paths { get; set; }
+        public bool ReverseFrequency { get; set; }
+        public int ncor { get; set; }
+        public int N { get; set; }
+        public object NeedApply { get; set; }
+    }
+    /// <summary>The lock a port takes while it changes its event subscriptions.</summary>
+    public partial class EventMutex
+    {
+        private readonly global::System.Threading.Mutex m_Mutex = new global::System.Threading.Mutex();
+        public void WaitOne() { m_Mutex.WaitOne(); }
+        public void ReleaseMutex() { m_Mutex.ReleaseMutex(); }
+    }
+    public partial class InputDataSelects
+    {
+        public object AdcI { get; set; }
+    }
+    /// <summary>A register port of a board: what a receiver or source API reads and writes through.</summary>
+    public interface IPort
+    {
+        void Connect(string server);
+        void Disconnect();
+        void BeginBuffering();
+        void EndBuffering();
+        int ReadRegister(uint target);
+        void WriteRegister(uint target, int data);
+        /// <summary>Waits the given number of microseconds on the port.</summary>
+        void Wait(int microSeconds);
+    }
+    public partial class Paths
+    {
+        public object Dif10 { get; set; }
+        public object Dif40 { get; set; }
+        public object STEPCAL1 { get; set; }
+        public object IAR_IAF { get; set; }
+        public object SAR_SAF { get; set; }
+        public object MediumBandAif { get; set; }
+        public object HighAccuracyAifHighLinearityAif { get; set; }
+        public object Bypass { get; set; }
+        public object Wideband { get; set; }
+        public object Narrowband { get; set; }
+        public object LowSrHiFilt { get; set; }
+    }
+    /// <summary>
+    /// Base of a board's register port. A target packs {xbar, device, function}: xbar in bits 24-31,
+    /// device in bits 16-23 and the function (register byte address) in bits 0-15. Event
+    /// subscribers are kept and called by SignalEvents for the bits of their mask.
+    /// </summary>
+    public abstract partial class Port
+    {
+        private readonly global::System.Threading.Mutex m_Mutex = new global::System.Threading.Mutex();
+        private readonly global::Agilent.CommonBaseband.HWControl.EventMutex m_EventMutex = new global::Agilent.CommonBaseband.HWControl.EventMutex();
+        private readonly global::Agilent.CommonBaseband.HWControl.SubscriberList m_SubscriberList = new global::Agilent.CommonBaseband.HWControl.SubscriberList();
+        public global::Agilent.CommonBaseband.HWControl.EventMutex eventMutex { get { return m_EventMutex; } }
+        public global::Agilent.CommonBaseband.HWControl.SubscriberList subscriberList { get { return m_SubscriberList; } }
+        /// <summary>Calls every subscriber of that device whose mask shares a bit with eventFlags.</summary>
+        public void SignalEvents(uint device, int eventFlags) { m_SubscriberList.Signal(this, device, eventFlags); }
+        public void ParseTarget(uint target, out uint xbar, out uint device, out uint function) { xbar = (target >> 24) & 0xFF; device = (target >> 16) & 0xFF; function = target & 0xFFFF; }
+        public abstract int ReadRegister(uint target);
+        public abstract void WriteRegister(uint target, int data);
+        protected abstract void SetInterruptMask(uint device, int intMask);
+        /// <summary>Keeps the subscription; SignalEvents calls it for the bits of its mask.</summary>
+        public virtual void EventSubscribe(global::Agilent.CommonBaseband.HWControl.PortEventDelegate handler, uint device, int mask, bool clear, object subscriberInfo)
+        {
+            m_EventMutex.WaitOne();
+            try
+            {
+                m_SubscriberList.Add(new global::Agilent.SAP.SelxNative.Subscription(handler, device, mask, subscriberInfo));
+            }
+            finally
+            {
+                m_EventMutex.ReleaseMutex();
+            }
+        }
+        public static uint BuildTarget(uint xbar, uint device, uint function) { return ((xbar & 0xFF) << 24) | ((device & 0xFF) << 16) | (function & 0xFFFF); }
+        public global::System.Threading.Mutex Mutex { get { return m_Mutex; } }
+    }
+    public partial class PortEventArgs : global::System.EventArgs
+    {
+        public int EventFlags { get; set; }
+    }
+    public delegate void PortEventDelegate(object sender, global::Agilent.CommonBaseband.HWControl.PortEventArgs eventArgs);
+    /// <summary>
+    /// A receiver channel's FIR filter: shape, mode, length, delay and, for a custom shape, its taps.
+    /// Combine cascades two filters into one custom filter.
+    /// </summary>
+    public partial class Filter
+    {
+        /// <summary>How taps are applied: Complex taps are interleaved, real part first.</summary>
+        public enum FilterModes { Complex, Real, Default, OUTPUT_FILTER, Realtime, Void }
+        /// <summary>Filter shapes. Off is 0: a setting of 0 means no filter is on.</summary>
+        public enum FilterShapes { Off, Custom, Low, Gaussian, RaisedCosine, RootCosine, RootShortNyquist, ShortNyquist, Pulse, ZeroSpan, None }
+
+        private double[] m_CustomTaps = new double[0];
+        public FilterShapes Shape { get; set; }
+        public FilterModes Mode { get; set; }
+        public int TapCount { get; set; }
+        public double Delay { get; set; }
+        public double Alpha { get; set; }
+        public double Bandwidth { get; set; }
+        /// <summary>Keeps a copy of the taps of a custom shape.</summary>
+        public void SetCustomFilterTaps(double[] taps) { m_CustomTaps = (double[])taps.Clone(); }
+
+        /// <summary>
+        /// The cascade of two filters: the convolution of their taps, with the delays added. A filter
+        /// of no taps passes the other unchanged. The result is complex when either input is.
+        /// </summary>
+        public static global::Agilent.CommonBaseband.HWControl.CustomFilterSpec Combine(global::Agilent.CommonBaseband.HWControl.CustomFilterSpec first, global::Agilent.Physics.IFilterSpec second)
+        {
+            if (second.TapCount <= 0)
+                return first;
+            bool complex = first.Mode == FilterModes.Complex || second.Mode == FilterModes.Complex;
+            var result = new global::Agilent.CommonBaseband.HWControl.CustomFilterSpec();
+            if (first.TapCount <= 0)
+            {
+                result.TapCount = second.TapCount;
+                result.Delay = second.Delay;
+                result.Mode = second.Mode;
+                result.Coef = new double[second.TapCount * (second.Mode == FilterModes.Complex ? 2 : 1)];
+                second.GetTimeCoef(result.Coef);
+                return result;
+            }
+            double[] a = ComplexTaps(first);
+            double[] b = ComplexTaps(second);
+            int n = first.TapCount + second.TapCount - 1;
+            double[] c = new double[2 * n];
+            for (int i = 0; i < first.TapCount; i++)
+                for (int k = 0; k < second.TapCount; k++)
+                {
+                    c[2 * (i + k)] += a[2 * i] * b[2 * k] - a[2 * i + 1] * b[2 * k + 1];
+                    c[2 * (i + k) + 1] += a[2 * i] * b[2 * k + 1] + a[2 * i + 1] * b[2 * k];
+                }
+            result.TapCount = n;
+            result.Delay = first.Delay + second.Delay;
+            result.Mode = complex ? FilterModes.Complex : first.Mode;
+            if (complex)
+                result.Coef = c;
+            else
+            {
+                result.Coef = new double[n];
+                for (int i = 0; i < n; i++)
+                    result.Coef[i] = c[2 * i];
+            }
+            return result;
+        }
+
+        /// <summary>The taps of a filter as interleaved complex values (imaginary parts 0 when real).</summary>
+        private static double[] ComplexTaps(global::Agilent.Physics.IFilterSpec filter)
+        {
+            bool complex = filter.Mode == FilterModes.Complex;
+            double[] raw = new double[filter.TapCount * (complex ? 2 : 1)];
+            filter.GetTimeCoef(raw);
+            if (complex)
+                return raw;
+            double[] taps = new double[2 * filter.TapCount];
+            for (int i = 0; i < filter.TapCount; i++)
+                taps[2 * i] = raw[i];
+            return taps;
+        }
+    }
+    public partial class ReceiverChannel
+    {
+        public global::Agilent.CommonBaseband.HWControl.Filter ChannelFilter { get; } = new global::Agilent.CommonBaseband.HWControl.Filter();
+        public global::Agilent.CommonBaseband.HWControl.Filter InputFilter { get; } = new global::Agilent.CommonBaseband.HWControl.Filter();
+        /// <summary>The data a channel delivers.</summary>
+        public enum DataTypes { InShort, PowerAccumulation, IQ, Float, I, STRENGTH_PHASE, power, RealInt, ComplexFixed16, Q, ComplexDouble, ComplexFloat, MagSquared, Magnitude, Unsigned, Spectrum, REAL }
+        /// <summary>
+        /// Size of the data the channel holds as set up: the units of one capture (block size times
+        /// blocks), their type (the output data type, IQ when none is set), bytes per unit (one
+        /// 32-bit word) and the bytes used.
+        /// </summary>
+        public void GetDataInfo(out int numUnitsOfData, out global::Agilent.CommonBaseband.HWControl.ReceiverChannel.DataTypes dataType, out int dataUnitSize, out int numBytesUsed)
+        {
+            numUnitsOfData = BlockSize * global::System.Math.Max(1, BlocksPerCapture);
+            dataType = OutputDataType is global::Agilent.CommonBaseband.HWControl.ReceiverChannel.DataTypes ? (global::Agilent.CommonBaseband.HWControl.ReceiverChannel.DataTypes)OutputDataType : global::Agilent.CommonBaseband.HWControl.ReceiverChannel.DataTypes.IQ;
+            dataUnitSize = 4;
+            numBytesUsed = numUnitsOfData * dataUnitSize;
+        }
+        public static int GetDataScaleFactor(object powerAccumulation) { return default; }
+        public static global::Agilent.CommonBaseband.HWControl.TriggerConditionsForFMT TriggerConditionsForFMT { get; set; }
+        public static global::Agilent.CommonBaseband.HWControl.InputDataSelects InputDataSelects { get; set; }
+        /// <summary>
+        /// Scales raw words into scaled: each value times scale, as many as both segments hold. The
+        /// data type and size are not used by the stand-in; overRange is left as it is.
+        /// </summary>
+        public static void ScaleData<T>(global::System.ArraySegment<int> raw, global::System.ArraySegment<T> scaled, global::Agilent.CommonBaseband.HWControl.ReceiverChannel.DataTypes dataType, object dataSize, double scale, ref bool overRange)
+        {
+            int n = global::System.Math.Min(raw.Count, scaled.Count);
+            for (int i = 0; i < n; i++)
+                scaled.Array[scaled.Offset + i] = (T)global::System.Convert.ChangeType(raw.Array[raw.Offset + i] * scale, typeof(T));
+        }
+        public static object RF { get; set; }
+        public static object IF { get; set; }
+        public double CenterFrequency { get; set; }
+        public object TriggerMode { get; set; }
+        public uint TriggerHoldoff { get; set; }
+        public bool AutoDataOutput { get; set; }
+        public int BlockSize { get; set; }
+        public int BlocksPerCapture { get; set; }
+        public object OutputDataType { get; set; }
+        public object DataSampleSize { get; set; }
+        public global::Agilent.CommonBaseband.HWControl.ReceiverChannelAccumulation Accumulation { get; set; }
+        public bool FifoMode { get; set; }
+        public global::Agilent.CommonBaseband.HWControl.CaptureMemorySegment CaptureSegment { get; set; }
+        public bool SyncFreeRun { get; set; }
+        public double InputSampleRate { get; set; }
+        public double SampleRate { get; set; }
+        public int TriggerDelay { get; set; }
+        public object TriggerSource { get; set; }
+        public object InputDataSelect { get; set; }
+        public bool TriggerArmRequired { get; set; }
+        public bool ScalingFactorOn { get; set; }
+        public double ScalingFactor { get; set; }
+        public static global::Agilent.CommonBaseband.HWControl.ChannelTypes ChannelTypes { get; set; }
+        public double AccumulationScaleFactor { get; set; }
+        public bool ContinuousMode { get; set; }
+        public int TriggerPeriod { get; set; }
+        public bool GenerateMagnitudeMark { get; set; }
+        public double TriggerLevel { get; set; }
+        public object TriggerSlope { get; set; }
+        public double TriggerHysteresis { get; set; }
+        public int TriggerLevelStable { get; set; }
+        /// <summary>The trigger-level-stable sample count the hardware can take; the stand-in takes any.</summary>
+        public int LimitTriggerLevelStableValue(int samples, object triggerSource, object syncScope) { return samples; }
+        public object TriggerFMTCondition { get; set; }
+        public int DisplayedAmplitudeBins { get; set; }
+        public int DisplayedFrequencyBins { get; set; }
+        public bool TrigFMTMaskChange { get; set; }
+        public int[] TrigFMTUpperMaskValues { get; set; }
+        public int[] TrigFMTLowerMaskValues { get; set; }
+        public int TrigFMTMinFFTCount { get; set; }
+        public int TrigFMTCardRoute { get; set; }
+        public bool TrigFMTOutputEnabled { get; set; }
+        public object TimeQualifiedTriggerMode { get; set; }
+        public static global::Agilent.CommonBaseband.HWControl.TimeQualifiedTriggerModes TimeQualifiedTriggerModes { get; set; }
+        public void SetTimeQualifiedTriggerValue1(int triggerValue1, bool fmtEnabled) { }
+        public void SetTimeQualifiedTriggerValue2(int triggerValue2, bool fmtEnabled) { }
+        public partial class DataSelection
+        {
+            public static object None { get; set; }
+            public static object Accumulation { get; set; }
+            public static object Zoom { get; set; }
+            public static object Default { get; set; }
+            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.DataSelection MeasurementCaptureA { get; set; }
+            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.DataSelection Off { get; set; }
+            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.DataSelection INPHASE_QUADRATURE { get; set; }
+            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.DataSelection OFF { get; set; }
+            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.DataSelection SingleA;
+            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.DataSelection SingleB;
+            public static object Disabled { get; set; }
+            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.DataSelection INPHASE_IN;
+            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.DataSelection QUADRATURE_IN;
+            public static object Feldspar { get; set; }
+        }
+        public partial class DataSizes
+        {
+            public static object Size32 { get; set; }
+            public static object Size16 { get; set; }
+            public static object Eight { get; set; }
+            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.DataSizes INT { get; set; }
+            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.DataSizes LONG { get; set; }
+            public static object Bits16 { get; set; }
+            public static object _18_Bit { get; set; }
+            public static object Bits32 { get; set; }
+            public static object data16 { get; set; }
+        }
+        public partial class TriggerModes
+        {
+            public static object TriggerEnabled { get; set; }
+            public static object Immediate { get; set; }
+            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.TriggerModes Single;
+            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.TriggerModes ExtraWideTriggered;
+            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.TriggerModes Continuous;
+            public static object Repetitive { get; set; }
+            public static object Off { get; set; }
+            public static object OneShot { get; set; }
+            public static object Armed { get; set; }
+        }
+        public partial class TriggerSources
+        {
+            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.TriggerSources None { get; set; }
+            public static object External { get; set; }
+            public static object Level { get; set; }
+            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.TriggerSources Continuous { get; set; }
+            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.TriggerSources InternalTriggerAMagnitude;
+            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.TriggerSources InternalTriggerBMagnitude;
+            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.TriggerSources ChannelMagnitude;
+            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.TriggerSources ChannelAInphase;
+            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.TriggerSources ChannelQuadrature;
+            public static object ExternalTriggerRisingEdge { get; set; }
+            public static object ExternalTriggerA { get; set; }
+            public static object SingleArmed { get; set; }
+            public static object Free { get; set; }
+            public static object Auto { get; set; }
+            public static object FEG_AUTOMATCHING { get; set; }
+            public static object IMMEDIATE { get; set; }
+            public static object NONE { get; set; }
+            public static object NORMAL { get; set; }
+            public static object TRIG0_IN { get; set; }
+            public static object Void { get; set; }
+            public static object AutoTrigger { get; set; }
+            public static object Line { get; set; }
+            public static object FreeRun { get; set; }
+            public static object BypassedAdcMag { get; set; }
+            public static object AdcI { get; set; }
+            public static object AdcQ { get; set; }
+            public static object DdcMag { get; set; }
+            public static object Disabled { get; set; }
+            public static object DdcI { get; set; }
+            public static object DdcQ { get; set; }
+            public static object CommonTrigger { get; set; }
+            public static object Immediate { get; set; }
+        }
+    }
+    public partial class ReceiverChannelAccumulation
+    {
+        public object Mode { get; set; }
+    }
+    /// <summary>
+    /// Events a receiver raises. The host's numbering is not had here: the values run from 0 to
+    /// Count-1 in this order, as ReceiverApiWrapper indexes its wait handles by them.
+    /// </summary>
+    public enum ReceiverEvents
+    {
+        None, NoOverloadStatusChanged, FFTBufferSwapIndicator, FFTMemoryReadModeOverflowIndicator,
+        RTSAPostTriggerComplete, TRIGGERED, HW_RUNNING, GetData, MasterTimeTriggered, ADCTriggered,
+        GaussBar2Triggered, Scpiq, Overrange, TriggerInput, TriggerPostTrigger, Scpiq2, Overrange2,
+        TriggerInput2, TriggerPostTrigger2, userReg0Sts, triggered, ADState_IDLE, AdcOverRangelEvent,
+        AdcQOverRangelEvent, CaptureCompleteA, CaptureCompleteB, AllDasReady, AllOverrange, Active,
+        PortDone0, PortDone1, Waiting, PortOverflow1, ControlStreamDone, PartialProgress, AllBandDataActive,
+        SegmentedCaptureEvent, CaptureCompleteEvent, Channel1DataEvent, SegmentedCaptureDoneEvent,
+        CommonEvent, TriggerEvent, DataReady, AuxilliaryTimer0, AcquisitionDataAvailable, Channel0DataEvent,
+        X42, Rx42, CaptureDone, AcquisitionChannel0, FFTMemoryUnderflow, InternalTriggerAMagnitude, A,
+        InternalTriggerBMagnitude, B, ExternalTriggerRisingEdge, TriggerArmedA, TriggerArmedB, TriggerA,
+        TriggerB, SettlingInputRisingEdge
+    }
+    /// <summary>The IF calibration object of a receiver: step-cal correction filter and adjustment model.</summary>
+    public partial class IFCalibration : global::NativeWrapper.IFeldsparAlignment
+    {
+        public double IfFreqShift { get; set; }
+        public double AdjFreqShift { get; set; }
+        public void SetUpStepCal(object receiverApi, int arg1, global::Agilent.Physics.CalOptions opt) { }
+        public global::Agilent.Physics.RawStepResult MeasureStep(object receiverApi, int arg1, global::Agilent.Physics.CalOptions opt, object arg3) { return default; }
+        public global::Agilent.CommonBaseband.HWControl.StepCalComplexResult CalculateCorrectionFilter(object raw, object opt) { return default; }
+        public void CreateAdjustment(object coefficients, object coefficients2, out double[] calculatedAdjustmentModel) { calculatedAdjustmentModel = default; }
+        public bool CorrectionEnabled { get; set; }
+        public void SetCorrectionFilter(global::Agilent.CommonBaseband.HWControl.StepCalComplexResult currentStepCalFilter) { }
+        public global::Agilent.CommonBaseband.DspLib.Complex[] LoadAdjustment(double[] adjustmentModel) { return default; }
+        public int ncor { get; set; }
+        public int N { get; set; }
+        public double AdcSampleRate { get; set; }
+        public bool ReverseFrequency { get; set; }
+        public bool IsBaseband { get; set; }
+        /// <summary>Which IF filter path an IF/IQ calibration was made on.</summary>
+        public enum CalibrationFilterType { }
+        public global::Agilent.CommonBaseband.HWControl.IFCalibration.CalibrationFilterType CurrentFilterType { get; set; }
+        /// <summary>Delay of the trigger-adjust all-pass filter; 0 disables it.</summary>
+        public double DelayAdjust { get; set; }
+    }
+    /// <summary>The capture set-up a receiver reports for an acquisition, to be handed back when its data are output.</summary>
+    public partial class CaptureSettings
+    {
+        public object[] Channel { get; set; }
+    }
+    /// <summary>Detector of the real-time spectrum hardware.</summary>
+    public enum DetectorModeType { Positive, Negative, Average, RMS }
+    /// <summary>One entry of a segmented-capture tag buffer: where a segment lies, when it triggered and its average power.</summary>
+    public interface ISegmentedCaptureTagBuffer1
+    {
+        int StartSample { get; set; }
+        int EndSample { get; set; }
+        long TriggerTime { get; set; }
+        double AveragePower { get; set; }
+    }
+    /// <summary>The calibration object of a receiver on an AIF255 digitizer.</summary>
+    public partial class WbAif255Calibration : global::Agilent.Physics.WbdifCalibration
+    {
+    }
+    public partial class Receiver : global::Agilent.CommonBaseband.HWControl.ReceiverSettings
+    {
+        public static global::Agilent.Physics.Configurations Configurations { get; set; }
+        public static global::Agilent.Physics.DigitalInputs DigitalInputs { get; set; }
+        public static int FeldsparTapCount { get; set; }
+        public void Stop() { }
+        public object Calibration { get; set; }
+        public global::Agilent.Physics.RTSA RTSA { get; set; }
+        public global::Agilent.Physics.ReceiverMemoryManager MemoryManager { get; set; }
+        public object SyncScope { get; set; }
+        public bool MultiCaptureMode { get; set; }
+        public void ClearEvents(global::Agilent.CommonBaseband.HWControl.ReceiverEvents eventsToClear) { }
+        public object Configuration { get; set; }
+        public object DigitalInput { get; set; }
+        public object AuxiliaryMuxConnections { get; set; }
+        public object Options { get; set; }
+        public void WriteUserRegister(int i, int arg1) { }
+        public global::Agilent.Physics.ControlStream ControlStream { get; set; }
+        public void Apply(bool needCalSetup) { }
+        public global::Agilent.CommonBaseband.HWControl.CaptureSettings GetCaptureSettings() { return default; }
+        public double EstimateTransitDelay(int arg0) { return default; }
+        public void WaitForEvent(object portDone0) { }
+        public void ArmFeldsparChannelSynchronization() { }
+        public void Start() { }
+        public void TriggerArm(int arg0) { }
+        public void Apply() { }
+        public void SetTimer(uint arg0) { }
+        public static double EstimateTransitDelay(global::Agilent.CommonBaseband.HWControl.Receiver receiver, object cHANNEL0, object cHANNEL02) { return default; }
+        public void SaveTriggerState(object cHANNEL1) { }
+        public void SetMarkEvent() { }
+        public global::Agilent.CommonBaseband.HWControl.RxFpga RxFpga { get; } = new global::Agilent.CommonBaseband.HWControl.RxFpga();
+        public object ActivePort { get; set; }
+        public void StartDataOutput(int arg0, int arg1, int numPoints) { }
+        public void GetData(int arg0, double[] dataBuf, out bool overLoadBitSet, double arg3, int arg4, object arg5) { overLoadBitSet = default; }
+        public object ExternalTriggerSelect { get; set; }
+        public object SyncMode { get; set; }
+        public object WaitForSettle { get; set; }
+        public global::Agilent.Physics.ReceiverTriggerRegister[] TriggerOutput { get; set; }
+    }
+    public partial class ReceiverSettings
+    {
+        public ReceiverSettings(double inputSampleRate) { }
+        public static void Copy(global::Agilent.CommonBaseband.HWControl.ReceiverSettings source, global::Agilent.CommonBaseband.HWControl.ReceiverSettings destination) { }
+        public ReceiverSettings(global::Agilent.CommonBaseband.HWControl.HardwareType hardwareType, double inputSampleRate) { }
+        public global::Agilent.CommonBaseband.HWControl.ReceiverChannel[] Channels { get; set; }
+        public void Reset() { }
+        public global::Agilent.CommonBaseband.HWControl.APD APD { get; set; }
+        public ReceiverSettings() { }
+    }
+    /// <summary>
+    /// The receiver FPGA's register set. Each register keeps what is written or applied to it and
+    /// reads back the same; nothing reaches a board.
+    /// </summary>
+    public partial class RxFpga
+    {
+        public static global::Agilent.Physics.CommandRegister CommandRegister { get; set; }
+        public static global::Agilent.Physics.RxFpgaControlRegister ControlRegister { get; set; }
+        public global::Agilent.Physics.Meas0 Meas0 { get; set; }
+        public global::Agilent.Physics.FastCap FastCap { get; set; }
+        public void SetSampleSelect(object activePort, int arg1, global::System.ArraySegment<int> arg2, int arg3) { }
+        public void Apply(object activePort, bool arg1) { }
+        /// <summary>Optional features an FPGA image may have.</summary>
+        public enum Capability { Ddr, HighPerformance, LO, MEMORY_PINGPONG, SOURCEIQ_TIME, OutputSettling }
+        public static void Initialize(object iOPort, object wideband) { }
+        /// <summary>Sets the memory interface delay of the board behind the port.</summary>
+        public static void SetMemoryDelay(object port, int lane, int delay) { }
+        /// <summary>The stand-in FPGA image has none of the optional capabilities.</summary>
+        public bool HaveCapability(global::Agilent.CommonBaseband.HWControl.RxFpga.Capability capability) { return false; }
+        /// <summary>Writes every register to the FPGA; forceWrite also writes those that did not change.</summary>
+        public void Apply() { }
+        public void Apply(bool forceWrite) { }
+        public global::Agilent.CommonBaseband.HWControl.RxFpga.Register Command { get; } = new global::Agilent.CommonBaseband.HWControl.RxFpga.Register();
+        public global::Agilent.CommonBaseband.HWControl.RxFpga.ControlBits Control { get; } = new global::Agilent.CommonBaseband.HWControl.RxFpga.ControlBits();
+        public global::Agilent.CommonBaseband.HWControl.RxFpga.EventRegister Event { get; } = new global::Agilent.CommonBaseband.HWControl.RxFpga.EventRegister();
+        public global::Agilent.CommonBaseband.HWControl.RxFpga.EventRegister EventClear { get; } = new global::Agilent.CommonBaseband.HWControl.RxFpga.EventRegister();
+        public global::Agilent.CommonBaseband.HWControl.RxFpga.PvtControlBits PVTControl { get; } = new global::Agilent.CommonBaseband.HWControl.RxFpga.PvtControlBits();
+        public global::Agilent.CommonBaseband.HWControl.RxFpga.SegmentedCaptureControlRegister SegmentedCaptureControl { get; } = new global::Agilent.CommonBaseband.HWControl.RxFpga.SegmentedCaptureControlRegister();
+        public global::Agilent.CommonBaseband.HWControl.RxFpga.StatusRegister Status { get; } = new global::Agilent.CommonBaseband.HWControl.RxFpga.StatusRegister();
+        /// <summary>The sample count of measurement 0.</summary>
+        public global::Agilent.CommonBaseband.HWControl.RxFpga.Register Meas0SampCnt { get; } = new global::Agilent.CommonBaseband.HWControl.RxFpga.Register();
+        public global::Agilent.CommonBaseband.HWControl.RxFpga.FreqDomainBits FreqDomain { get; } = new global::Agilent.CommonBaseband.HWControl.RxFpga.FreqDomainBits();
+        public global::Agilent.CommonBaseband.HWControl.RxFpga.TrigTimeRegister TrigTime { get; } = new global::Agilent.CommonBaseband.HWControl.RxFpga.TrigTimeRegister();
+        /// <summary>One FPGA register: the value written or applied is kept and read back.</summary>
+        public partial class Register
+        {
+            public int Value { get; set; }
+            public void Apply() { }
+            public void Apply(bool forceWrite) { }
+            public int Read() { return Value; }
+            public void Write(long value) { Value = unchecked((int)value); }
+        }
+        public partial class ControlBits : global::Agilent.CommonBaseband.HWControl.RxFpga.Register
+        {
+            public int ADC15Bit { get; set; }
+            public int AIF255Mark0 { get; set; }
+            public int AIF255Mark1 { get; set; }
+        }
+        public partial class EventRegister : global::Agilent.CommonBaseband.HWControl.RxFpga.Register
+        {
+            public int AdcIOverRange { get; set; }
+            public int AdcQOverRange { get; set; }
+            public static global::Agilent.Physics.EventRegisterBits Bits { get; set; }
+        }
+        public partial class PvtControlBits : global::Agilent.CommonBaseband.HWControl.RxFpga.Register
+        {
+            public int TracePreShiftFact { get; set; }
+        }
+        public partial class SegmentedCaptureControlRegister : global::Agilent.CommonBaseband.HWControl.RxFpga.Register
+        {
+            /// <summary>What starts a segment of a segmented capture.</summary>
+            public enum TriggerSource { External, Magnitude }
+            public int StopCapture { get; set; }
+        }
+        /// <summary>The status register: Settled is 1 once the output settling input has settled.</summary>
+        public partial class StatusRegister : global::Agilent.CommonBaseband.HWControl.RxFpga.Register
+        {
+            public int Settled { get; set; }
+        }
+        /// <summary>The frequency-domain processor: filter enable, selects, marker resets and the four filter coefficients.</summary>
+        public partial class FreqDomainBits : global::Agilent.CommonBaseband.HWControl.RxFpga.Register
+        {
+            public int FiltEn { get; set; }
+            public int MagSel { get; set; }
+            public int MuxSel { get; set; }
+            public int RstMrk0 { get; set; }
+            public int RstMrk1 { get; set; }
+            public int C0 { get; set; }
+            public int C1 { get; set; }
+            public int C2 { get; set; }
+            public int C3 { get; set; }
+            public int Ctrl { get; set; }
+        }
+        /// <summary>The trigger timer: it runs with the host clock from the time last set.</summary>
+        public partial class TrigTimeRegister : global::Agilent.CommonBaseband.HWControl.RxFpga.Register
+        {
+            private global::System.TimeSpan m_Offset = global::System.TimeSpan.Zero;
+            public int ClocksPerTick { get; set; }
+            public global::System.DateTime ReadTime() { return global::System.DateTime.Now + m_Offset; }
+            public void SetTime() { m_Offset = global::System.TimeSpan.Zero; }
+            public void SetTime(global::System.DateTime time) { m_Offset = time - global::System.DateTime.Now; }
+        }
+    }
+    public partial class SampleSelect
+    {
+        public SampleSelect(int arg0, int arg1, int arg2) { }
+        public int ToInt32() { return default; }
+        public SampleSelect() { }
+    }
+    public partial class StepCalComplexResult
+    {
+        public double StepMagnitude { get; set; }
+        public object[] Coefficients { get; set; }
+        public global::Agilent.CommonBaseband.HWControl.StepCalComplexResult CloneReversed() { return default; }
+        public int Delay { get; set; }
+        public StepCalComplexResult(object co, double csmag, int csdelay) { }
+        public StepCalComplexResult(object input, object stepMagnitude, object delay) { }
+        public StepCalComplexResult(global::Agilent.CommonBaseband.DspLib.Complex[] filterCoeffs, int arg1, int arg2) { }
+        public StepCalComplexResult() { }
+    }
+    /// <summary>The event subscriptions of a port.</summary>
+    public partial class SubscriberList
+    {
+        private readonly global::System.Collections.Generic.List<global::Agilent.SAP.SelxNative.Subscription> m_Subscriptions = new global::System.Collections.Generic.List<global::Agilent.SAP.SelxNative.Subscription>();
+        public void Add(global::Agilent.SAP.SelxNative.Subscription subscription) { lock (m_Subscriptions) m_Subscriptions.Add(subscription); }
+        public void Signal(object sender, uint device, int eventFlags)
+        {
+            global::Agilent.SAP.SelxNative.Subscription[] subscriptions;
+            lock (m_Subscriptions) subscriptions = m_Subscriptions.ToArray();
+            foreach (var s in subscriptions)
+                if (s.Device == device && (s.Mask & eventFlags) != 0 && s.Handler != null)
+                    s.Handler(sender, new global::Agilent.CommonBaseband.HWControl.PortEventArgs { EventFlags = eventFlags });
+        }
+    }
+    public partial class TimeoutException : global::System.Exception
+    {
+    }
+    public partial class TimeQualifiedTriggerModes
+    {
+        public object None { get; set; }
+        public object Pass { get; set; }
+        public object Fail { get; set; }
+        public object PassForDurationWithHoldoff { get; set; }
+        public object FailForDurationWithHoldoff { get; set; }
+    }
+    public partial class TriggerConditionsForFMT
+    {
+        public object PassCriteria { get; set; }
+        public object FailCriteria { get; set; }
+        public object PassToFailTransition { get; set; }
+        public object FailToPassTransition { get; set; }
+        public object AnyTransition { get; set; }
+        public object FailToPassToFailTransition { get; set; }
+        public object None { get; set; }
+        public object TriggerDisabled { get; set; }
+    }
+
+    /// <summary>
+    /// The receiver API over a board's port: two channels, the receiver FPGA and the Feldspar part.
+    /// Event subscriptions are kept; with no board no event is raised.
+    /// </summary>
+    public partial class Receiver
+    {
+        private readonly global::System.Collections.Generic.List<global::System.Collections.Generic.KeyValuePair<global::Agilent.CommonBaseband.HWControl.ReceiverEvents, global::NativeWrapper.ReceiverEventDelegate>> m_EventSubscriptions =
+            new global::System.Collections.Generic.List<global::System.Collections.Generic.KeyValuePair<global::Agilent.CommonBaseband.HWControl.ReceiverEvents, global::NativeWrapper.ReceiverEventDelegate>>();
+
+        public Receiver(global::Agilent.CommonBaseband.HWControl.IPort port, global::NativeWrapper.IFeldsparAlignment calibrator, double adcClockRate, double fpgaSandboxClockRate,
+            double feldsparClockRate, double memoryClockRate, int memorySizeMB, bool invertAdcData, global::Agilent.CommonBaseband.HWControl.HardwareType hardwareType)
+        {
+            IOPort = port;
+            Calibration = calibrator;
+            Channels = new global::Agilent.CommonBaseband.HWControl.ReceiverChannel[] { new global::Agilent.CommonBaseband.HWControl.ReceiverChannel(), new global::Agilent.CommonBaseband.HWControl.ReceiverChannel() };
+            RxFpga.Adc.Invert = invertAdcData ? 1 : 0;
+        }
+
+        /// <summary>The port the receiver reads and writes registers through.</summary>
+        public global::Agilent.CommonBaseband.HWControl.IPort IOPort { get; }
+        public global::Agilent.CommonBaseband.HWControl.Feldspar Feldspar { get; } = new global::Agilent.CommonBaseband.HWControl.Feldspar();
+
+        /// <summary>Keeps handler as a subscriber of that event.</summary>
+        public void EventSubscribe(global::NativeWrapper.ReceiverEventDelegate handler, global::Agilent.CommonBaseband.HWControl.ReceiverEvents receiverEvent, bool resetEvent)
+        {
+            lock (m_EventSubscriptions)
+                m_EventSubscriptions.Add(new global::System.Collections.Generic.KeyValuePair<global::Agilent.CommonBaseband.HWControl.ReceiverEvents, global::NativeWrapper.ReceiverEventDelegate>(receiverEvent, handler));
+        }
+    }
+    public partial class RxFpga
+    {
+        public global::Agilent.CommonBaseband.HWControl.RxFpga.AdcBits Adc { get; } = new global::Agilent.CommonBaseband.HWControl.RxFpga.AdcBits();
+        /// <summary>The FPGA image version register.</summary>
+        public global::Agilent.CommonBaseband.HWControl.RxFpga.Register Version { get; } = new global::Agilent.CommonBaseband.HWControl.RxFpga.Register();
+        /// <summary>The ADC input settings: Invert is 1 when the ADC data are inverted.</summary>
+        public partial class AdcBits : global::Agilent.CommonBaseband.HWControl.RxFpga.Register
+        {
+            public int Invert { get; set; }
+        }
+    }
+
+    /// <summary>
+    /// The Feldspar part of a receiver: its status registers and the reading of its temperature.
+    /// CRFSALCLoop and CRFSAttenuator are the source's leveling loop and attenuator parts.
+    /// </summary>
+    public partial class Feldspar
+    {
+        /// <summary>Reads the status registers into values; with no board nothing is read and values keep what they hold.</summary>
+        public void ReadStatus(int[] values) { }
+        /// <summary>The host's conversion of the temperature status word is not had: no temperature (NaN).</summary>
+        public static double ComputeTemperature(int statusWord) { return double.NaN; }
+        public partial class CRFSALCLoop
+        {
+            public void RFBlank(object latchSet) { }
+            public void InitNewSweep(object segment, object calResult, object latchSet) { }
+        }
+        public partial class CRFSAttenuator
+        {
+            public void RFBlank(object latchSet) { }
+            public void InitNewSweep(object segment, object calResult, object latchSet) { }
+        }
+    }
+
+    /// <summary>Serial bus rates, in bits per second.</summary>
+    public enum BaudRate { RATE_312500 = 312500 }
+    /// <summary>The source's serial instrument bus and the rates it reads and writes at.</summary>
+    /// <summary>The source's slug bus: it keeps the last value written at each address.</summary>
+    public partial class SlugBus
+    {
+        private readonly global::System.Collections.Generic.Dictionary<uint, ulong> m_Written = new global::System.Collections.Generic.Dictionary<uint, ulong>();
+        public void Write(uint address, uint value, int bits) { lock (m_Written) m_Written[address] = value; }
+        public void WritePresto(uint address, ushort value) { lock (m_Written) m_Written[address] = value; }
+        public void WritePresto64(uint address, ulong value) { lock (m_Written) m_Written[address] = value; }
+        public global::Agilent.CommonBaseband.HWControl.BaudRate ReadRate { get; set; }
+        public global::Agilent.CommonBaseband.HWControl.BaudRate WriteRate { get; set; }
+    }
+    /// <summary>The source's IQ DAC.</summary>
+    public partial class IQDac
+    {
+    }
+    /// <summary>The serial bus the source shares with other users; its mutex guards each transfer.</summary>
+    public partial class SerialBus
+    {
+        private readonly global::System.Threading.Mutex m_Mutex = new global::System.Threading.Mutex();
+        public global::System.Threading.Mutex Mutex { get { return m_Mutex; } }
+    }
+    /// <summary>
+    /// The source FPGA. UpdateFromHardware refreshes the status, error and event flags from the
+    /// board; with no board they keep their values.
+    /// </summary>
+    public partial class TxFpga
+    {
+        public void Initialize() { }
+        public void UpdateFromHardware() { }
+        public global::Agilent.CommonBaseband.HWControl.SlugBus SlugBus { get; } = new global::Agilent.CommonBaseband.HWControl.SlugBus();
+        public global::Agilent.CommonBaseband.HWControl.IQDac IQDac { get; } = new global::Agilent.CommonBaseband.HWControl.IQDac();
+        public global::Agilent.CommonBaseband.HWControl.SerialBus SerialBus { get; } = new global::Agilent.CommonBaseband.HWControl.SerialBus();
+        public global::Agilent.CommonBaseband.HWControl.TxFpga.StatusFlags Status { get; } = new global::Agilent.CommonBaseband.HWControl.TxFpga.StatusFlags();
+        public global::Agilent.CommonBaseband.HWControl.TxFpga.ErrorFlags Error { get; } = new global::Agilent.CommonBaseband.HWControl.TxFpga.ErrorFlags();
+        public global::Agilent.CommonBaseband.HWControl.TxFpga.EventFlags Event { get; } = new global::Agilent.CommonBaseband.HWControl.TxFpga.EventFlags();
+        public partial class StatusFlags
+        {
+            public int FeldStat { get; set; }
+            public int Stall { get; set; }
+            public int Timer { get; set; }
+            public int CrfsDone { get; set; }
+            public int CrfsRfd { get; set; }
+            public int Arm { get; set; }
+            public int Pause { get; set; }
+            public int Stop { get; set; }
+            public int Sync { get; set; }
+            public int Idle { get; set; }
+            public int Run { get; set; }
+            public int Trig { get; set; }
+        }
+        public partial class ErrorFlags
+        {
+            public int SlugErr { get; set; }
+            public int DspDrop { get; set; }
+            public int FadeDrop { get; set; }
+            public int FadeOvld { get; set; }
+            public int FeldPll { get; set; }
+            public int FeldDcm { get; set; }
+            public int FeldInPll { get; set; }
+            public int MrkErr { get; set; }
+            public int DacDrop { get; set; }
+            public int DacOvld { get; set; }
+            public int IlbErr { get; set; }
+        }
+        public partial class EventFlags
+        {
+            public int Error { get; set; }
+            public int SlugSrq { get; set; }
+            public int CrfsDone { get; set; }
+            public int CrfsEvent { get; set; }
+            public int FeldStat { get; set; }
+            public int Stall { get; set; }
+            public int Timer { get; set; }
+            public int User1 { get; set; }
+            public int User0 { get; set; }
+            public int Arm { get; set; }
+            public int Pause { get; set; }
+            public int Stop { get; set; }
+            public int Sync { get; set; }
+            public int Idle { get; set; }
+            public int Run { get; set; }
+            public int Trig { get; set; }
+            public int Dma3Done { get; set; }
+            public int Dma2Done { get; set; }
+            public int Dma1Done { get; set; }
+            public int Dma0Done { get; set; }
+        }
+    }
+    /// <summary>
+    /// The source API over a board's port: its FPGA, control stream, events and errors. With no
+    /// board no event or error is raised, so a wait ends only by its abort handle or its timeout.
+    /// </summary>
+    public partial class Source
+    {
+        public Source(global::Agilent.CommonBaseband.HWControl.IPort port, global::Agilent.CommonBaseband.HWControl.HardwareType hardwareType) { ActivePort = port as global::Agilent.CommonBaseband.HWControl.Port; }
+        /// <summary>The port the source was opened on.</summary>
+        public global::Agilent.CommonBaseband.HWControl.Port ActivePort { get; }
+        public global::Agilent.CommonBaseband.HWControl.TxFpga TxFpga { get; } = new global::Agilent.CommonBaseband.HWControl.TxFpga();
+        public global::Agilent.Physics.ControlStream ControlStream { get; } = new global::Agilent.Physics.ControlStream();
+        /// <summary>The errors that raise the Fault event.</summary>
+        public global::Agilent.Physics.HardwareManager.SourceError ErrorMask { get; set; }
+        public void ClearEvents(global::Agilent.Physics.SourceEvent events) { }
+        public void ClearErrors(global::Agilent.Physics.HardwareManager.SourceError errors) { }
+        /// <summary>
+        /// Waits for one of events. A set abortEvent throws AbortException; the timeout returns no
+        /// event when msTimeout is 0 and throws TimeoutException otherwise (-1 waits for ever).
+        /// </summary>
+        public global::Agilent.Physics.SourceEvent WaitForEvent(global::Agilent.Physics.SourceEvent events, int msTimeout, global::System.Threading.WaitHandle abortEvent)
+        {
+            if (abortEvent != null)
+            {
+                if (abortEvent.WaitOne(msTimeout))
+                    throw new global::Agilent.CommonBaseband.HWControl.AbortException();
+            }
+            else
+                global::System.Threading.Thread.Sleep(msTimeout);
+            if (msTimeout == 0)
+                return 0;
+            throw new global::Agilent.CommonBaseband.HWControl.TimeoutException();
+        }
+    }
+
+    /// <summary>
+    /// The receiver's acquisition calls: start, apply, data output and reads, segmented capture.
+    /// With no board a read fills nothing and a wait ends only by its abort handle or its timeout,
+    /// like Source.WaitForEvent.
+    /// </summary>
+    public partial class Receiver
+    {
+        private int m_MemorySizeMB;
+        public void Start(global::Agilent.CommonBaseband.HWControl.ReceiverSettings settings) { }
+        public void Apply(global::Agilent.CommonBaseband.HWControl.ReceiverSettings settings, bool needCalSetup) { }
+        /// <summary>A manual trigger.</summary>
+        public void Trigger() { }
+        public void ResetCapabilities() { }
+        /// <summary>Shifts the channel's trigger time by offset seconds.</summary>
+        public void TimeShift(double offset, int channel) { }
+        public void BlockMagnitudeTrigger(bool block) { }
+        public void EnableFMTCrossTrigger(bool enable) { }
+        public void SetMemorySize(int megaBytes) { m_MemorySizeMB = megaBytes; }
+        public bool CalFilterAutoScaling { get; set; }
+        /// <summary>Gain of the calibration filter that auto scaling divides out; with no filter loaded it is 1.</summary>
+        public double GetCalFilterScaleFactor() { return 1.0; }
+        public object[] AvailableDigitalInputs { get; set; }
+        public global::Agilent.CommonBaseband.HWControl.Receiver.SegmentedCaptureSettings SegmentedCapture { get; } = new global::Agilent.CommonBaseband.HWControl.Receiver.SegmentedCaptureSettings();
+        /// <summary>Starts moving histogram memory (from a byte address, length in words) to the data output.</summary>
+        public void StartHistogramDataFlush(int startAddress, int length) { }
+        public void StartDataOutput(int channel, global::Agilent.CommonBaseband.HWControl.CaptureSettings captureSettings, int offset, int length) { }
+        public void GetRawData<T>(int channel, global::System.ArraySegment<T> data, int msTimeout, global::System.Threading.WaitHandle abortEvent) { }
+        public void GetRawData<T>(int channel, T[] data, int msTimeout, global::System.Threading.WaitHandle abortEvent) { }
+        public void GetData<T>(int channel, global::System.ArraySegment<T> data, out bool overRange, double scale, int msTimeout, global::System.Threading.WaitHandle abortEvent) { overRange = false; }
+        public global::Agilent.CommonBaseband.HWControl.ReceiverEvents WaitForEvent(global::Agilent.CommonBaseband.HWControl.ReceiverEvents events, int msTimeout)
+        {
+            return WaitForEvent(events, msTimeout, null);
+        }
+        /// <summary>
+        /// Waits for one of events. A set abortEvent throws AbortException; the timeout returns no
+        /// event when msTimeout is 0 and throws TimeoutException otherwise (-1 waits for ever).
+        /// </summary>
+        public global::Agilent.CommonBaseband.HWControl.ReceiverEvents WaitForEvent(global::Agilent.CommonBaseband.HWControl.ReceiverEvents events, int msTimeout, global::System.Threading.WaitHandle abortEvent)
+        {
+            if (abortEvent != null)
+            {
+                if (abortEvent.WaitOne(msTimeout))
+                    throw new global::Agilent.CommonBaseband.HWControl.AbortException();
+            }
+            else
+                global::System.Threading.Thread.Sleep(msTimeout);
+            if (msTimeout == 0)
+                return global::Agilent.CommonBaseband.HWControl.ReceiverEvents.None;
+            throw new global::Agilent.CommonBaseband.HWControl.TimeoutException();
+        }
+        /// <summary>Segmented capture set-up: segment count, pre/post-trigger and segment lengths, timeout.</summary>
+        public partial class SegmentedCaptureSettings
+        {
+            public bool Enabled { get; set; }
+            public int Count { get; set; }
+            public int PreTrigger { get; set; }
+            public int PostTrigger { get; set; }
+            public bool FixedSegmentSize { get; set; }
+            public int SegmentSize { get; set; }
+            public int TimeoutInMSec { get; set; }
+            public global::Agilent.CommonBaseband.HWControl.RxFpga.SegmentedCaptureControlRegister.TriggerSource TriggerSource { get; set; }
+        }
+    }
+
+    /// <summary>The Feldspar part's mode, OFDM and filter-mode fields; Apply writes them (to no board here).</summary>
+    public partial class Feldspar
+    {
+        public global::Agilent.CommonBaseband.HWControl.Feldspar.ModeFields ModeA { get; } = new global::Agilent.CommonBaseband.HWControl.Feldspar.ModeFields();
+        public global::Agilent.CommonBaseband.HWControl.Feldspar.OfdmFields Ofdm { get; } = new global::Agilent.CommonBaseband.HWControl.Feldspar.OfdmFields();
+        public global::Agilent.CommonBaseband.HWControl.Feldspar.FilterModeFields FilterMode2 { get; } = new global::Agilent.CommonBaseband.HWControl.Feldspar.FilterModeFields();
+        public void Apply() { }
+        public partial class ModeFields { public int OutputType { get; set; } }
+        public partial class OfdmFields { public int Offset { get; set; } }
+        public partial class FilterModeFields { public int Function { get; set; } }
+    }
+}

@@ -1,0 +1,90 @@
+// Stand-in for the host framework's device layer (namespace HwMgr.Devices): the instrument's
+// devices are not reached; these types carry what the model read from its devices file.
+namespace HwMgr.Devices
+{
+    /// <summary>The identification header held in an assembly's EEPROM.</summary>
+    public class ManagedEepromHeader
+    {
+        public ManagedEepromHeader(string headerString)
+        {
+            HeaderString = headerString;
+        }
+
+        public string HeaderString { get; }
+
+        /// <summary>The board's hardware id (e.g. "0056.00..."), as the header gives it; empty when unknown.</summary>
+        public string HardwareIdString { get; set; } = "";
+
+        /// <summary>The assembly (part) name the header gives; empty when unknown.</summary>
+        public string AssemblyName { get; set; } = "";
+    }
+}
+
+namespace HwMgr.Devices
+{
+    public partial class CrfsSerialDevice : global::HwMgr.Devices.HardwareDevice
+    {
+        public void SetLockHandle(nint zero) { }
+    }
+    public partial class Device
+    {
+    }
+    public partial class HardwareDevice : global::HwMgr.Devices.Device
+    {
+    }
+    public partial class IDriverAdapter
+    {
+        public float TriggerDelay { get; set; }
+        public void TriggerSourceAuto() { }
+        public void TriggerSourceExternal(int inputPort, int arg1, double levelRatioDefault, object triggerSlopeNeg) { }
+        public void TriggerSourceIFMag(int arg0, double trigLevel, global::Keysight.Physics.IVIDriverAdapter.TriggerSlopeEnum slope) { }
+    }
+    public partial class InstrumentUSBDevice : global::Agilent.Physics.Device.UsbDevice
+    {
+        public string ID { get; set; }
+    }
+    public partial class IviDevice
+    {
+        public string Name { get; set; }
+        public string Suffix { get; set; }
+        public object DeviceResource { get; set; }
+    }
+    public partial class NonTransparentBridgeDevice : global::HwMgr.Devices.HardwareDevice
+    {
+        public bool Bound { get; set; }
+        public void ReadData<T>(int channel, global::System.ArraySegment<T> data, int length, int msTimeout, global::System.Threading.EventWaitHandle waitEvent) { }
+        public void ReadData(int channel, global::System.IntPtr data, int length, int msTimeout, global::System.Threading.EventWaitHandle waitEvent) { }
+        public void FlushData(int channel, int length, int msTimeout, global::System.Threading.EventWaitHandle waitEvent) { }
+        public void WriteData(int[] data, int length, int msTimeout, global::System.Threading.EventWaitHandle waitEvent) { }
+        public void Ping(int arg0) { }
+        public uint DataAvail(int channel, int msTimeout, global::System.Threading.EventWaitHandle waitEvent) { return default; }
+        public void Wait(uint arg0) { }
+        public void WriteToDevice(object eventChannel, byte[] arg1, int arg2, int arg3, object waitEvent) { }
+        public bool ReadFromDevice(object lclEvent, byte[] data, int length, int arg3, object arg4, bool arg5) { return default; }
+        public global::HwMgr.Devices.NonTransparentBridgeDevice.NonTransparentBridgeChannel OpenNewChannel(object arg0, bool arg1) { return default; }
+        public void WriteIobToDevice(object eventChannel, int arg1, int arg2) { }
+        public void DrainChannel(object eventChannel) { }
+        public string PathName { get; set; }
+        public bool WriteToDevice(object shellChannel, byte[] cmdBuffer, int len) { return default; }
+        public bool WriteToDevice(object cmdChannel, byte[] data, int length, int msTimeout) { return default; }
+        public bool ReadFromDevice(object channel, byte[] data, int length, int msTimeout) { return false; }
+        public bool DeviceControl(object channel, object availDataControl, object arg2, int arg3, uint[] numBytesBuf, int arg5, out uint bytesReturned, int timeOut) { bytesReturned = default; return default; }
+        public object Channel { get; set; }
+        public void SetAbortDelay(int arg0) { }
+        /// <summary>Brings the device's data channel back in step after a capture; force does so even when it looks settled.</summary>
+        public void ResyncChannel(bool force) { }
+        public bool ReadFromDevice(object channel, byte[] sendBuffer, int arg2, int arg3, object abortEvent) { return default; }
+        public partial class NonTransparentBridgeChannel : global::System.IDisposable
+        {
+            public void Dispose() { }
+            public global::Microsoft.Win32.SafeHandles.SafeFileHandle Fd { get; set; }
+            public NonTransparentBridgeChannel(object fd) { }
+            public NonTransparentBridgeChannel() { }
+        }
+    }
+    public partial class PciDevice
+    {
+        public object ExtensionInfo { get; set; }
+    }
+
+}

@@ -1,0 +1,214 @@
+// Stand-in for the host framework's latch layer (namespace HwMgr.Latches): a latch is a block of
+// memory that keeps what is written to it and reads it back; no instrument is reached.
+using System;
+using System.Threading;
+
+namespace HwMgr.Latches
+{
+    /// <summary>
+    /// A model latch of NumElements elements of NumBytes bytes each (a continuous data stream is
+    /// one block of NumBytes bytes). Scalar writes go to element 0 and are cut to its width.
+    /// </summary>
+    public class Latch
+    {
+        private readonly byte[] m_Data;
+        private readonly int m_Address;
+        private readonly object m_Sync = new object();
+        private int m_PendingWrites;
+        private bool m_Cancelled;
+
+        public Latch(string name, int numBytes, int numElements, int address, bool continuousDataStream, bool usesFloatingPointValues)
+        {
+            Name = name;
+            NumBytes = numBytes;
+            NumElements = numElements;
+            m_Address = address;
+            ContinuousDataStream = continuousDataStream;
+            UsesFloatingPointValues = usesFloatingPointValues;
+            m_Data = new byte[continuousDataStream ? numBytes : numBytes * Math.Max(1, numElements)];
+        }
+
+        public string Name { get; }
+        public int NumBytes { get; }
+        public int NumElements { get; }
+        public bool ContinuousDataStream { get; }
+        public bool UsesFloatingPointValues { get; }
+        public bool Lock { get; set; }
+
+        private int Width { get { return ContinuousDataStream ? 1 : NumBytes; } }
+
+        private bool Write(int index, ulong value, int width)
+        {
+            lock (m_Sync)
+            {
+                int offset = index * width;
+                if (index < 0 || offset + width > m_Data.Length)
+                    return false;
+                for (int i = 0; i < width; i++)
+                    m_Data[offset + i] = (byte)(value >> (8 * i));
+                m_PendingWrites++;
+                Monitor.PulseAll(m_Sync);
+                return true;
+            }
+        }
+
+        private bool Read(int index, out ulong value, int width)
+        {
+            value = 0;
+            lock (m_Sync)
+            {
+                int offset = index * width;
+                if (index < 0 || offset + width > m_Data.Length)
+                    return false;
+                for (int i = 0; i < width && i < 8; i++)
+                    value |= (ulong)m_Data[offset + i] << (8 * i);
+                return true;
+            }
+        }
+
+        private bool WriteScalar(ulong value) { return Write(0, value, Math.Min(8, ContinuousDataStream ? m_Data.Length : NumBytes)); }
+        private bool ReadScalar(out ulong value) { return Read(0, out value, Math.Min(8, ContinuousDataStream ? m_Data.Length : NumBytes)); }
+
+        public bool Set(byte value) { return WriteScalar(value); }
+        public bool Set(ushort value) { return WriteScalar(value); }
+        public bool Set(uint value) { return WriteScalar(value); }
+        public bool Set(int value) { return WriteScalar((uint)value); }
+        public bool Set(ulong value) { return WriteScalar(value); }
+        public bool SetFloating(float value) { return WriteScalar(BitConverter.SingleToUInt32Bits(value)); }
+        public bool SetFloating(double value) { return WriteScalar(BitConverter.DoubleToUInt64Bits(value)); }
+
+        public bool Get(ref byte value) { bool ok = ReadScalar(out ulong v); value = (byte)v; return ok; }
+        public bool Get(ref ushort value) { bool ok = ReadScalar(out ulong v); value = (ushort)v; return ok; }
+        public bool Get(ref uint value) { bool ok = ReadScalar(out ulong v); value = (uint)v; return ok; }
+        public bool Get(ref int value) { bool ok = ReadScalar(out ulong v); value = (int)v; return ok; }
+        public bool Get(ref ulong value) { return ReadScalar(out value); }
+        public bool GetFloating(ref float value) { bool ok = ReadScalar(out ulong v); value = BitConverter.UInt32BitsToSingle((uint)v); return ok; }
+        public bool GetFloating(ref double value) { bool ok = ReadScalar(out ulong v); value = BitConverter.UInt64BitsToDouble(v); return ok; }
+
+        private bool SetRange(int count, Func<int, ulong> item, int size, uint start)
+        {
+            int width = ContinuousDataStream ? size : NumBytes;
+            for (int i = 0; i < count; i++)
+                if (!Write((int)start + i, item(i), width))
+                    return false;
+            return true;
+        }
+
+        private bool GetRange(int count, Action<int, ulong> item, int size, uint start)
+        {
+            int width = ContinuousDataStream ? size : NumBytes;
+            for (int i = 0; i < count; i++)
+            {
+                if (!Read((int)start + i, out ulong v, width))
+                    return false;
+                item(i, v);
+            }
+            return true;
+        }
+
+        public bool Set(int count, byte[] buffer, uint start) { return SetRange(count, i => buffer[i], 1, start); }
+        public bool Set(int count, ushort[] buffer, uint start) { return SetRange(count, i => buffer[i], 2, start); }
+        public bool Set(int count, uint[] buffer, uint start) { return SetRange(count, i => buffer[i], 4, start); }
+        public bool Set(int count, ulong[] buffer, uint start) { return SetRange(count, i => buffer[i], 8, start); }
+        public bool Get(int count, byte[] buffer, uint start) { return GetRange(count, (i, v) => buffer[i] = (byte)v, 1, start); }
+        public bool Get(int count, ushort[] buffer, uint start) { return GetRange(count, (i, v) => buffer[i] = (ushort)v, 2, start); }
+        public bool Get(int count, uint[] buffer, uint start) { return GetRange(count, (i, v) => buffer[i] = (uint)v, 4, start); }
+        public bool Get(int count, ulong[] buffer, uint start) { return GetRange(count, (i, v) => buffer[i] = v, 8, start); }
+        public bool Get(byte[] buffer) { return Get(buffer.Length, buffer, 0); }
+        public bool Get(ushort[] buffer) { return Get(buffer.Length, buffer, 0); }
+        public bool Get(uint[] buffer) { return Get(buffer.Length, buffer, 0); }
+        public bool Get(ulong[] buffer) { return Get(buffer.Length, buffer, 0); }
+
+        /// <summary>
+        /// Control calls: 0 gives the address, 1 the size code (0: 1 byte, 1: 2 bytes, 2: 4 bytes,
+        /// 4: 8 bytes); the queue-off code releases a waiting call. Others succeed with 0.
+        /// </summary>
+        public int Ctrl(int function)
+        {
+            switch (function)
+            {
+                case 0: return m_Address;
+                case 1: return NumBytes >= 8 ? 4 : NumBytes >= 4 ? 2 : NumBytes >= 2 ? 1 : 0;
+                case global::Agilent.Physics.Logging.SrqnCmdCodes.Off_Queue_Active: Cancel(); return 0;
+                default: return 0;
+            }
+        }
+
+        /// <summary>
+        /// Control calls with data: 3 reads the value back,
+        /// the wait code waits up to data milliseconds (negative: no limit) for a write to this
+        /// latch and gives 0 when one came. Others succeed with 0 and leave data alone.
+        /// </summary>
+        public int Ctrl(int function, ref ulong data)
+        {
+            switch (function)
+            {
+                case 3: ReadScalar(out data); return 0;
+                case global::Agilent.Physics.Logging.SrqnCmdCodes.Read_Wait_Pending_LastShot: return WaitForWrite((int)data);
+                default: return Ctrl(function);
+            }
+        }
+
+        private int WaitForWrite(int milliseconds)
+        {
+            lock (m_Sync)
+            {
+                m_Cancelled = false;
+                if (m_PendingWrites == 0)
+                    Monitor.Wait(m_Sync, milliseconds < 0 ? Timeout.Infinite : milliseconds);
+                if (m_Cancelled || m_PendingWrites == 0)
+                    return 1;
+                m_PendingWrites = 0;
+                return 0;
+            }
+        }
+
+        internal void Cancel()
+        {
+            lock (m_Sync)
+            {
+                m_Cancelled = true;
+                Monitor.PulseAll(m_Sync);
+            }
+        }
+    }
+
+    /// <summary>An EEPROM latch: NumBytes bytes of memory read and written by range.</summary>
+    public class EepromLatch
+    {
+        private readonly byte[] m_Data;
+
+        public EepromLatch(string name, int numBytes, bool isHeader)
+        {
+            Name = name;
+            NumBytes = numBytes;
+            IsHeader = isHeader;
+            m_Data = new byte[numBytes];
+        }
+
+        public string Name { get; }
+        public int NumBytes { get; }
+        public bool IsHeader { get; }
+
+        public bool Set(int count, byte[] buffer, int start)
+        {
+            if (start < 0 || count < 0 || start + count > m_Data.Length || count > buffer.Length)
+                return false;
+            Buffer.BlockCopy(buffer, 0, m_Data, start, count);
+            return true;
+        }
+
+        public bool Get(int count, byte[] buffer, int start)
+        {
+            if (start < 0 || count < 0 || start + count > m_Data.Length || count > buffer.Length)
+                return false;
+            Buffer.BlockCopy(m_Data, start, buffer, 0, count);
+            return true;
+        }
+
+        /// <summary>Control calls reach the device's programming port; none is modelled, all succeed with 0.</summary>
+        public int Ctrl(int function) { return 0; }
+
+        public int Ctrl(int function, ref object data) { return 0; }
+    }
+}

@@ -1,0 +1,187 @@
+// Stand-in for the host framework's hardware model manager (namespace HwMgr). It reads the
+// instrument's devices file (plain XML, see example/devices.Example.xml) into latches (and IVI device entries) that keep
+// what is written to them; no instrument is reached.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Xml.Linq;
+
+namespace HwMgr
+{
+    /// <summary>The framework's hardware model: the latches read from a devices file.</summary>
+    public class HardwareManager
+    {
+        private static readonly HardwareManager s_Instance = new HardwareManager();
+        private readonly List<global::HwMgr.Latches.Latch> m_Latches = new List<global::HwMgr.Latches.Latch>();
+        private readonly List<global::HwMgr.Latches.EepromLatch> m_EepromLatches = new List<global::HwMgr.Latches.EepromLatch>();
+        private readonly List<string> m_ErrorList = new List<string>();
+        private readonly List<global::HwMgr.Devices.IviDevice> m_IviDevices = new List<global::HwMgr.Devices.IviDevice>();
+
+        public static HardwareManager Instance { get { return s_Instance; } }
+
+        /// <summary>The latches of the model built last.</summary>
+        public IList<global::HwMgr.Latches.Latch> Latches { get { return m_Latches; } }
+
+        /// <summary>Problems met while building the model.</summary>
+        public IList<string> ErrorList { get { return m_ErrorList; } }
+
+        /// <summary>
+        /// Reads the devices file: &lt;Devices&gt; holds &lt;Latch name bytes elements address value
+        /// stream float/&gt; and &lt;EepromLatch name bytes header/&gt; elements. A missing or
+        /// malformed file leaves an empty model and an entry in ErrorList.
+        /// </summary>
+        public void Build(string path, string[] options, bool simulated, global::Agilent.Test.Physics.HardwareDiscoveryRequirementsFactory requirementsFactory, int debugLevel)
+        {
+            m_Latches.Clear();
+            m_EepromLatches.Clear();
+            m_IviDevices.Clear();
+            m_ErrorList.Clear();
+            XElement root;
+            try
+            {
+                root = XDocument.Load(path).Root;
+            }
+            catch (Exception ex)
+            {
+                m_ErrorList.Add("HwMgr.HardwareManager.Build() - " + path + ": " + ex.Message);
+                return;
+            }
+            foreach (XElement e in root.Descendants())
+            {
+                string name = (string)e.Attribute("name");
+                if (e.Name.LocalName == "IviDevice")   // <IviDevice name suffix resource/>
+                {
+                    m_IviDevices.Add(new global::HwMgr.Devices.IviDevice { Name = name, Suffix = (string)e.Attribute("suffix") ?? "", DeviceResource = (string)e.Attribute("resource") });
+                    continue;
+                }
+                if (e.Name.LocalName != "Latch" && e.Name.LocalName != "EepromLatch")
+                    continue;
+                if (string.IsNullOrEmpty(name))
+                {
+                    m_ErrorList.Add("HwMgr.HardwareManager.Build() - latch without a name in " + path);
+                    continue;
+                }
+                if (GetLatch(name) != null || GetEepromLatch(name) != null)
+                {
+                    m_ErrorList.Add("HwMgr.HardwareManager.Build() - duplicate latch " + name);
+                    continue;
+                }
+                int bytes = ReadInt(e, "bytes", 1);
+                if (e.Name.LocalName == "EepromLatch")
+                {
+                    m_EepromLatches.Add(new global::HwMgr.Latches.EepromLatch(name, bytes, (bool?)e.Attribute("header") ?? false));
+                    continue;
+                }
+                var latch = new global::HwMgr.Latches.Latch(name, bytes, ReadInt(e, "elements", 1), ReadInt(e, "address", 0),
+                    (bool?)e.Attribute("stream") ?? false, (bool?)e.Attribute("float") ?? false);
+                if (e.Attribute("value") != null)
+                    latch.Set((ulong)ReadLong(e, "value"));
+                m_Latches.Add(latch);
+            }
+        }
+
+        private static int ReadInt(XElement e, string attribute, int defaultValue)
+        {
+            return e.Attribute(attribute) == null ? defaultValue : (int)ReadLong(e, attribute);
+        }
+
+        private static long ReadLong(XElement e, string attribute)
+        {
+            string text = ((string)e.Attribute(attribute)).Trim();
+            if (text.StartsWith("0x", StringComparison.OrdinalIgnoreCase))
+                return long.Parse(text.Substring(2), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
+            return long.Parse(text, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>Releases every latch that waits on a control call.</summary>
+        public void AbortIO()
+        {
+            foreach (var latch in m_Latches)
+                latch.Cancel();
+        }
+
+        /// <summary>The latch of that name, or null.</summary>
+        public global::HwMgr.Latches.Latch GetLatch(string name)
+        {
+            return m_Latches.Find(l => l.Name == name);
+        }
+
+        /// <summary>The IVI device of that name and hardware suffix in the model, or null.</summary>
+        public global::HwMgr.Devices.IviDevice GetIviDevice(string name, string suffix)
+        {
+            return m_IviDevices.Find(d => d.Name == name && d.Suffix == (suffix ?? ""));
+        }
+
+        /// <summary>The EEPROM latch of that name, or null.</summary>
+        public global::HwMgr.Latches.EepromLatch GetEepromLatch(string name)
+        {
+            return m_EepromLatches.Find(l => l.Name == name);
+        }
+
+        /// <summary>The extension (bridge, serial bus) of the named PCI device: the instrument's devices are absent, so none (null).</summary>
+        public global::HwMgr.Devices.HardwareDevice GetPciDeviceExtension(string name, string suffix) { return null; }
+
+        /// <summary>The named PCI device: the instrument's devices are absent, so none (null).</summary>
+        public global::HwMgr.Devices.PciDevice GetPciDevice(string name, string suffix) { return null; }
+
+        /// <summary>The path of the named device: the instrument's devices are absent, so none (null).</summary>
+        public string GetDevicePathName(string name, string suffix) { return null; }
+
+        /// <summary>The headers of the EEPROM latches that carry one.</summary>
+        public List<global::HwMgr.Devices.ManagedEepromHeader> GetEepromHeaders()
+        {
+            var headers = new List<global::HwMgr.Devices.ManagedEepromHeader>();
+            foreach (var latch in m_EepromLatches)
+                if (latch.IsHeader)
+                    headers.Add(new global::HwMgr.Devices.ManagedEepromHeader(ParseEeHeader(latch)));
+            return headers;
+        }
+
+        /// <summary>The header text held in an EEPROM latch: its bytes up to the first zero.</summary>
+        public static string ParseEeHeader(global::HwMgr.Latches.EepromLatch latch)
+        {
+            byte[] data = new byte[latch.NumBytes];
+            latch.Get(data.Length, data, 0);
+            int end = Array.IndexOf(data, (byte)0);
+            return System.Text.Encoding.ASCII.GetString(data, 0, end < 0 ? data.Length : end);
+        }
+    }
+}
+
+namespace HwMgr
+{
+    public partial class HardwareManagerException : global::System.Exception
+    {
+    }
+    public partial class HardwareRequiredAttribute : global::System.Attribute
+    {
+    }
+    public partial class OverlapInfo<T> : global::HwMgr.OverlapInfoBase
+    {
+        public void SetupBuffer(T[] data, T offset) { }
+        public global::HwMgr.SafePinnedObject PinnedDataBuffer { get; set; }
+        public void ClearOverlap() { }
+        public bool WaitForCompletion { get; set; }
+        public void CleanupBuffer() { }
+        public T[] Data { get; set; }
+        public global::System.Threading.WaitHandle WaitHandle { get; set; }
+    }
+    public partial class OverlapInfoBase
+    {
+        public void ClearOverlap() { }
+    }
+    public partial class SafePinnedObject
+    {
+        public SafePinnedObject(uint eventMaskT, int arg1, int arg2) { }
+        public SafePinnedObject(object arg0, int arg1, int arg2) { }
+        public SafePinnedObject(byte[] localName, int arg1, int arg2) { }
+        public SafePinnedObject(int ctrlBuff) { }
+        public SafePinnedObject(sbyte[] buffer) { }
+        public SafePinnedObject(object arg0, object length, object innerLowerBound) { }
+        public SafePinnedObject(uint localParam) { }
+        public SafePinnedObject(object arg0) { }
+        public SafePinnedObject() { }
+    }
+
+}

@@ -1,0 +1,70 @@
+// Stand-in for an outside library of the host framework: the types of namespace NativeWrapper that src/ uses, only the members it calls.
+// Plain stand-ins: they keep what they are given and do no instrument work.
+#pragma warning disable
+namespace NativeWrapper
+{
+    public partial class Dsp
+    {
+        public static global::NativeWrapper.FilterTypes FilterTypes { get; set; }
+        public static double[] FilterStdResponse(object kaiserWindow, double cutoff, double width, int correctionFilterSize) { return default; }
+        public static void fft(double[] flatnessFilterInitialTaps, int length, int arg2) { }
+    }
+    public partial class FilterTypes
+    {
+        public object KaiserWindow { get; set; }
+    }
+    public partial class IFeldsparAlignment
+    {
+        public bool CorrectionEnabled { get; set; }
+    }
+    public partial class IoControlCodes
+    {
+        public static object AvailDataControl { get; set; }
+        public static object ExecControl { get; set; }
+    }
+    public partial class IOResult
+    {
+        public bool IOPending { get; set; }
+        public bool CompletedSynchronously { get; set; }
+        public int ErrorCode { get; set; }
+        public uint NumBytesTransferred { get; set; }
+        public bool IsCompleted { get; set; }
+        public global::System.Threading.WaitHandle AsyncWaitHandle { get; set; }
+        /// <summary>What IOSession.EndIO returns: the I/O completed, one of the extra handles was signalled, or the wait timed out.</summary>
+        public static class IOStatus
+        {
+            public const int Success = 0;
+            public const int Signaled = 1;
+            public const int Timeout = 258;
+        }
+    }
+    public partial class IOSession : global::System.IDisposable
+    {
+        public IOSession(string deviceName, string hardwareSuffix) { }
+        public global::NativeWrapper.IOResult BeginRead(object data, uint arg1, object readFifoContext) { return default; }
+        public int EndIO(object ioResult, global::System.Collections.Generic.List<global::System.Threading.WaitHandle> waitHandles, int waitMsTimeout) { return default; }
+        public bool CancelIO() { return default; }
+        public bool GetResult(global::NativeWrapper.IOResult ioResult, out uint retVal) { retVal = default; return default; }
+        public int GetLastError() { return default; }
+        public global::NativeWrapper.IOResult BeginWrite(object pinnedDataBuffer, uint arg1, global::HwMgr.OverlapInfo<int> writeFifoContext) { return default; }
+        public global::NativeWrapper.IOResult BeginControl(uint iOCTL_PHYSICS_WAIT4IRQ, global::HwMgr.SafePinnedObject arg1, object pinnedDataBuffer, object ctxEventP) { return default; }
+        public IOSession(string pathName, global::System.IO.FileAccess readWrite, global::System.IO.FileShare readWrite2, bool arg3) { }
+        public void Dispose() { }
+        public global::NativeWrapper.IOResult Read(global::HwMgr.SafePinnedObject arg0, uint arg1) { return default; }
+        public IOSession(object fd, bool arg1) { }
+        public global::NativeWrapper.IOResult BeginControl(object execControl, global::HwMgr.SafePinnedObject arg1, global::HwMgr.SafePinnedObject arg2) { return default; }
+        public global::NativeWrapper.IOResult BeginRead(global::HwMgr.SafePinnedObject inBuffer, uint readCount) { return default; }
+        public IOSession() { }
+    }
+    /// <summary>What IOSession.EndIO returns, as read by the FIFO ports: completion, abort (an extra handle signalled) or timeout.</summary>
+    public enum WaitForCompletionOrAbort { Completion = 0, Abort = 1, Timeout = 258 }
+    public partial class NativeWrapper
+    {
+    }
+    public partial class ReceiverEventArgs : global::System.EventArgs
+    {
+        public int EventFlags { get; set; }
+    }
+    public delegate void ReceiverEventDelegate(object sender, global::NativeWrapper.ReceiverEventArgs eventArgs);
+
+}
