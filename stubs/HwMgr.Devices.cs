@@ -59,7 +59,17 @@ namespace HwMgr.Devices
         public void Ping(int arg0) { }
         public uint DataAvail(int channel, int msTimeout, global::System.Threading.EventWaitHandle waitEvent) { return default; }
         public void Wait(uint arg0) { }
-        public void WriteToDevice(object eventChannel, byte[] arg1, int arg2, int arg3, object waitEvent) { }
+        /// <summary>The device's name and board suffix in the devices file.</summary>
+        public string Name { get; set; }
+        public string Suffix { get; set; }
+        /// <summary>The messages written to the device, oldest first.</summary>
+        public global::System.Collections.Generic.List<byte[]> Written { get; } = new global::System.Collections.Generic.List<byte[]>();
+        public void WriteToDevice(object eventChannel, byte[] data, int length, int msTimeout, object waitEvent)
+        {
+            byte[] message = new byte[length];
+            global::System.Buffer.BlockCopy(data, 0, message, 0, length);
+            lock (Written) Written.Add(message);
+        }
         public bool ReadFromDevice(object lclEvent, byte[] data, int length, int arg3, object arg4, bool arg5) { return default; }
         public global::HwMgr.Devices.NonTransparentBridgeDevice.NonTransparentBridgeChannel OpenNewChannel(object arg0, bool arg1) { return default; }
         public void WriteIobToDevice(object eventChannel, int arg1, int arg2) { }

@@ -17,6 +17,7 @@ namespace HwMgr
         private readonly List<global::HwMgr.Latches.EepromLatch> m_EepromLatches = new List<global::HwMgr.Latches.EepromLatch>();
         private readonly List<string> m_ErrorList = new List<string>();
         private readonly List<global::HwMgr.Devices.IviDevice> m_IviDevices = new List<global::HwMgr.Devices.IviDevice>();
+        private readonly List<global::HwMgr.Devices.NonTransparentBridgeDevice> m_Bridges = new List<global::HwMgr.Devices.NonTransparentBridgeDevice>();
 
         public static HardwareManager Instance { get { return s_Instance; } }
 
@@ -36,6 +37,7 @@ namespace HwMgr
             m_Latches.Clear();
             m_EepromLatches.Clear();
             m_IviDevices.Clear();
+            m_Bridges.Clear();
             m_ErrorList.Clear();
             XElement root;
             try
@@ -53,6 +55,11 @@ namespace HwMgr
                 if (e.Name.LocalName == "IviDevice")   // <IviDevice name suffix resource/>
                 {
                     m_IviDevices.Add(new global::HwMgr.Devices.IviDevice { Name = name, Suffix = (string)e.Attribute("suffix") ?? "", DeviceResource = (string)e.Attribute("resource") });
+                    continue;
+                }
+                if (e.Name.LocalName == "BridgeDevice")   // <BridgeDevice name suffix/>
+                {
+                    m_Bridges.Add(new global::HwMgr.Devices.NonTransparentBridgeDevice { Name = name, Suffix = (string)e.Attribute("suffix") ?? "" });
                     continue;
                 }
                 if (e.Name.LocalName != "Latch" && e.Name.LocalName != "EepromLatch")
@@ -119,8 +126,11 @@ namespace HwMgr
             return m_EepromLatches.Find(l => l.Name == name);
         }
 
-        /// <summary>The extension (bridge, serial bus) of the named PCI device: the instrument's devices are absent, so none (null).</summary>
-        public global::HwMgr.Devices.HardwareDevice GetPciDeviceExtension(string name, string suffix) { return null; }
+        /// <summary>The bridge extension of the named PCI device that the devices file lists, or null.</summary>
+        public global::HwMgr.Devices.HardwareDevice GetPciDeviceExtension(string name, string suffix)
+        {
+            return m_Bridges.Find(d => d.Name == name && d.Suffix == (suffix ?? ""));
+        }
 
         /// <summary>The named PCI device: the instrument's devices are absent, so none (null).</summary>
         public global::HwMgr.Devices.PciDevice GetPciDevice(string name, string suffix) { return null; }

@@ -60,6 +60,29 @@ namespace HadsTests
         }
 
         [Fact]
+        public void FastIoSendsOneStartMailboxUntilItIsStopped()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            FastIoControl fastIo = (FastIoControl)hardwareManager.GetHardware("FastIo", null);
+            HwMgr.Devices.NonTransparentBridgeDevice bridge = (HwMgr.Devices.NonTransparentBridgeDevice)HwMgr.HardwareManager.Instance.GetPciDeviceExtension("WbdifBridge", "");
+            try
+            {
+                fastIo.StartSending(0x12345678, 4096, 65536);
+                fastIo.StartSending(0x1, 1, 1);
+                fastIo.StopSending();
+                fastIo.StopSending();
+
+                Assert.Equal(2, bridge.Written.Count);
+                Assert.Equal(new byte[] { 9, 12, 0x78, 0x56, 0x34, 0x12, 0, 0x10, 0, 0, 0, 0, 1, 0 }, bridge.Written[0]);
+                Assert.Equal(new byte[] { 10, 0 }, bridge.Written[1]);
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void StatusChangesRaiseTheStatusEventsOnlyOnTransitions()
         {
             int updates = 0;
