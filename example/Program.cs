@@ -13,6 +13,7 @@ using System.Reflection;
 using System.Text;
 using System.Xml;
 using Agilent.Physics;
+using Agilent.SAPhysics.AlignData;
 using HADS;
 
 namespace HadsExample
@@ -58,6 +59,9 @@ namespace HadsExample
         public static HardwareManager Start(string dir)
         {
             HadsErrorBuilder.Instance.Clear();
+            // The cal data ship beside the host unless a setting points elsewhere.
+            if (RegistryAccess.Instance.GetSAPhysicsRegistryValue("AlignDataPath") == null)
+                Environment.SetEnvironmentVariable("HADS_AlignDataPath", Path.Combine(dir, "caldata"));
             HardwareManager hardwareManager = new HardwareManager();
             // The host hands in the installed option codes; this example has none.
             hardwareManager.BuildHardware(dir, "Example", new string[0], new Agilent.Test.Physics.HardwareDiscoveryRequirementsFactory(), 0);
@@ -72,6 +76,9 @@ namespace HadsExample
             if (addErrors.Length > 0)
                 throw new Exception(addErrors.ToString());
             hardwareManager.BindHardware();
+            // The bound objects listen to their cal files; the host hands each file's rows on.
+            foreach (string calFileName in AlignDataFactory.Instance.GetCalFileNames())
+                AlignDataFactory.Instance.GetCalFile(calFileName).DoNotify();
             hardwareManager.PreInitHardware();
             hardwareManager.InitHardware();
             return hardwareManager;
