@@ -4,7 +4,9 @@
 // the construction reports and the latch values, and shuts the hardware down.
 //
 // A step is "Object.Member=value" (sets a field or property) or "Object.Method(arg,...)" (calls a
-// method and prints what it returns); "Object.Member" prints a field or property.
+// method and prints what it returns); "Object.Member" prints a field or property. The object is a
+// hardware object or, failing that, a cal file of the data folder; an argument of a cal-file type
+// names a cal file.
 using System;
 using System.ComponentModel;
 using System.IO;
@@ -22,17 +24,30 @@ namespace HadsExample
     {
         public static int Main(string[] args)
         {
+            HardwareManager hardwareManager = null;
             try
             {
-                HardwareManager hardwareManager = Start(AppContext.BaseDirectory);
+                hardwareManager = Start(AppContext.BaseDirectory);
                 foreach (string error in HwMgr.HardwareManager.Instance.ErrorList)
                     Console.WriteLine("model error: " + error);
                 Console.WriteLine("objects: " + string.Join(", ", hardwareManager.GetHardwareNames()));
                 foreach (string report in HadsErrorBuilder.Instance.ConstructionReports)
                     Console.WriteLine("construction report: " + report);
 
+                // A step that fails prints its error; the run goes on and ends with exit code 1.
+                int exitCode = 0;
                 foreach (string step in args)
-                    Console.WriteLine(step + " -> " + RunStep(hardwareManager, step));
+                {
+                    try
+                    {
+                        Console.WriteLine(step + " -> " + RunStep(hardwareManager, step));
+                    }
+                    catch (Exception ex)
+                    {
+                        Console.WriteLine(step + " -> error: " + ex.Message);
+                        exitCode = 1;
+                    }
+                }
                 foreach (string report in HadsErrorBuilder.Instance.Reports)
                     Console.WriteLine("report: " + report);
 
@@ -40,13 +55,17 @@ namespace HadsExample
                 hardwareManager.PrintLatches(latchFile);
                 Console.WriteLine("latches:");
                 Console.Write(File.ReadAllText(latchFile));
+                PrintEepromLatches();
 
                 hardwareManager.ShutdownHardware();
-                return 0;
+                return exitCode;
             }
             catch (Exception ex)
             {
                 Console.Error.WriteLine("error: " + ex.Message);
+                // The bus threads would keep the process alive.
+                if (hardwareManager != null)
+                    hardwareManager.ShutdownHardware();
                 return 1;
             }
         }
@@ -88,7 +107,9 @@ namespace HadsExample
         public static string RunStep(HardwareManager hardwareManager, string step)
         {
             int dot = step.IndexOf('.');
-            LogicalMeasHW target = hardwareManager.GetHardware(step.Substring(0, dot), null);
+            object target = hardwareManager.GetHardware(step.Substring(0, dot), null);
+            if (target == null && AlignDataFactory.Instance.GetCalFileNames().Contains(step.Substring(0, dot)))
+                target = AlignDataFactory.Instance.GetCalFile(step.Substring(0, dot));
             if (target == null)
                 throw new Exception("no hardware object " + step.Substring(0, dot));
             string rest = step.Substring(dot + 1);
@@ -99,9 +120,32 @@ namespace HadsExample
             {
                 string name = rest.Substring(0, open);
                 string[] texts = rest.Substring(open + 1, rest.LastIndexOf(')') - open - 1).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                MethodInfo method = target.GetType().GetMethods(flags).First(m => m.Name == name && m.GetParameters().Length == texts.Length);
-                object[] values = method.GetParameters().Select((p, i) => Convert(texts[i].Trim(), p.ParameterType)).ToArray();
-                object result = method.Invoke(target, values);
+                // The first method of that name whose parameters take the arguments.
+                MethodInfo method = null;
+                object[] values = null;
+                foreach (MethodInfo candidate in target.GetType().GetMethods(flags).Where(m => m.Name == name && m.GetParameters().Length == texts.Length))
+                {
+                    try
+                    {
+                        values = candidate.GetParameters().Select((p, i) => Convert(texts[i].Trim(), p.ParameterType)).ToArray();
+                        method = candidate;
+                        break;
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+                if (method == null)
+                    throw new Exception("no method " + name + " takes (" + string.Join(",", texts) + ")");
+                object result;
+                try
+                {
+                    result = method.Invoke(target, values);
+                }
+                catch (TargetInvocationException ex)
+                {
+                    throw ex.InnerException;
+                }
                 return method.ReturnType == typeof(void) ? "done" : Show(result);
             }
             string memberName = equals > 0 ? rest.Substring(0, equals) : rest;
@@ -118,7 +162,42 @@ namespace HadsExample
 
         private static object Convert(string text, Type type)
         {
+            if (typeof(BaseCalFile).IsAssignableFrom(type))
+            {
+                if (!AlignDataFactory.Instance.GetCalFileNames().Contains(text))
+                    throw new ArgumentException("no cal file " + text);
+                BaseCalFile calFile = AlignDataFactory.Instance.GetCalFile(text);
+                if (!type.IsInstanceOfType(calFile))
+                    throw new ArgumentException(text + " is not a " + type.Name);
+                return calFile;
+            }
             return TypeDescriptor.GetConverter(type).ConvertFromInvariantString(text);
+        }
+
+        /// <summary>Prints the EEPROM latches that were written (hex bytes; an erased byte reads FF) and the
+        /// transfers made through the JTAG ports.</summary>
+        private static void PrintEepromLatches()
+        {
+            StringBuilder text = new StringBuilder();
+            foreach (HwMgr.Latches.EepromLatch latch in HwMgr.HardwareManager.Instance.EepromLatches)
+            {
+                HwMgr.Latches.JtagPort port = latch as HwMgr.Latches.JtagPort;
+                if (port != null)
+                {
+                    if (port.Shifted.Count > 0)
+                        text.AppendLine(port.Name + ": " + port.Shifted.Count + " transfers" + Environment.NewLine + "  " + string.Join(Environment.NewLine + "  ", port.Shifted.Take(40)) + (port.Shifted.Count > 40 ? Environment.NewLine + "  ..." : ""));
+                    continue;
+                }
+                byte[] data = new byte[latch.NumBytes];
+                latch.Get(data.Length, data, 0);
+                if (data.Any(b => b != 0xFF))
+                    text.AppendLine(latch.Name + "," + BitConverter.ToString(data).Replace("-", ""));
+            }
+            if (text.Length > 0)
+            {
+                Console.WriteLine("eeprom latches:");
+                Console.Write(text.ToString());
+            }
         }
 
         private static string Show(object value)

@@ -38,7 +38,7 @@ namespace HADS
                 PSoCRunStates runState = m_Aif255PSoCControl.CurrentPSoCRunState;
                 // Drops the PSoC to the linear-regulator state if the supplies are on; a failed
                 // change only clears the error builder and does not stop the update.
-                if (runState > PSoCRunStates.Supplies_Off)
+                if (runState > PSoCRunStates.All_PSoCs_Networked)
                 {
                     if (m_Aif255PSoCControl.SetPSoCARunState(PSoCRunStates.Linear_Regulators_On) == false)
                         m_HadsErrorBuilder.Clear();

@@ -78,7 +78,7 @@ namespace HADS
             if( m_IsProgramable )
             {
                 // Check to see if the first firmware revision has successfully been read - and not in a low power state (which requires a different procedure to get to)
-                if ((PSoCVersions[0] != 0) && (null != m_Aif255PSoCControl) && (PSoCRunStates.PSoCs_Programmable_PSoCA <= m_Aif255PSoCControl.CurrentPSoCRunState))
+                if ((PSoCVersions[0] != 0) && (null != m_Aif255PSoCControl) && (PSoCRunStates.All_PSoCs_Networked <= m_Aif255PSoCControl.CurrentPSoCRunState))
                 {
                     if (!m_Aif255PSoCControl.SetPSoCARunState(PSoCRunStates.All_PSoCs_Networked))
                     {
@@ -162,7 +162,7 @@ namespace HADS
             {
                 // This test runs at the top of each pass, so the state read in the previous pass
                 // decides recovery. The first pass always waits.
-                if (PSoCRunStates.PSoCs_Programmable_PSoCD <= currentState)
+                if (PSoCRunStates.PSoCD_Networked <= currentState)
                 {
                     recovered = true;
                     break;
@@ -176,7 +176,7 @@ namespace HADS
                 if (null != m_Aif255PSoCControl && true == AllPSoCsMatch())
                 {
                     currentState = m_Aif255PSoCControl.CurrentPSoCRunState;
-                    if (PSoCRunStates.PSoC_No_Error == currentState)
+                    if (PSoCRunStateErrorCodes.Error_Okay == m_Aif255PSoCControl.PSoCRunStateErrorStatus)
                     {
                         HadsErrorBuilder.Instance.Clear();
                     }

@@ -1065,16 +1065,16 @@ namespace HADS
                 //  Populate data array
                 else
                 {
-                    // The order of writes matters. The model, serial and assembly copies overwrite
-                    // parts of the ASCII copy written just before them, so those arrays must hold
-                    // matching bytes or they replace the ASCII content.
+                    // The assembly, model and serial fields are views of the ASCII bytes. The
+                    // ASCII copy goes last, so the rows that WriteFaultDetectiveData fills reach
+                    // the EEPROM.
                     Buffer.BlockCopy(BitConverter.GetBytes(m_DateTime), 0, m_EepromData, 2, 8);
                     Buffer.BlockCopy(BitConverter.GetBytes(m_FailTotal), 0, m_EepromData, TOTALSCOREINDEX, 2);
                     Buffer.BlockCopy(BitConverter.GetBytes(m_FailLikely), 0, m_EepromData, LIKELYSCOREINDEX, 2);
-                    Buffer.BlockCopy(m_AsciiData, 0, m_EepromData, ASCIIDATA, m_AsciiData.Length);
                     Buffer.BlockCopy(m_FailAssy, 0, m_EepromData, LIKELYASSYINDEX, m_FailAssy.Length);
                     Buffer.BlockCopy(m_DutModel, 0, m_EepromData, DUTMODELINDEX, m_DutModel.Length);
                     Buffer.BlockCopy(m_DutSnum, 0, m_EepromData, DUTSNUMINDEX, m_DutSnum.Length);
+                    Buffer.BlockCopy(m_AsciiData, 0, m_EepromData, ASCIIDATA, m_AsciiData.Length);
                 }
             }
         }

@@ -500,7 +500,7 @@ namespace HADS
         /// <returns></returns>
         public string ReadFEboardHeader()
         {
-            List<ManagedEepromHeader> arry = HardwareManager.Instance.GetEepromHeaders();
+            List<ManagedEepromHeader> arry = HwMgr.HardwareManager.Instance.GetEepromHeaders();
             string MainHeaderId = "";
             for (int i = 0; i < arry.Count; i++)
             {

@@ -787,10 +787,10 @@ namespace HADS
 							XsvfGotoTapState(ref tapState, XTAPSTATE_SHIFTDR);
 							runTestTime += runTestTime >> 2;
 						}
-					}
-					else
-					{
-						XsvfGotoTapState(ref tapState, endState);
+						else
+						{
+							XsvfGotoTapState(ref tapState, endState);
+						}
 					}
 					if (0 < runTestTime)
 					{

@@ -3,14 +3,17 @@
 #pragma warning disable
 namespace Agilent.PhysicsServices
 {
+    /// <summary>Bits of a board's JTAG chain select latch: the PSoC devices and the (QFP) programmable
+    /// logic devices; both together select the full chain.</summary>
     public partial class JtagChain
     {
-        public static byte PSoC { get; set; }
-        public static byte QFP { get; set; }
+        public const byte PSoC = 2;
+        public const byte QFP = 1;
     }
+    /// <summary>Chain lengths: the IF digitizer board's PSoC chain holds its four PSoCs.</summary>
     public partial class PJChainOrder
     {
-        public static int AIF_LB_PSOC_DEV { get; set; }
+        public const int AIF_LB_PSOC_DEV = 4;
     }
     public partial class StoredFpgaInfo
     {
@@ -19,10 +22,24 @@ namespace Agilent.PhysicsServices
         public string InstallDate { get; set; }
         public string InternalFileName { get; set; }
     }
+    /// <summary>Keeps one XML serializer per type.</summary>
     public partial class XmlSerializerCache
     {
-        public static global::Agilent.PhysicsServices.XmlSerializerCache Current { get; set; }
-        public global::System.Xml.Serialization.XmlSerializer GetSerializer(global::System.Type arg0) { return default; }
+        private readonly global::System.Collections.Generic.Dictionary<global::System.Type, global::System.Xml.Serialization.XmlSerializer> m_Serializers = new global::System.Collections.Generic.Dictionary<global::System.Type, global::System.Xml.Serialization.XmlSerializer>();
+        public static global::Agilent.PhysicsServices.XmlSerializerCache Current { get; } = new global::Agilent.PhysicsServices.XmlSerializerCache();
+        public global::System.Xml.Serialization.XmlSerializer GetSerializer(global::System.Type type)
+        {
+            lock (m_Serializers)
+            {
+                global::System.Xml.Serialization.XmlSerializer serializer;
+                if (!m_Serializers.TryGetValue(type, out serializer))
+                {
+                    serializer = new global::System.Xml.Serialization.XmlSerializer(type);
+                    m_Serializers.Add(type, serializer);
+                }
+                return serializer;
+            }
+        }
     }
 
 }

@@ -31,6 +31,9 @@ namespace HwMgr.Latches
         public string Name { get; }
         public int NumBytes { get; }
         public int NumElements { get; }
+        /// <summary>The PCI identity of the latch's device (vendor id in the low 16 bits, device id in the
+        /// high 16), from the vendorId and deviceId attributes of its Device element; 0 when not given.</summary>
+        public uint DeviceIdentity { get; set; }
         public bool ContinuousDataStream { get; }
         public bool UsesFloatingPointValues { get; }
         public bool Lock { get; set; }
@@ -137,13 +140,15 @@ namespace HwMgr.Latches
         /// <summary>
         /// Control calls with data: 3 reads the value back,
         /// the wait code waits up to data milliseconds (negative: no limit) for a write to this
-        /// latch and gives 0 when one came. Others succeed with 0 and leave data alone.
+        /// latch and gives 0 when one came, the identify code gives the device's PCI identity.
+        /// Others succeed with 0 and leave data alone.
         /// </summary>
         public int Ctrl(int function, ref ulong data)
         {
             switch (function)
             {
                 case 3: ReadScalar(out data); return 0;
+                case global::Agilent.Physics.Logging.SyncIoCmdCodes.SyncIo_Identify_Device: data = DeviceIdentity; return 0;
                 case global::Agilent.Physics.Logging.SrqnCmdCodes.Read_Wait_Pending_LastShot: return WaitForWrite((int)data);
                 default: return Ctrl(function);
             }
@@ -173,7 +178,8 @@ namespace HwMgr.Latches
         }
     }
 
-    /// <summary>An EEPROM latch: NumBytes bytes of memory read and written by range.</summary>
+    /// <summary>An EEPROM latch: NumBytes bytes of memory read and written by range. It comes erased:
+    /// every byte reads 0xFF until it is written; a header latch reads an empty (zero) header.</summary>
     public class EepromLatch
     {
         private readonly byte[] m_Data;
@@ -184,13 +190,15 @@ namespace HwMgr.Latches
             NumBytes = numBytes;
             IsHeader = isHeader;
             m_Data = new byte[numBytes];
+            for (int i = 0; i < m_Data.Length && !isHeader; i++)
+                m_Data[i] = 0xFF;
         }
 
         public string Name { get; }
         public int NumBytes { get; }
         public bool IsHeader { get; }
 
-        public bool Set(int count, byte[] buffer, int start)
+        public virtual bool Set(int count, byte[] buffer, int start)
         {
             if (start < 0 || count < 0 || start + count > m_Data.Length || count > buffer.Length)
                 return false;
@@ -198,7 +206,7 @@ namespace HwMgr.Latches
             return true;
         }
 
-        public bool Get(int count, byte[] buffer, int start)
+        public virtual bool Get(int count, byte[] buffer, int start)
         {
             if (start < 0 || count < 0 || start + count > m_Data.Length || count > buffer.Length)
                 return false;
@@ -207,8 +215,100 @@ namespace HwMgr.Latches
         }
 
         /// <summary>Control calls reach the device's programming port; none is modelled, all succeed with 0.</summary>
-        public int Ctrl(int function) { return 0; }
+        public virtual int Ctrl(int function) { return 0; }
 
-        public int Ctrl(int function, ref object data) { return 0; }
+        public virtual int Ctrl(int function, ref object data) { return 0; }
+    }
+
+    /// <summary>
+    /// A JTAG port driven through an EEPROM latch (devices file: &lt;JtagPort name clock/&gt;, clock the TCK
+    /// rate in Hz). The third argument of Set and Get is the number of bits to clock, not a start position.
+    /// No device sits on the chain: TDO is wired back to TDI, so a capture (Get) gives back the bits it
+    /// shifted out. Every transfer is kept, in order, in Shifted.
+    /// </summary>
+    public class JtagPort : EepromLatch
+    {
+        private readonly System.Collections.Generic.List<JtagTransfer> m_Shifted = new System.Collections.Generic.List<JtagTransfer>();
+
+        public JtagPort(string name, int numBytes, double clock) : base(name, numBytes, false)
+        {
+            Clock = clock;
+        }
+
+        /// <summary>The TCK rate in Hz.</summary>
+        public double Clock { get; }
+
+        /// <summary>The transfers made through the port, in order.</summary>
+        public System.Collections.Generic.IList<JtagTransfer> Shifted { get { return m_Shifted; } }
+
+        private bool Keep(string call, int count, byte[] buffer, int bits)
+        {
+            if (count < 0 || count > buffer.Length || bits < 0)
+                return false;
+            byte[] data = new byte[count];
+            Buffer.BlockCopy(buffer, 0, data, 0, count);
+            lock (m_Shifted) { m_Shifted.Add(new JtagTransfer(call, bits, data)); }
+            return true;
+        }
+
+        /// <summary>Clocks out bits of the count bytes of buffer.</summary>
+        public override bool Set(int count, byte[] buffer, int bits) { return Keep("Set", count, buffer, bits); }
+
+        /// <summary>Clocks out bits of the count bytes of buffer and reads what comes back on TDO into
+        /// buffer: the same bits, as TDO is wired to TDI.</summary>
+        public override bool Get(int count, byte[] buffer, int bits) { return Keep("Get", count, buffer, bits); }
+
+        /// <summary>Running (40) or dropping (41) the queued blocks and any other call without data succeed
+        /// with 0.</summary>
+        public override int Ctrl(int function)
+        {
+            lock (m_Shifted) { m_Shifted.Add(new JtagTransfer("Ctrl " + function, 0, new byte[0])); }
+            return 0;
+        }
+
+        /// <summary>
+        /// Control calls with data: 1 gives the TCK clocks that a wait of data seconds takes; 33, 34 and 35
+        /// give the bytes that a queued block of data steps or bytes takes (an 8-byte header, the byte and bit
+        /// lengths, then the payload); 36 reserves data bytes of queue and gives that number. A block of bytes
+        /// (TMS steps sent now or blocks queued) is kept in Shifted and succeeds with 0.
+        /// </summary>
+        public override int Ctrl(int function, ref object data)
+        {
+            byte[] block = data as byte[];
+            if (block != null)
+            {
+                Keep("Ctrl " + function, block.Length, block, 0);
+                return 0;
+            }
+            switch (function)
+            {
+                case 1: return (int)Math.Ceiling(Convert.ToDouble(data) * Clock);
+                case 33:
+                case 34:
+                case 35: return 8 + Convert.ToInt32(data);
+                case 36: return Convert.ToInt32(data);
+                default: return 0;
+            }
+        }
+    }
+
+    /// <summary>One transfer through a JTAG port: the call, the bits clocked and the bytes given.</summary>
+    public class JtagTransfer
+    {
+        public JtagTransfer(string call, int bits, byte[] data)
+        {
+            Call = call;
+            Bits = bits;
+            Data = data;
+        }
+
+        public string Call { get; }
+        public int Bits { get; }
+        public byte[] Data { get; }
+
+        public override string ToString()
+        {
+            return Call + " " + Bits + " bits: " + BitConverter.ToString(Data).Replace('-', ' ');
+        }
     }
 }

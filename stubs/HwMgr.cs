@@ -24,13 +24,17 @@ namespace HwMgr
         /// <summary>The latches of the model built last.</summary>
         public IList<global::HwMgr.Latches.Latch> Latches { get { return m_Latches; } }
 
+        /// <summary>The EEPROM latches (and JTAG ports) of the model built last.</summary>
+        public IList<global::HwMgr.Latches.EepromLatch> EepromLatches { get { return m_EepromLatches; } }
+
         /// <summary>Problems met while building the model.</summary>
         public IList<string> ErrorList { get { return m_ErrorList; } }
 
         /// <summary>
         /// Reads the devices file: &lt;Devices&gt; holds &lt;Latch name bytes elements address value
-        /// stream float/&gt; and &lt;EepromLatch name bytes header/&gt; elements. A missing or
-        /// malformed file leaves an empty model and an entry in ErrorList.
+        /// stream float/&gt;, &lt;EepromLatch name bytes header/&gt; and &lt;JtagPort name clock/&gt;
+        /// elements; the vendorId and deviceId attributes of a latch's parent element give its device's
+        /// PCI identity. A missing or malformed file leaves an empty model and an entry in ErrorList.
         /// </summary>
         public void Build(string path, string[] options, bool simulated, global::Agilent.Test.Physics.HardwareDiscoveryRequirementsFactory requirementsFactory, int debugLevel)
         {
@@ -62,7 +66,7 @@ namespace HwMgr
                     m_Bridges.Add(new global::HwMgr.Devices.NonTransparentBridgeDevice { Name = name, Suffix = (string)e.Attribute("suffix") ?? "" });
                     continue;
                 }
-                if (e.Name.LocalName != "Latch" && e.Name.LocalName != "EepromLatch")
+                if (e.Name.LocalName != "Latch" && e.Name.LocalName != "EepromLatch" && e.Name.LocalName != "JtagPort")
                     continue;
                 if (string.IsNullOrEmpty(name))
                 {
@@ -75,6 +79,11 @@ namespace HwMgr
                     continue;
                 }
                 int bytes = ReadInt(e, "bytes", 1);
+                if (e.Name.LocalName == "JtagPort")
+                {
+                    m_EepromLatches.Add(new global::HwMgr.Latches.JtagPort(name, bytes, e.Attribute("clock") == null ? 1.0e6 : ReadLong(e, "clock")));
+                    continue;
+                }
                 if (e.Name.LocalName == "EepromLatch")
                 {
                     m_EepromLatches.Add(new global::HwMgr.Latches.EepromLatch(name, bytes, (bool?)e.Attribute("header") ?? false));
@@ -84,6 +93,8 @@ namespace HwMgr
                     (bool?)e.Attribute("stream") ?? false, (bool?)e.Attribute("float") ?? false);
                 if (e.Attribute("value") != null)
                     latch.Set((ulong)ReadLong(e, "value"));
+                if (e.Parent != null && e.Parent.Attribute("vendorId") != null && e.Parent.Attribute("deviceId") != null)
+                    latch.DeviceIdentity = (uint)ReadLong(e.Parent, "vendorId") | ((uint)ReadLong(e.Parent, "deviceId") << 16);
                 m_Latches.Add(latch);
             }
         }

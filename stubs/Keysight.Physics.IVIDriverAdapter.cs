@@ -9,7 +9,7 @@ namespace Keysight.Physics.IVIDriverAdapter
         public double GetADCCoreTemperatureReading() { return default; }
         public double GetCarrierTracTemperatureReading() { return default; }
         public ushort CustomFpgaImageId { get; set; }
-        public object DpuFpgaRevision { get; set; }
+        public string DpuFpgaRevision { get; set; }
         public static string CustomFPGAFileLocation() { return default; }
         public static string CustomFPGAFile() { return default; }
         public double GetTemperatureReading() { return default; }

@@ -1,0 +1,175 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using HADS;
+using Xunit;
+
+namespace HadsTests
+{
+    /// <summary>J04: program FPGA/CPLD/PROM/PSoC firmware from a file.</summary>
+    public class J04FirmwareUpdateTests
+    {
+        private static HwMgr.Latches.JtagPort Port(string name)
+        {
+            return (HwMgr.Latches.JtagPort)HwMgr.HardwareManager.Instance.GetEepromLatch(name);
+        }
+
+        private static string[] Shifted(string name)
+        {
+            return Port(name).Shifted.Select(t => t.ToString()).ToArray();
+        }
+
+        private static string Firmware(string file)
+        {
+            return Path.Combine(TestHost.Dir, "firmware", file);
+        }
+
+        /// <summary>Writes an .xsvf file of the given bytes and gives its path.</summary>
+        private static string Xsvf(params byte[] bytes)
+        {
+            string path = Path.Combine(Path.GetTempPath(), "hads-test-" + Guid.NewGuid().ToString("N") + ".xsvf");
+            File.WriteAllBytes(path, bytes);
+            return path;
+        }
+
+        [Fact]
+        public void AnFpgaBoardOnAJtagBusIsProgrammedFromAnXsvfFile()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                FPGAUpdate fpga = (FPGAUpdate)hardwareManager.GetHardware("FpgaUpdate_1A03", null);
+                Assert.True(fpga.IsProgramable());
+                Assert.Equal(0x0100, fpga.ControlCodeVersion);
+
+                fpga.UpdateAssembly(Firmware("fpga.xsvf"));
+
+                // Reset, then the 8-bit instruction 0xFE and the 32-bit data 0x12345678 (its last bit
+                // with the exit from the shift), each scan followed by Update and Run-Test/Idle.
+                Assert.Equal(new[]
+                {
+                    "Set 0 bits: 00",
+                    "Set 8 bits: 00 03", "Set 3 bits: 00 03", "Set 1 bits: 00 01", "Set 2 bits: 00 03", "Set 2 bits: 00 01",
+                    "Get 7 bits: 01 03 FE 01",
+                    "Set 1 bits: 00 03", "Set 1 bits: 00 01",
+                    "Set 1 bits: 00 03", "Set 2 bits: 00 01",
+                    "Get 31 bits: 00 03 12 34 56 78 01",
+                    "Set 1 bits: 00 03", "Set 1 bits: 00 01",
+                    "Set 0 bits: 00",
+                }, Shifted("FpgaJtagPort"));
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public async Task XsvfFailuresThrowTheirErrorAndLeaveTheBusFree()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            FPGAUpdate fpga = (FPGAUpdate)hardwareManager.GetHardware("FpgaUpdate_1A03", null);
+            ILBControl bus = (ILBControl)hardwareManager.GetHardware("ILBControl_1", null);
+            try
+            {
+                Exception ex = Assert.Throws<Exception>(() => fpga.UpdateAssembly(Firmware("fpga-reject.xsvf")));
+                Assert.Contains("Unsupported XSVF command ERROR at or near XSVF command 3", ex.Message);
+
+                // The chain hands back what it is given, so a scan that expects other bits fails.
+                string mismatch = Xsvf(0x08, 0, 0, 0, 0x08, 0x01, 0xFF, 0x09, 0x5A, 0xA5, 0x00);
+                ex = Assert.Throws<Exception>(() => fpga.UpdateAssembly(mismatch));
+                Assert.Contains("ERROR: TDO mismatch ERROR at or near XSVF command 3", ex.Message);
+
+                // With a wait and a repeat limit the scan is tried again (through Pause-DR) before
+                // giving up.
+                int before = Port("FpgaJtagPort").Shifted.Count;
+                string retries = Xsvf(0x04, 0, 0, 0, 0x0A, 0x07, 0x02, 0x08, 0, 0, 0, 0x08, 0x01, 0xFF, 0x09, 0x5A, 0xA5, 0x00);
+                ex = Assert.Throws<Exception>(() => fpga.UpdateAssembly(retries));
+                Assert.Contains("exceeded max retries", ex.Message);
+                Assert.Equal(3, Port("FpgaJtagPort").Shifted.Skip(before).Count(t => t.Call == "Get"));
+
+                // A file that ends before XCOMPLETE.
+                ex = Assert.Throws<Exception>(() => fpga.UpdateAssembly(Xsvf(0x12, 0x00)));
+                Assert.Contains("XsvfHandler.XsvfExecute() - Unhandled exception occurred", ex.Message);
+
+                // Each failure released the bus, so another thread can still program the board.
+                Task update = Task.Run(() => fpga.UpdateAssembly(Firmware("fpga.xsvf")));
+                Assert.Same(update, await Task.WhenAny(update, Task.Delay(5000)));
+
+                // A stopped bus runs no update and reports the status -1.
+                bus.Shutdown();
+                ex = Assert.Throws<Exception>(() => bus.AssemblyUpdate(Firmware("fpga.xsvf"), fpga.m_JTAGPort));
+                Assert.Equal("ILBControl.AssemblyUpdate() - Error Code: -1", ex.Message);
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void APsocHexFileIsParsedAndThePsocChainIsAskedToEnterTestMode()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            ILBControl bus = (ILBControl)hardwareManager.GetHardware("ILBControl_1", null);
+            Aif255PsocUpdate psoc = (Aif255PsocUpdate)hardwareManager.GetHardware("PsocUpdateA_1A04", null);
+            try
+            {
+                Assert.Equal("hex", psoc.UpdateFormat());
+
+                // No PSoC answers on the chain: the acknowledge of the test mode key never comes.
+                Exception ex = Assert.Throws<Exception>(() => bus.AssemblyUpdate(Firmware("psoc.hex"), psoc.m_JTAGPort, UpdateDevice.PSoC3Flash, 4, 1));
+                Assert.Equal("PSoC3 JTAG Test Mode Entry error", ex.Message);
+
+                string[] shifted = Shifted("AifJtagPort");
+                // APACC selected in the first PSoC and BYPASS in the three downstream ones: 16 IR bits.
+                Assert.Contains("Ctrl 38 0 bits: 02 00 00 00 10 00 00 00 BF FF", shifted);
+                // The 68 us boot wait at the port's 1 MHz clock is 68 clocks.
+                Assert.Contains("Ctrl 39 0 bits: 0A 00 00 00 44 00 00 00 00 00 00 00 00 00 00 00 00 01", shifted);
+                Assert.Equal(81, shifted.Count(s => s.StartsWith("Ctrl 40")));
+                Assert.Equal("Ctrl 41 0 bits: ", shifted.Last());
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void AHexFileThatDoesNotParseStopsBeforeTheChain()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            ILBControl bus = (ILBControl)hardwareManager.GetHardware("ILBControl_1", null);
+            EepromLatch port = ((Aif255PsocUpdate)hardwareManager.GetHardware("PsocUpdateA_1A04", null)).m_JTAGPort;
+            string[] good = File.ReadAllLines(Firmware("psoc.hex"));
+            string path = Path.Combine(Path.GetTempPath(), "hads-test-" + Guid.NewGuid().ToString("N") + ".hex");
+            try
+            {
+                // A wrong record checksum.
+                Exception ex = Assert.Throws<Exception>(() => bus.AssemblyUpdate(Firmware("psoc-reject.hex"), port, UpdateDevice.PSoC3Flash, 4, 1));
+                Assert.Equal("Error at line 3 in " + Firmware("psoc-reject.hex"), ex.Message);
+                Assert.Equal(new[] { "Set 0 bits: 00" }, Shifted("AifJtagPort"));
+
+                // No end-of-file record; a line without the leading colon.
+                File.WriteAllLines(path, good.Take(good.Length - 1));
+                ex = Assert.Throws<Exception>(() => bus.AssemblyUpdate(path, port, UpdateDevice.PSoC3Flash, 4, 1));
+                Assert.Equal("Error at line " + (good.Length - 1) + " in " + path, ex.Message);
+                File.WriteAllLines(path, good.Take(1).Concat(new[] { good[1].Substring(1) }).Concat(good.Skip(2)));
+                ex = Assert.Throws<Exception>(() => bus.AssemblyUpdate(path, port, UpdateDevice.PSoC3Flash, 4, 1));
+                Assert.Equal("Error at line 2 in " + path, ex.Message);
+                Assert.Equal(3, Port("AifJtagPort").Shifted.Count);
+
+                // What follows the end-of-file record is not read.
+                File.WriteAllLines(path, good.Concat(new[] { "garbage" }));
+                ex = Assert.Throws<Exception>(() => bus.AssemblyUpdate(path, port, UpdateDevice.PSoC3Flash, 4, 1));
+                Assert.Equal("PSoC3 JTAG Test Mode Entry error", ex.Message);
+            }
+            finally
+            {
+                File.Delete(path);
+                hardwareManager.ShutdownHardware();
+            }
+        }
+    }
+}

@@ -1,0 +1,157 @@
+using System;
+using System.Linq;
+using Agilent.Physics;
+using Agilent.SAPhysics.AlignData;
+using Agilent.SAPhysics.AlignData.CalFiles;
+using HADS;
+using Xunit;
+
+namespace HadsTests
+{
+    /// <summary>J05: persist calibration data in assembly EEPROM/flash.</summary>
+    public class J05CalDataEepromTests
+    {
+        private static byte[] Eeprom(string name)
+        {
+            HwMgr.Latches.EepromLatch latch = HwMgr.HardwareManager.Instance.GetEepromLatch(name);
+            byte[] data = new byte[latch.NumBytes];
+            latch.Get(data.Length, data, 0);
+            return data;
+        }
+
+        /// <summary>The big-endian words after the checksum plus the checksum add up to 0.</summary>
+        private static short WordSum(byte[] image)
+        {
+            short sum = 0;
+            for (int i = 0; i + 1 < image.Length; i += 2)
+                sum += (short)((image[i] << 8) | image[i + 1]);
+            return sum;
+        }
+
+        private static BasicCalFile CalFile(string name)
+        {
+            return (BasicCalFile)AlignDataFactory.Instance.GetCalFile(name);
+        }
+
+        [Fact]
+        public void TuningCoefficientsAreWrittenToTheEepromAndReadBack()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            LogicalMeasHW yig = hardwareManager.GetHardware("YigFilter", null);
+            BasicCalFile tuning = CalFile("CobaltYtfTuning");
+            try
+            {
+                EEPROMCalFileReaderWriter.Instance.WriteFileForAssy(yig, 254, tuning);
+
+                byte[] image = Eeprom("YtfTuningEeprom");
+                // 25.3 degC in hundredths, the slope word, the offset -12 and the first offset 1000,
+                // all big-endian.
+                Assert.Equal(new byte[] { 0x09, 0xE2 }, image.Skip(2).Take(2).ToArray());
+                Assert.Equal(new byte[] { 0x03, 0xA9, 0x72, 0xC4, 0xFF, 0xF4, 0x03, 0xE8 }, image.Skip(12).Take(8).ToArray());
+                Assert.Equal(0, WordSum(image));
+
+                tuning.SetValue(0, 99, true);
+                tuning.SetValue(131, 0, true);
+                EEPROMCalFileReaderWriter.Instance.ReadFileForAssy(yig, 254, tuning);
+                Assert.Equal(25.3, tuning[0], 9);
+                Assert.Equal(46000.5, tuning[1]);
+                Assert.Equal(61436612.0, tuning[2]);
+                Assert.Equal(-12.0, tuning[3]);
+                Assert.Equal(1889.0, tuning[131]);
+                Assert.Empty(HadsErrorBuilder.Instance.Reports);
+            }
+            finally
+            {
+                tuning.Refresh();
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void AChecksumMismatchOrAWrongRowCountIsReportedAndLeavesTheFileAlone()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            LogicalMeasHW yig = hardwareManager.GetHardware("YigFilter", null);
+            BasicCalFile tuning = CalFile("CobaltYtfTuning");
+            BasicCalFile delay = CalFile("CobaltYtfDelayComp");
+            HwMgr.Latches.EepromLatch tuningEeprom = HwMgr.HardwareManager.Instance.GetEepromLatch("YtfTuningEeprom");
+            try
+            {
+                EEPROMCalFileReaderWriter.Instance.WriteFileForAssy(yig, 254, tuning);
+                tuningEeprom.Set(1, new byte[] { 0x0A }, 2);
+                tuning.SetValue(0, 99, true);
+                EEPROMCalFileReaderWriter.Instance.ReadFileForAssy(yig, 254, tuning);
+                Assert.Equal(99.0, tuning[0]);
+                Assert.Contains(HadsErrorBuilder.Instance.Reports, r => r.Contains("YtfTuningEeprom Checksum failure"));
+
+                // The delay compensation of an erased EEPROM keeps the file's values.
+                delay.SetValue(9, 1234, true);
+                EEPROMCalFileReaderWriter.Instance.ReadFileForAssy(yig, 194, delay);
+                Assert.Equal(1234.0, delay[9]);
+
+                HadsErrorBuilder.Instance.Clear();
+                tuning.SetValue(132, 1, true);
+                byte[] before = Eeprom("YtfTuningEeprom");
+                EEPROMCalFileReaderWriter.Instance.WriteFileForAssy(yig, 254, tuning);
+                Assert.Equal(before, Eeprom("YtfTuningEeprom"));
+                Assert.Contains(HadsErrorBuilder.Instance.Reports, r => r.Contains("CobaltYtfTuning; DataTable count error"));
+
+                // A file number the assembly does not keep is passed over; a table is not kept at all.
+                HadsErrorBuilder.Instance.Clear();
+                yig.WriteCalFile(255, delay);
+                Assert.Empty(HadsErrorBuilder.Instance.Reports);
+                EEPROMCalFileReaderWriter.Instance.ReadFileForAssy(yig, 254, new System.Data.DataTable());
+                Assert.Contains(HadsErrorBuilder.Instance.Reports, r => r.Contains("Derived class implementation does not exist"));
+            }
+            finally
+            {
+                tuning.Refresh();
+                delay.Refresh();
+                HadsErrorBuilder.Instance.Clear();
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void DelayCompensationPacksBytesAndWordsAndFaultRecordsRoundTrip()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            LogicalMeasHW yig = hardwareManager.GetHardware("YigFilter", null);
+            BasicCalFile delay = CalFile("CobaltYtfDelayComp");
+            BasicCalFile faults = CalFile("J05FaultRecords");
+            try
+            {
+                EEPROMCalFileReaderWriter.Instance.WriteFileForAssy(yig, 194, delay);
+                byte[] image = Eeprom("YtfDelayCompEeprom");
+                // Rows 6, 7, 8 are the first three bytes (0, 5, 10), row 9 the first word (3003).
+                Assert.Equal(new byte[] { 0x00, 0x05, 0x0A }, image.Skip(13).Take(3).ToArray());
+                Assert.Equal(new byte[] { 0x0B, 0xBB }, image.Skip(46).Take(2).ToArray());
+                delay.SetValue(10, 77, true);
+                EEPROMCalFileReaderWriter.Instance.ReadFileForAssy(yig, 194, delay);
+                Assert.Equal(20.0, delay[10]);
+
+                // Date, the two scores in hundredths and 104 ASCII bytes.
+                faults.SetValue(0, 46000.25, true);
+                faults.SetValue(1, 12.346, true);
+                faults.SetValue(2, 7.5, true);
+                for (int i = 3; i <= 106; i++)
+                    faults.SetValue(i, 65 + (i % 26), true);
+                EEPROMCalFileReaderWriter.Instance.WriteFileForAssy(yig, 256, faults);
+                Assert.Equal(new byte[] { 0x04, 0xD3 }, Eeprom("YtfFaultDetEeprom").Skip(10).Take(2).ToArray());
+                for (int i = 0; i <= 106; i++)
+                    faults.SetValue(i, 0, true);
+                EEPROMCalFileReaderWriter.Instance.ReadFileForAssy(yig, 256, faults);
+                Assert.Equal(46000.25, faults[0]);
+                Assert.Equal(12.35, faults[1], 9);
+                Assert.Equal(7.5, faults[2], 9);
+                Assert.Equal(65.0 + (106 % 26), faults[106]);
+                Assert.Empty(HadsErrorBuilder.Instance.Reports);
+            }
+            finally
+            {
+                delay.Refresh();
+                hardwareManager.ShutdownHardware();
+            }
+        }
+    }
+}
