@@ -707,6 +707,63 @@ namespace Agilent.CommonBaseband.HWControl
     /// The source FPGA. UpdateFromHardware refreshes the status, error and event flags from the
     /// board; with no board they keep their values.
     /// </summary>
+    /// <summary>
+    /// A board's flash memory, addressed by byte: it keeps what is written and reads it back; a byte
+    /// never written reads 0xFF (erased).
+    /// </summary>
+    public partial class FlashMemory
+    {
+        private const int PageSize = 4096;
+        private readonly global::System.Collections.Generic.Dictionary<long, byte[]> m_Pages = new global::System.Collections.Generic.Dictionary<long, byte[]>();
+
+        /// <summary>Puts the flash interface back in its read state; the data stay.</summary>
+        public void Reset() { }
+
+        /// <summary>Reads data.Count elements from the byte address.</summary>
+        public void Read<T>(global::System.ArraySegment<T> data, int address) where T : struct
+        {
+            int size = global::System.Runtime.InteropServices.Marshal.SizeOf<T>();
+            byte[] bytes = new byte[data.Count * size];
+            lock (m_Pages)
+            {
+                for (int i = 0; i < bytes.Length; i++)
+                {
+                    byte[] page;
+                    long at = (long)address + i;
+                    bytes[i] = m_Pages.TryGetValue(at / PageSize, out page) ? page[at % PageSize] : (byte)0xFF;
+                }
+            }
+            global::System.Buffer.BlockCopy(bytes, 0, data.Array, data.Offset * size, bytes.Length);
+        }
+
+        /// <summary>Writes data.Count elements at the byte address; false for a negative address.</summary>
+        public bool Write<T>(global::System.ArraySegment<T> data, int address) where T : struct
+        {
+            if (address < 0)
+                return false;
+            int size = global::System.Runtime.InteropServices.Marshal.SizeOf<T>();
+            byte[] bytes = new byte[data.Count * size];
+            global::System.Buffer.BlockCopy(data.Array, data.Offset * size, bytes, 0, bytes.Length);
+            lock (m_Pages)
+            {
+                for (int i = 0; i < bytes.Length; i++)
+                {
+                    byte[] page;
+                    long at = (long)address + i;
+                    if (!m_Pages.TryGetValue(at / PageSize, out page))
+                    {
+                        page = new byte[PageSize];
+                        for (int j = 0; j < PageSize; j++)
+                            page[j] = 0xFF;
+                        m_Pages.Add(at / PageSize, page);
+                    }
+                    page[at % PageSize] = bytes[i];
+                }
+            }
+            return true;
+        }
+    }
+
     public partial class TxFpga
     {
         public void Initialize() { }
@@ -781,6 +838,8 @@ namespace Agilent.CommonBaseband.HWControl
         public global::Agilent.CommonBaseband.HWControl.Port ActivePort { get; }
         public global::Agilent.CommonBaseband.HWControl.TxFpga TxFpga { get; } = new global::Agilent.CommonBaseband.HWControl.TxFpga();
         public global::Agilent.Physics.ControlStream ControlStream { get; } = new global::Agilent.Physics.ControlStream();
+        /// <summary>The source board's flash memory.</summary>
+        public global::Agilent.CommonBaseband.HWControl.FlashMemory FlashMemory { get; } = new global::Agilent.CommonBaseband.HWControl.FlashMemory();
         /// <summary>The errors that raise the Fault event.</summary>
         public global::Agilent.Physics.HardwareManager.SourceError ErrorMask { get; set; }
         public void ClearEvents(global::Agilent.Physics.SourceEvent events) { }
