@@ -171,7 +171,7 @@ namespace HADS
         /// <summary>
         /// Keeps track of the RFModel object used to analyze the search-space states.
         /// </summary>
-        RFModel m_RFModel;
+        Agilent.Physics.RFModeling.RFModel m_RFModel;
 
         /// <summary>
         /// Loads the RFModel.  The task is started in <c>Bind</c> and awaited

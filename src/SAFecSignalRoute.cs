@@ -400,7 +400,6 @@ namespace HADS
 							}
 							break;
 		
-						case MixFreqBandRouteSelectEnum.RFBand3:
 						default:
 							// Turn off
 							m_SecondLO.SecondLOMainOutput = false;

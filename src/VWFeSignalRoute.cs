@@ -142,7 +142,6 @@ namespace HADS
                             SetupHighFrequencyLOChain(segment);
                         }
                         break;
-                    case MixFreqBandRouteSelectEnum.HighBand:
                     case MixFreqBandRouteSelectEnum.UWBand1:
                     case MixFreqBandRouteSelectEnum.UWBand2:
                     case MixFreqBandRouteSelectEnum.UWBand3:
@@ -216,7 +215,6 @@ namespace HADS
                                 route = BasicSwitch.PositionEnum.Closed;
                             }
                             break;
-                        case MixFreqBandRouteSelectEnum.HighBand:
                         case MixFreqBandRouteSelectEnum.UWBand1:
                         case MixFreqBandRouteSelectEnum.UWBand2:
                         case MixFreqBandRouteSelectEnum.UWBand3:

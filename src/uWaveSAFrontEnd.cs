@@ -62,9 +62,9 @@ namespace HADS
                 {
                     // The RF switch is closed for every band except RFBand0.
                     if (m_MixFreqBandRoute != MixFreqBandRouteSelectEnum.RFBand0)
-                        m_RFSwitch.SwitchPosition = Agilent.Physics.HWControl.BasicSwitch.PositionEnum.Closed;
+                        m_RFSwitch.SwitchPosition = BasicSwitch.PositionEnum.Closed;
                     else
-                        m_RFSwitch.SwitchPosition = Agilent.Physics.HWControl.BasicSwitch.PositionEnum.Opened;
+                        m_RFSwitch.SwitchPosition = BasicSwitch.PositionEnum.Opened;
                 }
 				if (m_MixFreqBandRoute != MixFreqBandRouteSelectEnum.RFBand0)
 				{
@@ -104,7 +104,7 @@ namespace HADS
 			base.Bind(hdwMgr);
             // Left null when there is no "RFSwitch" hardware of type BasicSwitch, and then switch
             // control is skipped.
-            m_RFSwitch = hdwMgr.GetHardware("RFSwitch") as Agilent.Physics.HWControl.BasicSwitch;
+            m_RFSwitch = hdwMgr.GetHardware("RFSwitch") as BasicSwitch;
 		}
 
 		/// <summary>
@@ -230,6 +230,6 @@ namespace HADS
 		protected static UInt32 ExtMixLoX1 = 0x1201;
 		protected static UInt32 ExtMixLoX2 = 0x1A01;
 
-		protected Agilent.Physics.HWControl.BasicSwitch m_RFSwitch;
+		protected BasicSwitch m_RFSwitch;
 	}
 }
