@@ -62,8 +62,12 @@ namespace HadsExample
             // The cal data ship beside the host unless a setting points elsewhere.
             if (RegistryAccess.Instance.GetSAPhysicsRegistryValue("AlignDataPath") == null)
                 Environment.SetEnvironmentVariable("HADS_AlignDataPath", Path.Combine(dir, "caldata"));
+            // So do the hardware files (RF model) unless a setting points elsewhere.
+            if (RegistryAccess.Instance.GetSAPhysicsRegistryValue("HardwarePath") == null)
+                Environment.SetEnvironmentVariable("HADS_HardwarePath", dir);
             HardwareManager hardwareManager = new HardwareManager();
             // The host hands in the installed option codes; this example has none.
+            PathModelOptions.Instance.Build(dir, "Example", "Example", new string[0], "");
             hardwareManager.BuildHardware(dir, "Example", new string[0], new Agilent.Test.Physics.HardwareDiscoveryRequirementsFactory(), 0);
 
             XmlDocument hardwareXml = new XmlDocument();

@@ -76,12 +76,7 @@ namespace HADS
             }
         }
 
-        /// <summary>
-        /// Uses 'new', not override, so this runs only when called through a FrontEndScheduleItem
-        /// reference; a call through ScheduleItem runs only the base binding and leaves m_FrontEnd
-        /// null.
-        /// </summary>
-        public new void BindToHardware(HardwareManager hwMgr)
+        public override void BindToHardware(HardwareManager hwMgr)
         {
             base.BindToHardware(hwMgr);
 
