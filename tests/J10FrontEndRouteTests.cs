@@ -1,0 +1,168 @@
+using System.Collections.Generic;
+using Agilent.Physics;
+using Agilent.Physics.Logging;
+using HADS;
+using Xunit;
+
+namespace HadsTests
+{
+    /// <summary>J10: route and bias the RF front end for a band or sweep segment.</summary>
+    public class J10FrontEndRouteTests
+    {
+        private static SweepSegmentInfo Segment(MixFreqBandRouteSelectEnum band, PreAmpMode preamp, params HWAccListInfo[] list)
+        {
+            SweepSegmentInfo segment = new SweepSegmentInfo();
+            segment.MixFreqBandRoute = band;
+            segment.PreAmpModeSetting = preamp;
+            segment.LOSegments.Add(new YTOSynthLODataAcqSegment(100, 322.5e6, 1, LOMode.Stepped));
+            if (list.Length > 0)
+                segment.HWAccListSweep = new System.Collections.ArrayList(list);
+            return segment;
+        }
+
+        private static ulong Latch(HardwareManager hardwareManager, string name)
+        {
+            return hardwareManager.GetLatch(name).Value;
+        }
+
+        [Fact]
+        public void ASegmentListSetsTheRouteWordTheBandDacsAndTheHopRam()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                SAFecSignalRoute route = (SAFecSignalRoute)hardwareManager.GetHardware("FESignalRoute", null);
+                // Band 0 with a three-entry hardware list (5 dB, attenuator bypass, preamp on),
+                // then microwave band 2 with the preamp on and no list.
+                SweepSegmentInfo band0 = Segment(MixFreqBandRouteSelectEnum.RFBand0, PreAmpMode.Off,
+                    new HWAccListSweepInfoForLS { EAtten = 5, PreAmpMode = PreAmpMode.Off },
+                    new HWAccListSweepInfoForLS { EAtten = 0, EAttenBypass = true, PreAmpMode = PreAmpMode.Off },
+                    new HWAccListSweepInfoForLS { EAtten = 0, PreAmpMode = PreAmpMode.OnHigh });
+                SweepSegmentInfo band2 = Segment(MixFreqBandRouteSelectEnum.UWBand2, PreAmpMode.OnHigh);
+                List<SweepSegmentInfo> segments = new List<SweepSegmentInfo> { band0, band2 };
+
+                route.PreviewFullSweep(segments);
+                route.InitializeFullSweep(segments);
+                route.SetupSweep(band0);
+                // Band 0 bypass route 0x2602 with the attenuator's 24 dB bits (52 << 2).
+                Assert.Equal(0x26D2ul, Latch(hardwareManager, "FESwitchControlAll"));
+                Assert.Equal(120ul, Latch(hardwareManager, "MixerBiasDac"));
+                Assert.Equal(1000ul, Latch(hardwareManager, "LO2SweptPowerControlDac"));
+                Assert.Equal(0x7FFFFul, Latch(hardwareManager, "HopRamEnableAll"));
+                Assert.Equal(3ul, Latch(hardwareManager, "HopRamStopAddress"));
+                Assert.Equal(2ul, Latch(hardwareManager, "HopRamAddress"));
+                // The last entry is the band 0 preamp word; each entry's attenuator index is read back.
+                Assert.Equal(0x2500ul, Latch(hardwareManager, "HopRamWriteSafeSwitchControlAll"));
+                Assert.Equal(new[] { 5.0, 0.0, 0.0 }, new[] { ((HWAccListInfo)band0.HWAccListSweep[0]).EAtten,
+                    ((HWAccListInfo)band0.HWAccListSweep[1]).EAtten, ((HWAccListInfo)band0.HWAccListSweep[2]).EAtten });
+                route.Launch();
+                Assert.Equal(1ul, Latch(hardwareManager, "HopRamResetSweepStrobe"));
+
+                route.SetupSweep(band2);
+                Assert.Equal(0x0AD0ul, Latch(hardwareManager, "FESwitchControlAll"));
+                Assert.Equal(142ul, Latch(hardwareManager, "MixerBiasDac"));
+                Assert.Equal(1200ul, Latch(hardwareManager, "LO2SweptPowerControlDac"));
+                Assert.Equal(FESignalRoute.PreampRouteSelectEnum.Preamp, route.PreampRoute);
+                Assert.Equal(0ul, Latch(hardwareManager, "HopRamEnableAll"));
+                // High path normal plus high path preamp delay (RFPathDelays rows 4 and 5).
+                Assert.Equal(2.9e-8, route.SystemDelay, 15);
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void TheBand0RouteWordTakesECalThenPreampThenAttenuatorThenBypass()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                SAFecSignalRoute route = (SAFecSignalRoute)hardwareManager.GetHardware("FESignalRoute", null);
+                route.ElecAttenValueInDB = 10;
+                route.ElecAttenRoute = FESignalRoute.ElecAttenRouteSelectEnum.ElecAtten;
+                // Through the attenuator the word carries its 10 dB bits (2 << 2).
+                Assert.Equal(0x2408ul, Latch(hardwareManager, "FESwitchControlAll"));
+                Assert.Equal(1.2e-8 + 2e-9, route.SystemDelay, 15);
+                route.PreampRoute = FESignalRoute.PreampRouteSelectEnum.Preamp;
+                Assert.Equal(0x2500ul, Latch(hardwareManager, "FESwitchControlAll") & 0x3F03);
+                route.ECalRoute = FESignalRoute.ECalRouteSelectEnum.ECal;
+                Assert.Equal(0x2401ul, Latch(hardwareManager, "FESwitchControlAll") & 0x3F03);
+                route.ECalRoute = FESignalRoute.ECalRouteSelectEnum.FEInput;
+                route.PreampRoute = FESignalRoute.PreampRouteSelectEnum.PreampBypass;
+                route.ElecAttenRoute = FESignalRoute.ElecAttenRouteSelectEnum.ElecAttenBypass;
+                Assert.Equal(0x2602ul, Latch(hardwareManager, "FESwitchControlAll") & 0x3F03);
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void SetupFESignalRouteDrivesTheInputCouplingAndAttenuatorOrLeavesThemToTheGainSchedule()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                SAFecSignalRoute route = (SAFecSignalRoute)hardwareManager.GetHardware("FESignalRoute", null);
+                FESignalRouteConfig config = new FESignalRouteConfig();
+                config.SignalInput = SignalInput.CalDiode;
+                config.DCCoupled = true;
+                config.EAtten = true;
+                config.EAttenSetting = 6;
+                route.SetupFESignalRoute(config);
+                Assert.Equal(1ul, Latch(hardwareManager, "RFCalInputSwitch"));
+                Assert.Equal(0ul, Latch(hardwareManager, "DCSwitch"));
+                Assert.Equal(IFMuxInput.FE_IFIn, config.IFMuxInput);
+                Assert.Equal(FESignalRoute.ElecAttenRouteSelectEnum.ElecAtten, route.ElecAttenRoute);
+                Assert.Equal(6.0, route.ElecAttenValueInDB);
+
+                // With auto front end gain the attenuator is left alone here and the segment's gain
+                // is scheduled instead (gain -10: 8 dB electronic, 2 dB mechanical).
+                config.SignalInput = SignalInput.RFIO1MainInput;
+                config.AutoFEGainEnabled = true;
+                config.EAttenSetting = 12;
+                route.SetupFESignalRoute(config);
+                Assert.Equal(0ul, Latch(hardwareManager, "RFCalInputSwitch"));
+                Assert.Equal(6.0, route.ElecAttenValueInDB);
+                SweepSegmentInfo segment = Segment(MixFreqBandRouteSelectEnum.RFBand0, PreAmpMode.Off);
+                segment.AutoFEGainEnabled = true;
+                segment.AutoFEGain = -10;
+                route.SetupSweep(segment);
+                Assert.Equal(25ul, Latch(hardwareManager, "ElecAttenValue"));
+                Assert.Equal(1ul, Latch(hardwareManager, "MechAtten2Value"));
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void AHopRamListNeedsTwoEntriesAndAPlainEntryMakesItAttenuatorOnly()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                SAFecHopRam hopRam = (SAFecHopRam)hardwareManager.GetHardware("FECHopRam", null);
+                hopRam.SetupSweep(Segment(MixFreqBandRouteSelectEnum.RFBand0, PreAmpMode.Off,
+                    new HWAccListSweepInfoForLS { EAtten = 20 }, new HWAccListInfo { EAtten = 1 }));
+                Assert.Equal(0ul, Latch(hardwareManager, "HopRamEnableAll"));
+                Assert.Equal(0xFCul, Latch(hardwareManager, "HopRamEnableElecAttenAll"));
+                Assert.Equal(0x2420ul, Latch(hardwareManager, "HopRamWriteSafeSwitchControlAll"));
+
+                hopRam.SetupSweep(Segment(MixFreqBandRouteSelectEnum.RFBand0, PreAmpMode.Off,
+                    new HWAccListSweepInfoForLS { EAtten = 3 }));
+                Assert.Equal(0ul, Latch(hardwareManager, "HopRamEnableAll"));
+                hopRam.ResetSweep();
+                Assert.Equal(0ul, Latch(hardwareManager, "HopRamResetSweepStrobe"));
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+    }
+}
