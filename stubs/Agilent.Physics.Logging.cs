@@ -78,7 +78,8 @@ namespace Agilent.Physics.Logging
     }
     public partial class MixerBand
     {
-        public static global::HADS.MixFreqBandRouteSelectEnum BandReg { get; set; }
+        /// <summary>The regular (RF, band 0) mixer band.</summary>
+        public static global::HADS.MixFreqBandRouteSelectEnum BandReg { get; } = global::HADS.MixFreqBandRouteSelectEnum.RFBand0;
     }
     public partial class PowerDetectorType
     {

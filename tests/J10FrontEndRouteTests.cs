@@ -63,6 +63,9 @@ namespace HadsTests
                 Assert.Equal(142ul, Latch(hardwareManager, "MixerBiasDac"));
                 Assert.Equal(1200ul, Latch(hardwareManager, "LO2SweptPowerControlDac"));
                 Assert.Equal(FESignalRoute.PreampRouteSelectEnum.Preamp, route.PreampRoute);
+                // The low noise input switch takes the high band preamp path, its preamp off.
+                Assert.Equal(5ul, Latch(hardwareManager, "LowNoiseSwitch"));
+                Assert.Equal(0ul, Latch(hardwareManager, "LowNoisePreampAttenControl"));
                 Assert.Equal(0ul, Latch(hardwareManager, "HopRamEnableAll"));
                 // High path normal plus high path preamp delay (RFPathDelays rows 4 and 5).
                 Assert.Equal(2.9e-8, route.SystemDelay, 15);
