@@ -64,7 +64,11 @@ namespace HadsExample
                 Environment.SetEnvironmentVariable("HADS_AlignDataPath", Path.Combine(dir, "caldata"));
             HardwareManager hardwareManager = new HardwareManager();
             // The host hands in the installed option codes; this example has none.
-            hardwareManager.BuildHardware(dir, "Example", new string[0], new Agilent.Test.Physics.HardwareDiscoveryRequirementsFactory(), 0);
+            string[] options = new string[0];
+            hardwareManager.BuildHardware(dir, "Example", options, new Agilent.Test.Physics.HardwareDiscoveryRequirementsFactory(), 0);
+            // The product (path, family, model, options, serial number) is set before the objects
+            // are made, since their constructors read it.
+            PathModelOptions.Instance.Build(dir, "Example", "Example", options, "EX0000001");
 
             XmlDocument hardwareXml = new XmlDocument();
             hardwareXml.Load(Path.Combine(dir, "hardware.Example.xml"));
@@ -76,6 +80,10 @@ namespace HadsExample
             if (addErrors.Length > 0)
                 throw new Exception(addErrors.ToString());
             hardwareManager.BindHardware();
+            // The option limits come from the OptionMap object; Init writes them into the
+            // HWCapabilities cal file row, which the bound capability objects listen to.
+            PathModelOptions.Instance.Bind(hardwareManager);
+            PathModelOptions.Instance.Init();
             // The bound objects listen to their cal files; the host hands each file's rows on.
             foreach (string calFileName in AlignDataFactory.Instance.GetCalFileNames())
                 AlignDataFactory.Instance.GetCalFile(calFileName).DoNotify();

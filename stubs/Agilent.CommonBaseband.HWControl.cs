@@ -857,6 +857,8 @@ namespace Agilent.CommonBaseband.HWControl
         /// <summary>Segmented capture set-up: segment count, pre/post-trigger and segment lengths, timeout.</summary>
         public partial class SegmentedCaptureSettings
         {
+            /// <summary>Whether the board offers segmented capture; false until a board says so.</summary>
+            public bool Available { get; set; }
             public bool Enabled { get; set; }
             public int Count { get; set; }
             public int PreTrigger { get; set; }

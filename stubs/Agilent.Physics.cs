@@ -504,10 +504,14 @@ namespace Agilent.Physics
     public enum TVTriggerField { All, Any, Odd, Even }
     public enum TVTriggerStandard { RGB, TV_BTA1114_1125_139_C, TV_BTA1114_1125_239_C, TV_BTA1114_1125_439_C, TV_BTA1114_1125_24_C, TV_ARIB_STD_B24HDTV }
     public enum VBWAverageType { Power, Voltage, Log, VBW_LINEAR, Linear, VOLTAGE, LOGPOWER, POWER }
+    /// <summary>A firmware version such as "17.17.0.0": parsed when made, so a malformed text fails at once;
+    /// it reads back as the same dotted text.</summary>
     public partial class Version
     {
-        public Version(string arg0) { }
-        public Version() { }
+        private readonly global::System.Version m_Value;
+        public Version(string arg0) { m_Value = global::System.Version.Parse(arg0); }
+        public Version() { m_Value = new global::System.Version(0, 0, 0, 0); }
+        public override string ToString() { return m_Value.ToString(); }
     }
     public partial class WbdifCalibration : global::NativeWrapper.IFeldsparAlignment
     {

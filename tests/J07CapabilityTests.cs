@@ -1,0 +1,189 @@
+using System;
+using System.Collections;
+using Agilent.Physics;
+using Agilent.SAPhysics.AlignData;
+using Agilent.SAPhysics.AlignData.CalFiles;
+using HADS;
+using Xunit;
+
+namespace HadsTests
+{
+    /// <summary>J07: publish the hardware capability tables.</summary>
+    public class J07CapabilityTests
+    {
+        [Fact]
+        public void StartPublishesTheCapabilitiesOfCalFileFrontEndReferenceAndTriggers()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                HWCapabilitiesContainer capabilities = (HWCapabilitiesContainer)hardwareManager.GetHardware("HWCapabilitiesContainer", null);
+                Assert.Equal(9000.0, capabilities.MinFreq);
+                Assert.Equal(3.6e9, capabilities.MaxFreq);
+                Assert.Equal(30.0, capabilities.MaxRFInputLevel);
+                Assert.Equal(2.0, capabilities.MechAttenMaxInDB);
+                Assert.True(capabilities.MechAttenPresent);
+                Assert.Equal(1e6, capabilities.MinExtRefFreq);
+                Assert.Equal(50e6, capabilities.MaxExtRefFreq);
+                Assert.Equal(new[] { FrequencyReferenceType.Internal, FrequencyReferenceType.ExternalReference }, capabilities.FreqRefTypes);
+                Assert.True(capabilities.IsExtRefLockBWPathWideAvailable);
+
+                // The front end container takes its limits from the bound mechanical attenuator.
+                FECapabilitiesContainer frontEnd = (FECapabilitiesContainer)hardwareManager.GetHardware("FECapabilitiesContainer", null);
+                Assert.Equal(0.0, frontEnd.MechAttenMinInDB);
+                Assert.Equal(2.0, frontEnd.MechAttenMaxInDB);
+                Assert.Equal(2.0, frontEnd.MechAttenStepInDB);
+
+                // The trigger container registered itself under its name without the suffix.
+                TriggerCapabilitiesContainer toronado = capabilities.GetTriggerCapabilitiesByName("Toronado");
+                Assert.Same(hardwareManager.GetHardware("Toronado_1", null), toronado);
+                Assert.Equal(8, toronado.GetSupportedTriggerSources().Length);
+                Hashtable[] tables = capabilities.GetAllTriggerCapabilities();
+                Assert.Single(tables);
+                Assert.Equal(new[] { "ToronadoNominalIQ", "SweptToronado" }, (string[])tables[0]["SupportedDIFs"]);
+                // Without trigger hardware the per-source tables are there but hold no limits.
+                Assert.Empty((Hashtable)tables[0][TriggerSource.External1]);
+                Assert.Same(tables[0][TriggerSource.External1], tables[0][TriggerSource.External2]);
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void ACalFileRowChangeReachesTheCapabilityAndReferenceContainers()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            HwCapabilitiesCalFile calFile = (HwCapabilitiesCalFile)AlignDataFactory.Instance.GetCalFile("HWCapabilities");
+            HwCapabilitiesCalFile.HwCapabilitiesRow shipped = calFile.GetRow();
+            try
+            {
+                HwCapabilitiesCalFile.HwCapabilitiesRow row = calFile.GetRow();
+                row.MaxFreq = 7.5e9;
+                row.MaxExtRefFreq = 20e6;
+                row.IsTuneAndListenSupported = false;
+                calFile.SetRow(row);
+
+                HWCapabilitiesContainer capabilities = (HWCapabilitiesContainer)hardwareManager.GetHardware("HWCapabilitiesContainer", null);
+                Assert.Equal(7.5e9, capabilities.MaxFreq);
+                Assert.Equal(20e6, capabilities.MaxExtRefFreq);
+                Assert.False(capabilities.IsTuneAndListenSupported);
+            }
+            finally
+            {
+                calFile.SetRow(shipped);
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void InSimulationTheOptionDecidesThePreselectorBypassOtherwiseTheFrontEndDoes()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                HWCapabilitiesContainer capabilities = (HWCapabilitiesContainer)hardwareManager.GetHardware("HWCapabilitiesContainer", null);
+                FECapabilitiesContainer frontEnd = (FECapabilitiesContainer)hardwareManager.GetHardware("FECapabilitiesContainer", null);
+                Assert.False(capabilities.PreselectorBypassPresent);
+                frontEnd.AddFrontEndCapability(FrontEndCapabilityEnum.PreselectorBypass, true);
+                frontEnd.AddFrontEndCapability(FrontEndCapabilityEnum.LowBandSwitchBypass, true);
+                Assert.True(capabilities.PreselectorBypassPresent);
+                Assert.True(capabilities.LowBandSwitchBypassPresent);
+
+                // Simulated, the MPB and LNP options decide, and neither is installed.
+                capabilities.SimulatedHardware = true;
+                Assert.False(capabilities.PreselectorBypassPresent);
+                Assert.False(capabilities.LowBandSwitchBypassPresent);
+
+                // Init takes the mechanical limits from the attenuator again, over those added.
+                frontEnd.AddFrontEndCapability(FrontEndCapabilityEnum.MechAttenMaxInDB, 70.0);
+                Assert.Equal(70.0, frontEnd.MechAttenMaxInDB);
+                frontEnd.Init();
+                Assert.Equal(2.0, frontEnd.MechAttenMaxInDB);
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void DifContainersAreFoundByExactlyOneMatchAndSweptOnesStayApart()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                HWCapabilitiesContainer capabilities = (HWCapabilitiesContainer)hardwareManager.GetHardware("HWCapabilitiesContainer", null);
+                Assert.Equal("Match failure for DIF capability",
+                    Assert.Throws<Exception>(() => capabilities.GetDifCapabilitiesContainer(new DifCapabilitiesSpecifier(IFTypes.NarrowBand))).Message);
+
+                DifCapabilitiesContainer narrow = capabilities.GetNewDifCapabilityContainer();
+                narrow.IFType = IFTypes.NarrowBand.ToString();
+                DifCapabilitiesContainer even = capabilities.GetNewDifCapabilityContainer();
+                even.IFType = IFTypes.EvenOptions.ToString();
+                SweptDifCapabilitiesContainer swept = capabilities.GetNewSweptDifCapabilityContainer();
+                swept.IFType = IFTypes.NarrowBand.ToString();
+
+                // A new container starts from the published frequency limits.
+                Assert.Equal(9000.0, narrow.MinCenterFrequency);
+                Assert.Equal(3.6e9, narrow.MaxCenterFrequency);
+                Assert.Same(narrow, capabilities.GetDifCapabilitiesContainer(new DifCapabilitiesSpecifier(IFTypes.NarrowBand)));
+                Assert.Same(even, capabilities.GetDifCapabilitiesContainer(new DifCapabilitiesSpecifier(IFTypes.Default)));
+                Assert.Equal(new[] { narrow }, capabilities.GetAllDifsByType(IFTypes.NarrowBand));
+                Assert.Same(swept, capabilities.GetSweptDifCapabilityContainer());
+
+                capabilities.GetNewDifCapabilityContainer().IFType = IFTypes.NarrowBand.ToString();
+                Assert.Equal("Ambiguous match for DIF capability",
+                    Assert.Throws<Exception>(() => capabilities.GetDifCapabilitiesContainer(new DifCapabilitiesSpecifier(IFTypes.NarrowBand))).Message);
+
+                // Removing an IF type keeps the swept container of that type.
+                capabilities.RemoveDifCapabilityContainer(IFTypes.NarrowBand);
+                Assert.Equal(2, capabilities.GetDifCapabilitiesContainers().Length);
+                Assert.Same(swept, capabilities.GetSweptDifCapabilityContainer());
+
+                Assert.Equal("1.0.0.0", even.RequiredVersion.ToString());
+                even.SetRequiredVersion("17.17.0.0");
+                Assert.Equal("17.17.0.0", even.RequiredVersion.ToString());
+
+                // A capture depth beyond 32 bits is kept in full, and clamped for 32-bit readers.
+                even.MaxCaptureSamples = 3000000000UL;
+                Assert.Equal(3000000000UL, even.MaxCaptureSamples);
+                Assert.Equal(int.MaxValue, even.hashTable["MaxCaptureSamples"]);
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void UsbDevicesKeepTheFirstRegistrationAndSkipEmptyEntries()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            UsbDevicesContainer usb = UsbDevicesContainer.Instance;
+            try
+            {
+                HWCapabilitiesContainer capabilities = (HWCapabilitiesContainer)hardwareManager.GetHardware("HWCapabilitiesContainer", null);
+                usb.AddUsbDevicesInfo("preamp", new Hashtable { { "Model", "first" } });
+                usb.AddUsbDevicesInfo("preamp", new Hashtable { { "Model", "second" } });
+                usb.AddUsbDevicesInfo("noise source", new Hashtable());
+
+                Hashtable[] devices = capabilities.GetUSBDevicesInfo();
+                Assert.Equal(2, devices.Length);
+                Assert.Equal("first", devices[0]["Model"]);
+                Assert.Null(devices[1]);
+
+                usb.RemoveUsbDevicesInfo("preamp");
+                usb.RemoveUsbDevicesInfo("noise source");
+                Assert.Empty(capabilities.GetUSBDevicesInfo());
+            }
+            finally
+            {
+                usb.RemoveUsbDevicesInfo("preamp");
+                usb.RemoveUsbDevicesInfo("noise source");
+                hardwareManager.ShutdownHardware();
+            }
+        }
+    }
+}
