@@ -28,6 +28,10 @@ namespace HadsTests
                 Assert.Equal(new[] { FrequencyReferenceType.Internal, FrequencyReferenceType.ExternalReference }, capabilities.FreqRefTypes);
                 Assert.True(capabilities.IsExtRefLockBWPathWideAvailable);
 
+                // The TOI table in rows of five; the table ends at the first repeated frequency,
+                // so the first unfilled (zero) row is kept.
+                Assert.Equal(new double[] { 1e9, 15, 14, -5, -6, 2e9, 16, 15, -4, -5, 3.6e9, 17, 16, -3, -4, 0, 0, 0, 0, 0 }, capabilities.GetTOIData());
+
                 // The front end container takes its limits from the bound mechanical attenuator.
                 FECapabilitiesContainer frontEnd = (FECapabilitiesContainer)hardwareManager.GetHardware("FECapabilitiesContainer", null);
                 Assert.Equal(0.0, frontEnd.MechAttenMinInDB);
