@@ -213,8 +213,11 @@ namespace HadsExample
 
         private static string Show(object value)
         {
+            if (value is System.Collections.IDictionary)
+                return "{" + string.Join(", ", ((System.Collections.IDictionary)value).Cast<System.Collections.DictionaryEntry>()
+                    .Select(e => Show(e.Key) + "=" + Show(e.Value)).OrderBy(t => t, StringComparer.Ordinal)) + "}";
             if (value is System.Collections.IEnumerable && !(value is string))
-                return "[" + string.Join(", ", ((System.Collections.IEnumerable)value).Cast<object>()) + "]";
+                return "[" + string.Join(", ", ((System.Collections.IEnumerable)value).Cast<object>().Select(Show)) + "]";
             return value == null ? "null" : System.Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
         }
     }

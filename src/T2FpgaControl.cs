@@ -122,7 +122,7 @@ namespace HADS
                         }
                     }
                     // now, send the data to the FPGA
-                    m_ReconfigData.Set((int)BytesLoaded, ByteArray, 0);
+                    m_ReconfigData.Set((int)BytesLoaded * 4, ByteArray, 0);
                 }
                 while (BytesLoaded == BytesToSend);
             }

@@ -109,6 +109,38 @@ namespace HadsTests
         }
 
         [Fact]
+        public void AnFpgaImageIsKeptInASlotAndLoadedWordByWord()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            T2FpgaControl fpga = (T2FpgaControl)hardwareManager.GetHardware("T2Fpga", null);
+            string slots = Path.Combine(PathModelOptions.Instance.Path, "FPGA");
+            try
+            {
+                fpga.StoreImage(Firmware("t2image.bin"), 1, "Demo");
+                fpga.StoreImage(Firmware("t2image.bin"), 6, "Other");
+                Assert.Contains(Agilent.Physics.HadsErrorBuilder.Instance.Reports, r => r.Contains("slot number is out of range"));
+                System.Collections.Hashtable image = (System.Collections.Hashtable)Assert.Single(fpga.getInstalledFpgaImages());
+                Assert.Equal("1", image["ImageNumber"]);
+                Assert.Equal("Demo", image["ImageName"]);
+
+                Assert.Equal(-1, fpga.loadFpgaImage(2));
+                Assert.Equal(0, fpga.loadFpgaImage(1));
+                // All ten 32-bit words of the image, each in network byte order.
+                byte[] data = new byte[44];
+                hardwareManager.GetLatch("T2ReconfigData").Get(data.Length, data, 0);
+                Assert.Equal(new byte[] { 4, 3, 2, 1, 8, 7, 6, 5 }, data.Take(8).ToArray());
+                Assert.Equal(new byte[] { 40, 39, 38, 37, 0, 0, 0, 0 }, data.Skip(36).ToArray());
+                Assert.Equal(0ul, hardwareManager.GetLatch("T2ReconfigEnable").Value);
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+                if (Directory.Exists(slots))
+                    Directory.Delete(slots, true);
+            }
+        }
+
+        [Fact]
         public void APsocHexFileIsParsedAndThePsocChainIsAskedToEnterTestMode()
         {
             HardwareManager hardwareManager = TestHost.Start();
