@@ -5,8 +5,8 @@
 //
 // A step is "Object.Member=value" (sets a field or property) or "Object.Method(arg,...)" (calls a
 // method and prints what it returns); "Object.Member" prints a field or property. The object is a
-// hardware object or, failing that, a cal file of the data folder; an argument of a cal-file type
-// names a cal file.
+// hardware object or, failing that, a cal file of the data folder or StatusReporter (the published
+// instrument status); an argument of a cal-file type names a cal file.
 using System;
 using System.ComponentModel;
 using System.IO;
@@ -121,6 +121,9 @@ namespace HadsExample
             object target = hardwareManager.GetHardware(step.Substring(0, dot), null);
             if (target == null && AlignDataFactory.Instance.GetCalFileNames().Contains(step.Substring(0, dot)))
                 target = AlignDataFactory.Instance.GetCalFile(step.Substring(0, dot));
+            // The instrument status that the hardware publishes (lock status, reference source, ...).
+            if (target == null && step.Substring(0, dot) == "StatusReporter")
+                target = StatusReporter.Instance;
             if (target == null)
                 throw new Exception("no hardware object " + step.Substring(0, dot));
             string rest = step.Substring(dot + 1);

@@ -187,9 +187,9 @@ namespace HADS
             {
                 // These band routes use a doubled LO output. The effective mixer harmonic is then
                 // m_Harmonic / 2, as used in CalculateMixerCorrection.
-                if (value == MixFreqBandRouteSelectEnum.ExMxBandAGKU || value == MixFreqBandRouteSelectEnum.ExMxBandAGKUHEX
-                    || value == MixFreqBandRouteSelectEnum.ExMxBandN5991
-                    || value == MixFreqBandRouteSelectEnum.ExMxBandN5991HEX)
+                if (value == MixFreqBandRouteSelectEnum.ExMxBandX2 || value == MixFreqBandRouteSelectEnum.ExMxBandX2A
+                    || value == MixFreqBandRouteSelectEnum.ExMxBandX2B
+                    || value == MixFreqBandRouteSelectEnum.ExMxBandX2C)
                 {
                     m_LOOutMultiplier = 2;
                 }

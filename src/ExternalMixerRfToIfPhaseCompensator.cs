@@ -146,7 +146,7 @@ namespace HADS
         /// taps is subtracted from the centre tap, e.g. taps summing to 0.3 lower the centre tap by
         /// 0.3.
         /// </summary>
-        private static void NormalizeAdjustment(Complex[] adjustmentTaps)
+        private static void NormalizeAdjustment(C[] adjustmentTaps)
         {
             C sum = 0.0;
 
@@ -236,7 +236,7 @@ namespace HADS
             return ConvertToCorrectionPoint(adjustment, ifFreq);
         }
 
-        private WidebandRfToIfCorrectionPoint ConvertToCorrectionPoint(Complex[] adjustmentTaps, double ifFreq)
+        private WidebandRfToIfCorrectionPoint ConvertToCorrectionPoint(C[] adjustmentTaps, double ifFreq)
         {
             // Taps are symmetric about the centre, so 2n+1 taps give the centre real part then n
             // real/imaginary pairs from the upper half.
@@ -255,7 +255,7 @@ namespace HADS
             return new WidebandRfToIfCorrectionPoint(ifFreq, coefs);
         }
 
-        private double[] CreateAdjustmentFromTaps(Complex[] adjustmentTaps)
+        private double[] CreateAdjustmentFromTaps(C[] adjustmentTaps)
         {
             int wrkSize = 128;
             double[] magWrk = new double[wrkSize];

@@ -486,7 +486,7 @@ namespace HADS
         {
             get
             {
-                UInt32 regValue;
+                UInt32 regValue = 0;
 
                 RealTimeStatusLatch.Get(ref regValue);
 

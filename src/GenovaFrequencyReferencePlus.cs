@@ -250,7 +250,7 @@ namespace HADS
         else
         {
           this.RefIntOutputEnableLatch.Set(0);
-          this.RefIntPathEnableLatch.Set(intValue: (int)GenovaFrequencyReferencePlus.RefPathDisableValue);
+          this.RefIntPathEnableLatch.Set((int)GenovaFrequencyReferencePlus.RefPathDisableValue);
         }
       }
     }

@@ -5,7 +5,7 @@ namespace Agilent.Common.DataTypes
 {
     public partial class FilterDesign
     {
-        public static global::Agilent.Physics.Dsp.Complex[] MagnitudeFilterFit(object x_axisH, object y_axisD, double adcSampleRate, int fitOrder, bool arg4) { return default; }
+        public static global::Agilent.CommonBaseband.DspLib.Complex[] MagnitudeFilterFit(global::Agilent.Common.MemoryManager.ArraySegmentEx<double> x_axisH, global::Agilent.Common.MemoryManager.ArraySegmentEx<double> y_axisD, double adcSampleRate, int fitOrder, bool arg4) { return default; }
     }
 
 }

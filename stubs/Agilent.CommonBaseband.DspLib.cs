@@ -9,6 +9,9 @@ namespace Agilent.CommonBaseband.DspLib
         public double re;
         public double im;
         public Complex(double real, double imaginary) { re = real; im = imaginary; }
+        public static implicit operator Complex(double real) { return new Complex(real, 0.0); }
+        public static Complex operator +(Complex a, Complex b) { return new Complex(a.re + b.re, a.im + b.im); }
+        public static Complex operator -(Complex a, Complex b) { return new Complex(a.re - b.re, a.im - b.im); }
     }
 
 }

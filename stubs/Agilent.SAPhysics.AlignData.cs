@@ -1155,10 +1155,9 @@ namespace Agilent.SAPhysics.AlignData
         public static int PREAMP_OFF_68dB;
         public static int PREAMP_OFF_70dB;
     }
-    public partial class PhaseCorrections
+    /// <summary>A mixer's phase corrections: (frequency in MHz, phase in degrees) pairs in ascending frequency.</summary>
+    public partial class PhaseCorrections : global::System.Collections.Generic.List<global::System.Tuple<double, double>>
     {
-        public int Count { get; set; }
-        public object this[int i] { get => default; set { } }
     }
     public partial class PretuneFilterControl
     {
