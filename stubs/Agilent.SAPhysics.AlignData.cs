@@ -785,9 +785,11 @@ namespace Agilent.SAPhysics.AlignData
         public CheckSumCalFile.CalRow GetValue(int fileNum) { return m_CalFile == null ? new CheckSumCalFile.CalRow() : m_CalFile.GetValue(fileNum); }
         public void DisconnectCalFile() { m_CalFile = null; }
     }
+    /// <summary>The USB external mixer monitor. No mixer is plugged into the stand-in: its state stays Off, no
+    /// event comes, the detector is not read and the mixer's own corrections are 0.</summary>
     public partial class ExternalMixerUSB
     {
-        public static global::Agilent.SAPhysics.AlignData.ExternalMixerUSB Instance { get; set; }
+        public static global::Agilent.SAPhysics.AlignData.ExternalMixerUSB Instance { get; set; } = new global::Agilent.SAPhysics.AlignData.ExternalMixerUSB();
         public double RfCorrectionAtFreq(double rfFrequency, int arg1, double ifRefFreq, bool negativeMixing) { return default; }
         public double IFCorrectionAtIFFreq(double ifFreq, double ifRefFreq, double rfFrequency, int arg3, bool negativeMixing) { return default; }
         public double MixerTempCorrection { get; set; }

@@ -25,8 +25,9 @@ namespace HadsTests
                 Assert.True(capabilities.MechAttenPresent);
                 Assert.Equal(1e6, capabilities.MinExtRefFreq);
                 Assert.Equal(50e6, capabilities.MaxExtRefFreq);
-                Assert.Equal(new[] { FrequencyReferenceType.Internal, FrequencyReferenceType.ExternalReference }, capabilities.FreqRefTypes);
-                Assert.True(capabilities.IsExtRefLockBWPathWideAvailable);
+                // The frequency reference board (J16) publishes its sources; it has no wide lock path.
+                Assert.Equal(new[] { FrequencyReferenceType.Internal10MHz, FrequencyReferenceType.ExternalRF, FrequencyReferenceType.ExternalPPS }, capabilities.FreqRefTypes);
+                Assert.False(capabilities.IsExtRefLockBWPathWideAvailable);
 
                 // The TOI table in rows of five; the table ends at the first repeated frequency,
                 // so the first unfilled (zero) row is kept.
