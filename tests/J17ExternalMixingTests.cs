@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Agilent.Physics;
 using Agilent.SAPhysics.AlignData;
 using Agilent.SAPhysics.AlignData.CalFiles;
+using Agilent.SAPhysics.ExternalMixing;
 using HADS;
 using Xunit;
 
@@ -163,13 +164,55 @@ namespace HadsTests
                 Assert.Equal(0ul, Latch(hardwareManager, "ExtLOSweepEnable"));
                 Assert.Equal(0ul, Latch(hardwareManager, "LO2SweptPowerControlDac"));
                 Assert.Equal(-1.0, lo.SecondLoFrequency);
-                Assert.False(lo.InvertSweepDirection(new Agilent.SAPhysics.ExternalMixing.MixerSetup()));
+                Assert.False(lo.InvertSweepDirection(new MixerSetup()));
                 Assert.True(ExternalMixLo.IsExtMixBand(MixFreqBandRouteSelectEnum.ExMxBandX2C));
                 Assert.False(ExternalMixLo.IsExtMixBand(MixFreqBandRouteSelectEnum.UWBand2));
             }
             finally
             {
                 hardwareManager.ShutdownHardware();
+            }
+        }
+
+        private static MixerSetup Bands(params double[] minMax)
+        {
+            MixerSetup setup = new MixerSetup();
+            setup.MixerID = MixerSelection.UserDefined;
+            setup.NumBands = minMax.Length / 2;
+            for (int band = 0; band < setup.NumBands; band++)
+            {
+                setup.Harmonic[band] = 6 + 2 * band;
+                setup.MinFreq[band] = minMax[2 * band];
+                setup.MaxFreq[band] = minMax[2 * band + 1];
+            }
+            return setup;
+        }
+
+        [Fact]
+        public void MixerBandsMustRiseContiguouslyEachWithMinBelowMax()
+        {
+            // The check is the synthesizer's own; it needs no bound hardware.
+            Synthesizer synthesizer = (Synthesizer)TestHost.Construct(
+                "<Hardware><YTOSynthesizerRev1><Name>Synthesizer</Name></YTOSynthesizerRev1></Hardware>")[0];
+            string warn = string.Empty;
+            Assert.True(synthesizer.MixerSetupBandsValid(Bands(50e9, 75e9, 75e9, 110e9), ref warn));
+            Assert.Equal(string.Empty, warn);
+            Assert.True(synthesizer.MixerSetupBandsValid(null, ref warn));
+
+            (MixerSetup setup, string warning)[] invalid =
+            {
+                (Bands(), "Invalid Min & Max Frequencies"),
+                (Bands(75e9, 75e9), "Min Frequency >= Max Frequency"),
+                (Bands(50e9, 75e9, 76e9, 110e9), "Frequency Bands Not Contiguous"),
+                (Bands(50e9, 75e9, 50e9, 110e9), "Invalid Min Frequency"),
+                (Bands(50e9, 75e9, 60e9, 75e9), "Invalid Max Frequency"),
+                (Bands(50e9, 75e9, 40e9, 70e9), "Invalid Min & Max Frequencies"),
+            };
+            foreach (var (setup, warning) in invalid)
+            {
+                warn = string.Empty;
+                Assert.False(synthesizer.MixerSetupBandsValid(setup, ref warn));
+                Assert.Equal(warning, warn);
             }
         }
     }
