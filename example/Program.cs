@@ -4,7 +4,8 @@
 // the construction reports and the latch values, and shuts the hardware down.
 //
 // A step is "Object.Member=value" (sets a field or property) or "Object.Method(arg,...)" (calls a
-// method and prints what it returns); "Object.Member" prints a field or property.
+// method and prints what it returns); "Object.Member" prints a field or property. The object
+// "HadsHardwareSettling" is the queue of pending settling time.
 using System;
 using System.ComponentModel;
 using System.IO;
@@ -88,7 +89,9 @@ namespace HadsExample
         public static string RunStep(HardwareManager hardwareManager, string step)
         {
             int dot = step.IndexOf('.');
-            LogicalMeasHW target = hardwareManager.GetHardware(step.Substring(0, dot), null);
+            // The settling queue is one for the whole hardware layer; its steps name it directly.
+            object target = step.Substring(0, dot) == "HadsHardwareSettling" ? HadsHardwareSettling.Instance
+                : (object)hardwareManager.GetHardware(step.Substring(0, dot), null);
             if (target == null)
                 throw new Exception("no hardware object " + step.Substring(0, dot));
             string rest = step.Substring(dot + 1);

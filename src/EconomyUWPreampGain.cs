@@ -45,6 +45,9 @@ namespace HADS
             // changing the code properties after Bind does not change the map.
             InitValueMap(0, (int)m_DisablePALatchValue, true);
             InitValueMap(20, (int)m_EnablePALatchValue, true);
+            // The limits were set before the map held their codes, so their codes are set here.
+            m_MinLatchSetting = (int)m_DisablePALatchValue;
+            m_MaxLatchSetting = (int)m_EnablePALatchValue;
             
             base.Bind(hdwMgr);
 

@@ -1,3 +1,4 @@
+using System.Linq;
 using Agilent.Physics.HardwareManager;
 
 namespace HADS
@@ -93,8 +94,9 @@ namespace HADS
 			}
 			set
 			{
-				// The latch code read here is compared against the new value in dB.
-				int LatchValue = GetLatchValue();
+				// The setting in dB that the latch holds now is compared against the new value in dB.
+				int latchCode = GetLatchValue();
+				int LatchValue = (int)m_ValueMap.FirstOrDefault(kvp => kvp.Value == latchCode).Key;
 				int NewLatchValue = 0;
 
 				if (value > 50.0)
@@ -103,7 +105,6 @@ namespace HADS
 				base.SetCurrentValueInDB(value, false);
 
 				m_CurrentValueInDB = value;
-				// The comparison with 20 mixes a latch code and a dB value.
 				NewLatchValue = (int)value;
 
 				// A crossing of the 20 boundary in either direction counts one fixed attenuator
@@ -117,7 +118,8 @@ namespace HADS
 		{
 			set 
 			{
-				int LatchValue = GetLatchValue();
+				int latchCode = GetLatchValue();
+				int LatchValue = (int)m_ValueMap.FirstOrDefault(kvp => kvp.Value == latchCode).Key;
 				int NewLatchValue = 0;
 
 				if (value > 50.0)
