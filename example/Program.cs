@@ -6,7 +6,7 @@
 // A step is "Object.Member=value" (sets a field or property) or "Object.Method(arg,...)" (calls a
 // method and prints what it returns); "Object.Member" prints a field or property. The object is a
 // hardware object or, failing that, a cal file of the data folder; an argument of a cal-file type
-// names a cal file.
+// names a cal file. The object "HadsHardwareSettling" is the queue of pending settling time.
 using System;
 using System.ComponentModel;
 using System.IO;
@@ -118,7 +118,9 @@ namespace HadsExample
         public static string RunStep(HardwareManager hardwareManager, string step)
         {
             int dot = step.IndexOf('.');
-            object target = hardwareManager.GetHardware(step.Substring(0, dot), null);
+            // The settling queue is one for the whole hardware layer; its steps name it directly.
+            object target = step.Substring(0, dot) == "HadsHardwareSettling" ? HadsHardwareSettling.Instance
+                : (object)hardwareManager.GetHardware(step.Substring(0, dot), null);
             if (target == null && AlignDataFactory.Instance.GetCalFileNames().Contains(step.Substring(0, dot)))
                 target = AlignDataFactory.Instance.GetCalFile(step.Substring(0, dot));
             if (target == null)
