@@ -4,7 +4,8 @@
 // the construction reports and the latch values, and shuts the hardware down.
 //
 // A step is "Object.Member=value" (sets a field or property) or "Object.Method(arg,...)" (calls a
-// method and prints what it returns); "Object.Member" prints a field or property.
+// method and prints what it returns); "Object.Member" prints a field or property. An argument
+// "@name" is the segment list of a sweep of sweeps.Example.xml, "@name[i]" one of its segments.
 using System;
 using System.ComponentModel;
 using System.IO;
@@ -46,6 +47,9 @@ namespace HadsExample
             }
             catch (Exception ex)
             {
+                // A step's own exception comes wrapped by the reflection call.
+                while (ex is TargetInvocationException && ex.InnerException != null)
+                    ex = ex.InnerException;
                 Console.Error.WriteLine("error: " + ex.Message);
                 return 1;
             }
@@ -59,6 +63,8 @@ namespace HadsExample
         public static HardwareManager Start(string dir)
         {
             HadsErrorBuilder.Instance.Clear();
+            s_Dir = dir;
+            s_Sweeps = null;
             // The cal data ship beside the host unless a setting points elsewhere.
             if (RegistryAccess.Instance.GetSAPhysicsRegistryValue("AlignDataPath") == null)
                 Environment.SetEnvironmentVariable("HADS_AlignDataPath", Path.Combine(dir, "caldata"));
@@ -126,7 +132,108 @@ namespace HadsExample
 
         private static object Convert(string text, Type type)
         {
+            if (text.StartsWith("@"))
+                return SweepArgument(text.Substring(1), type);
             return TypeDescriptor.GetConverter(type).ConvertFromInvariantString(text);
+        }
+
+        // The folder of the start's files, and the segment lists of its sweeps file.
+        private static string s_Dir;
+        private static System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<SweepSegmentInfo>> s_Sweeps;
+
+        /// <summary>
+        /// A sweep argument: "@name" is the segment list of the sweep of that name in
+        /// sweeps.Example.xml (as a list or an array), "@name[i]" its segment i. The file is read
+        /// once per start, so the steps of one run share the same segments.
+        /// </summary>
+        private static object SweepArgument(string text, Type type)
+        {
+            if (s_Sweeps == null)
+                s_Sweeps = ReadSweeps(Path.Combine(s_Dir, "sweeps.Example.xml"));
+            int open = text.IndexOf('[');
+            string name = open < 0 ? text : text.Substring(0, open);
+            if (!s_Sweeps.ContainsKey(name))
+                throw new Exception("no sweep " + name);
+            System.Collections.Generic.List<SweepSegmentInfo> segments = s_Sweeps[name];
+            if (open >= 0)
+                return segments[int.Parse(text.Substring(open + 1, text.IndexOf(']') - open - 1), System.Globalization.CultureInfo.InvariantCulture)];
+            return type.IsArray ? (object)segments.ToArray() : segments;
+        }
+
+        /// <summary>
+        /// Reads the sweeps file: each Sweep element holds its segments, each object element is a
+        /// HADS class by its short name. An object's attributes set its members ("a.b" sets member b
+        /// of member a); those named after the parameters of a public constructor are handed to it.
+        /// A child element named after a list member holds the objects added to that list.
+        /// </summary>
+        public static System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<SweepSegmentInfo>> ReadSweeps(string path)
+        {
+            var sweeps = new System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<SweepSegmentInfo>>();
+            foreach (XmlElement sweep in LoadElements(path))
+            {
+                var segments = new System.Collections.Generic.List<SweepSegmentInfo>();
+                foreach (XmlElement element in sweep.ChildNodes.OfType<XmlElement>())
+                    segments.Add((SweepSegmentInfo)BuildObject(element));
+                sweeps[sweep.GetAttribute("name")] = segments;
+            }
+            return sweeps;
+        }
+
+        private static System.Collections.Generic.IEnumerable<XmlElement> LoadElements(string path)
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.Load(path);
+            return doc.DocumentElement.ChildNodes.OfType<XmlElement>();
+        }
+
+        private static object BuildObject(XmlElement element)
+        {
+            Type type = LogicalMeasHW.GetAssembly().GetTypes().FirstOrDefault(t => t.Name == element.LocalName && !t.IsAbstract);
+            if (type == null)
+                throw new Exception("no class " + element.LocalName);
+            var attributes = element.Attributes.Cast<XmlAttribute>().ToDictionary(a => a.Name, a => a.Value);
+            ConstructorInfo constructor = type.GetConstructors()
+                .Where(c => c.GetParameters().All(p => attributes.ContainsKey(p.Name)))
+                .OrderByDescending(c => c.GetParameters().Length).First();
+            object target = constructor.Invoke(constructor.GetParameters().Select(p => Convert(attributes[p.Name], p.ParameterType)).ToArray());
+            foreach (var attribute in attributes.Where(a => !constructor.GetParameters().Any(p => p.Name == a.Key)))
+            {
+                object owner = target;
+                string[] path = attribute.Key.Split('.');
+                for (int i = 0; i < path.Length - 1; i++)
+                    owner = GetMember(owner, path[i]);
+                SetMember(owner, path[path.Length - 1], attribute.Value);
+            }
+            foreach (XmlElement list in element.ChildNodes.OfType<XmlElement>())
+            {
+                System.Collections.IList items = (System.Collections.IList)GetMember(target, list.LocalName);
+                foreach (XmlElement item in list.ChildNodes.OfType<XmlElement>())
+                    items.Add(BuildObject(item));
+            }
+            return target;
+        }
+
+        private static MemberInfo FindMember(object owner, string name)
+        {
+            MemberInfo member = owner.GetType().GetMember(name, BindingFlags.Instance | BindingFlags.Public).FirstOrDefault(m => m is PropertyInfo || m is FieldInfo);
+            if (member == null)
+                throw new Exception("no member " + name + " of " + owner.GetType().Name);
+            return member;
+        }
+
+        private static object GetMember(object owner, string name)
+        {
+            MemberInfo member = FindMember(owner, name);
+            return member is PropertyInfo ? ((PropertyInfo)member).GetValue(owner) : ((FieldInfo)member).GetValue(owner);
+        }
+
+        private static void SetMember(object owner, string name, string text)
+        {
+            MemberInfo member = FindMember(owner, name);
+            if (member is PropertyInfo)
+                ((PropertyInfo)member).SetValue(owner, Convert(text, ((PropertyInfo)member).PropertyType));
+            else
+                ((FieldInfo)member).SetValue(owner, Convert(text, ((FieldInfo)member).FieldType));
         }
 
         private static string Show(object value)

@@ -399,7 +399,7 @@ namespace HADS
 			}
 			else if (m_PreviousInterruptErrorRegister[1] == true)
 			{
-				de.SetRFPreselBypassSwitchError();
+				de.ClearRFPreselBypassSwitchError();
 				m_PreviousInterruptErrorRegister[1] = false;
 			}
 			if (m_InterruptErrorRegister[2])
@@ -412,7 +412,7 @@ namespace HADS
 			}
 			else if (m_PreviousInterruptErrorRegister[2])
 			{
-				de.SetRFPreselRF2SwitchError();
+				de.ClearRFPreselRF2SwitchError();
 				m_PreviousInterruptErrorRegister[2] = false;
 			}
 			InterruptStatusClear();

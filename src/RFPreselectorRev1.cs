@@ -329,10 +329,10 @@ namespace HADS
                     RFPreselectorSegment segBase = new RFPreselectorSegment();
 
                     //assuming that DC is not part of the coupled preselector LO Bands.
-                    if (((int)RFPreselBandLock == -1) && (((this.BandLock == 0) && (LOSeg.RFBand == 0)) || (((int)this.BandLock == -1) && (segment.MixFreqBandRoute == Frequency_BandRouteEnum.Mixer_Path))))//if the preselector is coupled, do not preview the segment associated with DC
+                    if (((int)RFPreselBandLock == -1) && (((this.BandLock == 0) && (LOSeg.RFBand == 0)) || (((int)this.BandLock == -1) && (segment.MixFreqBandRoute == MixFreqBandRouteSelectEnum.RFBand0))))//if the preselector is coupled, do not preview the segment associated with DC
                     {
                         //preselector is never applied to harmonic mixing LO bands
-                        if (LOSeg.SegmentType == LODataAcqSegment.LODataAcqSegmentTypeEnum.Fundamental)
+                        if (LOSeg.SegmentType == SegmentType.DataAcq)
                         {
                             //use this set of warped frequencies for preview rate calcs
                             segBase.RFPreselectorActive = true;
@@ -540,7 +540,7 @@ namespace HADS
         {
             //some LO switches drive the I and Q paths (e.g. 1 and 2 may be dual-driven by one switch on while the other is off)
             //in this case, apply the through CalSignalRoute to prevent that to occur
-            if (segment.MixFreqBandRoute == Frequency_BandRouteEnum.Mixer_Path)
+            if (segment.MixFreqBandRoute == MixFreqBandRouteSelectEnum.RFBand0)
             {
                 // On the mixer path, the cal route goes to through and the preamp is turned off
                 // before bypass, as described in the comment above.

@@ -403,12 +403,12 @@ namespace HADS
                     // BandLock value never activates auto selection.
                     if ((RFPreselBandLock == RFPreselBand.RFPresel_AutoBandLock) &&
                         ((BandLock == 0 && (LOBand)loSeg.RFBand == LOBand.LOBand1) ||
-                        (BandLock == -1 && sweepSegInfo.MixFreqBandRoute == MixFreqRoute.LO1)))
+                        (BandLock == -1 && sweepSegInfo.MixFreqBandRoute == MixFreqBandRouteSelectEnum.RFBand0)))
                     {
                         // Within auto mode, only data-acquisition LO segments become active. All
                         // other segments are added inactive, which keeps the one-to-one index
                         // pairing with LOSegments that InitializeFullSweep relies on.
-                        if (loSeg.SegmentType == Segment.SegmentTypeEnum.DataAcquisition)
+                        if (loSeg.SegmentType == SegmentType.DataAcq)
                         {
                             rfpreselSeg.RFPreselectorActive = true;
                             rfpreselSeg.RFPreselPreampMode = rfPreselPreampState;
@@ -475,7 +475,7 @@ namespace HADS
                         for (k = 0; j + k < segment.LOSegments.Count; ++k)
                         {
                             loSeg = (LODataAcqSegment)segment.LOSegments[j + k];
-                            if (loSeg.SegmentType == Segment.SegmentTypeEnum.DataAcquisition) break;
+                            if (loSeg.SegmentType == SegmentType.DataAcq) break;
                         }
 
                         m_isFirstAcquisition = true;
@@ -553,7 +553,7 @@ namespace HADS
         public override void SetupSweepBypass(SweepSegmentInfo segment)
         {
             // The preamp is turned off only for LO1 mixing. Any other route leaves it as it is.
-            if (segment.MixFreqBandRoute == MixFreqRoute.LO1)
+            if (segment.MixFreqBandRoute == MixFreqBandRouteSelectEnum.RFBand0)
                 RFPreselPreampState = false;
         	RFPreselectorRoute = RFPreselectorRouteSelectEnum.Bypassed;
         }

@@ -1677,9 +1677,9 @@ namespace HADS
 		{
 			bool preselectorAvailable = true;
 
-			// Routes strictly between Main3 and MMW8 have no preselector. Main3 and MMW8
-			// themselves do.
-			if (band > MixFreqBandRouteSelectEnum.Main3 && band < MixFreqBandRouteSelectEnum.MMW8)
+			// Routes strictly between the last microwave band (UWBand10) and the first external
+			// mixing band (ExMxBandX1) have no preselector; every declared band route has one.
+			if (band > MixFreqBandRouteSelectEnum.UWBand10 && band < MixFreqBandRouteSelectEnum.ExMxBandX1)
 			{
 				preselectorAvailable = false;
 			}
@@ -1795,7 +1795,7 @@ namespace HADS
 				// none is found, the LO segment at the same index is used.
 				for (int i = ctr; i < segment.LOSegments.Count; i++)
 				{
-					if (((LODataAcqSegment) segment.LOSegments[i]).SegmentType == EDataAcqSegmentTypeEnum.Normal)
+					if (((LODataAcqSegment) segment.LOSegments[i]).SegmentType == SegmentType.DataAcq)
 					{
 						LO_DataAcqSegment = (LODataAcqSegment) segment.LOSegments[i];
 						break;

@@ -3,9 +3,6 @@
 #pragma warning disable
 namespace Agilent.Physics.HardwareStatistics
 {
-    public partial class EDataAcqSegmentTypeEnum
-    {
-        public static global::HADS.SegmentType Normal { get; set; }
-    }
+    // src/ imports this namespace; the segment type it compared with is HADS.SegmentType.
 
 }

@@ -92,10 +92,6 @@ namespace Agilent.Physics.Timing
         public double DeltaCenter { get; set; }
         public int Band { get; set; }
     }
-    public partial class Frequency_BandRouteEnum
-    {
-        public static global::HADS.MixFreqBandRouteSelectEnum Mixer_Path { get; set; }
-    }
     public partial class IntervalTimer
     {
         public void Dispose() { }
@@ -110,18 +106,6 @@ namespace Agilent.Physics.Timing
     public enum LISNType { None, VPPLISN_50_UH }
     public enum LISNUserPortDirection { FromLISN }
     public enum LOBand { LOBand1 }
-    public partial class MixFreqRoute
-    {
-        public static global::HADS.MixFreqBandRouteSelectEnum LO1 { get; set; }
-    }
-    public partial class Segment
-    {
-        public static global::Agilent.Physics.Timing.SegmentTypeEnum SegmentTypeEnum { get; set; }
-    }
-    public partial class SegmentTypeEnum
-    {
-        public global::HADS.SegmentType DataAcquisition { get; set; }
-    }
     public partial class Start
     {
         public object VCOFreq { get; set; }

@@ -240,7 +240,6 @@ namespace Agilent.SA.UICommon.Registry { }
 namespace Agilent.SA.VisLogger { }
 namespace Agilent.SA.Vision { }
 namespace Agilent.SA.Vision.Measurement { }
-namespace Agilent.SA.Vision.Measurement.FourWireDelayMeasurement { }
 namespace Agilent.SAPhysics { }
 namespace Agilent.SAPhysics.AbortHandling { }
 namespace Agilent.SAPhysics.AlignCommon { }

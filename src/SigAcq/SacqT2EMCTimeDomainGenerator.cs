@@ -452,9 +452,9 @@ namespace HADS.SigAcq
             // m_RFPreselFreqRespCompensator is dereferenced whenever the preselector exists and
             // uses the Dynamic route.
             if (m_rfPreselector != null 
-                && m_rfPreselector.RFPreselectorRoute == RFPreselector.RFPreselectorRouteSettings.Dynamic //Only does corrections if working in the dynamic route
+                && m_rfPreselector.RFPreselectorRoute == RFPreselector.RFPreselectorRouteSelectEnum.Preselected //Only does corrections if working in the dynamic route
                 && m_RFPreselFreqRespCompensator.RBandCorrectionState //setting to false will default to baseline corrections
-                && m_rfPreselector.FilterRoute != RFPreselector.FilterRouteSettings.Bypass)//filter bypass does not have any alignment data available, passthrough would be fine to default to baseline
+                && m_rfPreselector.FilterRoute != RFPreselector.FilterPathEnum.Through)//filter bypass does not have any alignment data available, passthrough would be fine to default to baseline
             {
                 m_RFPreselFreqRespCompensator.ApplyRFPreselCenteringforTDS();
             }
