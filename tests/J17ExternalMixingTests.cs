@@ -189,30 +189,93 @@ namespace HadsTests
         }
 
         [Fact]
-        public void MixerBandsMustRiseContiguouslyEachWithMinBelowMax()
+        public void AMixerModelsBandTableGivesTheSetupItsBandsAndRangeOncePerIF()
         {
-            // The check is the synthesizer's own; it needs no bound hardware.
-            Synthesizer synthesizer = (Synthesizer)TestHost.Construct(
-                "<Hardware><YTOSynthesizerRev1><Name>Synthesizer</Name></YTOSynthesizerRev1></Hardware>")[0];
-            string warn = string.Empty;
-            Assert.True(synthesizer.MixerSetupBandsValid(Bands(50e9, 75e9, 75e9, 110e9), ref warn));
-            Assert.Equal(string.Empty, warn);
-            Assert.True(synthesizer.MixerSetupBandsValid(null, ref warn));
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                Synthesizer synthesizer = (Synthesizer)hardwareManager.GetHardware("Synthesizer", null);
+                Assert.True(synthesizer.ExternalMixingSupported);
 
-            (MixerSetup setup, string warning)[] invalid =
+                // Mixer model 0 has a band table (ExternalMixerDefaultedTableNames): harmonic 6 for
+                // 26.5-40 GHz, harmonic 8 for 40-60 GHz; the cutoffs clip the range.
+                MixerSetup setup = new MixerSetup();
+                setup.MixerID = (MixerSelection)0;
+                MixerSetup configured = synthesizer.ConfigureMixerSetup(322.5e6, setup);
+                Assert.Equal(2, configured.NumBands);
+                Assert.Equal(new[] { 6, 8 }, new[] { configured.Harmonic[0], configured.Harmonic[1] });
+                Assert.Equal(new[] { 26.5e9, 40e9, 40e9, 60e9 },
+                    new[] { configured.MinFreq[0], configured.MaxFreq[0], configured.MinFreq[1], configured.MaxFreq[1] });
+                Assert.Equal(26.5e9, configured.ClipMinFreq);
+                Assert.Equal(60e9, configured.ClipMaxFreq);
+                Assert.NotEqual(System.Guid.Empty, configured.LOBandID);
+
+                // The tables of that IF are kept: the same setup comes back. Another IF rebuilds them.
+                Assert.Same(configured, synthesizer.ConfigureMixerSetup(322.5e6, configured));
+                System.Guid tables = configured.LOBandID;
+                Assert.NotEqual(tables, synthesizer.ConfigureMixerSetup(750e6, configured).LOBandID);
+
+                // A user-defined 4th harmonic mixer spans what the LO reaches: 3.75 to 8.7225 GHz.
+                MixerSetup user = new MixerSetup();
+                user.MixerID = MixerSelection.UserDefined;
+                user.NumBands = 1;
+                user.Harmonic[0] = 4;
+                MixerSetup userConfigured = synthesizer.ConfigureMixerSetup(322.5e6, user);
+                Assert.Equal(15.3225e9, userConfigured.MinFreq[0], 3);
+                Assert.Equal(34.5675e9, userConfigured.MaxFreq[0], 3);
+
+                // A model without a table and without bands cannot be set up.
+                MixerSetup unknown = new MixerSetup();
+                unknown.MixerID = (MixerSelection)6;
+                Assert.Equal("Unsupportable MixerSetup MixerID",
+                    Assert.Throws<System.Exception>(() => synthesizer.ConfigureMixerSetup(322.5e6, unknown)).Message);
+            }
+            finally
             {
-                (Bands(), "Invalid Min & Max Frequencies"),
-                (Bands(75e9, 75e9), "Min Frequency >= Max Frequency"),
-                (Bands(50e9, 75e9, 76e9, 110e9), "Frequency Bands Not Contiguous"),
-                (Bands(50e9, 75e9, 50e9, 110e9), "Invalid Min Frequency"),
-                (Bands(50e9, 75e9, 60e9, 75e9), "Invalid Max Frequency"),
-                (Bands(50e9, 75e9, 40e9, 70e9), "Invalid Min & Max Frequencies"),
-            };
-            foreach (var (setup, warning) in invalid)
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void TheMixerParametersTakeOnlyContiguousRisingBandsAndKeepThePreviousSetupOtherwise()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
             {
-                warn = string.Empty;
-                Assert.False(synthesizer.MixerSetupBandsValid(setup, ref warn));
-                Assert.Equal(warning, warn);
+                Synthesizer synthesizer = (Synthesizer)hardwareManager.GetHardware("Synthesizer", null);
+                MixerSetup valid = Bands(26.5e9, 40e9, 40e9, 60e9);
+                synthesizer.SetMixerParameters(SignalInput.ExternalMixer, valid, false);
+                Assert.Same(valid, synthesizer.ExternalMixerSetup);
+                Assert.True(synthesizer.ExternalMixingEnabled);
+
+                (MixerSetup setup, string warning)[] invalid =
+                {
+                    (Bands(75e9, 75e9), "Min Frequency >= Max Frequency"),
+                    (Bands(26.5e9, 40e9, 41e9, 60e9), "Frequency Bands Not Contiguous"),
+                    (Bands(26.5e9, 40e9, 26.5e9, 60e9), "Invalid Min Frequency"),
+                    (Bands(26.5e9, 40e9, 30e9, 40e9), "Invalid Max Frequency"),
+                    (Bands(26.5e9, 40e9, 20e9, 30e9), "Invalid Min & Max Frequencies"),
+                };
+                foreach (var (setup, warning) in invalid)
+                {
+                    Assert.Equal(warning, Assert.Throws<System.Exception>(
+                        () => synthesizer.SetMixerParameters(SignalInput.ExternalMixer, setup, false)).Message);
+                    Assert.Same(valid, synthesizer.ExternalMixerSetup);
+                }
+                // No mixer, or a user mixer without bands, is refused before anything changes.
+                Assert.Equal("Unsupportable MixerSetup Parameter", Assert.Throws<System.Exception>(
+                    () => synthesizer.SetMixerParameters(SignalInput.ExternalMixer, Bands(), false)).Message);
+                Assert.Equal("Unsupportable MixerSetup Parameter", Assert.Throws<System.Exception>(
+                    () => synthesizer.SetMixerParameters(SignalInput.ExternalMixer, new MixerSetup(), false)).Message);
+
+                // Another input leaves external mixing and drops the setup.
+                synthesizer.SetMixerParameters(SignalInput.RfIn, null, false);
+                Assert.Null(synthesizer.ExternalMixerSetup);
+                Assert.False(synthesizer.ExternalMixingEnabled);
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
             }
         }
     }
