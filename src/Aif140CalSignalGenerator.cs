@@ -94,7 +94,7 @@ namespace HADS
             ml_CalAddressCounterResetLatch.Set(1);
             ml_CalAddressCounterResetLatch.Set(0);
 
-            ml_CalDataLatch.Set(count, data);
+            ml_CalDataLatch.Set(count, data, 0);
 
             // Closes the program window once all count words are written.
             ml_CalProgramEnableLatch.Set(0);

@@ -1065,17 +1065,17 @@ namespace HADS
 							int jj = (i % 40);
 
 							// This is for cal file convert from column oriented to row oriented
-							PAACalibrationDataInformation info;
+							SigAcq.PAACalibrationDataInformation info;
 
 							// Initialize the PAACalibrationDataInformation object
 							if (jj == PAACalibrationDataFieldNumbers.FREQUENCY)
 							{
-								info = new PAACalibrationDataInformation();
+								info = new SigAcq.PAACalibrationDataInformation();
 								calDataList.Add(info);
 							}
 							else
 							{
-								info = (PAACalibrationDataInformation) calDataList[ii];
+								info = (SigAcq.PAACalibrationDataInformation) calDataList[ii];
 							}
 
 							switch(jj)
@@ -1313,13 +1313,13 @@ namespace HADS
 					byte[] calDataByte = PAACalData;
 
 					// Convert byte array to PAACalibrationDataInformation type list
-					PAACalibrationDataInformation[] calData = (PAACalibrationDataInformation[]) ByteArrayToPAACalDataList(calDataByte).ToArray(typeof (PAACalibrationDataInformation));
+					SigAcq.PAACalibrationDataInformation[] calData = (SigAcq.PAACalibrationDataInformation[]) ByteArrayToPAACalDataList(calDataByte).ToArray(typeof (SigAcq.PAACalibrationDataInformation));
 
 					if(dataFile.Equals("PAAAlignmentData"))
 					{
 						// The alignment file keeps only some fields of the same flash data: the 10
 						// dB steps and the preamp-on value are always zeroed.
-						foreach (PAACalibrationDataInformation info in calData)
+						foreach (SigAcq.PAACalibrationDataInformation info in calData)
 						{
 							info.PreampOn_30dB = 0;
 							info.PreampOff_0dB = 0;
@@ -2061,7 +2061,7 @@ namespace HADS
 			ArrayList newList = new ArrayList();
 
 			// Convert calDataList(column type) to byte array (row type)
-			PAACalibrationDataInformation[] calData = (PAACalibrationDataInformation[]) calDataList.ToArray(typeof (PAACalibrationDataInformation));
+			SigAcq.PAACalibrationDataInformation[] calData = (SigAcq.PAACalibrationDataInformation[]) calDataList.ToArray(typeof (SigAcq.PAACalibrationDataInformation));
 
 			// Advance at calDataList
 			for (int i=0; i < calData.Length; i++)
@@ -2220,17 +2220,17 @@ namespace HADS
 				int ii = (i / 40);
 				int jj = (i % 40);
 
-				PAACalibrationDataInformation info;
+				SigAcq.PAACalibrationDataInformation info;
 
 				// Initialize the PAACalibrationDataInformation object
 				if (jj == PAACalibrationDataFieldNumbers.FREQUENCY)
 				{
-					info = new PAACalibrationDataInformation();
+					info = new SigAcq.PAACalibrationDataInformation();
 					calDataList.Add(info);
 				}
 				else
 				{
-					info = (PAACalibrationDataInformation) calDataList[ii];
+					info = (SigAcq.PAACalibrationDataInformation) calDataList[ii];
 				}
 
 				switch(jj)

@@ -267,7 +267,7 @@ namespace HADS
 
             foreach (FreqRespBand fb in flatnessBands)
             {
-                if (fb.MixingBand == HADS.MixFreqBandRouteSelectEnum.BasebandBand) 
+                if (fb.MixingBand == HADS.MixFreqBandRouteSelectEnum.RFBand0) 
                 { 
                     completions_BasebandPath = true; 
                 }

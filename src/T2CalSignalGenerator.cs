@@ -73,7 +73,7 @@ namespace HADS
             ml_CalAddressCounterResetLatch.Set(1);
             ml_CalAddressCounterResetLatch.Set(0);
 
-            ml_CalDataLatch.Set(count, data);
+            ml_CalDataLatch.Set(count, data, 0);
 
             ml_CalProgramEnableLatch.Set(0);
         }

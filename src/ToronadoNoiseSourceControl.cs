@@ -95,7 +95,7 @@ namespace HADS
             get
             {
                 if (false == m_ValidHardware) return false;
-                if (NoiseSource.NoiseSourceType.DISCRETE == m_NStype)
+                if (NoiseSource.NoiseSourceType.EXTERNAL == m_NStype)
                 {
                     return m_DNSPowerOn;
                 }
@@ -110,7 +110,7 @@ namespace HADS
             set
             {
                 if (false == m_ValidHardware) return;
-                if (NoiseSource.NoiseSourceType.DISCRETE == m_NStype)
+                if (NoiseSource.NoiseSourceType.EXTERNAL == m_NStype)
                 {
                     if (m_DNSPowerOn == value) return;
                     setDNSPower(value);
@@ -157,7 +157,7 @@ namespace HADS
                 double temperature = 0.0;
                 // With a discrete source, no SNS connected or unbound hardware, this returns 0.0
                 // instead of throwing.
-                if (false == m_ValidHardware || false == m_SNSConnected || NoiseSource.NoiseSourceType.DISCRETE == m_NStype) 
+                if (false == m_ValidHardware || false == m_SNSConnected || NoiseSource.NoiseSourceType.EXTERNAL == m_NStype) 
                 {
                     return temperature;
                 }
@@ -237,8 +237,8 @@ namespace HADS
         public override void Init()
         {
             if (false == m_ValidHardware) return;// Safty
-            m_NStype = NoiseSource.NoiseSourceType.SMART;
-            m_EepromFormatType = NoiseSource.EepromFormatType.NONE;
+            m_NStype = NoiseSource.NoiseSourceType.INTERNAL;
+            m_EepromFormatType = NoiseSource.EepromFormatType.None;
             // This also stamps the DNS switch time and queues 80 us of settling. The next line
             // then overwrites that time stamp.
             setDNSPower(false);
@@ -256,7 +256,7 @@ namespace HADS
         public Hashtable GetSnsCalData(NoiseSource.EepromFormatType format)
         {
             m_EepromFormatType = format;
-            if(false == m_SNSConnected || NoiseSource.NoiseSourceType.DISCRETE == m_NStype) return new Hashtable();
+            if(false == m_SNSConnected || NoiseSource.NoiseSourceType.EXTERNAL == m_NStype) return new Hashtable();
             // ReadEeprom sits on the same line, after the throw. It runs only when the power check
             // passes.
             if (false == NewDifCPLD() && false == m_SNSPowerOn) throw new Exception("SNS Cal Data Error: SNS +15V power supply needs to be turned on first!");            ReadEeprom();
@@ -278,7 +278,7 @@ namespace HADS
             if (lowFrequency < 1.0e8)
             {
                 DateTime switchTime;
-                if (NoiseSource.NoiseSourceType.DISCRETE == m_NStype)
+                if (NoiseSource.NoiseSourceType.EXTERNAL == m_NStype)
                 {
                     if (false == m_DNSPowerOn) return;
                     switchTime = m_DNSPowerSwitchTime;
@@ -336,8 +336,8 @@ namespace HADS
         private void ReadEeprom()
         {
             m_EepromData = new Hashtable();
-            // With format NONE the result is an empty table and the hardware is not touched.
-            if (NoiseSource.EepromFormatType.NONE == m_EepromFormatType) return;          
+            // With format None the result is an empty table and the hardware is not touched.
+            if (NoiseSource.EepromFormatType.None == m_EepromFormatType) return;          
             if (ml_SNSeepromIndex.NumberOfBytes != SNSEEPROMINDEXLEN)
             {
                 throw new Exception(String.Format("ToronadoNoiseSourceControl::ReadSNSCalData: {0}; Byte length error", ml_SNSeepromIndex.Name));
@@ -411,7 +411,7 @@ namespace HADS
                 }
                 m_EepromData.Add("FreqPointsTable", tempDataTable);
             }
-            else if(NoiseSource.EepromFormatType.TORONADOFORMATTYPE == m_EepromFormatType)
+            else if(NoiseSource.EepromFormatType.Raw == m_EepromFormatType)
             {
                 byte[] eepromIndexBlk = new byte[SNSEEPROMINDEXLEN];
                 ml_SNSeepromIndex.Get(SNSEEPROMINDEXLEN, eepromIndexBlk, 0);
@@ -472,7 +472,7 @@ namespace HADS
 
         private void setSNSDac(Int16 arg)
         {
-            if (false == m_SNSConnected || NoiseSource.NoiseSourceType.DISCRETE == m_NStype) return;
+            if (false == m_SNSConnected || NoiseSource.NoiseSourceType.EXTERNAL == m_NStype) return;
             if(ml_SNSdac.Bound)
             {
                 ml_SNSdac.Set(arg);

@@ -108,7 +108,7 @@ namespace HADS
                 {
                     switch (value)
                     {
-                        case TrackingGeneratorEnums.FrequencyBandEnum.CWBand:
+                        case TrackingGeneratorEnums.FrequencyBandEnum.RFBand0:
                             {
                                 m_SecondLOBandSwitchLatch.SwitchPosition = BasicSwitch.PositionEnum.Opened;
                                 m_FirstLOBandSwitchLatch.CurrentMuxValue = 0x02;

@@ -327,5 +327,261 @@ namespace HADS
 				if (bcf != null) { bcf.ItemChanged += sm_TGMinSweepTime = new BasicCalFile.ItemChangedEventHandler(TGMinSweepTimeRowChanged); }
 			}
 		}
+
+		#region Cal file handlers
+		/// <summary>
+		/// Takes one cell of a TG calibration limit table into calData. Cell 0 is the number of
+		/// inflection points; then each point has InflectionPointEnum.ElementCount cells
+		/// (frequency, attenuator value, DAC value, amplitude). Cell 1 is the first cell of a
+		/// reload, so the points are cleared there. A frequency cell starts a new point unless its
+		/// row is already the last point, so cells must arrive in ascending order.
+		/// </summary>
+		private static void CalibrationDataRowChanged(CalibrationDataInfo calData, CalFileChangedEventArgs e)
+		{
+			if (e.Index == 0)
+			{
+				calData.LengthOfInflectionPoints = (uint)e.Value;
+				return;
+			}
+			if (e.Index == 1)
+			{
+				calData.InflectionPoints.Clear();
+			}
+			int elementCount = (int)TrackingGeneratorEnums.InflectionPointEnum.ElementCount;
+			int row = (e.Index - 1) / elementCount;
+			TrackingGeneratorEnums.InflectionPointEnum field = (TrackingGeneratorEnums.InflectionPointEnum)((e.Index - 1) % elementCount);
+			InflectionPoint point;
+			if (field == TrackingGeneratorEnums.InflectionPointEnum.Frequency && row != calData.InflectionPoints.Count - 1)
+			{
+				point = new InflectionPoint();
+				calData.InflectionPoints.Add(point);
+			}
+			else
+			{
+				point = (InflectionPoint)calData.InflectionPoints[row];
+			}
+			switch (field)
+			{
+				case TrackingGeneratorEnums.InflectionPointEnum.Frequency:
+					point.Frequency = e.Value;
+					break;
+				case TrackingGeneratorEnums.InflectionPointEnum.AttValue:
+					point.AttenuatorValue = (uint)e.Value;
+					break;
+				case TrackingGeneratorEnums.InflectionPointEnum.DACValue:
+					point.DACValue = (uint)e.Value;
+					break;
+				case TrackingGeneratorEnums.InflectionPointEnum.Amplitude:
+					point.Amplitude = e.Value;
+					break;
+			}
+		}
+		private void TGCalDataOfRFBand0AttBand0UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfRFBand0AttBand0UpperLimit, e); }
+		private void TGCalDataOfRFBand0AttBand0LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfRFBand0AttBand0LowerLimit, e); }
+		private void TGCalDataOfRFBand0AttBand1UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfRFBand0AttBand1UpperLimit, e); }
+		private void TGCalDataOfRFBand0AttBand1LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfRFBand0AttBand1LowerLimit, e); }
+		private void TGCalDataOfRFBand0AttBand2UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfRFBand0AttBand2UpperLimit, e); }
+		private void TGCalDataOfRFBand0AttBand2LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfRFBand0AttBand2LowerLimit, e); }
+		private void TGCalDataOfRFBand0AttBand3UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfRFBand0AttBand3UpperLimit, e); }
+		private void TGCalDataOfRFBand0AttBand3LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfRFBand0AttBand3LowerLimit, e); }
+		private void TGCalDataOfRFBand0AttBand4UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfRFBand0AttBand4UpperLimit, e); }
+		private void TGCalDataOfRFBand0AttBand4LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfRFBand0AttBand4LowerLimit, e); }
+		private void TGCalDataOfRFBand0AttBand5UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfRFBand0AttBand5UpperLimit, e); }
+		private void TGCalDataOfRFBand0AttBand5LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfRFBand0AttBand5LowerLimit, e); }
+		private void TGCalDataOfRFBand0AttBand6UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfRFBand0AttBand6UpperLimit, e); }
+		private void TGCalDataOfRFBand0AttBand6LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfRFBand0AttBand6LowerLimit, e); }
+		private void TGCalDataOfRFBand0AttBand7UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfRFBand0AttBand7UpperLimit, e); }
+		private void TGCalDataOfRFBand0AttBand7LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfRFBand0AttBand7LowerLimit, e); }
+		private void TGCalDataOfRFBand0AttBand8UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfRFBand0AttBand8UpperLimit, e); }
+		private void TGCalDataOfRFBand0AttBand8LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfRFBand0AttBand8LowerLimit, e); }
+		private void TGCalDataOfRFBand0AttBand9UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfRFBand0AttBand9UpperLimit, e); }
+		private void TGCalDataOfRFBand0AttBand9LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfRFBand0AttBand9LowerLimit, e); }
+		private void TGCalDataOfUWBand1AttBand0UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand1AttBand0UpperLimit, e); }
+		private void TGCalDataOfUWBand1AttBand0LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand1AttBand0LowerLimit, e); }
+		private void TGCalDataOfUWBand1AttBand1UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand1AttBand1UpperLimit, e); }
+		private void TGCalDataOfUWBand1AttBand1LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand1AttBand1LowerLimit, e); }
+		private void TGCalDataOfUWBand1AttBand2UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand1AttBand2UpperLimit, e); }
+		private void TGCalDataOfUWBand1AttBand2LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand1AttBand2LowerLimit, e); }
+		private void TGCalDataOfUWBand1AttBand3UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand1AttBand3UpperLimit, e); }
+		private void TGCalDataOfUWBand1AttBand3LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand1AttBand3LowerLimit, e); }
+		private void TGCalDataOfUWBand1AttBand4UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand1AttBand4UpperLimit, e); }
+		private void TGCalDataOfUWBand1AttBand4LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand1AttBand4LowerLimit, e); }
+		private void TGCalDataOfUWBand1AttBand5UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand1AttBand5UpperLimit, e); }
+		private void TGCalDataOfUWBand1AttBand5LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand1AttBand5LowerLimit, e); }
+		private void TGCalDataOfUWBand1AttBand6UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand1AttBand6UpperLimit, e); }
+		private void TGCalDataOfUWBand1AttBand6LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand1AttBand6LowerLimit, e); }
+		private void TGCalDataOfUWBand1AttBand7UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand1AttBand7UpperLimit, e); }
+		private void TGCalDataOfUWBand1AttBand7LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand1AttBand7LowerLimit, e); }
+		private void TGCalDataOfUWBand1AttBand8UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand1AttBand8UpperLimit, e); }
+		private void TGCalDataOfUWBand1AttBand8LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand1AttBand8LowerLimit, e); }
+		private void TGCalDataOfUWBand1AttBand9UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand1AttBand9UpperLimit, e); }
+		private void TGCalDataOfUWBand1AttBand9LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand1AttBand9LowerLimit, e); }
+		private void TGCalDataOfUWBand2AttBand0UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand2AttBand0UpperLimit, e); }
+		private void TGCalDataOfUWBand2AttBand0LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand2AttBand0LowerLimit, e); }
+		private void TGCalDataOfUWBand2AttBand1UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand2AttBand1UpperLimit, e); }
+		private void TGCalDataOfUWBand2AttBand1LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand2AttBand1LowerLimit, e); }
+		private void TGCalDataOfUWBand2AttBand2UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand2AttBand2UpperLimit, e); }
+		private void TGCalDataOfUWBand2AttBand2LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand2AttBand2LowerLimit, e); }
+		private void TGCalDataOfUWBand2AttBand3UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand2AttBand3UpperLimit, e); }
+		private void TGCalDataOfUWBand2AttBand3LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand2AttBand3LowerLimit, e); }
+		private void TGCalDataOfUWBand2AttBand4UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand2AttBand4UpperLimit, e); }
+		private void TGCalDataOfUWBand2AttBand4LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand2AttBand4LowerLimit, e); }
+		private void TGCalDataOfUWBand2AttBand5UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand2AttBand5UpperLimit, e); }
+		private void TGCalDataOfUWBand2AttBand5LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand2AttBand5LowerLimit, e); }
+		private void TGCalDataOfUWBand2AttBand6UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand2AttBand6UpperLimit, e); }
+		private void TGCalDataOfUWBand2AttBand6LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand2AttBand6LowerLimit, e); }
+		private void TGCalDataOfUWBand2AttBand7UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand2AttBand7UpperLimit, e); }
+		private void TGCalDataOfUWBand2AttBand7LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand2AttBand7LowerLimit, e); }
+		private void TGCalDataOfUWBand2AttBand8UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand2AttBand8UpperLimit, e); }
+		private void TGCalDataOfUWBand2AttBand8LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand2AttBand8LowerLimit, e); }
+		private void TGCalDataOfUWBand2AttBand9UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand2AttBand9UpperLimit, e); }
+		private void TGCalDataOfUWBand2AttBand9LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand2AttBand9LowerLimit, e); }
+		private void TGCalDataOfUWBand3AttBand0UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand3AttBand0UpperLimit, e); }
+		private void TGCalDataOfUWBand3AttBand0LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand3AttBand0LowerLimit, e); }
+		private void TGCalDataOfUWBand3AttBand1UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand3AttBand1UpperLimit, e); }
+		private void TGCalDataOfUWBand3AttBand1LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand3AttBand1LowerLimit, e); }
+		private void TGCalDataOfUWBand3AttBand2UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand3AttBand2UpperLimit, e); }
+		private void TGCalDataOfUWBand3AttBand2LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand3AttBand2LowerLimit, e); }
+		private void TGCalDataOfUWBand3AttBand3UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand3AttBand3UpperLimit, e); }
+		private void TGCalDataOfUWBand3AttBand3LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand3AttBand3LowerLimit, e); }
+		private void TGCalDataOfUWBand3AttBand4UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand3AttBand4UpperLimit, e); }
+		private void TGCalDataOfUWBand3AttBand4LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand3AttBand4LowerLimit, e); }
+		private void TGCalDataOfUWBand3AttBand5UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand3AttBand5UpperLimit, e); }
+		private void TGCalDataOfUWBand3AttBand5LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand3AttBand5LowerLimit, e); }
+		private void TGCalDataOfUWBand3AttBand6UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand3AttBand6UpperLimit, e); }
+		private void TGCalDataOfUWBand3AttBand6LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand3AttBand6LowerLimit, e); }
+		private void TGCalDataOfUWBand3AttBand7UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand3AttBand7UpperLimit, e); }
+		private void TGCalDataOfUWBand3AttBand7LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand3AttBand7LowerLimit, e); }
+		private void TGCalDataOfUWBand3AttBand8UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand3AttBand8UpperLimit, e); }
+		private void TGCalDataOfUWBand3AttBand8LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand3AttBand8LowerLimit, e); }
+		private void TGCalDataOfUWBand3AttBand9UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand3AttBand9UpperLimit, e); }
+		private void TGCalDataOfUWBand3AttBand9LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand3AttBand9LowerLimit, e); }
+		private void TGCalDataOfUWBand4AttBand0UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand4AttBand0UpperLimit, e); }
+		private void TGCalDataOfUWBand4AttBand0LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand4AttBand0LowerLimit, e); }
+		private void TGCalDataOfUWBand4AttBand1UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand4AttBand1UpperLimit, e); }
+		private void TGCalDataOfUWBand4AttBand1LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand4AttBand1LowerLimit, e); }
+		private void TGCalDataOfUWBand4AttBand2UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand4AttBand2UpperLimit, e); }
+		private void TGCalDataOfUWBand4AttBand2LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand4AttBand2LowerLimit, e); }
+		private void TGCalDataOfUWBand4AttBand3UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand4AttBand3UpperLimit, e); }
+		private void TGCalDataOfUWBand4AttBand3LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand4AttBand3LowerLimit, e); }
+		private void TGCalDataOfUWBand4AttBand4UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand4AttBand4UpperLimit, e); }
+		private void TGCalDataOfUWBand4AttBand4LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand4AttBand4LowerLimit, e); }
+		private void TGCalDataOfUWBand4AttBand5UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand4AttBand5UpperLimit, e); }
+		private void TGCalDataOfUWBand4AttBand5LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand4AttBand5LowerLimit, e); }
+		private void TGCalDataOfUWBand4AttBand6UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand4AttBand6UpperLimit, e); }
+		private void TGCalDataOfUWBand4AttBand6LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand4AttBand6LowerLimit, e); }
+		private void TGCalDataOfUWBand4AttBand7UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand4AttBand7UpperLimit, e); }
+		private void TGCalDataOfUWBand4AttBand7LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand4AttBand7LowerLimit, e); }
+		private void TGCalDataOfUWBand4AttBand8UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand4AttBand8UpperLimit, e); }
+		private void TGCalDataOfUWBand4AttBand8LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand4AttBand8LowerLimit, e); }
+		private void TGCalDataOfUWBand4AttBand9UpperLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand4AttBand9UpperLimit, e); }
+		private void TGCalDataOfUWBand4AttBand9LowerLimitRowChanged(object sender, CalFileChangedEventArgs e) { CalibrationDataRowChanged(m_TGCalDataOfUWBand4AttBand9LowerLimit, e); }
+
+		/// <summary>
+		/// Attenuator breaks: three cells per break (start, stop, priority), kept by break number
+		/// ("0", "1", ...) as CalculateAttenuatorCapability reads them.
+		/// </summary>
+		private void AttenuatorBreaksRowChanged(object sender, CalFileChangedEventArgs e)
+		{
+			int elementCount = (int)AttenuatorBreakInfo.ABInfoData.ElementCount;
+			string key = (e.Index / elementCount).ToString();
+			AttenuatorBreakInfo info = m_AttenuatorBreaksHt[key] as AttenuatorBreakInfo;
+			if (info == null)
+			{
+				info = new AttenuatorBreakInfo();
+				m_AttenuatorBreaksHt[key] = info;
+			}
+			switch ((AttenuatorBreakInfo.ABInfoData)(e.Index % elementCount))
+			{
+				case AttenuatorBreakInfo.ABInfoData.StartField:
+					info.Start = e.Value;
+					break;
+				case AttenuatorBreakInfo.ABInfoData.StopField:
+					info.Stop = e.Value;
+					break;
+				case AttenuatorBreakInfo.ABInfoData.PriorityField:
+					info.Priority = (int)e.Value;
+					break;
+			}
+		}
+
+		private void TGTemperatureCoefficientsOfLowTemperatureRowChanged(object sender, CalFileChangedEventArgs e) { GetTemperatureCoefficientRowChanged(m_TGTemperatureCoefficientsOfLowTemperature, e); }
+		private void TGTemperatureCoefficientsOfNormalTemperatureRowChanged(object sender, CalFileChangedEventArgs e) { GetTemperatureCoefficientRowChanged(m_TGTemperatureCoefficientsOfNormalTemperature, e); }
+		private void TGTemperatureCoefficientsOfHighTemperatureRowChanged(object sender, CalFileChangedEventArgs e) { GetTemperatureCoefficientRowChanged(m_TGTemperatureCoefficientsOfHighTemperature, e); }
+
+		/// <summary>
+		/// The temperature coefficient in use: cell 0 is a label, then pairs of frequency and delta
+		/// DAC value, collected into TGTemperatureCoefficientOfCurrent (cleared at cell 1, the first
+		/// cell of a reload).
+		/// </summary>
+		private void TGTemperatureCoefficientRowChanged(object sender, CalFileChangedEventArgs e)
+		{
+			if (e.Index == 0)
+			{
+				return;
+			}
+			if (e.Index == 1)
+			{
+				m_TGTemperatureCoefficientOfCurrent.Clear();
+			}
+			int row = (e.Index - 1) / (int)TrackingGeneratorEnums.FrequencyPointEnum.ElementCount;
+			TrackingGeneratorEnums.FrequencyPointEnum field = (TrackingGeneratorEnums.FrequencyPointEnum)((e.Index - 1) % (int)TrackingGeneratorEnums.FrequencyPointEnum.ElementCount);
+			FrequencyPoint point;
+			if (field == TrackingGeneratorEnums.FrequencyPointEnum.Frequency && row != m_TGTemperatureCoefficientOfCurrent.Count - 1)
+			{
+				point = new FrequencyPoint();
+				m_TGTemperatureCoefficientOfCurrent.Add(point);
+			}
+			else
+			{
+				point = (FrequencyPoint)m_TGTemperatureCoefficientOfCurrent[row];
+			}
+			if (field == TrackingGeneratorEnums.FrequencyPointEnum.Frequency)
+			{
+				point.Frequency = e.Value;
+			}
+			else
+			{
+				point.DeltaDACValue = e.Value;
+			}
+		}
+
+		/// <summary>
+		/// Settle times in seconds, one per cell: 0 ALC, 1 attenuator, 2 output channel, 3
+		/// frequency band, 4 PLL.
+		/// </summary>
+		private void TGSettleTimeRowChanged(object sender, CalFileChangedEventArgs e)
+		{
+			switch (e.Index)
+			{
+				case 0:
+					TGALCSettleTime = e.Value;
+					break;
+				case 1:
+					TGAttenuatorSettleTime = e.Value;
+					break;
+				case 2:
+					TGChannelSettleTime = e.Value;
+					break;
+				case 3:
+					TGFrequencyBandSettleTime = e.Value;
+					break;
+				case 4:
+					TGPLLSettleTime = e.Value;
+					break;
+			}
+		}
+
+		/// <summary>
+		/// The minimum sweep time in seconds (cell 0).
+		/// </summary>
+		private void TGMinSweepTimeRowChanged(object sender, CalFileChangedEventArgs e)
+		{
+			if (e.Index == 0)
+			{
+				TGMinSweepTime = e.Value;
+			}
+		}
+		#endregion
 	}
 }

@@ -1187,5 +1187,39 @@ namespace HADS
         #endregion
         #endregion
         #endregion
+        #region Private Methods
+        /// <summary>
+        /// Routes the TG output: the output switch mux takes the channel's value (bridge 0, 25 dB
+        /// path 1, direct path 2; InvalidChannel is clamped by the mux), the channel is stored and
+        /// the switch is given TGChannelSettleTime to settle.
+        /// </summary>
+        private void OutputChannel(TrackingGeneratorEnums.OutputChannelEnum channel)
+        {
+            m_OutputSwitchLatch.CurrentMuxValue = (int)channel;
+            Channel = channel;
+            Agilent.Physics.Timing.SystemTimer.Tarry(TGChannelSettleTime);
+        }
+
+        /// <summary>
+        /// Reads a diagnostic channel (TrackingGeneratorEnums.DiagMuxEnum) scaled by scalingValue:
+        /// the temperature sensor latch, or the second LO and ALC level latches through
+        /// TrackingGeneratorCheck. Any other channel reads 0.
+        /// </summary>
+        private double ReadDiagADC(uint diagMuxSelection, double scalingValue)
+        {
+            uint adcValue = 0;
+            switch ((TrackingGeneratorEnums.DiagMuxEnum)diagMuxSelection)
+            {
+                case TrackingGeneratorEnums.DiagMuxEnum.Temperature:
+                    TemperatureSensorLatch.Get(ref adcValue);
+                    return adcValue * scalingValue;
+                case TrackingGeneratorEnums.DiagMuxEnum.NPINeed2LOLevel:
+                    return m_TrackingGeneratorCheck.NPINeed2LOLevelCheck * scalingValue;
+                case TrackingGeneratorEnums.DiagMuxEnum.NPINeedALCLevel:
+                    return m_TrackingGeneratorCheck.NPINeedALCLevelCheck * scalingValue;
+            }
+            return 0;
+        }
+        #endregion
 	}
 }

@@ -13,7 +13,7 @@ namespace HADS
     /// Tracking-generator driver for the Rev0 hardware. It builds the per-segment source settings
     /// for a full sweep from calibration limits and handles the controller's status interrupt.
     /// </summary>
-    public class TrackingGeneratorLiteRev0 : TrackingGeneratorLite
+    public partial class TrackingGeneratorLiteRev0 : TrackingGeneratorLite
     {
         /// <summary>
         /// Turns each sweep segment's internal TG segments into a flat list of hardware segments,
@@ -814,6 +814,67 @@ namespace HADS
 
         }
 
+
+        /// <summary>
+        /// Joins a segment too short for the controller to its neighbour: second takes over
+        /// first's start (frequency, amplitude and ALC start), sweep time, buckets and clocks, and
+        /// its clock number and ALC step are worked out again over the joined clocks as
+        /// InternalTGSegment.Apply does. first is left with no clocks, so the controller passes
+        /// over it.
+        /// </summary>
+        private void RebuildTGSegment(InternalTGSegment first, InternalTGSegment second)
+        {
+            second.InternalTGFrequencyStart = first.InternalTGFrequencyStart;
+            second.InternalTGFrequencySpan = second.InternalTGFrequencyStop - second.InternalTGFrequencyStart;
+            second.InternalTGAmplitudeStart = first.InternalTGAmplitudeStart;
+            second.InternalTGAmplitudeSpan = Math.Abs(second.InternalTGAmplitudeStop - second.InternalTGAmplitudeStart);
+            second.InternalTGALCStart = first.InternalTGALCStart;
+            second.InternalTGSweepTime = first.InternalTGSweepTime + second.InternalTGSweepTime;
+            second.InternalTGBuckets = first.InternalTGBuckets + second.InternalTGBuckets;
+            second.InternalTGClockTotal = first.InternalTGClockTotal + second.InternalTGClockTotal;
+            second.InternalTGClockNumber = second.GetInternalTGClockNumber();
+            // 12 fractional bits per clock; a rising ramp is marked by bit 24.
+            int alcStep = (second.InternalTGClockNumber != 0)
+                ? (int)(((second.InternalTGALCStop - second.InternalTGALCStart) << 12) / second.InternalTGClockNumber) : 0;
+            second.InternalTGALCStep = (alcStep <= 0) ? Math.Abs(alcStep) : (alcStep | (1 << 24));
+
+            first.InternalTGClockTotal = 0;
+            first.InternalTGClockNumber = 0;
+        }
+
+        /// <summary>
+        /// Loads the TG controller's segment table: element i of each table latch takes segment i
+        /// (ALC start and step, clock number, clock step and clock total, and, on the last segment
+        /// of a group, the group's clock total and segment count).
+        /// </summary>
+        private void ProgramTGController(InternalTGSegment[] internalTGSegments)
+        {
+            int count = internalTGSegments.Length;
+            uint[] alcStart = new uint[count];
+            uint[] alcStep = new uint[count];
+            uint[] clockNumber = new uint[count];
+            uint[] clockStep = new uint[count];
+            ulong[] clockTotal = new ulong[count];
+            ulong[] segmentClockTotal = new ulong[count];
+            uint[] segmentCounter = new uint[count];
+            for (int i = 0; i < count; i++)
+            {
+                alcStart[i] = (uint)internalTGSegments[i].InternalTGALCStart;
+                alcStep[i] = (uint)internalTGSegments[i].InternalTGALCStep;
+                clockNumber[i] = (uint)internalTGSegments[i].InternalTGClockNumber;
+                clockStep[i] = (uint)internalTGSegments[i].InternalTGClockStep;
+                clockTotal[i] = internalTGSegments[i].InternalTGClockTotal;
+                segmentClockTotal[i] = internalTGSegments[i].InternalTGSegmentClockTotal;
+                segmentCounter[i] = (uint)internalTGSegments[i].InternalTGSegmentCounter;
+            }
+            ALCStartLatch.Set(count, alcStart, 0);
+            ALCStepLatch.Set(count, alcStep, 0);
+            ClockNumberLatch.Set(count, clockNumber, 0);
+            ClockStepLatch.Set(count, clockStep, 0);
+            ClockTotalLatch.Set(count, clockTotal, 0);
+            SegmentClockTotalLatch.Set(count, segmentClockTotal, 0);
+            SegmentCounterLatch.Set(count, segmentCounter, 0);
+        }
 
         /// <summary>
         /// Nothing needs doing after a preview for this hardware revision.

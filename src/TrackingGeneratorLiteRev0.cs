@@ -164,15 +164,15 @@ namespace HADS
         // Manual GenMeas sweep
         private double m_ManualTrackDelayTime = 0.0;
         /// <summary>
-        /// The default channel is None and not a real output, so code that reads it before a
-        /// channel is chosen must handle None.
+        /// The default channel is InvalidChannel and not a real output, so code that reads it before
+        /// a channel is chosen must handle InvalidChannel.
         /// </summary>
-        private TrackingGeneratorEnums.OutputChannelEnum m_Channel = TrackingGeneratorEnums.OutputChannelEnum.None;
+        private TrackingGeneratorEnums.OutputChannelEnum m_Channel = TrackingGeneratorEnums.OutputChannelEnum.InvalidChannel;
         /// <summary>
-        /// Unlike the channel, the bridge defaults to a real value, Bridge1, so there is no "unset"
-        /// state to test for.
+        /// Unlike the channel, the bridge field starts at a real value, OutputToRFBoard; the
+        /// constructor then sets it to InvalidChannel (no bridge selected).
         /// </summary>
-        private TrackingGeneratorEnums.BridgeChannelEnum m_Bridge = TrackingGeneratorEnums.BridgeChannelEnum.Bridge1;
+        private TrackingGeneratorEnums.BridgeChannelEnum m_Bridge = TrackingGeneratorEnums.BridgeChannelEnum.OutputToRFBoard;
         private ILBControl m_BusCtrl;
         /// <summary>
         /// A ushort holds 16 bits. The value 0 means no bit of the mask is set until it is written.

@@ -1112,48 +1112,50 @@ namespace Agilent.SAPhysics.AlignData
     {
         public static global::HADS.SegmentType Data { get; set; }
     }
+    /// <summary>The cells of one frequency in the PAA cal data: 40 fields per frequency, in this order
+    /// (frequency, band, DAC value, preamp on at 30 dB, preamp off at 0 to 70 dB in 2 dB steps).</summary>
     public partial class PAACalibrationDataFieldNumbers
     {
-        public static int FREQUENCY { get; set; }
-        public static int FREQUENCY_BAND;
-        public static int DAC_VALUE;
-        public static int PREAMP_ON_30dB;
-        public static int PREAMP_OFF_0dB;
-        public static int PREAMP_OFF_2dB;
-        public static int PREAMP_OFF_4dB;
-        public static int PREAMP_OFF_6dB;
-        public static int PREAMP_OFF_8dB;
-        public static int PREAMP_OFF_10dB;
-        public static int PREAMP_OFF_12dB;
-        public static int PREAMP_OFF_14dB;
-        public static int PREAMP_OFF_16dB;
-        public static int PREAMP_OFF_18dB;
-        public static int PREAMP_OFF_20dB;
-        public static int PREAMP_OFF_22dB;
-        public static int PREAMP_OFF_24dB;
-        public static int PREAMP_OFF_26dB;
-        public static int PREAMP_OFF_28dB;
-        public static int PREAMP_OFF_30dB;
-        public static int PREAMP_OFF_32dB;
-        public static int PREAMP_OFF_34dB;
-        public static int PREAMP_OFF_36dB;
-        public static int PREAMP_OFF_38dB;
-        public static int PREAMP_OFF_40dB;
-        public static int PREAMP_OFF_42dB;
-        public static int PREAMP_OFF_44dB;
-        public static int PREAMP_OFF_46dB;
-        public static int PREAMP_OFF_48dB;
-        public static int PREAMP_OFF_50dB;
-        public static int PREAMP_OFF_52dB;
-        public static int PREAMP_OFF_54dB;
-        public static int PREAMP_OFF_56dB;
-        public static int PREAMP_OFF_58dB;
-        public static int PREAMP_OFF_60dB;
-        public static int PREAMP_OFF_62dB;
-        public static int PREAMP_OFF_64dB;
-        public static int PREAMP_OFF_66dB;
-        public static int PREAMP_OFF_68dB;
-        public static int PREAMP_OFF_70dB;
+        public const int FREQUENCY = 0;
+        public const int FREQUENCY_BAND = 1;
+        public const int DAC_VALUE = 2;
+        public const int PREAMP_ON_30dB = 3;
+        public const int PREAMP_OFF_0dB = 4;
+        public const int PREAMP_OFF_2dB = 5;
+        public const int PREAMP_OFF_4dB = 6;
+        public const int PREAMP_OFF_6dB = 7;
+        public const int PREAMP_OFF_8dB = 8;
+        public const int PREAMP_OFF_10dB = 9;
+        public const int PREAMP_OFF_12dB = 10;
+        public const int PREAMP_OFF_14dB = 11;
+        public const int PREAMP_OFF_16dB = 12;
+        public const int PREAMP_OFF_18dB = 13;
+        public const int PREAMP_OFF_20dB = 14;
+        public const int PREAMP_OFF_22dB = 15;
+        public const int PREAMP_OFF_24dB = 16;
+        public const int PREAMP_OFF_26dB = 17;
+        public const int PREAMP_OFF_28dB = 18;
+        public const int PREAMP_OFF_30dB = 19;
+        public const int PREAMP_OFF_32dB = 20;
+        public const int PREAMP_OFF_34dB = 21;
+        public const int PREAMP_OFF_36dB = 22;
+        public const int PREAMP_OFF_38dB = 23;
+        public const int PREAMP_OFF_40dB = 24;
+        public const int PREAMP_OFF_42dB = 25;
+        public const int PREAMP_OFF_44dB = 26;
+        public const int PREAMP_OFF_46dB = 27;
+        public const int PREAMP_OFF_48dB = 28;
+        public const int PREAMP_OFF_50dB = 29;
+        public const int PREAMP_OFF_52dB = 30;
+        public const int PREAMP_OFF_54dB = 31;
+        public const int PREAMP_OFF_56dB = 32;
+        public const int PREAMP_OFF_58dB = 33;
+        public const int PREAMP_OFF_60dB = 34;
+        public const int PREAMP_OFF_62dB = 35;
+        public const int PREAMP_OFF_64dB = 36;
+        public const int PREAMP_OFF_66dB = 37;
+        public const int PREAMP_OFF_68dB = 38;
+        public const int PREAMP_OFF_70dB = 39;
     }
     public partial class PhaseCorrections
     {

@@ -37,6 +37,17 @@ namespace HADS.TrackingGeneratorEnums
 	}
 
 	/// <summary>
+	/// Possible values for Tracking Generator diagnostic mux: the temperature sensor, the second LO
+	/// level and the ALC level.
+	/// </summary>
+	public enum DiagMuxEnum
+	{
+		Temperature = 0,
+		NPINeed2LOLevel = 1,
+		NPINeedALCLevel = 2
+	}
+
+	/// <summary>
 	/// Possible values for Tracking Generator frequency bands
 	/// </summary>
 	public enum FrequencyBandEnum
