@@ -18,6 +18,7 @@ namespace HwMgr
         private readonly List<string> m_ErrorList = new List<string>();
         private readonly List<global::HwMgr.Devices.IviDevice> m_IviDevices = new List<global::HwMgr.Devices.IviDevice>();
         private readonly List<global::HwMgr.Devices.NonTransparentBridgeDevice> m_Bridges = new List<global::HwMgr.Devices.NonTransparentBridgeDevice>();
+        private readonly List<XElement> m_SourceEntries = new List<XElement>();
 
         public static HardwareManager Instance { get { return s_Instance; } }
 
@@ -27,14 +28,19 @@ namespace HwMgr
         /// <summary>The EEPROM latches (and JTAG ports) of the model built last.</summary>
         public IList<global::HwMgr.Latches.EepromLatch> EepromLatches { get { return m_EepromLatches; } }
 
+        /// <summary>The signal source entries of the model built last (&lt;KnownSource/&gt; and &lt;Source/&gt;
+        /// elements, read by the source driver library's stand-in).</summary>
+        public IList<XElement> SourceEntries { get { return m_SourceEntries; } }
+
         /// <summary>Problems met while building the model.</summary>
         public IList<string> ErrorList { get { return m_ErrorList; } }
 
         /// <summary>
         /// Reads the devices file: &lt;Devices&gt; holds &lt;Latch name bytes elements address value
-        /// stream float/&gt;, &lt;EepromLatch name bytes header/&gt; and &lt;JtagPort name clock/&gt;
-        /// elements; the vendorId and deviceId attributes of a latch's parent element give its device's
-        /// PCI identity. A missing or malformed file leaves an empty model and an entry in ErrorList.
+        /// stream float/&gt;, &lt;EepromLatch name bytes header text file/&gt; (text or file: the content
+        /// it holds) and &lt;JtagPort name clock/&gt; elements, and the signal source entries
+        /// (SourceEntries); the vendorId and deviceId attributes of a latch's parent element give its
+        /// device's PCI identity. A missing or malformed file leaves an empty model and an entry in ErrorList.
         /// </summary>
         public void Build(string path, string[] options, bool simulated, global::Agilent.Test.Physics.HardwareDiscoveryRequirementsFactory requirementsFactory, int debugLevel)
         {
@@ -42,6 +48,7 @@ namespace HwMgr
             m_EepromLatches.Clear();
             m_IviDevices.Clear();
             m_Bridges.Clear();
+            m_SourceEntries.Clear();
             m_ErrorList.Clear();
             XElement root;
             try
@@ -66,6 +73,11 @@ namespace HwMgr
                     m_Bridges.Add(new global::HwMgr.Devices.NonTransparentBridgeDevice { Name = name, Suffix = (string)e.Attribute("suffix") ?? "" });
                     continue;
                 }
+                if (e.Name.LocalName == "KnownSource" || e.Name.LocalName == "Source")
+                {
+                    m_SourceEntries.Add(e);
+                    continue;
+                }
                 if (e.Name.LocalName != "Latch" && e.Name.LocalName != "EepromLatch" && e.Name.LocalName != "JtagPort")
                     continue;
                 if (string.IsNullOrEmpty(name))
@@ -86,7 +98,13 @@ namespace HwMgr
                 }
                 if (e.Name.LocalName == "EepromLatch")
                 {
-                    m_EepromLatches.Add(new global::HwMgr.Latches.EepromLatch(name, bytes, (bool?)e.Attribute("header") ?? false));
+                    var eeprom = new global::HwMgr.Latches.EepromLatch(name, bytes, (bool?)e.Attribute("header") ?? false);
+                    // The content it holds: text (ASCII) or the bytes of a file beside the devices file.
+                    byte[] content = e.Attribute("text") != null ? System.Text.Encoding.ASCII.GetBytes((string)e.Attribute("text"))
+                        : e.Attribute("file") != null ? ReadContent(path, (string)e.Attribute("file")) : null;
+                    if (content != null && !eeprom.Set(content.Length, content, 0))
+                        m_ErrorList.Add("HwMgr.HardwareManager.Build() - content larger than EEPROM latch " + name);
+                    m_EepromLatches.Add(eeprom);
                     continue;
                 }
                 var latch = new global::HwMgr.Latches.Latch(name, bytes, ReadInt(e, "elements", 1), ReadInt(e, "address", 0),
@@ -96,6 +114,19 @@ namespace HwMgr
                 if (e.Parent != null && e.Parent.Attribute("vendorId") != null && e.Parent.Attribute("deviceId") != null)
                     latch.DeviceIdentity = (uint)ReadLong(e.Parent, "vendorId") | ((uint)ReadLong(e.Parent, "deviceId") << 16);
                 m_Latches.Add(latch);
+            }
+        }
+
+        private byte[] ReadContent(string devicesPath, string file)
+        {
+            try
+            {
+                return File.ReadAllBytes(Path.Combine(Path.GetDirectoryName(Path.GetFullPath(devicesPath)), file));
+            }
+            catch (Exception ex)
+            {
+                m_ErrorList.Add("HwMgr.HardwareManager.Build() - " + file + ": " + ex.Message);
+                return null;
             }
         }
 
