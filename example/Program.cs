@@ -6,7 +6,8 @@
 // A step is "Object.Member=value" (sets a field or property) or "Object.Method(arg,...)" (calls a
 // method and prints what it returns); "Object.Member" prints a field or property. The object is a
 // hardware object or, failing that, a cal file of the data folder; an argument of a cal-file type
-// names a cal file. The object "HadsHardwareSettling" is the queue of pending settling time.
+// names a cal file and one of the signal source type names a source by its VISA address. The
+// object "HadsHardwareSettling" is the queue of pending settling time.
 using System;
 using System.ComponentModel;
 using System.IO;
@@ -170,6 +171,9 @@ namespace HadsExample
                 if (member is PropertyInfo) ((PropertyInfo)member).SetValue(target, value);
                 else ((FieldInfo)member).SetValue(target, value);
             }
+            // A property that can only be set shows "done".
+            if (member is PropertyInfo && !((PropertyInfo)member).CanRead)
+                return "done";
             return Show(member is PropertyInfo ? ((PropertyInfo)member).GetValue(target) : ((FieldInfo)member).GetValue(target));
         }
 
@@ -183,6 +187,14 @@ namespace HadsExample
                 if (!type.IsInstanceOfType(calFile))
                     throw new ArgumentException(text + " is not a " + type.Name);
                 return calFile;
+            }
+            // A signal source is named by its VISA address, as the source library's scan finds it.
+            if (type == typeof(Agilent.SAPhysics.ExternalSourceDriver.CompatibleSource))
+            {
+                Agilent.SAPhysics.ExternalSourceDriver.CompatibleSource source = Agilent.Physics.Attributes.SourceInfoUtility.CheckCompatibleSource(text);
+                if (source == null)
+                    throw new ArgumentException("no compatible source at " + text);
+                return source;
             }
             return TypeDescriptor.GetConverter(type).ConvertFromInvariantString(text);
         }
