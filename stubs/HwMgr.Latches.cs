@@ -138,7 +138,8 @@ namespace HwMgr.Latches
         }
 
         /// <summary>
-        /// Control calls with data: 3 reads the value back,
+        /// Control calls with data: 0 waits for the next write to this latch (until the model's waits
+        /// are aborted) and gives the value written, 0 when one came; 3 reads the value back,
         /// the wait code waits up to data milliseconds (negative: no limit) for a write to this
         /// latch and gives 0 when one came, the identify code gives the device's PCI identity.
         /// Others succeed with 0 and leave data alone.
@@ -147,6 +148,11 @@ namespace HwMgr.Latches
         {
             switch (function)
             {
+                case 0:
+                    int result = WaitForWrite(-1);
+                    if (result == 0)
+                        ReadScalar(out data);
+                    return result;
                 case 3: ReadScalar(out data); return 0;
                 case global::Agilent.Physics.Logging.SyncIoCmdCodes.SyncIo_Identify_Device: data = DeviceIdentity; return 0;
                 case global::Agilent.Physics.Logging.SrqnCmdCodes.Read_Wait_Pending_LastShot: return WaitForWrite((int)data);
