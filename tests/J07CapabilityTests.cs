@@ -169,18 +169,21 @@ namespace HadsTests
             try
             {
                 HWCapabilitiesContainer capabilities = (HWCapabilitiesContainer)hardwareManager.GetHardware("HWCapabilitiesContainer", null);
+                // The USB devices of the example (J21) register themselves at Init.
+                int present = capabilities.GetUSBDevicesInfo().Length;
                 usb.AddUsbDevicesInfo("preamp", new Hashtable { { "Model", "first" } });
                 usb.AddUsbDevicesInfo("preamp", new Hashtable { { "Model", "second" } });
                 usb.AddUsbDevicesInfo("noise source", new Hashtable());
 
                 Hashtable[] devices = capabilities.GetUSBDevicesInfo();
-                Assert.Equal(2, devices.Length);
-                Assert.Equal("first", devices[0]["Model"]);
-                Assert.Null(devices[1]);
+                Assert.Equal(present + 2, devices.Length);
+                Assert.Single(devices, d => d != null && (string)d["Model"] == "first");
+                Assert.DoesNotContain(devices, d => d != null && (string)d["Model"] == "second");
+                Assert.Null(devices[present + 1]);
 
                 usb.RemoveUsbDevicesInfo("preamp");
                 usb.RemoveUsbDevicesInfo("noise source");
-                Assert.Empty(capabilities.GetUSBDevicesInfo());
+                Assert.Equal(present, capabilities.GetUSBDevicesInfo().Length);
             }
             finally
             {
