@@ -16,7 +16,7 @@ namespace HADS
 		/// <summary>
 		/// This revision reports no LO power reading.
 		/// </summary>
-		public override double LOPower
+		public virtual double LOPower
 		{
 			get
 			{
@@ -27,7 +27,7 @@ namespace HADS
 		/// <summary>
 		/// This revision reports no first LO tune voltage.
 		/// </summary>
-		public override double FirstLOTuneVoltage		
+		public virtual double FirstLOTuneVoltage		
 		{
 			get
 			{

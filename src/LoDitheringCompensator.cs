@@ -349,7 +349,7 @@ namespace HADS
                 this.m_Receiver.SetLODither(false, 0.0, 0M, 0M, 0.0);
                 return;
             }
-            double propagationDelay = (this.m_Band == MixFreqBandRouteSelectEnum.msb3rfBand) ? this.m_RfBandPropDelay : this.m_uBandPropDelay;
+            double propagationDelay = (this.m_Band == MixFreqBandRouteSelectEnum.RFBand0) ? this.m_RfBandPropDelay : this.m_uBandPropDelay;
             this.m_Receiver.SetLODither(true, (double)this.m_LoMultiplier, this.m_K, this.m_N, propagationDelay);
             this.m_Receiver.DriverAdapter.SetupNCO(this.m_SpectralInversion);
             bool enableTrigger1Out = this.m_TrigOutRouter.EnableTrigger1Out;

@@ -36,9 +36,9 @@ namespace HADS
             CalFile100MHzDAC = 0x2f9
         }
         
-        public EepromLatch Level100MHzDacData = new YTO100MHzLevelsRev2();
-        public Latch LevelCtrl100MHz = new LogicalMeasHW.Latch((int)HardwareElementEnum.YTOSynthesizer, 0xc);
-        public Latch ControlNoiseEnableLatch = new LogicalMeasHW.Latch((int)HardwareElementEnum.YTOSynthesizer, 0xb);
+        public EepromLatch Level100MHzDacData;
+        public Latch LevelCtrl100MHz;
+        public Latch ControlNoiseEnableLatch;
 
         private AlignData.CalFiles.BasicCalFile.ItemChangedEventHandler m_FMcoilNoiseHandler;
         private AlignData.CalFiles.BasicCalFile.ItemChangedEventHandler m_100MHzDacHandler;

@@ -138,49 +138,49 @@ namespace HADS
             // the same band.
             if (olFreq > 7.6e9)
             {
-                if (YTOSynthLOSegment.ReferenceR.Reference10M == loSegment.RefSelect)
+                if (YTOSynthLODataAcqSegment.ReferenceR.Reference10M == loSegment.RefSelect)
                     olGainSetting = 2;
                 else   
                     olGainSetting = 1;
             }
             else if (olFreq > 6.25e9)
             {
-                if (YTOSynthLOSegment.ReferenceR.Reference10M == loSegment.RefSelect)
+                if (YTOSynthLODataAcqSegment.ReferenceR.Reference10M == loSegment.RefSelect)
                     olGainSetting = 1;
                 else
                     olGainSetting = 1;
             }
             else if (olFreq > 5.35e9)
             {
-                if (YTOSynthLOSegment.ReferenceR.Reference10M == loSegment.RefSelect)
+                if (YTOSynthLODataAcqSegment.ReferenceR.Reference10M == loSegment.RefSelect)
                     olGainSetting = 3;
                 else
                     olGainSetting = 2;
             }
             else if (olFreq > 4.5e9)
             {
-                if (YTOSynthLOSegment.ReferenceR.Reference10M == loSegment.RefSelect)
+                if (YTOSynthLODataAcqSegment.ReferenceR.Reference10M == loSegment.RefSelect)
                     olGainSetting = 2;
                 else
                     olGainSetting = 1;
             }
             else if (olFreq > 4.2e9)
             {
-                if (YTOSynthLOSegment.ReferenceR.Reference10M == loSegment.RefSelect)
+                if (YTOSynthLODataAcqSegment.ReferenceR.Reference10M == loSegment.RefSelect)
                     olGainSetting = 7;
                 else
                     olGainSetting = 7;
             }
             else if (olFreq > 3.8e9)
             {
-                if (YTOSynthLOSegment.ReferenceR.Reference10M == loSegment.RefSelect)
+                if (YTOSynthLODataAcqSegment.ReferenceR.Reference10M == loSegment.RefSelect)
                     olGainSetting = 6;
                 else
                     olGainSetting = 5;
             }
             else
             {
-                if (YTOSynthLOSegment.ReferenceR.Reference10M == loSegment.RefSelect)
+                if (YTOSynthLODataAcqSegment.ReferenceR.Reference10M == loSegment.RefSelect)
                     olGainSetting = 5;
                 else
                     olGainSetting = 4;

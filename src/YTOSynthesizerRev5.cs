@@ -131,8 +131,8 @@ namespace HADS
         }
 
         #region YTO Overrides
-        public EepromLatch LOFreq4800MHzSpurData = new LogicalMeasHW.EepromLatch((int)HardwareElementEnum.YTOSynthesizer, (int)YTOSynthesizerRev5.P5Consts.SpurData4800MHz);
-        public EepromLatch LOFreq4800MHzSpurUpdate = new LogicalMeasHW.EepromLatch((int)HardwareElementEnum.YTOSynthesizer, (int)YTOSynthesizerRev5.P5Consts.SpurData4800MHz+1);
+        public EepromLatch LOFreq4800MHzSpurData;
+        public EepromLatch LOFreq4800MHzSpurUpdate;
         /// <summary>
         /// Non-negative MLIF limits are divided by this when stored and multiplied by it when read.
         /// Negative limits are stored unscaled.

@@ -273,7 +273,7 @@ namespace HADS
 
             // Single-loop modes always get the default gain; the table applies only to dual-loop
             // modes.
-            if (base.Synthesizer.DualLoop(loMode) &&
+            if (Synthesizer.DualLoop(loMode) &&
                 m_PhaseDetGainDacValues != null &&
                 EnhancedPhaseNoiseLevel >= 1 &&
                 EnhancedPhaseNoiseLevel <= 3)
