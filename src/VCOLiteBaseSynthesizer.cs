@@ -1372,11 +1372,12 @@ namespace HADS
 		}
 
 		/// <summary>
-		/// Tunes to a fixed frequency in the LO mode of the current sweep.
+		/// Tunes to a fixed frequency in the wide-loop mode, as the other synthesizer families
+		/// tune in theirs.
 		/// </summary>
 		public override void Tune(double centerFrequency)
 		{
-			Tune(centerFrequency, CurrentLOMode());
+			Tune(centerFrequency, LOMode.Fast);
 		}
 
 		public override void Tune(double centerFrequency, LOMode loMode)

@@ -8,12 +8,19 @@ namespace Agilent.Physics.Logging
     /// <summary>The framework's trace sink.</summary>
     public static class PhysicsTrace
     {
-        /// <summary>The trace level that the host set.</summary>
-        public static TraceLevel TraceLevel { get; set; } = TraceLevel.Warning;
+        /// <summary>The trace levels that the host set (the flags of a trace source's switch).</summary>
+        public static SourceLevels TraceLevel { get; set; } = SourceLevels.Warning;
 
-        public static int ConvertTraceLevelToInt(TraceLevel level)
+        /// <summary>The level as a number: 0 off, 1 errors, 2 warnings, 3 information, 4 verbose.</summary>
+        public static int ConvertTraceLevelToInt(SourceLevels level)
         {
-            return (int)level;
+            SourceLevels[] levels = { SourceLevels.Verbose, SourceLevels.Information, SourceLevels.Warning, SourceLevels.Error };
+            for (int i = 0; i < levels.Length; i++)
+            {
+                if ((level & levels[i]) == levels[i])
+                    return levels.Length - i;
+            }
+            return 0;
         }
 
         public static void Trace(TraceEventType eventType, string message)
