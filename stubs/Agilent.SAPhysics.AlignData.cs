@@ -295,7 +295,7 @@ namespace Agilent.SAPhysics.AlignData
     }
 
     /// <summary>
-    /// A cal file whose rows are values by index: what is set is read back, a value that changes raises the
+    /// A cal file whose rows are values by index: what is set is read back, a row set with notify raises the
     /// file's change event (OnItemChanged), and the rows are read from and written to the data file.
     /// </summary>
     public abstract partial class KeyedCalFile<TKey, TValue> : BaseCalFile
@@ -318,17 +318,15 @@ namespace Agilent.SAPhysics.AlignData
             }
         }
 
-        /// <summary>Sets a row; with notify, a new or changed value raises the change event.</summary>
+        /// <summary>Sets a row; with notify, the row is told to the listeners (the change event), also when
+        /// it keeps its value.</summary>
         public void SetValue(TKey index, TValue value, bool notify)
         {
-            bool changed;
             lock (m_Rows)
             {
-                TValue old;
-                changed = !m_Rows.TryGetValue(index, out old) || !global::System.Collections.Generic.EqualityComparer<TValue>.Default.Equals(old, value);
                 m_Rows[index] = value;
             }
-            if (notify && changed)
+            if (notify)
             {
                 OnItemChanged(index, value);
             }
