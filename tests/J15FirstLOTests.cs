@@ -109,6 +109,8 @@ namespace HadsTests
                 yto.Tune(1e9);
                 Assert.Equal(6.1225e9, LOSegment(yto, 0).Start.LOFreq, 0);
                 Assert.Equal(61.225, NF(hardwareManager, "YTOPrestoStartFreqLatch"), 9);
+                // Main loop pretune DAC: 122.45 (LO over 50 MHz) x 9050 / 64 - 9600.
+                Assert.Equal(7715ul, Latch(hardwareManager, "YTOPretuneOffsetLatch"));
 
                 // VCO (VCO harmonic 2): the FracN at the LO over 50 MHz.
                 Synthesizer vco = (Synthesizer)hardwareManager.GetHardware("VCOSynthesizer_1B10", null);
