@@ -210,6 +210,20 @@ namespace HADS
             }
         }
 
+        /// <summary>
+        /// Gives a property value in a form the state table can carry to the client: numbers,
+        /// booleans and enums as they are (so a new state can set them back), other value types
+        /// by their text.
+        /// </summary>
+        private static object SafeTypeConverter(object value)
+        {
+            if (value == null || value.GetType().IsPrimitive || value.GetType().IsEnum || value is decimal)
+            {
+                return value;
+            }
+            return value.ToString();
+        }
+
         private void LoadProperties()
         {
             if (m_propertyDictionary == null)

@@ -42,7 +42,7 @@ namespace HADS.SigAcq
             { 9,    0.058891192 },
         };
 
-        public int[] Taps { get; private set; }
+        public int[] Taps { get; set; }
 
         public double Gain { get; private set; }
 

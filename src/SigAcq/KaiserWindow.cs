@@ -23,7 +23,7 @@ namespace HADS.SigAcq
 
         // Kaiser window code translated from https://ccrma.stanford.edu/~jos/parshl/Matlab_Kaiser_Window_Code_Fctn.html
 
-        public int[] Taps { get; private set; }
+        public int[] Taps { get; set; }
 
         /// <summary>
         /// Gain and area are worked out from the integer taps, so they include the rounding.
