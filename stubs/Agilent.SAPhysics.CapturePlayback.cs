@@ -3,6 +3,8 @@
 #pragma warning disable
 namespace Agilent.SAPhysics.CapturePlayback
 {
+    /// <summary>A stored capture; it is kept (serialised) in the stream store's user directory.</summary>
+    [global::System.Serializable]
     public partial class Capture
     {
     }

@@ -64,6 +64,55 @@ namespace HwMgr.Devices
         public string Suffix { get; set; }
         /// <summary>The messages written to the device, oldest first.</summary>
         public global::System.Collections.Generic.List<byte[]> Written { get; } = new global::System.Collections.Generic.List<byte[]>();
+        private readonly global::System.Collections.Generic.Dictionary<string, NamedChannel> m_NamedChannels = new global::System.Collections.Generic.Dictionary<string, NamedChannel>();
+        /// <summary>The channel of that name on the bridge (made on first use).</summary>
+        public NamedChannel GetChannel(string name)
+        {
+            lock (m_NamedChannels)
+            {
+                NamedChannel channel;
+                if (!m_NamedChannels.TryGetValue(name, out channel))
+                    m_NamedChannels[name] = channel = new NamedChannel();
+                return channel;
+            }
+        }
+        /// <summary>
+        /// A named channel to the far end of the bridge: it keeps the bytes written to it, and a read
+        /// gets the bytes put in for it (by the devices file or a test), in order.
+        /// </summary>
+        public partial class NamedChannel
+        {
+            private readonly global::System.Collections.Generic.Queue<byte> m_ToRead = new global::System.Collections.Generic.Queue<byte>();
+            public global::System.Collections.Generic.List<byte> Written { get; } = new global::System.Collections.Generic.List<byte>();
+            public void Write(byte[] data, int offset, int count)
+            {
+                lock (Written)
+                    for (int i = 0; i < count; i++)
+                        Written.Add(data[offset + i]);
+            }
+            public void Put(byte[] data)
+            {
+                lock (m_ToRead)
+                {
+                    foreach (byte b in data)
+                        m_ToRead.Enqueue(b);
+                    global::System.Threading.Monitor.PulseAll(m_ToRead);
+                }
+            }
+            /// <summary>Takes up to count bytes into data, waiting up to msTimeout (-1: no limit) for the first; the number taken.</summary>
+            public int Take(byte[] data, int offset, int count, int msTimeout)
+            {
+                lock (m_ToRead)
+                {
+                    if (m_ToRead.Count == 0)
+                        global::System.Threading.Monitor.Wait(m_ToRead, msTimeout);
+                    int n = 0;
+                    while (n < count && m_ToRead.Count > 0)
+                        data[offset + n++] = m_ToRead.Dequeue();
+                    return n;
+                }
+            }
+        }
         public void WriteToDevice(object eventChannel, byte[] data, int length, int msTimeout, object waitEvent)
         {
             byte[] message = new byte[length];

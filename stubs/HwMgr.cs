@@ -68,9 +68,14 @@ namespace HwMgr
                     m_IviDevices.Add(new global::HwMgr.Devices.IviDevice { Name = name, Suffix = (string)e.Attribute("suffix") ?? "", DeviceResource = (string)e.Attribute("resource") });
                     continue;
                 }
-                if (e.Name.LocalName == "BridgeDevice")   // <BridgeDevice name suffix/>
+                if (e.Name.LocalName == "BridgeDevice")   // <BridgeDevice name suffix path/>
                 {
-                    m_Bridges.Add(new global::HwMgr.Devices.NonTransparentBridgeDevice { Name = name, Suffix = (string)e.Attribute("suffix") ?? "" });
+                    var bridge = new global::HwMgr.Devices.NonTransparentBridgeDevice { Name = name, Suffix = (string)e.Attribute("suffix") ?? "", PathName = (string)e.Attribute("path") };
+                    // <Channel name file/>: a channel on the bridge; a read gets the bytes of the file.
+                    foreach (XElement c in e.Elements("Channel"))
+                        if (c.Attribute("file") != null)
+                            bridge.GetChannel((string)c.Attribute("name")).Put(ReadContent(path, (string)c.Attribute("file")) ?? new byte[0]);
+                    m_Bridges.Add(bridge);
                     continue;
                 }
                 if (e.Name.LocalName == "KnownSource" || e.Name.LocalName == "Source")
@@ -174,8 +179,18 @@ namespace HwMgr
             return m_Bridges.Find(d => d.Name == name && d.Suffix == (suffix ?? ""));
         }
 
-        /// <summary>The named PCI device: the instrument's devices are absent, so none (null).</summary>
-        public global::HwMgr.Devices.PciDevice GetPciDevice(string name, string suffix) { return null; }
+        /// <summary>The named PCI device: a bridge of the devices file (its ExtensionInfo), else none (null).</summary>
+        public global::HwMgr.Devices.PciDevice GetPciDevice(string name, string suffix)
+        {
+            var bridge = m_Bridges.Find(d => d.Name == name && d.Suffix == (suffix ?? ""));
+            return bridge == null ? null : new global::HwMgr.Devices.PciDevice { ExtensionInfo = bridge };
+        }
+
+        /// <summary>The bridge of the devices file whose path is pathName, or null.</summary>
+        public global::HwMgr.Devices.NonTransparentBridgeDevice GetBridgeByPath(string pathName)
+        {
+            return m_Bridges.Find(d => d.PathName != null && d.PathName == pathName);
+        }
 
         /// <summary>The path of the named device: the instrument's devices are absent, so none (null).</summary>
         public string GetDevicePathName(string name, string suffix) { return null; }
@@ -223,11 +238,15 @@ namespace HwMgr
     {
         public void ClearOverlap() { }
     }
+    /// <summary>A buffer handed to the driver: the data (an array or a value), the element count and the offset.</summary>
     public partial class SafePinnedObject
     {
-        public SafePinnedObject(uint eventMaskT, int arg1, int arg2) { }
-        public SafePinnedObject(object arg0, int arg1, int arg2) { }
-        public SafePinnedObject(byte[] localName, int arg1, int arg2) { }
+        public object Data { get; private set; }
+        public int Count { get; private set; }
+        public int Offset { get; private set; }
+        public SafePinnedObject(uint eventMaskT, int arg1, int arg2) { Data = eventMaskT; }
+        public SafePinnedObject(object arg0, int arg1, int arg2) { Data = arg0; Count = arg1; Offset = arg2; }
+        public SafePinnedObject(byte[] localName, int arg1, int arg2) { Data = localName; Count = arg1; Offset = arg2; }
         public SafePinnedObject(int ctrlBuff) { }
         public SafePinnedObject(sbyte[] buffer) { }
         public SafePinnedObject(object arg0, object length, object innerLowerBound) { }

@@ -30,6 +30,8 @@ namespace NativeWrapper
         public uint NumBytesTransferred { get; set; }
         public bool IsCompleted { get; set; }
         public global::System.Threading.WaitHandle AsyncWaitHandle { get; set; }
+        /// <summary>How the session completes a pending I/O within a timeout (ms); gives an IOStatus.</summary>
+        internal global::System.Func<int, int> Complete { get; set; }
         /// <summary>What IOSession.EndIO returns: the I/O completed, one of the extra handles was signalled, or the wait timed out.</summary>
         public static class IOStatus
         {
@@ -38,17 +40,76 @@ namespace NativeWrapper
             public const int Timeout = 258;
         }
     }
+    /// <summary>
+    /// A session on a driver. One opened on the path of a bridge of the devices file is bound by its
+    /// first control call to the channel whose (zero padded ASCII) name that call hands in; its writes
+    /// go to the channel and its reads take what the channel was given. Reads and writes are
+    /// overlapped: they come back pending and EndIO completes them (a read with nothing to take times
+    /// out). A session on no bridge reaches nothing.
+    /// </summary>
     public partial class IOSession : global::System.IDisposable
     {
+        private readonly global::HwMgr.Devices.NonTransparentBridgeDevice m_Bridge;
+        private global::HwMgr.Devices.NonTransparentBridgeDevice.NamedChannel m_Channel;
         public IOSession(string deviceName, string hardwareSuffix) { }
-        public global::NativeWrapper.IOResult BeginRead(object data, uint arg1, object readFifoContext) { return default; }
-        public int EndIO(object ioResult, global::System.Collections.Generic.List<global::System.Threading.WaitHandle> waitHandles, int waitMsTimeout) { return default; }
+        public global::NativeWrapper.IOResult BeginRead(object data, uint arg1, object readFifoContext)
+        {
+            if (m_Channel == null)
+                return default;
+            var pinned = (global::HwMgr.SafePinnedObject)data;
+            var channel = m_Channel;
+            var result = new global::NativeWrapper.IOResult { IOPending = true };
+            result.Complete = timeout =>
+            {
+                int n = channel.Take((byte[])pinned.Data, pinned.Offset, (int)arg1, timeout);
+                result.NumBytesTransferred = (uint)n;
+                return n > 0 ? global::NativeWrapper.IOResult.IOStatus.Success : global::NativeWrapper.IOResult.IOStatus.Timeout;
+            };
+            return result;
+        }
+        /// <summary>Completes an I/O begun by this session: 0 when done, 1 when one of waitHandles was signalled first, 258 on timeout.</summary>
+        public int EndIO(object ioResult, global::System.Collections.Generic.List<global::System.Threading.WaitHandle> waitHandles, int waitMsTimeout)
+        {
+            var result = ioResult as global::NativeWrapper.IOResult;
+            if (result == null || result.Complete == null)
+                return default;
+            if (waitHandles != null && waitHandles.Count > 0 && global::System.Threading.WaitHandle.WaitAny(waitHandles.ToArray(), 0) != global::System.Threading.WaitHandle.WaitTimeout)
+                return global::NativeWrapper.IOResult.IOStatus.Signaled;
+            int status = result.Complete(waitMsTimeout);
+            result.IsCompleted = status == global::NativeWrapper.IOResult.IOStatus.Success;
+            return status;
+        }
         public bool CancelIO() { return default; }
-        public bool GetResult(global::NativeWrapper.IOResult ioResult, out uint retVal) { retVal = default; return default; }
+        public bool GetResult(global::NativeWrapper.IOResult ioResult, out uint retVal)
+        {
+            retVal = ioResult == null ? 0 : ioResult.NumBytesTransferred;
+            return ioResult != null && ioResult.IsCompleted && ioResult.ErrorCode == 0;
+        }
         public int GetLastError() { return default; }
-        public global::NativeWrapper.IOResult BeginWrite(object pinnedDataBuffer, uint arg1, global::HwMgr.OverlapInfo<int> writeFifoContext) { return default; }
-        public global::NativeWrapper.IOResult BeginControl(uint iOCTL_PHYSICS_WAIT4IRQ, global::HwMgr.SafePinnedObject arg1, object pinnedDataBuffer, object ctxEventP) { return default; }
-        public IOSession(string pathName, global::System.IO.FileAccess readWrite, global::System.IO.FileShare readWrite2, bool arg3) { }
+        public global::NativeWrapper.IOResult BeginWrite(object pinnedDataBuffer, uint arg1, global::HwMgr.OverlapInfo<int> writeFifoContext)
+        {
+            if (m_Channel == null)
+                return default;
+            var pinned = (global::HwMgr.SafePinnedObject)pinnedDataBuffer;
+            m_Channel.Write((byte[])pinned.Data, pinned.Offset, (int)arg1);
+            var result = new global::NativeWrapper.IOResult { IOPending = true, NumBytesTransferred = arg1 };
+            result.Complete = timeout => global::NativeWrapper.IOResult.IOStatus.Success;
+            return result;
+        }
+        public global::NativeWrapper.IOResult BeginControl(uint iOCTL_PHYSICS_WAIT4IRQ, global::HwMgr.SafePinnedObject arg1, object pinnedDataBuffer, object ctxEventP)
+        {
+            if (m_Bridge == null || !(arg1.Data is byte[]))
+                return default;
+            // The bind: the input buffer names the channel.
+            byte[] name = (byte[])arg1.Data;
+            int end = global::System.Array.IndexOf(name, (byte)0);
+            m_Channel = m_Bridge.GetChannel(global::System.Text.Encoding.ASCII.GetString(name, 0, end < 0 ? name.Length : end));
+            return new global::NativeWrapper.IOResult { IsCompleted = true, CompletedSynchronously = true };
+        }
+        public IOSession(string pathName, global::System.IO.FileAccess readWrite, global::System.IO.FileShare readWrite2, bool arg3)
+        {
+            m_Bridge = global::HwMgr.HardwareManager.Instance.GetBridgeByPath(pathName);
+        }
         public void Dispose() { }
         public global::NativeWrapper.IOResult Read(global::HwMgr.SafePinnedObject arg0, uint arg1) { return default; }
         public IOSession(object fd, bool arg1) { }
