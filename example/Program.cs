@@ -1,5 +1,6 @@
 // The example host: it does the host's part on the files beside it. It builds the hardware model
-// from devices.Example.xml, constructs the logical hardware objects of hardware.Example.xml, adds,
+// from devices.Example.xml, constructs the logical hardware objects of hardware.Example.xml (after
+// those of the extra hardware files that the setting ExampleHardware names), adds,
 // binds, pre-initialises and initialises them, runs the steps given on the command line, prints
 // the construction reports and the latch values, and shuts the hardware down.
 //
@@ -29,7 +30,10 @@ namespace HadsExample
             HardwareManager hardwareManager = null;
             try
             {
-                hardwareManager = Start(AppContext.BaseDirectory);
+                // Boards kept out of the default example come from the extra hardware files that the
+                // setting ExampleHardware names (comma-separated, beside the host).
+                string extra = RegistryAccess.Instance.GetSAPhysicsRegistryValue("ExampleHardware");
+                hardwareManager = Start(AppContext.BaseDirectory, extra == null ? new string[0] : extra.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
                 foreach (string error in HwMgr.HardwareManager.Instance.ErrorList)
                     Console.WriteLine("model error: " + error);
                 Console.WriteLine("objects: " + string.Join(", ", hardwareManager.GetHardwareNames()));
@@ -75,9 +79,10 @@ namespace HadsExample
         /// <summary>
         /// The host's start: builds the model from devices.Example.xml in dir, constructs the objects
         /// of hardware.Example.xml with the LogicalMeasHW types of the HADS assembly, then adds,
-        /// binds, pre-initialises and initialises them.
+        /// binds, pre-initialises and initialises them. The objects of the extra hardware files (in
+        /// dir) come first.
         /// </summary>
-        public static HardwareManager Start(string dir)
+        public static HardwareManager Start(string dir, params string[] extraHardwareFiles)
         {
             HadsErrorBuilder.Instance.Clear();
             s_Dir = dir;
@@ -96,10 +101,14 @@ namespace HadsExample
             // are made, since their constructors read it.
             PathModelOptions.Instance.Build(dir, "Example", "Example", options, "EX0000001");
 
-            XmlDocument hardwareXml = new XmlDocument();
-            hardwareXml.Load(Path.Combine(dir, "hardware.Example.xml"));
             Type[] types = LogicalMeasHW.GetAssembly().GetTypes().Where(t => t.IsSubclassOf(typeof(LogicalMeasHW))).ToArray();
-            LogicalMeasHW[] objects = new LhwoBuilder().ConstructHardwareObjects(hardwareXml.DocumentElement, types);
+            LogicalMeasHW[] objects = new LogicalMeasHW[0];
+            foreach (string file in extraHardwareFiles.Select(f => f.Trim()).Concat(new[] { "hardware.Example.xml" }))
+            {
+                XmlDocument hardwareXml = new XmlDocument();
+                hardwareXml.Load(Path.Combine(dir, file));
+                objects = objects.Concat(new LhwoBuilder().ConstructHardwareObjects(hardwareXml.DocumentElement, types)).ToArray();
+            }
 
             StringBuilder addErrors = new StringBuilder();
             hardwareManager.AddHardware(objects, addErrors);

@@ -1221,7 +1221,7 @@ namespace HADS
                     return;
                 }
                 // The file stores these flags as doubles. Only an exact zero means Disabled.
-                Manzanita.Enable enable = (val == 0) ? Manzanita.Enable.Disabled : Manzanita.Enable.Enabled;
+                Manzanita.Enable enable = (val == 0) ? Manzanita.Enable.Off : Manzanita.Enable.On;
                 // PrngCtrl and Bypass share one branch and one state flag. They are told apart by
                 // position, with PrngCtrl at 134–135 and Bypass at 136–137.
                 if (userIndex < (int)CalFileIndex.ShfBypassSlice0)
@@ -1274,7 +1274,7 @@ namespace HADS
                 {
                     return;
                 }
-                Manzanita.Enable enable = (val == 0) ? Manzanita.Enable.Disabled : Manzanita.Enable.Enabled;
+                Manzanita.Enable enable = (val == 0) ? Manzanita.Enable.Off : Manzanita.Enable.On;
                 int co = (userIndex - (int)CalFileIndex.LcBypassSlice0) / 2;
                 m_manzanita.LCAndSHFControlRegisterArr.Items[s].LcBypass.Items[co].Assert = enable;
             }
@@ -1425,7 +1425,7 @@ namespace HADS
                 }
                 if (m_manzanitaRevB != null)
                 {
-                    Manzanita.Enable enable = (val == 0) ? Manzanita.Enable.Disabled : Manzanita.Enable.Enabled;
+                    Manzanita.Enable enable = (val == 0) ? Manzanita.Enable.Off : Manzanita.Enable.On;
                     // The full-rate bypass item of slice 8 (1784) arrives here as offset 216 with
                     // s = 8, and is routed to the trigger-slice register.
                     if (s < m_manzanitaRevB.ChopFilterControlRegisterArr.Items.Length)
@@ -1447,7 +1447,7 @@ namespace HADS
                 }
                 if (m_manzanitaRevB != null)
                 {
-                    Manzanita.Enable enable = (val == 0) ? Manzanita.Enable.Disabled : Manzanita.Enable.Enabled;
+                    Manzanita.Enable enable = (val == 0) ? Manzanita.Enable.Off : Manzanita.Enable.On;
                     m_manzanitaRevB.ChopFilterControlRegisterArr.Items[s].SliceRateBypass.Assert = enable;
                 }
             }

@@ -117,7 +117,7 @@ namespace HADS
 			// Check for errors
 			PSoCStandardErrorCodes error = ErrorStatus;
 			// The error code is read only after the state machine returns to idle.
-			if (error != PSoCStandardErrorCodes.NoError)
+			if (error != PSoCStandardErrorCodes.Error_Okay)
 			{
 				insertError(ReportEnumType.LogicError, "ManzanitaImageApi.LoadImageFromEeprom() - Load operation did not complete successfully. The following error was reported: " +
 					error.ToString("G"));
@@ -179,7 +179,7 @@ namespace HADS
 
 			// Check for errors
 			PSoCStandardErrorCodes error = ErrorStatus;
-			if (error != PSoCStandardErrorCodes.NoError)
+			if (error != PSoCStandardErrorCodes.Error_Okay)
 			{
 				insertError(ReportEnumType.LogicError, "ManzanitaImageApi.SaveImageToEeprom() - Save operation did not complete successfully. The following error was reported: " +
 					error.ToString("G"));

@@ -14,9 +14,9 @@ namespace HadsTests
     {
         public static string Dir { get { return AppContext.BaseDirectory; } }
 
-        public static HardwareManager Start()
+        public static HardwareManager Start(params string[] extraHardwareFiles)
         {
-            return HadsExample.Program.Start(Dir);
+            return HadsExample.Program.Start(Dir, extraHardwareFiles);
         }
 
         /// <summary>Builds objects from hardware XML text with the HADS hardware types (and any extra types).</summary>
