@@ -899,6 +899,7 @@ namespace HADS
                 case CalFileIndex.AddSubStg04Radix:
                 case CalFileIndex.AddSubStg05Radix:
                 case CalFileIndex.AddSubStg06Radix:
+                case CalFileIndex.AddSubStg07Radix:
                 case CalFileIndex.AddSubStg08Radix:
                 case CalFileIndex.AddSubStg09Radix:
                 case CalFileIndex.AddSubStg10Radix:

@@ -3,10 +3,11 @@
 #pragma warning disable
 namespace Agilent.Physics.Latch
 {
-    public partial class TrackingState
+    /// <summary>How a track-and-hold is forced: hold-off (normal tracking and holding) or track.</summary>
+    public enum TrackingState
     {
-        public static uint ForceTrack { get; set; }
-        public static uint ForceHoldOff { get; set; }
+        ForceHoldOff,
+        ForceTrack
     }
 
 }
