@@ -7,7 +7,8 @@
 // method and prints what it returns); "Object.Member" prints a field or property. The object is a
 // hardware object or, failing that, a cal file of the data folder; an argument of a cal-file type
 // names a cal file. The object "HadsHardwareSettling" is the queue of pending settling time. An
-// argument "@name" is the segment list of a sweep of sweeps.Example.xml, "@name[i]" one of its segments.
+// argument "@name" is the segment list of a sweep of sweeps.Example.xml, "@name[i]" one of its segments,
+// or else the object(s) of an argument of arguments.Example.xml; "a;b;c" is an array of values.
 using System;
 using System.ComponentModel;
 using System.IO;
@@ -165,6 +166,12 @@ namespace HadsExample
                 return method.ReturnType == typeof(void) ? "done" : Show(result);
             }
             string memberName = equals > 0 ? rest.Substring(0, equals) : rest;
+            // "Object.A.B" reads member B of member A.
+            while (equals < 0 && memberName.Contains('.'))
+            {
+                target = GetMember(target, memberName.Substring(0, memberName.IndexOf('.')));
+                memberName = memberName.Substring(memberName.IndexOf('.') + 1);
+            }
             MemberInfo member = target.GetType().GetMember(memberName, flags).First();
             Type memberType = member is PropertyInfo ? ((PropertyInfo)member).PropertyType : ((FieldInfo)member).FieldType;
             if (equals > 0)
@@ -173,6 +180,9 @@ namespace HadsExample
                 if (member is PropertyInfo) ((PropertyInfo)member).SetValue(target, value);
                 else ((FieldInfo)member).SetValue(target, value);
             }
+            // A property that can only be set shows "done".
+            if (member is PropertyInfo && !((PropertyInfo)member).CanRead)
+                return "done";
             return Show(member is PropertyInfo ? ((PropertyInfo)member).GetValue(target) : ((FieldInfo)member).GetValue(target));
         }
 
@@ -188,6 +198,15 @@ namespace HadsExample
                 if (!type.IsInstanceOfType(calFile))
                     throw new ArgumentException(text + " is not a " + type.Name);
                 return calFile;
+            }
+            // An array of values is written "a;b;c".
+            if (type.IsArray && type.GetElementType() != typeof(object) && !TypeDescriptor.GetConverter(type).CanConvertFrom(typeof(string)))
+            {
+                string[] items = text.Split(';');
+                Array array = Array.CreateInstance(type.GetElementType(), items.Length);
+                for (int i = 0; i < items.Length; i++)
+                    array.SetValue(Convert(items[i].Trim(), type.GetElementType()), i);
+                return array;
             }
             return TypeDescriptor.GetConverter(type).ConvertFromInvariantString(text);
         }
@@ -208,12 +227,36 @@ namespace HadsExample
             int open = text.IndexOf('[');
             string name = open < 0 ? text : text.Substring(0, open);
             if (!s_Sweeps.ContainsKey(name))
-                throw new Exception("no sweep " + name);
+                return ObjectArgument(name, type);
             System.Collections.Generic.List<SweepSegmentInfo> segments = s_Sweeps[name];
             object value = open >= 0 ? segments[int.Parse(text.Substring(open + 1, text.IndexOf(']') - open - 1), System.Globalization.CultureInfo.InvariantCulture)]
                 : type.IsArray ? (object)segments.ToArray() : segments;
             if (!type.IsInstanceOfType(value))
                 throw new ArgumentException("@" + text + " is not a " + type.Name);
+            return value;
+        }
+
+        /// <summary>
+        /// An object argument: "@name" is the object of the Argument element of that name in
+        /// arguments.Example.xml (built like a sweep segment), or, for a parameter that takes an
+        /// array or a list, all its objects. Each step gets new objects.
+        /// </summary>
+        private static object ObjectArgument(string name, Type type)
+        {
+            XmlElement argument = LoadElements(Path.Combine(s_Dir, "arguments.Example.xml")).FirstOrDefault(e => e.GetAttribute("name") == name);
+            if (argument == null)
+                throw new Exception("no sweep or argument " + name);
+            object[] objects = argument.ChildNodes.OfType<XmlElement>().Select(BuildObject).ToArray();
+            Type itemType = type.IsArray ? type.GetElementType() : type.IsGenericType ? type.GetGenericArguments()[0] : null;
+            object value = objects.Length == 1 && type.IsInstanceOfType(objects[0]) ? objects[0] : null;
+            if (value == null && itemType != null)
+            {
+                Array array = Array.CreateInstance(itemType, objects.Length);
+                Array.Copy(objects, array, objects.Length);
+                value = type.IsInstanceOfType(array) ? array : Activator.CreateInstance(typeof(System.Collections.Generic.List<>).MakeGenericType(itemType), array);
+            }
+            if (!type.IsInstanceOfType(value))
+                throw new ArgumentException("@" + name + " is not a " + type.Name);
             return value;
         }
 

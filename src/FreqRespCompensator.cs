@@ -2240,7 +2240,7 @@ namespace HADS
             doc.XmlResolver = null;
 
             //Load the file from the install directory
-            doc.Load(AlignDataFactory.Instance.getInstallAlignDataPath() + "..\\GenovaFlatnessPieces.xml");
+            doc.Load(System.IO.Path.Combine(AlignDataFactory.Instance.getInstallAlignDataPath(), "..", "GenovaFlatnessPieces.xml"));
 
             //Get the list of Path elements
             XmlNodeList MajorPaths = doc.DocumentElement.SelectNodes("FlatnessMajorPath");

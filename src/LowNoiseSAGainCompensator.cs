@@ -1,4 +1,5 @@
 using System;
+using Agilent.Physics;
 using Agilent.PhysicsServices;
 using Agilent.SAPhysics.AlignData;
 using Agilent.SAPhysics.AlignData.Service;
@@ -386,7 +387,7 @@ namespace HADS
                 
               // When the RF preselector is routed in and compensation is on, this overwrites only
               // the gain; the temperature and delta set above are kept.
-              if ((m_RFPreselector != null) && (CompensationState)&& (m_RFPreselector.RFPreselectorRoute == RFPresel_RouteEnum.RFPresel))
+              if ((m_RFPreselector != null) && (CompensationState)&& (m_RFPreselector.RFPreselectorRoute == RFPreselector.RFPreselectorRouteSelectEnum.Preselected))
                {
                   // Only the first RF preselector segment is used.
                   if (segment.RFPreselectorSegments.Count > 0)

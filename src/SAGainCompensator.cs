@@ -1540,7 +1540,7 @@ namespace HADS
             bool rfpreselSegStateSegment = false;
             if (null != m_Preselector)
             {
-                rfpreselSegStateSegment = (m_Preselector.PreselectorRoute == Agilent.Physics.Preselector.PreselectorRouteSelectEnum.Presel);
+                rfpreselSegStateSegment = (m_Preselector.PreselectorRoute == Preselector.PreselectorRouteSelectEnum.Presel);
             }
 
             // A preamp-bypass route counts as no preamp; every other preamp route counts as preamp
@@ -4301,7 +4301,7 @@ namespace HADS
             }
             else
             {
-                PreselSelectionSegment = Agilent.Physics.Preselector.PreselectorRouteSelectEnum.Presel;
+                PreselSelectionSegment = Preselector.PreselectorRouteSelectEnum.Presel;
             }
 
             m_CurrentSystemGainInDB = 0.0;
@@ -4344,7 +4344,7 @@ namespace HADS
                         }
                         else
                         {
-                            if (PreselSelectionSegment == Agilent.Physics.Preselector.PreselectorRouteSelectEnum.Presel)
+                            if (PreselSelectionSegment == Preselector.PreselectorRouteSelectEnum.Presel)
                             {
                                 if (preampState == FESignalRoute.PreampRouteSelectEnum.PreampBypass)
                                 {

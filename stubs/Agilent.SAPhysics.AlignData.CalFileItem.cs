@@ -3,9 +3,11 @@
 #pragma warning disable
 namespace Agilent.SAPhysics.AlignData.CalFileItem
 {
+    /// <summary>Amplitude states of a sweep segment.</summary>
     public partial class AmplitudeSt
     {
-        public static global::Agilent.Physics.PreAmpMode AMP_PREAMP { get; set; }
+        /// <summary>The preamp mode of a segment with the preamp on.</summary>
+        public const global::Agilent.Physics.PreAmpMode AMP_PREAMP = global::Agilent.Physics.PreAmpMode.preAmpOn;
     }
     /// <summary>A cal file of double values by string index; a row it does not hold reads as NaN.</summary>
     public partial class StringIndexedCalFile : global::Agilent.SAPhysics.AlignData.KeyedCalFile<string, double>

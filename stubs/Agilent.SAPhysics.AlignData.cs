@@ -1054,9 +1054,56 @@ namespace Agilent.SAPhysics.AlignData
             return table;
         }
     }
+    /// <summary>
+    /// The parameters of a flatness path: the front end state (attenuators, preselector, preamps, coupling, port,
+    /// band, IF type, mixing mode) and the kind of flatness piece. Two parameter sets are equal when every value
+    /// is equal, so they can key a table. A new set has no mixing mode (InvalidSweepType, IF frequency -1) and
+    /// the default IF type WidebandIF1.
+    /// </summary>
     public partial class FlatnessParameters
     {
-        public FlatnessParameters(global::Agilent.SAPhysics.AlignData.FlatnessParameters parameters) { }
+        public FlatnessParameters()
+        {
+            IFType = global::Agilent.Physics.IFTypes.WidebandIF1;
+            SMixingMode = global::Keysight.Physics.UserSweepTypeEnum.InvalidSweepType;
+            SIFFrequency = -1;
+        }
+        /// <summary>A copy of the parameters.</summary>
+        public FlatnessParameters(global::Agilent.SAPhysics.AlignData.FlatnessParameters parameters)
+        {
+            foreach (global::System.Reflection.PropertyInfo property in Settable)
+            {
+                property.SetValue(this, property.GetValue(parameters, null), null);
+            }
+        }
+        /// <summary>The parameters of a signal route for a band: attenuators, coupling, port, switches and IF type from
+        /// the route; the filter path of the RF preselector only when the route is RF preselected.</summary>
+        public FlatnessParameters(global::Agilent.SAPhysics.AlignData.FlatnessSignalRouteConfig flatnessSignalPathConfig, int arg1, bool preamp, bool currentPreselectorState, bool currentPreSelectAbsentState, global::Keysight.Physics.UserSweepTypeEnum sMixingMode, int sIFFrequency)
+        {
+            EAtten = flatnessSignalPathConfig.EAtten;
+            EAttenValue = flatnessSignalPathConfig.EAttenSetting;
+            MAttenValue = flatnessSignalPathConfig.MAttenSetting;
+            SAtten = flatnessSignalPathConfig.SAtten;
+            SAttenValue = flatnessSignalPathConfig.SAttenSetting;
+            ACCoupling = !flatnessSignalPathConfig.DCCoupling;
+            Port = flatnessSignalPathConfig.Port;
+            LowBandSwitchOff = flatnessSignalPathConfig.LowBandSwitchOff;
+            MechAttenBypass = flatnessSignalPathConfig.MechAttenBypass;
+            FpSecondaryRf = flatnessSignalPathConfig.FpSecondaryRf;
+            AutoFeGainMode = flatnessSignalPathConfig.AutoFeGainMode;
+            AutoFeGain = flatnessSignalPathConfig.AutoFeGain;
+            IFType = flatnessSignalPathConfig.IfType;
+            LowNoisePA = flatnessSignalPathConfig.UlnpEnabled;
+            SecondRFInput = flatnessSignalPathConfig.RfPreselSecondInputSelected;
+            RFPreselected = flatnessSignalPathConfig.RfPreselected;
+            FilterPath = flatnessSignalPathConfig.RfPreselected ? (int)flatnessSignalPathConfig.RfPreselFilterPath : 0;
+            Band = arg1;
+            Preamp = preamp;
+            Preselector = currentPreselectorState;
+            PreselectorAbsent = currentPreSelectAbsentState;
+            SMixingMode = sMixingMode;
+            SIFFrequency = sIFFrequency;
+        }
         public bool EAtten { get; set; }
         public bool Preselector { get; set; }
         public bool SAtten { get; set; }
@@ -1070,21 +1117,73 @@ namespace Agilent.SAPhysics.AlignData
         public bool FpSecondaryRf { get; set; }
         public bool ACCoupling { get; set; }
         public int MAttenValue { get; set; }
-        public object FlatnessType { get; set; }
-        public bool MajorEquals(global::Agilent.SAPhysics.AlignData.FlatnessParameters refParam) { return default; }
+        public global::Keysight.Physics.FlatnessTypes FlatnessType { get; set; }
         public bool AutoFeGainMode { get; set; }
         public int EAttenValue { get; set; }
         public int AutoFeGain { get; set; }
         public int SAttenValue { get; set; }
-        public object Port { get; set; }
+        public global::Agilent.Physics.SignalInput Port { get; set; }
         public bool Cache { get; set; }
-        public FlatnessParameters(global::Agilent.SAPhysics.AlignData.FlatnessSignalRouteConfig flatnessSignalPathConfig, int arg1, bool preamp, bool currentPreselectorState, bool currentPreSelectAbsentState, global::Keysight.Physics.UserSweepTypeEnum sMixingMode, int sIFFrequency) { }
         public int Band { get; set; }
         public bool PreselectorAbsent { get; set; }
         public bool SecondRFInput { get; set; }
         public bool RFPreselected { get; set; }
         public int FilterPath { get; set; }
-        public FlatnessParameters() { }
+
+        /// <summary>Whether the major path is the same: band, IF type and the path switches (everything but the
+        /// attenuator values, coupling, port, piece kind and cache flag).</summary>
+        public bool MajorEquals(global::Agilent.SAPhysics.AlignData.FlatnessParameters refParam)
+        {
+            return refParam != null && Band == refParam.Band && IFType == refParam.IFType && EAtten == refParam.EAtten
+                && Preselector == refParam.Preselector && Preamp == refParam.Preamp && LowNoisePA == refParam.LowNoisePA
+                && LowBandSwitchOff == refParam.LowBandSwitchOff && PreselectorAbsent == refParam.PreselectorAbsent
+                && MechAttenBypass == refParam.MechAttenBypass && FpSecondaryRf == refParam.FpSecondaryRf
+                && SecondRFInput == refParam.SecondRFInput && RFPreselected == refParam.RFPreselected && FilterPath == refParam.FilterPath
+                && AutoFeGainMode == refParam.AutoFeGainMode && SAtten == refParam.SAtten && SMixingMode == refParam.SMixingMode
+                && SIFFrequency == refParam.SIFFrequency;
+        }
+
+        public override bool Equals(object obj)
+        {
+            FlatnessParameters other = obj as FlatnessParameters;
+            if (other == null)
+            {
+                return false;
+            }
+            foreach (global::System.Reflection.PropertyInfo property in Settable)
+            {
+                if (!Equals(property.GetValue(this, null), property.GetValue(other, null)))
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        public override int GetHashCode()
+        {
+            int hash = 17;
+            foreach (global::System.Reflection.PropertyInfo property in Settable)
+            {
+                object value = property.GetValue(this, null);
+                hash = hash * 31 + (value == null ? 0 : value.GetHashCode());
+            }
+            return hash;
+        }
+
+        private static global::System.Collections.Generic.IEnumerable<global::System.Reflection.PropertyInfo> Settable
+        {
+            get
+            {
+                foreach (global::System.Reflection.PropertyInfo property in typeof(FlatnessParameters).GetProperties())
+                {
+                    if (property.GetSetMethod() != null)
+                    {
+                        yield return property;
+                    }
+                }
+            }
+        }
     }
     public partial class FlatnessSignalRouteConfig
     {
@@ -1106,7 +1205,7 @@ namespace Agilent.SAPhysics.AlignData
         public global::Agilent.Physics.IFTypes IfType { get; set; }
         public bool UlnpEnabled { get; set; }
         public int SAttenSetting { get; set; }
-        public object RfPreselFilterPath { get; set; }
+        public global::Agilent.Physics.RFPresel_BandLockEnum RfPreselFilterPath { get; set; }
     }
     public partial class LoSegmentType
     {
