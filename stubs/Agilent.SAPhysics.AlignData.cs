@@ -785,9 +785,11 @@ namespace Agilent.SAPhysics.AlignData
         public CheckSumCalFile.CalRow GetValue(int fileNum) { return m_CalFile == null ? new CheckSumCalFile.CalRow() : m_CalFile.GetValue(fileNum); }
         public void DisconnectCalFile() { m_CalFile = null; }
     }
+    /// <summary>The USB external mixer monitor. No mixer is plugged into the stand-in: its state stays Off, no
+    /// event comes, the detector is not read and the mixer's own corrections are 0.</summary>
     public partial class ExternalMixerUSB
     {
-        public static global::Agilent.SAPhysics.AlignData.ExternalMixerUSB Instance { get; set; }
+        public static global::Agilent.SAPhysics.AlignData.ExternalMixerUSB Instance { get; set; } = new global::Agilent.SAPhysics.AlignData.ExternalMixerUSB();
         public double RfCorrectionAtFreq(double rfFrequency, int arg1, double ifRefFreq, bool negativeMixing) { return default; }
         public double IFCorrectionAtIFFreq(double ifFreq, double ifRefFreq, double rfFrequency, int arg3, bool negativeMixing) { return default; }
         public double MixerTempCorrection { get; set; }
@@ -1254,10 +1256,9 @@ namespace Agilent.SAPhysics.AlignData
         public static int PREAMP_OFF_68dB;
         public static int PREAMP_OFF_70dB;
     }
-    public partial class PhaseCorrections
+    /// <summary>A mixer's phase corrections: (frequency in MHz, phase in degrees) pairs in ascending frequency.</summary>
+    public partial class PhaseCorrections : global::System.Collections.Generic.List<global::System.Tuple<double, double>>
     {
-        public int Count { get; set; }
-        public object this[int i] { get => default; set { } }
     }
     public partial class PretuneFilterControl
     {
