@@ -51,6 +51,12 @@ namespace HADS
         #endregion
 
         /// <summary>
+        /// The auxiliary receiver has no IF calibrator: this compensator computes and applies its
+        /// corrections itself, through the receiver.
+        /// </summary>
+        public override IFCalibration Calibration { get { return null; } }
+
+        /// <summary>
         /// Sample rate for the WBDIF ADC.
         /// </summary>
         public override double AdcSampleRate

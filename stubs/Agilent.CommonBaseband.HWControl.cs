@@ -569,16 +569,34 @@ namespace Agilent.CommonBaseband.HWControl
         public int ToInt32() { return default; }
         public SampleSelect() { }
     }
+    /// <summary>A correction filter of a step calibration: its complex taps, the magnitude of the measured step and the
+    /// tap of the filter's delay.</summary>
     public partial class StepCalComplexResult
     {
         public double StepMagnitude { get; set; }
-        public object[] Coefficients { get; set; }
-        public global::Agilent.CommonBaseband.HWControl.StepCalComplexResult CloneReversed() { return default; }
+        public global::Agilent.CommonBaseband.DspLib.Complex[] Coefficients { get; set; }
         public int Delay { get; set; }
-        public StepCalComplexResult(object co, double csmag, int csdelay) { }
-        public StepCalComplexResult(object input, object stepMagnitude, object delay) { }
-        public StepCalComplexResult(global::Agilent.CommonBaseband.DspLib.Complex[] filterCoeffs, int arg1, int arg2) { }
+        public StepCalComplexResult(global::Agilent.CommonBaseband.DspLib.Complex[] filterCoeffs, double stepMagnitude, int delay)
+        {
+            Coefficients = filterCoeffs;
+            StepMagnitude = stepMagnitude;
+            Delay = delay;
+        }
         public StepCalComplexResult() { }
+        /// <summary>A copy for the reversed (negative) IF: the taps conjugated, which mirrors the frequency response.</summary>
+        public global::Agilent.CommonBaseband.HWControl.StepCalComplexResult CloneReversed()
+        {
+            global::Agilent.CommonBaseband.DspLib.Complex[] taps = null;
+            if (Coefficients != null)
+            {
+                taps = new global::Agilent.CommonBaseband.DspLib.Complex[Coefficients.Length];
+                for (int i = 0; i < taps.Length; i++)
+                {
+                    taps[i] = Coefficients[i].Conj();
+                }
+            }
+            return new StepCalComplexResult(taps, StepMagnitude, Delay);
+        }
     }
     /// <summary>The event subscriptions of a port.</summary>
     public partial class SubscriberList

@@ -3,18 +3,31 @@
 #pragma warning disable
 namespace Agilent.Physics.Dsp
 {
-    public partial class Complex
-    {
-        public double re { get; set; }
-        public double im { get; set; }
-        public global::Agilent.Physics.Dsp.Complex Conj() { return default; }
-        public static global::Agilent.Physics.Dsp.LogBase LogBase { get; set; }
-        public static global::Agilent.Physics.Dsp.LogAngle LogAngle { get; set; }
-        public global::Agilent.Physics.Dsp.Complex Log(object logBase2, object logAngle2) { return default; }
-    }
     /// <summary>Transforms of the DSP library (real FFT).</summary>
     public static class Dsp
     {
+        /// <summary>
+        /// In-place discrete Fourier transform of the first n points. Sign 1 is the forward transform
+        /// (exp(-j2 pi kn/N)), sign -1 the inverse (exp(+j2 pi kn/N)); neither is scaled.
+        /// </summary>
+        public static void fft(global::Agilent.CommonBaseband.DspLib.Complex[] data, int n, int sign)
+        {
+            var result = new global::Agilent.CommonBaseband.DspLib.Complex[n];
+            for (int k = 0; k < n; k++)
+            {
+                double re = 0, im = 0;
+                for (int j = 0; j < n; j++)
+                {
+                    double a = -sign * 2.0 * global::System.Math.PI * (((long)k * j) % n) / n;
+                    double c = global::System.Math.Cos(a), s = global::System.Math.Sin(a);
+                    re += data[j].re * c - data[j].im * s;
+                    im += data[j].re * s + data[j].im * c;
+                }
+                result[k] = new global::Agilent.CommonBaseband.DspLib.Complex(re, im);
+            }
+            global::System.Array.Copy(result, data, n);
+        }
+
         /// <summary>
         /// In-place transform of n real values. Packed spectrum: data[0] the DC term, data[1] the n/2 term, then
         /// the real and imaginary parts of bins 1 to n/2-1. Sign 1 turns values into that spectrum; sign -1
@@ -44,13 +57,27 @@ namespace Agilent.Physics.Dsp
             global::System.Array.Copy(result, data, n);
         }
     }
-    public partial class LogAngle
+    /// <summary>Filter design helpers of the DSP library.</summary>
+    public static class FilterDesign
     {
-        public object LogAngle2 { get; set; }
-    }
-    public partial class LogBase
-    {
-        public object LogBase2 { get; set; }
+        public static global::Agilent.CommonBaseband.DspLib.Complex[] MagnitudeFilterFit(global::Agilent.Common.MemoryManager.ArraySegmentEx<double> x_axisH, global::Agilent.Common.MemoryManager.ArraySegmentEx<double> y_axisD, double adcSampleRate, int fitOrder, bool arg4) { return default; }
+        /// <summary>
+        /// Halves the sample rate of a filter's taps in place: the tap at the delay stays, and the taps at offsets
+        /// k on either side of it (circularly) become those at 2k; the taps that have no source are zero.
+        /// </summary>
+        public static void DownSampleBy2(global::Agilent.CommonBaseband.DspLib.Complex[] taps, int delay)
+        {
+            int n = taps.Length;
+            var result = new global::Agilent.CommonBaseband.DspLib.Complex[n];
+            for (int k = -(n - 1) / 2; k <= n / 2; k++)
+            {
+                if (2 * k > -n / 2 && 2 * k <= n / 2)
+                {
+                    result[((delay + k) % n + n) % n] = taps[((delay + 2 * k) % n + n) % n];
+                }
+            }
+            global::System.Array.Copy(result, taps, n);
+        }
     }
     public partial class RealFilter
     {

@@ -21,6 +21,12 @@ namespace Agilent.Physics.Logging
             System.Diagnostics.Trace.WriteLine(eventType + ": " + message);
         }
 
+        /// <summary>A trace of a composite format and its arguments.</summary>
+        public static void Trace(TraceEventType eventType, string format, params object[] args)
+        {
+            Trace(eventType, string.Format(System.Globalization.CultureInfo.InvariantCulture, format, args));
+        }
+
         public static void TraceException(string message, Exception ex)
         {
             Trace(TraceEventType.Error, message + ": " + ex);

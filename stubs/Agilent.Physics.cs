@@ -124,14 +124,9 @@ namespace Agilent.Physics
     public enum AuxIFOutType { CalLOOut_1_Divide_By_7, AuxOutDisable, FullRate, Off, IF, LogVideo, ArbIF }
     /// <summary>The B2 trigger-out types; the host passes them cast into a TriggerOutType.</summary>
     public enum B2TriggerOutType { TriggerIn, TriggerDone, SweepWidthTrigger, TriggerArm }
-    public partial class CalOptions
-    {
-        public static object Feldspar { get; set; }
-        public static object AdjusterOff { get; set; }
-        public static object AdjusterOn { get; set; }
-        public static object Validate { get; set; }
-        public static global::Agilent.Physics.CalOptions None;
-    }
+    /// <summary>Options of a step calibration, combined as flags.</summary>
+    [global::System.Flags]
+    public enum CalOptions { None = 0, Feldspar = 1, AdjusterOff = 2, AdjusterOn = 4, Validate = 8, DisableErrorDetection = 16, EnableNfs = 32 }
     public enum CalSequenceEnum { MAG_SEQ0, MAG_SEQ1, MAG_SEQ2, MAG_SEQ3, MAG_SEQ4, MAG_SEQ5, MAG_SEQ6, MAG_SEQ7, WIDE_ALIGN, LOW_MODE_ALIGN, EXT_322MHZ_INT_LO_SEQ }
     public enum CaptureBitPackingEnum { None, Bit32, Auto, Bitpacking16, Enable_16BitPacking, Full, OneBit, Packed, On }
     public enum CaptureType { Burst }
@@ -293,9 +288,10 @@ namespace Agilent.Physics
     public enum PowerChannelFilterType { BoxCar, RootRaisedCosine, Fast, Normal }
     public enum PowerRequestFunction { WeightedHardware, WeightedSoftware, SoftwareBoxCar, Power, Peak, Frequency, XdBBandwidth, SpectralDensity, OccupiedBandwidth }
     public enum PreAmpMode { Off, OnHigh, OnLow, Low, On, Placeholders, None, preAmpOn, preAmpOff }
+    /// <summary>A measured step of a step calibration: the complex samples of the step response.</summary>
     public partial class RawStepResult
     {
-        public object StepData { get; set; }
+        public global::Agilent.CommonBaseband.DspLib.Complex[] StepData { get; set; }
     }
     public enum RBWType { Gaussian, FFT, FlatTop, Gaussian10dB, Gaussian60dB, Flattop, Custom }
     public enum ReceiverExternalTrigger { SignalTriggerA, None, RxTrigIn1, RxTrigIn2, RxTrigIn3, FrontPanelTrigger, Trigger0 }

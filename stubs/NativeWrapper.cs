@@ -7,7 +7,29 @@ namespace NativeWrapper
     {
         public static global::NativeWrapper.FilterTypes FilterTypes { get; set; }
         public static double[] FilterStdResponse(object kaiserWindow, double cutoff, double width, int correctionFilterSize) { return default; }
-        public static void fft(double[] flatnessFilterInitialTaps, int length, int arg2) { }
+        /// <summary>
+        /// In-place discrete Fourier transform of length complex points held as interleaved real and imaginary
+        /// parts. Sign 1 is the forward transform (exp(-j2 pi kn/N)), sign -1 the inverse (exp(+j2 pi kn/N)); neither
+        /// is scaled.
+        /// </summary>
+        public static void fft(double[] flatnessFilterInitialTaps, int length, int arg2)
+        {
+            double[] result = new double[2 * length];
+            for (int k = 0; k < length; k++)
+            {
+                double re = 0, im = 0;
+                for (int n = 0; n < length; n++)
+                {
+                    double a = -arg2 * 2.0 * global::System.Math.PI * (((long)k * n) % length) / length;
+                    double c = global::System.Math.Cos(a), s = global::System.Math.Sin(a);
+                    re += flatnessFilterInitialTaps[2 * n] * c - flatnessFilterInitialTaps[2 * n + 1] * s;
+                    im += flatnessFilterInitialTaps[2 * n] * s + flatnessFilterInitialTaps[2 * n + 1] * c;
+                }
+                result[2 * k] = re;
+                result[2 * k + 1] = im;
+            }
+            global::System.Array.Copy(result, flatnessFilterInitialTaps, 2 * length);
+        }
     }
     public partial class FilterTypes
     {
