@@ -6,10 +6,11 @@
 // A step is "Object.Member=value" (sets a field or property) or "Object.Method(arg,...)" (calls a
 // method and prints what it returns); "Object.Member" prints a field or property. The object is a
 // hardware object or, failing that, a cal file of the data folder or StatusReporter (the published
-// instrument status); an argument of a cal-file type names a cal file. The object
-// "HadsHardwareSettling" is the queue of pending settling time. An argument "@name" is the segment
-// list of a sweep of sweeps.Example.xml, "@name[i]" one of its segments, or else the object(s) of
-// an argument of arguments.Example.xml; "a;b;c" is an array of values.
+// instrument status); an argument of a cal-file type names a cal file and one of the signal source
+// type names a source by its VISA address. The object "HadsHardwareSettling" is the queue of
+// pending settling time. An argument "@name" is the segment list of a sweep of sweeps.Example.xml,
+// "@name[i]" one of its segments, or else the object(s) of an argument of arguments.Example.xml;
+// "a;b;c" is an array of values.
 using System;
 using System.ComponentModel;
 using System.IO;
@@ -202,6 +203,14 @@ namespace HadsExample
                 if (!type.IsInstanceOfType(calFile))
                     throw new ArgumentException(text + " is not a " + type.Name);
                 return calFile;
+            }
+            // A signal source is named by its VISA address, as the source library's scan finds it.
+            if (type == typeof(Agilent.SAPhysics.ExternalSourceDriver.CompatibleSource))
+            {
+                Agilent.SAPhysics.ExternalSourceDriver.CompatibleSource source = Agilent.Physics.Attributes.SourceInfoUtility.CheckCompatibleSource(text);
+                if (source == null)
+                    throw new ArgumentException("no compatible source at " + text);
+                return source;
             }
             // An array of values is written "a;b;c".
             if (type.IsArray && type.GetElementType() != typeof(object) && !TypeDescriptor.GetConverter(type).CanConvertFrom(typeof(string)))
