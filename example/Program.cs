@@ -84,6 +84,8 @@ namespace HadsExample
             HadsErrorBuilder.Instance.Clear();
             s_Dir = dir;
             s_Sweeps = null;
+            s_Arguments = null;
+            s_ArgumentValues = null;
             // The cal data ship beside the host unless a setting points elsewhere.
             if (RegistryAccess.Instance.GetSAPhysicsRegistryValue("AlignDataPath") == null)
                 Environment.SetEnvironmentVariable("HADS_AlignDataPath", Path.Combine(dir, "caldata"));
@@ -101,6 +103,9 @@ namespace HadsExample
             XmlDocument hardwareXml = new XmlDocument();
             hardwareXml.Load(Path.Combine(dir, "hardware.Example.xml"));
             Type[] types = LogicalMeasHW.GetAssembly().GetTypes().Where(t => t.IsSubclassOf(typeof(LogicalMeasHW))).ToArray();
+            // A member given by a "type" attribute (a receiver's driver port, ...) may be of any
+            // concrete class of the assembly; the hardware classes come first, so their names win.
+            types = types.Concat(LogicalMeasHW.GetAssembly().GetTypes().Except(types).Where(t => t.IsClass && !t.IsAbstract && !t.IsNested)).ToArray();
             LogicalMeasHW[] objects = new LhwoBuilder().ConstructHardwareObjects(hardwareXml.DocumentElement, types);
 
             StringBuilder addErrors = new StringBuilder();
@@ -132,6 +137,9 @@ namespace HadsExample
             // The instrument status that the hardware publishes (lock status, reference source, ...).
             if (target == null && step.Substring(0, dot) == "StatusReporter")
                 target = StatusReporter.Instance;
+            // An object of the arguments file: "@name" (its first object) or "@name[i]".
+            if (target == null && step.StartsWith("@"))
+                target = ArgumentObject(step.Substring(1, dot - 1));
             if (target == null)
                 throw new Exception("no hardware object " + step.Substring(0, dot));
             string rest = step.Substring(dot + 1);
@@ -171,11 +179,17 @@ namespace HadsExample
                 return method.ReturnType == typeof(void) ? "done" : Show(result);
             }
             string memberName = equals > 0 ? rest.Substring(0, equals) : rest;
-            // "Object.A.B" reads member B of member A.
+            // "Object.A.B" reads member B of member A; "Object.A[i]" item i of member A.
             while (equals < 0 && memberName.Contains('.'))
             {
                 target = GetMember(target, memberName.Substring(0, memberName.IndexOf('.')));
                 memberName = memberName.Substring(memberName.IndexOf('.') + 1);
+            }
+            if (equals < 0 && memberName.EndsWith("]"))
+            {
+                int bracket = memberName.IndexOf('[');
+                int index = int.Parse(memberName.Substring(bracket + 1, memberName.Length - bracket - 2), System.Globalization.CultureInfo.InvariantCulture);
+                return Show(((System.Collections.IList)GetMember(target, memberName.Substring(0, bracket)))[index]);
             }
             MemberInfo member = target.GetType().GetMember(memberName, flags).First();
             Type memberType = member is PropertyInfo ? ((PropertyInfo)member).PropertyType : ((FieldInfo)member).FieldType;
@@ -211,6 +225,35 @@ namespace HadsExample
                 if (source == null)
                     throw new ArgumentException("no compatible source at " + text);
                 return source;
+            }
+            // A complex number is written "re:im" (or "re").
+            if (type == typeof(Agilent.CommonBaseband.DspLib.Complex))
+            {
+                string[] parts = text.Split(':');
+                return new Agilent.CommonBaseband.DspLib.Complex(double.Parse(parts[0], System.Globalization.CultureInfo.InvariantCulture),
+                    parts.Length > 1 ? double.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture) : 0.0);
+            }
+            // A list of values is written as an array.
+            if (type.IsGenericType && (type.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>) || type.GetGenericTypeDefinition() == typeof(System.Collections.Generic.IList<>))
+                && !text.StartsWith("@"))
+                return Activator.CreateInstance(typeof(System.Collections.Generic.List<>).MakeGenericType(type.GetGenericArguments()[0]), Convert(text, type.GetGenericArguments()[0].MakeArrayType()));
+            // "null" is no object.
+            if (text == "null" && !type.IsValueType)
+                return null;
+            // A segment of an array is written as the array.
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(ArraySegment<>))
+                return Activator.CreateInstance(type, Convert(text, type.GetGenericArguments()[0].MakeArrayType()));
+            // An array of values is written "a;b;c", or "a..b/n" for n values evenly from a to b.
+            if (type.IsArray && text.Contains("..") && text.Contains("/"))
+            {
+                int range = text.IndexOf(".."), slash = text.LastIndexOf('/');
+                double first = double.Parse(text.Substring(0, range), System.Globalization.CultureInfo.InvariantCulture);
+                double last = double.Parse(text.Substring(range + 2, slash - range - 2), System.Globalization.CultureInfo.InvariantCulture);
+                int count = int.Parse(text.Substring(slash + 1), System.Globalization.CultureInfo.InvariantCulture);
+                Array values = Array.CreateInstance(type.GetElementType(), count);
+                for (int i = 0; i < count; i++)
+                    values.SetValue(System.Convert.ChangeType(count == 1 ? first : first + (last - first) * i / (count - 1), type.GetElementType(), System.Globalization.CultureInfo.InvariantCulture), i);
+                return values;
             }
             // An array of values is written "a;b;c".
             if (type.IsArray && type.GetElementType() != typeof(object) && !TypeDescriptor.GetConverter(type).CanConvertFrom(typeof(string)))
@@ -252,14 +295,14 @@ namespace HadsExample
         /// <summary>
         /// An object argument: "@name" is the object of the Argument element of that name in
         /// arguments.Example.xml (built like a sweep segment), or, for a parameter that takes an
-        /// array or a list, all its objects. Each step gets new objects.
+        /// array or a list, all its objects. The objects are made once per start, so a later step
+        /// can read what an earlier one did to them ("@name[i].Member").
         /// </summary>
         private static object ObjectArgument(string name, Type type)
         {
-            XmlElement argument = LoadElements(Path.Combine(s_Dir, "arguments.Example.xml")).FirstOrDefault(e => e.GetAttribute("name") == name);
-            if (argument == null)
-                throw new Exception("no sweep or argument " + name);
-            object[] objects = argument.ChildNodes.OfType<XmlElement>().Select(BuildObject).ToArray();
+            if (s_ArgumentValues != null && s_ArgumentValues.ContainsKey(name) && type.IsInstanceOfType(s_ArgumentValues[name]))
+                return s_ArgumentValues[name];
+            object[] objects = ArgumentObjects(name);
             Type itemType = type.IsArray ? type.GetElementType() : type.IsGenericType ? type.GetGenericArguments()[0] : null;
             object value = objects.Length == 1 && type.IsInstanceOfType(objects[0]) ? objects[0] : null;
             if (value == null && itemType != null)
@@ -270,7 +313,44 @@ namespace HadsExample
             }
             if (!type.IsInstanceOfType(value))
                 throw new ArgumentException("@" + name + " is not a " + type.Name);
+            // An array or list made of the objects is kept too: a later step reads its items
+            // (which the call may have replaced) and hands the same one on.
+            if (value != objects[0])
+            {
+                if (s_ArgumentValues == null)
+                    s_ArgumentValues = new System.Collections.Generic.Dictionary<string, object>();
+                s_ArgumentValues[name] = value;
+            }
             return value;
+        }
+
+        private static System.Collections.Generic.Dictionary<string, object[]> s_Arguments;
+        private static System.Collections.Generic.Dictionary<string, object> s_ArgumentValues;
+
+        /// <summary>The objects of the Argument element of that name, made on first use.</summary>
+        private static object[] ArgumentObjects(string name)
+        {
+            if (s_Arguments == null)
+                s_Arguments = new System.Collections.Generic.Dictionary<string, object[]>();
+            if (!s_Arguments.ContainsKey(name))
+            {
+                XmlElement argument = LoadElements(Path.Combine(s_Dir, "arguments.Example.xml")).FirstOrDefault(e => e.GetAttribute("name") == name);
+                if (argument == null)
+                    throw new Exception("no sweep or argument " + name);
+                s_Arguments[name] = argument.ChildNodes.OfType<XmlElement>().Select(BuildObject).ToArray();
+            }
+            return s_Arguments[name];
+        }
+
+        /// <summary>One object of an argument as the object of a step: "name" (the first) or "name[i]".</summary>
+        private static object ArgumentObject(string text)
+        {
+            int open = text.IndexOf('[');
+            string name = open < 0 ? text : text.Substring(0, open);
+            int index = open < 0 ? 0 : int.Parse(text.Substring(open + 1, text.IndexOf(']') - open - 1), System.Globalization.CultureInfo.InvariantCulture);
+            if (s_ArgumentValues != null && s_ArgumentValues.ContainsKey(name))
+                return ((System.Collections.IList)s_ArgumentValues[name])[index];
+            return ArgumentObjects(name)[index];
         }
 
         /// <summary>

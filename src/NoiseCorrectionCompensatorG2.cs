@@ -259,7 +259,7 @@ namespace HADS
                             // m_NoiseModelParameters. With no match, the bucket is skipped and
                             // lastSegment stays unchanged, so the next bucket tries again.
                             int hashKey = BandPathHashKey.BuildBandPathHashKeyInt(currentBand, preselectorState,
-                                lowNoisePreampEnabled, eAttenState, lbStatus, currentMixingMode: mixerType);
+                                lowNoisePreampEnabled, eAttenState, lbStatus, mixerType);
 
                             modelParams = null;
 
@@ -322,19 +322,19 @@ namespace HADS
                             if ((int)currentBand < 2)
                             {
                                 systemGainInDB = m_GainComp.GetSystemGainInDBPerPath(currentBand, preselectorState,
-                                lowNoisePreampEnabled, eAttenState, lbStatus, IFTypes.IF_10p7MHz, AIFSignalRouteConfig.DualIFConfiguration.Single, softwarePreselectionType: SoftwarePreselectionType.none);
+                                lowNoisePreampEnabled, eAttenState, lbStatus, IFTypes.IF_10p7MHz, AIFSignalRouteConfig.DualIFConfiguration.Single, SoftwarePreselectionType.none, ImageShiftFrequency.None);
                             }
                             else if (currentBand == MixFreqBandRouteSelectEnum.UWBand7 || currentBand == MixFreqBandRouteSelectEnum.UWBand8)
                             {
                                 systemGainInDB = m_GainComp.GetSystemGainInDBPerPath(currentBand, preselectorState,
-                                lowNoisePreampEnabled, eAttenState, lbStatus, IFTypes.IF_10p7MHz, AIFSignalRouteConfig.DualIFConfiguration.Single, softwarePreselectionType: SoftwarePreselectionType.none);
+                                lowNoisePreampEnabled, eAttenState, lbStatus, IFTypes.IF_10p7MHz, AIFSignalRouteConfig.DualIFConfiguration.Single, SoftwarePreselectionType.none, ImageShiftFrequency.None);
 
                             }
                             else if (index == 0)  //update left edge bucket
                             {
 
                                 systemGainInDB = m_GainComp.GetSystemGainInDBPerPath(currentBand, preselectorState,
-                                lowNoisePreampEnabled, eAttenState, lbStatus, IFTypes.IF_10p7MHz, AIFSignalRouteConfig.DualIFConfiguration.Single, softwarePreselectionType: SoftwarePreselectionType.none);
+                                lowNoisePreampEnabled, eAttenState, lbStatus, IFTypes.IF_10p7MHz, AIFSignalRouteConfig.DualIFConfiguration.Single, SoftwarePreselectionType.none, ImageShiftFrequency.None);
 
                             }
 

@@ -16,6 +16,7 @@ namespace HADS
     #region private data
 		private double m_eLONoiseDensity1NPRU = 0.0;
 		private double m_eLONoiseDensity2NPRU = 0.0;
+		private double m_PreselSecondInputOffset = 0.0;
     #endregion private data
 
     #region public methods

@@ -79,12 +79,47 @@ namespace Agilent.Physics.Dsp
             global::System.Array.Copy(result, taps, n);
         }
     }
+    /// <summary>
+    /// A filter with a real frequency response, kept as its taps in packed form: the centre tap c0, then the real and
+    /// imaginary parts of the taps t1, t2, ... above the centre (those below are their conjugates). Its response at a
+    /// normalized frequency x (cycles per sample) is H(x) = c0 + 2 * sum over k of (re(tk) cos(2 pi k x) + im(tk) sin(2 pi k x)).
+    /// </summary>
     public partial class RealFilter
     {
-        public void SetTaps(double[] coefficients) { }
-        public void Offset(double arg0) { }
-        public void DownSampleBy2() { }
-        public void Synthesize(double[] rfToIfCorrections, int rfToIfCorrectionsSize, double arg2, double arg3) { }
+        private double[] m_Taps = new double[0];
+        private double m_Offset;
+        private double m_Scale = 1.0;
+
+        /// <summary>Takes new taps; the offset and the rate go back to none and the full rate.</summary>
+        public void SetTaps(double[] coefficients)
+        {
+            m_Taps = (double[])coefficients.Clone();
+            m_Offset = 0.0;
+            m_Scale = 1.0;
+        }
+
+        /// <summary>Adds a constant to the response.</summary>
+        public void Offset(double arg0) { m_Offset += arg0; }
+
+        /// <summary>Halves the sample rate: the response at x becomes the one at x / 2 of the full rate.</summary>
+        public void DownSampleBy2() { m_Scale *= 0.5; }
+
+        /// <summary>Writes the response at x = arg2 + i * arg3 into the first rfToIfCorrectionsSize entries.</summary>
+        public void Synthesize(double[] rfToIfCorrections, int rfToIfCorrectionsSize, double arg2, double arg3)
+        {
+            for (int i = 0; i < rfToIfCorrectionsSize; i++)
+            {
+                double x = (arg2 + i * arg3) * m_Scale;
+                double value = m_Taps.Length > 0 ? m_Taps[0] : 0.0;
+                for (int k = 1; 2 * k - 1 < m_Taps.Length; k++)
+                {
+                    double re = m_Taps[2 * k - 1];
+                    double im = 2 * k < m_Taps.Length ? m_Taps[2 * k] : 0.0;
+                    value += 2.0 * (re * global::System.Math.Cos(2.0 * global::System.Math.PI * k * x) + im * global::System.Math.Sin(2.0 * global::System.Math.PI * k * x));
+                }
+                rfToIfCorrections[i] = value + m_Offset;
+            }
+        }
     }
 
 }

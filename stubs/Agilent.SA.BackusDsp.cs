@@ -1,5 +1,6 @@
 // Stand-in for the host framework: the types of namespace Agilent.SA.BackusDsp that src/ uses, only the members it calls.
-// Plain stand-ins: they keep what they are given and do no instrument work.
+// Plain stand-ins: they keep what they are given and do no instrument work. DspVector does the vector arithmetic and
+// transforms that src/ calls on it.
 #pragma warning disable
 namespace Agilent.SA.BackusDsp
 {
@@ -7,21 +8,117 @@ namespace Agilent.SA.BackusDsp
     public enum DirectionType { Time_To_FREQ, FREQ_To_Time, Forward, Reverse, Inverse }
     public partial class DspVector
     {
-        public void SetData(object toCorrect) { }
+        /// <summary>Takes a double array as the vector's data (the array itself, so the operations work on it in
+        /// place); the caller sets IsComplex and Points.</summary>
+        public void SetData(object toCorrect)
+        {
+            ArraySegmentDouble = (double[])toCorrect;
+            Points = ArraySegmentDouble.Length;
+        }
+        /// <summary>Whether the data are complex points (interleaved real and imaginary parts).</summary>
         public bool IsComplex { get; set; }
+        /// <summary>The number of points (complex points when IsComplex).</summary>
         public int Points { get; set; }
         public double Delta { get; set; }
-        public void Inplace_FFT(global::Agilent.SA.BackusDsp.DirectionType direction) { }
-        public void Inplace_MagnitudeSquared() { }
-        public void Binary_Divide(global::Agilent.SA.BackusDsp.DspVector measVec, global::Agilent.SA.BackusDsp.DspVector refVec) { }
-        public void Inplace_Log10() { }
-        public void Inplace_Abs() { }
-        public void Inplace_Exp10() { }
-        public void Inplace_Offset(int arg0) { }
-        public void Stat_Mean(global::Agilent.SA.BackusDsp.DspVector measVec) { }
+        /// <summary>Discrete Fourier transform of the complex points in place: Forward/Time_To_FREQ with exp(-j2 pi kn/N),
+        /// unscaled; Reverse/Inverse/FREQ_To_Time with exp(+j2 pi kn/N), scaled by 1/N (so the two are inverse).</summary>
+        public void Inplace_FFT(global::Agilent.SA.BackusDsp.DirectionType direction)
+        {
+            bool inverse = direction == DirectionType.Reverse || direction == DirectionType.Inverse || direction == DirectionType.FREQ_To_Time;
+            int n = Points;
+            double[] data = ArraySegmentDouble;
+            double[] result = new double[2 * n];
+            for (int k = 0; k < n; k++)
+            {
+                double re = 0, im = 0;
+                for (int j = 0; j < n; j++)
+                {
+                    double a = (inverse ? 2.0 : -2.0) * global::System.Math.PI * (((long)k * j) % n) / n;
+                    double c = global::System.Math.Cos(a), s = global::System.Math.Sin(a);
+                    re += data[2 * j] * c - data[2 * j + 1] * s;
+                    im += data[2 * j] * s + data[2 * j + 1] * c;
+                }
+                result[2 * k] = inverse ? re / n : re;
+                result[2 * k + 1] = inverse ? im / n : im;
+            }
+            global::System.Array.Copy(result, data, 2 * n);
+        }
+        /// <summary>Each point becomes its squared magnitude (a real vector).</summary>
+        public void Inplace_MagnitudeSquared()
+        {
+            double[] data = ArraySegmentDouble;
+            for (int i = 0; i < Points; i++)
+            {
+                data[i] = IsComplex ? data[2 * i] * data[2 * i] + data[2 * i + 1] * data[2 * i + 1] : data[i] * data[i];
+            }
+            IsComplex = false;
+        }
+        /// <summary>This vector becomes the point-by-point quotient of two real vectors.</summary>
+        public void Binary_Divide(global::Agilent.SA.BackusDsp.DspVector measVec, global::Agilent.SA.BackusDsp.DspVector refVec)
+        {
+            int n = global::System.Math.Min(measVec.Points, refVec.Points);
+            double[] result = new double[n];
+            for (int i = 0; i < n; i++)
+            {
+                result[i] = measVec.ArraySegmentDouble[i] / refVec.ArraySegmentDouble[i];
+            }
+            ArraySegmentDouble = result;
+            Points = n;
+            IsComplex = false;
+        }
+        /// <summary>Each (real) point becomes its base-10 logarithm.</summary>
+        public void Inplace_Log10() { Apply(global::System.Math.Log10); }
+        /// <summary>Each (real) point becomes its absolute value.</summary>
+        public void Inplace_Abs() { Apply(global::System.Math.Abs); }
+        /// <summary>Each (real) point x becomes 10 to the x.</summary>
+        public void Inplace_Exp10() { Apply(x => global::System.Math.Pow(10.0, x)); }
+        /// <summary>Adds a constant to each (real) point.</summary>
+        public void Inplace_Offset(int arg0) { Apply(x => x + arg0); }
+        /// <summary>This vector becomes one point, the mean of the (real) points of the given vector.</summary>
+        public void Stat_Mean(global::Agilent.SA.BackusDsp.DspVector measVec)
+        {
+            double sum = 0;
+            for (int i = 0; i < measVec.Points; i++)
+            {
+                sum += measVec.ArraySegmentDouble[i];
+            }
+            double mean = measVec.Points > 0 ? sum / measVec.Points : 0.0;
+            ArraySegmentDouble = new[] { mean };
+            Points = 1;
+            IsComplex = false;
+        }
+        /// <summary>The data: the points, interleaved real and imaginary parts when complex.</summary>
         public double[] ArraySegmentDouble { get; set; }
-        public void SetData(global::Agilent.Common.MemoryManager.ArraySegmentEx<double> vvect, bool arg1) { }
-        public void Inplace_SwapHalves() { }
+        /// <summary>Takes the segment's values as the data (a copy), complex points when arg1.</summary>
+        public void SetData(global::Agilent.Common.MemoryManager.ArraySegmentEx<double> vvect, bool arg1)
+        {
+            double[] data = new double[vvect.Count];
+            global::System.Array.Copy(vvect.InnerArray(), vvect.InnerLowerBound, data, 0, vvect.Count);
+            ArraySegmentDouble = data;
+            IsComplex = arg1;
+            Points = arg1 ? vvect.Count / 2 : vvect.Count;
+        }
+        /// <summary>Swaps the first and the second half of the points (point i goes to (i + Points/2) mod Points).</summary>
+        public void Inplace_SwapHalves()
+        {
+            int width = IsComplex ? 2 : 1;
+            int n = Points;
+            double[] data = ArraySegmentDouble;
+            double[] result = new double[n * width];
+            for (int i = 0; i < n; i++)
+            {
+                global::System.Array.Copy(data, i * width, result, ((i + n / 2) % n) * width, width);
+            }
+            global::System.Array.Copy(result, data, n * width);
+        }
+        private void Apply(global::System.Func<double, double> f)
+        {
+            double[] data = ArraySegmentDouble;
+            for (int i = 0; i < Points; i++)
+            {
+                data[i] = f(data[i]);
+            }
+        }
         public void SetData(float[] sourcebuffer, bool arg1, int totalPointsInBuffer) { }
         public float[] Data { get; set; }
         public int Offset { get; set; }

@@ -5,8 +5,24 @@ namespace NativeWrapper
 {
     public partial class Dsp
     {
-        public static global::NativeWrapper.FilterTypes FilterTypes { get; set; }
-        public static double[] FilterStdResponse(object kaiserWindow, double cutoff, double width, int correctionFilterSize) { return default; }
+        /// <summary>The standard filter shapes of FilterStdResponse.</summary>
+        public enum FilterTypes { KaiserWindow }
+        /// <summary>
+        /// The magnitude response of a standard low-pass shape over bins 0..correctionFilterSize-1: 1 up to the cutoff
+        /// bin, a raised-cosine roll-off over width times the cutoff (bins) after it, and 0 beyond.
+        /// </summary>
+        public static double[] FilterStdResponse(FilterTypes kaiserWindow, double cutoff, double width, int correctionFilterSize)
+        {
+            double[] response = new double[correctionFilterSize];
+            double transition = width * cutoff;
+            for (int i = 0; i < correctionFilterSize; i++)
+            {
+                response[i] = i <= cutoff ? 1.0
+                    : i >= cutoff + transition ? 0.0
+                    : 0.5 * (1.0 + global::System.Math.Cos(global::System.Math.PI * (i - cutoff) / transition));
+            }
+            return response;
+        }
         /// <summary>
         /// In-place discrete Fourier transform of length complex points held as interleaved real and imaginary
         /// parts. Sign 1 is the forward transform (exp(-j2 pi kn/N)), sign -1 the inverse (exp(+j2 pi kn/N)); neither
@@ -30,10 +46,6 @@ namespace NativeWrapper
             }
             global::System.Array.Copy(result, flatnessFilterInitialTaps, 2 * length);
         }
-    }
-    public partial class FilterTypes
-    {
-        public object KaiserWindow { get; set; }
     }
     public partial class IFeldsparAlignment
     {
