@@ -82,6 +82,9 @@ namespace HadsExample
         public static HardwareManager Start(string dir)
         {
             HadsErrorBuilder.Instance.Clear();
+            // The flatness pieces table is kept per process; each start builds it again from its
+            // own pieces file (a second build would add every piece once more).
+            FlatnessPieces.getFlatnessPiecesHT().Clear();
             s_Dir = dir;
             s_Sweeps = null;
             s_Arguments = null;
