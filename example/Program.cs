@@ -10,7 +10,8 @@
 // instrument status); an argument of a cal-file type names a cal file and one of the signal source
 // type names a source by its VISA address. The object "HadsHardwareSettling" is the queue of
 // pending settling time. An argument "@name" is the segment list of a sweep of sweeps.Example.xml,
-// "@name[i]" one of its segments.
+// "@name[i]" one of its segments, or else the object(s) of an argument of arguments.Example.xml;
+// "a;b;c" is an array of values.
 using System;
 using System.ComponentModel;
 using System.IO;
@@ -86,8 +87,13 @@ namespace HadsExample
         public static HardwareManager Start(string dir, params string[] extraHardwareFiles)
         {
             HadsErrorBuilder.Instance.Clear();
+            // The flatness pieces table is kept per process; each start builds it again from its
+            // own pieces file (a second build would add every piece once more).
+            FlatnessPieces.getFlatnessPiecesHT().Clear();
             s_Dir = dir;
             s_Sweeps = null;
+            s_Arguments = null;
+            s_ArgumentValues = null;
             // The cal data ship beside the host unless a setting points elsewhere.
             if (RegistryAccess.Instance.GetSAPhysicsRegistryValue("AlignDataPath") == null)
                 Environment.SetEnvironmentVariable("HADS_AlignDataPath", Path.Combine(dir, "caldata"));
@@ -103,6 +109,9 @@ namespace HadsExample
             PathModelOptions.Instance.Build(dir, "Example", "Example", options, "EX0000001");
 
             Type[] types = LogicalMeasHW.GetAssembly().GetTypes().Where(t => t.IsSubclassOf(typeof(LogicalMeasHW))).ToArray();
+            // A member given by a "type" attribute (a receiver's driver port, ...) may be of any
+            // concrete class of the assembly; the hardware classes come first, so their names win.
+            types = types.Concat(LogicalMeasHW.GetAssembly().GetTypes().Except(types).Where(t => t.IsClass && !t.IsAbstract && !t.IsNested)).ToArray();
             LogicalMeasHW[] objects = new LogicalMeasHW[0];
             foreach (string file in extraHardwareFiles.Select(f => f.Trim()).Concat(new[] { "hardware.Example.xml" }))
             {
@@ -140,6 +149,9 @@ namespace HadsExample
             // The instrument status that the hardware publishes (lock status, reference source, ...).
             if (target == null && step.Substring(0, dot) == "StatusReporter")
                 target = StatusReporter.Instance;
+            // An object of the arguments file: "@name" (its first object) or "@name[i]".
+            if (target == null && step.StartsWith("@"))
+                target = ArgumentObject(step.Substring(1, dot - 1));
             if (target == null)
                 throw new Exception("no hardware object " + step.Substring(0, dot));
             string rest = step.Substring(dot + 1);
@@ -179,6 +191,18 @@ namespace HadsExample
                 return method.ReturnType == typeof(void) ? "done" : Show(result);
             }
             string memberName = equals > 0 ? rest.Substring(0, equals) : rest;
+            // "Object.A.B" reads member B of member A; "Object.A[i]" item i of member A.
+            while (equals < 0 && memberName.Contains('.'))
+            {
+                target = GetMember(target, memberName.Substring(0, memberName.IndexOf('.')));
+                memberName = memberName.Substring(memberName.IndexOf('.') + 1);
+            }
+            if (equals < 0 && memberName.EndsWith("]"))
+            {
+                int bracket = memberName.IndexOf('[');
+                int index = int.Parse(memberName.Substring(bracket + 1, memberName.Length - bracket - 2), System.Globalization.CultureInfo.InvariantCulture);
+                return Show(((System.Collections.IList)GetMember(target, memberName.Substring(0, bracket)))[index]);
+            }
             MemberInfo member = target.GetType().GetMember(memberName, flags).First();
             Type memberType = member is PropertyInfo ? ((PropertyInfo)member).PropertyType : ((FieldInfo)member).FieldType;
             if (equals > 0)
@@ -214,6 +238,44 @@ namespace HadsExample
                     throw new ArgumentException("no compatible source at " + text);
                 return source;
             }
+            // A complex number is written "re:im" (or "re").
+            if (type == typeof(Agilent.CommonBaseband.DspLib.Complex))
+            {
+                string[] parts = text.Split(':');
+                return new Agilent.CommonBaseband.DspLib.Complex(double.Parse(parts[0], System.Globalization.CultureInfo.InvariantCulture),
+                    parts.Length > 1 ? double.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture) : 0.0);
+            }
+            // A list of values is written as an array.
+            if (type.IsGenericType && (type.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>) || type.GetGenericTypeDefinition() == typeof(System.Collections.Generic.IList<>))
+                && !text.StartsWith("@"))
+                return Activator.CreateInstance(typeof(System.Collections.Generic.List<>).MakeGenericType(type.GetGenericArguments()[0]), Convert(text, type.GetGenericArguments()[0].MakeArrayType()));
+            // "null" is no object.
+            if (text == "null" && !type.IsValueType)
+                return null;
+            // A segment of an array is written as the array.
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(ArraySegment<>))
+                return Activator.CreateInstance(type, Convert(text, type.GetGenericArguments()[0].MakeArrayType()));
+            // An array of values is written "a;b;c", or "a..b/n" for n values evenly from a to b.
+            if (type.IsArray && text.Contains("..") && text.Contains("/"))
+            {
+                int range = text.IndexOf(".."), slash = text.LastIndexOf('/');
+                double first = double.Parse(text.Substring(0, range), System.Globalization.CultureInfo.InvariantCulture);
+                double last = double.Parse(text.Substring(range + 2, slash - range - 2), System.Globalization.CultureInfo.InvariantCulture);
+                int count = int.Parse(text.Substring(slash + 1), System.Globalization.CultureInfo.InvariantCulture);
+                Array values = Array.CreateInstance(type.GetElementType(), count);
+                for (int i = 0; i < count; i++)
+                    values.SetValue(System.Convert.ChangeType(count == 1 ? first : first + (last - first) * i / (count - 1), type.GetElementType(), System.Globalization.CultureInfo.InvariantCulture), i);
+                return values;
+            }
+            // An array of values is written "a;b;c".
+            if (type.IsArray && type.GetElementType() != typeof(object) && !TypeDescriptor.GetConverter(type).CanConvertFrom(typeof(string)))
+            {
+                string[] items = text.Split(';');
+                Array array = Array.CreateInstance(type.GetElementType(), items.Length);
+                for (int i = 0; i < items.Length; i++)
+                    array.SetValue(Convert(items[i].Trim(), type.GetElementType()), i);
+                return array;
+            }
             return TypeDescriptor.GetConverter(type).ConvertFromInvariantString(text);
         }
 
@@ -233,13 +295,74 @@ namespace HadsExample
             int open = text.IndexOf('[');
             string name = open < 0 ? text : text.Substring(0, open);
             if (!s_Sweeps.ContainsKey(name))
-                throw new Exception("no sweep " + name);
+                return ObjectArgument(name, type);
             System.Collections.Generic.List<SweepSegmentInfo> segments = s_Sweeps[name];
             object value = open >= 0 ? segments[int.Parse(text.Substring(open + 1, text.IndexOf(']') - open - 1), System.Globalization.CultureInfo.InvariantCulture)]
                 : type.IsArray ? (object)segments.ToArray() : segments;
             if (!type.IsInstanceOfType(value))
                 throw new ArgumentException("@" + text + " is not a " + type.Name);
             return value;
+        }
+
+        /// <summary>
+        /// An object argument: "@name" is the object of the Argument element of that name in
+        /// arguments.Example.xml (built like a sweep segment), or, for a parameter that takes an
+        /// array or a list, all its objects. The objects are made once per start, so a later step
+        /// can read what an earlier one did to them ("@name[i].Member").
+        /// </summary>
+        private static object ObjectArgument(string name, Type type)
+        {
+            if (s_ArgumentValues != null && s_ArgumentValues.ContainsKey(name) && type.IsInstanceOfType(s_ArgumentValues[name]))
+                return s_ArgumentValues[name];
+            object[] objects = ArgumentObjects(name);
+            Type itemType = type.IsArray ? type.GetElementType() : type.IsGenericType ? type.GetGenericArguments()[0] : null;
+            object value = objects.Length == 1 && type.IsInstanceOfType(objects[0]) ? objects[0] : null;
+            if (value == null && itemType != null)
+            {
+                Array array = Array.CreateInstance(itemType, objects.Length);
+                Array.Copy(objects, array, objects.Length);
+                value = type.IsInstanceOfType(array) ? array : Activator.CreateInstance(typeof(System.Collections.Generic.List<>).MakeGenericType(itemType), array);
+            }
+            if (!type.IsInstanceOfType(value))
+                throw new ArgumentException("@" + name + " is not a " + type.Name);
+            // An array or list made of the objects is kept too: a later step reads its items
+            // (which the call may have replaced) and hands the same one on.
+            if (value != objects[0])
+            {
+                if (s_ArgumentValues == null)
+                    s_ArgumentValues = new System.Collections.Generic.Dictionary<string, object>();
+                s_ArgumentValues[name] = value;
+            }
+            return value;
+        }
+
+        private static System.Collections.Generic.Dictionary<string, object[]> s_Arguments;
+        private static System.Collections.Generic.Dictionary<string, object> s_ArgumentValues;
+
+        /// <summary>The objects of the Argument element of that name, made on first use.</summary>
+        private static object[] ArgumentObjects(string name)
+        {
+            if (s_Arguments == null)
+                s_Arguments = new System.Collections.Generic.Dictionary<string, object[]>();
+            if (!s_Arguments.ContainsKey(name))
+            {
+                XmlElement argument = LoadElements(Path.Combine(s_Dir, "arguments.Example.xml")).FirstOrDefault(e => e.GetAttribute("name") == name);
+                if (argument == null)
+                    throw new Exception("no sweep or argument " + name);
+                s_Arguments[name] = argument.ChildNodes.OfType<XmlElement>().Select(BuildObject).ToArray();
+            }
+            return s_Arguments[name];
+        }
+
+        /// <summary>One object of an argument as the object of a step: "name" (the first) or "name[i]".</summary>
+        private static object ArgumentObject(string text)
+        {
+            int open = text.IndexOf('[');
+            string name = open < 0 ? text : text.Substring(0, open);
+            int index = open < 0 ? 0 : int.Parse(text.Substring(open + 1, text.IndexOf(']') - open - 1), System.Globalization.CultureInfo.InvariantCulture);
+            if (s_ArgumentValues != null && s_ArgumentValues.ContainsKey(name))
+                return ((System.Collections.IList)s_ArgumentValues[name])[index];
+            return ArgumentObjects(name)[index];
         }
 
         /// <summary>
