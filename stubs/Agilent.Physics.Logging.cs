@@ -85,9 +85,10 @@ namespace Agilent.Physics.Logging
     public partial class hwUpdateIntervalInfo
     {
     }
+    /// <summary>The streaming states by name: Off is the state of no IQ streaming.</summary>
     public partial class IQStreamingType
     {
-        public static global::Agilent.Physics.IQStreamingState Off { get; set; }
+        public static global::Agilent.Physics.IQStreamingState Off { get; } = global::Agilent.Physics.IQStreamingState.Off;
     }
     public partial class MixerBand
     {

@@ -238,21 +238,21 @@ namespace HwMgr
     {
         public void ClearOverlap() { }
     }
-    /// <summary>A buffer handed to the driver: the data (an array or a value), the element count and the offset.</summary>
+    /// <summary>A buffer (or value) handed to a driver call: Target, with Length elements from Offset.</summary>
     public partial class SafePinnedObject
     {
-        public object Data { get; private set; }
-        public int Count { get; private set; }
-        public int Offset { get; private set; }
-        public SafePinnedObject(uint eventMaskT, int arg1, int arg2) { Data = eventMaskT; }
-        public SafePinnedObject(object arg0, int arg1, int arg2) { Data = arg0; Count = arg1; Offset = arg2; }
-        public SafePinnedObject(byte[] localName, int arg1, int arg2) { Data = localName; Count = arg1; Offset = arg2; }
-        public SafePinnedObject(int ctrlBuff) { }
-        public SafePinnedObject(sbyte[] buffer) { }
-        public SafePinnedObject(object arg0, object length, object innerLowerBound) { }
-        public SafePinnedObject(uint localParam) { }
-        public SafePinnedObject(object arg0) { }
+        public SafePinnedObject(uint eventMaskT, int arg1, int arg2) { Target = eventMaskT; Length = arg1; Offset = arg2; }
+        public SafePinnedObject(object arg0, int arg1, int arg2) { Target = arg0; Length = arg1; Offset = arg2; }
+        public SafePinnedObject(byte[] localName, int arg1, int arg2) { Target = localName; Length = arg1; Offset = arg2; }
+        public SafePinnedObject(int ctrlBuff) { Target = ctrlBuff; }
+        public SafePinnedObject(sbyte[] buffer) { Target = buffer; }
+        public SafePinnedObject(object arg0, object length, object innerLowerBound) { Target = arg0; }
+        public SafePinnedObject(uint localParam) { Target = localParam; }
+        public SafePinnedObject(object arg0) { Target = arg0; }
         public SafePinnedObject() { }
+        public object Target { get; }
+        public int Length { get; }
+        public int Offset { get; }
     }
 
 }

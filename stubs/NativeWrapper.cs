@@ -95,7 +95,7 @@ namespace NativeWrapper
             var result = new global::NativeWrapper.IOResult { IOPending = true };
             result.Complete = timeout =>
             {
-                int n = channel.Take((byte[])pinned.Data, pinned.Offset, (int)arg1, timeout);
+                int n = channel.Take((byte[])pinned.Target, pinned.Offset, (int)arg1, timeout);
                 result.NumBytesTransferred = (uint)n;
                 return n > 0 ? global::NativeWrapper.IOResult.IOStatus.Success : global::NativeWrapper.IOResult.IOStatus.Timeout;
             };
@@ -125,17 +125,17 @@ namespace NativeWrapper
             if (m_Channel == null)
                 return default;
             var pinned = (global::HwMgr.SafePinnedObject)pinnedDataBuffer;
-            m_Channel.Write((byte[])pinned.Data, pinned.Offset, (int)arg1);
+            m_Channel.Write((byte[])pinned.Target, pinned.Offset, (int)arg1);
             var result = new global::NativeWrapper.IOResult { IOPending = true, NumBytesTransferred = arg1 };
             result.Complete = timeout => global::NativeWrapper.IOResult.IOStatus.Success;
             return result;
         }
         public global::NativeWrapper.IOResult BeginControl(uint iOCTL_PHYSICS_WAIT4IRQ, global::HwMgr.SafePinnedObject arg1, object pinnedDataBuffer, object ctxEventP)
         {
-            if (m_Bridge == null || !(arg1.Data is byte[]))
+            if (m_Bridge == null || !(arg1.Target is byte[]))
                 return default;
             // The bind: the input buffer names the channel.
-            byte[] name = (byte[])arg1.Data;
+            byte[] name = (byte[])arg1.Target;
             int end = global::System.Array.IndexOf(name, (byte)0);
             m_Channel = m_Bridge.GetChannel(global::System.Text.Encoding.ASCII.GetString(name, 0, end < 0 ? name.Length : end));
             return new global::NativeWrapper.IOResult { IsCompleted = true, CompletedSynchronously = true };

@@ -48,8 +48,8 @@ namespace HADS.SigAcq
 
             // These start with Source None, which lets SetMarkSource claim them. After both calls
             // they hold the setups that won the video and cardcage resources.
-            SacqTriggerConfig.StreamingMarkSetup cardcageMark = new SacqTriggerConfig.StreamingMarkSetup();
-            SacqTriggerConfig.StreamingMarkSetup videoMark = new SacqTriggerConfig.StreamingMarkSetup();
+            SacqTriggerConfig.StreamingMarkSetup cardcageMark = new SacqTriggerConfig.StreamingMarkSetup() { Source = TriggerSource.None };
+            SacqTriggerConfig.StreamingMarkSetup videoMark = new SacqTriggerConfig.StreamingMarkSetup() { Source = TriggerSource.None };
 
             // Set the FastIOControl settings on the Feldspar run controller
             m_FastIOControl.FastIOMark1 = SetMarkSource(ref cardcageMark, ref videoMark, trigConfig.StreamingMark1Setup);
