@@ -460,10 +460,32 @@ namespace Agilent.CommonBaseband.HWControl
         public object WaitForSettle { get; set; }
         public global::Agilent.Physics.ReceiverTriggerRegister[] TriggerOutput { get; set; }
     }
+    /// <summary>The settings of a receiver: its own and those of its two channels with their filters.</summary>
     public partial class ReceiverSettings
     {
-        public ReceiverSettings(double inputSampleRate) { }
-        public static void Copy(global::Agilent.CommonBaseband.HWControl.ReceiverSettings source, global::Agilent.CommonBaseband.HWControl.ReceiverSettings destination) { }
+        public ReceiverSettings(double inputSampleRate)
+        {
+            Channels = new global::Agilent.CommonBaseband.HWControl.ReceiverChannel[] { new global::Agilent.CommonBaseband.HWControl.ReceiverChannel(), new global::Agilent.CommonBaseband.HWControl.ReceiverChannel() };
+            foreach (var channel in Channels)
+                channel.InputSampleRate = inputSampleRate;
+        }
+        /// <summary>Copies the settings (the value settings of the receiver settings, of each channel and of its filters) from source to destination.</summary>
+        public static void Copy(global::Agilent.CommonBaseband.HWControl.ReceiverSettings source, global::Agilent.CommonBaseband.HWControl.ReceiverSettings destination)
+        {
+            CopyValues(typeof(global::Agilent.CommonBaseband.HWControl.ReceiverSettings), source, destination);
+            for (int i = 0; i < global::System.Math.Min(source.Channels.Length, destination.Channels.Length); i++)
+            {
+                CopyValues(typeof(global::Agilent.CommonBaseband.HWControl.ReceiverChannel), source.Channels[i], destination.Channels[i]);
+                CopyValues(typeof(global::Agilent.CommonBaseband.HWControl.Filter), source.Channels[i].InputFilter, destination.Channels[i].InputFilter);
+                CopyValues(typeof(global::Agilent.CommonBaseband.HWControl.Filter), source.Channels[i].ChannelFilter, destination.Channels[i].ChannelFilter);
+            }
+        }
+        private static void CopyValues(global::System.Type type, object source, object destination)
+        {
+            foreach (var property in type.GetProperties(global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.Public))
+                if ((property.PropertyType.IsValueType || property.PropertyType == typeof(object)) && property.CanRead && property.CanWrite && property.GetIndexParameters().Length == 0)
+                    property.SetValue(destination, property.GetValue(source));
+        }
         public ReceiverSettings(global::Agilent.CommonBaseband.HWControl.HardwareType hardwareType, double inputSampleRate) { }
         public global::Agilent.CommonBaseband.HWControl.ReceiverChannel[] Channels { get; set; }
         public void Reset() { }

@@ -3,29 +3,50 @@
 #pragma warning disable
 namespace Agilent.SAPhysics.IQPairs
 {
-    public partial class CurrentStateTable
+    /// <summary>The current settable state of a receiver, by context text.</summary>
+    public partial class CurrentStateTable : global::System.Collections.Hashtable
     {
-        public void Add(string arg0, object arg1) { }
     }
+    /// <summary>
+    /// Names one settable value of a receiver: its class, the instance (for filters), the channel and
+    /// the property (or a method such as SetCustomFilterTaps). Its text is
+    /// "Class.Instance[Channel].Property", with "()" after a method name; two contexts are equal
+    /// when they name the same property of the same class.
+    /// </summary>
     public partial class FeldsparHardbopContext
     {
+        public enum StateType { SETTABLE }
         public int Channel { get; set; }
         public string ClassName { get; set; }
         public string InstanceName { get; set; }
-        public FeldsparHardbopContext(string arg0) { }
-        public bool IsProperty { get; set; }
+        public FeldsparHardbopContext(string text)
+        {
+            var m = global::System.Text.RegularExpressions.Regex.Match(text, @"^(\w*)\.(\w*)\[(\d+)\]\.(\w+)(\(\))?$");
+            ClassName = m.Groups[1].Value;
+            InstanceName = m.Groups[2].Value;
+            Channel = m.Success ? int.Parse(m.Groups[3].Value) : 0;
+            PropertyName = m.Groups[4].Value;
+            IsProperty = !m.Groups[5].Success;
+        }
+        public bool IsProperty { get; set; } = true;
         public string PropertyName { get; set; }
-        public object State { get; set; }
-        public static global::Agilent.SAPhysics.IQPairs.StateType StateType { get; set; }
+        public StateType State { get; set; }
         public FeldsparHardbopContext() { }
+        public override string ToString() { return ClassName + "." + InstanceName + "[" + Channel + "]." + PropertyName + (IsProperty ? "" : "()"); }
+        public override bool Equals(object obj)
+        {
+            var other = obj as FeldsparHardbopContext;
+            return other != null && other.ClassName == ClassName && other.PropertyName == PropertyName;
+        }
+        public override int GetHashCode() { return ((ClassName ?? "") + "." + PropertyName).GetHashCode(); }
     }
     public partial class FeldsparHardbopControl
     {
         public bool IsSubscribed(object onCaptureDataSamples) { return default; }
-        public void ClearCurrentState() { }
-        public void ClearNewState() { }
-        public global::Agilent.SAPhysics.IQPairs.CurrentStateTable CurrentStateTable { get; set; }
-        public global::Agilent.SAPhysics.IQPairs.NewStateTable NewStateTable { get; set; }
+        public void ClearCurrentState() { CurrentStateTable.Clear(); }
+        public void ClearNewState() { NewStateTable.Clear(); }
+        public global::Agilent.SAPhysics.IQPairs.CurrentStateTable CurrentStateTable { get; set; } = new global::Agilent.SAPhysics.IQPairs.CurrentStateTable();
+        public global::Agilent.SAPhysics.IQPairs.NewStateTable NewStateTable { get; set; } = new global::Agilent.SAPhysics.IQPairs.NewStateTable();
         public bool DoApply { get; set; }
         public bool CallAgain { get; set; }
         public global::System.Collections.ArrayList RegisterReadWriteAddressValuePairs { get; set; }
@@ -60,14 +81,10 @@ namespace Agilent.SAPhysics.IQPairs
     {
         public int Length { get; set; }
     }
-    public partial class NewStateTable
+    /// <summary>The values to set on a receiver, by context text.</summary>
+    public partial class NewStateTable : global::System.Collections.Hashtable
     {
-        public global::System.Collections.IDictionaryEnumerator GetEnumerator() { return default; }
     }
     public enum PreFilterEnable { Off, On, Enabled }
-    public partial class StateType
-    {
-        public object SETTABLE { get; set; }
-    }
 
 }

@@ -148,6 +148,43 @@ namespace HadsTests
             }
         }
 
+        [Fact]
+        public void AHardbopStateIsReadAppliedAndRestoredOnTheReceiver()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                ReceiverApiWrapper wrapper = (ReceiverApiWrapper)hardwareManager.GetHardware("FeldsparWBDIFReceiverApiWrapper", null);
+                wrapper.InstantiateReceiverApi(Agilent.CommonBaseband.HWControl.HardwareType.Wideband);
+                Agilent.CommonBaseband.HWControl.Receiver receiver = wrapper.ReceiverApi;
+                receiver.Channels[1].SampleRate = 10e6;
+                receiver.Channels[0].ChannelFilter.Bandwidth = 0.8;
+                HardbopControl hardbop = (HardbopControl)TestHost.Construct("<Hardware><HardbopControl><Name>HardbopControl</Name></HardbopControl></Hardware>")[0];
+                Agilent.SAPhysics.IQPairs.FeldsparHardbopControl control = new Agilent.SAPhysics.IQPairs.FeldsparHardbopControl();
+
+                // The current state: each value setting of the receiver, per channel, the filters by
+                // instance.
+                hardbop.SetCurrentState(control, receiver);
+                Assert.Equal(10e6, control.CurrentStateTable["ReceiverChannel.[1].SampleRate"]);
+                Assert.Equal(0.8, control.CurrentStateTable["Filter.ChannelFilter[0].Bandwidth"]);
+
+                // A new state sets a channel's rate and its filter's taps; the restore puts the
+                // settings saved before the first change back.
+                control.NewStateTable["ReceiverChannel.[1].SampleRate"] = 2.5e6;
+                control.NewStateTable["Filter.ChannelFilter[0].Bandwidth"] = 0.5;
+                hardbop.ApplyNewState(control, receiver);
+                Assert.Equal(2.5e6, receiver.Channels[1].SampleRate);
+                Assert.Equal(0.5, receiver.Channels[0].ChannelFilter.Bandwidth);
+                hardbop.RestoreState(wrapper);
+                Assert.Equal(10e6, receiver.Channels[1].SampleRate);
+                Assert.Equal(0.8, receiver.Channels[0].ChannelFilter.Bandwidth);
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
         private static RtsaCaptureInfo Info(long firstSlice, long slices, long spillOver)
         {
             RtsaCaptureInfo info = new RtsaCaptureInfo();

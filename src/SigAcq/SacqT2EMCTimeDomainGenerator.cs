@@ -25,6 +25,8 @@ namespace HADS.SigAcq
         }
 
         private const int sm_DefaultBufferSize = 4096;
+        /// <summary>The receiver channel of the SA input, whose sample rate the EMC block takes.</summary>
+        private const int SA_IN_COUPLING_CH = 0;
 
 		#region Private Member Variables
 

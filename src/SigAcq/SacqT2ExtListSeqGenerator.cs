@@ -300,7 +300,8 @@ namespace HADS.SigAcq
             // by code that has SacqReceiverConfig and not SacqListSeqConfig,
             // in particular the TOI process
 
-            m_ReceiverConfig.copyFrom(listSeqConfig.SetBaseFromAcquisition(0));
+            listSeqConfig.SetBaseFromAcquisition(0);
+            m_ReceiverConfig.copyFrom(listSeqConfig);
             // Each required driver or control must be present, and bound where that is checked,
             // before any hardware is changed. Returning false leaves the later setup undone.
             if (null == m_DmaDriver)
