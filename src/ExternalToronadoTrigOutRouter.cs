@@ -185,21 +185,19 @@ namespace HADS
 
             switch (trig)
             {
-                // HADS.TriggerSource values are cast into the Agilent enum, so the two enums must
-                // share numeric values.
-                case (Agilent.Physics.TriggerSource)(HADS.TriggerSource.External2):
+                case Agilent.Physics.TriggerSource.External2:
                     sport_route_mux = DifTrigger.DifTrigMux.ExtTrig2;
                     break;
-                case (Agilent.Physics.TriggerSource)(HADS.TriggerSource.External1):
+                case Agilent.Physics.TriggerSource.External1:
                     sport_route_mux = DifTrigger.DifTrigMux.ExtTrig1;
                     break;
-                case (Agilent.Physics.TriggerSource)(HADS.TriggerSource.CardCage1):
+                case Agilent.Physics.TriggerSource.CardCage1:
                     sport_route_mux = DifTrigger.DifTrigMux.CardTrig1;
                     break;
-                case (Agilent.Physics.TriggerSource)(HADS.TriggerSource.CardCage2):
+                case Agilent.Physics.TriggerSource.CardCage2:
                     sport_route_mux = DifTrigger.DifTrigMux.CardTrig2;
                     break;
-                case (Agilent.Physics.TriggerSource)(HADS.TriggerSource.Full):
+                case Agilent.Physics.TriggerSource.Full:
                     sport_route_mux = DifTrigger.DifTrigMux.LineTrig;
                     break;
                 // An unmapped source turns the route off rather than leaving a previous route in

@@ -458,10 +458,12 @@ namespace Agilent.CommonBaseband.HWControl
         public object ExternalTriggerSelect { get; set; }
         public object SyncMode { get; set; }
         public object WaitForSettle { get; set; }
-        public global::Agilent.Physics.ReceiverTriggerRegister[] TriggerOutput { get; set; }
     }
     public partial class ReceiverSettings
     {
+        /// <summary>The receiver's trigger output registers (outputs 0 to 2).</summary>
+        public global::Agilent.Physics.ReceiverTriggerRegister[] TriggerOutput { get; set; } =
+            { new global::Agilent.Physics.ReceiverTriggerRegister(), new global::Agilent.Physics.ReceiverTriggerRegister(), new global::Agilent.Physics.ReceiverTriggerRegister() };
         public ReceiverSettings(double inputSampleRate) { }
         public static void Copy(global::Agilent.CommonBaseband.HWControl.ReceiverSettings source, global::Agilent.CommonBaseband.HWControl.ReceiverSettings destination) { }
         public ReceiverSettings(global::Agilent.CommonBaseband.HWControl.HardwareType hardwareType, double inputSampleRate) { }
@@ -957,5 +959,28 @@ namespace Agilent.CommonBaseband.HWControl
         public partial class ModeFields { public int OutputType { get; set; } }
         public partial class OfdmFields { public int Offset { get; set; } }
         public partial class FilterModeFields { public int Function { get; set; } }
+    }
+}
+namespace Agilent.CommonBaseband.HWControl
+{
+    /// <summary>
+    /// The trigger timing adjustments the receiver measured at its last trigger (delays in sample
+    /// clocks). With no board nothing is measured and they stay 0.
+    /// </summary>
+    public partial class TriggerAdjustments
+    {
+        public double AbsMeasTrigDelay0 { get; set; }
+        public double MeasTrigDelay0 { get; set; }
+        public double FeldsparDelay0 { get; set; }
+        public int AdcPackingDelay { get; set; }
+        public int SyncTrigDelay { get; set; }
+    }
+    public partial class Receiver
+    {
+        private readonly TriggerAdjustments m_TriggerAdjustments = new TriggerAdjustments();
+        /// <summary>The trigger adjustments of the last trigger.</summary>
+        public TriggerAdjustments GetTriggerAdjustments() { return m_TriggerAdjustments; }
+        /// <summary>The clock phase offsets of channels 1 and 2 against the decimated clocks; 0 with no board.</summary>
+        public void GetTriggerAdjustments(out double clkPhaseOffsetCh1, out double clkPhaseOffsetCh2) { clkPhaseOffsetCh1 = 0; clkPhaseOffsetCh2 = 0; }
     }
 }

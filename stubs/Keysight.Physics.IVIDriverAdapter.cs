@@ -66,7 +66,8 @@ namespace Keysight.Physics.IVIDriverAdapter
         public void TriggerSourceAuto() { }
         public void TriggerSourceExternal(int inputPort, int arg1, double levelRatioDefault, object negative) { }
         public void TriggerSourceIFMag(int settledPort, double levelRatio, global::Keysight.Physics.IVIDriverAdapter.TriggerSlopeEnum slope) { }
-        public int TriggerHoldoff { get; set; }
+        /// <summary>Trigger holdoff in seconds.</summary>
+        public double TriggerHoldoff { get; set; }
         public object TriggerHoldoffStyle { get; set; }
         public static global::Keysight.Physics.IVIDriverAdapter.TriggerHoldoffStyleEnum TriggerHoldoffStyleEnum { get; set; }
         public bool IsAcqArmed() { return default; }

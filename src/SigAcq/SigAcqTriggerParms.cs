@@ -1,3 +1,4 @@
+using Agilent.Physics;
 using Agilent.PhysicsServices;
 using HADS.ClientServer;
 
