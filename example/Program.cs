@@ -6,9 +6,10 @@
 //
 // A step is "Object.Member=value" (sets a field or property) or "Object.Method(arg,...)" (calls a
 // method and prints what it returns); "Object.Member" prints a field or property. The object is a
-// hardware object or, failing that, a cal file of the data folder or StatusReporter (the published
-// instrument status); an argument of a cal-file type names a cal file and one of the signal source
-// type names a source by its VISA address. The object "HadsHardwareSettling" is the queue of
+// hardware object or, failing that, a cal file of the data folder, StatusReporter (the published
+// instrument status) or SharedTriggerManager (the owners of the shared card-cage trigger lines);
+// an argument of a cal-file type names a cal file and one of the signal source type names a
+// source by its VISA address. The object "HadsHardwareSettling" is the queue of
 // pending settling time. An argument "@name" is the segment list of a sweep of sweeps.Example.xml,
 // "@name[i]" one of its segments, or else the object(s) of an argument of arguments.Example.xml;
 // "a;b;c" is an array of values.
@@ -149,6 +150,9 @@ namespace HadsExample
             // The instrument status that the hardware publishes (lock status, reference source, ...).
             if (target == null && step.Substring(0, dot) == "StatusReporter")
                 target = StatusReporter.Instance;
+            // The owner table of the shared card-cage trigger lines and trigger out gates.
+            if (target == null && step.Substring(0, dot) == "SharedTriggerManager")
+                target = SharedTriggerManager.Instance;
             // An object of the arguments file: "@name" (its first object) or "@name[i]".
             if (target == null && step.StartsWith("@"))
                 target = ArgumentObject(step.Substring(1, dot - 1));
