@@ -13,8 +13,10 @@ namespace Agilent.Common.MemoryManager
         public int Count { get; set; }
         public T[] InnerArray() { return m_Array; }
         public int InnerLowerBound { get; set; }
-        public uint MaxLength { get; set; }
-        public void Resize(T arg0) { }
+        /// <summary>The most elements the segment can hold: the inner array from InnerLowerBound.</summary>
+        public uint MaxLength { get { return (uint)(m_Array.Length - InnerLowerBound); } }
+        /// <summary>Sets the count of elements in use (at most MaxLength).</summary>
+        public void Resize(int count) { Length = count; Count = count; }
     }
     public partial class CRFSArbMemoryConfigure
     {
@@ -31,9 +33,6 @@ namespace Agilent.Common.MemoryManager
     {
         public MemorySegment(uint arg0, global::Agilent.Physics.ArbDataFormat dataFormat, bool raw) { }
         public MemorySegment() { }
-    }
-    public partial class Signal : global::Agilent.SAPhysics.DSPSignal.IQSignal
-    {
     }
 
 }

@@ -12,6 +12,7 @@ namespace Agilent.CommonBaseband.DspLib
         public static implicit operator Complex(double real) { return new Complex(real, 0.0); }
         public static Complex operator +(Complex a, Complex b) { return new Complex(a.re + b.re, a.im + b.im); }
         public static Complex operator -(Complex a, Complex b) { return new Complex(a.re - b.re, a.im - b.im); }
+        public static Complex operator *(Complex a, Complex b) { return new Complex(a.re * b.re - a.im * b.im, a.re * b.im + a.im * b.re); }
     }
 
 }

@@ -3,47 +3,77 @@
 #pragma warning disable
 namespace Agilent.SAPhysics.DSPSignal
 {
-    public partial class ADCSignal
+    /// <summary>ADC samples: one int per point (packed ADC words).</summary>
+    public partial class ADCSignal : global::Agilent.SAPhysics.DSPSignal.Signal
     {
-        public global::Agilent.SAPhysics.DSPSignal.ADCSignalData Data { get; set; }
         public double ScaleValue { get; set; }
         public bool Packed { get; set; }
-        public double SamplePeriod { get; set; }
-        public bool CopyFrom(global::Agilent.SAPhysics.DSPSignal.ADCSignal signal) { return default; }
-        public void Resize(int acquisitionPoints) { }
-        public ADCSignal(int sm_DefaultBufferSize) { }
-        public int NumberOfPoints { get; set; }
-        public ADCSignal() { }
+        public bool CopyFrom(global::Agilent.SAPhysics.DSPSignal.ADCSignal signal) { return CopySignal(signal); }
+        public ADCSignal(int sm_DefaultBufferSize) : base(1, DataType.ADCInt, sm_DefaultBufferSize) { }
+        public ADCSignal() : this(0) { }
     }
-    public partial class ADCSignalData
+    public partial class ADCSignalData : global::Agilent.SAPhysics.DSPSignal.Data
     {
-        public int Length { get; set; }
-        public global::System.Array Buffer { get; set; }
-        public int Offset { get; set; }
-        public global::Agilent.SAPhysics.DSPSignal.DataType DataType { get; set; }
     }
-    public partial class BucketSignal
+    /// <summary>A trace of buckets: one double per point.</summary>
+    public partial class BucketSignal : global::Agilent.SAPhysics.DSPSignal.Signal
     {
-        public global::Agilent.SAPhysics.DSPSignal.BucketSignalData Data { get; set; }
-        public BucketSignal(int acquisitionPoints, global::Agilent.SAPhysics.DSPSignal.SegmentedMemoryPool<double> segmentedMemoryPool) { }
-        public void CopyFrom(global::Agilent.SAPhysics.DSPSignal.BucketSignal arg0) { }
-        public void Resize(int fFTSize) { }
-        public int NumberOfPoints { get; set; }
+        public BucketSignal(int acquisitionPoints, global::Agilent.SAPhysics.DSPSignal.SegmentedMemoryPool<double> segmentedMemoryPool) : base(1, DataType.Double, acquisitionPoints) { }
+        public void CopyFrom(global::Agilent.SAPhysics.DSPSignal.BucketSignal arg0) { CopySignal(arg0); }
         public double Xincrement { get; set; }
-        public BucketSignal() { }
+        public BucketSignal() : this(0, null) { }
     }
-    public partial class BucketSignalData
+    public partial class BucketSignalData : global::Agilent.SAPhysics.DSPSignal.Data
     {
-        public global::System.Array Buffer { get; set; }
-        public int Offset { get; set; }
-        public int Length { get; set; }
     }
+    /// <summary>A signal's values: Length values of Buffer from Offset.</summary>
     public partial class Data
     {
         public global::System.Array Buffer { get; set; }
         public int Offset { get; set; }
         public int Length { get; set; }
         public global::Agilent.SAPhysics.DSPSignal.DataType DataType { get; set; }
+    }
+    /// <summary>
+    /// A signal holds its points in a buffer of its own (ValuesPerPoint values each: 2 for IQ pairs),
+    /// grown by Resize when more points are asked for.
+    /// </summary>
+    public partial class Signal
+    {
+        protected Signal(int valuesPerPoint, global::Agilent.SAPhysics.DSPSignal.DataType dataType, int points)
+        {
+            ValuesPerPoint = valuesPerPoint;
+            Data = new global::Agilent.SAPhysics.DSPSignal.Data { DataType = dataType };
+            Resize(points);
+        }
+        public int ValuesPerPoint { get; }
+        public global::Agilent.SAPhysics.DSPSignal.Data Data { get; }
+        public int NumberOfPoints { get; set; }
+        public double SamplePeriod { get; set; }
+        public void Resize(int points)
+        {
+            int length = global::System.Math.Max(0, points) * ValuesPerPoint;
+            if (Data.Buffer == null || Data.Buffer.Length < length)
+            {
+                global::System.Array buffer = Data.DataType == DataType.ADCInt ? (global::System.Array)new int[length] : new double[length];
+                if (Data.Buffer != null)
+                    global::System.Array.Copy(Data.Buffer, Data.Offset, buffer, 0, Data.Length);
+                Data.Buffer = buffer;
+                Data.Offset = 0;
+            }
+            Data.Length = length;
+            NumberOfPoints = global::System.Math.Max(0, points);
+        }
+        /// <summary>Takes the other signal's points and sample period; false when it is not of the same kind.</summary>
+        protected bool CopySignal(global::Agilent.SAPhysics.DSPSignal.Signal other)
+        {
+            if (other == null || other.GetType() != GetType())
+                return false;
+            Resize(other.NumberOfPoints);
+            global::System.Array.Copy(other.Data.Buffer, other.Data.Offset, Data.Buffer, Data.Offset, other.Data.Length);
+            SamplePeriod = other.SamplePeriod;
+            return true;
+        }
     }
     public partial class DataBuffer<T> : global::Agilent.SAPhysics.DSPSignal.IDataBuffer
     {
@@ -58,11 +88,8 @@ namespace Agilent.SAPhysics.DSPSignal
         public global::Agilent.SAPhysics.DSPSignal.HistogramSignalData Data { get; set; }
         public int HistogramMemorySize { get; set; }
     }
-    public partial class HistogramSignalData
+    public partial class HistogramSignalData : global::Agilent.SAPhysics.DSPSignal.Data
     {
-        public global::System.Array Buffer { get; set; }
-        public int Offset { get; set; }
-        public int Length { get; set; }
     }
     public partial class IDataBuffer
     {
@@ -76,17 +103,14 @@ namespace Agilent.SAPhysics.DSPSignal
         public object Buffer { get; set; }
         public object GetBuffer(object activeBuffer) { return default; }
     }
-    public partial class IQSignal
+    /// <summary>IQ pairs: two doubles (I, Q) per point.</summary>
+    public partial class IQSignal : global::Agilent.SAPhysics.DSPSignal.Signal
     {
-        public global::Agilent.SAPhysics.DSPSignal.Data Data { get; set; }
-        public double SamplePeriod { get; set; }
-        public IQSignal(int arg0) { }
-        public bool CopyFrom(object signal) { return default; }
-        public void Resize(int acquisitionPoints) { }
-        public int NumberOfPoints { get; set; }
-        public IQSignal(int acquisitionPoints, global::Agilent.SAPhysics.DSPSignal.SegmentedMemoryPool<double> segmentedMemoryPool) { }
-        public IQSignal(global::Agilent.SAPhysics.DSPSignal.SegmentedMemoryPool<double> dataSegmentedMemoryPool) { }
-        public IQSignal() { }
+        public IQSignal(int arg0) : base(2, DataType.Double, arg0) { }
+        public bool CopyFrom(object signal) { return CopySignal(signal as global::Agilent.SAPhysics.DSPSignal.IQSignal); }
+        public IQSignal(int acquisitionPoints, global::Agilent.SAPhysics.DSPSignal.SegmentedMemoryPool<double> segmentedMemoryPool) : this(acquisitionPoints) { }
+        public IQSignal(global::Agilent.SAPhysics.DSPSignal.SegmentedMemoryPool<double> dataSegmentedMemoryPool) : this(0) { }
+        public IQSignal() : this(0) { }
     }
     public partial class SegmentedMemoryPool<T>
     {

@@ -269,7 +269,6 @@ namespace Agilent.SAPhysics.Control { }
 namespace Agilent.SAPhysics.DSPSignal.CircBuffers { }
 namespace Agilent.SAPhysics.DSPSignal.ClippingDetectors { }
 namespace Agilent.SAPhysics.DSPSignal.MixedMode { }
-namespace Agilent.SAPhysics.DSPSignal.Signal { }
 namespace Agilent.SAPhysics.DataReaderWriters { }
 namespace Agilent.SAPhysics.DataStructures { }
 namespace Agilent.SAPhysics.Datums { }

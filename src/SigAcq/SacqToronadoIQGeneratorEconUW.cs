@@ -32,7 +32,7 @@ namespace HADS.SigAcq
             if (m_FrontEnd != null)
             {
                 MixFreqBandRouteSelectEnum currentBand = m_FrontEnd.MixFreqBandRoute;
-                if (currentBand == MixFreqBandRouteSelectEnum.Direct        ||
+                if (currentBand == MixFreqBandRouteSelectEnum.RFBand0       ||
                     currentBand == MixFreqBandRouteSelectEnum.UWBand1       ||
                     currentBand == MixFreqBandRouteSelectEnum.UWBand7)
                 {
