@@ -92,6 +92,28 @@ namespace HwMgr.Devices
             public NonTransparentBridgeChannel() { }
         }
     }
+    /// <summary>
+    /// A device file that a driver session opens by its path (a &lt;DriverDevice path samples
+    /// interrupts/&gt; element of the devices file). A read of its capture memory gives Samples in
+    /// order, from the first again when they run out (zeros when it has none). Its interrupts come as
+    /// soon as they are waited for, i.e. the instrument triggers and finishes its capture at once,
+    /// unless Interrupts is false (then none comes).
+    /// </summary>
+    public class DriverDevice
+    {
+        public DriverDevice(string path) { Path = path; }
+        public string Path { get; }
+        public int[] Samples { get; set; } = new int[0];
+        public bool Interrupts { get; set; } = true;
+
+        /// <summary>Copies count samples into buffer from offset, as one capture.</summary>
+        public void Read(int[] buffer, int offset, int count)
+        {
+            int[] samples = Samples ?? new int[0];
+            for (int i = 0; i < count && offset + i < buffer.Length; i++)
+                buffer[offset + i] = samples.Length == 0 ? 0 : samples[i % samples.Length];
+        }
+    }
     public partial class PciDevice
     {
         public object ExtensionInfo { get; set; }

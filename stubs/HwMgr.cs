@@ -19,6 +19,7 @@ namespace HwMgr
         private readonly List<global::HwMgr.Devices.IviDevice> m_IviDevices = new List<global::HwMgr.Devices.IviDevice>();
         private readonly List<global::HwMgr.Devices.NonTransparentBridgeDevice> m_Bridges = new List<global::HwMgr.Devices.NonTransparentBridgeDevice>();
         private readonly List<XElement> m_SourceEntries = new List<XElement>();
+        private readonly List<global::HwMgr.Devices.DriverDevice> m_DriverDevices = new List<global::HwMgr.Devices.DriverDevice>();
 
         public static HardwareManager Instance { get { return s_Instance; } }
 
@@ -38,8 +39,8 @@ namespace HwMgr
         /// <summary>
         /// Reads the devices file: &lt;Devices&gt; holds &lt;Latch name bytes elements address value
         /// stream float/&gt;, &lt;EepromLatch name bytes header text file/&gt; (text or file: the content
-        /// it holds) and &lt;JtagPort name clock/&gt; elements, and the signal source entries
-        /// (SourceEntries); the vendorId and deviceId attributes of a latch's parent element give its
+        /// it holds) and &lt;JtagPort name clock/&gt; elements, the driver devices (&lt;DriverDevice path
+        /// samples interrupts/&gt;, GetDriverDevice) and the signal source entries (SourceEntries); the vendorId and deviceId attributes of a latch's parent element give its
         /// device's PCI identity. A missing or malformed file leaves an empty model and an entry in ErrorList.
         /// </summary>
         public void Build(string path, string[] options, bool simulated, global::Agilent.Test.Physics.HardwareDiscoveryRequirementsFactory requirementsFactory, int debugLevel)
@@ -49,6 +50,7 @@ namespace HwMgr
             m_IviDevices.Clear();
             m_Bridges.Clear();
             m_SourceEntries.Clear();
+            m_DriverDevices.Clear();
             m_ErrorList.Clear();
             XElement root;
             try
@@ -71,6 +73,15 @@ namespace HwMgr
                 if (e.Name.LocalName == "BridgeDevice")   // <BridgeDevice name suffix/>
                 {
                     m_Bridges.Add(new global::HwMgr.Devices.NonTransparentBridgeDevice { Name = name, Suffix = (string)e.Attribute("suffix") ?? "" });
+                    continue;
+                }
+                if (e.Name.LocalName == "DriverDevice")   // <DriverDevice path samples interrupts/>
+                {
+                    var device = new global::HwMgr.Devices.DriverDevice((string)e.Attribute("path"));
+                    device.Interrupts = (bool?)e.Attribute("interrupts") ?? true;
+                    if (e.Attribute("samples") != null)
+                        device.Samples = ReadSamples(path, (string)e.Attribute("samples"));
+                    m_DriverDevices.Add(device);
                     continue;
                 }
                 if (e.Name.LocalName == "KnownSource" || e.Name.LocalName == "Source")
@@ -130,6 +141,24 @@ namespace HwMgr
             }
         }
 
+        /// <summary>The integers of a text file beside the devices file (decimal or 0x hex, separated by
+        /// white space or commas; a line from '#' on is a comment).</summary>
+        private int[] ReadSamples(string devicesPath, string file)
+        {
+            byte[] content = ReadContent(devicesPath, file);
+            if (content == null)
+                return new int[0];
+            var samples = new List<int>();
+            foreach (string line in System.Text.Encoding.ASCII.GetString(content).Split('\n'))
+            {
+                string text = line.Contains('#') ? line.Substring(0, line.IndexOf('#')) : line;
+                foreach (string item in text.Split(new[] { ' ', '\t', '\r', ',' }, StringSplitOptions.RemoveEmptyEntries))
+                    samples.Add(item.StartsWith("0x", StringComparison.OrdinalIgnoreCase) ? (int)uint.Parse(item.Substring(2), NumberStyles.HexNumber, CultureInfo.InvariantCulture)
+                        : int.Parse(item, CultureInfo.InvariantCulture));
+            }
+            return samples.ToArray();
+        }
+
         private static int ReadInt(XElement e, string attribute, int defaultValue)
         {
             return e.Attribute(attribute) == null ? defaultValue : (int)ReadLong(e, attribute);
@@ -172,6 +201,12 @@ namespace HwMgr
         public global::HwMgr.Devices.HardwareDevice GetPciDeviceExtension(string name, string suffix)
         {
             return m_Bridges.Find(d => d.Name == name && d.Suffix == (suffix ?? ""));
+        }
+
+        /// <summary>The driver device of that path in the model, or null.</summary>
+        public global::HwMgr.Devices.DriverDevice GetDriverDevice(string path)
+        {
+            return m_DriverDevices.Find(d => string.Equals(d.Path, path, StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>The named PCI device: the instrument's devices are absent, so none (null).</summary>
@@ -223,17 +258,21 @@ namespace HwMgr
     {
         public void ClearOverlap() { }
     }
+    /// <summary>A buffer (or value) handed to a driver call: Target, with Length elements from Offset.</summary>
     public partial class SafePinnedObject
     {
-        public SafePinnedObject(uint eventMaskT, int arg1, int arg2) { }
-        public SafePinnedObject(object arg0, int arg1, int arg2) { }
-        public SafePinnedObject(byte[] localName, int arg1, int arg2) { }
-        public SafePinnedObject(int ctrlBuff) { }
-        public SafePinnedObject(sbyte[] buffer) { }
-        public SafePinnedObject(object arg0, object length, object innerLowerBound) { }
-        public SafePinnedObject(uint localParam) { }
-        public SafePinnedObject(object arg0) { }
+        public SafePinnedObject(uint eventMaskT, int arg1, int arg2) { Target = eventMaskT; Length = arg1; Offset = arg2; }
+        public SafePinnedObject(object arg0, int arg1, int arg2) { Target = arg0; Length = arg1; Offset = arg2; }
+        public SafePinnedObject(byte[] localName, int arg1, int arg2) { Target = localName; Length = arg1; Offset = arg2; }
+        public SafePinnedObject(int ctrlBuff) { Target = ctrlBuff; }
+        public SafePinnedObject(sbyte[] buffer) { Target = buffer; }
+        public SafePinnedObject(object arg0, object length, object innerLowerBound) { Target = arg0; }
+        public SafePinnedObject(uint localParam) { Target = localParam; }
+        public SafePinnedObject(object arg0) { Target = arg0; }
         public SafePinnedObject() { }
+        public object Target { get; }
+        public int Length { get; }
+        public int Offset { get; }
     }
 
 }

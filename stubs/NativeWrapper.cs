@@ -38,23 +38,69 @@ namespace NativeWrapper
             public const int Timeout = 258;
         }
     }
+    /// <summary>
+    /// A session on a device file. A path of the model's driver devices (HwMgr DriverDevice) opens
+    /// that device, another path an existing file; any other path fails to open. On a driver device a
+    /// control call waits for one of its interrupts and a read takes its capture memory; both complete
+    /// as the device gives them (see DriverDevice).
+    /// </summary>
     public partial class IOSession : global::System.IDisposable
     {
+        private readonly global::HwMgr.Devices.DriverDevice m_Device;
         public IOSession(string deviceName, string hardwareSuffix) { }
-        public global::NativeWrapper.IOResult BeginRead(object data, uint arg1, object readFifoContext) { return default; }
-        public int EndIO(object ioResult, global::System.Collections.Generic.List<global::System.Threading.WaitHandle> waitHandles, int waitMsTimeout) { return default; }
-        public bool CancelIO() { return default; }
+        public global::NativeWrapper.IOResult BeginRead(object data, uint arg1, object readFifoContext)
+        {
+            global::HwMgr.SafePinnedObject pinned = data as global::HwMgr.SafePinnedObject;
+            int[] buffer = pinned != null ? pinned.Target as int[] : null;
+            if (m_Device == null || buffer == null)
+                return new global::NativeWrapper.IOResult { IOPending = false, CompletedSynchronously = false, ErrorCode = 1 };
+            m_Device.Read(buffer, pinned.Offset, (int)(arg1 / sizeof(int)));
+            return Pending(true, arg1);
+        }
+        /// <summary>Waits for the I/O or one of the handles: 0 when the I/O completed, i + 1 when handle i
+        /// was signalled, WaitHandle.WaitTimeout (258) when the time ran out (-1: no limit).</summary>
+        public int EndIO(object ioResult, global::System.Collections.Generic.List<global::System.Threading.WaitHandle> waitHandles, int waitMsTimeout)
+        {
+            var handles = new global::System.Collections.Generic.List<global::System.Threading.WaitHandle>();
+            handles.Add(((global::NativeWrapper.IOResult)ioResult).AsyncWaitHandle);
+            if (waitHandles != null)
+                handles.AddRange(waitHandles);
+            return global::System.Threading.WaitHandle.WaitAny(handles.ToArray(), waitMsTimeout);
+        }
+        public bool CancelIO() { return true; }
         public bool GetResult(global::NativeWrapper.IOResult ioResult, out uint retVal) { retVal = default; return default; }
-        public int GetLastError() { return default; }
+        public int GetLastError() { return 0; }
         public global::NativeWrapper.IOResult BeginWrite(object pinnedDataBuffer, uint arg1, global::HwMgr.OverlapInfo<int> writeFifoContext) { return default; }
-        public global::NativeWrapper.IOResult BeginControl(uint iOCTL_PHYSICS_WAIT4IRQ, global::HwMgr.SafePinnedObject arg1, object pinnedDataBuffer, object ctxEventP) { return default; }
-        public IOSession(string pathName, global::System.IO.FileAccess readWrite, global::System.IO.FileShare readWrite2, bool arg3) { }
+        /// <summary>Waits for an interrupt of the device: pending until the device raises it.</summary>
+        public global::NativeWrapper.IOResult BeginControl(uint iOCTL_PHYSICS_WAIT4IRQ, global::HwMgr.SafePinnedObject arg1, object pinnedDataBuffer, object ctxEventP)
+        {
+            if (m_Device == null)
+                return new global::NativeWrapper.IOResult { IOPending = false, CompletedSynchronously = false, ErrorCode = 1 };
+            return Pending(m_Device.Interrupts, 0);
+        }
+        public IOSession(string pathName, global::System.IO.FileAccess readWrite, global::System.IO.FileShare readWrite2, bool arg3)
+        {
+            m_Device = global::HwMgr.HardwareManager.Instance.GetDriverDevice(pathName);
+            if (m_Device == null && !global::System.IO.File.Exists(pathName))
+                throw new global::System.IO.FileNotFoundException("no device " + pathName, pathName);
+        }
         public void Dispose() { }
         public global::NativeWrapper.IOResult Read(global::HwMgr.SafePinnedObject arg0, uint arg1) { return default; }
         public IOSession(object fd, bool arg1) { }
         public global::NativeWrapper.IOResult BeginControl(object execControl, global::HwMgr.SafePinnedObject arg1, global::HwMgr.SafePinnedObject arg2) { return default; }
         public global::NativeWrapper.IOResult BeginRead(global::HwMgr.SafePinnedObject inBuffer, uint readCount) { return default; }
         public IOSession() { }
+
+        private static global::NativeWrapper.IOResult Pending(bool completed, uint bytes)
+        {
+            return new global::NativeWrapper.IOResult
+            {
+                IOPending = true,
+                IsCompleted = completed,
+                NumBytesTransferred = completed ? bytes : 0,
+                AsyncWaitHandle = new global::System.Threading.ManualResetEvent(completed),
+            };
+        }
     }
     /// <summary>What IOSession.EndIO returns, as read by the FIFO ports: completion, abort (an extra handle signalled) or timeout.</summary>
     public enum WaitForCompletionOrAbort { Completion = 0, Abort = 1, Timeout = 258 }
