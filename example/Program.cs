@@ -360,7 +360,8 @@ namespace HadsExample
         /// Reads the sweeps file: each Sweep element holds its segments, each object element is a
         /// HADS class by its short name. An object's attributes set its members ("a.b" sets member b
         /// of member a); those named after the parameters of a public constructor are handed to it.
-        /// A child element named after a list member holds the objects added to that list.
+        /// A child element named after a list member holds the objects added to that list, one named
+        /// after another member the object of that member.
         /// </summary>
         public static System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<SweepSegmentInfo>> ReadSweeps(string path)
         {
@@ -402,6 +403,17 @@ namespace HadsExample
             }
             foreach (XmlElement list in element.ChildNodes.OfType<XmlElement>())
             {
+                // A child element named after a member that is not a list holds the object of
+                // that member (its one child element).
+                MemberInfo member = FindMember(target, list.LocalName);
+                Type memberType = member is PropertyInfo ? ((PropertyInfo)member).PropertyType : ((FieldInfo)member).FieldType;
+                if (!typeof(System.Collections.IList).IsAssignableFrom(memberType))
+                {
+                    object value = BuildObject(list.ChildNodes.OfType<XmlElement>().First());
+                    if (member is PropertyInfo) ((PropertyInfo)member).SetValue(target, value);
+                    else ((FieldInfo)member).SetValue(target, value);
+                    continue;
+                }
                 System.Collections.IList items = (System.Collections.IList)GetMember(target, list.LocalName);
                 foreach (XmlElement item in list.ChildNodes.OfType<XmlElement>())
                     items.Add(BuildObject(item));

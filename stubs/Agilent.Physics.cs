@@ -218,7 +218,9 @@ namespace Agilent.Physics
     public enum FrequencyReferenceLockStatus { Locked, Undetermined, NotApplicable, Unlocked, Vcxo100MHzUnlocked, Vcxo100MHzLocked, SecondLOUnlocked, SecondLOLocked, Ref100MHzFailedToLock, Ref100MHzLock, SecondLOFailedToLock, SecondLOLock, Lock, FailedToLock, Unknown, UnlockedUnknownCause, LockedFullValidation, Ref100MHzUnlocked, Ref100MHzLocked, VCXOUnlocked, VCXOLocked }
     public enum FrequencyReferenceType { AnalogSource, Internal, ExternalRF, InternalReference, ExternalPulse, ExternalReference, Internal10MHz, ExternalPPS, UnknownType, InternalSingleSynthesizer, ExternalDivided }
     /// <summary>How a sweep is gated (the host's gate methods).</summary>
-    public enum GateMethod { Gate, Hardware, Software, FullGate, None, UnGated, NUDGE, SupersweepGate, Hybrid, VideoAveragingGating, Normal, LO, CPU, FSM, Disable, TriggeredGate, TriggeredModeHardware, LODivert, GMLogAmp }
+    /// <summary>The gate methods. GMLogAmp, the method of a gate config that nobody set (the
+    /// ungated alignment acquisitions keep it), is the gate switched off: it shares Disable's value.</summary>
+    public enum GateMethod { Gate, Hardware, Software, FullGate, None, UnGated, NUDGE, SupersweepGate, Hybrid, VideoAveragingGating, Normal, LO, CPU, FSM, Disable, TriggeredGate, TriggeredModeHardware, LODivert, GMLogAmp = Disable }
     public enum GateSlope { Positive, Negative, GSPositive }
     public enum GateSource { RFBurstGateTrigger, IQ_RBW, Ext1, Ext2, ExtRF, LO, Periodic, FreeRun, BurstCarrier, Frame, None, Video, WidebandTvTrigger, IF1, External1, External2, AlwaysArmed, ExternalMD0, ExternalMD1, ExternalMD2, ExternalMD3, ExternalMD4, ExternalMD5, ExternalMD6, ExternalMD7, GateSourceOff, GateAndImmediateTrigger, GSRF }
     public enum GateType { Peak, Gated, Edge, Time, UnGated, LOMODE, Off, SWEEP, Rising, Pulsed, Auto, LevelSensitive, GatedPeriod, PeriodComplete, GTStandard }

@@ -93,23 +93,45 @@ namespace HwMgr.Devices
         }
     }
     /// <summary>
-    /// A device file that a driver session opens by its path (a &lt;DriverDevice path samples
-    /// interrupts/&gt; element of the devices file). A read of its capture memory gives Samples in
-    /// order, from the first again when they run out (zeros when it has none). Its interrupts come as
-    /// soon as they are waited for, i.e. the instrument triggers and finishes its capture at once,
-    /// unless Interrupts is false (then none comes).
+    /// A device file that a driver session opens by its path (a &lt;DriverDevice path sourceLatch
+    /// interrupts/&gt; element of the devices file, with &lt;Capture source samples/&gt; children). A
+    /// read of its capture memory gives the samples of the capture source that the latch SourceLatch
+    /// selects (Samples when none are given for it) in order, from the first again when they run out;
+    /// zeros when it has none. Its interrupts come as soon as they are waited for, i.e. the instrument
+    /// triggers and finishes its capture at once, unless Interrupts is false (then none comes).
     /// </summary>
     public class DriverDevice
     {
+        private readonly global::System.Collections.Generic.Dictionary<int, int[]> m_Captures = new global::System.Collections.Generic.Dictionary<int, int[]>();
         public DriverDevice(string path) { Path = path; }
         public string Path { get; }
+        /// <summary>The samples of any capture source that has none of its own.</summary>
         public int[] Samples { get; set; } = new int[0];
+        /// <summary>The name of the latch whose value is the capture source; null: none.</summary>
+        public string SourceLatch { get; set; }
         public bool Interrupts { get; set; } = true;
+
+        /// <summary>Hands in the samples of one capture source.</summary>
+        public void SetSamples(int source, int[] samples) { m_Captures[source] = samples; }
+
+        /// <summary>The samples a capture of the selected source gives.</summary>
+        public int[] CurrentSamples
+        {
+            get
+            {
+                global::HwMgr.Latches.Latch latch = SourceLatch == null ? null : global::HwMgr.HardwareManager.Instance.GetLatch(SourceLatch);
+                uint source = 0;
+                if (latch != null)
+                    latch.Get(ref source);
+                int[] samples;
+                return latch != null && m_Captures.TryGetValue((int)source, out samples) ? samples : Samples;
+            }
+        }
 
         /// <summary>Copies count samples into buffer from offset, as one capture.</summary>
         public void Read(int[] buffer, int offset, int count)
         {
-            int[] samples = Samples ?? new int[0];
+            int[] samples = CurrentSamples ?? new int[0];
             for (int i = 0; i < count && offset + i < buffer.Length; i++)
                 buffer[offset + i] = samples.Length == 0 ? 0 : samples[i % samples.Length];
         }

@@ -40,7 +40,7 @@ namespace HwMgr
         /// Reads the devices file: &lt;Devices&gt; holds &lt;Latch name bytes elements address value
         /// stream float/&gt;, &lt;EepromLatch name bytes header text file/&gt; (text or file: the content
         /// it holds) and &lt;JtagPort name clock/&gt; elements, the driver devices (&lt;DriverDevice path
-        /// samples interrupts/&gt;, GetDriverDevice) and the signal source entries (SourceEntries); the vendorId and deviceId attributes of a latch's parent element give its
+        /// sourceLatch interrupts/&gt; with &lt;Capture source samples/&gt; children, GetDriverDevice) and the signal source entries (SourceEntries); the vendorId and deviceId attributes of a latch's parent element give its
         /// device's PCI identity. A missing or malformed file leaves an empty model and an entry in ErrorList.
         /// </summary>
         public void Build(string path, string[] options, bool simulated, global::Agilent.Test.Physics.HardwareDiscoveryRequirementsFactory requirementsFactory, int debugLevel)
@@ -75,12 +75,13 @@ namespace HwMgr
                     m_Bridges.Add(new global::HwMgr.Devices.NonTransparentBridgeDevice { Name = name, Suffix = (string)e.Attribute("suffix") ?? "" });
                     continue;
                 }
-                if (e.Name.LocalName == "DriverDevice")   // <DriverDevice path samples interrupts/>
+                if (e.Name.LocalName == "DriverDevice")   // <DriverDevice path sourceLatch interrupts><Capture source samples/></DriverDevice>
                 {
                     var device = new global::HwMgr.Devices.DriverDevice((string)e.Attribute("path"));
                     device.Interrupts = (bool?)e.Attribute("interrupts") ?? true;
-                    if (e.Attribute("samples") != null)
-                        device.Samples = ReadSamples(path, (string)e.Attribute("samples"));
+                    device.SourceLatch = (string)e.Attribute("sourceLatch");
+                    foreach (XElement capture in e.Elements("Capture"))
+                        device.SetSamples(ReadInt(capture, "source", 0), ReadSamples(path, (string)capture.Attribute("samples")));
                     m_DriverDevices.Add(device);
                     continue;
                 }
@@ -141,8 +142,8 @@ namespace HwMgr
             }
         }
 
-        /// <summary>The integers of a text file beside the devices file (decimal or 0x hex, separated by
-        /// white space or commas; a line from '#' on is a comment).</summary>
+        /// <summary>The 32-bit words of a text file beside the devices file (signed or unsigned decimal,
+        /// or 0x hex, separated by white space or commas; a line from '#' on is a comment).</summary>
         private int[] ReadSamples(string devicesPath, string file)
         {
             byte[] content = ReadContent(devicesPath, file);
@@ -154,7 +155,7 @@ namespace HwMgr
                 string text = line.Contains('#') ? line.Substring(0, line.IndexOf('#')) : line;
                 foreach (string item in text.Split(new[] { ' ', '\t', '\r', ',' }, StringSplitOptions.RemoveEmptyEntries))
                     samples.Add(item.StartsWith("0x", StringComparison.OrdinalIgnoreCase) ? (int)uint.Parse(item.Substring(2), NumberStyles.HexNumber, CultureInfo.InvariantCulture)
-                        : int.Parse(item, CultureInfo.InvariantCulture));
+                        : (int)(uint)long.Parse(item, CultureInfo.InvariantCulture));
             }
             return samples.ToArray();
         }
