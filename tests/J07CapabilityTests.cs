@@ -46,9 +46,9 @@ namespace HadsTests
                 Hashtable[] tables = capabilities.GetAllTriggerCapabilities();
                 Assert.Single(tables);
                 Assert.Equal(new[] { "ToronadoNominalIQ", "SweptToronado" }, (string[])tables[0]["SupportedDIFs"]);
-                // Without trigger hardware the per-source tables are there but hold no limits.
-                Assert.Empty((Hashtable)tables[0][TriggerSource.External1]);
-                Assert.Same(tables[0][TriggerSource.External1], tables[0][TriggerSource.External2]);
+                // With the sweep trigger bound (J28) the per-source tables hold its limits.
+                Assert.Equal(5.0, ((Hashtable)tables[0][TriggerSource.External1])["LevelMax"]);
+                Assert.Equal(-5.0, ((Hashtable)tables[0][TriggerSource.External2])["LevelMin"]);
             }
             finally
             {
@@ -123,6 +123,8 @@ namespace HadsTests
                 Assert.Equal("Match failure for DIF capability",
                     Assert.Throws<Exception>(() => capabilities.GetDifCapabilitiesContainer(new DifCapabilitiesSpecifier(IFTypes.NarrowBand))).Message);
 
+                // The containers the start registered (the acquisition generators', J28).
+                int registered = capabilities.GetDifCapabilitiesContainers().Length;
                 DifCapabilitiesContainer narrow = capabilities.GetNewDifCapabilityContainer();
                 narrow.IFType = IFTypes.NarrowBand.ToString();
                 DifCapabilitiesContainer even = capabilities.GetNewDifCapabilityContainer();
@@ -136,7 +138,9 @@ namespace HadsTests
                 Assert.Same(narrow, capabilities.GetDifCapabilitiesContainer(new DifCapabilitiesSpecifier(IFTypes.NarrowBand)));
                 Assert.Same(even, capabilities.GetDifCapabilitiesContainer(new DifCapabilitiesSpecifier(IFTypes.Default)));
                 Assert.Equal(new[] { narrow }, capabilities.GetAllDifsByType(IFTypes.NarrowBand));
-                Assert.Same(swept, capabilities.GetSweptDifCapabilityContainer());
+                // The swept container found is the first registered, the bucket generator's (J28).
+                Assert.NotSame(swept, capabilities.GetSweptDifCapabilityContainer());
+                Assert.Equal("NarrowBandIF", capabilities.GetSweptDifCapabilityContainer().IFType);
 
                 capabilities.GetNewDifCapabilityContainer().IFType = IFTypes.NarrowBand.ToString();
                 Assert.Equal("Ambiguous match for DIF capability",
@@ -144,8 +148,8 @@ namespace HadsTests
 
                 // Removing an IF type keeps the swept container of that type.
                 capabilities.RemoveDifCapabilityContainer(IFTypes.NarrowBand);
-                Assert.Equal(2, capabilities.GetDifCapabilitiesContainers().Length);
-                Assert.Same(swept, capabilities.GetSweptDifCapabilityContainer());
+                Assert.Equal(registered + 2, capabilities.GetDifCapabilitiesContainers().Length);
+                Assert.NotSame(swept, capabilities.GetSweptDifCapabilityContainer());
 
                 Assert.Equal("1.0.0.0", even.RequiredVersion.ToString());
                 even.SetRequiredVersion("17.17.0.0");

@@ -134,10 +134,13 @@ namespace HadsTests
                 Assert.Equal(20, adc.DitherGainDAC);
                 Assert.Equal(0, dither.CurrentDitherLevelFractionInDB);
 
-                // The Toronado dither drives the board through its digital IF; without one it stays off.
+                // The Toronado dither drives the board through its digital IF (J28).
                 AdcDither toronado = Build<AdcDither>(hardwareManager,
                     "<ToronadoAdcDither><Name>Dither</Name><ml_DitherMode><Name>TestToronadoDitherMode</Name></ml_DitherMode></ToronadoAdcDither>");
                 toronado.Dither = ADCDitherMode.PreAdc;
+                Assert.Equal(ADCDitherMode.PreAdc, toronado.Dither);
+                Assert.True(((HADS.SigAcq.ToronadoDigitalIf)hardwareManager.GetHardware("ToronadoDigitalIf", null)).Dither);
+                toronado.Dither = ADCDitherMode.SigmaDelta;
                 Assert.Equal(ADCDitherMode.Off, toronado.Dither);
                 Assert.Equal(ADCDitherMode.Off, toronado.PreviewDitherMode(ADCDitherMode.Auto));
             }

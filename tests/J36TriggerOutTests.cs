@@ -1,0 +1,155 @@
+using System;
+using Agilent.CommonBaseband.HWControl;
+using Agilent.Physics;
+using HADS;
+using Xunit;
+
+namespace HadsTests
+{
+    /// <summary>J36: route Trigger 1/2 Out, PXI trigger out and the shared card-cage lines.</summary>
+    public class J36TriggerOutTests
+    {
+        private static ulong Latch(HardwareManager hardwareManager, string name)
+        {
+            return hardwareManager.GetLatch(name).Value;
+        }
+
+        private static T Get<T>(HardwareManager hardwareManager, string name) where T : LogicalMeasHW
+        {
+            return (T)hardwareManager.GetHardware(name, null);
+        }
+
+        private static TriggerOutConfig Config(TriggerOutConfig.TriggerOutDataType data, TriggerSource source, TriggerOutType type, TriggerOutPolarity polarity)
+        {
+            TriggerOutConfig config = new TriggerOutConfig();
+            config.TriggerOutDataSetting = data;
+            config.TriggerSourceSetting = source;
+            config.TriggerOutSetting = type;
+            config.TriggerOutPolaritySetting = polarity;
+            return config;
+        }
+
+        /// <summary>The wideband receiver's API, made as the receiver's Init makes it.</summary>
+        private static Receiver WidebandReceiver(HardwareManager hardwareManager)
+        {
+            ReceiverApiWrapper wrapper = Get<ReceiverApiWrapper>(hardwareManager, "FeldsparWBDIFReceiverApiWrapper");
+            wrapper.InstantiateReceiverApi(HardwareType.Wideband);
+            return wrapper.ReceiverApi;
+        }
+
+        [Fact]
+        public void AReceiverDrivenTriggerOutBorrowsACardCageLineAndGateAndGivesThemBack()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            SharedTriggerManager shared = SharedTriggerManager.Instance;
+            TriggerOutManager manager = Get<TriggerOutManager>(hardwareManager, "TriggerOutManager");
+            try
+            {
+                Receiver receiver = WidebandReceiver(hardwareManager);
+                manager.SetupTrigger1Out(Config(TriggerOutConfig.TriggerOutDataType.WBIQ, TriggerSource.IF_I_Trigger, TriggerOutType.Internal, TriggerOutPolarity.Negative));
+
+                // The receiver drives its IF trigger, inverted, onto card-cage line 1; the DIF's
+                // gate arm listens on that line and Trigger 1 Out passes the unsynchronised gate.
+                Assert.Equal(SharedCardCageTrigger.Gaz2Trig_1, shared.GetSCCTByUserName("WBDIFTriggerOut1"));
+                Assert.True(receiver.TriggerOutput[1].Invert);
+                Assert.Equal(3ul, Latch(hardwareManager, "DifExtExtGateArmMux"));
+                Assert.Equal((ulong)TriggerOutRouter.TrigOutputMux.GateArmNotSynched, Latch(hardwareManager, "DifTrgOutTriggerOneOutMux"));
+                Assert.Equal(1ul, Latch(hardwareManager, "DifTrgOutTriggerOneOutEnable"));
+                Assert.Equal(1ul, Latch(hardwareManager, "DifTrgOutTriggerOneOutPolarity"));
+                // The arm gate is lent to the same owner, so another user gets the trigger gate.
+                Assert.Equal(ExtTrigOutGate.ExtTrigGate, shared.RequestExtTrigOutGate("J36Other"));
+                shared.ReleaseExtTrigOutGate("J36Other", ExtTrigOutGate.ExtTrigGate);
+
+                // Turning the output off masks the receiver's output and gives the line and gate back.
+                manager.SetupTrigger1Out(Config(TriggerOutConfig.TriggerOutDataType.WBIQ, TriggerSource.IF_I_Trigger, TriggerOutType.TriggerOutHardwareReset, TriggerOutPolarity.Normal));
+                Assert.Equal(SharedCardCageTrigger.None, shared.GetSCCTByUserName("WBDIFTriggerOut1"));
+                Assert.Equal(0, receiver.TriggerOutput[1].Mask);
+                Assert.Equal(0ul, Latch(hardwareManager, "DifTrgOutTriggerOneOutEnable"));
+                Assert.Equal(ExtTrigOutGate.ExtArmGate, shared.RequestExtTrigOutGate("J36Other"));
+                Assert.Equal(TriggerOutType.TriggerOutHardwareReset, manager.CurrentTrigger1OutConfig.TriggerOutSetting);
+            }
+            finally
+            {
+                shared.ReleaseExtTrigOutGate("J36Other", ExtTrigOutGate.ExtArmGate);
+                shared.ReleaseSharedCardCageTriggerLine("WBDIFTriggerOut1", SharedCardCageTrigger.Gaz2Trig_1);
+                shared.ReleaseExtTrigOutGate("WBDIFTriggerOut1", ExtTrigOutGate.ExtArmGate);
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void WithBothLinesTakenTheOutputIsEnabledButNotRoutedAndItsGateStaysLentUntilOff()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            SharedTriggerManager shared = SharedTriggerManager.Instance;
+            TriggerOutManager manager = Get<TriggerOutManager>(hardwareManager, "TriggerOutManager");
+            shared.RequestSharedCardCageTriggerLine("J36A");
+            shared.RequestSharedCardCageTriggerLine("J36B");
+            try
+            {
+                WidebandReceiver(hardwareManager);
+                manager.SetupTrigger1Out(Config(TriggerOutConfig.TriggerOutDataType.WBIQ, TriggerSource.IF_I_Trigger, TriggerOutType.Internal, TriggerOutPolarity.Normal));
+                Assert.Equal(1ul, Latch(hardwareManager, "DifTrgOutTriggerOneOutEnable"));
+                Assert.NotEqual((ulong)TriggerOutRouter.TrigOutputMux.GateArmNotSynched, Latch(hardwareManager, "DifTrgOutTriggerOneOutMux"));
+                Assert.Equal(0ul, Latch(hardwareManager, "DifExtExtGateArmMux"));
+                Assert.Equal(ExtTrigOutGate.ExtTrigGate, shared.RequestExtTrigOutGate("J36C"));
+                shared.ReleaseExtTrigOutGate("J36C", ExtTrigOutGate.ExtTrigGate);
+
+                manager.SetupTrigger1Out(Config(TriggerOutConfig.TriggerOutDataType.WBIQ, TriggerSource.IF_I_Trigger, TriggerOutType.TriggerOutHardwareReset, TriggerOutPolarity.Normal));
+                Assert.Equal(ExtTrigOutGate.ExtArmGate, shared.RequestExtTrigOutGate("J36C"));
+                // The lines of the other users were not touched.
+                Assert.Equal(SharedCardCageTrigger.Gaz2Trig_1, shared.GetSCCTByUserName("J36A"));
+                Assert.Equal(SharedCardCageTrigger.Gaz2Trig_2, shared.GetSCCTByUserName("J36B"));
+            }
+            finally
+            {
+                shared.ReleaseExtTrigOutGate("J36C", ExtTrigOutGate.ExtArmGate);
+                shared.ReleaseExtTrigOutGate("WBDIFTriggerOut1", ExtTrigOutGate.ExtArmGate);
+                shared.ReleaseSharedCardCageTriggerLine("J36A", SharedCardCageTrigger.Gaz2Trig_1);
+                shared.ReleaseSharedCardCageTriggerLine("J36B", SharedCardCageTrigger.Gaz2Trig_2);
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void SweptOutputsGoToTheToronadoRouterAndUnhandledDataTypesAreOnlyRecorded()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                TriggerOutManager manager = Get<TriggerOutManager>(hardwareManager, "TriggerOutManager");
+                manager.SetupTrigger2Out(Config(TriggerOutConfig.TriggerOutDataType.SweptBuckets, TriggerSource.InternalSweep, TriggerOutType.InternalSweep, TriggerOutPolarity.Invert));
+                Assert.Equal((ulong)TriggerOutRouter.TrigOutputMux.IntSwp, Latch(hardwareManager, "DifTrgOutTriggerTwoOutMux"));
+                Assert.Equal(1ul, Latch(hardwareManager, "DifTrgOutTriggerTwoOutEnable"));
+                Assert.Equal(1ul, Latch(hardwareManager, "DifTrgOutTriggerTwoOutPolarity"));
+                // A type the router does not know routes the sweep trigger input, switched off.
+                manager.SetupTrigger2Out(Config(TriggerOutConfig.TriggerOutDataType.SweptBuckets, TriggerSource.InternalSweep, TriggerOutType.Measuring, TriggerOutPolarity.Normal));
+                Assert.Equal((ulong)TriggerOutRouter.TrigOutputMux.SweepTrigInput, Latch(hardwareManager, "DifTrgOutTriggerTwoOutMux"));
+                Assert.Equal(0ul, Latch(hardwareManager, "DifTrgOutTriggerTwoOutEnable"));
+
+                // No BBIQ router in this instrument: nothing is written, the request is kept.
+                TriggerOutConfig bbiq = Config(TriggerOutConfig.TriggerOutDataType.BBIQ, TriggerSource.InternalSweep, TriggerOutType.InternalSweep, TriggerOutPolarity.Invert);
+                manager.SetupTrigger1Out(bbiq);
+                Assert.Equal(0ul, Latch(hardwareManager, "DifTrgOutTriggerOneOutPolarity"));
+                Assert.Equal(bbiq, manager.CurrentTrigger1OutConfig);
+
+                // The PXI trigger out is ignored on an instrument without it.
+                TriggerOutConfig pxi = Config(TriggerOutConfig.TriggerOutDataType.SweptBuckets, TriggerSource.InternalSweep, TriggerOutType.InternalSweep, TriggerOutPolarity.Invert);
+                pxi.PxiTriggerOutputIndex = 2;
+                manager.SetupPxiTriggerOut(pxi);
+                Assert.Equal(0, Get<ToronadoTriggerOutRouter>(hardwareManager, "ToronadoTriggerOutRouter").PxiTriggerOutMux);
+
+                // Measuring raises the CPU outputs until it stops.
+                ToronadoTriggerOutRouter router = Get<ToronadoTriggerOutRouter>(hardwareManager, "ToronadoTriggerOutRouter");
+                router.MeasuringStarted();
+                Assert.Equal(1ul, Latch(hardwareManager, "DifTrgOutTriggerOneCpuOut"));
+                router.MeasuringStopped();
+                Assert.Equal(0ul, Latch(hardwareManager, "DifTrgOutTriggerOneCpuOut"));
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+    }
+}
