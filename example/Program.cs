@@ -6,9 +6,10 @@
 //
 // A step is "Object.Member=value" (sets a field or property) or "Object.Method(arg,...)" (calls a
 // method and prints what it returns); "Object.Member" prints a field or property. The object is a
-// hardware object or, failing that, a cal file of the data folder or StatusReporter (the published
-// instrument status); an argument of a cal-file type names a cal file and one of the signal source
-// type names a source by its VISA address. The object "HadsHardwareSettling" is the queue of
+// hardware object or, failing that, a cal file of the data folder, StatusReporter (the published
+// instrument status) or SharedTriggerManager (the owners of the shared card-cage trigger lines);
+// an argument of a cal-file type names a cal file and one of the signal source type names a
+// source by its VISA address. The object "HadsHardwareSettling" is the queue of
 // pending settling time. An argument "@name" is the segment list of a sweep of sweeps.Example.xml,
 // "@name[i]" one of its segments, or else the object(s) of an argument of arguments.Example.xml;
 // "a;b;c" is an array of values.
@@ -149,6 +150,9 @@ namespace HadsExample
             // The instrument status that the hardware publishes (lock status, reference source, ...).
             if (target == null && step.Substring(0, dot) == "StatusReporter")
                 target = StatusReporter.Instance;
+            // The owner table of the shared card-cage trigger lines and trigger out gates.
+            if (target == null && step.Substring(0, dot) == "SharedTriggerManager")
+                target = SharedTriggerManager.Instance;
             // An object of the arguments file: "@name" (its first object) or "@name[i]".
             if (target == null && step.StartsWith("@"))
                 target = ArgumentObject(step.Substring(1, dot - 1));
@@ -369,7 +373,8 @@ namespace HadsExample
         /// Reads the sweeps file: each Sweep element holds its segments, each object element is a
         /// HADS class by its short name. An object's attributes set its members ("a.b" sets member b
         /// of member a); those named after the parameters of a public constructor are handed to it.
-        /// A child element named after a list member holds the objects added to that list.
+        /// A child element named after a list member holds the objects added to that list, one named
+        /// after another member the object of that member.
         /// </summary>
         public static System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<SweepSegmentInfo>> ReadSweeps(string path)
         {
@@ -411,6 +416,17 @@ namespace HadsExample
             }
             foreach (XmlElement list in element.ChildNodes.OfType<XmlElement>())
             {
+                // A child element named after a member that is not a list holds the object of
+                // that member (its one child element).
+                MemberInfo member = FindMember(target, list.LocalName);
+                Type memberType = member is PropertyInfo ? ((PropertyInfo)member).PropertyType : ((FieldInfo)member).FieldType;
+                if (!typeof(System.Collections.IList).IsAssignableFrom(memberType))
+                {
+                    object value = BuildObject(list.ChildNodes.OfType<XmlElement>().First());
+                    if (member is PropertyInfo) ((PropertyInfo)member).SetValue(target, value);
+                    else ((FieldInfo)member).SetValue(target, value);
+                    continue;
+                }
                 System.Collections.IList items = (System.Collections.IList)GetMember(target, list.LocalName);
                 foreach (XmlElement item in list.ChildNodes.OfType<XmlElement>())
                     items.Add(BuildObject(item));

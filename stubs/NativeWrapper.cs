@@ -75,74 +75,99 @@ namespace NativeWrapper
         }
     }
     /// <summary>
-    /// A session on a driver. One opened on the path of a bridge of the devices file is bound by its
-    /// first control call to the channel whose (zero padded ASCII) name that call hands in; its writes
-    /// go to the channel and its reads take what the channel was given. Reads and writes are
-    /// overlapped: they come back pending and EndIO completes them (a read with nothing to take times
-    /// out). A session on no bridge reaches nothing.
+    /// A session on a device file. A path of the model's driver devices (HwMgr DriverDevice) opens
+    /// that device, another path an existing file; any other path fails to open. On a driver device a
+    /// control call waits for one of its interrupts and a read takes its capture memory; both complete
+    /// as the device gives them (see DriverDevice). A session on the path of a bridge of the model is
+    /// bound by its first control call to the channel whose (zero padded ASCII) name that call hands
+    /// in; its writes go to the channel and its reads take what the channel was given, both pending
+    /// until EndIO (a read with nothing to take times out).
     /// </summary>
     public partial class IOSession : global::System.IDisposable
     {
+        private readonly global::HwMgr.Devices.DriverDevice m_Device;
         private readonly global::HwMgr.Devices.NonTransparentBridgeDevice m_Bridge;
         private global::HwMgr.Devices.NonTransparentBridgeDevice.NamedChannel m_Channel;
         public IOSession(string deviceName, string hardwareSuffix) { }
         public global::NativeWrapper.IOResult BeginRead(object data, uint arg1, object readFifoContext)
         {
-            if (m_Channel == null)
-                return default;
-            var pinned = (global::HwMgr.SafePinnedObject)data;
-            var channel = m_Channel;
-            var result = new global::NativeWrapper.IOResult { IOPending = true };
-            result.Complete = timeout =>
+            global::HwMgr.SafePinnedObject pinned = data as global::HwMgr.SafePinnedObject;
+            if (m_Channel != null)
             {
-                int n = channel.Take((byte[])pinned.Target, pinned.Offset, (int)arg1, timeout);
-                result.NumBytesTransferred = (uint)n;
-                return n > 0 ? global::NativeWrapper.IOResult.IOStatus.Success : global::NativeWrapper.IOResult.IOStatus.Timeout;
-            };
-            return result;
+                var channel = m_Channel;
+                var read = new global::NativeWrapper.IOResult { IOPending = true };
+                read.Complete = timeout =>
+                {
+                    int n = channel.Take((byte[])pinned.Target, pinned.Offset, (int)arg1, timeout);
+                    read.NumBytesTransferred = (uint)n;
+                    return n > 0 ? global::NativeWrapper.IOResult.IOStatus.Success : global::NativeWrapper.IOResult.IOStatus.Timeout;
+                };
+                return read;
+            }
+            int[] buffer = pinned != null ? pinned.Target as int[] : null;
+            if (m_Device == null || buffer == null)
+                return new global::NativeWrapper.IOResult { IOPending = false, CompletedSynchronously = false, ErrorCode = 1 };
+            m_Device.Read(buffer, pinned.Offset, (int)(arg1 / sizeof(int)));
+            return Pending(true, arg1);
         }
-        /// <summary>Completes an I/O begun by this session: 0 when done, 1 when one of waitHandles was signalled first, 258 on timeout.</summary>
+        /// <summary>Waits for the I/O or one of the handles: 0 when the I/O completed, i + 1 when handle i
+        /// was signalled, WaitHandle.WaitTimeout (258) when the time ran out (-1: no limit).</summary>
         public int EndIO(object ioResult, global::System.Collections.Generic.List<global::System.Threading.WaitHandle> waitHandles, int waitMsTimeout)
         {
-            var result = ioResult as global::NativeWrapper.IOResult;
-            if (result == null || result.Complete == null)
-                return default;
-            if (waitHandles != null && waitHandles.Count > 0 && global::System.Threading.WaitHandle.WaitAny(waitHandles.ToArray(), 0) != global::System.Threading.WaitHandle.WaitTimeout)
-                return global::NativeWrapper.IOResult.IOStatus.Signaled;
-            int status = result.Complete(waitMsTimeout);
-            result.IsCompleted = status == global::NativeWrapper.IOResult.IOStatus.Success;
-            return status;
+            var result = (global::NativeWrapper.IOResult)ioResult;
+            if (result.Complete != null)
+            {
+                if (waitHandles != null && waitHandles.Count > 0 && global::System.Threading.WaitHandle.WaitAny(waitHandles.ToArray(), 0) != global::System.Threading.WaitHandle.WaitTimeout)
+                    return global::NativeWrapper.IOResult.IOStatus.Signaled;
+                int status = result.Complete(waitMsTimeout);
+                result.IsCompleted = status == global::NativeWrapper.IOResult.IOStatus.Success;
+                return status;
+            }
+            var handles = new global::System.Collections.Generic.List<global::System.Threading.WaitHandle>();
+            handles.Add(result.AsyncWaitHandle);
+            if (waitHandles != null)
+                handles.AddRange(waitHandles);
+            return global::System.Threading.WaitHandle.WaitAny(handles.ToArray(), waitMsTimeout);
         }
-        public bool CancelIO() { return default; }
+        public bool CancelIO() { return true; }
         public bool GetResult(global::NativeWrapper.IOResult ioResult, out uint retVal)
         {
             retVal = ioResult == null ? 0 : ioResult.NumBytesTransferred;
             return ioResult != null && ioResult.IsCompleted && ioResult.ErrorCode == 0;
         }
-        public int GetLastError() { return default; }
+        public int GetLastError() { return 0; }
         public global::NativeWrapper.IOResult BeginWrite(object pinnedDataBuffer, uint arg1, global::HwMgr.OverlapInfo<int> writeFifoContext)
         {
             if (m_Channel == null)
                 return default;
             var pinned = (global::HwMgr.SafePinnedObject)pinnedDataBuffer;
             m_Channel.Write((byte[])pinned.Target, pinned.Offset, (int)arg1);
-            var result = new global::NativeWrapper.IOResult { IOPending = true, NumBytesTransferred = arg1 };
-            result.Complete = timeout => global::NativeWrapper.IOResult.IOStatus.Success;
-            return result;
+            var write = new global::NativeWrapper.IOResult { IOPending = true, NumBytesTransferred = arg1 };
+            write.Complete = timeout => global::NativeWrapper.IOResult.IOStatus.Success;
+            return write;
         }
+        /// <summary>Waits for an interrupt of the device: pending until the device raises it. On a bridge, binds the channel named.</summary>
         public global::NativeWrapper.IOResult BeginControl(uint iOCTL_PHYSICS_WAIT4IRQ, global::HwMgr.SafePinnedObject arg1, object pinnedDataBuffer, object ctxEventP)
         {
-            if (m_Bridge == null || !(arg1.Target is byte[]))
-                return default;
-            // The bind: the input buffer names the channel.
-            byte[] name = (byte[])arg1.Target;
-            int end = global::System.Array.IndexOf(name, (byte)0);
-            m_Channel = m_Bridge.GetChannel(global::System.Text.Encoding.ASCII.GetString(name, 0, end < 0 ? name.Length : end));
-            return new global::NativeWrapper.IOResult { IsCompleted = true, CompletedSynchronously = true };
+            if (m_Bridge != null && arg1.Target is byte[])
+            {
+                byte[] name = (byte[])arg1.Target;
+                int end = global::System.Array.IndexOf(name, (byte)0);
+                m_Channel = m_Bridge.GetChannel(global::System.Text.Encoding.ASCII.GetString(name, 0, end < 0 ? name.Length : end));
+                return new global::NativeWrapper.IOResult { IsCompleted = true, CompletedSynchronously = true };
+            }
+            if (m_Device == null)
+                return new global::NativeWrapper.IOResult { IOPending = false, CompletedSynchronously = false, ErrorCode = 1 };
+            return Pending(m_Device.Interrupts, 0);
         }
         public IOSession(string pathName, global::System.IO.FileAccess readWrite, global::System.IO.FileShare readWrite2, bool arg3)
         {
             m_Bridge = global::HwMgr.HardwareManager.Instance.GetBridgeByPath(pathName);
+            if (m_Bridge != null)
+                return;
+            m_Device = global::HwMgr.HardwareManager.Instance.GetDriverDevice(pathName);
+            if (m_Device == null && !global::System.IO.File.Exists(pathName))
+                throw new global::System.IO.FileNotFoundException("no device " + pathName, pathName);
         }
         public void Dispose() { }
         public global::NativeWrapper.IOResult Read(global::HwMgr.SafePinnedObject arg0, uint arg1) { return default; }
@@ -150,6 +175,17 @@ namespace NativeWrapper
         public global::NativeWrapper.IOResult BeginControl(object execControl, global::HwMgr.SafePinnedObject arg1, global::HwMgr.SafePinnedObject arg2) { return default; }
         public global::NativeWrapper.IOResult BeginRead(global::HwMgr.SafePinnedObject inBuffer, uint readCount) { return default; }
         public IOSession() { }
+
+        private static global::NativeWrapper.IOResult Pending(bool completed, uint bytes)
+        {
+            return new global::NativeWrapper.IOResult
+            {
+                IOPending = true,
+                IsCompleted = completed,
+                NumBytesTransferred = completed ? bytes : 0,
+                AsyncWaitHandle = new global::System.Threading.ManualResetEvent(completed),
+            };
+        }
     }
     /// <summary>What IOSession.EndIO returns, as read by the FIFO ports: completion, abort (an extra handle signalled) or timeout.</summary>
     public enum WaitForCompletionOrAbort { Completion = 0, Abort = 1, Timeout = 258 }
