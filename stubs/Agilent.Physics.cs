@@ -224,10 +224,12 @@ namespace Agilent.Physics
     public enum FrequencyReferenceType { AnalogSource, Internal, ExternalRF, InternalReference, ExternalPulse, ExternalReference, Internal10MHz, ExternalPPS, UnknownType, InternalSingleSynthesizer, ExternalDivided }
     /// <summary>How a sweep is gated (the host's gate methods).</summary>
     /// <summary>The gate methods. GMLogAmp, the method of a gate config that nobody set (the
-    /// ungated alignment acquisitions keep it), is the gate switched off: it shares Disable's value.</summary>
-    public enum GateMethod { Gate, Hardware, Software, FullGate, None, UnGated, NUDGE, SupersweepGate, Hybrid, VideoAveragingGating, Normal, LO, CPU, FSM, Disable, TriggeredGate, TriggeredModeHardware, LODivert, GMLogAmp = Disable }
+    /// ungated alignment acquisitions keep it), is the gate switched off: it shares Disable's value.
+    /// TriggeredGate, the frequency counter's gate that one CPU trigger opens for its length, is the
+    /// digitizer gate's Disable method too (with source None, which GateAndImmediateTrigger names).</summary>
+    public enum GateMethod { Gate, Hardware, Software, FullGate, None, UnGated, NUDGE, SupersweepGate, Hybrid, VideoAveragingGating, Normal, LO, CPU, FSM, Disable, TriggeredModeHardware, LODivert, GMLogAmp = Disable, TriggeredGate = Disable }
     public enum GateSlope { Positive, Negative, GSPositive }
-    public enum GateSource { RFBurstGateTrigger, IQ_RBW, Ext1, Ext2, ExtRF, LO, Periodic, FreeRun, BurstCarrier, Frame, None, Video, WidebandTvTrigger, IF1, External1, External2, AlwaysArmed, ExternalMD0, ExternalMD1, ExternalMD2, ExternalMD3, ExternalMD4, ExternalMD5, ExternalMD6, ExternalMD7, GateSourceOff, GateAndImmediateTrigger, GSRF }
+    public enum GateSource { RFBurstGateTrigger, IQ_RBW, Ext1, Ext2, ExtRF, LO, Periodic, FreeRun, BurstCarrier, Frame, None, Video, WidebandTvTrigger, IF1, External1, External2, AlwaysArmed, ExternalMD0, ExternalMD1, ExternalMD2, ExternalMD3, ExternalMD4, ExternalMD5, ExternalMD6, ExternalMD7, GateSourceOff, GSRF, GateAndImmediateTrigger = None }
     public enum GateType { Peak, Gated, Edge, Time, UnGated, LOMODE, Off, SWEEP, Rising, Pulsed, Auto, LevelSensitive, GatedPeriod, PeriodComplete, GTStandard }
     public partial class GeneralRequirement
     {

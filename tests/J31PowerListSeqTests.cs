@@ -19,6 +19,88 @@ namespace HadsTests
             return squared;
         }
 
+        private static readonly string[] s_FreqCount =
+        {
+            "SacqFreqCountGenerator.EarlyConfigure(@fcConfig,@fcResult)", "SacqFreqCountGenerator.LateConfigure(@abort)",
+            "SacqFreqCountGenerator.SetupTrigger(@abort)", "SacqFreqCountGenerator.ArmTrigger(@abort)",
+            "SacqFreqCountGenerator.VerifyTrigger(@abort)", "SacqFreqCountGenerator.AutoRetrieval(@abort)",
+            "SacqFreqCountGenerator.PostAcquire()", "SacqFreqCountGenerator.DoneWithHw()",
+        };
+
+        [Fact]
+        public void AFrequencyCountFromTheStartGivesTheCountedIfFrequency()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                string[] results = s_FreqCount.Select(step => HadsExample.Program.RunStep(hardwareManager, step)).ToArray();
+                Assert.Equal(new[] { "True", "True", "sacqReturnOK", "sacqReturnOK", "sacqReturnOK", "True", "True", "True" }, results);
+                // 100000 zero crossings and half a cycle over 300000 clocks of 30 MHz.
+                Assert.Equal("10000050", HadsExample.Program.RunStep(hardwareManager, "@fcResult.IFFreqCount"));
+                Assert.Equal(300000ul, hardwareManager.GetLatch("DifGateGateLength").Value);
+                // The counter is left disabled and cleared.
+                Assert.Equal(0ul, hardwareManager.GetLatch("DifFreqCountCntEn").Value);
+                Assert.Equal(0ul, hardwareManager.GetLatch("DifFreqCountCntClr").Value);
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        private static SacqFreqCountConfig FreqCountConfig(double ifBw, double gate, GateMethod method)
+        {
+            SacqFreqCountConfig config = new SacqFreqCountConfig();
+            config.IfBw = ifBw;
+            config.IfBwType = IfBwTypeSELECT.ifbwGAUSSIAN;
+            config.TriggerConfig.TriggerType = TriggerSource.TriggerFreeRun;
+            config.GateConfig.GateMethod = method;
+            config.GateConfig.GateSource = GateSource.GateAndImmediateTrigger;
+            config.GateConfig.GateDuration = gate;
+            return config;
+        }
+
+        [Fact]
+        public void TheCountGateIsHeldWithinItsLimitsAndSignedCountsAreUnpacked()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                SacqFreqCountGenerator generator = (SacqFreqCountGenerator)hardwareManager.GetHardware("SacqFreqCountGenerator", null);
+                AbortHandler abort = new AbortHandler();
+
+                // A gate shorter than 0.15 / IF bandwidth is lengthened to it (150 us at 1 kHz), a
+                // longer one than 0.559 s cut to that; the config keeps the gate used.
+                SacqFreqCountConfig config = FreqCountConfig(1e3, 10e-6, GateMethod.TriggeredGate);
+                SacqFreqCountResult result = new SacqFreqCountResult();
+                Assert.True(generator.EarlyConfigure(config, result));
+                Assert.True(generator.LateConfigure(abort));
+                Assert.Equal(150e-6, config.GateConfig.GateDuration, 12);
+                Assert.Equal(4500ul, hardwareManager.GetLatch("DifGateGateLength").Value);
+                config = FreqCountConfig(1e6, 2.0, GateMethod.TriggeredGate);
+                Assert.True(generator.EarlyConfigure(config, result));
+                Assert.True(generator.LateConfigure(abort));
+                Assert.Equal(0.559, config.GateConfig.GateDuration, 12);
+
+                // The counter's fields are signed: 29 bits of zero crossings, 17 bits of phase (a
+                // fraction of a cycle). -2 crossings and -0.25 cycle over 30000 clocks: -2250 Hz.
+                hardwareManager.GetLatch("DifFreqCountZeroCrossCount").Set(0x1FFFFFFEu);
+                hardwareManager.GetLatch("DifFreqCountDeltaPhase").Set(0x1C000u);
+                hardwareManager.GetLatch("DifFreqCountCountPeriod").Set(30000u);
+                Assert.True(generator.AutoRetrieval(abort));
+                Assert.Equal(-2250.0, result.IFFreqCount, 6);
+
+                // A gate that is not the triggered one cannot give a count.
+                config = FreqCountConfig(1e6, 0.01, GateMethod.FSM);
+                Assert.True(generator.EarlyConfigure(config, result));
+                Assert.Equal(SacqReturnCODE.sacqReturnSPEC_INVALID, generator.VerifyTrigger(abort));
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
         [Fact]
         public void BoxCarChannelsWeighTheirEdgeBinsByTheFractionCoveredUnlessUnweighted()
         {
