@@ -66,6 +66,14 @@ namespace HADS
         }
 
         /// <summary>
+        /// True when the output carries the front end's auto-matching trigger.
+        /// </summary>
+        public bool AutomatchingEnabled
+        {
+            get { return (m_TriggerSourceSetting == Agilent.Physics.TriggerSource.FeAutoMatching); }
+        }
+
+        /// <summary>
         /// A null source leaves every field unchanged.
         /// </summary>
         public void copyFrom(TriggerOutConfig source)

@@ -47,7 +47,7 @@ namespace Agilent.CommonBaseband.HWControl
         public bool ReverseFrequency { get; set; }
         public int ncor { get; set; }
         public int N { get; set; }
-        public object NeedApply { get; set; }
+        public global::Agilent.SAPhysics.BBIQ.CalApplyMask NeedApply { get; set; }
     }
     /// <summary>The lock a port takes while it changes its event subscriptions.</summary>
     public partial class EventMutex
@@ -132,9 +132,10 @@ namespace Agilent.CommonBaseband.HWControl
     public partial class Filter
     {
         /// <summary>How taps are applied: Complex taps are interleaved, real part first.</summary>
-        public enum FilterModes { Complex, Real, Default, OUTPUT_FILTER, Realtime, Void }
-        /// <summary>Filter shapes. Off is 0: a setting of 0 means no filter is on.</summary>
-        public enum FilterShapes { Off, Custom, Low, Gaussian, RaisedCosine, RootCosine, RootShortNyquist, ShortNyquist, Pulse, ZeroSpan, None }
+        public enum FilterModes { Complex, Real, Default, OUTPUT_FILTER, Realtime, Void, AUTO, MANUAL }
+        /// <summary>Filter shapes. Off is 0: a setting of 0 means no filter is on (OFF is its other name).
+        /// NOT_SPECIFIED keeps the taps loaded last.</summary>
+        public enum FilterShapes { Off, Custom, Low, Gaussian, RaisedCosine, RootCosine, RootShortNyquist, ShortNyquist, Pulse, ZeroSpan, None, NOT_SPECIFIED, OFF = Off }
 
         private double[] m_CustomTaps = new double[0];
         public FilterShapes Shape { get; set; }
@@ -244,7 +245,7 @@ namespace Agilent.CommonBaseband.HWControl
         public int BlocksPerCapture { get; set; }
         public object OutputDataType { get; set; }
         public object DataSampleSize { get; set; }
-        public global::Agilent.CommonBaseband.HWControl.ReceiverChannelAccumulation Accumulation { get; set; }
+        public global::Agilent.CommonBaseband.HWControl.ReceiverChannelAccumulation Accumulation { get; set; } = new global::Agilent.CommonBaseband.HWControl.ReceiverChannelAccumulation();
         public bool FifoMode { get; set; }
         public global::Agilent.CommonBaseband.HWControl.CaptureMemorySegment CaptureSegment { get; set; }
         public bool SyncFreeRun { get; set; }
@@ -360,6 +361,9 @@ namespace Agilent.CommonBaseband.HWControl
     public partial class ReceiverChannelAccumulation
     {
         public object Mode { get; set; }
+        /// <summary>The histogram's magnitude bits (bins are 2^HistogramISize) and whether out-of-range samples are counted.</summary>
+        public int HistogramISize { get; set; }
+        public bool HistogramOutOfRange { get; set; }
     }
     /// <summary>
     /// Events a receiver raises. The host's numbering is not had here: the values run from 0 to
@@ -405,7 +409,9 @@ namespace Agilent.CommonBaseband.HWControl
     /// <summary>The capture set-up a receiver reports for an acquisition, to be handed back when its data are output.</summary>
     public partial class CaptureSettings
     {
-        public object[] Channel { get; set; }
+        public global::Agilent.CommonBaseband.HWControl.CaptureSettings.ChannelSettings[] Channel { get; set; }
+        /// <summary>A channel's capture set-up: Pack 2 is 32-bit samples.</summary>
+        public partial class ChannelSettings { public int Pack { get; set; } }
     }
     /// <summary>Detector of the real-time spectrum hardware.</summary>
     public enum DetectorModeType { Positive, Negative, Average, RMS }
@@ -502,8 +508,11 @@ namespace Agilent.CommonBaseband.HWControl
     {
         public static global::Agilent.Physics.CommandRegister CommandRegister { get; set; }
         public static global::Agilent.Physics.RxFpgaControlRegister ControlRegister { get; set; }
-        public global::Agilent.Physics.Meas0 Meas0 { get; set; }
-        public global::Agilent.Physics.FastCap FastCap { get; set; }
+        public global::Agilent.Physics.Meas0 Meas0 { get; set; } = new global::Agilent.Physics.Meas0();
+        public global::Agilent.Physics.FastCap FastCap { get; set; } = new global::Agilent.Physics.FastCap();
+        /// <summary>The measurement input mux: which sources feed the measurement instances.</summary>
+        public global::Agilent.CommonBaseband.HWControl.RxFpga.MuxRegister Mux { get; } = new global::Agilent.CommonBaseband.HWControl.RxFpga.MuxRegister();
+        public partial class MuxRegister : global::Agilent.CommonBaseband.HWControl.RxFpga.Register { public global::Agilent.Physics.MuxConnections Enable { get; set; } }
         public void SetSampleSelect(object activePort, int arg1, global::System.ArraySegment<int> arg2, int arg3) { }
         public void Apply(object activePort, bool arg1) { }
         /// <summary>Optional features an FPGA image may have.</summary>
@@ -538,6 +547,8 @@ namespace Agilent.CommonBaseband.HWControl
         }
         public partial class ControlBits : global::Agilent.CommonBaseband.HWControl.RxFpga.Register
         {
+            public int Meas0_ForceIdle { get; set; }
+            public int Meas1_ForceIdle { get; set; }
             public int ADC15Bit { get; set; }
             public int AIF255Mark0 { get; set; }
             public int AIF255Mark1 { get; set; }
@@ -697,6 +708,7 @@ namespace Agilent.CommonBaseband.HWControl
         public partial class AdcBits : global::Agilent.CommonBaseband.HWControl.RxFpga.Register
         {
             public int Invert { get; set; }
+            public int DitherCtrl { get; set; }
         }
     }
 
@@ -977,7 +989,10 @@ namespace Agilent.CommonBaseband.HWControl
         public global::Agilent.CommonBaseband.HWControl.Feldspar.ModeFields ModeA { get; } = new global::Agilent.CommonBaseband.HWControl.Feldspar.ModeFields();
         public global::Agilent.CommonBaseband.HWControl.Feldspar.OfdmFields Ofdm { get; } = new global::Agilent.CommonBaseband.HWControl.Feldspar.OfdmFields();
         public global::Agilent.CommonBaseband.HWControl.Feldspar.FilterModeFields FilterMode2 { get; } = new global::Agilent.CommonBaseband.HWControl.Feldspar.FilterModeFields();
+        /// <summary>The offset added to output A's I (and Q) data.</summary>
+        public global::Agilent.CommonBaseband.HWControl.Feldspar.OffsetFields OffsetOutA { get; } = new global::Agilent.CommonBaseband.HWControl.Feldspar.OffsetFields();
         public void Apply() { }
+        public partial class OffsetFields { public int I { get; set; } public int Q { get; set; } }
         public partial class ModeFields { public int OutputType { get; set; } }
         public partial class OfdmFields { public int Offset { get; set; } }
         public partial class FilterModeFields { public int Function { get; set; } }
@@ -1004,5 +1019,74 @@ namespace Agilent.CommonBaseband.HWControl
         public TriggerAdjustments GetTriggerAdjustments() { return m_TriggerAdjustments; }
         /// <summary>The clock phase offsets of channels 1 and 2 against the decimated clocks; 0 with no board.</summary>
         public void GetTriggerAdjustments(out double clkPhaseOffsetCh1, out double clkPhaseOffsetCh2) { clkPhaseOffsetCh1 = 0; clkPhaseOffsetCh2 = 0; }
+    }
+}
+namespace Agilent.CommonBaseband.HWControl
+{
+    /// <summary>
+    /// The EMC part of a receiver (EMI detectors, monitor spectrum and fast power on the FFT engine):
+    /// it keeps the settings it is given. With no board it has no detector compensation to apply.
+    /// </summary>
+    public partial class EMC
+    {
+        /// <summary>The measurement the EMC part runs.</summary>
+        public enum MeasurementType { None, FastPower, MonitorSpectrum, EMIDetector }
+        /// <summary>The detectors an EMI detector channel can be set to.</summary>
+        public enum EMIDetectorModeType { ADC5PointTriangular, AccumulatedSquaredMagnitude, RMS, Peak, QPeak, Average, Sample, PeakHold, NPeak }
+        /// <summary>Where a swept EMC measurement is.</summary>
+        public enum EMCState { EMCIdle, START, NEXT, SweepCompleted }
+        private readonly EMIDetectorModeType[] m_DetectorModes = new EMIDetectorModeType[4];
+        public bool Available { get; set; } = true;
+        public MeasurementType ActiveMeasurement { get; set; }
+        public EMCState EMCCurrentState { get; set; }
+        public int NumberOfDetectors { get; set; }
+        public int NumberOfCaptureBlock { get; set; }
+        /// <summary>FFT and window lengths as powers of 2.</summary>
+        public int FFTLength { get; set; }
+        public int WindowLength { get; set; }
+        public int OverlapFactor { get; set; }
+        public int DetectorDecimationRate { get; set; } = 1;
+        public int MeterBinSwappedIndex { get; set; }
+        public global::Agilent.CommonBaseband.HWControl.IEmcFftWindow FftWindow { get; set; }
+        public double CenterFrequency { get; private set; }
+        public double SampleRate { get; private set; }
+        public double DwellTime { get; private set; }
+        public double DetectorCompensation { get; private set; } = 1.0;
+        public double StandardDetectorOutSampleRate { get; set; }
+        /// <summary>The gain of each detector's output (unity).</summary>
+        public double[] DetectorScaleFactors { get; } = { 1.0, 1.0, 1.0, 1.0 };
+        /// <summary>CISPR peak compensation of the detectors: none is needed with no board's detectors measured.</summary>
+        public bool IsCISPRComopensationNeeded { get; set; }
+        public int CISPRCompensationQPDIndex { get; set; } = -1;
+        public int CISPRCompensationRMSAvgIndex { get; set; } = -1;
+        public int CISPRCompensationEMIAvgIndex { get; set; } = -1;
+        public bool GetDetectorPeakCompensation(int detector) { return false; }
+        public double PeakCompensationQPDandRMSAvg(double peak, double qpd, double rmsAvg, bool log) { return peak; }
+        public double PeakCompensationQPDandEMIAvg(double peak, double qpd, double emiAvg, bool log) { return peak; }
+        public EMIDetectorModeType GetDetectorMode(int detector) { return m_DetectorModes[detector]; }
+        public void SetDetectorMode(EMIDetectorModeType mode, int detector) { m_DetectorModes[detector] = mode; }
+        /// <summary>Sets a detector's mode; true when it was taken.</summary>
+        public bool SetDetectorModes(EMIDetectorModeType mode, int detector)
+        {
+            m_DetectorModes[detector] = mode;
+            return true;
+        }
+        public void SetReprogramFPGA(bool reprogram) { }
+        public void SetCenterFrequency(double frequency) { CenterFrequency = frequency; }
+        public void SetSampleRate(double sampleRate) { SampleRate = sampleRate; }
+        public void SetDwellTime(double seconds) { DwellTime = seconds; }
+        public void SetDetectorCompensation(double gain) { DetectorCompensation = gain; }
+        public void FindCISPRDetectors(double rbw) { }
+        /// <summary>The largest spectrum overlap (percent) the FFT engine allows: none without a board.</summary>
+        public double FindMaxOverlap(int binsPerRbw, double rbw, int fftSize) { return 0.0; }
+        public void SetWindowTaps(int windowLength, int fftSize, int binsPerRbw, double rbw, bool spectrumOnly, bool gaussianOnly) { }
+        public void SetTukeyWindowTaps(int windowLength, int fftSize, int binsPerRbw, int overlap, double rbw, bool gaussianOnly) { }
+        public void ConfigEMIParameters() { }
+        public void ConfigFastPowerParameters() { }
+    }
+    public partial class Receiver
+    {
+        /// <summary>The receiver's EMC part.</summary>
+        public global::Agilent.CommonBaseband.HWControl.EMC EMC { get; } = new global::Agilent.CommonBaseband.HWControl.EMC();
     }
 }

@@ -7,6 +7,12 @@ namespace Agilent.Physics.Timing
     {
         public static global::System.DateTime CalFileEntryToDateTime(object alignmentTime) { return default; }
     }
+    /// <summary>Times named segments of a call stack for profiling; nothing is kept here.</summary>
+    public partial class CallStackTimer
+    {
+        public static void StartSegment(string name) { }
+        public static void StopSegment(string name) { }
+    }
     public partial class CodeTimer
     {
         public void Start() { }

@@ -160,6 +160,9 @@ namespace Agilent.Physics
         public int Count { get; set; }
         public bool Enabled { get; set; }
         public void Connect() { }
+        public void Disconnect() { }
+        /// <summary>Sends count entries of the stream (-1: all) to the receiver; no board takes them.</summary>
+        public void Send(int count, global::System.Threading.WaitHandle abortEvent) { }
     }
     public enum CRFSModulationType { CRFSModulationType_QAM, CRFSModulationType_AM, CRFSModulationType_FM, CRFSModulationType_PM, IQOff, IQOn, AMOnIQOff, IQOnAMOff, ImmMaximum, None, Amplitude, Frequency, Phase }
     public enum CRFSNextTriggerAction { ContinueFromCurrentTimeStep, None, AbortSignal, CompleteCurrentSequence, CompleteCurrentSignal }
@@ -202,6 +205,11 @@ namespace Agilent.Physics
     public partial class FastCap
     {
         public int Mode { get; set; }
+        public int Ctrl { get; set; }
+        public int Len { get; set; }
+        public int DblBuf { get; set; }
+        public int ReadClr { get; set; }
+        public void Apply(bool forceWrite) { }
     }
     public partial class Field
     {
@@ -269,6 +277,15 @@ namespace Agilent.Physics
     }
     public partial class Meas0
     {
+        public int Ctrl { get; set; }
+        public int BlocksRegister { get; set; }
+        public int Blocks { get; set; }
+        public int Hist { get; set; }
+        public int TrigDelay { get; set; }
+        public int MagTrigMode { get; set; }
+        public int Pack { get; set; }
+        public int Accumulate { get; set; }
+        public void Apply(bool forceWrite) { }
         public int IShift { get; set; }
         public int QShift { get; set; }
         public int BlockFill { get; set; }

@@ -4,6 +4,8 @@
 #pragma warning disable
 namespace Agilent.SA.BackusDsp
 {
+    /// <summary>How a window's gain is corrected: Auto scales it to unity gain.</summary>
+    public enum WindowCorrType { Auto, None }
     /// <summary>Direction of a transform: time to frequency (forward) or back.</summary>
     public enum DirectionType { Time_To_FREQ, FREQ_To_Time, Forward, Reverse, Inverse }
     public partial class DspVector

@@ -8,11 +8,9 @@ namespace Agilent.SAPhysics.BBIQ
         public static global::Agilent.SAPhysics.AlignData.StepCalResult CalibrateFrequencyResponse(object receiverApi, global::Agilent.Physics.RFModel.AttenProvision.BbiqInput inputToCalibrate, int numberOfAverages, object calibrationOptions, object arg4, global::System.Threading.AutoResetEvent resetEvent) { return default; }
         public static double[] CorrectionToFrequencyResponse(double[] filterCoeffs) { return default; }
     }
-    public partial class CalApplyMask
-    {
-        public static object Frequency { get; set; }
-        public static object ATTEN_SCALING_IN_TABLE { get; set; }
-    }
+    /// <summary>The parts of a calibration that wait to be applied to the receiver.</summary>
+    [global::System.Flags]
+    public enum CalApplyMask { None = 0, Frequency = 1, ATTEN_SCALING_IN_TABLE = 2 }
     public partial class CaptureMemoryType
     {
         public static object ContinuousLeft { get; set; }

@@ -2,7 +2,7 @@ namespace HADS.SigAcq
 {
     using Agilent.Common.MemoryManager;
     using Agilent.CommonBaseband.HWControl;
-    using Agilent.CommonBaseband.HWControl.EMC;
+    using static Agilent.CommonBaseband.HWControl.EMC;
     using static Agilent.CommonBaseband.HWControl.Filter;
     using static Agilent.CommonBaseband.HWControl.RxFpga;
     using Agilent.Physics;
