@@ -434,7 +434,6 @@ namespace Agilent.CommonBaseband.HWControl
         public static int FeldsparTapCount { get; set; }
         public void Stop() { }
         public object Calibration { get; set; }
-        public global::Agilent.Physics.RTSA RTSA { get; set; }
         public global::Agilent.Physics.ReceiverMemoryManager MemoryManager { get; set; }
         public object SyncScope { get; set; }
         public bool MultiCaptureMode { get; set; }
@@ -468,6 +467,8 @@ namespace Agilent.CommonBaseband.HWControl
     /// <summary>The settings of a receiver: its own and those of its two channels with their filters.</summary>
     public partial class ReceiverSettings
     {
+        /// <summary>The receiver's real-time spectrum part.</summary>
+        public global::Agilent.Physics.RTSA RTSA { get; set; } = new global::Agilent.Physics.RTSA();
         /// <summary>The receiver's trigger output registers (outputs 0 to 2).</summary>
         public global::Agilent.Physics.ReceiverTriggerRegister[] TriggerOutput { get; set; } =
             { new global::Agilent.Physics.ReceiverTriggerRegister(), new global::Agilent.Physics.ReceiverTriggerRegister(), new global::Agilent.Physics.ReceiverTriggerRegister() };
@@ -512,6 +513,15 @@ namespace Agilent.CommonBaseband.HWControl
         public global::Agilent.Physics.FastCap FastCap { get; set; } = new global::Agilent.Physics.FastCap();
         /// <summary>The measurement input mux: which sources feed the measurement instances.</summary>
         public global::Agilent.CommonBaseband.HWControl.RxFpga.MuxRegister Mux { get; } = new global::Agilent.CommonBaseband.HWControl.RxFpga.MuxRegister();
+        /// <summary>The FFT engine's control (the trace pre-shift of the average detector) and its buffer swap counters.</summary>
+        public global::Agilent.CommonBaseband.HWControl.RxFpga.FFTControlRegister FFTControl { get; } = new global::Agilent.CommonBaseband.HWControl.RxFpga.FFTControlRegister();
+        public global::Agilent.CommonBaseband.HWControl.RxFpga.CounterRegister FFTBufferSwapCounter { get; } = new global::Agilent.CommonBaseband.HWControl.RxFpga.CounterRegister();
+        public global::Agilent.CommonBaseband.HWControl.RxFpga.CounterRegister PvTBufferSwapCounter { get; } = new global::Agilent.CommonBaseband.HWControl.RxFpga.CounterRegister();
+        /// <summary>The magnitude trigger delays: the packing delay of measurement 0.</summary>
+        public global::Agilent.CommonBaseband.HWControl.RxFpga.MagTrigDelayRegister MagTrigDelay { get; } = new global::Agilent.CommonBaseband.HWControl.RxFpga.MagTrigDelayRegister();
+        public partial class FFTControlRegister : global::Agilent.CommonBaseband.HWControl.RxFpga.Register { public int FFTTracePreshiftFactor { get; set; } }
+        public partial class CounterRegister : global::Agilent.CommonBaseband.HWControl.RxFpga.Register { public uint Counter { get; set; } }
+        public partial class MagTrigDelayRegister : global::Agilent.CommonBaseband.HWControl.RxFpga.Register { public int Meas0PackDelay { get; set; } }
         public partial class MuxRegister : global::Agilent.CommonBaseband.HWControl.RxFpga.Register { public global::Agilent.Physics.MuxConnections Enable { get; set; } }
         public void SetSampleSelect(object activePort, int arg1, global::System.ArraySegment<int> arg2, int arg3) { }
         public void Apply(object activePort, bool arg1) { }
@@ -556,6 +566,7 @@ namespace Agilent.CommonBaseband.HWControl
         public partial class EventRegister : global::Agilent.CommonBaseband.HWControl.RxFpga.Register
         {
             public int AdcIOverRange { get; set; }
+            public int FFTMemoryReadModeOverflow { get; set; }
             public int AdcQOverRange { get; set; }
             public static global::Agilent.Physics.EventRegisterBits Bits { get; set; }
         }
@@ -573,6 +584,7 @@ namespace Agilent.CommonBaseband.HWControl
         public partial class StatusRegister : global::Agilent.CommonBaseband.HWControl.RxFpga.Register
         {
             public int Settled { get; set; }
+            public int FFTFifoOverflow { get; set; }
         }
         /// <summary>The frequency-domain processor: filter enable, selects, marker resets and the four filter coefficients.</summary>
         public partial class FreqDomainBits : global::Agilent.CommonBaseband.HWControl.RxFpga.Register
@@ -1017,6 +1029,11 @@ namespace Agilent.CommonBaseband.HWControl
         private readonly TriggerAdjustments m_TriggerAdjustments = new TriggerAdjustments();
         /// <summary>The trigger adjustments of the last trigger.</summary>
         public TriggerAdjustments GetTriggerAdjustments() { return m_TriggerAdjustments; }
+        /// <summary>The Feldspar delay, the further delay and the trigger interpolator (valid, alpha, beta) of the last trigger; none measured with no board.</summary>
+        public void GetTriggerAdjustments(out double feldsparDelay, out double delayMore, out int pidValid, out double pidAlpha, out double pidBeta)
+        {
+            feldsparDelay = m_TriggerAdjustments.FeldsparDelay0; delayMore = 0; pidValid = 0; pidAlpha = 0; pidBeta = 0;
+        }
         /// <summary>The clock phase offsets of channels 1 and 2 against the decimated clocks; 0 with no board.</summary>
         public void GetTriggerAdjustments(out double clkPhaseOffsetCh1, out double clkPhaseOffsetCh2) { clkPhaseOffsetCh1 = 0; clkPhaseOffsetCh2 = 0; }
     }
@@ -1086,6 +1103,21 @@ namespace Agilent.CommonBaseband.HWControl
     }
     public partial class Receiver
     {
+        private int m_RTSASwaps;
+        /// <summary>Swaps the real-time buffers: the FFTs the histogram took (those set per update), and whether the mask trigger fired (not without a board).</summary>
+        public int SwapRTSABuffers(global::System.Threading.WaitHandle abortEvent, out bool fmtTriggerDetected)
+        {
+            fmtTriggerDetected = false;
+            RxFpga.FFTBufferSwapCounter.Counter = (uint)++m_RTSASwaps;
+            return RTSA.NumFFTsPerUpdate;
+        }
+        /// <summary>Stops the real-time measurement (done at once without a board) and clears its state.</summary>
+        public bool StopRTSA(global::Agilent.Physics.Timing.DelayWaitHandle waitHandle) { return true; }
+        public void ResetRTSA() { m_RTSASwaps = 0; RxFpga.FFTBufferSwapCounter.Counter = 0; RxFpga.PvTBufferSwapCounter.Counter = 0; RTSA.FMTTriggerState = global::Agilent.Physics.RTSA.FMTTriggerStateType.Disabled; }
+        /// <summary>Whether the slices after the last trigger are all in, and whether a mask or real-time trigger came: none comes without a board.</summary>
+        public bool RTSAPostTriggerComplete() { return false; }
+        public bool PollFMTTrigger(global::System.Threading.WaitHandle abortEvent) { return false; }
+        public bool PollRTSATrigger(global::System.Threading.WaitHandle abortEvent) { return false; }
         /// <summary>The receiver's EMC part.</summary>
         public global::Agilent.CommonBaseband.HWControl.EMC EMC { get; } = new global::Agilent.CommonBaseband.HWControl.EMC();
     }

@@ -37,11 +37,14 @@ namespace Agilent.Physics.Timing
         public double TimeLeft() { return global::System.Math.Max(0.0, m_DelaySec - m_Clock.Elapsed.TotalSeconds); }
         public bool DelayDone() { return TimeLeft() <= 0.0; }
     }
+    /// <summary>A wait limited to a time (seconds) from its making: the milliseconds still left.</summary>
     public partial class DelayWaitHandle
     {
-        public DelayWaitHandle(bool arg0, double arg1) { }
-        public DelayWaitHandle(double arg0, global::System.Threading.EventWaitHandle arg1) { }
-        public object TimeRemainingMs { get; set; }
+        private readonly global::System.Diagnostics.Stopwatch m_Clock = global::System.Diagnostics.Stopwatch.StartNew();
+        private readonly double m_DelaySec;
+        public DelayWaitHandle(bool arg0, double arg1) { m_DelaySec = arg1; }
+        public DelayWaitHandle(double arg0, global::System.Threading.EventWaitHandle arg1) { m_DelaySec = arg0; }
+        public int TimeRemainingMs { get { return (int)global::System.Math.Max(0.0, 1000.0 * m_DelaySec - m_Clock.Elapsed.TotalMilliseconds); } }
         public DelayWaitHandle() { }
     }
     /// <summary>A cal file of doubly flatness rows by index, each for one center frequency and band.</summary>

@@ -221,11 +221,6 @@ namespace Agilent.Physics
     {
         public void Add(global::Agilent.Physics.Field arg0) { }
     }
-    public partial class FMTTriggerStateType
-    {
-        public object Disabled { get; set; }
-        public object PreTriggered { get; set; }
-    }
     /// <summary>Capabilities of a digitizer FPGA; callers keep and compare their names.</summary>
     public enum FpgaCapability { NotSet, DDR, Standard, INTERNAL, EspH, DCBypass4900 }
     public enum FrequencyReferenceLockStatus { Locked, Undetermined, NotApplicable, Unlocked, Vcxo100MHzUnlocked, Vcxo100MHzLocked, SecondLOUnlocked, SecondLOLocked, Ref100MHzFailedToLock, Ref100MHzLock, SecondLOFailedToLock, SecondLOLock, Lock, FailedToLock, Unknown, UnlockedUnknownCause, LockedFullValidation, Ref100MHzUnlocked, Ref100MHzLocked, VCXOUnlocked, VCXOLocked }
@@ -369,7 +364,23 @@ namespace Agilent.Physics
         /// <summary>Measurements the real-time part can run; several may be active at once.</summary>
         [global::System.Flags]
         public enum MeasurementType { None = 0, RTSA = 1, RawFFTBufferIO = 2, RawPvTBufferIO = 4, HistogramFFTBufferIO = 8, Spectrogram = 16, PowerVsTime = 32, Histogram = 64, FMT = 128 }
-        public static global::Agilent.Physics.FMTTriggerStateType FMTTriggerStateType { get; set; }
+        /// <summary>Where the frequency mask trigger is: off, armed with its pre-trigger collected, or triggered.</summary>
+        public enum FMTTriggerStateType { Disabled, PreTriggered, Triggered }
+        public FMTTriggerStateType FMTTriggerState { get; set; }
+        /// <summary>Slices after (positive) or before (negative) the trigger that a power-versus-time capture starts.</summary>
+        public int TriggerDelaySlices { get; set; }
+        /// <summary>Whether the power-versus-time capture triggers on magnitude, and whether its trigger is aligned with the spectrogram's.</summary>
+        public bool PvTMagnitudeTrigger { get; set; }
+        public bool AlignPvTSpectrogramTrigger { get; set; }
+        /// <summary>Pre-trigger slices the last trigger found collected, and the bin of the trigger within its slice (none without a board).</summary>
+        public long PreTriggerSlicesCollected() { return 0; }
+        public long PreTriggerSliceBin() { return 0; }
+        /// <summary>The lengths the current FFT window can take (here the one set).</summary>
+        public int[] WindowLengths { get { return new[] { WindowLength }; } }
+        /// <summary>The window's resolution bandwidth in FFT bins: the stand-in's window (none) is rectangular, one bin.</summary>
+        public double WindowRbwRatio { get { return 1.0; } }
+        /// <summary>The smallest amplitude scale the display takes (1: no scaling).</summary>
+        public double MinAmplitudeScale() { return 1.0; }
         public global::Agilent.Physics.RTSA.MeasurementType ActiveMeasurements { get; set; }
         public bool IsMeasurementActive(global::Agilent.Physics.RTSA.MeasurementType measurement) { return (ActiveMeasurements & measurement) == measurement; }
         public bool Available { get; set; }

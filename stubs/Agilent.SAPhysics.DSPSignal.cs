@@ -83,9 +83,11 @@ namespace Agilent.SAPhysics.DSPSignal
     public partial class DSPSignal : global::Agilent.SAPhysics.DSPSignal.BucketSignal
     {
     }
-    public partial class HistogramSignal
+    /// <summary>A histogram: one count (int) per bin.</summary>
+    public partial class HistogramSignal : global::Agilent.SAPhysics.DSPSignal.Signal
     {
-        public global::Agilent.SAPhysics.DSPSignal.HistogramSignalData Data { get; set; }
+        public HistogramSignal(int bins) : base(1, DataType.ADCInt, bins) { }
+        public HistogramSignal() : this(0) { }
         public int HistogramMemorySize { get; set; }
     }
     public partial class HistogramSignalData : global::Agilent.SAPhysics.DSPSignal.Data

@@ -70,11 +70,12 @@ namespace Agilent.SAPhysics.IQPairs
             public static object SacqGetData { get; set; }
             public static object IQRetrieval { get; set; }
         }
-        public partial class RegisterAddressValueSpec
+        /// <summary>A register to read or write between breakpoints: its address and value.</summary>
+        public partial struct RegisterAddressValueSpec
         {
             public bool RegisterWrite { get; set; }
-            public object Value { get; set; }
-            public object Address { get; set; }
+            public int Value { get; set; }
+            public uint Address { get; set; }
         }
     }
     public partial class FeldsparHardbopControlDataBuffer

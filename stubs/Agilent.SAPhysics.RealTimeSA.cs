@@ -7,7 +7,7 @@ namespace Agilent.SAPhysics.RealTimeSA
     public enum FFTWindowType { FFTWindowTypeNone }
     public partial class SpectrogramPlaybackBuffer
     {
-        public object SliceData { get; set; }
+        public double[] SliceData { get; set; }
     }
 
 }

@@ -46,7 +46,7 @@ namespace HADS.SigAcq
                 if (m_Aif255DataReceiver != null)
                 {
                     // Select the marker receiver for "valid data" from SpikeSA
-                    m_Aif255DataReceiver.MarkerSelect = (int)AIFMarkerType.FMT;
+                    m_Aif255DataReceiver.MarkerSelect = (byte)AIFMarkerType.FMT;
                     //    Toronado driver should be having noop'd markersourceselect (which is effectively
                     //    just ToronadoTriggerManager::SelectMarkerReceiver() in real triggering). Deal with that...
                     m_Aif255DataReceiver.MarkerDataNowAction = true;
@@ -66,7 +66,7 @@ namespace HADS.SigAcq
 
             if (m_Aif255DataReceiver != null)
             {
-                m_Aif255DataReceiver.MarkerSelect = (int)AIFMarkerType.Sample;
+                m_Aif255DataReceiver.MarkerSelect = (byte)AIFMarkerType.Sample;
             }
         }
 

@@ -117,7 +117,7 @@ namespace HADS.SigAcq
         /// <summary>
         /// IQ Configuration that is common to all acquisitions
         /// </summary>
-        protected override Agilent.SAPhysics.SacqIQConfig IQConfig
+        protected override SacqIQConfig IQConfig
         {
             get
             {
@@ -128,7 +128,7 @@ namespace HADS.SigAcq
         /// <summary>
         /// IQ Result that is common to all acquisitions
         /// </summary>
-        protected override Agilent.SAPhysics.SacqIQResult IQResult
+        protected override SacqIQResult IQResult
         {
             get
             {
@@ -1428,8 +1428,8 @@ namespace HADS.SigAcq
                         fetchBuffer,
                         settings.Offset,
                         (uint)settings.Length,
-                        reSpecLogCenter: false,
-                        doUnpack: true,
+                        checkForStale: false,
+                        markData: true,
                         settings.AbortHandler);
                 }
                 else
@@ -1459,13 +1459,13 @@ namespace HADS.SigAcq
                                 outbuf,  // OutputBuffer
                                 ref overRange, // OverRange
                                 section.Info.PvTGainCompensation,
-                                indexSlice: (uint)section.Slice, // IndexSlice
+                                sliceNumber: (uint)section.Slice, // IndexSlice
                                 captureLength, // SliceCount
-                                reSpecLogCenter: false,// ReSpecLogCenter
+                                checkForStale: false,// ReSpecLogCenter
                                 section.Info.PvTAverageDetector,
                                 section.Info.PvTAverageScale,
                                 section.Info.PvTFirstSliceAverageScale,
-                                reusedResultBuffer: null, // ReusedResultBuffer
+                                sliceTimeInfo: null, // ReusedResultBuffer
                                 settings.AbortHandler);
                         }
                         else if (settings.OutputBuffer.GetType().Equals(typeof(Agilent.Common.MemoryManager.ArraySegmentEx<double>)))
@@ -1480,13 +1480,13 @@ namespace HADS.SigAcq
                                 outSeg,  // OutputBuffer
                                 ref overRange, // OverRange
                                 section.Info.PvTGainCompensation,
-                                indexSlice: (uint)section.Slice, // IndexSlice
+                                sliceNumber: (uint)section.Slice, // IndexSlice
                                 captureLength, // SliceCount
-                                reSpecLogCenter: false,// ReSpecLogCenter
+                                checkForStale: false,// ReSpecLogCenter
                                 section.Info.PvTAverageDetector,
                                 section.Info.PvTAverageScale,
                                 section.Info.PvTFirstSliceAverageScale,
-                                reusedResultBuffer: null, // ReusedResultBuffer
+                                sliceTimeInfo: null, // ReusedResultBuffer
                                 settings.AbortHandler);
                         }
                         else
@@ -1499,13 +1499,13 @@ namespace HADS.SigAcq
                                 outSeg,  // OutputBuffer
                                 ref overRange, // OverRange
                                 section.Info.PvTGainCompensation,
-                                indexSlice: (uint)section.Slice, // IndexSlice
+                                sliceNumber: (uint)section.Slice, // IndexSlice
                                 captureLength, // SliceCount
-                                reSpecLogCenter: false,// ReSpecLogCenter
+                                checkForStale: false,// ReSpecLogCenter
                                 section.Info.PvTAverageDetector,
                                 section.Info.PvTAverageScale,
                                 section.Info.PvTFirstSliceAverageScale,
-                                reusedResultBuffer: null, // ReusedResultBuffer
+                                sliceTimeInfo: null, // ReusedResultBuffer
                                 settings.AbortHandler);
                         }
                     }

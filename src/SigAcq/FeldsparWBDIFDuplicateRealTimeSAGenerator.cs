@@ -27,7 +27,7 @@ namespace HADS.SigAcq
         /// <summary>
         /// Returns all capture info
         /// </summary>
-        public override Agilent.Physics.AcquisitionController.DeepCaptureInfo CurrentCaptureInfo
+        public override DeepCaptureInfo CurrentCaptureInfo
         {
             get
             {
@@ -69,7 +69,7 @@ namespace HADS.SigAcq
             return false;
         }
 
-        public override bool SupportedAcquisition(Agilent.Physics.IFConfiguration.SacqBaseConfig config)
+        public override bool SupportedAcquisition(SacqBaseConfig config)
         {
             if (config.SacqReqType == SacqReqTypes.RealTimeSAAcq && config.IFType == Agilent.Physics.IFTypes.WBDIF)
             {
@@ -219,7 +219,7 @@ namespace HADS.SigAcq
 
                 if (m_FeldsparWBDIFTrigger.SetupTrigger(IQConfig.TriggerConfig, triggerIndex, abortHandler))
                 {
-                    returnCode = m_FeldsparWBDIFTrigger.WaitForSettled(IQConfig.TriggerConfig, abortHandler);
+                    returnCode = m_FeldsparWBDIFTrigger.WaitForSettled(IQConfig.TriggerConfig, abortHandler, -1);
                     if (returnCode != SacqReturnCODE.sacqReturnOK)
                     {
                         // A trigger that never settles aborts before any receiver is started.

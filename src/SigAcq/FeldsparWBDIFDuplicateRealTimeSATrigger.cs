@@ -7,7 +7,7 @@ namespace HADS.SigAcq
     public class FeldsparWBDIFDuplicateRealTimeSATrigger : FeldsparWBDIFRealTimeSATrigger
     {
 
-        public override Agilent.Physics.AcquisitionController.SacqReturnCODE VerifyToronadoTrigger(SacqTriggerConfig trigConfig, Agilent.Physics.AbortHandler abortHandle)
+        public override SacqReturnCODE VerifyToronadoTrigger(SacqTriggerConfig trigConfig, Agilent.Physics.AbortHandler abortHandle)
         {
             if (Suffix == "0")
             {

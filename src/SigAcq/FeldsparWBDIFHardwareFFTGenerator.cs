@@ -39,7 +39,7 @@ namespace HADS.SigAcq
             return true;
         }
 
-        public override bool SupportedAcquisition(Agilent.Physics.IFConfiguration.SacqBaseConfig config)
+        public override bool SupportedAcquisition(SacqBaseConfig config)
         {
             if (config.SacqReqType == SacqReqTypes.HardwareFFTAcq && 
                 config.IFType == Agilent.Physics.IFTypes.WBDIF)
@@ -49,7 +49,7 @@ namespace HADS.SigAcq
         }
 
 
-        protected override void SetConfig(Agilent.Physics.IFConfiguration.SacqBaseConfig configIn)
+        protected override void SetConfig(SacqBaseConfig configIn)
         {
             m_HardwareFFTConfig = (SacqHardwareFFTConfig)configIn;
         }
