@@ -164,8 +164,7 @@ namespace HwMgr.Latches
         {
             lock (m_Sync)
             {
-                m_Cancelled = false;
-                if (m_PendingWrites == 0)
+                if (m_PendingWrites == 0 && !m_Cancelled)
                     Monitor.Wait(m_Sync, milliseconds < 0 ? Timeout.Infinite : milliseconds);
                 if (m_Cancelled || m_PendingWrites == 0)
                     return 1;
