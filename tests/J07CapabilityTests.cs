@@ -46,8 +46,10 @@ namespace HadsTests
                 Hashtable[] tables = capabilities.GetAllTriggerCapabilities();
                 Assert.Single(tables);
                 Assert.Equal(new[] { "ToronadoNominalIQ", "SweptToronado" }, (string[])tables[0]["SupportedDIFs"]);
-                // Without trigger hardware the per-source tables are there but hold no limits.
-                Assert.Empty((Hashtable)tables[0][TriggerSource.External1]);
+                // The per-source tables hold the limits of the trigger hardware (the digital IF's
+                // sweep trigger, J28); both external inputs share one table.
+                Assert.Equal(-5.0, ((Hashtable)tables[0][TriggerSource.External1])["LevelMin"]);
+                Assert.Equal(5.0, ((Hashtable)tables[0][TriggerSource.External1])["LevelMax"]);
                 Assert.Same(tables[0][TriggerSource.External1], tables[0][TriggerSource.External2]);
             }
             finally
@@ -123,6 +125,11 @@ namespace HadsTests
                 Assert.Equal("Match failure for DIF capability",
                     Assert.Throws<Exception>(() => capabilities.GetDifCapabilitiesContainer(new DifCapabilitiesSpecifier(IFTypes.NarrowBand))).Message);
 
+                // The start's digitizer (J28/J29) registered its own containers, the swept one first.
+                SweptDifCapabilitiesContainer started = capabilities.GetSweptDifCapabilityContainer();
+                Assert.Equal("SweptToronado", started.Name);
+                int startedCount = capabilities.GetDifCapabilitiesContainers().Length;
+
                 DifCapabilitiesContainer narrow = capabilities.GetNewDifCapabilityContainer();
                 narrow.IFType = IFTypes.NarrowBand.ToString();
                 DifCapabilitiesContainer even = capabilities.GetNewDifCapabilityContainer();
@@ -136,7 +143,7 @@ namespace HadsTests
                 Assert.Same(narrow, capabilities.GetDifCapabilitiesContainer(new DifCapabilitiesSpecifier(IFTypes.NarrowBand)));
                 Assert.Same(even, capabilities.GetDifCapabilitiesContainer(new DifCapabilitiesSpecifier(IFTypes.Default)));
                 Assert.Equal(new[] { narrow }, capabilities.GetAllDifsByType(IFTypes.NarrowBand));
-                Assert.Same(swept, capabilities.GetSweptDifCapabilityContainer());
+                Assert.Same(started, capabilities.GetSweptDifCapabilityContainer());
 
                 capabilities.GetNewDifCapabilityContainer().IFType = IFTypes.NarrowBand.ToString();
                 Assert.Equal("Ambiguous match for DIF capability",
@@ -144,8 +151,8 @@ namespace HadsTests
 
                 // Removing an IF type keeps the swept container of that type.
                 capabilities.RemoveDifCapabilityContainer(IFTypes.NarrowBand);
-                Assert.Equal(2, capabilities.GetDifCapabilitiesContainers().Length);
-                Assert.Same(swept, capabilities.GetSweptDifCapabilityContainer());
+                Assert.Equal(startedCount + 2, capabilities.GetDifCapabilitiesContainers().Length);
+                Assert.Contains(swept, capabilities.GetDifCapabilitiesContainers());
 
                 Assert.Equal("1.0.0.0", even.RequiredVersion.ToString());
                 even.SetRequiredVersion("17.17.0.0");

@@ -35,6 +35,8 @@ namespace HadsTests
                 // The 50 MHz cal file's drive level reached the ALC DAC at the start.
                 Assert.Equal(1200ul, Latch(hardwareManager, "Cal50ALCDriveLevel"));
 
+                // The settling the start queued (relays, attenuators) is waited out first.
+                Settling.WaitForSettling(false, false);
                 calSignals.CalSignalSelection = CalSignals.CalSignalTypes.Cal50MHzCw;
                 calSignals.CalSignalState = true;
                 Assert.Equal(1ul, Latch(hardwareManager, "Cal50Output"));
