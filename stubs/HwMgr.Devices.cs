@@ -94,11 +94,12 @@ namespace HwMgr.Devices
     }
     /// <summary>
     /// A device file that a driver session opens by its path (a &lt;DriverDevice path sourceLatch
-    /// interrupts/&gt; element of the devices file, with &lt;Capture source samples/&gt; children). A
-    /// read of its capture memory gives the samples of the capture source that the latch SourceLatch
-    /// selects (Samples when none are given for it) in order, from the first again when they run out;
-    /// zeros when it has none. Its interrupts come as soon as they are waited for, i.e. the instrument
-    /// triggers and finishes its capture at once, unless Interrupts is false (then none comes).
+    /// heldInterrupts/&gt; element of the devices file, with &lt;Capture source samples/&gt; children).
+    /// A read of its capture memory gives the samples of the capture source that the latch
+    /// SourceLatch selects (Samples when none are given for it) in order, from the first again when
+    /// they run out; zeros when it has none. Its interrupts come as soon as they are waited for, i.e.
+    /// the instrument triggers and finishes its capture at once, except those whose bits (of the
+    /// wait's input word) are in HeldInterrupts: these never come.
     /// </summary>
     public class DriverDevice
     {
@@ -109,7 +110,7 @@ namespace HwMgr.Devices
         public int[] Samples { get; set; } = new int[0];
         /// <summary>The name of the latch whose value is the capture source; null: none.</summary>
         public string SourceLatch { get; set; }
-        public bool Interrupts { get; set; } = true;
+        public uint HeldInterrupts { get; set; }
 
         /// <summary>Hands in the samples of one capture source.</summary>
         public void SetSamples(int source, int[] samples) { m_Captures[source] = samples; }

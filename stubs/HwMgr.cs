@@ -40,7 +40,7 @@ namespace HwMgr
         /// Reads the devices file: &lt;Devices&gt; holds &lt;Latch name bytes elements address value
         /// stream float/&gt;, &lt;EepromLatch name bytes header text file/&gt; (text or file: the content
         /// it holds) and &lt;JtagPort name clock/&gt; elements, the driver devices (&lt;DriverDevice path
-        /// sourceLatch interrupts/&gt; with &lt;Capture source samples/&gt; children, GetDriverDevice) and the signal source entries (SourceEntries); the vendorId and deviceId attributes of a latch's parent element give its
+        /// sourceLatch heldInterrupts/&gt; with &lt;Capture source samples/&gt; children, GetDriverDevice) and the signal source entries (SourceEntries); the vendorId and deviceId attributes of a latch's parent element give its
         /// device's PCI identity. A missing or malformed file leaves an empty model and an entry in ErrorList.
         /// </summary>
         public void Build(string path, string[] options, bool simulated, global::Agilent.Test.Physics.HardwareDiscoveryRequirementsFactory requirementsFactory, int debugLevel)
@@ -75,10 +75,10 @@ namespace HwMgr
                     m_Bridges.Add(new global::HwMgr.Devices.NonTransparentBridgeDevice { Name = name, Suffix = (string)e.Attribute("suffix") ?? "" });
                     continue;
                 }
-                if (e.Name.LocalName == "DriverDevice")   // <DriverDevice path sourceLatch interrupts><Capture source samples/></DriverDevice>
+                if (e.Name.LocalName == "DriverDevice")   // <DriverDevice path sourceLatch heldInterrupts><Capture source samples/></DriverDevice>
                 {
                     var device = new global::HwMgr.Devices.DriverDevice((string)e.Attribute("path"));
-                    device.Interrupts = (bool?)e.Attribute("interrupts") ?? true;
+                    device.HeldInterrupts = e.Attribute("heldInterrupts") == null ? 0u : (uint)ReadLong(e, "heldInterrupts");
                     device.SourceLatch = (string)e.Attribute("sourceLatch");
                     foreach (XElement capture in e.Elements("Capture"))
                         device.SetSamples(ReadInt(capture, "source", 0), ReadSamples(path, (string)capture.Attribute("samples")));

@@ -105,12 +105,17 @@ namespace NativeWrapper
         public bool GetResult(global::NativeWrapper.IOResult ioResult, out uint retVal) { retVal = default; return default; }
         public int GetLastError() { return 0; }
         public global::NativeWrapper.IOResult BeginWrite(object pinnedDataBuffer, uint arg1, global::HwMgr.OverlapInfo<int> writeFifoContext) { return default; }
-        /// <summary>Waits for an interrupt of the device: pending until the device raises it.</summary>
+        /// <summary>The driver's control that waits for an interrupt (IOCTL_PHYSICS_WAIT4IRQ).</summary>
+        public const uint WaitForInterruptControl = 0x00226014;
+        /// <summary>A control call of the device: the wait for the interrupts of its input word is
+        /// pending until the device raises one; any other control (clearing interrupts, ...) completes
+        /// at once.</summary>
         public global::NativeWrapper.IOResult BeginControl(uint iOCTL_PHYSICS_WAIT4IRQ, global::HwMgr.SafePinnedObject arg1, object pinnedDataBuffer, object ctxEventP)
         {
             if (m_Device == null)
                 return new global::NativeWrapper.IOResult { IOPending = false, CompletedSynchronously = false, ErrorCode = 1 };
-            return Pending(m_Device.Interrupts, 0);
+            uint bits = arg1 != null && (arg1.Target is uint || arg1.Target is int) ? global::System.Convert.ToUInt32(arg1.Target is int ? (uint)(int)arg1.Target : arg1.Target) : 0u;
+            return Pending(iOCTL_PHYSICS_WAIT4IRQ != WaitForInterruptControl || (bits & m_Device.HeldInterrupts) == 0, 0);
         }
         public IOSession(string pathName, global::System.IO.FileAccess readWrite, global::System.IO.FileShare readWrite2, bool arg3)
         {
