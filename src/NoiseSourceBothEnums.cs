@@ -9,6 +9,11 @@ namespace HADS
         ifbwFLATTOP,
         ifbwCUSTOM,
         /// <summary>
+        /// The IF bandwidth is only approximated: a Gaussian channel filter scaled to the sample
+        /// rate gives it (SacqT2IQGenerator).
+        /// </summary>
+        ifbwAPPROXIMATE,
+        /// <summary>
         /// ifbwUNKNOWN comes last, so the known types keep their ordinals 0 to 2.
         /// </summary>
         ifbwUNKNOWN
