@@ -1,13 +1,15 @@
 // The example host: it does the host's part on the files beside it. It builds the hardware model
-// from devices.Example.xml, constructs the logical hardware objects of hardware.Example.xml, adds,
+// from devices.Example.xml, constructs the logical hardware objects of hardware.Example.xml (after
+// those of the extra hardware files that the setting ExampleHardware names), adds,
 // binds, pre-initialises and initialises them, runs the steps given on the command line, prints
 // the construction reports and the latch values, and shuts the hardware down.
 //
 // A step is "Object.Member=value" (sets a field or property) or "Object.Method(arg,...)" (calls a
 // method and prints what it returns); "Object.Member" prints a field or property. The object is a
-// hardware object or, failing that, a cal file of the data folder or StatusReporter (the published
-// instrument status); an argument of a cal-file type names a cal file and one of the signal source
-// type names a source by its VISA address. The object "HadsHardwareSettling" is the queue of
+// hardware object or, failing that, a cal file of the data folder, StatusReporter (the published
+// instrument status) or SharedTriggerManager (the owners of the shared card-cage trigger lines);
+// an argument of a cal-file type names a cal file and one of the signal source type names a
+// source by its VISA address. The object "HadsHardwareSettling" is the queue of
 // pending settling time. An argument "@name" is the segment list of a sweep of sweeps.Example.xml,
 // "@name[i]" one of its segments, or else the object(s) of an argument of arguments.Example.xml;
 // "a;b;c" is an array of values.
@@ -31,7 +33,10 @@ namespace HadsExample
             HardwareManager hardwareManager = null;
             try
             {
-                hardwareManager = Start(AppContext.BaseDirectory);
+                // Boards kept out of the default example come from the extra hardware files that the
+                // setting ExampleHardware names (comma-separated, beside the host).
+                string extra = RegistryAccess.Instance.GetSAPhysicsRegistryValue("ExampleHardware");
+                hardwareManager = Start(AppContext.BaseDirectory, extra == null ? new string[0] : extra.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
                 foreach (string error in HwMgr.HardwareManager.Instance.ErrorList)
                     Console.WriteLine("model error: " + error);
                 Console.WriteLine("objects: " + string.Join(", ", hardwareManager.GetHardwareNames()));
@@ -77,9 +82,10 @@ namespace HadsExample
         /// <summary>
         /// The host's start: builds the model from devices.Example.xml in dir, constructs the objects
         /// of hardware.Example.xml with the LogicalMeasHW types of the HADS assembly, then adds,
-        /// binds, pre-initialises and initialises them.
+        /// binds, pre-initialises and initialises them. The objects of the extra hardware files (in
+        /// dir) come first.
         /// </summary>
-        public static HardwareManager Start(string dir)
+        public static HardwareManager Start(string dir, params string[] extraHardwareFiles)
         {
             HadsErrorBuilder.Instance.Clear();
             // The flatness pieces table is kept per process; each start builds it again from its
@@ -103,13 +109,17 @@ namespace HadsExample
             // are made, since their constructors read it.
             PathModelOptions.Instance.Build(dir, "Example", "Example", options, "EX0000001");
 
-            XmlDocument hardwareXml = new XmlDocument();
-            hardwareXml.Load(Path.Combine(dir, "hardware.Example.xml"));
             Type[] types = LogicalMeasHW.GetAssembly().GetTypes().Where(t => t.IsSubclassOf(typeof(LogicalMeasHW))).ToArray();
             // A member given by a "type" attribute (a receiver's driver port, ...) may be of any
             // concrete class of the assembly; the hardware classes come first, so their names win.
             types = types.Concat(LogicalMeasHW.GetAssembly().GetTypes().Except(types).Where(t => t.IsClass && !t.IsAbstract && !t.IsNested)).ToArray();
-            LogicalMeasHW[] objects = new LhwoBuilder().ConstructHardwareObjects(hardwareXml.DocumentElement, types);
+            LogicalMeasHW[] objects = new LogicalMeasHW[0];
+            foreach (string file in extraHardwareFiles.Select(f => f.Trim()).Concat(new[] { "hardware.Example.xml" }))
+            {
+                XmlDocument hardwareXml = new XmlDocument();
+                hardwareXml.Load(Path.Combine(dir, file));
+                objects = objects.Concat(new LhwoBuilder().ConstructHardwareObjects(hardwareXml.DocumentElement, types)).ToArray();
+            }
 
             StringBuilder addErrors = new StringBuilder();
             hardwareManager.AddHardware(objects, addErrors);
@@ -140,6 +150,9 @@ namespace HadsExample
             // The instrument status that the hardware publishes (lock status, reference source, ...).
             if (target == null && step.Substring(0, dot) == "StatusReporter")
                 target = StatusReporter.Instance;
+            // The owner table of the shared card-cage trigger lines and trigger out gates.
+            if (target == null && step.Substring(0, dot) == "SharedTriggerManager")
+                target = SharedTriggerManager.Instance;
             // An object of the arguments file: "@name" (its first object) or "@name[i]".
             if (target == null && step.StartsWith("@"))
                 target = ArgumentObject(step.Substring(1, dot - 1));
