@@ -187,7 +187,8 @@ namespace HadsTests
                 ToronadoTrigger trigger = Get<ToronadoTrigger>(hardwareManager, "ToronadoTrigger");
                 SacqTriggerConfig external = Config(TriggerSource.ExtTrigger1, 1, false);
                 Assert.True(trigger.SetupTrigger(external, null));
-                board.Interrupts = false;
+                // The sweep trigger interrupt (0x20) does not come.
+                board.HeldInterrupts = 0x20;
                 Assert.Equal(SacqReturnCODE.sacqReturnAUTOTRIGGERED, trigger.VerifyTrigger(external, null));
                 // The trigger source is disabled and the sweep started by software (edge mode).
                 Assert.Equal(0xFul, Latch(hardwareManager, "DifTrgSweepTrigMux"));
@@ -195,7 +196,7 @@ namespace HadsTests
             }
             finally
             {
-                board.Interrupts = true;
+                board.HeldInterrupts = 0;
                 hardwareManager.ShutdownHardware();
             }
         }
