@@ -165,6 +165,15 @@ namespace HadsExample
             if (open > 0 && (equals < 0 || open < equals))
             {
                 string name = rest.Substring(0, open);
+                // "Object.A.Method(...)" calls the method of member A ("A[i]": item i of member A).
+                while (name.Contains('.'))
+                {
+                    string part = name.Substring(0, name.IndexOf('.'));
+                    int bracket = part.IndexOf('[');
+                    target = bracket < 0 ? GetMember(target, part)
+                        : ((System.Collections.IList)GetMember(target, part.Substring(0, bracket)))[int.Parse(part.Substring(bracket + 1, part.Length - bracket - 2), System.Globalization.CultureInfo.InvariantCulture)];
+                    name = name.Substring(name.IndexOf('.') + 1);
+                }
                 string[] texts = rest.Substring(open + 1, rest.LastIndexOf(')') - open - 1).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 // The first method of that name whose parameters take the arguments.
                 MethodInfo method = null;
@@ -195,8 +204,8 @@ namespace HadsExample
                 return method.ReturnType == typeof(void) ? "done" : Show(result);
             }
             string memberName = equals > 0 ? rest.Substring(0, equals) : rest;
-            // "Object.A.B" reads member B of member A; "Object.A[i]" item i of member A.
-            while (equals < 0 && memberName.Contains('.'))
+            // "Object.A.B" reads (or sets) member B of member A; "Object.A[i]" item i of member A.
+            while (memberName.Contains('.'))
             {
                 target = GetMember(target, memberName.Substring(0, memberName.IndexOf('.')));
                 memberName = memberName.Substring(memberName.IndexOf('.') + 1);

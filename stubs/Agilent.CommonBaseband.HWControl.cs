@@ -223,7 +223,8 @@ namespace Agilent.CommonBaseband.HWControl
             numBytesUsed = numUnitsOfData * dataUnitSize;
         }
         public static int GetDataScaleFactor(object powerAccumulation) { return default; }
-        public static global::Agilent.CommonBaseband.HWControl.TriggerConditionsForFMT TriggerConditionsForFMT { get; set; }
+        /// <summary>When the frequency mask trigger fires: on the spectrum passing or failing the mask, or on a transition.</summary>
+        public enum TriggerConditionsForFMT { None, PassCriteria, FailCriteria, PassToFailTransition, FailToPassTransition, AnyTransition, FailToPassToFailTransition, TriggerDisabled }
         public static global::Agilent.CommonBaseband.HWControl.InputDataSelects InputDataSelects { get; set; }
         /// <summary>
         /// Scales raw words into scaled: each value times scale, as many as both segments hold. The
@@ -238,7 +239,7 @@ namespace Agilent.CommonBaseband.HWControl
         public static object RF { get; set; }
         public static object IF { get; set; }
         public double CenterFrequency { get; set; }
-        public object TriggerMode { get; set; }
+        public global::Agilent.CommonBaseband.HWControl.ReceiverChannel.TriggerModes TriggerMode { get; set; }
         public uint TriggerHoldoff { get; set; }
         public bool AutoDataOutput { get; set; }
         public int BlockSize { get; set; }
@@ -252,7 +253,7 @@ namespace Agilent.CommonBaseband.HWControl
         public double InputSampleRate { get; set; }
         public double SampleRate { get; set; }
         public int TriggerDelay { get; set; }
-        public object TriggerSource { get; set; }
+        public global::Agilent.CommonBaseband.HWControl.ReceiverChannel.TriggerSources TriggerSource { get; set; }
         public object InputDataSelect { get; set; }
         public bool TriggerArmRequired { get; set; }
         public bool ScalingFactorOn { get; set; }
@@ -268,7 +269,7 @@ namespace Agilent.CommonBaseband.HWControl
         public int TriggerLevelStable { get; set; }
         /// <summary>The trigger-level-stable sample count the hardware can take; the stand-in takes any.</summary>
         public int LimitTriggerLevelStableValue(int samples, object triggerSource, object syncScope) { return samples; }
-        public object TriggerFMTCondition { get; set; }
+        public global::Agilent.CommonBaseband.HWControl.ReceiverChannel.TriggerConditionsForFMT TriggerFMTCondition { get; set; }
         public int DisplayedAmplitudeBins { get; set; }
         public int DisplayedFrequencyBins { get; set; }
         public bool TrigFMTMaskChange { get; set; }
@@ -277,8 +278,9 @@ namespace Agilent.CommonBaseband.HWControl
         public int TrigFMTMinFFTCount { get; set; }
         public int TrigFMTCardRoute { get; set; }
         public bool TrigFMTOutputEnabled { get; set; }
-        public object TimeQualifiedTriggerMode { get; set; }
-        public static global::Agilent.CommonBaseband.HWControl.TimeQualifiedTriggerModes TimeQualifiedTriggerModes { get; set; }
+        public global::Agilent.CommonBaseband.HWControl.ReceiverChannel.TimeQualifiedTriggerModes TimeQualifiedTriggerMode { get; set; }
+        /// <summary>How a trigger is qualified in time: not, on passing or failing for a duration (optionally with holdoff).</summary>
+        public enum TimeQualifiedTriggerModes { None, Pass, Fail, PassForDurationWithHoldoff, FailForDurationWithHoldoff }
         public void SetTimeQualifiedTriggerValue1(int triggerValue1, bool fmtEnabled) { }
         public void SetTimeQualifiedTriggerValue2(int triggerValue2, bool fmtEnabled) { }
         public partial class DataSelection
@@ -310,53 +312,10 @@ namespace Agilent.CommonBaseband.HWControl
             public static object Bits32 { get; set; }
             public static object data16 { get; set; }
         }
-        public partial class TriggerModes
-        {
-            public static object TriggerEnabled { get; set; }
-            public static object Immediate { get; set; }
-            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.TriggerModes Single;
-            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.TriggerModes ExtraWideTriggered;
-            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.TriggerModes Continuous;
-            public static object Repetitive { get; set; }
-            public static object Off { get; set; }
-            public static object OneShot { get; set; }
-            public static object Armed { get; set; }
-        }
-        public partial class TriggerSources
-        {
-            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.TriggerSources None { get; set; }
-            public static object External { get; set; }
-            public static object Level { get; set; }
-            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.TriggerSources Continuous { get; set; }
-            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.TriggerSources InternalTriggerAMagnitude;
-            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.TriggerSources InternalTriggerBMagnitude;
-            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.TriggerSources ChannelMagnitude;
-            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.TriggerSources ChannelAInphase;
-            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.TriggerSources ChannelQuadrature;
-            public static object ExternalTriggerRisingEdge { get; set; }
-            public static object ExternalTriggerA { get; set; }
-            public static object SingleArmed { get; set; }
-            public static object Free { get; set; }
-            public static object Auto { get; set; }
-            public static object FEG_AUTOMATCHING { get; set; }
-            public static object IMMEDIATE { get; set; }
-            public static object NONE { get; set; }
-            public static object NORMAL { get; set; }
-            public static object TRIG0_IN { get; set; }
-            public static object Void { get; set; }
-            public static object AutoTrigger { get; set; }
-            public static object Line { get; set; }
-            public static object FreeRun { get; set; }
-            public static object BypassedAdcMag { get; set; }
-            public static object AdcI { get; set; }
-            public static object AdcQ { get; set; }
-            public static object DdcMag { get; set; }
-            public static object Disabled { get; set; }
-            public static object DdcI { get; set; }
-            public static object DdcQ { get; set; }
-            public static object CommonTrigger { get; set; }
-            public static object Immediate { get; set; }
-        }
+        /// <summary>How a channel triggers.</summary>
+        public enum TriggerModes { TriggerEnabled, Immediate, Single, ExtraWideTriggered, Continuous, Repetitive, Off, OneShot, Armed }
+        /// <summary>Where a channel takes its trigger from.</summary>
+        public enum TriggerSources { None, External, Level, Continuous, InternalTriggerAMagnitude, InternalTriggerBMagnitude, ChannelMagnitude, ChannelAInphase, ChannelQuadrature, ExternalTriggerRisingEdge, ExternalTriggerA, SingleArmed, Free, Auto, FEG_AUTOMATCHING, IMMEDIATE, NONE, NORMAL, TRIG0_IN, Void, AutoTrigger, Line, FreeRun, BypassedAdcMag, AdcI, AdcQ, DdcMag, Disabled, DdcI, DdcQ, CommonTrigger, Immediate }
     }
     public partial class ReceiverChannelAccumulation
     {
@@ -430,7 +389,8 @@ namespace Agilent.CommonBaseband.HWControl
     public partial class Receiver : global::Agilent.CommonBaseband.HWControl.ReceiverSettings
     {
         public static global::Agilent.Physics.Configurations Configurations { get; set; }
-        public static global::Agilent.Physics.DigitalInputs DigitalInputs { get; set; }
+        /// <summary>The digital inputs a receiver's data path can take.</summary>
+        public enum DigitalInputs { Off, ADC, Lvds }
         public static int FeldsparTapCount { get; set; }
         public void Stop() { }
         public object Calibration { get; set; }
@@ -439,11 +399,11 @@ namespace Agilent.CommonBaseband.HWControl
         public bool MultiCaptureMode { get; set; }
         public void ClearEvents(global::Agilent.CommonBaseband.HWControl.ReceiverEvents eventsToClear) { }
         public object Configuration { get; set; }
-        public object DigitalInput { get; set; }
+        public global::Agilent.CommonBaseband.HWControl.Receiver.DigitalInputs DigitalInput { get; set; }
         public object AuxiliaryMuxConnections { get; set; }
         public object Options { get; set; }
         public void WriteUserRegister(int i, int arg1) { }
-        public global::Agilent.Physics.ControlStream ControlStream { get; set; }
+        public global::Agilent.Physics.ControlStream ControlStream { get; set; } = new global::Agilent.Physics.ControlStream();
         public void Apply(bool needCalSetup) { }
         public global::Agilent.CommonBaseband.HWControl.CaptureSettings GetCaptureSettings() { return default; }
         public double EstimateTransitDelay(int arg0) { return default; }
@@ -661,25 +621,6 @@ namespace Agilent.CommonBaseband.HWControl
     }
     public partial class TimeoutException : global::System.Exception
     {
-    }
-    public partial class TimeQualifiedTriggerModes
-    {
-        public object None { get; set; }
-        public object Pass { get; set; }
-        public object Fail { get; set; }
-        public object PassForDurationWithHoldoff { get; set; }
-        public object FailForDurationWithHoldoff { get; set; }
-    }
-    public partial class TriggerConditionsForFMT
-    {
-        public object PassCriteria { get; set; }
-        public object FailCriteria { get; set; }
-        public object PassToFailTransition { get; set; }
-        public object FailToPassTransition { get; set; }
-        public object AnyTransition { get; set; }
-        public object FailToPassToFailTransition { get; set; }
-        public object None { get; set; }
-        public object TriggerDisabled { get; set; }
     }
 
     /// <summary>
@@ -950,13 +891,16 @@ namespace Agilent.CommonBaseband.HWControl
         public bool CalFilterAutoScaling { get; set; }
         /// <summary>Gain of the calibration filter that auto scaling divides out; with no filter loaded it is 1.</summary>
         public double GetCalFilterScaleFactor() { return 1.0; }
-        public object[] AvailableDigitalInputs { get; set; }
+        /// <summary>The digital inputs the receiver's board offers, in the order of DigitalInputs (all of them here).</summary>
+        public global::Agilent.CommonBaseband.HWControl.Receiver.DigitalInputs[] AvailableDigitalInputs { get; set; } =
+            (global::Agilent.CommonBaseband.HWControl.Receiver.DigitalInputs[])global::System.Enum.GetValues(typeof(global::Agilent.CommonBaseband.HWControl.Receiver.DigitalInputs));
         public global::Agilent.CommonBaseband.HWControl.Receiver.SegmentedCaptureSettings SegmentedCapture { get; } = new global::Agilent.CommonBaseband.HWControl.Receiver.SegmentedCaptureSettings();
         /// <summary>Starts moving histogram memory (from a byte address, length in words) to the data output.</summary>
         public void StartHistogramDataFlush(int startAddress, int length) { }
         public void StartDataOutput(int channel, global::Agilent.CommonBaseband.HWControl.CaptureSettings captureSettings, int offset, int length) { }
-        public void GetRawData<T>(int channel, global::System.ArraySegment<T> data, int msTimeout, global::System.Threading.WaitHandle abortEvent) { }
-        public void GetRawData<T>(int channel, T[] data, int msTimeout, global::System.Threading.WaitHandle abortEvent) { }
+        /// <summary>Reads the channel's data memory (raw words, oldest first) into data; with no board nothing more comes, so what the memory lacks is left as it was.</summary>
+        public void GetRawData<T>(int channel, global::System.ArraySegment<T> data, int msTimeout, global::System.Threading.WaitHandle abortEvent) { Channels[channel].Take(data.Array, data.Offset, data.Count); }
+        public void GetRawData<T>(int channel, T[] data, int msTimeout, global::System.Threading.WaitHandle abortEvent) { Channels[channel].Take(data, 0, data.Length); }
         public void GetData<T>(int channel, global::System.ArraySegment<T> data, out bool overRange, double scale, int msTimeout, global::System.Threading.WaitHandle abortEvent) { overRange = false; }
         public global::Agilent.CommonBaseband.HWControl.ReceiverEvents WaitForEvent(global::Agilent.CommonBaseband.HWControl.ReceiverEvents events, int msTimeout)
         {
@@ -1120,5 +1064,22 @@ namespace Agilent.CommonBaseband.HWControl
         public bool PollRTSATrigger(global::System.Threading.WaitHandle abortEvent) { return false; }
         /// <summary>The receiver's EMC part.</summary>
         public global::Agilent.CommonBaseband.HWControl.EMC EMC { get; } = new global::Agilent.CommonBaseband.HWControl.EMC();
+    }
+    public partial class ReceiverChannel
+    {
+        private readonly global::System.Collections.Generic.List<int> m_Memory = new global::System.Collections.Generic.List<int>();
+        /// <summary>Puts raw words in the channel's data memory, after those already there (what the board's data path would have gathered).</summary>
+        public void Put(int[] words) { lock (m_Memory) m_Memory.AddRange(words); }
+        /// <summary>Takes up to count words of the data memory, oldest first, into data from offset (as 32-bit words); the number taken.</summary>
+        public int Take(global::System.Array data, int offset, int count)
+        {
+            lock (m_Memory)
+            {
+                int words = global::System.Math.Min(global::System.Math.Min(count, data.Length - offset) * global::System.Buffer.ByteLength(data) / global::System.Math.Max(1, data.Length) / sizeof(int), m_Memory.Count);
+                global::System.Buffer.BlockCopy(m_Memory.GetRange(0, words).ToArray(), 0, data, offset * global::System.Buffer.ByteLength(data) / global::System.Math.Max(1, data.Length), words * sizeof(int));
+                m_Memory.RemoveRange(0, words);
+                return words;
+            }
+        }
     }
 }

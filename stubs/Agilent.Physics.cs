@@ -567,16 +567,12 @@ namespace Agilent.Physics
         public Version() { m_Value = new global::System.Version(0, 0, 0, 0); }
         public override string ToString() { return m_Value.ToString(); }
     }
-    public partial class WbdifCalibration : global::NativeWrapper.IFeldsparAlignment
+    /// <summary>The IF calibration of the wideband digitizer (an IF calibration with a flat bandwidth it keeps).</summary>
+    public partial class WbdifCalibration : global::Agilent.CommonBaseband.HWControl.IFCalibration
     {
-        public double GetFlatBw() { return default; }
-        public void SetFlatBw(double extendedFrequency) { }
-        public void CreateAdjustment(object coefficients, object coefficients2, out double[] calculatedAdjustmentModel) { calculatedAdjustmentModel = default; }
-        public void LoadAdjustment(double[] adjustmentModel) { }
-        public global::Agilent.CommonBaseband.HWControl.StepCalComplexResult CalculateCorrectionFilter(global::Agilent.Physics.RawStepResult value, global::Agilent.Physics.CalOptions replyop) { return default; }
-        public int ncor { get; set; }
-        public int N { get; set; }
-        public bool ReverseFrequency { get; set; }
+        private double m_FlatBw;
+        public double GetFlatBw() { return m_FlatBw; }
+        public void SetFlatBw(double extendedFrequency) { m_FlatBw = extendedFrequency; }
     }
     /// <summary>The zero-span channel filter. Its taps come from the host's zero-span set-up, which is
     /// not had here, so GetTimeCoef writes no taps.</summary>

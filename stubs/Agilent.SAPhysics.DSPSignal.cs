@@ -48,7 +48,9 @@ namespace Agilent.SAPhysics.DSPSignal
         }
         public int ValuesPerPoint { get; }
         public global::Agilent.SAPhysics.DSPSignal.Data Data { get; }
-        public int NumberOfPoints { get; set; }
+        private int m_NumberOfPoints;
+        /// <summary>The signal's points; setting it sizes the buffer to them.</summary>
+        public int NumberOfPoints { get { return m_NumberOfPoints; } set { if (Data != null) Resize(value); else m_NumberOfPoints = value; } }
         public double SamplePeriod { get; set; }
         public void Resize(int points)
         {
@@ -62,7 +64,7 @@ namespace Agilent.SAPhysics.DSPSignal
                 Data.Offset = 0;
             }
             Data.Length = length;
-            NumberOfPoints = global::System.Math.Max(0, points);
+            m_NumberOfPoints = global::System.Math.Max(0, points);
         }
         /// <summary>Takes the other signal's points and sample period; false when it is not of the same kind.</summary>
         protected bool CopySignal(global::Agilent.SAPhysics.DSPSignal.Signal other)

@@ -3,7 +3,9 @@
 #pragma warning disable
 namespace Agilent.SAPhysics.RealTimeSA
 {
-    public enum ActiveResults { Spectrogram, PowerVsTime, Histogram, Spectrum, Pvt, None, AmodCombined, SpectrumCombined, RevSpectrumCombined, PowerVsTimeRaw }
+    /// <summary>The real-time results, as bit flags (a configuration holds a set of them).</summary>
+    [global::System.Flags]
+    public enum ActiveResults { None = 0, Spectrogram = 1, PowerVsTime = 2, Histogram = 4, Spectrum = 8, Pvt = 16, AmodCombined = 32, SpectrumCombined = 64, RevSpectrumCombined = 128, PowerVsTimeRaw = 256 }
     public enum FFTWindowType { FFTWindowTypeNone }
     public partial class SpectrogramPlaybackBuffer
     {

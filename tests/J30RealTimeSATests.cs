@@ -185,6 +185,70 @@ namespace HadsTests
             }
         }
 
+        /// <summary>Runs the host's steps and gives their results.</summary>
+        private static string[] Run(HardwareManager hardwareManager, params string[] steps)
+        {
+            return steps.Select(step => HadsExample.Program.RunStep(hardwareManager, step)).ToArray();
+        }
+
+        private const string Rtsa = "WBDIFRealTimeSAGenerator_0";
+        private const string Rx = "FeldsparWBDIFReceiverApiWrapper.ReceiverApi";
+
+        [Fact]
+        public void ARealTimeHistogramFromTheStartRunsThroughTheGeneratorProtocolAndReadsTheReceiverMemory()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                // The board's FPGA image has the real-time engine; the histogram (8 frequency by 4
+                // amplitude bins) that the engine gathered is in the receiver's channel 1 memory.
+                Run(hardwareManager, Rx + ".RTSA.Available=True");
+                Assert.Equal(new[] { "True", "True", "True", "sacqReturnOK", "sacqReturnOK" }, Run(hardwareManager,
+                    Rtsa + ".SupportedAcquisition(@rtsaConfig)", Rtsa + ".EarlyConfigure(@rtsaConfig,@rtsaResult)",
+                    Rtsa + ".LateConfigure(@abort)", Rtsa + ".SetupTrigger(@abort)", Rtsa + ".ArmTrigger(@abort)"));
+                Run(hardwareManager, Rx + ".Channels[1].Put(0;0;0;25;0;0;25;0;0;0;0;25;25;0;0;0;0;0;0;25;0;0;25;0;0;0;0;25;25;0;0;0)");
+                Assert.Equal(new[] { "sacqReturnAUTOTRIGGERED", "True", "True" }, Run(hardwareManager,
+                    Rtsa + ".VerifyTrigger(@abort)", Rtsa + ".AutoRetrieval(@abort)", Rtsa + ".DoneWithHw()"));
+
+                Assert.Equal("[0, 0, 0, 25, 0, 0, 25, 0, 0, 0, 0, 25, 25, 0, 0, 0, 0, 0, 0, 25, 0, 0, 25, 0, 0, 0, 0, 25, 25, 0, 0, 0]",
+                    HadsExample.Program.RunStep(hardwareManager, "@rtsaResult.HistogramSignal.Data.Buffer"));
+                // The engine was set to the histogram's bins; each update takes the FFTs of 1 ms at
+                // 512 new samples an FFT, 12.5 MHz (1.25 x the 10 MHz IF bandwidth): ceil(24.4) = 25.
+                Assert.Equal(new[] { "8", "4", "25", "8E-08", "Normal" }, Run(hardwareManager, Rx + ".RTSA.FrequencyBins",
+                    Rx + ".RTSA.AmplitudeBins", "@rtsaResult.HistogramFFTCounts", "@rtsaResult.ActualSamplePeriod", "@rtsaResult.HistogramEncoding"));
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void WithoutTheRealTimeOptionsTheRbwStopsAt10MHzAndAnImageWithoutTheEngineRefusesTheSetup()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                // No RT2/FT2 option: the wide IF's real-time RBW limit is the 10 MHz band select filter.
+                HWCapabilitiesContainer capabilities = (HWCapabilitiesContainer)hardwareManager.GetHardware("HWCapabilitiesContainer", null);
+                Assert.All(capabilities.GetAllDifsByType(IFTypes.WideIF), dif => Assert.Equal(1e7, dif.MaxRTSARBW));
+
+                // More overlap, more FFTs an update: 256 new samples an FFT give ceil(48.8) = 49.
+                Run(hardwareManager, Rx + ".RTSA.Available=True", "@rtsaConfig.FFTOverlapPoints=768",
+                    Rtsa + ".EarlyConfigure(@rtsaConfig,@rtsaResult)", Rtsa + ".LateConfigure(@abort)");
+                Assert.Equal("49", HadsExample.Program.RunStep(hardwareManager, Rx + ".RTSA.NumFFTsPerUpdate"));
+
+                // An FPGA image without the real-time engine: the receiver set-up refuses.
+                Run(hardwareManager, Rx + ".RTSA.Available=False");
+                Exception refused = Assert.ThrowsAny<Exception>(() => HadsExample.Program.RunStep(hardwareManager, Rtsa + ".LateConfigure(@abort)"));
+                Assert.Equal("DIF FPGA does not support RTSA", refused.Message);
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
         private static RtsaCaptureInfo Info(long firstSlice, long slices, long spillOver)
         {
             RtsaCaptureInfo info = new RtsaCaptureInfo();

@@ -51,12 +51,13 @@ namespace HadsTests
                 Assert.Equal(1ul, Latch(hardwareManager, "DifAudioAudioEnable"));
 
                 // Linear video out at 1 dB/div, reference 0 dBm: offset 1 = (192.659 - 1) / 0.005879492
-                // counts, pre-VBW gain 2^4, reconstructed IF gain 55 and enabled.
+                // counts, pre-VBW gain 2^4, reconstructed IF gain 55 (written inverted on the T2 digital IF:
+                // 255 - 55) and enabled.
                 ToronadoVideoOut video = Get<ToronadoVideoOut>(hardwareManager, "VideoOut");
                 video.SetVideoOut(AnalogOutType.Interpolated, ScaleType.Linear, 1, 0, 0, 10, false);
                 Assert.Equal(32597ul, Latch(hardwareManager, "DifSelPreVbwPreVbwOffset1"));
                 Assert.Equal(4ul, Latch(hardwareManager, "DifSelPreVbwPreVbwGain1"));
-                Assert.Equal(55ul, Latch(hardwareManager, "DifAudioReconGain"));
+                Assert.Equal(200ul, Latch(hardwareManager, "DifAudioReconGain"));
                 Assert.Equal(1ul, Latch(hardwareManager, "DifAudioReconEnable"));
                 video.HoldVideoOut();
                 Assert.Equal(1ul, Latch(hardwareManager, "DifDacOutputHold"));
@@ -91,12 +92,12 @@ namespace HadsTests
             {
                 ToronadoVideoOut video = Get<ToronadoVideoOut>(hardwareManager, "VideoOut");
                 // Sublog log video (not interpolated): no offset, distiller 2, gain 1.1 V/dB, so
-                // 403.16 x (1.1 - 1.067) + 0.5 rounds to 13.
+                // 403.16 x (1.1 - 1.067) + 0.5 rounds to 13, inverted on the T2 digital IF: 255 - 13.
                 video.SetVideoOut(AnalogOutType.LogVideo, ScaleType.Sublog, 10, 0, 0, 10, false);
                 Assert.Equal(0ul, Latch(hardwareManager, "DifSelPreVbwPreVbwOffset1"));
                 Assert.Equal(2ul, Latch(hardwareManager, "DifBvwCtlSelDist1"));
                 Assert.Equal(0ul, Latch(hardwareManager, "DifSelPreVbwPreVbwGain1"));
-                Assert.Equal(13ul, Latch(hardwareManager, "DifAudioReconGain"));
+                Assert.Equal(242ul, Latch(hardwareManager, "DifAudioReconGain"));
 
                 // Double scaling non-interpolated is sublog whatever the caller asks: zero reference
                 // 0.828, so the offset is (192.659 - 0.828) / 0.005879492.
