@@ -236,8 +236,9 @@ namespace Agilent.CommonBaseband.HWControl
             for (int i = 0; i < n; i++)
                 scaled.Array[scaled.Offset + i] = (T)global::System.Convert.ChangeType(raw.Array[raw.Offset + i] * scale, typeof(T));
         }
-        public static object RF { get; set; }
-        public static object IF { get; set; }
+        /// <summary>The receiver's channels: RF (0), the data channel, and IF (1).</summary>
+        public const int RF = 0;
+        public const int IF = 1;
         public double CenterFrequency { get; set; }
         public global::Agilent.CommonBaseband.HWControl.ReceiverChannel.TriggerModes TriggerMode { get; set; }
         public uint TriggerHoldoff { get; set; }
@@ -245,7 +246,7 @@ namespace Agilent.CommonBaseband.HWControl
         public int BlockSize { get; set; }
         public int BlocksPerCapture { get; set; }
         public object OutputDataType { get; set; }
-        public object DataSampleSize { get; set; }
+        public global::Agilent.CommonBaseband.HWControl.ReceiverChannel.DataSizes DataSampleSize { get; set; }
         public global::Agilent.CommonBaseband.HWControl.ReceiverChannelAccumulation Accumulation { get; set; } = new global::Agilent.CommonBaseband.HWControl.ReceiverChannelAccumulation();
         public bool FifoMode { get; set; }
         public global::Agilent.CommonBaseband.HWControl.CaptureMemorySegment CaptureSegment { get; set; }
@@ -300,18 +301,8 @@ namespace Agilent.CommonBaseband.HWControl
             public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.DataSelection QUADRATURE_IN;
             public static object Feldspar { get; set; }
         }
-        public partial class DataSizes
-        {
-            public static object Size32 { get; set; }
-            public static object Size16 { get; set; }
-            public static object Eight { get; set; }
-            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.DataSizes INT { get; set; }
-            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.DataSizes LONG { get; set; }
-            public static object Bits16 { get; set; }
-            public static object _18_Bit { get; set; }
-            public static object Bits32 { get; set; }
-            public static object data16 { get; set; }
-        }
+        /// <summary>The width of a channel's data samples.</summary>
+        public enum DataSizes { Size32, Size16, Eight, INT, LONG, Bits16, _18_Bit, Bits32, data16 }
         /// <summary>How a channel triggers.</summary>
         public enum TriggerModes { TriggerEnabled, Immediate, Single, ExtraWideTriggered, Continuous, Repetitive, Off, OneShot, Armed }
         /// <summary>Where a channel takes its trigger from.</summary>
@@ -545,6 +536,8 @@ namespace Agilent.CommonBaseband.HWControl
         {
             public int Settled { get; set; }
             public int FFTFifoOverflow { get; set; }
+            /// <summary>The state of measurement 0 (3: idle).</summary>
+            public int Meas0State { get; set; }
         }
         /// <summary>The frequency-domain processor: filter enable, selects, marker resets and the four filter coefficients.</summary>
         public partial class FreqDomainBits : global::Agilent.CommonBaseband.HWControl.RxFpga.Register

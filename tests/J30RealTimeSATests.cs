@@ -249,6 +249,40 @@ namespace HadsTests
             }
         }
 
+        [Fact]
+        public void AnIqStreamFromTheStartPullsOnTheMeasurementTriggerAndGoesOnWhileMeasurementZeroIsIdle()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                const string stream = "WBDIFIQStreamGenerator";
+                Assert.Equal(new[] { "True", "True", "True", "sacqReturnOK", "sacqReturnOK", "sacqReturnAUTOTRIGGERED" }, Run(hardwareManager,
+                    stream + ".SupportedAcquisition(@streamConfig)", stream + ".EarlyConfigure(@streamConfig,@streamResult)",
+                    stream + ".LateConfigure(@abort)", stream + ".SetupTrigger(@abort)", stream + ".ArmTrigger(@abort)", stream + ".VerifyTrigger(@abort)"));
+
+                // The data channel (RF) streams a bounded length, both channels off free run; the IF
+                // channel triggers itself repeatedly to pull the data.
+                Agilent.CommonBaseband.HWControl.Receiver receiver = ((ReceiverApiWrapper)hardwareManager.GetHardware("FeldsparWBDIFReceiverApiWrapper", null)).ReceiverApi;
+                Agilent.CommonBaseband.HWControl.ReceiverChannel rf = receiver.Channels[Agilent.CommonBaseband.HWControl.ReceiverChannel.RF];
+                Agilent.CommonBaseband.HWControl.ReceiverChannel pull = receiver.Channels[Agilent.CommonBaseband.HWControl.ReceiverChannel.IF];
+                Assert.False(rf.ContinuousMode);
+                Assert.False(rf.SyncFreeRun || pull.SyncFreeRun);
+                Assert.Equal(Agilent.CommonBaseband.HWControl.ReceiverChannel.TriggerModes.Repetitive, pull.TriggerMode);
+                Assert.Equal(Agilent.CommonBaseband.HWControl.ReceiverChannel.TriggerSources.FreeRun, pull.TriggerSource);
+
+                // Later passes: measurement 0 idle (3) re-arms, any other state ends the stream.
+                receiver.RxFpga.Status.Meas0State = 3;
+                Assert.Equal("sacqReturnOK", HadsExample.Program.RunStep(hardwareManager, stream + ".VerifyNextTrigger(@abort,1)"));
+                receiver.RxFpga.Status.Meas0State = 1;
+                Assert.Equal("sacqReturnACQ_ALREADYDONE", HadsExample.Program.RunStep(hardwareManager, stream + ".VerifyNextTrigger(@abort,2)"));
+                Assert.Equal("True", HadsExample.Program.RunStep(hardwareManager, stream + ".DoneWithHw()"));
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
         private static RtsaCaptureInfo Info(long firstSlice, long slices, long spillOver)
         {
             RtsaCaptureInfo info = new RtsaCaptureInfo();
