@@ -14,8 +14,9 @@ namespace HADS
         {
             get 
             {
-                // The 16-bit raw value is shifted into an int and divided by 2^24. For example,
-                // raw 0x0800 gives (2048 << 21) / 16777216 = 256.
+                // The raw value is shifted into an int and divided by 2^24: bit 10 lands on the
+                // sign bit, so the low 11 bits read as a signed count over 8. For example, raw
+                // 0x0010 gives 2 and raw 0x0400 gives -128.
                 double       InputVolts = (GetStrobedReading() << 21) / 16777216.0;
                 // This fifth-order polynomial maps the input value to degrees C. At an input of 0
                 // it returns about 37.98.
