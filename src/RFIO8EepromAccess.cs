@@ -996,7 +996,7 @@ namespace HADS
         /// <returns>string to be parsed</returns>
         protected string ReadEEHeader()
         {
-            List<ManagedEepromHeader> eepromHeaders = HardwareManager.Instance.GetEepromHeaders();
+            List<ManagedEepromHeader> eepromHeaders = HwMgr.HardwareManager.Instance.GetEepromHeaders();
             string connectedHeader = "";
             try
             {

@@ -18,21 +18,4 @@ namespace Agilent.Common.MemoryManager
         /// <summary>Sets the count of elements in use (at most MaxLength).</summary>
         public void Resize(int count) { Length = count; Count = count; }
     }
-    public partial class CRFSArbMemoryConfigure
-    {
-        public enum DataType { IQModulation }
-        public partial class SequenceRecord
-        {
-            public bool Marker4Enabled { get; set; }
-            public bool Marker3Enabled { get; set; }
-            public bool Marker2Enabled { get; set; }
-            public bool Marker1Enabled { get; set; }
-        }
-    }
-    public partial class MemorySegment
-    {
-        public MemorySegment(uint arg0, global::Agilent.Physics.ArbDataFormat dataFormat, bool raw) { }
-        public MemorySegment() { }
-    }
-
 }

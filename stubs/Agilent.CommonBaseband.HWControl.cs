@@ -707,15 +707,36 @@ namespace Agilent.CommonBaseband.HWControl
     public partial class SlugBus
     {
         private readonly global::System.Collections.Generic.Dictionary<uint, ulong> m_Written = new global::System.Collections.Generic.Dictionary<uint, ulong>();
-        public void Write(uint address, uint value, int bits) { lock (m_Written) m_Written[address] = value; }
-        public void WritePresto(uint address, ushort value) { lock (m_Written) m_Written[address] = value; }
-        public void WritePresto64(uint address, ulong value) { lock (m_Written) m_Written[address] = value; }
+        /// <summary>The control stream of the source that owns the bus: while it is on, each write is also kept in it (address, then value).</summary>
+        internal global::Agilent.Physics.ControlStream Stream;
+        public void Write(uint address, uint value, int bits) { lock (m_Written) m_Written[address] = value; KeepInStream(address, value); }
+        public void WritePresto(uint address, ushort value) { lock (m_Written) m_Written[address] = value; KeepInStream(address, value); }
+        public void WritePresto64(uint address, ulong value) { lock (m_Written) m_Written[address] = value; KeepInStream(address, (uint)value, (uint)(value >> 32)); }
+        private void KeepInStream(uint address, params uint[] value)
+        {
+            if (Stream != null && Stream.Enabled)
+            {
+                int[] words = new int[value.Length + 2];
+                words[0] = (int)global::Agilent.CommonBaseband.HWControl.Source.StreamCode.SlugWrite;
+                words[1] = (int)address;
+                for (int i = 0; i < value.Length; i++)
+                    words[i + 2] = (int)value[i];
+                Stream.Keep(words);
+            }
+        }
         public global::Agilent.CommonBaseband.HWControl.BaudRate ReadRate { get; set; }
         public global::Agilent.CommonBaseband.HWControl.BaudRate WriteRate { get; set; }
     }
     /// <summary>The source's IQ DAC.</summary>
     public partial class IQDac
     {
+        public int InterpolationFactor { get; set; }
+        public int IDacGain { get; set; }
+        public int IDacOffset { get; set; }
+        public int QDacGain { get; set; }
+        public int QDacOffset { get; set; }
+        /// <summary>Writes the settings to the DAC (no board here: they stay as set).</summary>
+        public void Apply(bool force) { }
     }
     /// <summary>The serial bus the source shares with other users; its mutex guards each transfer.</summary>
     public partial class SerialBus
@@ -794,8 +815,37 @@ namespace Agilent.CommonBaseband.HWControl
         public global::Agilent.CommonBaseband.HWControl.TxFpga.StatusFlags Status { get; } = new global::Agilent.CommonBaseband.HWControl.TxFpga.StatusFlags();
         public global::Agilent.CommonBaseband.HWControl.TxFpga.ErrorFlags Error { get; } = new global::Agilent.CommonBaseband.HWControl.TxFpga.ErrorFlags();
         public global::Agilent.CommonBaseband.HWControl.TxFpga.EventFlags Event { get; } = new global::Agilent.CommonBaseband.HWControl.TxFpga.EventFlags();
+        public global::Agilent.CommonBaseband.HWControl.TxFpga.CommandRegister Command { get; } = new global::Agilent.CommonBaseband.HWControl.TxFpga.CommandRegister();
+        public global::Agilent.CommonBaseband.HWControl.TxFpga.SyncControlFields SyncControl { get; } = new global::Agilent.CommonBaseband.HWControl.TxFpga.SyncControlFields();
+        public global::Agilent.CommonBaseband.HWControl.TxFpga.MarkDelayFields FeldsparMarkDelay { get; } = new global::Agilent.CommonBaseband.HWControl.TxFpga.MarkDelayFields();
+        /// <summary>The FPGA's command register; it keeps the last command written.</summary>
+        public partial class CommandRegister
+        {
+            public int Value { get; private set; }
+            public void Write(int command) { Value = command; }
+        }
+        /// <summary>The trigger sync control: TrigEdge 0 rising, 1 falling.</summary>
+        public partial class SyncControlFields
+        {
+            public int TrigEdge { get; set; }
+        }
+        /// <summary>The delay of the Feldspar's output marks; Apply writes it (to no board here).</summary>
+        public partial class MarkDelayFields
+        {
+            public int OutMarkDelayA { get; set; }
+            public void Apply(global::Agilent.CommonBaseband.HWControl.Port port, bool force) { }
+        }
         public partial class StatusFlags
         {
+            /// <summary>The status word: one bit per flag, Trig in bit 0 up to FeldStat in bit 11 (Stop is 0x10, Pause 0x20).</summary>
+            public int Read()
+            {
+                int[] flags = { Trig, Run, Idle, Sync, Stop, Pause, Arm, CrfsRfd, CrfsDone, Timer, Stall, FeldStat };
+                int word = 0;
+                for (int i = 0; i < flags.Length; i++)
+                    word |= (flags[i] & 1) << i;
+                return word;
+            }
             public int FeldStat { get; set; }
             public int Stall { get; set; }
             public int Timer { get; set; }
@@ -853,7 +903,7 @@ namespace Agilent.CommonBaseband.HWControl
     /// </summary>
     public partial class Source
     {
-        public Source(global::Agilent.CommonBaseband.HWControl.IPort port, global::Agilent.CommonBaseband.HWControl.HardwareType hardwareType) { ActivePort = port as global::Agilent.CommonBaseband.HWControl.Port; }
+        public Source(global::Agilent.CommonBaseband.HWControl.IPort port, global::Agilent.CommonBaseband.HWControl.HardwareType hardwareType) { ActivePort = port as global::Agilent.CommonBaseband.HWControl.Port; TxFpga.SlugBus.Stream = ControlStream; }
         /// <summary>The port the source was opened on.</summary>
         public global::Agilent.CommonBaseband.HWControl.Port ActivePort { get; }
         public global::Agilent.CommonBaseband.HWControl.TxFpga TxFpga { get; } = new global::Agilent.CommonBaseband.HWControl.TxFpga();
@@ -862,7 +912,7 @@ namespace Agilent.CommonBaseband.HWControl
         public global::Agilent.CommonBaseband.HWControl.FlashMemory FlashMemory { get; } = new global::Agilent.CommonBaseband.HWControl.FlashMemory();
         /// <summary>The errors that raise the Fault event.</summary>
         public global::Agilent.Physics.HardwareManager.SourceError ErrorMask { get; set; }
-        public void ClearEvents(global::Agilent.Physics.SourceEvent events) { }
+        public void ClearEvents(global::Agilent.Physics.SourceEvent events) { KeepInStream(StreamCode.ClearEvents, (int)events); }
         public void ClearErrors(global::Agilent.Physics.HardwareManager.SourceError errors) { }
         /// <summary>
         /// Waits for one of events. A set abortEvent throws AbortException; the timeout returns no
@@ -881,6 +931,148 @@ namespace Agilent.CommonBaseband.HWControl
                 return 0;
             throw new global::Agilent.CommonBaseband.HWControl.TimeoutException();
         }
+    }
+
+    /// <summary>
+    /// The source API's playback part: two channels (each with its ARB memory and sequence list),
+    /// the signals and trigger generators that the marks steer, the user registers, the DAC
+    /// constant, the Feldspar part and the 10 MHz timer. It keeps what it is given; Apply and Start
+    /// reach no board. While the control stream is on (ControlStream.Enabled), Apply, Start, Stop,
+    /// the register writes, commands, timer and waits are kept in the stream instead, in order:
+    /// a code (StreamCode) and its operands. A wait outside the stream ends only by its timer
+    /// (TIMER, after SetTimer) or, for other events, never: no board raises them.
+    /// </summary>
+    public partial class Source
+    {
+        /// <summary>The codes of the calls kept in the control stream.</summary>
+        public enum StreamCode { Apply = 1, Start, Stop, WriteUserRegister, Command, WaitForEvent, ClearEvents, SetTimer, LaunchCtrlMark, SlugWrite }
+        public enum TrigSource { Continuous, InternalDAC, ControlMarker }
+        public enum ExternalTrigger { ExtTrig1, ExtTrig2 }
+        public enum ModulationTypes { AM, IQ, IQAM }
+        public enum Inputs { Off, IQSignal, ICmplxSignal, QCmplxSignal, ExtMod }
+        public enum Outputs { Off, Marker, Modulation, Preview }
+
+        private readonly int[] m_UserRegisters = new int[4];
+        private global::System.DateTime m_TimerEnd = global::System.DateTime.MinValue;
+
+        public global::Agilent.Physics.HardwareManager.SourceChannel[] Channels { get; } = { new global::Agilent.Physics.HardwareManager.SourceChannel(), new global::Agilent.Physics.HardwareManager.SourceChannel() };
+        public global::Agilent.CommonBaseband.HWControl.SourceSignals Signal { get; } = new global::Agilent.CommonBaseband.HWControl.SourceSignals();
+        public global::Agilent.CommonBaseband.HWControl.SourceTriggerGenerator[] TriggerGenerator { get; } = { new global::Agilent.CommonBaseband.HWControl.SourceTriggerGenerator(), new global::Agilent.CommonBaseband.HWControl.SourceTriggerGenerator(), new global::Agilent.CommonBaseband.HWControl.SourceTriggerGenerator() };
+        public global::Agilent.CommonBaseband.HWControl.SourceDacConstant DacConstant { get; } = new global::Agilent.CommonBaseband.HWControl.SourceDacConstant();
+        public global::Agilent.CommonBaseband.HWControl.Feldspar Feldspar { get; } = new global::Agilent.CommonBaseband.HWControl.Feldspar();
+        /// <summary>Marks that reach the outputs without the data delay.</summary>
+        public global::Agilent.Physics.SourceMarkMask NoDelayMarks { get; } = new global::Agilent.Physics.SourceMarkMask();
+        /// <summary>The delay of the data marks, in 312.5 MHz clocks.</summary>
+        public int DataDelayCount { get; set; }
+        public bool TriggerQueueEnabled { get; set; }
+        public bool SyncAssertQueueEnabled { get; set; }
+        /// <summary>Samples a sequence plays before an abort ends it (0: none).</summary>
+        public uint SequenceAbortInterval { get; set; }
+        public global::Agilent.Physics.CRFSControlLib.DelayedLoad DelayedLoad { get; set; }
+        public global::Agilent.CommonBaseband.HWControl.Source.TrigSource TriggerSource { get; set; }
+        public global::Agilent.CommonBaseband.HWControl.Source.ExternalTrigger ExternalTriggerSelect { get; set; }
+
+        public void Apply() { KeepInStream(StreamCode.Apply); }
+        public void Apply(bool force) { KeepInStream(StreamCode.Apply); }
+        public void Start() { KeepInStream(StreamCode.Start); }
+        public void Stop() { KeepInStream(StreamCode.Stop); }
+        public void LaunchCtrlMark() { KeepInStream(StreamCode.LaunchCtrlMark); }
+        /// <summary>Writes one of the four user registers (kept in the stream while it is on).</summary>
+        public void WriteUserRegister(int register, int value)
+        {
+            if (!KeepInStream(StreamCode.WriteUserRegister, register, value))
+                m_UserRegisters[register] = value;
+        }
+        public int ReadUserRegister(int register) { return m_UserRegisters[register]; }
+        /// <summary>Gives the FPGA a command (kept in the stream while it is on).</summary>
+        public void Command(global::Agilent.Physics.SourceCommand command)
+        {
+            if (!KeepInStream(StreamCode.Command, (int)command))
+                TxFpga.Command.Write((int)command);
+        }
+        /// <summary>Starts the 10 MHz timer for ticks; its run-out raises TIMER.</summary>
+        public void SetTimer(uint ticks)
+        {
+            if (!KeepInStream(StreamCode.SetTimer, (int)ticks))
+                m_TimerEnd = global::System.DateTime.UtcNow.AddSeconds(ticks / 10e6);
+        }
+        /// <summary>Waits for one of events: TIMER comes when the timer runs out; no other event comes.</summary>
+        public global::Agilent.Physics.SourceEvent WaitForEvent(global::Agilent.Physics.SourceEvent events)
+        {
+            if (KeepInStream(StreamCode.WaitForEvent, (int)events))
+                return 0;
+            if ((events & global::Agilent.Physics.SourceEvent.TIMER) != 0 && m_TimerEnd != global::System.DateTime.MinValue)
+            {
+                global::System.TimeSpan left = m_TimerEnd - global::System.DateTime.UtcNow;
+                if (left > global::System.TimeSpan.Zero)
+                    global::System.Threading.Thread.Sleep(left);
+                m_TimerEnd = global::System.DateTime.MinValue;
+                return global::Agilent.Physics.SourceEvent.TIMER;
+            }
+            return WaitForEvent(events, -1, null);
+        }
+        /// <summary>Keeps the call in the control stream when it is on; true when kept.</summary>
+        private bool KeepInStream(StreamCode code, params int[] operands)
+        {
+            if (!ControlStream.Enabled)
+                return false;
+            int[] words = new int[operands.Length + 1];
+            words[0] = (int)code;
+            operands.CopyTo(words, 1);
+            ControlStream.Keep(words);
+            return true;
+        }
+    }
+    /// <summary>The source's signals, each raised by the marks of its mask; Reset clears every mask.</summary>
+    public partial class SourceSignals
+    {
+        public global::Agilent.Physics.SourceMarkMask User0 { get; } = new global::Agilent.Physics.SourceMarkMask();
+        public global::Agilent.Physics.SourceMarkMask User1 { get; } = new global::Agilent.Physics.SourceMarkMask();
+        public global::Agilent.Physics.SourceMarkMask SeqAdvance { get; } = new global::Agilent.Physics.SourceMarkMask();
+        public global::Agilent.Physics.SourceMarkMask Pause { get; } = new global::Agilent.Physics.SourceMarkMask();
+        public global::Agilent.Physics.SourceMarkMask Stop { get; } = new global::Agilent.Physics.SourceMarkMask();
+        public global::Agilent.Physics.SourceMarkMask ArbRestart { get; } = new global::Agilent.Physics.SourceMarkMask();
+        public global::Agilent.Physics.SourceMarkMask FeldMrk0 { get; } = new global::Agilent.Physics.SourceMarkMask();
+        public void Reset()
+        {
+            foreach (global::Agilent.Physics.SourceMarkMask mask in new[] { User0, User1, SeqAdvance, Pause, Stop, ArbRestart, FeldMrk0 })
+                mask.Mask = 0;
+        }
+    }
+    /// <summary>A trigger generator of the source: the marks that fire it, its level, stretch (clocks) and inversion.</summary>
+    public partial class SourceTriggerGenerator
+    {
+        public global::Agilent.Physics.SourceMarkMask Mask { get; } = new global::Agilent.Physics.SourceMarkMask();
+        public bool Level { get; set; }
+        public int Stretch { get; set; }
+        public bool Invert { get; set; }
+    }
+    /// <summary>The constant the IQ DACs put out while no ARB plays.</summary>
+    public partial class SourceDacConstant
+    {
+        public double I { get; set; }
+        public double Q { get; set; }
+    }
+    /// <summary>How an ARB memory segment's samples are packed.</summary>
+    public enum ArbDataFormat { TwoI_16Q_16Mark, IQWithMarkers, LRAWMARK }
+    /// <summary>Where a sequence field takes its samples from.</summary>
+    public enum ArbDataSource { Memory, LongWaveform, TerminateCode, SrcMem0 }
+    /// <summary>
+    /// A segment of a source's ARB memory (block RAM or DRAM): Length samples in a data format.
+    /// The segment list it is added to gives it its Address (in samples) and keeps its samples.
+    /// </summary>
+    public partial class MemorySegment
+    {
+        public MemorySegment(uint length, global::Agilent.CommonBaseband.HWControl.ArbDataFormat dataFormat, bool raw)
+        {
+            Length = length; DataFormat = dataFormat; Raw = raw; Samples = new int[length * 2];
+        }
+        public uint Length { get; }
+        public global::Agilent.CommonBaseband.HWControl.ArbDataFormat DataFormat { get; }
+        public bool Raw { get; }
+        public ulong Address { get; internal set; }
+        /// <summary>The words written to the segment: two per sample (I then Q with its marks).</summary>
+        public int[] Samples { get; }
     }
 
     /// <summary>
@@ -956,9 +1148,13 @@ namespace Agilent.CommonBaseband.HWControl
         public global::Agilent.CommonBaseband.HWControl.Feldspar.OfdmFields Ofdm { get; } = new global::Agilent.CommonBaseband.HWControl.Feldspar.OfdmFields();
         public global::Agilent.CommonBaseband.HWControl.Feldspar.FilterModeFields FilterMode2 { get; } = new global::Agilent.CommonBaseband.HWControl.Feldspar.FilterModeFields();
         public void Apply() { }
+        public void Apply(global::Agilent.CommonBaseband.HWControl.Port port, bool force) { }
+        public int[] Filter2ACoefficients { get; set; }
+        public int[] Filter2BCoefficients { get; set; }
+        public enum FilterModes { BYPASS_C_D }
         public partial class ModeFields { public int OutputType { get; set; } }
         public partial class OfdmFields { public int Offset { get; set; } }
-        public partial class FilterModeFields { public int Function { get; set; } }
+        public partial class FilterModeFields { public int Function { get; set; } public int TapCount { get; set; } public global::Agilent.CommonBaseband.HWControl.Feldspar.FilterModes Mode { get; set; } }
     }
 }
 namespace Agilent.CommonBaseband.HWControl

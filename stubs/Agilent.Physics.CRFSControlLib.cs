@@ -3,10 +3,7 @@
 #pragma warning disable
 namespace Agilent.Physics.CRFSControlLib
 {
-    public partial class DelayedLoad
-    {
-        public static object ControlStreamLoad { get; set; }
-        public static object None { get; set; }
-    }
+    /// <summary>When a source loads its next settings: at once (None) or when the control stream reaches them.</summary>
+    public enum DelayedLoad { None, ControlStreamLoad }
 
 }

@@ -32,6 +32,8 @@ namespace Agilent.Physics
         public void insertConstructionReport(ReportEnumType reportType, string reportString) { Add(m_ConstructionReports, reportType, reportString); }
         /// <summary>A construction error with its code, title and text (and any extra detail).</summary>
         public void insertConstructionError(global::Keysight.Physics.HadsError error, string title, string text, string detail) { Add(m_ConstructionReports, error, title + ": " + text + (string.IsNullOrEmpty(detail) ? "" : " (" + detail + ")")); }
+        /// <summary>A construction warning with its code, title and text (and any extra detail).</summary>
+        public void insertConstructionWarning(int code, string title, string text, string detail) { Add(m_ConstructionReports, "Warning " + code, title + ": " + text + (string.IsNullOrEmpty(detail) ? "" : " (" + detail + ")")); }
 
         public void Clear()
         {
@@ -107,19 +109,6 @@ namespace Agilent.Physics
     public enum ADCDitherMode { NarrowBand, WideBand, Off, DitherHigh, DitherLow, DitherMedium, ADC_DITHER_NO_IF_STEP_GAIN, ADC_DITHER_IF_STEP_GAIN, ADCDITHER_NORMAL, HIGH, LOW, Disabled, PreAdc, Auto, High, AdcDitherEnabled, DitherOff, Invalid, On, OffMode, MinimumDither, HighDither, SigmaDelta, ADCDitherOn, ENUM_UNDEF, ON }
     public enum AnalogOutType { Interpolated, DoubleScalingNonInterpolated, DoubleScalingInterpolated, FreqResponse, Off, PossibleValues, ScreenVideo, LogVideo, LinearVideo, None, CwFrequency, ExtAmplitude, ExtFrequency, ExtOptimizedSpan }
     public enum AnalogOutZeroSpanState { NormalSweep, Off, PossibleValues, PlusPadded, Padded, NoPad, KeepTargetSweepTime, KeepUserSweepTime }
-    public partial class ArbDataFormat
-    {
-        public static object IQWithMarkers { get; set; }
-        public static global::Agilent.Physics.ArbDataFormat LRAWMARK;
-        public static object TwoI_16Q_16Mark { get; set; }
-    }
-    public partial class ArbDataSource
-    {
-        public static object Memory { get; set; }
-        public static object LongWaveform { get; set; }
-        public static object TerminateCode { get; set; }
-        public static object SrcMem0 { get; set; }
-    }
     public enum AutoManual { Auto, Manual, autom, AutoMode, MANUAL, manual }
     public enum AuxIFOutType { CalLOOut_1_Divide_By_7, AuxOutDisable, FullRate, Off, IF, LogVideo, ArbIF }
     /// <summary>The B2 trigger-out types; the host passes them cast into a TriggerOutType.</summary>
@@ -155,11 +144,31 @@ namespace Agilent.Physics
         public object Channel { get; set; }
         public object Default { get; set; }
     }
+    /// <summary>
+    /// A source's control stream: while Enabled, the source keeps its calls in Buffer (from
+    /// Count on) instead of doing them, for the DMA to send to the board later. Count is the
+    /// number of words in use. Connect, Disconnect and Send reach no board.
+    /// </summary>
     public partial class ControlStream
     {
         public int Count { get; set; }
         public bool Enabled { get; set; }
+        public int[] Buffer { get; set; } = new int[65536];
         public void Connect() { }
+        public void Disconnect() { }
+        public void Send(int[] buffer, int start, int count) { }
+        /// <summary>Keeps the words at Count (the buffer grows when full).</summary>
+        public void Keep(params int[] words)
+        {
+            if (Count + words.Length > Buffer.Length)
+            {
+                int[] larger = new int[global::System.Math.Max(Buffer.Length * 2, Count + words.Length)];
+                global::System.Array.Copy(Buffer, larger, Count);
+                Buffer = larger;
+            }
+            global::System.Array.Copy(words, 0, Buffer, Count, words.Length);
+            Count += words.Length;
+        }
     }
     public enum CRFSModulationType { CRFSModulationType_QAM, CRFSModulationType_AM, CRFSModulationType_FM, CRFSModulationType_PM, IQOff, IQOn, AMOnIQOff, IQOnAMOff, ImmMaximum, None, Amplitude, Frequency, Phase }
     public enum CRFSNextTriggerAction { ContinueFromCurrentTimeStep, None, AbortSignal, CompleteCurrentSequence, CompleteCurrentSignal }
@@ -203,15 +212,27 @@ namespace Agilent.Physics
     {
         public int Mode { get; set; }
     }
+    /// <summary>One field of an ARB sequence: Length samples of a data source (a memory segment, a
+    /// long waveform or the terminate code) in a data format, with the data marks it raises. It keeps
+    /// what it is given.</summary>
     public partial class Field
     {
-        public Field(bool arg0, object iQWithMarkers, object memory, uint arg3, int arg4, int arg5, object blockRamMemorySegment, int arg7) { }
-        public Field(bool arg0, object iQWithMarkers, object longWaveform, uint arg3, int arg4, int arg5, global::Agilent.Common.MemoryManager.MemorySegment memorySegment, int arg7) { }
-        public Field() { }
+        public Field(bool loop, global::Agilent.CommonBaseband.HWControl.ArbDataFormat format, global::Agilent.CommonBaseband.HWControl.ArbDataSource source, uint length, int arg4, int arg5, global::Agilent.CommonBaseband.HWControl.MemorySegment memorySegment, int dataMarks)
+        {
+            Loop = loop; Format = format; Source = source; Length = length; Arg4 = arg4; Arg5 = arg5; MemorySegment = memorySegment; DataMarks = dataMarks;
+        }
+        public bool Loop { get; }
+        public global::Agilent.CommonBaseband.HWControl.ArbDataFormat Format { get; }
+        public global::Agilent.CommonBaseband.HWControl.ArbDataSource Source { get; }
+        public uint Length { get; }
+        public int Arg4 { get; }
+        public int Arg5 { get; }
+        public global::Agilent.CommonBaseband.HWControl.MemorySegment MemorySegment { get; }
+        public int DataMarks { get; }
     }
-    public partial class FieldList
+    /// <summary>The fields of a sequence, in order.</summary>
+    public partial class FieldList : global::System.Collections.Generic.List<global::Agilent.Physics.Field>
     {
-        public void Add(global::Agilent.Physics.Field arg0) { }
     }
     public partial class FMTTriggerStateType
     {
@@ -415,25 +436,27 @@ namespace Agilent.Physics
         public object OverRangeClear { get; set; }
     }
     public enum ScaleType { Sublog, Linear, LOG }
+    /// <summary>One entry of a channel's ARB sequence list: its fields, the marks it raises, the
+    /// entry that follows, how often it repeats, whether a trigger advances it and whether it plays
+    /// until aborted. It keeps what it is given.</summary>
     public partial class Sequence
     {
-        public Sequence(global::Agilent.Physics.FieldList fields, int arg1, int arg2, int repetitions, bool arg4) { }
-        public Sequence(global::Agilent.Physics.FieldList fields, int arg1, int arg2, int arg3, bool arg4, bool continuousAbort) { }
+        public Sequence(global::Agilent.Physics.FieldList fields, int marks, int nextSequence, int repetitions, bool triggeredAdvance)
+            : this(fields, marks, nextSequence, repetitions, triggeredAdvance, false) { }
+        public Sequence(global::Agilent.Physics.FieldList fields, int marks, int nextSequence, int repetitions, bool triggeredAdvance, bool continuousAbort)
+        {
+            FieldList = fields; Marks = marks; NextSequence = nextSequence; Repetitions = repetitions; TriggeredAdvance = triggeredAdvance; ContinuousAbort = continuousAbort;
+        }
         public int NextSequence { get; set; }
-        public global::Agilent.Physics.SequenceFieldList FieldList { get; set; }
+        public global::Agilent.Physics.FieldList FieldList { get; set; }
         public bool TriggeredAdvance { get; set; }
         public int Marks { get; set; }
-        public Sequence() { }
+        public int Repetitions { get; set; }
+        public bool ContinuousAbort { get; set; }
     }
-    public partial class SequenceFieldList
+    /// <summary>A channel's ARB sequence list, in play order.</summary>
+    public partial class SequenceList : global::System.Collections.Generic.List<global::Agilent.Physics.Sequence>
     {
-        public int Count { get; set; }
-    }
-    public partial class SequenceList
-    {
-        public int Count { get; set; }
-        public void Add(global::Agilent.Physics.Sequence arg0) { }
-        public global::Agilent.Physics.Sequence this[int index] { get => default; set { } }
     }
     public partial class SettledWait
     {
@@ -448,12 +471,8 @@ namespace Agilent.Physics
     /// </summary>
     public enum SharedCardCageTrigger { None, Gaz2Trig_1, Gaz2Trig_2, Trigger, Sync, Both, Off = None, NONE = None, OFF = None, NotConnected = None, NoTrigger = None, TrigLine_None = None, Trigger_A = Gaz2Trig_1, Trig1 = Gaz2Trig_1, TRIG_1 = Gaz2Trig_1, TRIG_OUT1 = Gaz2Trig_1, T2SHRD1DATA = Gaz2Trig_1, ScctTrigger1 = Gaz2Trig_1, TrigLine0 = Gaz2Trig_1, TrigLine_0 = Gaz2Trig_1, Card1 = Gaz2Trig_1, Cctrig01 = Gaz2Trig_1, Lo1 = Gaz2Trig_1, Trigger_B = Gaz2Trig_2, Trig2 = Gaz2Trig_2, TRIG_2 = Gaz2Trig_2, TRIG_OUT2 = Gaz2Trig_2, T2SHRD2DATA = Gaz2Trig_2, ScctTrigger2 = Gaz2Trig_2, TrigLine1 = Gaz2Trig_2, TrigLine_1 = Gaz2Trig_2, Card2 = Gaz2Trig_2, Cctrig23 = Gaz2Trig_2, Lo2 = Gaz2Trig_2 }
     public enum SignalInput { Preselected100MHzOut, Preselected30MHzOut, Preselected321point4MHzOut, Preselected64MHzOut, Unused, ArbitraryPath, ExternalMixerTestPath, ExternalMixerY, ExternalMixer2, ExternalMixer3, SecondInput, RfIn, Sec2In, Milter, InputConnector, IBHNRF, IBHNRFSecondary, ExternalMixer, Rf50Ohm2, CalDiode, CalSourceSignalPath, CalSourceLowBandPresel, Unknown, ECal, NoiseSource, IF1OffBoard, RFIO1MainInput, Off, External, RFInput, ExternalMixerCoaxialInput, ExternalHybridIFInput, ExternalMixerDynamicRangeInput, SignalInput2, SignalInput4, SignalInput3, Input2, Power_Split_1, Power_Split_2, Power_Split_3 }
-    public partial class SourceCommand
-    {
-        public static object Thrust { get; set; }
-        public static int Abort { get; set; }
-        public static int Start { get; set; }
-    }
+    /// <summary>The commands a source takes (Source.Command, or written to its FPGA's command register).</summary>
+    public enum SourceCommand { Start = 1, Abort = 2, Thrust = 3 }
     /// <summary>Events a source raises, one bit each; All is every bit.</summary>
     [global::System.Flags]
     public enum SourceEvent
@@ -461,14 +480,21 @@ namespace Agilent.Physics
         TIMER = 1 << 0, PrelevelComp = 1 << 1, Fault = 1 << 2, apoLoadComplete = 1 << 3, apoSyncPoint = 1 << 4, apoPreLoadPulse = 1 << 5,
         WaitingForTrigger = 1 << 6, Triggered = 1 << 7, ControlStreamState = 1 << 8, Trigger = 1 << 9, All = ~0
     }
+    /// <summary>
+    /// Which marks raise a source signal or trigger generator: Mask is the whole mask word and each
+    /// mark is a field of it (DataMark the four data marker bits 0-3, then one bit each for the
+    /// period, sequence, control and trigger marks), so Mask = 0 clears them all.
+    /// </summary>
     public partial class SourceMarkMask
     {
         public int Mask { get; set; }
-        public int PeriodMark { get; set; }
-        public int SequenceMark { get; set; }
-        public int CtrlMark { get; set; }
-        public int TrigMark { get; set; }
-        public byte DataMark { get; set; }
+        public int DataMark { get { return Mask & 0xF; } set { Mask = (Mask & ~0xF) | (value & 0xF); } }
+        public int PeriodMark { get { return Bit(4); } set { SetBit(4, value); } }
+        public int SequenceMark { get { return Bit(5); } set { SetBit(5, value); } }
+        public int CtrlMark { get { return Bit(6); } set { SetBit(6, value); } }
+        public int TrigMark { get { return Bit(7); } set { SetBit(7, value); } }
+        private int Bit(int bit) { return (Mask >> bit) & 1; }
+        private void SetBit(int bit, int value) { Mask = (Mask & ~(1 << bit)) | ((value & 1) << bit); }
     }
     public enum SourceTriggerSource { Internal_ASG, External1, External2, BusTriggerLine0, PossibleValues, SSBuiltIn, External, TSPoint }
     /// <summary>A filter of a standard shape. The host designs its taps from shape, alpha and

@@ -20,6 +20,7 @@ namespace Agilent.SAPhysics.CRFSPlay
         public byte ALCHoldRouting { get; set; }
         public byte PulseRouting { get; set; }
         public short MarkerPolarity { get; set; }
+        public byte UserDefinedDataMarkRouting { get; set; }
         public double FrequencyOffset { get; set; }
         public double SampleRate { get; set; }
         public global::Agilent.Physics.CRFSModulationType ModulationType { get; set; }

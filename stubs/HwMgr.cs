@@ -253,7 +253,8 @@ namespace HwMgr
         public bool WaitForCompletion { get; set; }
         public void CleanupBuffer() { }
         public T[] Data { get; set; }
-        public global::System.Threading.WaitHandle WaitHandle { get; set; }
+        /// <summary>Signalled when the overlapped call completes (manual reset).</summary>
+        public global::System.Threading.EventWaitHandle WaitHandle { get; set; } = new global::System.Threading.ManualResetEvent(false);
     }
     public partial class OverlapInfoBase
     {

@@ -192,7 +192,7 @@ namespace HADS.SigGen
         /// </summary>
         /// <returns></returns>
         public double ReadAbusScaled(string abusIdString, int averageCount,
-                                     float waitTimeMilliSecond)
+                                     float waitTimeMilliSecond = 20f)
         {
             // Lookup the Abus ID
             int abusId = ABusUtility.GetABusLineID(abusIdString);

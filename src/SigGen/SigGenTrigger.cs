@@ -210,7 +210,7 @@ namespace HADS.SigGen
         /// </summary>
         public void SetupTrigger(SigGenBaseConfig sigGenConfig)
         {
-            CRFSPlay.TimeStepData firstTimeStep = sigGenConfig.SourceSegmentInfoList[0].RequestedSourceStep;
+            Agilent.SAPhysics.CRFSPlay.TimeStepData firstTimeStep = sigGenConfig.SourceSegmentInfoList[0].RequestedSourceStep;
 
             m_TrigSrc = firstTimeStep.TriggerSource;
             m_TrigOut = firstTimeStep.TriggerOut;
