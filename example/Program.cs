@@ -83,7 +83,7 @@ namespace HadsExample
         /// The host's start: builds the model from devices.Example.xml in dir, constructs the objects
         /// of hardware.Example.xml with the LogicalMeasHW types of the HADS assembly, then adds,
         /// binds, pre-initialises and initialises them. The objects of the extra hardware files (in
-        /// dir) come first.
+        /// dir) come first, and an example object of the same name makes way for them.
         /// </summary>
         public static HardwareManager Start(string dir, params string[] extraHardwareFiles)
         {
@@ -118,7 +118,9 @@ namespace HadsExample
             {
                 XmlDocument hardwareXml = new XmlDocument();
                 hardwareXml.Load(Path.Combine(dir, file));
-                objects = objects.Concat(new LhwoBuilder().ConstructHardwareObjects(hardwareXml.DocumentElement, types)).ToArray();
+                // An object of an extra file takes the place of the example's object of that name.
+                LogicalMeasHW[] built = new LhwoBuilder().ConstructHardwareObjects(hardwareXml.DocumentElement, types);
+                objects = objects.Concat(built.Where(o => !objects.Any(p => p.Name == o.Name))).ToArray();
             }
 
             StringBuilder addErrors = new StringBuilder();

@@ -680,7 +680,6 @@ namespace Agilent.CommonBaseband.HWControl
 
     /// <summary>
     /// The Feldspar part of a receiver: its status registers and the reading of its temperature.
-    /// CRFSALCLoop and CRFSAttenuator are the source's leveling loop and attenuator parts.
     /// </summary>
     public partial class Feldspar
     {
@@ -688,16 +687,6 @@ namespace Agilent.CommonBaseband.HWControl
         public void ReadStatus(int[] values) { }
         /// <summary>The host's conversion of the temperature status word is not had: no temperature (NaN).</summary>
         public static double ComputeTemperature(int statusWord) { return double.NaN; }
-        public partial class CRFSALCLoop
-        {
-            public void RFBlank(object latchSet) { }
-            public void InitNewSweep(object segment, object calResult, object latchSet) { }
-        }
-        public partial class CRFSAttenuator
-        {
-            public void RFBlank(object latchSet) { }
-            public void InitNewSweep(object segment, object calResult, object latchSet) { }
-        }
     }
 
     /// <summary>Serial bus rates, in bits per second.</summary>

@@ -22,9 +22,14 @@ namespace HwMgr.Devices
 
 namespace HwMgr.Devices
 {
+    /// <summary>A source board's serial bus device: it keeps the lock handle it shares with the source API (zero: none).</summary>
     public partial class CrfsSerialDevice : global::HwMgr.Devices.HardwareDevice
     {
-        public void SetLockHandle(nint zero) { }
+        public void SetLockHandle(nint lockHandle) { LockHandle = lockHandle; }
+        public nint LockHandle { get; private set; }
+        /// <summary>The device's name and board suffix in the devices file.</summary>
+        public string Name { get; set; }
+        public string Suffix { get; set; }
     }
     public partial class Device
     {

@@ -18,6 +18,7 @@ namespace HwMgr
         private readonly List<string> m_ErrorList = new List<string>();
         private readonly List<global::HwMgr.Devices.IviDevice> m_IviDevices = new List<global::HwMgr.Devices.IviDevice>();
         private readonly List<global::HwMgr.Devices.NonTransparentBridgeDevice> m_Bridges = new List<global::HwMgr.Devices.NonTransparentBridgeDevice>();
+        private readonly List<global::HwMgr.Devices.CrfsSerialDevice> m_SerialDevices = new List<global::HwMgr.Devices.CrfsSerialDevice>();
         private readonly List<XElement> m_SourceEntries = new List<XElement>();
         private readonly List<global::HwMgr.Devices.DriverDevice> m_DriverDevices = new List<global::HwMgr.Devices.DriverDevice>();
 
@@ -49,6 +50,7 @@ namespace HwMgr
             m_EepromLatches.Clear();
             m_IviDevices.Clear();
             m_Bridges.Clear();
+            m_SerialDevices.Clear();
             m_SourceEntries.Clear();
             m_DriverDevices.Clear();
             m_ErrorList.Clear();
@@ -68,6 +70,11 @@ namespace HwMgr
                 if (e.Name.LocalName == "IviDevice")   // <IviDevice name suffix resource/>
                 {
                     m_IviDevices.Add(new global::HwMgr.Devices.IviDevice { Name = name, Suffix = (string)e.Attribute("suffix") ?? "", DeviceResource = (string)e.Attribute("resource") });
+                    continue;
+                }
+                if (e.Name.LocalName == "SerialDevice")   // <SerialDevice name suffix/>: a source board's serial bus
+                {
+                    m_SerialDevices.Add(new global::HwMgr.Devices.CrfsSerialDevice { Name = name, Suffix = (string)e.Attribute("suffix") ?? "" });
                     continue;
                 }
                 if (e.Name.LocalName == "BridgeDevice")   // <BridgeDevice name suffix/>
@@ -198,10 +205,11 @@ namespace HwMgr
             return m_EepromLatches.Find(l => l.Name == name);
         }
 
-        /// <summary>The bridge extension of the named PCI device that the devices file lists, or null.</summary>
+        /// <summary>The bridge extension (or serial bus device) of the named PCI device that the devices file lists, or null.</summary>
         public global::HwMgr.Devices.HardwareDevice GetPciDeviceExtension(string name, string suffix)
         {
-            return m_Bridges.Find(d => d.Name == name && d.Suffix == (suffix ?? ""));
+            return (global::HwMgr.Devices.HardwareDevice)m_Bridges.Find(d => d.Name == name && d.Suffix == (suffix ?? ""))
+                ?? m_SerialDevices.Find(d => d.Name == name && d.Suffix == (suffix ?? ""));
         }
 
         /// <summary>The driver device of that path in the model, or null.</summary>
