@@ -12,7 +12,8 @@
 // source by its VISA address. The object "HadsHardwareSettling" is the queue of
 // pending settling time. An argument "@name" is the segment list of a sweep of sweeps.Example.xml,
 // "@name[i]" one of its segments, or else the object(s) of an argument of arguments.Example.xml;
-// "a;b;c" is an array of values.
+// "a;b;c" is an array of values. A ref or out argument "@name" keeps what the call gives back
+// under that name for later steps.
 using System;
 using System.ComponentModel;
 using System.IO;
@@ -175,7 +176,8 @@ namespace HadsExample
                 {
                     try
                     {
-                        values = candidate.GetParameters().Select((p, i) => Convert(texts[i].Trim(), p.ParameterType)).ToArray();
+                        values = candidate.GetParameters().Select((p, i) => p.ParameterType.IsByRef ? RefArgument(texts[i].Trim(), p.ParameterType.GetElementType())
+                            : Convert(texts[i].Trim(), p.ParameterType)).ToArray();
                         method = candidate;
                         break;
                     }
@@ -194,13 +196,29 @@ namespace HadsExample
                 {
                     throw ex.InnerException;
                 }
+                // What a call gives back in a ref or out argument "@name" is kept under that name.
+                ParameterInfo[] parameters = method.GetParameters();
+                for (int i = 0; i < parameters.Length; i++)
+                {
+                    if (parameters[i].ParameterType.IsByRef && texts[i].Trim().StartsWith("@"))
+                    {
+                        if (s_ArgumentValues == null)
+                            s_ArgumentValues = new System.Collections.Generic.Dictionary<string, object>();
+                        s_ArgumentValues[texts[i].Trim().Substring(1)] = values[i];
+                    }
+                }
                 return method.ReturnType == typeof(void) ? "done" : Show(result);
             }
             string memberName = equals > 0 ? rest.Substring(0, equals) : rest;
-            // "Object.A.B" reads member B of member A; "Object.A[i]" item i of member A.
+            // "Object.A.B" reads member B of member A; "Object.A[i]" item i of member A (also on
+            // the way: "Object.A[i].B").
             while (equals < 0 && memberName.Contains('.'))
             {
-                target = GetMember(target, memberName.Substring(0, memberName.IndexOf('.')));
+                string part = memberName.Substring(0, memberName.IndexOf('.'));
+                if (part.EndsWith("]"))
+                    target = ((System.Collections.IList)GetMember(target, part.Substring(0, part.IndexOf('['))))[int.Parse(part.Substring(part.IndexOf('[') + 1, part.Length - part.IndexOf('[') - 2), System.Globalization.CultureInfo.InvariantCulture)];
+                else
+                    target = GetMember(target, part);
                 memberName = memberName.Substring(memberName.IndexOf('.') + 1);
             }
             if (equals < 0 && memberName.EndsWith("]"))
@@ -340,6 +358,21 @@ namespace HadsExample
                 s_ArgumentValues[name] = value;
             }
             return value;
+        }
+
+        /// <summary>
+        /// A ref or out argument: "@name" is what an earlier call gave back under that name (or the
+        /// object of the arguments file), else nothing; any other text is a value.
+        /// </summary>
+        private static object RefArgument(string text, Type type)
+        {
+            if (!text.StartsWith("@"))
+                return Convert(text, type);
+            string name = text.Substring(1);
+            if (s_ArgumentValues != null && s_ArgumentValues.ContainsKey(name))
+                return s_ArgumentValues[name];
+            XmlElement argument = LoadElements(Path.Combine(s_Dir, "arguments.Example.xml")).FirstOrDefault(e => e.GetAttribute("name") == name);
+            return argument == null ? null : Convert(text, type);
         }
 
         private static System.Collections.Generic.Dictionary<string, object[]> s_Arguments;
@@ -488,8 +521,8 @@ namespace HadsExample
         private static string Show(object value)
         {
             if (value is System.Collections.IDictionary)
-                return "{" + string.Join(", ", ((System.Collections.IDictionary)value).Cast<System.Collections.DictionaryEntry>()
-                    .Select(e => Show(e.Key) + "=" + Show(e.Value)).OrderBy(t => t, StringComparer.Ordinal)) + "}";
+                return "{" + string.Join(", ", ((System.Collections.IDictionary)value).Keys.Cast<object>()
+                    .Select(k => Show(k) + "=" + Show(((System.Collections.IDictionary)value)[k])).OrderBy(t => t, StringComparer.Ordinal)) + "}";
             if (value is System.Collections.IEnumerable && !(value is string))
                 return "[" + string.Join(", ", ((System.Collections.IEnumerable)value).Cast<object>().Select(Show)) + "]";
             return value == null ? "null" : System.Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);

@@ -59,12 +59,13 @@ namespace HADS
             // Clean Up Interrupt Support
             if (m_eventThread != null)
             {
-                // Clear the run flag and signal the block handle first so a thread parked in
-                // WaitForEvent can wake and fall out of its loop before the abort is raised.
+                // Clear the run flag and signal the block handle so a thread parked in
+                // WaitForEvent wakes and falls out of its loop. Thread.Abort is not supported on
+                // this runtime: a thread idling on an old slug (a background thread) is left to
+                // the process's end.
                 m_monitorRunning = false;
                 m_blockInterrupt.Set();
-                m_eventThread.Abort();
-                m_eventThread.Join();
+                m_eventThread.Join(5000);
             }
         }
 
@@ -185,7 +186,7 @@ namespace HADS
             ILBctrlVersion.Get(ref ILBctrlVersionRead);
 
             // Below the minimum version the thread idles forever and never touches the interrupt
-            // registers; Shutdown's abort is the only way out.
+            // registers until the process ends.
             if (ILBctrlVersionRead < ILBctrlVersionMinr)
             {
                 // Slug does not support SRQ.  Sleep forever;  The HW group needs to update

@@ -541,12 +541,8 @@ namespace HADS
                 Agilent.Physics.AbortHandler tempCurrentAbortHandler = m_currentAbortHandler;
 
                 //Get the overlapped info back to default
-                if (m_EventContext != m_DefaultEventContext)
-                {
-                    // A non-default event context comes with one extra hold on the mutex, which is
-                    // released here in addition to the one taken above.
-                    Mutex.ReleaseMutex();
-                }
+                // A non-default event context is set by a DriverPortContext, whose Dispose releases
+                // the hold it took on the mutex; only the one taken above is released here.
                 m_EventContext = m_DefaultEventContext;
                 m_currentAbortHandler = null;
                 mtx.ReleaseMutex();

@@ -7,7 +7,8 @@ namespace Agilent.SAPhysics.CRFSPlay
     {
         public double Frequency { get; set; }
         public double Amplitude { get; set; }
-        public string ID { get; set; }
+        /// <summary>The waveform's name; a step made without one names none (empty).</summary>
+        public string ID { get; set; } = "";
         public double RMS { get; set; }
         public double RuntimeScaling { get; set; }
         public global::Agilent.Physics.CRFSWaveformType WaveformType { get; set; }
