@@ -227,5 +227,29 @@ namespace HadsTests
                 hardwareManager.ShutdownHardware();
             }
         }
+
+        [Fact]
+        public void TheAnalogBusReadScalesTheConverterCountAndTimesOutWithoutTheReadCompleteBit()
+        {
+            HardwareManager hardwareManager = TestHost.Start("hardware.SigGen.xml");
+            try
+            {
+                SigGenDiagnostics diagnostics = Get<SigGenDiagnostics>(hardwareManager, "SigGenDiagnostics");
+                // Offset binary over +-10 V: 49152 is +5 V; the +32 V check line divides by 6.1.
+                Assert.Equal(5.0, diagnostics.ReadAbusScaled("+5VA", 2));
+                Assert.Equal(5.0 * 6.097560975609756, diagnostics.ReadAbusScaled("ABUS_+32CHK", 2), 9);
+                Assert.Equal(0x000Ful, Latch(hardwareManager, "SrcAbusConfig"));
+                Assert.Equal(1ul, Latch(hardwareManager, "SrcAbusDataStrobe"));
+                Assert.Equal(0x80ul, Latch(hardwareManager, "SrcCrfsInterruptClear"));
+
+                hardwareManager.GetLatch("SrcCrfsInterruptRead").Set((byte)0);
+                System.Exception timeout = Assert.ThrowsAny<System.Exception>(() => diagnostics.ReadAbusScaled("+5VA", 1, 0));
+                Assert.Contains("Timed out while attempting to read ABUS", timeout.Message);
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
     }
 }
