@@ -251,5 +251,40 @@ namespace HadsTests
                 hardwareManager.ShutdownHardware();
             }
         }
+
+        [Fact]
+        public void TheRfioModuleKeepsOneSideOfItsSwitchWordAndSequencesBothSidesInItsHopRam()
+        {
+            HardwareManager hardwareManager = TestHost.Start("hardware.SigGen.xml");
+            try
+            {
+                RFIOControl rfio = Get<RFIOControl>(hardwareManager, "RFIOControl");
+                // The source route (RFIO1, route 1) alone is word 1, which the module takes as 7.
+                rfio.SetupSrcRfPathOut(CRFSourceRFIO.CRFSourceRFIO1);
+                Assert.Equal(7ul, Latch(hardwareManager, "RfioRfSwitchCtrlLatch"));
+                Assert.Equal(CRFSourceRFIO.CRFSourceRFIO1, rfio.CurrentSourcePathOut);
+                // The receiver route replaces bits 3..2 only: 3 + (3 << 2).
+                rfio.SetupAnaRfPathIn(SignalInput.SignalInput3);
+                Assert.Equal(15ul, Latch(hardwareManager, "RfioRfSwitchCtrlLatch"));
+                Assert.Equal(SignalInput.SignalInput3, rfio.CurrentReceiverPathIn);
+                Assert.Equal(CRFSourceRFIO.CRFSourceRFIO1, rfio.CurrentSourcePathOut);
+
+                // Three hop RAM rows from address 0, both sides enabled; the last row is RFIO2's
+                // input with the source on RFIO2: (2 << 2) + 2.
+                rfio.SetupRfioSequence(true, new[] { SignalInput.RFInput, SignalInput.SignalInput2, SignalInput.SignalInput4 },
+                    true, new[] { CRFSourceRFIO.CRFSourceRFIO1, CRFSourceRFIO.CRFSourceRFIO3, CRFSourceRFIO.CRFSourceRFIO2 });
+                Assert.Equal(0xFul, Latch(hardwareManager, "RfioHopRamEnableMaskLatch"));
+                Assert.Equal(3ul, Latch(hardwareManager, "RfioHopRamStopAddressLatch"));
+                Assert.Equal(2ul, Latch(hardwareManager, "RfioHopRamAddressLatch"));
+                Assert.Equal(10ul, Latch(hardwareManager, "RfioHopRamWriteSwitchControlAllLatch"));
+                // A direct path write turns the sequencing off again.
+                rfio.SetupSrcRfPathOut(CRFSourceRFIO.CRFSourceRFIO2);
+                Assert.Equal(0ul, Latch(hardwareManager, "RfioHopRamEnableMaskLatch"));
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
     }
 }
