@@ -125,5 +125,30 @@ namespace HadsTests
                 hardwareManager.ShutdownHardware();
             }
         }
+
+        [Fact]
+        public void TheRfioEnvironmentSensorWaitsForItsConversionsAndTimesOutWhenNoneCompletes()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                RFIOEnvironmentSensor sensor = (RFIOEnvironmentSensor)hardwareManager.GetHardware("RFIOEnvironmentSensor", null);
+                // Ratiometric count: raw / 2048 - 4096 degrees.
+                Assert.Equal(25.5, sensor.TemperatureReading);
+                // Offset unipolar capacitance: half positive scale is 4.096 pF.
+                Assert.Equal(4.096e-12, sensor.CapacitorReading, 15);
+                // Init enabled both converters (chopped temperature, differential capacitance).
+                Assert.Equal(1ul, hardwareManager.GetLatch("RfioEnvVtEn").Value);
+                Assert.Equal(1ul, hardwareManager.GetLatch("RfioEnvCapEn").Value);
+
+                hardwareManager.GetLatch("RfioEnvRdyVt").Set((byte)1);
+                System.Exception timeout = Assert.ThrowsAny<System.Exception>(() => sensor.TemperatureReading);
+                Assert.Contains("conversion timed out", timeout.Message);
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
     }
 }
