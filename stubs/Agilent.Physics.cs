@@ -169,6 +169,8 @@ namespace Agilent.Physics
             global::System.Array.Copy(words, 0, Buffer, Count, words.Length);
             Count += words.Length;
         }
+        /// <summary>Sends count entries of the stream (-1: all) to the receiver; no board takes them.</summary>
+        public void Send(int count, global::System.Threading.WaitHandle abortEvent) { }
     }
     public enum CRFSModulationType { CRFSModulationType_QAM, CRFSModulationType_AM, CRFSModulationType_FM, CRFSModulationType_PM, IQOff, IQOn, AMOnIQOff, IQOnAMOff, ImmMaximum, None, Amplitude, Frequency, Phase }
     public enum CRFSNextTriggerAction { ContinueFromCurrentTimeStep, None, AbortSignal, CompleteCurrentSequence, CompleteCurrentSignal }
@@ -211,6 +213,11 @@ namespace Agilent.Physics
     public partial class FastCap
     {
         public int Mode { get; set; }
+        public int Ctrl { get; set; }
+        public int Len { get; set; }
+        public int DblBuf { get; set; }
+        public int ReadClr { get; set; }
+        public void Apply(bool forceWrite) { }
     }
     /// <summary>One field of an ARB sequence: Length samples of a data source (a memory segment, a
     /// long waveform or the terminate code) in a data format, with the data marks it raises. It keeps
@@ -234,21 +241,18 @@ namespace Agilent.Physics
     public partial class FieldList : global::System.Collections.Generic.List<global::Agilent.Physics.Field>
     {
     }
-    public partial class FMTTriggerStateType
-    {
-        public object Disabled { get; set; }
-        public object PreTriggered { get; set; }
-    }
     /// <summary>Capabilities of a digitizer FPGA; callers keep and compare their names.</summary>
     public enum FpgaCapability { NotSet, DDR, Standard, INTERNAL, EspH, DCBypass4900 }
     public enum FrequencyReferenceLockStatus { Locked, Undetermined, NotApplicable, Unlocked, Vcxo100MHzUnlocked, Vcxo100MHzLocked, SecondLOUnlocked, SecondLOLocked, Ref100MHzFailedToLock, Ref100MHzLock, SecondLOFailedToLock, SecondLOLock, Lock, FailedToLock, Unknown, UnlockedUnknownCause, LockedFullValidation, Ref100MHzUnlocked, Ref100MHzLocked, VCXOUnlocked, VCXOLocked }
     public enum FrequencyReferenceType { AnalogSource, Internal, ExternalRF, InternalReference, ExternalPulse, ExternalReference, Internal10MHz, ExternalPPS, UnknownType, InternalSingleSynthesizer, ExternalDivided }
     /// <summary>How a sweep is gated (the host's gate methods).</summary>
     /// <summary>The gate methods. GMLogAmp, the method of a gate config that nobody set (the
-    /// ungated alignment acquisitions keep it), is the gate switched off: it shares Disable's value.</summary>
-    public enum GateMethod { Gate, Hardware, Software, FullGate, None, UnGated, NUDGE, SupersweepGate, Hybrid, VideoAveragingGating, Normal, LO, CPU, FSM, Disable, TriggeredGate, TriggeredModeHardware, LODivert, GMLogAmp = Disable }
+    /// ungated alignment acquisitions keep it), is the gate switched off: it shares Disable's value.
+    /// TriggeredGate, the frequency counter's gate that one CPU trigger opens for its length, is the
+    /// digitizer gate's Disable method too (with source None, which GateAndImmediateTrigger names).</summary>
+    public enum GateMethod { Gate, Hardware, Software, FullGate, None, UnGated, NUDGE, SupersweepGate, Hybrid, VideoAveragingGating, Normal, LO, CPU, FSM, Disable, TriggeredModeHardware, LODivert, GMLogAmp = Disable, TriggeredGate = Disable }
     public enum GateSlope { Positive, Negative, GSPositive }
-    public enum GateSource { RFBurstGateTrigger, IQ_RBW, Ext1, Ext2, ExtRF, LO, Periodic, FreeRun, BurstCarrier, Frame, None, Video, WidebandTvTrigger, IF1, External1, External2, AlwaysArmed, ExternalMD0, ExternalMD1, ExternalMD2, ExternalMD3, ExternalMD4, ExternalMD5, ExternalMD6, ExternalMD7, GateSourceOff, GateAndImmediateTrigger, GSRF }
+    public enum GateSource { RFBurstGateTrigger, IQ_RBW, Ext1, Ext2, ExtRF, LO, Periodic, FreeRun, BurstCarrier, Frame, None, Video, WidebandTvTrigger, IF1, External1, External2, AlwaysArmed, ExternalMD0, ExternalMD1, ExternalMD2, ExternalMD3, ExternalMD4, ExternalMD5, ExternalMD6, ExternalMD7, GateSourceOff, GSRF, GateAndImmediateTrigger = None }
     public enum GateType { Peak, Gated, Edge, Time, UnGated, LOMODE, Off, SWEEP, Rising, Pulsed, Auto, LevelSensitive, GatedPeriod, PeriodComplete, GTStandard }
     public partial class GeneralRequirement
     {
@@ -288,6 +292,15 @@ namespace Agilent.Physics
     }
     public partial class Meas0
     {
+        public int Ctrl { get; set; }
+        public int BlocksRegister { get; set; }
+        public int Blocks { get; set; }
+        public int Hist { get; set; }
+        public int TrigDelay { get; set; }
+        public int MagTrigMode { get; set; }
+        public int Pack { get; set; }
+        public int Accumulate { get; set; }
+        public void Apply(bool forceWrite) { }
         public int IShift { get; set; }
         public int QShift { get; set; }
         public int BlockFill { get; set; }
@@ -371,7 +384,23 @@ namespace Agilent.Physics
         /// <summary>Measurements the real-time part can run; several may be active at once.</summary>
         [global::System.Flags]
         public enum MeasurementType { None = 0, RTSA = 1, RawFFTBufferIO = 2, RawPvTBufferIO = 4, HistogramFFTBufferIO = 8, Spectrogram = 16, PowerVsTime = 32, Histogram = 64, FMT = 128 }
-        public static global::Agilent.Physics.FMTTriggerStateType FMTTriggerStateType { get; set; }
+        /// <summary>Where the frequency mask trigger is: off, armed with its pre-trigger collected, or triggered.</summary>
+        public enum FMTTriggerStateType { Disabled, PreTriggered, Triggered }
+        public FMTTriggerStateType FMTTriggerState { get; set; }
+        /// <summary>Slices after (positive) or before (negative) the trigger that a power-versus-time capture starts.</summary>
+        public int TriggerDelaySlices { get; set; }
+        /// <summary>Whether the power-versus-time capture triggers on magnitude, and whether its trigger is aligned with the spectrogram's.</summary>
+        public bool PvTMagnitudeTrigger { get; set; }
+        public bool AlignPvTSpectrogramTrigger { get; set; }
+        /// <summary>Pre-trigger slices the last trigger found collected, and the bin of the trigger within its slice (none without a board).</summary>
+        public long PreTriggerSlicesCollected() { return 0; }
+        public long PreTriggerSliceBin() { return 0; }
+        /// <summary>The lengths the current FFT window can take (here the one set).</summary>
+        public int[] WindowLengths { get { return new[] { WindowLength }; } }
+        /// <summary>The window's resolution bandwidth in FFT bins: the stand-in's window (none) is rectangular, one bin.</summary>
+        public double WindowRbwRatio { get { return 1.0; } }
+        /// <summary>The smallest amplitude scale the display takes (1: no scaling).</summary>
+        public double MinAmplitudeScale() { return 1.0; }
         public global::Agilent.Physics.RTSA.MeasurementType ActiveMeasurements { get; set; }
         public bool IsMeasurementActive(global::Agilent.Physics.RTSA.MeasurementType measurement) { return (ActiveMeasurements & measurement) == measurement; }
         public bool Available { get; set; }

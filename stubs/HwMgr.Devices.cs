@@ -69,6 +69,55 @@ namespace HwMgr.Devices
         public string Suffix { get; set; }
         /// <summary>The messages written to the device, oldest first.</summary>
         public global::System.Collections.Generic.List<byte[]> Written { get; } = new global::System.Collections.Generic.List<byte[]>();
+        private readonly global::System.Collections.Generic.Dictionary<string, NamedChannel> m_NamedChannels = new global::System.Collections.Generic.Dictionary<string, NamedChannel>();
+        /// <summary>The channel of that name on the bridge (made on first use).</summary>
+        public NamedChannel GetChannel(string name)
+        {
+            lock (m_NamedChannels)
+            {
+                NamedChannel channel;
+                if (!m_NamedChannels.TryGetValue(name, out channel))
+                    m_NamedChannels[name] = channel = new NamedChannel();
+                return channel;
+            }
+        }
+        /// <summary>
+        /// A named channel to the far end of the bridge: it keeps the bytes written to it, and a read
+        /// gets the bytes put in for it (by the devices file or a test), in order.
+        /// </summary>
+        public partial class NamedChannel
+        {
+            private readonly global::System.Collections.Generic.Queue<byte> m_ToRead = new global::System.Collections.Generic.Queue<byte>();
+            public global::System.Collections.Generic.List<byte> Written { get; } = new global::System.Collections.Generic.List<byte>();
+            public void Write(byte[] data, int offset, int count)
+            {
+                lock (Written)
+                    for (int i = 0; i < count; i++)
+                        Written.Add(data[offset + i]);
+            }
+            public void Put(byte[] data)
+            {
+                lock (m_ToRead)
+                {
+                    foreach (byte b in data)
+                        m_ToRead.Enqueue(b);
+                    global::System.Threading.Monitor.PulseAll(m_ToRead);
+                }
+            }
+            /// <summary>Takes up to count bytes into data, waiting up to msTimeout (-1: no limit) for the first; the number taken.</summary>
+            public int Take(byte[] data, int offset, int count, int msTimeout)
+            {
+                lock (m_ToRead)
+                {
+                    if (m_ToRead.Count == 0)
+                        global::System.Threading.Monitor.Wait(m_ToRead, msTimeout);
+                    int n = 0;
+                    while (n < count && m_ToRead.Count > 0)
+                        data[offset + n++] = m_ToRead.Dequeue();
+                    return n;
+                }
+            }
+        }
         public void WriteToDevice(object eventChannel, byte[] data, int length, int msTimeout, object waitEvent)
         {
             byte[] message = new byte[length];
@@ -99,11 +148,12 @@ namespace HwMgr.Devices
     }
     /// <summary>
     /// A device file that a driver session opens by its path (a &lt;DriverDevice path sourceLatch
-    /// interrupts/&gt; element of the devices file, with &lt;Capture source samples/&gt; children). A
-    /// read of its capture memory gives the samples of the capture source that the latch SourceLatch
-    /// selects (Samples when none are given for it) in order, from the first again when they run out;
-    /// zeros when it has none. Its interrupts come as soon as they are waited for, i.e. the instrument
-    /// triggers and finishes its capture at once, unless Interrupts is false (then none comes).
+    /// heldInterrupts/&gt; element of the devices file, with &lt;Capture source samples/&gt; children).
+    /// A read of its capture memory gives the samples of the capture source that the latch
+    /// SourceLatch selects (Samples when none are given for it) in order, from the first again when
+    /// they run out; zeros when it has none. Its interrupts come as soon as they are waited for, i.e.
+    /// the instrument triggers and finishes its capture at once, except those whose bits (of the
+    /// wait's input word) are in HeldInterrupts: these never come.
     /// </summary>
     public class DriverDevice
     {
@@ -114,7 +164,7 @@ namespace HwMgr.Devices
         public int[] Samples { get; set; } = new int[0];
         /// <summary>The name of the latch whose value is the capture source; null: none.</summary>
         public string SourceLatch { get; set; }
-        public bool Interrupts { get; set; } = true;
+        public uint HeldInterrupts { get; set; }
 
         /// <summary>Hands in the samples of one capture source.</summary>
         public void SetSamples(int source, int[] samples) { m_Captures[source] = samples; }

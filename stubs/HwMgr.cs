@@ -41,7 +41,7 @@ namespace HwMgr
         /// Reads the devices file: &lt;Devices&gt; holds &lt;Latch name bytes elements address value
         /// stream float/&gt;, &lt;EepromLatch name bytes header text file/&gt; (text or file: the content
         /// it holds) and &lt;JtagPort name clock/&gt; elements, the driver devices (&lt;DriverDevice path
-        /// sourceLatch interrupts/&gt; with &lt;Capture source samples/&gt; children, GetDriverDevice) and the signal source entries (SourceEntries); the vendorId and deviceId attributes of a latch's parent element give its
+        /// sourceLatch heldInterrupts/&gt; with &lt;Capture source samples/&gt; children, GetDriverDevice) and the signal source entries (SourceEntries); the vendorId and deviceId attributes of a latch's parent element give its
         /// device's PCI identity. A missing or malformed file leaves an empty model and an entry in ErrorList.
         /// </summary>
         public void Build(string path, string[] options, bool simulated, global::Agilent.Test.Physics.HardwareDiscoveryRequirementsFactory requirementsFactory, int debugLevel)
@@ -77,15 +77,20 @@ namespace HwMgr
                     m_SerialDevices.Add(new global::HwMgr.Devices.CrfsSerialDevice { Name = name, Suffix = (string)e.Attribute("suffix") ?? "" });
                     continue;
                 }
-                if (e.Name.LocalName == "BridgeDevice")   // <BridgeDevice name suffix/>
+                if (e.Name.LocalName == "BridgeDevice")   // <BridgeDevice name suffix path/>
                 {
-                    m_Bridges.Add(new global::HwMgr.Devices.NonTransparentBridgeDevice { Name = name, Suffix = (string)e.Attribute("suffix") ?? "" });
+                    var bridge = new global::HwMgr.Devices.NonTransparentBridgeDevice { Name = name, Suffix = (string)e.Attribute("suffix") ?? "", PathName = (string)e.Attribute("path") };
+                    // <Channel name file/>: a channel on the bridge; a read gets the bytes of the file.
+                    foreach (XElement c in e.Elements("Channel"))
+                        if (c.Attribute("file") != null)
+                            bridge.GetChannel((string)c.Attribute("name")).Put(ReadContent(path, (string)c.Attribute("file")) ?? new byte[0]);
+                    m_Bridges.Add(bridge);
                     continue;
                 }
-                if (e.Name.LocalName == "DriverDevice")   // <DriverDevice path sourceLatch interrupts><Capture source samples/></DriverDevice>
+                if (e.Name.LocalName == "DriverDevice")   // <DriverDevice path sourceLatch heldInterrupts><Capture source samples/></DriverDevice>
                 {
                     var device = new global::HwMgr.Devices.DriverDevice((string)e.Attribute("path"));
-                    device.Interrupts = (bool?)e.Attribute("interrupts") ?? true;
+                    device.HeldInterrupts = e.Attribute("heldInterrupts") == null ? 0u : (uint)ReadLong(e, "heldInterrupts");
                     device.SourceLatch = (string)e.Attribute("sourceLatch");
                     foreach (XElement capture in e.Elements("Capture"))
                         device.SetSamples(ReadInt(capture, "source", 0), ReadSamples(path, (string)capture.Attribute("samples")));
@@ -218,8 +223,18 @@ namespace HwMgr
             return m_DriverDevices.Find(d => string.Equals(d.Path, path, StringComparison.OrdinalIgnoreCase));
         }
 
-        /// <summary>The named PCI device: the instrument's devices are absent, so none (null).</summary>
-        public global::HwMgr.Devices.PciDevice GetPciDevice(string name, string suffix) { return null; }
+        /// <summary>The named PCI device: a bridge of the devices file (its ExtensionInfo), else none (null).</summary>
+        public global::HwMgr.Devices.PciDevice GetPciDevice(string name, string suffix)
+        {
+            var bridge = m_Bridges.Find(d => d.Name == name && d.Suffix == (suffix ?? ""));
+            return bridge == null ? null : new global::HwMgr.Devices.PciDevice { ExtensionInfo = bridge };
+        }
+
+        /// <summary>The bridge of the devices file whose path is pathName, or null.</summary>
+        public global::HwMgr.Devices.NonTransparentBridgeDevice GetBridgeByPath(string pathName)
+        {
+            return m_Bridges.Find(d => d.PathName != null && d.PathName == pathName);
+        }
 
         /// <summary>The path of the named device: the instrument's devices are absent, so none (null).</summary>
         public string GetDevicePathName(string name, string suffix) { return null; }

@@ -64,6 +64,8 @@ namespace NativeWrapper
         public uint NumBytesTransferred { get; set; }
         public bool IsCompleted { get; set; }
         public global::System.Threading.WaitHandle AsyncWaitHandle { get; set; }
+        /// <summary>How the session completes a pending I/O within a timeout (ms); gives an IOStatus.</summary>
+        internal global::System.Func<int, int> Complete { get; set; }
         /// <summary>What IOSession.EndIO returns: the I/O completed, one of the extra handles was signalled, or the wait timed out.</summary>
         public static class IOStatus
         {
@@ -76,15 +78,32 @@ namespace NativeWrapper
     /// A session on a device file. A path of the model's driver devices (HwMgr DriverDevice) opens
     /// that device, another path an existing file; any other path fails to open. On a driver device a
     /// control call waits for one of its interrupts and a read takes its capture memory; both complete
-    /// as the device gives them (see DriverDevice).
+    /// as the device gives them (see DriverDevice). A session on the path of a bridge of the model is
+    /// bound by its first control call to the channel whose (zero padded ASCII) name that call hands
+    /// in; its writes go to the channel and its reads take what the channel was given, both pending
+    /// until EndIO (a read with nothing to take times out).
     /// </summary>
     public partial class IOSession : global::System.IDisposable
     {
         private readonly global::HwMgr.Devices.DriverDevice m_Device;
+        private readonly global::HwMgr.Devices.NonTransparentBridgeDevice m_Bridge;
+        private global::HwMgr.Devices.NonTransparentBridgeDevice.NamedChannel m_Channel;
         public IOSession(string deviceName, string hardwareSuffix) { }
         public global::NativeWrapper.IOResult BeginRead(object data, uint arg1, object readFifoContext)
         {
             global::HwMgr.SafePinnedObject pinned = data as global::HwMgr.SafePinnedObject;
+            if (m_Channel != null)
+            {
+                var channel = m_Channel;
+                var read = new global::NativeWrapper.IOResult { IOPending = true };
+                read.Complete = timeout =>
+                {
+                    int n = channel.Take((byte[])pinned.Target, pinned.Offset, (int)arg1, timeout);
+                    read.NumBytesTransferred = (uint)n;
+                    return n > 0 ? global::NativeWrapper.IOResult.IOStatus.Success : global::NativeWrapper.IOResult.IOStatus.Timeout;
+                };
+                return read;
+            }
             int[] buffer = pinned != null ? pinned.Target as int[] : null;
             if (m_Device == null || buffer == null)
                 return new global::NativeWrapper.IOResult { IOPending = false, CompletedSynchronously = false, ErrorCode = 1 };
@@ -95,25 +114,62 @@ namespace NativeWrapper
         /// was signalled, WaitHandle.WaitTimeout (258) when the time ran out (-1: no limit).</summary>
         public int EndIO(object ioResult, global::System.Collections.Generic.List<global::System.Threading.WaitHandle> waitHandles, int waitMsTimeout)
         {
+            var result = (global::NativeWrapper.IOResult)ioResult;
+            if (result.Complete != null)
+            {
+                if (waitHandles != null && waitHandles.Count > 0 && global::System.Threading.WaitHandle.WaitAny(waitHandles.ToArray(), 0) != global::System.Threading.WaitHandle.WaitTimeout)
+                    return global::NativeWrapper.IOResult.IOStatus.Signaled;
+                int status = result.Complete(waitMsTimeout);
+                result.IsCompleted = status == global::NativeWrapper.IOResult.IOStatus.Success;
+                return status;
+            }
             var handles = new global::System.Collections.Generic.List<global::System.Threading.WaitHandle>();
-            handles.Add(((global::NativeWrapper.IOResult)ioResult).AsyncWaitHandle);
+            handles.Add(result.AsyncWaitHandle);
             if (waitHandles != null)
                 handles.AddRange(waitHandles);
             return global::System.Threading.WaitHandle.WaitAny(handles.ToArray(), waitMsTimeout);
         }
         public bool CancelIO() { return true; }
-        public bool GetResult(global::NativeWrapper.IOResult ioResult, out uint retVal) { retVal = default; return default; }
+        public bool GetResult(global::NativeWrapper.IOResult ioResult, out uint retVal)
+        {
+            retVal = ioResult == null ? 0 : ioResult.NumBytesTransferred;
+            return ioResult != null && ioResult.IsCompleted && ioResult.ErrorCode == 0;
+        }
         public int GetLastError() { return 0; }
-        public global::NativeWrapper.IOResult BeginWrite(object pinnedDataBuffer, uint arg1, global::HwMgr.OverlapInfo<int> writeFifoContext) { return default; }
-        /// <summary>Waits for an interrupt of the device: pending until the device raises it.</summary>
+        public global::NativeWrapper.IOResult BeginWrite(object pinnedDataBuffer, uint arg1, global::HwMgr.OverlapInfo<int> writeFifoContext)
+        {
+            if (m_Channel == null)
+                return default;
+            var pinned = (global::HwMgr.SafePinnedObject)pinnedDataBuffer;
+            m_Channel.Write((byte[])pinned.Target, pinned.Offset, (int)arg1);
+            var write = new global::NativeWrapper.IOResult { IOPending = true, NumBytesTransferred = arg1 };
+            write.Complete = timeout => global::NativeWrapper.IOResult.IOStatus.Success;
+            return write;
+        }
+        /// <summary>The driver's control that waits for an interrupt (IOCTL_PHYSICS_WAIT4IRQ).</summary>
+        public const uint WaitForInterruptControl = 0x00226014;
+        /// <summary>A control call of the device: the wait for the interrupts of its input word is
+        /// pending until the device raises one; any other control (clearing interrupts, ...) completes
+        /// at once.</summary>
         public global::NativeWrapper.IOResult BeginControl(uint iOCTL_PHYSICS_WAIT4IRQ, global::HwMgr.SafePinnedObject arg1, object pinnedDataBuffer, object ctxEventP)
         {
+            if (m_Bridge != null && arg1.Target is byte[])
+            {
+                byte[] name = (byte[])arg1.Target;
+                int end = global::System.Array.IndexOf(name, (byte)0);
+                m_Channel = m_Bridge.GetChannel(global::System.Text.Encoding.ASCII.GetString(name, 0, end < 0 ? name.Length : end));
+                return new global::NativeWrapper.IOResult { IsCompleted = true, CompletedSynchronously = true };
+            }
             if (m_Device == null)
                 return new global::NativeWrapper.IOResult { IOPending = false, CompletedSynchronously = false, ErrorCode = 1 };
-            return Pending(m_Device.Interrupts, 0);
+            uint bits = arg1 != null && (arg1.Target is uint || arg1.Target is int) ? global::System.Convert.ToUInt32(arg1.Target is int ? (uint)(int)arg1.Target : arg1.Target) : 0u;
+            return Pending(iOCTL_PHYSICS_WAIT4IRQ != WaitForInterruptControl || (bits & m_Device.HeldInterrupts) == 0, 0);
         }
         public IOSession(string pathName, global::System.IO.FileAccess readWrite, global::System.IO.FileShare readWrite2, bool arg3)
         {
+            m_Bridge = global::HwMgr.HardwareManager.Instance.GetBridgeByPath(pathName);
+            if (m_Bridge != null)
+                return;
             m_Device = global::HwMgr.HardwareManager.Instance.GetDriverDevice(pathName);
             if (m_Device == null && !global::System.IO.File.Exists(pathName))
                 throw new global::System.IO.FileNotFoundException("no device " + pathName, pathName);
