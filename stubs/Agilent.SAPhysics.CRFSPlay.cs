@@ -7,7 +7,8 @@ namespace Agilent.SAPhysics.CRFSPlay
     {
         public double Frequency { get; set; }
         public double Amplitude { get; set; }
-        public string ID { get; set; }
+        /// <summary>The waveform's name; a step made without one names none (empty).</summary>
+        public string ID { get; set; } = "";
         public double RMS { get; set; }
         public double RuntimeScaling { get; set; }
         public global::Agilent.Physics.CRFSWaveformType WaveformType { get; set; }
@@ -20,6 +21,7 @@ namespace Agilent.SAPhysics.CRFSPlay
         public byte ALCHoldRouting { get; set; }
         public byte PulseRouting { get; set; }
         public short MarkerPolarity { get; set; }
+        public byte UserDefinedDataMarkRouting { get; set; }
         public double FrequencyOffset { get; set; }
         public double SampleRate { get; set; }
         public global::Agilent.Physics.CRFSModulationType ModulationType { get; set; }
