@@ -459,7 +459,7 @@ namespace Agilent.CommonBaseband.HWControl
     public partial class RxFpga
     {
         public static global::Agilent.Physics.CommandRegister CommandRegister { get; set; }
-        public static global::Agilent.Physics.RxFpgaControlRegister ControlRegister { get; set; }
+        public static global::Agilent.Physics.RxFpgaControlRegister ControlRegister { get; set; } = new global::Agilent.Physics.RxFpgaControlRegister();
         public global::Agilent.Physics.Meas0 Meas0 { get; set; } = new global::Agilent.Physics.Meas0();
         public global::Agilent.Physics.FastCap FastCap { get; set; } = new global::Agilent.Physics.FastCap();
         /// <summary>The measurement input mux: which sources feed the measurement instances.</summary>
@@ -513,6 +513,8 @@ namespace Agilent.CommonBaseband.HWControl
             public int ADC15Bit { get; set; }
             public int AIF255Mark0 { get; set; }
             public int AIF255Mark1 { get; set; }
+            /// <summary>Sets the given bits and clears them again; the register keeps its value.</summary>
+            public void Pulse(object bits) { }
         }
         public partial class EventRegister : global::Agilent.CommonBaseband.HWControl.RxFpga.Register
         {
@@ -1242,6 +1244,8 @@ namespace Agilent.CommonBaseband.HWControl
         public bool PollRTSATrigger(global::System.Threading.WaitHandle abortEvent) { return false; }
         /// <summary>The receiver's EMC part.</summary>
         public global::Agilent.CommonBaseband.HWControl.EMC EMC { get; } = new global::Agilent.CommonBaseband.HWControl.EMC();
+        /// <summary>Pauses (true) or lets run the EMC part's short-time FFT engine, which releases it to other measurements.</summary>
+        public void EMCPauseSTFFTEngine(global::Agilent.CommonBaseband.HWControl.EMC emc, bool pause, int engine) { }
     }
     public partial class ReceiverChannel
     {

@@ -95,15 +95,6 @@ namespace Agilent.Physics.Logging
         /// <summary>The regular (RF, band 0) mixer band.</summary>
         public static global::HADS.MixFreqBandRouteSelectEnum BandReg { get; } = global::HADS.MixFreqBandRouteSelectEnum.RFBand0;
     }
-    public partial class PowerDetectorType
-    {
-    }
-    public partial class PowerMeasurementMethod
-    {
-    }
-    public partial class PowerResolutionBandwidthMode
-    {
-    }
     public partial class UpdateIntervalInfo
     {
     }

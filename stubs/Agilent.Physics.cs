@@ -332,6 +332,12 @@ namespace Agilent.Physics
     }
     public enum PeriodTrigSyncSource { RFBurstPeriodSync, Video, FrameSyncGSM, FrameSyncEDGE, FrameSyncNADC, FrameSyncVideo, RFBurst, ExtTrig2Port, ExtTrig1Port, CardCageTrigger, Trigger, WideBandInternalTVTrigger, Frame, External1, BurstCarrier, CXAXMTrigger1, CXAXMTrigger2, CXAXMTrigger3, CXAXMTrigger4, CXAXMTrigger5, CXAXMTrigger6, CXAXMTrigger7, CXAXMTrigger8, EdgeTrigger, Internal, Lan, VideoTrig, AoTimerTrig, BackPlaneTrig, GetFrameSyncFromFPGA, GsmSync, PacketSync, LTESync, Ieee80211aSync, SignalIdDownlinkSync, Off, SACQ_SENT_SPEED_FAST, SACQ_SENT_SPEED_FASTEST, SACQ_SENT_SPEED_NORMAL, SACQ_SENT_SPEED_SLOW, SACQ_SENT_SPEED_SLOWEST, SACQ_SENT_PERIOD_FROM_RECEIVER, None, FreeRun, PeriodicExternal, PeriodicInternal, Digital0, Aux0, RFBurstTrigger, ExtPXITrigIn0, ExtPXITrigIn7, Calibrator, Fixed10Mhz, PpsOut, PulseOut, Line, EventLink, Pass, P2PTrigSyncPeriod, TDMA, Pulse, ExternalSweptTrigger, ExternalGatedTrigger, ExternalSettletTrigger, WBBurstArbExtTrig, AnalogIQ, WidebandModuleEventTrigger, WidebandModuleExtRefClock, WidebandModuleADCOutClock, WidebandModuleSettletSyncPulse, WidebandModuleMarker, WidebandModuleMarkerBar, WidebandModuleIntanfermentApRt, WidebandModuleIntanferment40MHz, RFWBBurst, ExtSrc, ExtSrcEdge, External3, ExtInput2, ExtInput1, PSFrame }
     public enum PowerChannelFilterType { BoxCar, RootRaisedCosine, Fast, Normal }
+    /// <summary>How a channel power is measured: FFT in the receiver's hardware or in software, or by power accumulation.</summary>
+    public enum PowerMeasurementMethod { HardwareFft, PowerAccumulation, SoftwareFft }
+    /// <summary>Whether the power measurement picks its resolution bandwidth or is given it.</summary>
+    public enum PowerResolutionBandwidthMode { Auto, Manual }
+    /// <summary>The detector of a power measurement.</summary>
+    public enum PowerDetectorType { Average, Peak }
     public enum PowerRequestFunction { WeightedHardware, WeightedSoftware, SoftwareBoxCar, Power, Peak, Frequency, XdBBandwidth, SpectralDensity, OccupiedBandwidth }
     public enum PreAmpMode { Off, OnHigh, OnLow, Low, On, Placeholders, None, preAmpOn, preAmpOff }
     /// <summary>A measured step of a step calibration: the complex samples of the step response.</summary>
@@ -456,7 +462,7 @@ namespace Agilent.Physics
     }
     public partial class RxFpgaControlRegister
     {
-        public global::Agilent.Physics.RxFpgaControlRegisterBits Bits { get; set; }
+        public global::Agilent.Physics.RxFpgaControlRegisterBits Bits { get; set; } = new global::Agilent.Physics.RxFpgaControlRegisterBits();
     }
     public partial class RxFpgaControlRegisterBits
     {

@@ -1111,12 +1111,12 @@ namespace HADS.SigAcq
         {
             // The window area is removed in dB. Peak and spectrum values subtract this term again
             // to get back to the value before normalisation.
-            double fftWindowAreaCorrection_dB = -10 * Math.Log10(m_Receiver.EMC.FftWindow.WindowArea);//power normalizaton for window area?  Since window correction gain is window area.
+            double fftWindowAreaCorrection_dB = -10 * Math.Log10(m_Receiver.EMC.FftWindow.ComputeWindowArea());//power normalizaton for window area?  Since window correction gain is window area.
             // -20*log10(2^31) is about -186.64 dB and maps full-scale integer codes to dBFS.
             double hardwareGainOffset_dB = m_hardwareFftGain_dB + //hardware gain, in digital calc
                                     -20 * Math.Log10(2.147483648E9) + //ADC full-scale scaling (overrange code check)
                                     20 * Math.Log10(m_RxGainCompensation) + //Rx gain adjustments (flatness, digital_atten)
-                                    -20 * Math.Log10(m_Receiver.EMC.FftWindow.Gain) + //the gain reduction due to the window
+                                    -20 * Math.Log10(m_Receiver.EMC.FftWindow.ComputeGain()) + //the gain reduction due to the window
                                     fftWindowAreaCorrection_dB;
 
 
@@ -1786,7 +1786,7 @@ namespace HADS.SigAcq
                 m_Result.SpectrumPowerData_mW = new double[m_spectrumTraceChannel.FilterWeights.NumBins];
 
                 // Note that this accounts for all mathematical constants ADDED into the numbers. (The detector algorithm uses windows and units that way.)
-                double normalize = -10 * Math.Log10(m_Receiver.EMC.FftWindow.WindowArea);
+                double normalize = -10 * Math.Log10(m_Receiver.EMC.FftWindow.ComputeWindowArea());
 
                 for (int i = 0; i < m_spectrumTraceChannel.FilterWeights.NumBins; i++)
                 {
