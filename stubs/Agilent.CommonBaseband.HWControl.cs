@@ -1077,7 +1077,15 @@ namespace Agilent.CommonBaseband.HWControl
         /// <summary>Reads the channel's data memory (raw words, oldest first) into data; with no board nothing more comes, so what the memory lacks is left as it was.</summary>
         public void GetRawData<T>(int channel, global::System.ArraySegment<T> data, int msTimeout, global::System.Threading.WaitHandle abortEvent) { Channels[channel].Take(data.Array, data.Offset, data.Count); }
         public void GetRawData<T>(int channel, T[] data, int msTimeout, global::System.Threading.WaitHandle abortEvent) { Channels[channel].Take(data, 0, data.Length); }
-        public void GetData<T>(int channel, global::System.ArraySegment<T> data, out bool overRange, double scale, int msTimeout, global::System.Threading.WaitHandle abortEvent) { overRange = false; }
+        /// <summary>Reads the channel's data memory (raw words, oldest first) into data, each word times scale; what the memory lacks is left as it was, and no word is over range.</summary>
+        public void GetData<T>(int channel, global::System.ArraySegment<T> data, out bool overRange, double scale, int msTimeout, global::System.Threading.WaitHandle abortEvent)
+        {
+            overRange = false;
+            int[] words = new int[data.Count];
+            int taken = Channels[channel].Take(words, 0, words.Length);
+            for (int i = 0; i < taken; i++)
+                data.Array[data.Offset + i] = (T)global::System.Convert.ChangeType(words[i] * scale, typeof(T));
+        }
         public global::Agilent.CommonBaseband.HWControl.ReceiverEvents WaitForEvent(global::Agilent.CommonBaseband.HWControl.ReceiverEvents events, int msTimeout)
         {
             return WaitForEvent(events, msTimeout, null);

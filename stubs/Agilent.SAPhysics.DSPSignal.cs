@@ -81,7 +81,8 @@ namespace Agilent.SAPhysics.DSPSignal
     {
         public int Length { get; set; }
     }
-    public enum DataType { NormalizedReal, Float, ADCInt, double_t, float_t, DoubleData, Double, Float64, Float32 }
+    /// <summary>The type of a signal's values; the names of one type share its value.</summary>
+    public enum DataType { NormalizedReal, Float, ADCInt, Double, double_t = Double, float_t = Float, DoubleData = Double, Float64 = Double, Float32 = Float }
     public partial class DSPSignal : global::Agilent.SAPhysics.DSPSignal.BucketSignal
     {
     }

@@ -283,6 +283,36 @@ namespace HadsTests
             }
         }
 
+        [Fact]
+        public void AHardwareFftFromTheStartSetsTheFrequencyDomainProcessorAndReadsTheSpectrumWords()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                const string fft = "WBDIFHardwareFFTGenerator";
+                Assert.Equal(new[] { "True", "True", "True", "sacqReturnOK", "sacqReturnOK" }, Run(hardwareManager,
+                    fft + ".SupportedAcquisition(@fftConfig)", fft + ".EarlyConfigure(@fftConfig,@fftResult)",
+                    fft + ".LateConfigure(@abort)", fft + ".SetupTrigger(@abort)", fft + ".ArmTrigger(@abort)"));
+
+                // Channel 0 gives 512 complex spectrum points a block at 400/3 MHz through the
+                // frequency-domain processor.
+                Agilent.CommonBaseband.HWControl.Receiver receiver = ((ReceiverApiWrapper)hardwareManager.GetHardware("FeldsparWBDIFReceiverApiWrapper", null)).ReceiverApi;
+                Assert.Equal(Agilent.CommonBaseband.HWControl.ReceiverChannel.DataTypes.Spectrum, receiver.Channels[0].OutputDataType);
+                Assert.Equal(1, receiver.RxFpga.FreqDomain.FiltEn);
+                Assert.Equal(-127213, receiver.RxFpga.FreqDomain.C0);
+
+                Run(hardwareManager, Rx + ".Channels[0].Put(100;-100;200;0;0;50;10;10)");
+                Assert.Equal(new[] { "sacqReturnAUTOTRIGGERED", "True", "True" }, Run(hardwareManager,
+                    fft + ".VerifyTrigger(@abort)", fft + ".AutoRetrieval(@abort)", fft + ".DoneWithHw()"));
+                Assert.Equal(new[] { "[100, -100, 200, 0, 0, 50, 10, 10]", "512", "7.500000000000001E-09" }, Run(hardwareManager,
+                    "@fftResult.Signal.Data.Buffer", "@fftResult.AcquiredPoints", "@fftResult.ActualSamplePeriod"));
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
         private static RtsaCaptureInfo Info(long firstSlice, long slices, long spillOver)
         {
             RtsaCaptureInfo info = new RtsaCaptureInfo();
