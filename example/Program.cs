@@ -11,7 +11,10 @@
 // type names a source by its VISA address. The object "HadsHardwareSettling" is the queue of
 // pending settling time. An argument "@name" is the segment list of a sweep of sweeps.Example.xml,
 // "@name[i]" one of its segments, or else the object(s) of an argument of arguments.Example.xml;
-// "a;b;c" is an array of values.
+// "a;b;c" is an array of values, "[n]" a new array of n items that the method fills (shown after its
+// result); "Object.A.Method(...)" calls a method of member A. The embedded cards behind the bridges
+// answer as card.Example.xml says (CardScript); the commands they got and the files they received
+// are printed at the end.
 using System;
 using System.ComponentModel;
 using System.IO;
@@ -64,6 +67,7 @@ namespace HadsExample
                 Console.WriteLine("latches:");
                 Console.Write(File.ReadAllText(latchFile));
                 PrintEepromLatches();
+                PrintCards();
 
                 hardwareManager.ShutdownHardware();
                 return exitCode;
@@ -104,6 +108,8 @@ namespace HadsExample
             // The host hands in the installed option codes; this example has none.
             string[] options = new string[0];
             hardwareManager.BuildHardware(dir, "Example", options, new Agilent.Test.Physics.HardwareDiscoveryRequirementsFactory(), 0);
+            // The embedded cards behind the model's bridges answer as card.Example.xml says.
+            CardScript.Start(Path.Combine(dir, "card.Example.xml"));
             // The product (path, family, model, options, serial number) is set before the objects
             // are made, since their constructors read it.
             PathModelOptions.Instance.Build(dir, "Example", "Example", options, "EX0000001");
@@ -161,6 +167,12 @@ namespace HadsExample
             if (open > 0 && (equals < 0 || open < equals))
             {
                 string name = rest.Substring(0, open);
+                // "Object.A.Method(...)" calls a method of member A.
+                while (name.Contains('.'))
+                {
+                    target = GetMember(target, name.Substring(0, name.IndexOf('.')));
+                    name = name.Substring(name.IndexOf('.') + 1);
+                }
                 string[] texts = rest.Substring(open + 1, rest.LastIndexOf(')') - open - 1).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 // The first method of that name whose parameters take the arguments.
                 MethodInfo method = null;
@@ -188,7 +200,9 @@ namespace HadsExample
                 {
                     throw ex.InnerException;
                 }
-                return method.ReturnType == typeof(void) ? "done" : Show(result);
+                // An argument "[n]" is a new array of n items that the method fills; it is shown after the result.
+                string filled = string.Concat(texts.Select((t, i) => IsNewArray(t.Trim()) ? " " + Show(values[i]) : ""));
+                return (method.ReturnType == typeof(void) ? "done" : Show(result)) + filled;
             }
             string memberName = equals > 0 ? rest.Substring(0, equals) : rest;
             // "Object.A.B" reads member B of member A; "Object.A[i]" item i of member A.
@@ -217,8 +231,15 @@ namespace HadsExample
             return Show(member is PropertyInfo ? ((PropertyInfo)member).GetValue(target) : ((FieldInfo)member).GetValue(target));
         }
 
+        private static bool IsNewArray(string text)
+        {
+            return text.Length > 2 && text[0] == '[' && text[text.Length - 1] == ']' && text.Substring(1, text.Length - 2).All(char.IsDigit);
+        }
+
         private static object Convert(string text, Type type)
         {
+            if (type.IsArray && IsNewArray(text))
+                return Array.CreateInstance(type.GetElementType(), int.Parse(text.Substring(1, text.Length - 2), System.Globalization.CultureInfo.InvariantCulture));
             if (text.StartsWith("@"))
                 return SweepArgument(text.Substring(1), type);
             if (typeof(BaseCalFile).IsAssignableFrom(type))
@@ -464,6 +485,20 @@ namespace HadsExample
             {
                 Console.WriteLine("eeprom latches:");
                 Console.Write(text.ToString());
+            }
+        }
+
+        /// <summary>Prints the shell commands each scripted card got and the files it received.</summary>
+        private static void PrintCards()
+        {
+            foreach (var card in CardScript.Running)
+            {
+                lock (card.Value.Commands)
+                    foreach (string command in card.Value.Commands)
+                        Console.WriteLine("card " + card.Key + " command: " + command);
+                lock (card.Value.Files)
+                    foreach (var file in card.Value.Files)
+                        Console.WriteLine("card " + card.Key + " file " + file.Key + ": " + BitConverter.ToString(file.Value.Take(64).ToArray()).Replace("-", "") + (file.Value.Length > 64 ? "... (" + file.Value.Length + " bytes)" : ""));
             }
         }
 

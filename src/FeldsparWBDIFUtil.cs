@@ -515,11 +515,19 @@ namespace HADS
         {
             StringBuilder sbReply = new StringBuilder();
             // Entries go to source "Physics" in the "SA" log. The first WriteEntry fails if that
-            // source is not registered, and the catch below swallows every failed write.
-            EventLog logFile = new EventLog();
-
-            logFile.Source = "Physics";
-            logFile.Log = "SA";
+            // source is not registered, and the catch below swallows every failed write. Where the
+            // system has no event log (EventLog throws PlatformNotSupportedException), the records
+            // are still read off the channel and dropped, so the relay thread does not die.
+            EventLog logFile = null;
+            try
+            {
+                logFile = new EventLog();
+                logFile.Source = "Physics";
+                logFile.Log = "SA";
+            }
+            catch (PlatformNotSupportedException)
+            {
+            }
 
             if (logChannel != null && devInfo.Bound)
             {
@@ -582,7 +590,8 @@ namespace HADS
                     // Let's catch write execptions only.
                     try
                     {
-                        logFile.WriteEntry(sbReply.ToString(), elType);
+                        if (logFile != null)
+                            logFile.WriteEntry(sbReply.ToString(), elType);
                     }
                     catch
                     {
@@ -661,17 +670,19 @@ namespace HADS
             OverlapInfo<sbyte> roInfo = new OverlapInfo<sbyte>();
             List<WaitHandle> handles = new List<WaitHandle>();
             // readReply runs the exec control and the data read together. The exec completes when
-            // the remote command exits and writes its status into ctrlBuff. Data keeps arriving
-            // until the pipe is drained.
+            // the remote command exits and writes its status into the pinned ctrlBuff. Data keeps
+            // arriving until the pipe is drained.
             IOSession io = new IOSession(channel.Fd, true);
 
             // setup an exec on the channel
-            IOResult control = io.BeginControl(IoControlCodes.ExecControl, new SafePinnedObject(), new SafePinnedObject(ctrlBuff));
+            SafePinnedObject ctrlPinned = new SafePinnedObject(ctrlBuff);
+            IOResult control = io.BeginControl(IoControlCodes.ExecControl, new SafePinnedObject(), ctrlPinned);
             handles.Add(control.AsyncWaitHandle);
 
             if (control.CompletedSynchronously)
             {
                 controlComplete = true;
+                returnStatus = (int)ctrlPinned.Target;
 
                 if (!GetNumToRead(channel, timeOut, out bytesToRead))
                     return false;
@@ -737,7 +748,7 @@ namespace HADS
                         if (!io.GetResult(control, out bytesReturned))
                             throw new Exception("FeldsparWBIFUtil:readReply: control io.GetResult");
 
-                        returnStatus = ctrlBuff;
+                        returnStatus = (int)ctrlPinned.Target;
 
                         // The control handle is removed so that later waits cover only the read.
                         handles.Remove(control.AsyncWaitHandle);

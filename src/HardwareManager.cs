@@ -298,10 +298,38 @@ namespace HADS
                     errorList.Append(",");
                 }
             }
+            // Objects that discover hardware changes (which board is primary) are listened to once
+            // the hardware is initialised; a change they report (objects renamed, added or removed)
+            // needs the objects bound again. A listener may change the object list, so it is copied.
+            foreach (LogicalMeasHW lhwo in new List<LogicalMeasHW>(m_LogicalHardwareObjects))
+            {
+                ILogicalHardwareDiscovery discovery = lhwo as ILogicalHardwareDiscovery;
+                if (discovery != null)
+                {
+                    try
+                    {
+                        discovery.NewAction -= OnLogicalHardwareDiscoveryAction;
+                        discovery.NewAction += OnLogicalHardwareDiscoveryAction;
+                    }
+                    catch (Exception ex)
+                    {
+                        errorList.Append(lhwo.Name);
+                        errorList.Append(": ");
+                        errorList.Append(ex.Message);
+                        errorList.Append(",");
+                    }
+                }
+            }
             if (errorList.Length > 0)
             {
                 throw new Exception(errorList.ToString());
             }
+        }
+
+        /// <summary>Binds the objects again after a discovery changed them.</summary>
+        private void OnLogicalHardwareDiscoveryAction(LogicalHardwareDiscoveryAction action)
+        {
+            ReBindHardware();
         }
 
         /// <summary>

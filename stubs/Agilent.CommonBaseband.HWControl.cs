@@ -244,7 +244,7 @@ namespace Agilent.CommonBaseband.HWControl
         public int BlocksPerCapture { get; set; }
         public object OutputDataType { get; set; }
         public object DataSampleSize { get; set; }
-        public global::Agilent.CommonBaseband.HWControl.ReceiverChannelAccumulation Accumulation { get; set; }
+        public global::Agilent.CommonBaseband.HWControl.ReceiverChannelAccumulation Accumulation { get; set; } = new global::Agilent.CommonBaseband.HWControl.ReceiverChannelAccumulation();
         public bool FifoMode { get; set; }
         public global::Agilent.CommonBaseband.HWControl.CaptureMemorySegment CaptureSegment { get; set; }
         public bool SyncFreeRun { get; set; }
@@ -424,17 +424,19 @@ namespace Agilent.CommonBaseband.HWControl
     public partial class Receiver : global::Agilent.CommonBaseband.HWControl.ReceiverSettings
     {
         public static global::Agilent.Physics.Configurations Configurations { get; set; }
-        public static global::Agilent.Physics.DigitalInputs DigitalInputs { get; set; }
+        /// <summary>The digital inputs a receiver's data path can take.</summary>
+        public enum DigitalInputs { Off, ADC, Lvds }
         public static int FeldsparTapCount { get; set; }
         public void Stop() { }
         public object Calibration { get; set; }
-        public global::Agilent.Physics.RTSA RTSA { get; set; }
+        /// <summary>The receiver's real-time spectrum part (Available says whether the board has it).</summary>
+        public global::Agilent.Physics.RTSA RTSA { get; set; } = new global::Agilent.Physics.RTSA();
         public global::Agilent.Physics.ReceiverMemoryManager MemoryManager { get; set; }
         public object SyncScope { get; set; }
         public bool MultiCaptureMode { get; set; }
         public void ClearEvents(global::Agilent.CommonBaseband.HWControl.ReceiverEvents eventsToClear) { }
         public object Configuration { get; set; }
-        public object DigitalInput { get; set; }
+        public global::Agilent.CommonBaseband.HWControl.Receiver.DigitalInputs DigitalInput { get; set; }
         public object AuxiliaryMuxConnections { get; set; }
         public object Options { get; set; }
         public void WriteUserRegister(int i, int arg1) { }
@@ -902,7 +904,9 @@ namespace Agilent.CommonBaseband.HWControl
         public bool CalFilterAutoScaling { get; set; }
         /// <summary>Gain of the calibration filter that auto scaling divides out; with no filter loaded it is 1.</summary>
         public double GetCalFilterScaleFactor() { return 1.0; }
-        public object[] AvailableDigitalInputs { get; set; }
+        /// <summary>The digital inputs the receiver's board offers, in the order of DigitalInputs (all of them here).</summary>
+        public global::Agilent.CommonBaseband.HWControl.Receiver.DigitalInputs[] AvailableDigitalInputs { get; set; } =
+            (global::Agilent.CommonBaseband.HWControl.Receiver.DigitalInputs[])global::System.Enum.GetValues(typeof(global::Agilent.CommonBaseband.HWControl.Receiver.DigitalInputs));
         public global::Agilent.CommonBaseband.HWControl.Receiver.SegmentedCaptureSettings SegmentedCapture { get; } = new global::Agilent.CommonBaseband.HWControl.Receiver.SegmentedCaptureSettings();
         /// <summary>Starts moving histogram memory (from a byte address, length in words) to the data output.</summary>
         public void StartHistogramDataFlush(int startAddress, int length) { }

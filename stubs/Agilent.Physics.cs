@@ -172,19 +172,14 @@ namespace Agilent.Physics
     public enum CRFSTriggerOutSelection { SequenceOrUserData, UserDefinedDataMark }
     public enum CRFSTriggerSource { NoTrigWaitOrIQDACData, Continuous, None, PXI, PXI0, Controller, LevelTrigger, EdgeTrigger, RepeatedLoop, NoArbTrig, Ctrl, TriggerIn, Keyboard }
     public enum CRFSWaveformType { NORMAL, IQ_WAVEFORM, CW, REAL, NoQualifier, List, NoWaveform, BlockRAM, ArbWaveform, Sequence, AsPrevious, Sweep, Continuous, Arb, GatedSequence, Block, OneWaveform }
-    public partial class CustomConstructionInfo
+    /// <summary>What a custom construction policy gives for one board: its index, latch suffix and object suffix (a value, filled field by field).</summary>
+    public partial struct CustomConstructionInfo
     {
-        public int BoardIndex { get; set; }
-        public string LatchSuffix { get; set; }
-        public string LHWOSuffix { get; set; }
+        public int BoardIndex;
+        public string LatchSuffix;
+        public string LHWOSuffix;
     }
     public enum DetectorMode { RMSAVG, Normal, SampleWB, SampleNB, EnvelopeNB, PosPeak, AVPeak, CAvg, EnvelopeWB, QPeak, Voltmeter, QuasiPeak, RMSAvg, AverageLog, AverageVoltageLog, AverageVoltageSqaured, AverageVoltageLinear, NormalAutoPeak, Neg, NegAutoPeak, Sample, Average, RosenfellNeg, RosenfellPos, MaxPeak, AVG, PSDAVG, SIMAVG, SAMPLE, POS, NEG, PSD, ZERODEEMBED, OffSample, PossibleValues, STRMCH1, STRMCH2, STRMCLRWRITE, RMS, sample, Positive, Negative, RosenFell, AverageBase2, LogAmp_PosPeakBase2, PosPeakBase2, Rosenfell }
-    public partial class DigitalInputs
-    {
-        public object ADC { get; set; }
-        public object Off { get; set; }
-        public object Lvds { get; set; }
-    }
     public enum EmiBand { None, EmiBandA, EmiBandB, EmiBandC, EmiBandD, EmiBandE, EnumEmiBand_None }
     public enum EMIDetector { sacqEMC_Average_EMI, MaxPeak, Peak, QPeak, Average, RMS, Sample, PeakHold, NegativePeak, Detector_CISPR }
     public partial class EventRegisterBits
@@ -515,16 +510,12 @@ namespace Agilent.Physics
         public Version() { m_Value = new global::System.Version(0, 0, 0, 0); }
         public override string ToString() { return m_Value.ToString(); }
     }
-    public partial class WbdifCalibration : global::NativeWrapper.IFeldsparAlignment
+    /// <summary>The IF calibration of the wideband digitizer (an IF calibration with a flat bandwidth it keeps).</summary>
+    public partial class WbdifCalibration : global::Agilent.CommonBaseband.HWControl.IFCalibration
     {
-        public double GetFlatBw() { return default; }
-        public void SetFlatBw(double extendedFrequency) { }
-        public void CreateAdjustment(object coefficients, object coefficients2, out double[] calculatedAdjustmentModel) { calculatedAdjustmentModel = default; }
-        public void LoadAdjustment(double[] adjustmentModel) { }
-        public global::Agilent.CommonBaseband.HWControl.StepCalComplexResult CalculateCorrectionFilter(global::Agilent.Physics.RawStepResult value, global::Agilent.Physics.CalOptions replyop) { return default; }
-        public int ncor { get; set; }
-        public int N { get; set; }
-        public bool ReverseFrequency { get; set; }
+        private double m_FlatBw;
+        public double GetFlatBw() { return m_FlatBw; }
+        public void SetFlatBw(double extendedFrequency) { m_FlatBw = extendedFrequency; }
     }
     /// <summary>The zero-span channel filter. Its taps come from the host's zero-span set-up, which is
     /// not had here, so GetTimeCoef writes no taps.</summary>

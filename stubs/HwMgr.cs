@@ -38,7 +38,8 @@ namespace HwMgr
         /// <summary>
         /// Reads the devices file: &lt;Devices&gt; holds &lt;Latch name bytes elements address value
         /// stream float/&gt;, &lt;EepromLatch name bytes header text file/&gt; (text or file: the content
-        /// it holds) and &lt;JtagPort name clock/&gt; elements, and the signal source entries
+        /// it holds) and &lt;JtagPort name clock/&gt; elements, the bridges to embedded cards
+        /// (&lt;BridgeDevice name suffix path/&gt;, GetPciDeviceExtension) and the signal source entries
         /// (SourceEntries); the vendorId and deviceId attributes of a latch's parent element give its
         /// device's PCI identity. A missing or malformed file leaves an empty model and an entry in ErrorList.
         /// </summary>
@@ -68,9 +69,11 @@ namespace HwMgr
                     m_IviDevices.Add(new global::HwMgr.Devices.IviDevice { Name = name, Suffix = (string)e.Attribute("suffix") ?? "", DeviceResource = (string)e.Attribute("resource") });
                     continue;
                 }
-                if (e.Name.LocalName == "BridgeDevice")   // <BridgeDevice name suffix/>
+                if (e.Name.LocalName == "BridgeDevice")   // <BridgeDevice name suffix path/>
                 {
-                    m_Bridges.Add(new global::HwMgr.Devices.NonTransparentBridgeDevice { Name = name, Suffix = (string)e.Attribute("suffix") ?? "" });
+                    string suffix = (string)e.Attribute("suffix") ?? "";
+                    m_Bridges.Add(new global::HwMgr.Devices.NonTransparentBridgeDevice { Name = name, Suffix = suffix, Bound = true,
+                        PathName = (string)e.Attribute("path") ?? @"\\.\" + name + suffix });
                     continue;
                 }
                 if (e.Name.LocalName == "KnownSource" || e.Name.LocalName == "Source")
@@ -177,8 +180,18 @@ namespace HwMgr
         /// <summary>The named PCI device: the instrument's devices are absent, so none (null).</summary>
         public global::HwMgr.Devices.PciDevice GetPciDevice(string name, string suffix) { return null; }
 
-        /// <summary>The path of the named device: the instrument's devices are absent, so none (null).</summary>
-        public string GetDevicePathName(string name, string suffix) { return null; }
+        /// <summary>The device file of the named device: that of a bridge the devices file lists, else none (null).</summary>
+        public string GetDevicePathName(string name, string suffix)
+        {
+            global::HwMgr.Devices.NonTransparentBridgeDevice bridge = m_Bridges.Find(d => d.Name == name && d.Suffix == (suffix ?? ""));
+            return bridge == null ? null : bridge.PathName;
+        }
+
+        /// <summary>The bridge whose device file is path, or null.</summary>
+        public global::HwMgr.Devices.NonTransparentBridgeDevice GetBridgeByPath(string path)
+        {
+            return m_Bridges.Find(d => string.Equals(d.PathName, path, StringComparison.OrdinalIgnoreCase));
+        }
 
         /// <summary>The headers of the EEPROM latches that carry one.</summary>
         public List<global::HwMgr.Devices.ManagedEepromHeader> GetEepromHeaders()
@@ -223,17 +236,22 @@ namespace HwMgr
     {
         public void ClearOverlap() { }
     }
+    /// <summary>A buffer (or value) handed to a driver call: Target, with Length elements from Offset.</summary>
     public partial class SafePinnedObject
     {
-        public SafePinnedObject(uint eventMaskT, int arg1, int arg2) { }
-        public SafePinnedObject(object arg0, int arg1, int arg2) { }
-        public SafePinnedObject(byte[] localName, int arg1, int arg2) { }
-        public SafePinnedObject(int ctrlBuff) { }
-        public SafePinnedObject(sbyte[] buffer) { }
-        public SafePinnedObject(object arg0, object length, object innerLowerBound) { }
-        public SafePinnedObject(uint localParam) { }
-        public SafePinnedObject(object arg0) { }
+        public SafePinnedObject(uint eventMaskT, int arg1, int arg2) { Target = eventMaskT; Length = arg1; Offset = arg2; }
+        public SafePinnedObject(object arg0, int arg1, int arg2) { Target = arg0; Length = arg1; Offset = arg2; }
+        public SafePinnedObject(byte[] localName, int arg1, int arg2) { Target = localName; Length = arg1; Offset = arg2; }
+        public SafePinnedObject(int ctrlBuff) { Target = ctrlBuff; }
+        public SafePinnedObject(sbyte[] buffer) { Target = buffer; }
+        public SafePinnedObject(object arg0, object length, object innerLowerBound) { Target = arg0; }
+        public SafePinnedObject(uint localParam) { Target = localParam; }
+        public SafePinnedObject(object arg0) { Target = arg0; }
         public SafePinnedObject() { }
+        /// <summary>The pinned object; a driver call that gives back a value (a status) writes it here.</summary>
+        public object Target { get; internal set; }
+        public int Length { get; }
+        public int Offset { get; }
     }
 
 }

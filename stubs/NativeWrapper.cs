@@ -51,10 +51,11 @@ namespace NativeWrapper
     {
         public bool CorrectionEnabled { get; set; }
     }
-    public partial class IoControlCodes
+    /// <summary>Control codes of a bridge channel: the bytes waiting to be read, and the exec of the channel's command.</summary>
+    public static partial class IoControlCodes
     {
-        public static object AvailDataControl { get; set; }
-        public static object ExecControl { get; set; }
+        public const uint AvailDataControl = 1;
+        public const uint ExecControl = 2;
     }
     public partial class IOResult
     {
@@ -72,23 +73,144 @@ namespace NativeWrapper
             public const int Timeout = 258;
         }
     }
+    /// <summary>
+    /// A session on a device file. On a bridge to an embedded card (by its device file, then bound to
+    /// a named channel, or by a channel's file) reads, writes and the exec control are overlapped:
+    /// they are pending until the card's end gives the bytes or the command's exit. A session on a
+    /// local file reads it.
+    /// </summary>
     public partial class IOSession : global::System.IDisposable
     {
+        /// <summary>The control code that binds a session on a bridge to a named channel.</summary>
+        private const uint BindChannelControl = 2271256;
+        private global::HwMgr.Devices.NonTransparentBridgeDevice m_Bridge;
+        private global::HwMgr.Devices.NonTransparentBridgeDevice.NonTransparentBridgeChannel m_Channel;
+        private global::System.IO.FileStream m_File;
+        private readonly global::System.Collections.Generic.List<global::System.Action> m_PendingReads = new global::System.Collections.Generic.List<global::System.Action>();
+        private int m_LastError;
         public IOSession(string deviceName, string hardwareSuffix) { }
-        public global::NativeWrapper.IOResult BeginRead(object data, uint arg1, object readFifoContext) { return default; }
-        public int EndIO(object ioResult, global::System.Collections.Generic.List<global::System.Threading.WaitHandle> waitHandles, int waitMsTimeout) { return default; }
-        public bool CancelIO() { return default; }
-        public bool GetResult(global::NativeWrapper.IOResult ioResult, out uint retVal) { retVal = default; return default; }
-        public int GetLastError() { return default; }
-        public global::NativeWrapper.IOResult BeginWrite(object pinnedDataBuffer, uint arg1, global::HwMgr.OverlapInfo<int> writeFifoContext) { return default; }
-        public global::NativeWrapper.IOResult BeginControl(uint iOCTL_PHYSICS_WAIT4IRQ, global::HwMgr.SafePinnedObject arg1, object pinnedDataBuffer, object ctxEventP) { return default; }
-        public IOSession(string pathName, global::System.IO.FileAccess readWrite, global::System.IO.FileShare readWrite2, bool arg3) { }
-        public void Dispose() { }
-        public global::NativeWrapper.IOResult Read(global::HwMgr.SafePinnedObject arg0, uint arg1) { return default; }
-        public IOSession(object fd, bool arg1) { }
-        public global::NativeWrapper.IOResult BeginControl(object execControl, global::HwMgr.SafePinnedObject arg1, global::HwMgr.SafePinnedObject arg2) { return default; }
-        public global::NativeWrapper.IOResult BeginRead(global::HwMgr.SafePinnedObject inBuffer, uint readCount) { return default; }
+        public global::NativeWrapper.IOResult BeginRead(object data, uint arg1, object readFifoContext)
+        {
+            global::HwMgr.SafePinnedObject pinned = data as global::HwMgr.SafePinnedObject;
+            if (m_Channel == null || pinned == null)
+                return new global::NativeWrapper.IOResult { ErrorCode = 1 };
+            var result = new global::NativeWrapper.IOResult { IOPending = true, AsyncWaitHandle = new global::System.Threading.ManualResetEvent(false) };
+            var queue = m_Channel.Shared.ToHost;
+            global::System.Action serve = null;
+            serve = () =>
+            {
+                byte[] bytes = queue.Take(0, (int)arg1, 0, null);
+                if (bytes.Length == 0)
+                {
+                    queue.WhenData(serve);
+                    return;
+                }
+                lock (m_PendingReads) m_PendingReads.Remove(serve);
+                global::System.Buffer.BlockCopy(bytes, 0, (global::System.Array)pinned.Target, pinned.Offset, bytes.Length);
+                result.NumBytesTransferred = (uint)bytes.Length;
+                result.IsCompleted = true;
+                ((global::System.Threading.ManualResetEvent)result.AsyncWaitHandle).Set();
+            };
+            lock (m_PendingReads) m_PendingReads.Add(serve);
+            queue.WhenData(serve);
+            return result;
+        }
+        public global::NativeWrapper.IOResult BeginRead(global::HwMgr.SafePinnedObject inBuffer, uint readCount) { return BeginRead((object)inBuffer, readCount, null); }
+        /// <summary>Waits for the I/O or one of the handles: 0 when the I/O completed, i + 1 when handle i
+        /// was signalled, WaitHandle.WaitTimeout (258) when the time ran out (-1: no limit).</summary>
+        public int EndIO(object ioResult, global::System.Collections.Generic.List<global::System.Threading.WaitHandle> waitHandles, int waitMsTimeout)
+        {
+            var handles = new global::System.Collections.Generic.List<global::System.Threading.WaitHandle>();
+            handles.Add(((global::NativeWrapper.IOResult)ioResult).AsyncWaitHandle);
+            if (waitHandles != null)
+                handles.AddRange(waitHandles);
+            return global::System.Threading.WaitHandle.WaitAny(handles.ToArray(), waitMsTimeout);
+        }
+        /// <summary>Cancels the session's pending reads.</summary>
+        public bool CancelIO()
+        {
+            lock (m_PendingReads)
+            {
+                foreach (global::System.Action serve in m_PendingReads)
+                    m_Channel.Shared.ToHost.Forget(serve);
+                m_PendingReads.Clear();
+            }
+            return true;
+        }
+        /// <summary>The bytes an I/O moved; false while it is pending (last error 996, I/O incomplete).</summary>
+        public bool GetResult(global::NativeWrapper.IOResult ioResult, out uint retVal)
+        {
+            retVal = ioResult.NumBytesTransferred;
+            m_LastError = ioResult.IsCompleted ? 0 : 996;
+            return ioResult.IsCompleted;
+        }
+        public int GetLastError() { return m_LastError; }
+        /// <summary>Sends arg1 bytes of the pinned buffer (from its offset) to the card on the bound channel.</summary>
+        public global::NativeWrapper.IOResult BeginWrite(object pinnedDataBuffer, uint arg1, global::HwMgr.OverlapInfo<int> writeFifoContext)
+        {
+            global::HwMgr.SafePinnedObject pinned = pinnedDataBuffer as global::HwMgr.SafePinnedObject;
+            if (m_Channel == null || pinned == null)
+                return new global::NativeWrapper.IOResult { ErrorCode = 1 };
+            byte[] bytes = new byte[arg1];
+            global::System.Buffer.BlockCopy((global::System.Array)pinned.Target, pinned.Offset, bytes, 0, bytes.Length);
+            m_Bridge.WriteToDevice(m_Channel, bytes, bytes.Length);
+            return Completed(arg1);
+        }
+        /// <summary>On a bridge session the bind control binds it to the channel named in arg1 (zero-padded ASCII).</summary>
+        public global::NativeWrapper.IOResult BeginControl(uint iOCTL_PHYSICS_WAIT4IRQ, global::HwMgr.SafePinnedObject arg1, object pinnedDataBuffer, object ctxEventP)
+        {
+            if (m_Bridge == null || iOCTL_PHYSICS_WAIT4IRQ != BindChannelControl)
+                return new global::NativeWrapper.IOResult { ErrorCode = 1 };
+            m_Channel = m_Bridge.OpenNewChannel((byte[])arg1.Target, true);
+            return Completed(0);
+        }
+        public IOSession(string pathName, global::System.IO.FileAccess readWrite, global::System.IO.FileShare readWrite2, bool arg3)
+        {
+            m_Bridge = global::HwMgr.HardwareManager.Instance.GetBridgeByPath(pathName);
+            if (m_Bridge == null)
+                m_File = new global::System.IO.FileStream(pathName, global::System.IO.FileMode.Open, readWrite, readWrite2);
+        }
+        public void Dispose()
+        {
+            if (m_File != null)
+                m_File.Dispose();
+            if (m_Channel != null && m_Bridge != null)
+                m_Channel.Dispose();
+        }
+        /// <summary>Reads up to arg1 bytes of the local file into the pinned buffer (from its offset).</summary>
+        public global::NativeWrapper.IOResult Read(global::HwMgr.SafePinnedObject arg0, uint arg1)
+        {
+            int count = m_File.Read((byte[])arg0.Target, arg0.Offset, (int)arg1);
+            return new global::NativeWrapper.IOResult { IsCompleted = true, NumBytesTransferred = (uint)count };
+        }
+        /// <summary>A session on the channel whose file is fd.</summary>
+        public IOSession(object fd, bool arg1)
+        {
+            m_Channel = global::HwMgr.Devices.NonTransparentBridgeDevice.NonTransparentBridgeChannel.FromFd(fd);
+            if (m_Channel != null)
+                m_Bridge = m_Channel.Device;
+        }
+        /// <summary>The exec control: pending until the channel's command exits; its exit status goes into arg2.</summary>
+        public global::NativeWrapper.IOResult BeginControl(object execControl, global::HwMgr.SafePinnedObject arg1, global::HwMgr.SafePinnedObject arg2)
+        {
+            if (m_Channel == null || !(execControl is uint) || (uint)execControl != global::NativeWrapper.IoControlCodes.ExecControl)
+                return new global::NativeWrapper.IOResult { ErrorCode = 1 };
+            var shared = m_Channel.Shared;
+            var result = new global::NativeWrapper.IOResult { IOPending = true, AsyncWaitHandle = new global::System.Threading.ManualResetEvent(false) };
+            global::System.Threading.ThreadPool.RegisterWaitForSingleObject(shared.Exited, (state, timedOut) =>
+            {
+                arg2.Target = shared.ExitStatus;
+                result.IsCompleted = true;
+                ((global::System.Threading.ManualResetEvent)result.AsyncWaitHandle).Set();
+            }, null, -1, true);
+            return result;
+        }
         public IOSession() { }
+
+        private static global::NativeWrapper.IOResult Completed(uint bytes)
+        {
+            return new global::NativeWrapper.IOResult { IOPending = true, IsCompleted = true, NumBytesTransferred = bytes, AsyncWaitHandle = new global::System.Threading.ManualResetEvent(true) };
+        }
     }
     /// <summary>What IOSession.EndIO returns, as read by the FIFO ports: completion, abort (an extra handle signalled) or timeout.</summary>
     public enum WaitForCompletionOrAbort { Completion = 0, Abort = 1, Timeout = 258 }

@@ -31,8 +31,10 @@ namespace HadsTests
 
                 Assert.True(receiver.ApplyFlatness(0, false));
                 Assert.Equal(0.31, receiver.FinalFlatness[2], 9);
-                // The correction filter is normalized to unity gain at DC.
-                Assert.Equal(1.0, receiver.ResultantFinalFlatness[receiver.ResultantFinalFlatness.Length / 2], 9);
+                // The correction filter is normalized to unity gain at DC; the receiver of the start (on the
+                // AIF255 route) rotates the spectrum, which puts DC at bin 0.
+                Assert.True(receiver.RotateSpectrum);
+                Assert.Equal(1.0, receiver.ResultantFinalFlatness[0], 9);
 
                 // Compensation off takes the correction out of the receiver.
                 rfToIf.CompensationState = false;

@@ -29,7 +29,7 @@ namespace HADS.SigAcq
         }
 
         protected override bool GetCaptureBufferEnd(
-            ref uint captureEnd,
+            out uint captureEnd,
             uint bufferBase,
             uint requiredSize,
             uint maxSize,
@@ -39,7 +39,7 @@ namespace HADS.SigAcq
 
             // The read size is rounded to 32 bytes. If the points are not 32-byte multiples,
             // rounding can go above requiredSize, and the extra shows up as stale points.
-            uint readSizeAlignedBytes = BasicMath.MathFunctions.RoundToNearestMultiple(requiredSize, 32u);
+            uint readSizeAlignedBytes = Agilent.Physics.BasicMath.MathFunctions.RoundToNearestMultiple(requiredSize, 32u);
 
             if (readSizeAlignedBytes > maxSize)
             {
