@@ -89,7 +89,8 @@ namespace Agilent.Physics
         public virtual void releaseAbortEvent() { }
         public virtual bool abortRequested() { return m_abortRequested; }
     }
-    public enum AccumulationModeEnum { None, Off, OFF }
+    /// <summary>How a capture accumulates blocks; the names of no accumulation share its value.</summary>
+    public enum AccumulationModeEnum { None = 0, Off = 0, OFF = 0 }
     public partial class AccumulationModes
     {
         public static object Normalized { get; set; }
