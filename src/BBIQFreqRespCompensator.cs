@@ -3,6 +3,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Agilent.CommonBaseband.HWControl;
+using Agilent.Physics;
 using Agilent.Physics.Logging;
 using Agilent.Physics.RFModel.AttenProvision;
 using Agilent.SAPhysics.AlignData;

@@ -32,8 +32,8 @@ namespace HADS
 		private GainRatio m_BBIQGainI = null;
 		private GainRatio m_BBIQGainQ = null;
 		private BBIQInputOverloadHandler m_BBIQInputOverloadHandler = null;
-		private Agilent.CommonBaseband.RFModel.IBBIQSignalRoute m_BBIQSignalRoute = null;
-		private Agilent.CommonBaseband.RFModel.ProbeManager m_BBIQProbeManager = null;
+		private IBBIQSignalRoute m_BBIQSignalRoute = null;
+		private ProbeManager m_BBIQProbeManager = null;
 
 		double[] m_gainCompForInput;
 		double[] m_extAttForInput;
@@ -327,7 +327,7 @@ namespace HADS
 
 				if (m_ReceiverApi != null && m_ReceiverApi.ReceiverApi != null)
 				{
-					if (m_CompensationState && (!adcDirect) && m_BBIQSignalRoute.InputMode != BBIQConfigurationEnum.NormalBBIQ)
+					if (m_CompensationState && (!adcDirect) && m_BBIQSignalRoute.InputMode != BBIQSignalRouteEnums.BBIQInputRouteEnum.NoInputs)
 					{
 						(m_ReceiverApi.ReceiverApi.Calibration as BbiqCalibration).GainIp = 1.0;
 						(m_ReceiverApi.ReceiverApi.Calibration as BbiqCalibration).GainIn = m_gainCompForReceiver[0] / m_gainCompForReceiver[1];

@@ -389,9 +389,9 @@ private int m_stepMagnitudeGainCalFileIndex = 512;
 		/// <param name="coupling">
 		/// Coupling setting High Z, 50 ohm, 1MOhm
 		/// </param>
-		public override void CouplingSetup(int index, ProbeSetup.ProbeCouplingEnum coupling)
+		public override void CouplingSetup(int index, Agilent.SAPhysics.ProbeSetup.ProbeCouplingEnum coupling)
 		{
-			string unknownCouplingState = ProbeSetup.ProbeCouplingEnum.UnknownCoupling.ToString();
+			string unknownCouplingState = Agilent.SAPhysics.ProbeSetup.ProbeCouplingEnum.UnknownCoupling.ToString();
 			if (m_ConnectedProbesPerInputPort[index] != null) {
 
 				// Coupling is left alone while the probe's stored coupling is unknown.
@@ -413,11 +413,11 @@ private int m_stepMagnitudeGainCalFileIndex = 512;
 					int clk = 0x1;
 					switch (coupling)
 					{
-						case ProbeSetup.ProbeCouplingEnum.Coupling50Ohm:
+						case Agilent.SAPhysics.ProbeSetup.ProbeCouplingEnum.Coupling50Ohm:
 							data = 0x0;
 							clk = 0x1;
 							break;
-						case ProbeSetup.ProbeCouplingEnum.Coupling1MOhm:
+						case Agilent.SAPhysics.ProbeSetup.ProbeCouplingEnum.Coupling1MOhm:
 							data = 0x0;
 							clk = 0x0;
 							break;

@@ -15,7 +15,7 @@ using Agilent.SAPhysics.AlignData;
 using HwMgr;
 using HwMgr.Devices;
 using HwMgr.CommonIO.IO;
-using Physics.LogicalHardware;
+using Agilent.Physics.LogicalHardware;
 using Agilent.Physics;
 using System.Threading.Tasks;
 

@@ -56,10 +56,6 @@ namespace Agilent.CommonBaseband.HWControl
         public void WaitOne() { m_Mutex.WaitOne(); }
         public void ReleaseMutex() { m_Mutex.ReleaseMutex(); }
     }
-    public partial class InputDataSelects
-    {
-        public object AdcI { get; set; }
-    }
     /// <summary>A register port of a board: what a receiver or source API reads and writes through.</summary>
     public interface IPort
     {
@@ -134,7 +130,7 @@ namespace Agilent.CommonBaseband.HWControl
         /// <summary>How taps are applied: Complex taps are interleaved, real part first.</summary>
         public enum FilterModes { Complex, Real, Default, OUTPUT_FILTER, Realtime, Void }
         /// <summary>Filter shapes. Off is 0: a setting of 0 means no filter is on.</summary>
-        public enum FilterShapes { Off, Custom, Low, Gaussian, RaisedCosine, RootCosine, RootShortNyquist, ShortNyquist, Pulse, ZeroSpan, None }
+        public enum FilterShapes { Off, Custom, Low, Gaussian, RaisedCosine, RootCosine, RootShortNyquist, ShortNyquist, Pulse, ZeroSpan, None, BypassSOI }
 
         private double[] m_CustomTaps = new double[0];
         public FilterShapes Shape { get; set; }
@@ -223,7 +219,6 @@ namespace Agilent.CommonBaseband.HWControl
         }
         public static int GetDataScaleFactor(object powerAccumulation) { return default; }
         public static global::Agilent.CommonBaseband.HWControl.TriggerConditionsForFMT TriggerConditionsForFMT { get; set; }
-        public static global::Agilent.CommonBaseband.HWControl.InputDataSelects InputDataSelects { get; set; }
         /// <summary>
         /// Scales raw words into scaled: each value times scale, as many as both segments hold. The
         /// data type and size are not used by the stand-in; overRange is left as it is.
@@ -243,7 +238,7 @@ namespace Agilent.CommonBaseband.HWControl
         public int BlockSize { get; set; }
         public int BlocksPerCapture { get; set; }
         public object OutputDataType { get; set; }
-        public object DataSampleSize { get; set; }
+        public global::Agilent.CommonBaseband.HWControl.ReceiverChannel.DataSizes DataSampleSize { get; set; }
         public global::Agilent.CommonBaseband.HWControl.ReceiverChannelAccumulation Accumulation { get; set; } = new global::Agilent.CommonBaseband.HWControl.ReceiverChannelAccumulation();
         public bool FifoMode { get; set; }
         public global::Agilent.CommonBaseband.HWControl.CaptureMemorySegment CaptureSegment { get; set; }
@@ -252,7 +247,7 @@ namespace Agilent.CommonBaseband.HWControl
         public double SampleRate { get; set; }
         public int TriggerDelay { get; set; }
         public object TriggerSource { get; set; }
-        public object InputDataSelect { get; set; }
+        public global::Agilent.CommonBaseband.HWControl.ReceiverChannel.DataSelection InputDataSelect { get; set; }
         public bool TriggerArmRequired { get; set; }
         public bool ScalingFactorOn { get; set; }
         public double ScalingFactor { get; set; }
@@ -280,35 +275,12 @@ namespace Agilent.CommonBaseband.HWControl
         public static global::Agilent.CommonBaseband.HWControl.TimeQualifiedTriggerModes TimeQualifiedTriggerModes { get; set; }
         public void SetTimeQualifiedTriggerValue1(int triggerValue1, bool fmtEnabled) { }
         public void SetTimeQualifiedTriggerValue2(int triggerValue2, bool fmtEnabled) { }
-        public partial class DataSelection
-        {
-            public static object None { get; set; }
-            public static object Accumulation { get; set; }
-            public static object Zoom { get; set; }
-            public static object Default { get; set; }
-            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.DataSelection MeasurementCaptureA { get; set; }
-            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.DataSelection Off { get; set; }
-            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.DataSelection INPHASE_QUADRATURE { get; set; }
-            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.DataSelection OFF { get; set; }
-            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.DataSelection SingleA;
-            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.DataSelection SingleB;
-            public static object Disabled { get; set; }
-            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.DataSelection INPHASE_IN;
-            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.DataSelection QUADRATURE_IN;
-            public static object Feldspar { get; set; }
-        }
-        public partial class DataSizes
-        {
-            public static object Size32 { get; set; }
-            public static object Size16 { get; set; }
-            public static object Eight { get; set; }
-            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.DataSizes INT { get; set; }
-            public static global::Agilent.CommonBaseband.HWControl.ReceiverChannel.DataSizes LONG { get; set; }
-            public static object Bits16 { get; set; }
-            public static object _18_Bit { get; set; }
-            public static object Bits32 { get; set; }
-            public static object data16 { get; set; }
-        }
+        /// <summary>
+        /// What a channel takes as its input data; Off, OFF, None and Disabled are names of no input.
+        /// </summary>
+        public enum DataSelection { Off, OFF = Off, None = Off, Disabled = Off, Default, MeasurementCaptureA, SingleA, SingleB, INPHASE_QUADRATURE, INPHASE_IN, QUADRATURE_IN, Accumulation, Zoom, Feldspar, AdcI }
+        /// <summary>The width of a channel's data samples.</summary>
+        public enum DataSizes { Size32, Size16, Eight, INT, LONG, Bits16, _18_Bit, Bits32, data16 }
         public partial class TriggerModes
         {
             public static object TriggerEnabled { get; set; }
@@ -423,7 +395,8 @@ namespace Agilent.CommonBaseband.HWControl
     }
     public partial class Receiver : global::Agilent.CommonBaseband.HWControl.ReceiverSettings
     {
-        public static global::Agilent.Physics.Configurations Configurations { get; set; }
+        /// <summary>The receiver's data-path configurations.</summary>
+        public enum Configurations { Default, ST, Channel }
         /// <summary>The digital inputs a receiver's data path can take.</summary>
         public enum DigitalInputs { Off, ADC, Lvds }
         public static int FeldsparTapCount { get; set; }
@@ -435,12 +408,12 @@ namespace Agilent.CommonBaseband.HWControl
         public object SyncScope { get; set; }
         public bool MultiCaptureMode { get; set; }
         public void ClearEvents(global::Agilent.CommonBaseband.HWControl.ReceiverEvents eventsToClear) { }
-        public object Configuration { get; set; }
+        public global::Agilent.CommonBaseband.HWControl.Receiver.Configurations Configuration { get; set; }
         public global::Agilent.CommonBaseband.HWControl.Receiver.DigitalInputs DigitalInput { get; set; }
         public object AuxiliaryMuxConnections { get; set; }
         public object Options { get; set; }
         public void WriteUserRegister(int i, int arg1) { }
-        public global::Agilent.Physics.ControlStream ControlStream { get; set; }
+        public global::Agilent.Physics.ControlStream ControlStream { get; set; } = new global::Agilent.Physics.ControlStream();
         public void Apply(bool needCalSetup) { }
         public global::Agilent.CommonBaseband.HWControl.CaptureSettings GetCaptureSettings() { return default; }
         public double EstimateTransitDelay(int arg0) { return default; }
@@ -478,8 +451,41 @@ namespace Agilent.CommonBaseband.HWControl
     /// </summary>
     public partial class RxFpga
     {
-        public static global::Agilent.Physics.CommandRegister CommandRegister { get; set; }
-        public static global::Agilent.Physics.RxFpgaControlRegister ControlRegister { get; set; }
+        /// <summary>The bits of the FPGA command register (bit positions of the stand-in's register).</summary>
+        public static class CommandRegister
+        {
+            public const int RxOffChA = 1 << 8;
+            public const int RxOffChB = 1 << 9;
+            public static class Bits
+            {
+                public const int BBIQFpgaResetDeassert = 1 << 0;
+                public const int AdcTClkPllResetAssert = 1 << 1;
+                public const int OverRangeEnable = 1 << 2;
+                public const int AdcAuxBitsEnable = 1 << 3;
+                public const int MemOscPllResetDeassert = 1 << 4;
+                public const int MemErrorEnable = 1 << 5;
+            }
+        }
+        /// <summary>The bits of the FPGA control register that start a capture or clear an overrange.</summary>
+        public static class ControlRegister
+        {
+            public static class Bits
+            {
+                public const int CaptureChAStart = 1 << 0;
+                public const int CaptureChBStart = 1 << 1;
+                public const int OverRangeClear = 1 << 2;
+            }
+        }
+        /// <summary>Makes the FPGA's registers ready; with no board there is nothing to load.</summary>
+        public void Initialize() { }
+        /// <summary>Searches the memory clock's data eye; with no board none is found (false).</summary>
+        public static bool FindMemoryClockEye(object port, object progress, out int dataWindow, out int controlWindow, out int addrWindow)
+        {
+            dataWindow = 0;
+            controlWindow = 0;
+            addrWindow = 0;
+            return false;
+        }
         public global::Agilent.Physics.Meas0 Meas0 { get; set; }
         public global::Agilent.Physics.FastCap FastCap { get; set; }
         public void SetSampleSelect(object activePort, int arg1, global::System.ArraySegment<int> arg2, int arg3) { }
@@ -516,6 +522,12 @@ namespace Agilent.CommonBaseband.HWControl
         }
         public partial class ControlBits : global::Agilent.CommonBaseband.HWControl.RxFpga.Register
         {
+            /// <summary>Sets the bits and clears them again (a strobe); the register's other bits stay.</summary>
+            public void Pulse(int bits)
+            {
+                Value |= bits;
+                Value &= ~bits;
+            }
             public int ADC15Bit { get; set; }
             public int AIF255Mark0 { get; set; }
             public int AIF255Mark1 { get; set; }
@@ -524,7 +536,12 @@ namespace Agilent.CommonBaseband.HWControl
         {
             public int AdcIOverRange { get; set; }
             public int AdcQOverRange { get; set; }
-            public static global::Agilent.Physics.EventRegisterBits Bits { get; set; }
+            /// <summary>The capture complete bits of the event register.</summary>
+            public static class Bits
+            {
+                public const int CaptureCompleteA = 1 << 0;
+                public const int CaptureCompleteB = 1 << 1;
+            }
         }
         public partial class PvtControlBits : global::Agilent.CommonBaseband.HWControl.RxFpga.Register
         {
@@ -675,6 +692,8 @@ namespace Agilent.CommonBaseband.HWControl
         public partial class AdcBits : global::Agilent.CommonBaseband.HWControl.RxFpga.Register
         {
             public int Invert { get; set; }
+            /// <summary>1 turns the ADC dither on.</summary>
+            public int DitherCtrl { get; set; }
         }
     }
 
@@ -885,8 +904,8 @@ namespace Agilent.CommonBaseband.HWControl
 
     /// <summary>
     /// The receiver's acquisition calls: start, apply, data output and reads, segmented capture.
-    /// With no board a read fills nothing and a wait ends only by its abort handle or its timeout,
-    /// like Source.WaitForEvent.
+    /// With no board a read fills nothing; a wait ends by an event the board's end raised
+    /// (RaiseEvent), by its abort handle or by its timeout.
     /// </summary>
     public partial class Receiver
     {
@@ -914,26 +933,58 @@ namespace Agilent.CommonBaseband.HWControl
         public void GetRawData<T>(int channel, global::System.ArraySegment<T> data, int msTimeout, global::System.Threading.WaitHandle abortEvent) { }
         public void GetRawData<T>(int channel, T[] data, int msTimeout, global::System.Threading.WaitHandle abortEvent) { }
         public void GetData<T>(int channel, global::System.ArraySegment<T> data, out bool overRange, double scale, int msTimeout, global::System.Threading.WaitHandle abortEvent) { overRange = false; }
+        /// <summary>Reads a channel's data as floats, like the ArraySegment form.</summary>
+        public void GetData(int channel, float[] data, out bool overRange, double scale, int msTimeout, global::System.Threading.WaitHandle abortEvent)
+        {
+            GetData(channel, new global::System.ArraySegment<float>(data), out overRange, scale, msTimeout, abortEvent);
+        }
+        /// <summary>The trigger delays the receiver measured; with no board none were measured (all 0).</summary>
+        public global::Agilent.CommonBaseband.HWControl.TriggerAdjustments GetTriggerAdjustments() { return new global::Agilent.CommonBaseband.HWControl.TriggerAdjustments(); }
+        /// <summary>The clock phase offsets of the two channels; with no board 0.</summary>
+        public void GetTriggerAdjustments(out double clkPhaseOffsetCh1, out double clkPhaseOffsetCh2) { clkPhaseOffsetCh1 = 0; clkPhaseOffsetCh2 = 0; }
         public global::Agilent.CommonBaseband.HWControl.ReceiverEvents WaitForEvent(global::Agilent.CommonBaseband.HWControl.ReceiverEvents events, int msTimeout)
         {
             return WaitForEvent(events, msTimeout, null);
         }
+        private readonly global::System.Collections.Generic.HashSet<global::Agilent.CommonBaseband.HWControl.ReceiverEvents> m_RaisedEvents =
+            new global::System.Collections.Generic.HashSet<global::Agilent.CommonBaseband.HWControl.ReceiverEvents>();
+        private readonly global::System.Threading.AutoResetEvent m_EventRaised = new global::System.Threading.AutoResetEvent(false);
+        /// <summary>The board's end: the board raises an event, which is kept until a wait for it takes it.</summary>
+        public void RaiseEvent(global::Agilent.CommonBaseband.HWControl.ReceiverEvents receiverEvent)
+        {
+            lock (m_RaisedEvents)
+                m_RaisedEvents.Add(receiverEvent);
+            m_EventRaised.Set();
+        }
         /// <summary>
-        /// Waits for one of events. A set abortEvent throws AbortException; the timeout returns no
-        /// event when msTimeout is 0 and throws TimeoutException otherwise (-1 waits for ever).
+        /// Waits for the event: a raised one is taken and returned. A set abortEvent throws
+        /// AbortException; the timeout returns no event when msTimeout is 0 and throws
+        /// TimeoutException otherwise (-1 waits for ever).
         /// </summary>
         public global::Agilent.CommonBaseband.HWControl.ReceiverEvents WaitForEvent(global::Agilent.CommonBaseband.HWControl.ReceiverEvents events, int msTimeout, global::System.Threading.WaitHandle abortEvent)
         {
-            if (abortEvent != null)
+            global::System.Diagnostics.Stopwatch watch = global::System.Diagnostics.Stopwatch.StartNew();
+            while (true)
             {
-                if (abortEvent.WaitOne(msTimeout))
+                lock (m_RaisedEvents)
+                    if (m_RaisedEvents.Remove(events))
+                        return events;
+                int left = msTimeout < 0 ? global::System.Threading.Timeout.Infinite : (int)global::System.Math.Max(0, msTimeout - watch.ElapsedMilliseconds);
+                global::System.Threading.WaitHandle[] handles = abortEvent != null
+                    ? new global::System.Threading.WaitHandle[] { abortEvent, m_EventRaised } : new global::System.Threading.WaitHandle[] { m_EventRaised };
+                int signalled = global::System.Threading.WaitHandle.WaitAny(handles, left);
+                if (abortEvent != null && signalled == 0)
                     throw new global::Agilent.CommonBaseband.HWControl.AbortException();
+                if (signalled == global::System.Threading.WaitHandle.WaitTimeout)
+                {
+                    lock (m_RaisedEvents)
+                        if (m_RaisedEvents.Remove(events))
+                            return events;
+                    if (msTimeout == 0)
+                        return global::Agilent.CommonBaseband.HWControl.ReceiverEvents.None;
+                    throw new global::Agilent.CommonBaseband.HWControl.TimeoutException();
+                }
             }
-            else
-                global::System.Threading.Thread.Sleep(msTimeout);
-            if (msTimeout == 0)
-                return global::Agilent.CommonBaseband.HWControl.ReceiverEvents.None;
-            throw new global::Agilent.CommonBaseband.HWControl.TimeoutException();
         }
         /// <summary>Segmented capture set-up: segment count, pre/post-trigger and segment lengths, timeout.</summary>
         public partial class SegmentedCaptureSettings
@@ -961,5 +1012,15 @@ namespace Agilent.CommonBaseband.HWControl
         public partial class ModeFields { public int OutputType { get; set; } }
         public partial class OfdmFields { public int Offset { get; set; } }
         public partial class FilterModeFields { public int Function { get; set; } }
+    }
+
+    /// <summary>The trigger delays a receiver measured, in samples (packing and sync delays) and seconds.</summary>
+    public partial class TriggerAdjustments
+    {
+        public double AbsMeasTrigDelay0 { get; set; }
+        public double MeasTrigDelay0 { get; set; }
+        public double FeldsparDelay0 { get; set; }
+        public int AdcPackingDelay { get; set; }
+        public int SyncTrigDelay { get; set; }
     }
 }

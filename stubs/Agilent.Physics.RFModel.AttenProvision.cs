@@ -4,11 +4,8 @@
 namespace Agilent.Physics.RFModel.AttenProvision
 {
     public enum BbiqInput { I, IBar, Q, QBar }
-    public partial class InputConfig
-    {
-        public static object Balanced { get; set; }
-        public static object BalCmplxDisabled { get; set; }
-    }
+    /// <summary>How a baseband I/Q input pair is calibrated: balanced (differential) or with the complementary leg off.</summary>
+    public enum InputConfig { Balanced, BalCmplxDisabled }
     public partial class StepCalCompensation
     {
         public StepCalCompensation(double[] arg0) { }

@@ -132,29 +132,8 @@ namespace Agilent.Physics
     public enum CaptureBitPackingEnum { None, Bit32, Auto, Bitpacking16, Enable_16BitPacking, Full, OneBit, Packed, On }
     public enum CaptureType { Burst }
     public enum ChannelFilterShapeEnum { NONE, CUSTOM, ZEROSPAN, GAUSSIAN, RAISEDCOSINE, ROOTCOSINE, ROOTSHORTNYQUIST, SHORTNYQUIST, PULSE, Gaussian, None, EqualIntegerOSR, FLATTOP, User, Off, FaultInjection, FilterNone, PossibleValues, OFF, USER, Custom, Boxcar }
-    public partial class CommandRegister
-    {
-        public global::Agilent.Physics.CommandRegisterBits Bits { get; set; }
-        public object RxOffChA { get; set; }
-        public object RxOffChB { get; set; }
-    }
-    public partial class CommandRegisterBits
-    {
-        public object BBIQFpgaResetDeassert { get; set; }
-        public object AdcTClkPllResetAssert { get; set; }
-        public object OverRangeEnable { get; set; }
-        public object AdcAuxBitsEnable { get; set; }
-        public object MemOscPllResetDeassert { get; set; }
-        public object MemErrorEnable { get; set; }
-    }
     public partial class ConfigAssignableAttribute : global::System.Attribute
     {
-    }
-    public partial class Configurations
-    {
-        public object ST { get; set; }
-        public object Channel { get; set; }
-        public object Default { get; set; }
     }
     public partial class ControlStream
     {
@@ -183,11 +162,6 @@ namespace Agilent.Physics
     public enum DetectorMode { RMSAVG, Normal, SampleWB, SampleNB, EnvelopeNB, PosPeak, AVPeak, CAvg, EnvelopeWB, QPeak, Voltmeter, QuasiPeak, RMSAvg, AverageLog, AverageVoltageLog, AverageVoltageSqaured, AverageVoltageLinear, NormalAutoPeak, Neg, NegAutoPeak, Sample, Average, RosenfellNeg, RosenfellPos, MaxPeak, AVG, PSDAVG, SIMAVG, SAMPLE, POS, NEG, PSD, ZERODEEMBED, OffSample, PossibleValues, STRMCH1, STRMCH2, STRMCLRWRITE, RMS, sample, Positive, Negative, RosenFell, AverageBase2, LogAmp_PosPeakBase2, PosPeakBase2, Rosenfell }
     public enum EmiBand { None, EmiBandA, EmiBandB, EmiBandC, EmiBandD, EmiBandE, EnumEmiBand_None }
     public enum EMIDetector { sacqEMC_Average_EMI, MaxPeak, Peak, QPeak, Average, RMS, Sample, PeakHold, NegativePeak, Detector_CISPR }
-    public partial class EventRegisterBits
-    {
-        public object CaptureCompleteA { get; set; }
-        public object CaptureCompleteB { get; set; }
-    }
     public enum ExternalSignalInput { ECAL8, External_NONE, PORT4, PORT8, PORT1, PORT2, PORT3, PORT5, PORT6, PORT7, EXT_OPT_MAX }
     public enum ExtTrigOutGate { NONE, None, GateArmNotSynched, GateTrigNotSynched, ExtArmGate, ExtTrigGate }
     public partial class FastCap
@@ -393,16 +367,6 @@ namespace Agilent.Physics
             return fftsPerUpdate * fftTime;
         }
     }
-    public partial class RxFpgaControlRegister
-    {
-        public global::Agilent.Physics.RxFpgaControlRegisterBits Bits { get; set; }
-    }
-    public partial class RxFpgaControlRegisterBits
-    {
-        public object CaptureChAStart { get; set; }
-        public object CaptureChBStart { get; set; }
-        public object OverRangeClear { get; set; }
-    }
     public enum ScaleType { Sublog, Linear, LOG }
     public partial class Sequence
     {
@@ -481,12 +445,14 @@ namespace Agilent.Physics
         public static object FME_SCOPE { get; set; }
         public static object STANDARD { get; set; }
         public static object Acquisition { get; set; }
+        public static object SynchronizeBasic { get; set; }
+        public static object SynchronizeOptimal { get; set; }
         public static global::Agilent.Physics.SyncScopes LocalMultiChannel { get; set; }
         public static global::Agilent.Physics.SyncScopes Global { get; set; }
         public static global::Agilent.Physics.SyncScopes Local;
         public static global::Agilent.Physics.SyncScopes Instrument;
     }
-    public enum TriggerModeEnum { External, HIP_Trigger, ForcedSmart, Normal, SACQ_RISING_EDGE, Single, CONTINUOUS, LASERTRIGG, Arm_External, SingleShot, TriggeredContinuous, Triggered, TriggeredWideTrigger }
+    public enum TriggerModeEnum { None, Edge, Level, External, HIP_Trigger, ForcedSmart, Normal, SACQ_RISING_EDGE, Single, CONTINUOUS, LASERTRIGG, Arm_External, SingleShot, TriggeredContinuous, Triggered, TriggeredWideTrigger }
     public enum TriggerOutPolarity { Positive, Low, Normal, PositiveGoing, NegativeGoing, Negative, Invert }
     public enum TriggerOutType { Internal, Sweeping, Measuring, SharedCardCageTrigLine, CpuSlave, LO_Unlocked, PLL1locked, NotApplicable, SyncTrigOuput, TriggerOutHardwareReset, HardwareTrigger, FixedTrigger, CpuTrig, TRIGGEROUTTYPE_UNKNOWN, LoonArm, InternalSweep, CpuOut, SweepIn, FreqCounter, MeasParam1, ComplexPair, TwistRec, SweepArm, TriggerOutOff, AlwaysHigh, IQMeasurement, outputOff, outputMarkerTrigger, OFF, RUN0_1, TRIG1, IDLE1, RUN0, TRIG0, IDLE0, SYNC0 }
     public enum TriggerSlope { Positive, Negative }
@@ -495,7 +461,7 @@ namespace Agilent.Physics
         public static object Positive { get; set; }
         public static object Negative { get; set; }
     }
-    public enum TriggerSource { OFF, EXT1, VIDEO, TriggerSourceAdcOverload, FREERUN, EXTERNAL, EXTERNAL2, FRAME, IFPOWER, RF, OFFSET, RFRELATIVE, LINE, LineTriggerRising, TriggerLineIfAvailableElseRfBurstRising, ExternalTrigger1Rising, ExternalTrigger2Rising, CardCageTrigger1Rising, CardCageTrigger2Rising, RFBurstTrigger, Video, IF_I_Trigger, Free, External2, External1, Frame, TimeQualifiedLine, ExternalPlus7V, Line, HardwareCal, Table, INTERNAL, RF_WB, InternalSweep, ReceiverRuntimeErrors, Immediate, FMTune, LocalOscillatorFail, Magnitude, FeldsparDSub2Main, ApbFMT, WidebandBurst, RFBurst, FMReceiver, External, PRETSSYNCIN, HardwareTrigger, HighBand, Ext_frame, FreeRun, PERIODIC, PSEUDOEXTERNAL, FRAMEgsm, FRAMEedge, NADCpdc, PERIOD, FMT, IntSweep, FE_I_Trigger, FE_Q_Trigger, PXIBACK, ContinuousWave, Lo, Period, IQBurst, ExtTrig2, ExtTrig1, AnyPeriod, Msec, CardCageTrigger1, CardCageTrigger2, Step, IFCarTrigger, SourceCorBBpulse, LO_Ditheering_Sweep, ExternalPerSweep, ExternalPerBurst, ExternalWithSync, Internal, Gpib, EssentialIF, LineTrigger, FpgaFrameSync, INTERNALSWEEP, IFMAGNITUDE, EXSS, EXSL, MagnitudeTrigger, SingleTrigAllChanDirect, ExternalA, ExternalB, GsmSync, PacketSync, LTEFrameTrig, Ieee80211aSync, SignalIdDownlinkSync, ToronadoTrig, ADCRx1Level, ADCRx2Level, Contingent1Video2, Contingent2Video1, TGSync, Periodic, PolarisExt, SpecAn, Contingent2Video, Contingent1Video, FrameTags, FalseColorTag, RfAndIfRF, RfAndIfAndFrameTags, QualifiedContinuousCal, RfOversweep, SACQ_Immediate, External_Received_FMT, IF_Mag, LocalPairedSth1, RemotePairedSth1, SACQ_Line, SACQ_Frame, SACQ_ARB_0, RemoteFpgaMaskBase, SACQ_ARB_1, IqStreaming, None, FrequencyMask, IFPowerSweep, P2PAcrossGap, ManualMode, MultiRFBurst, IFPower, Freerun, DisplayLine, EXTERNAL1, GatedLO, GatedExt, FrameSyncExternalPeriodic, FrameSyncInternalPeriodic, FrameSyncDigital0, Auto, RfBurstTrig, CardCageTrig1, PXITriggerBus0, PXITriggerBus7, IterativePeriodic_Adaptive, IterativePeriodic_Fixed, Calibrator, Fixed10MhzRefIn, PpsOut, PulseOut, SweepFunction, IQ_Internal, IQ_External, AnalogLink, AnalogPass, P2TSync, TDMA_PERIOD_SYNC, AnalogPulse, FastFrequencyTuning, ExternalFrame, ExternalLine, WBRFBurst, SweptCwTtl2WithTriggerDelay, ExternalTrigger1WithTriggerDelay, ExternalTrigger2WithTriggerDelay, FixedPrfTtl2WithTriggerDelay, CardCageTrigLine0, CardCageTrigLine1, ExternalFront, ExternalRear, CRFSource, Free_Run, FrameTrigOut, FreqMask, Spectrogram, IO1BasebandTrig25, IO2BasebandTrig30, FeldsparDSub2Adc, TriggerFreeRun, TriggerAnaI, TriggerLineIn, TriggerRffcIn, TriggerRffcInAlt, TriggerExt1In, TriggerExt1InAlt, TriggerExt2In, TriggerExt2InAlt, TriggerTVTrigger, TriggerTVTrigBoth, TriggerTVTrigOdd, TriggerTVTrigTvOdd, TriggerTVTrigTvEven, TriggerTVTrigBothAlt, TriggerTVTrigOddAlt, TriggerTVTrigTvOddAlt, TriggerTVTrigTvEvenAlt, TriggerFrame, TriggerFrameAlt, TriggerWBBurstArb, TriggerWideBwDelay, IFStrobe, RFWBBurst, CardCageTrig2, RFWBBurstArm, SingleTI, PeriodicSyncOut, HwSweep, InternalCal, ExtTrigger2, ExtTrigger1, Triggered, GateIn, InputLevel, InputLevelNeg, ReceiverMagnitude, ReceiverLevelInPhaseNeg, ReceiverLevelInPhasePos, ReceiverMagnitudeNeg, ReceiverLevelQuadNeg, ReceiverLevelQuadPos, FeAutoMatching, TriggerAuto, Bin1, Bin2, VID, TV, Chan1InternalADC, Chan2InternalADC, InternalChanAADC, InternalChanBADC, InternalChanAMagnitude, InternalChanBMagnitude, InternalChanAI, InternalChanBI, InternalChanAQ, InternalChanBQ, PowerSearch, InternalTimeQualified, InternalFreqMaskTrigger, ExternalMagnitude, Imiever, Vtuned, FMI, Accumulation, FrameMultiplexedTrigger, Bucket }
+    public enum TriggerSource { OFF, EXT1, VIDEO, TriggerSourceAdcOverload, FREERUN, EXTERNAL, EXTERNAL2, FRAME, IFPOWER, RF, OFFSET, RFRELATIVE, LINE, LineTriggerRising, TriggerLineIfAvailableElseRfBurstRising, ExternalTrigger1Rising, ExternalTrigger2Rising, CardCageTrigger1Rising, CardCageTrigger2Rising, RFBurstTrigger, Video, IF_I_Trigger, Free, External2, External1, Frame, TimeQualifiedLine, ExternalPlus7V, Line, HardwareCal, Table, INTERNAL, RF_WB, InternalSweep, ReceiverRuntimeErrors, Immediate, FMTune, LocalOscillatorFail, Magnitude, FeldsparDSub2Main, ApbFMT, WidebandBurst, RFBurst, FMReceiver, External, PRETSSYNCIN, HardwareTrigger, HighBand, Ext_frame, FreeRun, PERIODIC, PSEUDOEXTERNAL, FRAMEgsm, FRAMEedge, NADCpdc, PERIOD, FMT, IntSweep, FE_I_Trigger, FE_Q_Trigger, PXIBACK, ContinuousWave, Lo, Period, IQBurst, ExtTrig2, ExtTrig1, AnyPeriod, Msec, CardCageTrigger1, CardCageTrigger2, Step, IFCarTrigger, SourceCorBBpulse, LO_Ditheering_Sweep, ExternalPerSweep, ExternalPerBurst, ExternalWithSync, Internal, Gpib, EssentialIF, LineTrigger, FpgaFrameSync, INTERNALSWEEP, IFMAGNITUDE, EXSS, EXSL, MagnitudeTrigger, SingleTrigAllChanDirect, ExternalA, ExternalB, GsmSync, PacketSync, LTEFrameTrig, Ieee80211aSync, SignalIdDownlinkSync, ToronadoTrig, ADCRx1Level, ADCRx2Level, Contingent1Video2, Contingent2Video1, TGSync, Periodic, PolarisExt, SpecAn, Contingent2Video, Contingent1Video, FrameTags, FalseColorTag, RfAndIfRF, RfAndIfAndFrameTags, QualifiedContinuousCal, RfOversweep, SACQ_Immediate, External_Received_FMT, IF_Mag, LocalPairedSth1, RemotePairedSth1, SACQ_Line, SACQ_Frame, SACQ_ARB_0, RemoteFpgaMaskBase, SACQ_ARB_1, IqStreaming, None, FrequencyMask, IFPowerSweep, P2PAcrossGap, ManualMode, MultiRFBurst, IFPower, Freerun, DisplayLine, EXTERNAL1, GatedLO, GatedExt, FrameSyncExternalPeriodic, FrameSyncInternalPeriodic, FrameSyncDigital0, Auto, RfBurstTrig, CardCageTrig1, PXITriggerBus0, PXITriggerBus7, IterativePeriodic_Adaptive, IterativePeriodic_Fixed, Calibrator, Fixed10MhzRefIn, PpsOut, PulseOut, SweepFunction, IQ_Internal, IQ_External, AnalogLink, AnalogPass, P2TSync, TDMA_PERIOD_SYNC, AnalogPulse, FastFrequencyTuning, ExternalFrame, ExternalLine, WBRFBurst, SweptCwTtl2WithTriggerDelay, ExternalTrigger1WithTriggerDelay, ExternalTrigger2WithTriggerDelay, FixedPrfTtl2WithTriggerDelay, CardCageTrigLine0, CardCageTrigLine1, ExternalFront, ExternalRear, CRFSource, Free_Run, FrameTrigOut, FreqMask, Spectrogram, IO1BasebandTrig25, IO2BasebandTrig30, FeldsparDSub2Adc, TriggerFreeRun, TriggerAnaI, TriggerLineIn, TriggerRffcIn, TriggerRffcInAlt, TriggerExt1In, TriggerExt1InAlt, TriggerExt2In, TriggerExt2InAlt, TriggerTVTrigger, TriggerTVTrigBoth, TriggerTVTrigOdd, TriggerTVTrigTvOdd, TriggerTVTrigTvEven, TriggerTVTrigBothAlt, TriggerTVTrigOddAlt, TriggerTVTrigTvOddAlt, TriggerTVTrigTvEvenAlt, TriggerFrame, TriggerFrameAlt, TriggerWBBurstArb, TriggerWideBwDelay, IFStrobe, RFWBBurst, CardCageTrig2, RFWBBurstArm, SingleTI, PeriodicSyncOut, HwSweep, InternalCal, ExtTrigger2, ExtTrigger1, Triggered, GateIn, InputLevel, InputLevelNeg, ReceiverMagnitude, ReceiverLevelInPhaseNeg, ReceiverLevelInPhasePos, ReceiverMagnitudeNeg, ReceiverLevelQuadNeg, ReceiverLevelQuadPos, FeAutoMatching, TriggerAuto, Bin1, Bin2, VID, TV, Chan1InternalADC, Chan2InternalADC, InternalChanAADC, InternalChanBADC, InternalChanAMagnitude, InternalChanBMagnitude, InternalChanAI, InternalChanBI, InternalChanAQ, InternalChanBQ, PowerSearch, InternalTimeQualified, InternalFreqMaskTrigger, ExternalMagnitude, Imiever, Vtuned, FMI, Accumulation, FrameMultiplexedTrigger, Bucket, Mag_Chan1, Input_1, Input_2, Mag_DDC_A, Mag_DDC_B, DDC_A_I, DDC_B_I, DDC_A_Q, DDC_B_Q, CommonAceq, IQDataReady, OverrangeMask, Scpiq, External_1, External_2, Block_Valid, End_Try_Sequence }
     /// <summary>Inputs of a digital trigger source mux; callers write the value to the mux latch.</summary>
     public enum TriggerSourceMux { Off, Sweep_Arm, Sweep_Trig_, LineTrig_TriggerInLine, ExternalTrig }
     public enum TriggerTimeQualificationCriteria { None, PassForDuration, FailForDuration, PassForDurationWithHoldoff, FailForDurationWithHoldoff }

@@ -27,8 +27,15 @@ namespace Agilent.SAPhysics.AlignData.CalFiles
         public void SetupSweep(object arg0) { }
         public void InitializeFullSweep(object[] sweepInfo) { }
     }
+    /// <summary>The key of a probe's rows in the probe cal file: probe id, model, serial number, input port, and for a calibration the impedance and gain (NaN: any).</summary>
     public partial class ProbeParameters
     {
+        public int Id { get; set; }
+        public string Model { get; set; }
+        public string SerialNumber { get; set; }
+        public int InputPort { get; set; }
+        public double Impedance { get; set; }
+        public double Gain { get; set; }
     }
     /// <summary>A cal file of double values by integer index; a row it does not hold reads as NaN.</summary>
     public partial class BasicCalFile : global::Agilent.SAPhysics.AlignData.KeyedCalFile<int, double>

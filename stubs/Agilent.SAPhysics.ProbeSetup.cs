@@ -3,8 +3,7 @@
 #pragma warning disable
 namespace Agilent.SAPhysics.ProbeSetup
 {
-    public partial class ProbeCouplingEnum
-    {
-    }
+    /// <summary>How a probe is coupled to the input.</summary>
+    public enum ProbeCouplingEnum { UnknownCoupling, Coupling50Ohm, Coupling1MOhm }
 
 }

@@ -405,14 +405,11 @@ namespace Keysight.Utility { }
 namespace LogicalHardware { }
 namespace Measurements { }
 namespace Microsoft.Win32.SafeHandles { }
-namespace Physics.Abstractions { }
-namespace Physics.LogicalHardware { }
 namespace PhysicsDSPServices { }
 namespace PhysicsRevision { }
 namespace PhysicsServices { }
 namespace ReceiverApi.API { }
 namespace SCPILibrary { }
 namespace Susie.ConfigRegMgmt { }
-namespace System.Data.Objects.DataClasses { }
 namespace TrackingGeneratorEnums { }
 namespace Util { }

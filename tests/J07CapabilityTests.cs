@@ -120,6 +120,8 @@ namespace HadsTests
             try
             {
                 HWCapabilitiesContainer capabilities = (HWCapabilitiesContainer)hardwareManager.GetHardware("HWCapabilitiesContainer", null);
+                // The start's own containers (the baseband I/Q one) come first.
+                int started = capabilities.GetDifCapabilitiesContainers().Length;
                 Assert.Equal("Match failure for DIF capability",
                     Assert.Throws<Exception>(() => capabilities.GetDifCapabilitiesContainer(new DifCapabilitiesSpecifier(IFTypes.NarrowBand))).Message);
 
@@ -144,7 +146,7 @@ namespace HadsTests
 
                 // Removing an IF type keeps the swept container of that type.
                 capabilities.RemoveDifCapabilityContainer(IFTypes.NarrowBand);
-                Assert.Equal(2, capabilities.GetDifCapabilitiesContainers().Length);
+                Assert.Equal(started + 2, capabilities.GetDifCapabilitiesContainers().Length);
                 Assert.Same(swept, capabilities.GetSweptDifCapabilityContainer());
 
                 Assert.Equal("1.0.0.0", even.RequiredVersion.ToString());

@@ -21,7 +21,7 @@ using Agilent.SAPhysics.Interfaces.Mixers;
 using Agilent.SAPhysics.Reporting;
 using Agilent.SAPhysics.SaDSP;
 using Agilent.SAPhysics.SweepSetup;
-using Physics.Abstractions;
+using Agilent.Physics.Abstractions;
 
 using BlockMemoryManager;
 using HADS.MeasHWLogical;

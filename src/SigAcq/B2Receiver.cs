@@ -37,6 +37,7 @@ namespace HADS.SigAcq
         private B2ClockDistribution m_B2ClockDistribution = null;
         private BBIQPllLockStatus m_PllLockStatus = null;
         private B2MemoryController m_B2MemoryController = null;
+        private StatusReporter m_StatusReporter = null;
         private SacqBBIQConfig m_Config;
         private int m_AvailableChannels = 0;
         private bool[] m_EnabledChannels;

@@ -234,7 +234,7 @@ namespace HADS.SigAcq
                 bool allChannelsAdcI = true;
                 for (int index = 0; index < m_ReceiverApi.ReceiverApi.Channels.Length; index++)
                 {
-                    bool channelIsAdcI = m_ReceiverApi.ReceiverApi.Channels[index].InputDataSelect != Agilent.CommonBaseband.HWControl.ReceiverChannel.InputDataSelects.AdcI;
+                    bool channelIsAdcI = m_ReceiverApi.ReceiverApi.Channels[index].InputDataSelect != Agilent.CommonBaseband.HWControl.ReceiverChannel.DataSelection.AdcI;
 
                     // Any nonzero holdoff forces Armed on every channel, whatever the trigger
                     // mode. A mode not listed in the switch leaves the channel's previous mode in
@@ -454,7 +454,7 @@ namespace HADS.SigAcq
                     // The frame trigger offset is applied per channel index, after the other
                     // timing values.
                     m_ReceiverApi.ReceiverApi.TimeShift(config.FrameTrigOffset, index);
-                    m_ReceiverApi.ReceiverApi.Channels[index].TriggerSlope       = (config.TriggerSlopeInvert == true) ? Agilent.CommonBaseband.HWControl.TriggerSlopes.Negative : Agilent.CommonBaseband.HWControl.TriggerSlopes.Positive;
+                    m_ReceiverApi.ReceiverApi.Channels[index].TriggerSlope       = (config.TriggerSlopeInvert == true) ? Agilent.Physics.TriggerSlopes.Negative : Agilent.Physics.TriggerSlopes.Positive;
 
                     /* all others in setters which is not supported in IVI adapter */
                     m_ReceiverApi.ReceiverApi.Channels[index].TriggerHysteresis = triggerLevelHysteresis;
@@ -489,11 +489,11 @@ namespace HADS.SigAcq
                 {
                     // The sync scope is written once, after all channels are configured, because
                     // it depends on all of them.
-                    m_ReceiverApi.ReceiverApi.SyncScope = Agilent.CommonBaseband.HWControl.SyncScopes.SynchronizeOptimal;
+                    m_ReceiverApi.ReceiverApi.SyncScope = Agilent.Physics.SyncScopes.SynchronizeOptimal;
                 }
                 else
                 {
-                    m_ReceiverApi.ReceiverApi.SyncScope = Agilent.CommonBaseband.HWControl.SyncScopes.SynchronizeBasic;
+                    m_ReceiverApi.ReceiverApi.SyncScope = Agilent.Physics.SyncScopes.SynchronizeBasic;
                 }
 
                 // The shared module is set up only when a selected source needs it. If it is

@@ -271,6 +271,7 @@ namespace HADS.SigAcq
                     m_B2Trigger.ApplyTriggerLevelStableDelay();
 
                     m_B2Receiver.Start();
+                    retVal = SacqReturnCODE.sacqReturnOK;
                 }
                 else
                 {
