@@ -39,12 +39,14 @@ namespace Agilent.Common.LogicalHardware
             return new global::Agilent.SAPhysics.AlignData.CalFiles.ProbeParameters { Id = id, Model = model, SerialNumber = serialNumber, InputPort = index, Impedance = impedance, Gain = gain };
         }
 
-        /// <summary>The rows of the key, in index order.</summary>
+        /// <summary>New rows handed out by GetProbeRows that are not written yet; they count as rows of the file once filled.</summary>
+        private readonly global::System.Collections.Generic.List<global::Agilent.Common.LogicalHardware.ProbeRow> m_NewRows = new global::System.Collections.Generic.List<global::Agilent.Common.LogicalHardware.ProbeRow>();
+        /// <summary>The rows of the key, in index order (then the new rows not written yet).</summary>
         private global::System.Collections.Generic.List<global::Agilent.Common.LogicalHardware.ProbeRow> Rows(global::Agilent.SAPhysics.AlignData.CalFiles.ProbeParameters key)
         {
             var rows = new global::System.Collections.Generic.List<global::Agilent.Common.LogicalHardware.ProbeRow>();
             if (key != null)
-                foreach (var row in GetTable().OrderBy(r => r.Key).Select(r => r.Value))
+                foreach (var row in GetTable().OrderBy(r => r.Key).Select(r => r.Value).Concat(m_NewRows.ToArray()))
                     if (row.ProbeID == key.Id && row.ProbeModel == key.Model && row.ProbeSerialNumber == key.SerialNumber && row.InputPort == key.InputPort
                         && (double.IsNaN(key.Impedance) || (row.Impedance == key.Impedance && row.Gain == key.Gain)))
                         rows.Add(row);
@@ -86,7 +88,11 @@ namespace Agilent.Common.LogicalHardware
         public global::Agilent.Common.LogicalHardware.ProbeRow[] GetProbeRows(global::Agilent.SAPhysics.AlignData.CalFiles.ProbeParameters key)
         {
             var rows = Rows(key);
-            return rows.Count > 0 ? rows.ToArray() : new[] { new global::Agilent.Common.LogicalHardware.ProbeRow { ProbeID = -1 } };
+            if (rows.Count > 0)
+                return rows.ToArray();
+            var row = new global::Agilent.Common.LogicalHardware.ProbeRow { ProbeID = -1 };
+            m_NewRows.Add(row);
+            return new[] { row };
         }
         public global::Agilent.Common.LogicalHardware.ProbeRow[] GetProbeRowsForPort(int index)
         {
@@ -126,6 +132,7 @@ namespace Agilent.Common.LogicalHardware
         private void Store(global::Agilent.Common.LogicalHardware.ProbeRow row)
         {
             var table = GetTable();
+            m_NewRows.Remove(row);
             if (!table.ContainsValue(row))
                 SetValue(table.Count == 0 ? 0 : table.Keys.Max() + 1, row, false);
             Update();

@@ -47,7 +47,7 @@ namespace Agilent.CommonBaseband.HWControl
         public bool ReverseFrequency { get; set; }
         public int ncor { get; set; }
         public int N { get; set; }
-        public object NeedApply { get; set; }
+        public global::Agilent.SAPhysics.BBIQ.CalApplyMask NeedApply { get; set; }
     }
     /// <summary>The lock a port takes while it changes its event subscriptions.</summary>
     public partial class EventMutex
@@ -128,9 +128,10 @@ namespace Agilent.CommonBaseband.HWControl
     public partial class Filter
     {
         /// <summary>How taps are applied: Complex taps are interleaved, real part first.</summary>
-        public enum FilterModes { Complex, Real, Default, OUTPUT_FILTER, Realtime, Void }
-        /// <summary>Filter shapes. Off is 0: a setting of 0 means no filter is on.</summary>
-        public enum FilterShapes { Off, Custom, Low, Gaussian, RaisedCosine, RootCosine, RootShortNyquist, ShortNyquist, Pulse, ZeroSpan, None, BypassSOI }
+        public enum FilterModes { Complex, Real, Default, OUTPUT_FILTER, Realtime, Void, AUTO, MANUAL }
+        /// <summary>Filter shapes. Off is 0: a setting of 0 means no filter is on (OFF is its other name).
+        /// NOT_SPECIFIED keeps the taps loaded last.</summary>
+        public enum FilterShapes { Off, Custom, Low, Gaussian, RaisedCosine, RootCosine, RootShortNyquist, ShortNyquist, Pulse, ZeroSpan, None, NOT_SPECIFIED, BypassSOI, OFF = Off }
 
         private double[] m_CustomTaps = new double[0];
         public FilterShapes Shape { get; set; }
@@ -332,6 +333,9 @@ namespace Agilent.CommonBaseband.HWControl
     public partial class ReceiverChannelAccumulation
     {
         public object Mode { get; set; }
+        /// <summary>The histogram's magnitude bits (bins are 2^HistogramISize) and whether out-of-range samples are counted.</summary>
+        public int HistogramISize { get; set; }
+        public bool HistogramOutOfRange { get; set; }
     }
     /// <summary>
     /// Events a receiver raises. The host's numbering is not had here: the values run from 0 to
@@ -377,7 +381,9 @@ namespace Agilent.CommonBaseband.HWControl
     /// <summary>The capture set-up a receiver reports for an acquisition, to be handed back when its data are output.</summary>
     public partial class CaptureSettings
     {
-        public object[] Channel { get; set; }
+        public global::Agilent.CommonBaseband.HWControl.CaptureSettings.ChannelSettings[] Channel { get; set; }
+        /// <summary>A channel's capture set-up: Pack 2 is 32-bit samples.</summary>
+        public partial class ChannelSettings { public int Pack { get; set; } }
     }
     /// <summary>Detector of the real-time spectrum hardware.</summary>
     public enum DetectorModeType { Positive, Negative, Average, RMS }
@@ -402,8 +408,6 @@ namespace Agilent.CommonBaseband.HWControl
         public static int FeldsparTapCount { get; set; }
         public void Stop() { }
         public object Calibration { get; set; }
-        /// <summary>The receiver's real-time spectrum part (Available says whether the board has it).</summary>
-        public global::Agilent.Physics.RTSA RTSA { get; set; } = new global::Agilent.Physics.RTSA();
         public global::Agilent.Physics.ReceiverMemoryManager MemoryManager { get; set; }
         public object SyncScope { get; set; }
         public bool MultiCaptureMode { get; set; }
@@ -433,12 +437,38 @@ namespace Agilent.CommonBaseband.HWControl
         public object ExternalTriggerSelect { get; set; }
         public object SyncMode { get; set; }
         public object WaitForSettle { get; set; }
-        public global::Agilent.Physics.ReceiverTriggerRegister[] TriggerOutput { get; set; }
     }
+    /// <summary>The settings of a receiver: its own and those of its two channels with their filters.</summary>
     public partial class ReceiverSettings
     {
-        public ReceiverSettings(double inputSampleRate) { }
-        public static void Copy(global::Agilent.CommonBaseband.HWControl.ReceiverSettings source, global::Agilent.CommonBaseband.HWControl.ReceiverSettings destination) { }
+        /// <summary>The receiver's real-time spectrum part.</summary>
+        public global::Agilent.Physics.RTSA RTSA { get; set; } = new global::Agilent.Physics.RTSA();
+        /// <summary>The receiver's trigger output registers (outputs 0 to 2).</summary>
+        public global::Agilent.Physics.ReceiverTriggerRegister[] TriggerOutput { get; set; } =
+            { new global::Agilent.Physics.ReceiverTriggerRegister(), new global::Agilent.Physics.ReceiverTriggerRegister(), new global::Agilent.Physics.ReceiverTriggerRegister() };
+        public ReceiverSettings(double inputSampleRate)
+        {
+            Channels = new global::Agilent.CommonBaseband.HWControl.ReceiverChannel[] { new global::Agilent.CommonBaseband.HWControl.ReceiverChannel(), new global::Agilent.CommonBaseband.HWControl.ReceiverChannel() };
+            foreach (var channel in Channels)
+                channel.InputSampleRate = inputSampleRate;
+        }
+        /// <summary>Copies the settings (the value settings of the receiver settings, of each channel and of its filters) from source to destination.</summary>
+        public static void Copy(global::Agilent.CommonBaseband.HWControl.ReceiverSettings source, global::Agilent.CommonBaseband.HWControl.ReceiverSettings destination)
+        {
+            CopyValues(typeof(global::Agilent.CommonBaseband.HWControl.ReceiverSettings), source, destination);
+            for (int i = 0; i < global::System.Math.Min(source.Channels.Length, destination.Channels.Length); i++)
+            {
+                CopyValues(typeof(global::Agilent.CommonBaseband.HWControl.ReceiverChannel), source.Channels[i], destination.Channels[i]);
+                CopyValues(typeof(global::Agilent.CommonBaseband.HWControl.Filter), source.Channels[i].InputFilter, destination.Channels[i].InputFilter);
+                CopyValues(typeof(global::Agilent.CommonBaseband.HWControl.Filter), source.Channels[i].ChannelFilter, destination.Channels[i].ChannelFilter);
+            }
+        }
+        private static void CopyValues(global::System.Type type, object source, object destination)
+        {
+            foreach (var property in type.GetProperties(global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.Public))
+                if ((property.PropertyType.IsValueType || property.PropertyType == typeof(object)) && property.CanRead && property.CanWrite && property.GetIndexParameters().Length == 0)
+                    property.SetValue(destination, property.GetValue(source));
+        }
         public ReceiverSettings(global::Agilent.CommonBaseband.HWControl.HardwareType hardwareType, double inputSampleRate) { }
         public global::Agilent.CommonBaseband.HWControl.ReceiverChannel[] Channels { get; set; }
         public void Reset() { }
@@ -486,8 +516,20 @@ namespace Agilent.CommonBaseband.HWControl
             addrWindow = 0;
             return false;
         }
-        public global::Agilent.Physics.Meas0 Meas0 { get; set; }
-        public global::Agilent.Physics.FastCap FastCap { get; set; }
+        public global::Agilent.Physics.Meas0 Meas0 { get; set; } = new global::Agilent.Physics.Meas0();
+        public global::Agilent.Physics.FastCap FastCap { get; set; } = new global::Agilent.Physics.FastCap();
+        /// <summary>The measurement input mux: which sources feed the measurement instances.</summary>
+        public global::Agilent.CommonBaseband.HWControl.RxFpga.MuxRegister Mux { get; } = new global::Agilent.CommonBaseband.HWControl.RxFpga.MuxRegister();
+        /// <summary>The FFT engine's control (the trace pre-shift of the average detector) and its buffer swap counters.</summary>
+        public global::Agilent.CommonBaseband.HWControl.RxFpga.FFTControlRegister FFTControl { get; } = new global::Agilent.CommonBaseband.HWControl.RxFpga.FFTControlRegister();
+        public global::Agilent.CommonBaseband.HWControl.RxFpga.CounterRegister FFTBufferSwapCounter { get; } = new global::Agilent.CommonBaseband.HWControl.RxFpga.CounterRegister();
+        public global::Agilent.CommonBaseband.HWControl.RxFpga.CounterRegister PvTBufferSwapCounter { get; } = new global::Agilent.CommonBaseband.HWControl.RxFpga.CounterRegister();
+        /// <summary>The magnitude trigger delays: the packing delay of measurement 0.</summary>
+        public global::Agilent.CommonBaseband.HWControl.RxFpga.MagTrigDelayRegister MagTrigDelay { get; } = new global::Agilent.CommonBaseband.HWControl.RxFpga.MagTrigDelayRegister();
+        public partial class FFTControlRegister : global::Agilent.CommonBaseband.HWControl.RxFpga.Register { public int FFTTracePreshiftFactor { get; set; } }
+        public partial class CounterRegister : global::Agilent.CommonBaseband.HWControl.RxFpga.Register { public uint Counter { get; set; } }
+        public partial class MagTrigDelayRegister : global::Agilent.CommonBaseband.HWControl.RxFpga.Register { public int Meas0PackDelay { get; set; } }
+        public partial class MuxRegister : global::Agilent.CommonBaseband.HWControl.RxFpga.Register { public global::Agilent.Physics.MuxConnections Enable { get; set; } }
         public void SetSampleSelect(object activePort, int arg1, global::System.ArraySegment<int> arg2, int arg3) { }
         public void Apply(object activePort, bool arg1) { }
         /// <summary>Optional features an FPGA image may have.</summary>
@@ -528,6 +570,8 @@ namespace Agilent.CommonBaseband.HWControl
                 Value |= bits;
                 Value &= ~bits;
             }
+            public int Meas0_ForceIdle { get; set; }
+            public int Meas1_ForceIdle { get; set; }
             public int ADC15Bit { get; set; }
             public int AIF255Mark0 { get; set; }
             public int AIF255Mark1 { get; set; }
@@ -535,6 +579,7 @@ namespace Agilent.CommonBaseband.HWControl
         public partial class EventRegister : global::Agilent.CommonBaseband.HWControl.RxFpga.Register
         {
             public int AdcIOverRange { get; set; }
+            public int FFTMemoryReadModeOverflow { get; set; }
             public int AdcQOverRange { get; set; }
             /// <summary>The capture complete bits of the event register.</summary>
             public static class Bits
@@ -557,6 +602,7 @@ namespace Agilent.CommonBaseband.HWControl
         public partial class StatusRegister : global::Agilent.CommonBaseband.HWControl.RxFpga.Register
         {
             public int Settled { get; set; }
+            public int FFTFifoOverflow { get; set; }
         }
         /// <summary>The frequency-domain processor: filter enable, selects, marker resets and the four filter coefficients.</summary>
         public partial class FreqDomainBits : global::Agilent.CommonBaseband.HWControl.RxFpga.Register
@@ -692,7 +738,6 @@ namespace Agilent.CommonBaseband.HWControl
         public partial class AdcBits : global::Agilent.CommonBaseband.HWControl.RxFpga.Register
         {
             public int Invert { get; set; }
-            /// <summary>1 turns the ADC dither on.</summary>
             public int DitherCtrl { get; set; }
         }
     }
@@ -938,10 +983,6 @@ namespace Agilent.CommonBaseband.HWControl
         {
             GetData(channel, new global::System.ArraySegment<float>(data), out overRange, scale, msTimeout, abortEvent);
         }
-        /// <summary>The trigger delays the receiver measured; with no board none were measured (all 0).</summary>
-        public global::Agilent.CommonBaseband.HWControl.TriggerAdjustments GetTriggerAdjustments() { return new global::Agilent.CommonBaseband.HWControl.TriggerAdjustments(); }
-        /// <summary>The clock phase offsets of the two channels; with no board 0.</summary>
-        public void GetTriggerAdjustments(out double clkPhaseOffsetCh1, out double clkPhaseOffsetCh2) { clkPhaseOffsetCh1 = 0; clkPhaseOffsetCh2 = 0; }
         public global::Agilent.CommonBaseband.HWControl.ReceiverEvents WaitForEvent(global::Agilent.CommonBaseband.HWControl.ReceiverEvents events, int msTimeout)
         {
             return WaitForEvent(events, msTimeout, null);
@@ -1008,13 +1049,22 @@ namespace Agilent.CommonBaseband.HWControl
         public global::Agilent.CommonBaseband.HWControl.Feldspar.ModeFields ModeA { get; } = new global::Agilent.CommonBaseband.HWControl.Feldspar.ModeFields();
         public global::Agilent.CommonBaseband.HWControl.Feldspar.OfdmFields Ofdm { get; } = new global::Agilent.CommonBaseband.HWControl.Feldspar.OfdmFields();
         public global::Agilent.CommonBaseband.HWControl.Feldspar.FilterModeFields FilterMode2 { get; } = new global::Agilent.CommonBaseband.HWControl.Feldspar.FilterModeFields();
+        /// <summary>The offset added to output A's I (and Q) data.</summary>
+        public global::Agilent.CommonBaseband.HWControl.Feldspar.OffsetFields OffsetOutA { get; } = new global::Agilent.CommonBaseband.HWControl.Feldspar.OffsetFields();
         public void Apply() { }
+        public partial class OffsetFields { public int I { get; set; } public int Q { get; set; } }
         public partial class ModeFields { public int OutputType { get; set; } }
         public partial class OfdmFields { public int Offset { get; set; } }
         public partial class FilterModeFields { public int Function { get; set; } }
     }
 
-    /// <summary>The trigger delays a receiver measured, in samples (packing and sync delays) and seconds.</summary>
+}
+namespace Agilent.CommonBaseband.HWControl
+{
+    /// <summary>
+    /// The trigger timing adjustments the receiver measured at its last trigger (delays in sample
+    /// clocks). With no board nothing is measured and they stay 0.
+    /// </summary>
     public partial class TriggerAdjustments
     {
         public double AbsMeasTrigDelay0 { get; set; }
@@ -1022,5 +1072,102 @@ namespace Agilent.CommonBaseband.HWControl
         public double FeldsparDelay0 { get; set; }
         public int AdcPackingDelay { get; set; }
         public int SyncTrigDelay { get; set; }
+    }
+    public partial class Receiver
+    {
+        private readonly TriggerAdjustments m_TriggerAdjustments = new TriggerAdjustments();
+        /// <summary>The trigger adjustments of the last trigger.</summary>
+        public TriggerAdjustments GetTriggerAdjustments() { return m_TriggerAdjustments; }
+        /// <summary>The Feldspar delay, the further delay and the trigger interpolator (valid, alpha, beta) of the last trigger; none measured with no board.</summary>
+        public void GetTriggerAdjustments(out double feldsparDelay, out double delayMore, out int pidValid, out double pidAlpha, out double pidBeta)
+        {
+            feldsparDelay = m_TriggerAdjustments.FeldsparDelay0; delayMore = 0; pidValid = 0; pidAlpha = 0; pidBeta = 0;
+        }
+        /// <summary>The clock phase offsets of channels 1 and 2 against the decimated clocks; 0 with no board.</summary>
+        public void GetTriggerAdjustments(out double clkPhaseOffsetCh1, out double clkPhaseOffsetCh2) { clkPhaseOffsetCh1 = 0; clkPhaseOffsetCh2 = 0; }
+    }
+}
+namespace Agilent.CommonBaseband.HWControl
+{
+    /// <summary>
+    /// The EMC part of a receiver (EMI detectors, monitor spectrum and fast power on the FFT engine):
+    /// it keeps the settings it is given. With no board it has no detector compensation to apply.
+    /// </summary>
+    public partial class EMC
+    {
+        /// <summary>The measurement the EMC part runs.</summary>
+        public enum MeasurementType { None, FastPower, MonitorSpectrum, EMIDetector }
+        /// <summary>The detectors an EMI detector channel can be set to.</summary>
+        public enum EMIDetectorModeType { ADC5PointTriangular, AccumulatedSquaredMagnitude, RMS, Peak, QPeak, Average, Sample, PeakHold, NPeak }
+        /// <summary>Where a swept EMC measurement is.</summary>
+        public enum EMCState { EMCIdle, START, NEXT, SweepCompleted }
+        private readonly EMIDetectorModeType[] m_DetectorModes = new EMIDetectorModeType[4];
+        public bool Available { get; set; } = true;
+        public MeasurementType ActiveMeasurement { get; set; }
+        public EMCState EMCCurrentState { get; set; }
+        public int NumberOfDetectors { get; set; }
+        public int NumberOfCaptureBlock { get; set; }
+        /// <summary>FFT and window lengths as powers of 2.</summary>
+        public int FFTLength { get; set; }
+        public int WindowLength { get; set; }
+        public int OverlapFactor { get; set; }
+        public int DetectorDecimationRate { get; set; } = 1;
+        public int MeterBinSwappedIndex { get; set; }
+        public global::Agilent.CommonBaseband.HWControl.IEmcFftWindow FftWindow { get; set; }
+        public double CenterFrequency { get; private set; }
+        public double SampleRate { get; private set; }
+        public double DwellTime { get; private set; }
+        public double DetectorCompensation { get; private set; } = 1.0;
+        public double StandardDetectorOutSampleRate { get; set; }
+        /// <summary>The gain of each detector's output (unity).</summary>
+        public double[] DetectorScaleFactors { get; } = { 1.0, 1.0, 1.0, 1.0 };
+        /// <summary>CISPR peak compensation of the detectors: none is needed with no board's detectors measured.</summary>
+        public bool IsCISPRComopensationNeeded { get; set; }
+        public int CISPRCompensationQPDIndex { get; set; } = -1;
+        public int CISPRCompensationRMSAvgIndex { get; set; } = -1;
+        public int CISPRCompensationEMIAvgIndex { get; set; } = -1;
+        public bool GetDetectorPeakCompensation(int detector) { return false; }
+        public double PeakCompensationQPDandRMSAvg(double peak, double qpd, double rmsAvg, bool log) { return peak; }
+        public double PeakCompensationQPDandEMIAvg(double peak, double qpd, double emiAvg, bool log) { return peak; }
+        public EMIDetectorModeType GetDetectorMode(int detector) { return m_DetectorModes[detector]; }
+        public void SetDetectorMode(EMIDetectorModeType mode, int detector) { m_DetectorModes[detector] = mode; }
+        /// <summary>Sets a detector's mode; true when it was taken.</summary>
+        public bool SetDetectorModes(EMIDetectorModeType mode, int detector)
+        {
+            m_DetectorModes[detector] = mode;
+            return true;
+        }
+        public void SetReprogramFPGA(bool reprogram) { }
+        public void SetCenterFrequency(double frequency) { CenterFrequency = frequency; }
+        public void SetSampleRate(double sampleRate) { SampleRate = sampleRate; }
+        public void SetDwellTime(double seconds) { DwellTime = seconds; }
+        public void SetDetectorCompensation(double gain) { DetectorCompensation = gain; }
+        public void FindCISPRDetectors(double rbw) { }
+        /// <summary>The largest spectrum overlap (percent) the FFT engine allows: none without a board.</summary>
+        public double FindMaxOverlap(int binsPerRbw, double rbw, int fftSize) { return 0.0; }
+        public void SetWindowTaps(int windowLength, int fftSize, int binsPerRbw, double rbw, bool spectrumOnly, bool gaussianOnly) { }
+        public void SetTukeyWindowTaps(int windowLength, int fftSize, int binsPerRbw, int overlap, double rbw, bool gaussianOnly) { }
+        public void ConfigEMIParameters() { }
+        public void ConfigFastPowerParameters() { }
+    }
+    public partial class Receiver
+    {
+        private int m_RTSASwaps;
+        /// <summary>Swaps the real-time buffers: the FFTs the histogram took (those set per update), and whether the mask trigger fired (not without a board).</summary>
+        public int SwapRTSABuffers(global::System.Threading.WaitHandle abortEvent, out bool fmtTriggerDetected)
+        {
+            fmtTriggerDetected = false;
+            RxFpga.FFTBufferSwapCounter.Counter = (uint)++m_RTSASwaps;
+            return RTSA.NumFFTsPerUpdate;
+        }
+        /// <summary>Stops the real-time measurement (done at once without a board) and clears its state.</summary>
+        public bool StopRTSA(global::Agilent.Physics.Timing.DelayWaitHandle waitHandle) { return true; }
+        public void ResetRTSA() { m_RTSASwaps = 0; RxFpga.FFTBufferSwapCounter.Counter = 0; RxFpga.PvTBufferSwapCounter.Counter = 0; RTSA.FMTTriggerState = global::Agilent.Physics.RTSA.FMTTriggerStateType.Disabled; }
+        /// <summary>Whether the slices after the last trigger are all in, and whether a mask or real-time trigger came: none comes without a board.</summary>
+        public bool RTSAPostTriggerComplete() { return false; }
+        public bool PollFMTTrigger(global::System.Threading.WaitHandle abortEvent) { return false; }
+        public bool PollRTSATrigger(global::System.Threading.WaitHandle abortEvent) { return false; }
+        /// <summary>The receiver's EMC part.</summary>
+        public global::Agilent.CommonBaseband.HWControl.EMC EMC { get; } = new global::Agilent.CommonBaseband.HWControl.EMC();
     }
 }

@@ -140,6 +140,9 @@ namespace Agilent.Physics
         public int Count { get; set; }
         public bool Enabled { get; set; }
         public void Connect() { }
+        public void Disconnect() { }
+        /// <summary>Sends count entries of the stream (-1: all) to the receiver; no board takes them.</summary>
+        public void Send(int count, global::System.Threading.WaitHandle abortEvent) { }
     }
     public enum CRFSModulationType { CRFSModulationType_QAM, CRFSModulationType_AM, CRFSModulationType_FM, CRFSModulationType_PM, IQOff, IQOn, AMOnIQOff, IQOnAMOff, ImmMaximum, None, Amplitude, Frequency, Phase }
     public enum CRFSNextTriggerAction { ContinueFromCurrentTimeStep, None, AbortSignal, CompleteCurrentSequence, CompleteCurrentSignal }
@@ -163,10 +166,20 @@ namespace Agilent.Physics
     public enum EmiBand { None, EmiBandA, EmiBandB, EmiBandC, EmiBandD, EmiBandE, EnumEmiBand_None }
     public enum EMIDetector { sacqEMC_Average_EMI, MaxPeak, Peak, QPeak, Average, RMS, Sample, PeakHold, NegativePeak, Detector_CISPR }
     public enum ExternalSignalInput { ECAL8, External_NONE, PORT4, PORT8, PORT1, PORT2, PORT3, PORT5, PORT6, PORT7, EXT_OPT_MAX }
-    public enum ExtTrigOutGate { NONE, None, GateArmNotSynched, GateTrigNotSynched, ExtArmGate, ExtTrigGate }
+    /// <summary>
+    /// The two external trigger out gates that the shared trigger manager lends (arm gate, trigger
+    /// gate). The routers name a lent gate by the signal it passes unsynchronised, so those names
+    /// share its value, as do the two spellings of no gate.
+    /// </summary>
+    public enum ExtTrigOutGate { None, ExtArmGate, ExtTrigGate, NONE = None, GateArmNotSynched = ExtArmGate, GateTrigNotSynched = ExtTrigGate }
     public partial class FastCap
     {
         public int Mode { get; set; }
+        public int Ctrl { get; set; }
+        public int Len { get; set; }
+        public int DblBuf { get; set; }
+        public int ReadClr { get; set; }
+        public void Apply(bool forceWrite) { }
     }
     public partial class Field
     {
@@ -178,19 +191,18 @@ namespace Agilent.Physics
     {
         public void Add(global::Agilent.Physics.Field arg0) { }
     }
-    public partial class FMTTriggerStateType
-    {
-        public object Disabled { get; set; }
-        public object PreTriggered { get; set; }
-    }
     /// <summary>Capabilities of a digitizer FPGA; callers keep and compare their names.</summary>
     public enum FpgaCapability { NotSet, DDR, Standard, INTERNAL, EspH, DCBypass4900 }
     public enum FrequencyReferenceLockStatus { Locked, Undetermined, NotApplicable, Unlocked, Vcxo100MHzUnlocked, Vcxo100MHzLocked, SecondLOUnlocked, SecondLOLocked, Ref100MHzFailedToLock, Ref100MHzLock, SecondLOFailedToLock, SecondLOLock, Lock, FailedToLock, Unknown, UnlockedUnknownCause, LockedFullValidation, Ref100MHzUnlocked, Ref100MHzLocked, VCXOUnlocked, VCXOLocked }
     public enum FrequencyReferenceType { AnalogSource, Internal, ExternalRF, InternalReference, ExternalPulse, ExternalReference, Internal10MHz, ExternalPPS, UnknownType, InternalSingleSynthesizer, ExternalDivided }
     /// <summary>How a sweep is gated (the host's gate methods).</summary>
-    public enum GateMethod { Gate, Hardware, Software, FullGate, None, UnGated, NUDGE, SupersweepGate, Hybrid, VideoAveragingGating, Normal, LO, CPU, FSM, Disable, TriggeredGate, TriggeredModeHardware, LODivert, GMLogAmp }
+    /// <summary>The gate methods. GMLogAmp, the method of a gate config that nobody set (the
+    /// ungated alignment acquisitions keep it), is the gate switched off: it shares Disable's value.
+    /// TriggeredGate, the frequency counter's gate that one CPU trigger opens for its length, is the
+    /// digitizer gate's Disable method too (with source None, which GateAndImmediateTrigger names).</summary>
+    public enum GateMethod { Gate, Hardware, Software, FullGate, None, UnGated, NUDGE, SupersweepGate, Hybrid, VideoAveragingGating, Normal, LO, CPU, FSM, Disable, TriggeredModeHardware, LODivert, GMLogAmp = Disable, TriggeredGate = Disable }
     public enum GateSlope { Positive, Negative, GSPositive }
-    public enum GateSource { RFBurstGateTrigger, IQ_RBW, Ext1, Ext2, ExtRF, LO, Periodic, FreeRun, BurstCarrier, Frame, None, Video, WidebandTvTrigger, IF1, External1, External2, AlwaysArmed, ExternalMD0, ExternalMD1, ExternalMD2, ExternalMD3, ExternalMD4, ExternalMD5, ExternalMD6, ExternalMD7, GateSourceOff, GateAndImmediateTrigger, GSRF }
+    public enum GateSource { RFBurstGateTrigger, IQ_RBW, Ext1, Ext2, ExtRF, LO, Periodic, FreeRun, BurstCarrier, Frame, None, Video, WidebandTvTrigger, IF1, External1, External2, AlwaysArmed, ExternalMD0, ExternalMD1, ExternalMD2, ExternalMD3, ExternalMD4, ExternalMD5, ExternalMD6, ExternalMD7, GateSourceOff, GSRF, GateAndImmediateTrigger = None }
     public enum GateType { Peak, Gated, Edge, Time, UnGated, LOMODE, Off, SWEEP, Rising, Pulsed, Auto, LevelSensitive, GatedPeriod, PeriodComplete, GTStandard }
     public partial class GeneralRequirement
     {
@@ -230,6 +242,15 @@ namespace Agilent.Physics
     }
     public partial class Meas0
     {
+        public int Ctrl { get; set; }
+        public int BlocksRegister { get; set; }
+        public int Blocks { get; set; }
+        public int Hist { get; set; }
+        public int TrigDelay { get; set; }
+        public int MagTrigMode { get; set; }
+        public int Pack { get; set; }
+        public int Accumulate { get; set; }
+        public void Apply(bool forceWrite) { }
         public int IShift { get; set; }
         public int QShift { get; set; }
         public int BlockFill { get; set; }
@@ -289,7 +310,7 @@ namespace Agilent.Physics
         public int Mask { get; set; }
         public bool Level { get; set; }
         public int Stretch { get; set; }
-        public global::Agilent.Physics.MaskField MaskField { get; set; }
+        public global::Agilent.Physics.MaskField MaskField { get; set; } = new global::Agilent.Physics.MaskField();
         public bool Invert { get; set; }
     }
     public enum ReportEnumType { PhysicsProgrammingError, Warning, ER_MISMATCH, REPORT_MEAS_CFGR_ERROR_TUNING_TIMED_OUT, TestFailure, PHYSICS_ERROR_LM, CONSTRUCTION_ERROR, ERR_FATAL, ERROR_DETECTED, HW_ERR_T_INITIALIZATION_FAILED, REPORT_MEAS_CFGR_WARNING_LICENSE_REPORTER, Driver, HardwareError, ModuleMissing, DriverInitFailure, InternalFailure, TERMINAL_CONSTRUCTION_ERROR, ReportError, FpgaVersionFail, CalDataFail, ERR_SW_BUG, REPORT_ERROR, Report_Failure, LogicError, REPORT_WARNING, Fatal, HWFailure, InvalidParameter, InstrumentFault, SRQ_FATAL, GUI_FATAL, ERRORMSG, RE_BinarySacq_BackEnd_Adjusted_Value, ERRORTYPE, HARDWARE_FAILURE, AudioDigitizerRecieverTruncation, HARDWARE, Critical, ERROR, FETAL, HardwareFailure, REPORT_HAL_INIT_FAILED, REPORT_HAL_INIT_EXCEPTION, WARNING_LOG, Alert, CalibrationError, Error, WARNING, eRptListSeqResultsInvalid, rptMEAS, rptSIGACQ, Physics_AcquisitionHWLimitMet, RequestedConfigNotSettable, ERROR_CLASS_SOFTWARE_HARD }
@@ -313,7 +334,23 @@ namespace Agilent.Physics
         /// <summary>Measurements the real-time part can run; several may be active at once.</summary>
         [global::System.Flags]
         public enum MeasurementType { None = 0, RTSA = 1, RawFFTBufferIO = 2, RawPvTBufferIO = 4, HistogramFFTBufferIO = 8, Spectrogram = 16, PowerVsTime = 32, Histogram = 64, FMT = 128 }
-        public static global::Agilent.Physics.FMTTriggerStateType FMTTriggerStateType { get; set; }
+        /// <summary>Where the frequency mask trigger is: off, armed with its pre-trigger collected, or triggered.</summary>
+        public enum FMTTriggerStateType { Disabled, PreTriggered, Triggered }
+        public FMTTriggerStateType FMTTriggerState { get; set; }
+        /// <summary>Slices after (positive) or before (negative) the trigger that a power-versus-time capture starts.</summary>
+        public int TriggerDelaySlices { get; set; }
+        /// <summary>Whether the power-versus-time capture triggers on magnitude, and whether its trigger is aligned with the spectrogram's.</summary>
+        public bool PvTMagnitudeTrigger { get; set; }
+        public bool AlignPvTSpectrogramTrigger { get; set; }
+        /// <summary>Pre-trigger slices the last trigger found collected, and the bin of the trigger within its slice (none without a board).</summary>
+        public long PreTriggerSlicesCollected() { return 0; }
+        public long PreTriggerSliceBin() { return 0; }
+        /// <summary>The lengths the current FFT window can take (here the one set).</summary>
+        public int[] WindowLengths { get { return new[] { WindowLength }; } }
+        /// <summary>The window's resolution bandwidth in FFT bins: the stand-in's window (none) is rectangular, one bin.</summary>
+        public double WindowRbwRatio { get { return 1.0; } }
+        /// <summary>The smallest amplitude scale the display takes (1: no scaling).</summary>
+        public double MinAmplitudeScale() { return 1.0; }
         public global::Agilent.Physics.RTSA.MeasurementType ActiveMeasurements { get; set; }
         public bool IsMeasurementActive(global::Agilent.Physics.RTSA.MeasurementType measurement) { return (ActiveMeasurements & measurement) == measurement; }
         public bool Available { get; set; }
@@ -394,7 +431,12 @@ namespace Agilent.Physics
         public static object Enabled { get; set; }
         public static object Disabled { get; set; }
     }
-    public enum SharedCardCageTrigger { Off, Trigger_A, Trigger_B, Trig1, Trig2, None, Lo1, Lo2, NONE, TRIG_OUT1, TRIG_OUT2, OFF, TRIG_1, TRIG_2, T2SHRD1DATA, T2SHRD2DATA, NotConnected, ScctTrigger1, ScctTrigger2, Gaz2Trig_1, Gaz2Trig_2, TrigLine0, TrigLine1, TrigLine_None, TrigLine_0, TrigLine_1, Card1, Card2, NoTrigger, Cctrig01, Cctrig23, Trigger, Sync, Both }
+    /// <summary>
+    /// The two shared card-cage trigger lines that the shared trigger manager lends (or none).
+    /// Each board's code names the lines in its own words (its line 1 and line 2), so those names
+    /// share the line's value, as do the spellings of no line.
+    /// </summary>
+    public enum SharedCardCageTrigger { None, Gaz2Trig_1, Gaz2Trig_2, Trigger, Sync, Both, Off = None, NONE = None, OFF = None, NotConnected = None, NoTrigger = None, TrigLine_None = None, Trigger_A = Gaz2Trig_1, Trig1 = Gaz2Trig_1, TRIG_1 = Gaz2Trig_1, TRIG_OUT1 = Gaz2Trig_1, T2SHRD1DATA = Gaz2Trig_1, ScctTrigger1 = Gaz2Trig_1, TrigLine0 = Gaz2Trig_1, TrigLine_0 = Gaz2Trig_1, Card1 = Gaz2Trig_1, Cctrig01 = Gaz2Trig_1, Lo1 = Gaz2Trig_1, Trigger_B = Gaz2Trig_2, Trig2 = Gaz2Trig_2, TRIG_2 = Gaz2Trig_2, TRIG_OUT2 = Gaz2Trig_2, T2SHRD2DATA = Gaz2Trig_2, ScctTrigger2 = Gaz2Trig_2, TrigLine1 = Gaz2Trig_2, TrigLine_1 = Gaz2Trig_2, Card2 = Gaz2Trig_2, Cctrig23 = Gaz2Trig_2, Lo2 = Gaz2Trig_2 }
     public enum SignalInput { Preselected100MHzOut, Preselected30MHzOut, Preselected321point4MHzOut, Preselected64MHzOut, Unused, ArbitraryPath, ExternalMixerTestPath, ExternalMixerY, ExternalMixer2, ExternalMixer3, SecondInput, RfIn, Sec2In, Milter, InputConnector, IBHNRF, IBHNRFSecondary, ExternalMixer, Rf50Ohm2, CalDiode, CalSourceSignalPath, CalSourceLowBandPresel, Unknown, ECal, NoiseSource, IF1OffBoard, RFIO1MainInput, Off, External, RFInput, ExternalMixerCoaxialInput, ExternalHybridIFInput, ExternalMixerDynamicRangeInput, SignalInput2, SignalInput4, SignalInput3, Input2, Power_Split_1, Power_Split_2, Power_Split_3 }
     public partial class SourceCommand
     {
@@ -452,8 +494,12 @@ namespace Agilent.Physics
         public static global::Agilent.Physics.SyncScopes Local;
         public static global::Agilent.Physics.SyncScopes Instrument;
     }
-    public enum TriggerModeEnum { None, Edge, Level, External, HIP_Trigger, ForcedSmart, Normal, SACQ_RISING_EDGE, Single, CONTINUOUS, LASERTRIGG, Arm_External, SingleShot, TriggeredContinuous, Triggered, TriggeredWideTrigger }
-    public enum TriggerOutPolarity { Positive, Low, Normal, PositiveGoing, NegativeGoing, Negative, Invert }
+    public enum TriggerModeEnum { External, HIP_Trigger, ForcedSmart, Normal, SACQ_RISING_EDGE, Single, CONTINUOUS, LASERTRIGG, Arm_External, SingleShot, TriggeredContinuous, Triggered, TriggeredWideTrigger, None, Edge, Level }
+    /// <summary>
+    /// Trigger output polarity. The routers name the two polarities in their own words (normal or
+    /// positive going, inverted or negative going); those names share a value.
+    /// </summary>
+    public enum TriggerOutPolarity { Normal, Invert, Low, Positive = Normal, PositiveGoing = Normal, Negative = Invert, NegativeGoing = Invert }
     public enum TriggerOutType { Internal, Sweeping, Measuring, SharedCardCageTrigLine, CpuSlave, LO_Unlocked, PLL1locked, NotApplicable, SyncTrigOuput, TriggerOutHardwareReset, HardwareTrigger, FixedTrigger, CpuTrig, TRIGGEROUTTYPE_UNKNOWN, LoonArm, InternalSweep, CpuOut, SweepIn, FreqCounter, MeasParam1, ComplexPair, TwistRec, SweepArm, TriggerOutOff, AlwaysHigh, IQMeasurement, outputOff, outputMarkerTrigger, OFF, RUN0_1, TRIG1, IDLE1, RUN0, TRIG0, IDLE0, SYNC0 }
     public enum TriggerSlope { Positive, Negative }
     public partial class TriggerSlopes
@@ -461,7 +507,13 @@ namespace Agilent.Physics
         public static object Positive { get; set; }
         public static object Negative { get; set; }
     }
-    public enum TriggerSource { OFF, EXT1, VIDEO, TriggerSourceAdcOverload, FREERUN, EXTERNAL, EXTERNAL2, FRAME, IFPOWER, RF, OFFSET, RFRELATIVE, LINE, LineTriggerRising, TriggerLineIfAvailableElseRfBurstRising, ExternalTrigger1Rising, ExternalTrigger2Rising, CardCageTrigger1Rising, CardCageTrigger2Rising, RFBurstTrigger, Video, IF_I_Trigger, Free, External2, External1, Frame, TimeQualifiedLine, ExternalPlus7V, Line, HardwareCal, Table, INTERNAL, RF_WB, InternalSweep, ReceiverRuntimeErrors, Immediate, FMTune, LocalOscillatorFail, Magnitude, FeldsparDSub2Main, ApbFMT, WidebandBurst, RFBurst, FMReceiver, External, PRETSSYNCIN, HardwareTrigger, HighBand, Ext_frame, FreeRun, PERIODIC, PSEUDOEXTERNAL, FRAMEgsm, FRAMEedge, NADCpdc, PERIOD, FMT, IntSweep, FE_I_Trigger, FE_Q_Trigger, PXIBACK, ContinuousWave, Lo, Period, IQBurst, ExtTrig2, ExtTrig1, AnyPeriod, Msec, CardCageTrigger1, CardCageTrigger2, Step, IFCarTrigger, SourceCorBBpulse, LO_Ditheering_Sweep, ExternalPerSweep, ExternalPerBurst, ExternalWithSync, Internal, Gpib, EssentialIF, LineTrigger, FpgaFrameSync, INTERNALSWEEP, IFMAGNITUDE, EXSS, EXSL, MagnitudeTrigger, SingleTrigAllChanDirect, ExternalA, ExternalB, GsmSync, PacketSync, LTEFrameTrig, Ieee80211aSync, SignalIdDownlinkSync, ToronadoTrig, ADCRx1Level, ADCRx2Level, Contingent1Video2, Contingent2Video1, TGSync, Periodic, PolarisExt, SpecAn, Contingent2Video, Contingent1Video, FrameTags, FalseColorTag, RfAndIfRF, RfAndIfAndFrameTags, QualifiedContinuousCal, RfOversweep, SACQ_Immediate, External_Received_FMT, IF_Mag, LocalPairedSth1, RemotePairedSth1, SACQ_Line, SACQ_Frame, SACQ_ARB_0, RemoteFpgaMaskBase, SACQ_ARB_1, IqStreaming, None, FrequencyMask, IFPowerSweep, P2PAcrossGap, ManualMode, MultiRFBurst, IFPower, Freerun, DisplayLine, EXTERNAL1, GatedLO, GatedExt, FrameSyncExternalPeriodic, FrameSyncInternalPeriodic, FrameSyncDigital0, Auto, RfBurstTrig, CardCageTrig1, PXITriggerBus0, PXITriggerBus7, IterativePeriodic_Adaptive, IterativePeriodic_Fixed, Calibrator, Fixed10MhzRefIn, PpsOut, PulseOut, SweepFunction, IQ_Internal, IQ_External, AnalogLink, AnalogPass, P2TSync, TDMA_PERIOD_SYNC, AnalogPulse, FastFrequencyTuning, ExternalFrame, ExternalLine, WBRFBurst, SweptCwTtl2WithTriggerDelay, ExternalTrigger1WithTriggerDelay, ExternalTrigger2WithTriggerDelay, FixedPrfTtl2WithTriggerDelay, CardCageTrigLine0, CardCageTrigLine1, ExternalFront, ExternalRear, CRFSource, Free_Run, FrameTrigOut, FreqMask, Spectrogram, IO1BasebandTrig25, IO2BasebandTrig30, FeldsparDSub2Adc, TriggerFreeRun, TriggerAnaI, TriggerLineIn, TriggerRffcIn, TriggerRffcInAlt, TriggerExt1In, TriggerExt1InAlt, TriggerExt2In, TriggerExt2InAlt, TriggerTVTrigger, TriggerTVTrigBoth, TriggerTVTrigOdd, TriggerTVTrigTvOdd, TriggerTVTrigTvEven, TriggerTVTrigBothAlt, TriggerTVTrigOddAlt, TriggerTVTrigTvOddAlt, TriggerTVTrigTvEvenAlt, TriggerFrame, TriggerFrameAlt, TriggerWBBurstArb, TriggerWideBwDelay, IFStrobe, RFWBBurst, CardCageTrig2, RFWBBurstArm, SingleTI, PeriodicSyncOut, HwSweep, InternalCal, ExtTrigger2, ExtTrigger1, Triggered, GateIn, InputLevel, InputLevelNeg, ReceiverMagnitude, ReceiverLevelInPhaseNeg, ReceiverLevelInPhasePos, ReceiverMagnitudeNeg, ReceiverLevelQuadNeg, ReceiverLevelQuadPos, FeAutoMatching, TriggerAuto, Bin1, Bin2, VID, TV, Chan1InternalADC, Chan2InternalADC, InternalChanAADC, InternalChanBADC, InternalChanAMagnitude, InternalChanBMagnitude, InternalChanAI, InternalChanBI, InternalChanAQ, InternalChanBQ, PowerSearch, InternalTimeQualified, InternalFreqMaskTrigger, ExternalMagnitude, Imiever, Vtuned, FMI, Accumulation, FrameMultiplexedTrigger, Bucket, Mag_Chan1, Input_1, Input_2, Mag_DDC_A, Mag_DDC_B, DDC_A_I, DDC_B_I, DDC_A_Q, DDC_B_Q, CommonAceq, IQDataReady, OverrangeMask, Scpiq, External_1, External_2, Block_Valid, End_Try_Sequence }
+    /// <summary>
+    /// Trigger sources. The sweep trigger (Toronado) and the trigger board in front of it (DIF)
+    /// read the same trigger configuration under their own names for external trigger 1 and 2, RF
+    /// burst and frame, and the T2 trigger hands its DIF the card-cage lines under another name;
+    /// those names share a value.
+    /// </summary>
+    public enum TriggerSource { OFF, EXT1, VIDEO, TriggerSourceAdcOverload, FREERUN, EXTERNAL, EXTERNAL2, FRAME, IFPOWER, RF, OFFSET, RFRELATIVE, LINE, LineTriggerRising, TriggerLineIfAvailableElseRfBurstRising, ExternalTrigger1Rising, ExternalTrigger2Rising, CardCageTrigger1Rising, CardCageTrigger2Rising, RFBurstTrigger, Video, IF_I_Trigger, Free, External2, External1, Frame, TimeQualifiedLine, ExternalPlus7V, Line, HardwareCal, Table, INTERNAL, RF_WB, InternalSweep, ReceiverRuntimeErrors, Immediate, FMTune, LocalOscillatorFail, Magnitude, FeldsparDSub2Main, ApbFMT, WidebandBurst, RFBurst, FMReceiver, External, PRETSSYNCIN, HardwareTrigger, HighBand, Ext_frame, FreeRun, PERIODIC, PSEUDOEXTERNAL, FRAMEgsm, FRAMEedge, NADCpdc, PERIOD, FMT, IntSweep, FE_I_Trigger, FE_Q_Trigger, PXIBACK, ContinuousWave, Lo, Period, IQBurst, ExtTrig2, ExtTrig1, AnyPeriod, Msec, Step, IFCarTrigger, SourceCorBBpulse, LO_Ditheering_Sweep, ExternalPerSweep, ExternalPerBurst, ExternalWithSync, Internal, Gpib, EssentialIF, LineTrigger, FpgaFrameSync, INTERNALSWEEP, IFMAGNITUDE, EXSS, EXSL, MagnitudeTrigger, SingleTrigAllChanDirect, ExternalA, ExternalB, GsmSync, PacketSync, LTEFrameTrig, Ieee80211aSync, SignalIdDownlinkSync, ToronadoTrig, ADCRx1Level, ADCRx2Level, Contingent1Video2, Contingent2Video1, TGSync, Periodic, PolarisExt, SpecAn, Contingent2Video, Contingent1Video, FrameTags, FalseColorTag, RfAndIfRF, RfAndIfAndFrameTags, QualifiedContinuousCal, RfOversweep, SACQ_Immediate, External_Received_FMT, IF_Mag, LocalPairedSth1, RemotePairedSth1, SACQ_Line, SACQ_Frame, SACQ_ARB_0, RemoteFpgaMaskBase, SACQ_ARB_1, IqStreaming, None, FrequencyMask, IFPowerSweep, P2PAcrossGap, ManualMode, MultiRFBurst, IFPower, Freerun, DisplayLine, EXTERNAL1, GatedLO, GatedExt, FrameSyncExternalPeriodic, FrameSyncInternalPeriodic, FrameSyncDigital0, Auto, RfBurstTrig, CardCageTrig1, PXITriggerBus0, PXITriggerBus7, IterativePeriodic_Adaptive, IterativePeriodic_Fixed, Calibrator, Fixed10MhzRefIn, PpsOut, PulseOut, SweepFunction, IQ_Internal, IQ_External, AnalogLink, AnalogPass, P2TSync, TDMA_PERIOD_SYNC, AnalogPulse, FastFrequencyTuning, ExternalFrame, ExternalLine, WBRFBurst, SweptCwTtl2WithTriggerDelay, ExternalTrigger1WithTriggerDelay, ExternalTrigger2WithTriggerDelay, FixedPrfTtl2WithTriggerDelay, CardCageTrigLine0, CardCageTrigLine1, ExternalFront, ExternalRear, CRFSource, Free_Run, FrameTrigOut, FreqMask, Spectrogram, IO1BasebandTrig25, IO2BasebandTrig30, FeldsparDSub2Adc, TriggerFreeRun, TriggerAnaI, TriggerLineIn, TriggerRffcInAlt, TriggerExt1InAlt, TriggerExt2InAlt, TriggerTVTrigger, TriggerTVTrigBoth, TriggerTVTrigOdd, TriggerTVTrigTvOdd, TriggerTVTrigTvEven, TriggerTVTrigBothAlt, TriggerTVTrigOddAlt, TriggerTVTrigTvOddAlt, TriggerTVTrigTvEvenAlt, TriggerFrameAlt, TriggerWBBurstArb, TriggerWideBwDelay, IFStrobe, RFWBBurst, CardCageTrig2, RFWBBurstArm, SingleTI, PeriodicSyncOut, HwSweep, InternalCal, ExtTrigger2, ExtTrigger1, Triggered, GateIn, InputLevel, InputLevelNeg, ReceiverMagnitude, ReceiverLevelInPhaseNeg, ReceiverLevelInPhasePos, ReceiverMagnitudeNeg, ReceiverLevelQuadNeg, ReceiverLevelQuadPos, FeAutoMatching, TriggerAuto, Bin1, Bin2, VID, TV, Chan1InternalADC, Chan2InternalADC, InternalChanAADC, InternalChanBADC, InternalChanAMagnitude, InternalChanBMagnitude, InternalChanAI, InternalChanBI, InternalChanAQ, InternalChanBQ, PowerSearch, InternalTimeQualified, InternalFreqMaskTrigger, ExternalMagnitude, Imiever, Vtuned, FMI, Accumulation, FrameMultiplexedTrigger, Bucket, CardCage1, CardCage2, Full, TriggerExt1In = ExtTrigger1, TriggerExt2In = ExtTrigger2, TriggerRffcIn = RfBurstTrig, TriggerFrame = Frame, CardCageTrigger1 = CardCageTrig1, CardCageTrigger2 = CardCageTrig2, Mag_Chan1, Input_1, Input_2, Mag_DDC_A, Mag_DDC_B, DDC_A_I, DDC_B_I, DDC_A_Q, DDC_B_Q, CommonAceq, IQDataReady, OverrangeMask, Scpiq, External_1, External_2, Block_Valid, End_Try_Sequence }
     /// <summary>Inputs of a digital trigger source mux; callers write the value to the mux latch.</summary>
     public enum TriggerSourceMux { Off, Sweep_Arm, Sweep_Trig_, LineTrig_TriggerInLine, ExternalTrig }
     public enum TriggerTimeQualificationCriteria { None, PassForDuration, FailForDuration, PassForDurationWithHoldoff, FailForDurationWithHoldoff }

@@ -97,6 +97,36 @@ namespace HwMgr.Devices
             return OpenNewChannel(global::System.Text.Encoding.ASCII.GetString(name, 0, end < 0 ? name.Length : end), overlapped);
         }
 
+        private readonly global::System.Collections.Generic.Dictionary<string, global::System.Collections.Generic.List<byte>> m_WrittenByName =
+            new global::System.Collections.Generic.Dictionary<string, global::System.Collections.Generic.List<byte>>();
+        /// <summary>The named channel as the card's end sees it (made on first use), whether the host opened it or not.</summary>
+        public NamedChannel GetChannel(string name)
+        {
+            return new NamedChannel(this, name);
+        }
+        /// <summary>
+        /// A named channel seen from the card's end: Put gives the host bytes to read, Written is all
+        /// the host ever wrote on a channel of that name, in order.
+        /// </summary>
+        public partial class NamedChannel
+        {
+            private readonly NonTransparentBridgeDevice m_Device;
+            private readonly string m_Name;
+            internal NamedChannel(NonTransparentBridgeDevice device, string name) { m_Device = device; m_Name = name; }
+            public global::System.Collections.Generic.List<byte> Written { get { return m_Device.WrittenOn(m_Name); } }
+            public void Put(byte[] data) { m_Device.CardChannel(m_Name).CardWrite(data); }
+        }
+        internal global::System.Collections.Generic.List<byte> WrittenOn(string name)
+        {
+            lock (m_WrittenByName)
+            {
+                global::System.Collections.Generic.List<byte> written;
+                if (!m_WrittenByName.TryGetValue(name, out written))
+                    m_WrittenByName[name] = written = new global::System.Collections.Generic.List<byte>();
+                return written;
+            }
+        }
+
         /// <summary>The card's end of the named channel (opened by the host or not yet).</summary>
         public NonTransparentBridgeChannel CardChannel(string name)
         {
@@ -137,6 +167,8 @@ namespace HwMgr.Devices
             global::System.Buffer.BlockCopy(data, 0, message, 0, length);
             if (channel.Shared == GetState(""))
                 lock (Written) Written.Add(message);
+            global::System.Collections.Generic.List<byte> written = WrittenOn(channel.Name);
+            lock (written) written.AddRange(message);
             channel.Shared.ToCard.Add(message);
             return true;
         }
@@ -445,6 +477,51 @@ namespace HwMgr.Devices
                     }
                 }
             }
+        }
+    }
+    /// <summary>
+    /// A device file that a driver session opens by its path (a &lt;DriverDevice path sourceLatch
+    /// heldInterrupts/&gt; element of the devices file, with &lt;Capture source samples/&gt; children).
+    /// A read of its capture memory gives the samples of the capture source that the latch
+    /// SourceLatch selects (Samples when none are given for it) in order, from the first again when
+    /// they run out; zeros when it has none. Its interrupts come as soon as they are waited for, i.e.
+    /// the instrument triggers and finishes its capture at once, except those whose bits (of the
+    /// wait's input word) are in HeldInterrupts: these never come.
+    /// </summary>
+    public class DriverDevice
+    {
+        private readonly global::System.Collections.Generic.Dictionary<int, int[]> m_Captures = new global::System.Collections.Generic.Dictionary<int, int[]>();
+        public DriverDevice(string path) { Path = path; }
+        public string Path { get; }
+        /// <summary>The samples of any capture source that has none of its own.</summary>
+        public int[] Samples { get; set; } = new int[0];
+        /// <summary>The name of the latch whose value is the capture source; null: none.</summary>
+        public string SourceLatch { get; set; }
+        public uint HeldInterrupts { get; set; }
+
+        /// <summary>Hands in the samples of one capture source.</summary>
+        public void SetSamples(int source, int[] samples) { m_Captures[source] = samples; }
+
+        /// <summary>The samples a capture of the selected source gives.</summary>
+        public int[] CurrentSamples
+        {
+            get
+            {
+                global::HwMgr.Latches.Latch latch = SourceLatch == null ? null : global::HwMgr.HardwareManager.Instance.GetLatch(SourceLatch);
+                uint source = 0;
+                if (latch != null)
+                    latch.Get(ref source);
+                int[] samples;
+                return latch != null && m_Captures.TryGetValue((int)source, out samples) ? samples : Samples;
+            }
+        }
+
+        /// <summary>Copies count samples into buffer from offset, as one capture.</summary>
+        public void Read(int[] buffer, int offset, int count)
+        {
+            int[] samples = CurrentSamples ?? new int[0];
+            for (int i = 0; i < count && offset + i < buffer.Length; i++)
+                buffer[offset + i] = samples.Length == 0 ? 0 : samples[i % samples.Length];
         }
     }
     public partial class PciDevice

@@ -19,6 +19,7 @@ namespace HwMgr
         private readonly List<global::HwMgr.Devices.IviDevice> m_IviDevices = new List<global::HwMgr.Devices.IviDevice>();
         private readonly List<global::HwMgr.Devices.NonTransparentBridgeDevice> m_Bridges = new List<global::HwMgr.Devices.NonTransparentBridgeDevice>();
         private readonly List<XElement> m_SourceEntries = new List<XElement>();
+        private readonly List<global::HwMgr.Devices.DriverDevice> m_DriverDevices = new List<global::HwMgr.Devices.DriverDevice>();
 
         public static HardwareManager Instance { get { return s_Instance; } }
 
@@ -39,8 +40,10 @@ namespace HwMgr
         /// Reads the devices file: &lt;Devices&gt; holds &lt;Latch name bytes elements address value
         /// stream float/&gt;, &lt;EepromLatch name bytes header text file/&gt; (text or file: the content
         /// it holds) and &lt;JtagPort name clock/&gt; elements, the bridges to embedded cards
-        /// (&lt;BridgeDevice name suffix path/&gt;, GetPciDeviceExtension) and the signal source entries
-        /// (SourceEntries); the vendorId and deviceId attributes of a latch's parent element give its
+        /// (&lt;BridgeDevice name suffix path/&gt; with &lt;Channel name file/&gt; children, GetPciDeviceExtension),
+        /// the driver devices (&lt;DriverDevice path sourceLatch heldInterrupts/&gt; with &lt;Capture source
+        /// samples/&gt; children, GetDriverDevice) and the signal source entries (SourceEntries); the
+        /// vendorId and deviceId attributes of a latch's parent element give its
         /// device's PCI identity. A missing or malformed file leaves an empty model and an entry in ErrorList.
         /// </summary>
         public void Build(string path, string[] options, bool simulated, global::Agilent.Test.Physics.HardwareDiscoveryRequirementsFactory requirementsFactory, int debugLevel)
@@ -50,6 +53,7 @@ namespace HwMgr
             m_IviDevices.Clear();
             m_Bridges.Clear();
             m_SourceEntries.Clear();
+            m_DriverDevices.Clear();
             m_ErrorList.Clear();
             XElement root;
             try
@@ -72,8 +76,23 @@ namespace HwMgr
                 if (e.Name.LocalName == "BridgeDevice")   // <BridgeDevice name suffix path/>
                 {
                     string suffix = (string)e.Attribute("suffix") ?? "";
-                    m_Bridges.Add(new global::HwMgr.Devices.NonTransparentBridgeDevice { Name = name, Suffix = suffix, Bound = true,
-                        PathName = (string)e.Attribute("path") ?? @"\\.\" + name + suffix });
+                    var bridge = new global::HwMgr.Devices.NonTransparentBridgeDevice { Name = name, Suffix = suffix, Bound = true,
+                        PathName = (string)e.Attribute("path") ?? @"\\.\" + name + suffix };
+                    // <Channel name file/>: a channel on the bridge; a read gets the bytes of the file.
+                    foreach (XElement c in e.Elements("Channel"))
+                        if (c.Attribute("file") != null)
+                            bridge.GetChannel((string)c.Attribute("name")).Put(ReadContent(path, (string)c.Attribute("file")) ?? new byte[0]);
+                    m_Bridges.Add(bridge);
+                    continue;
+                }
+                if (e.Name.LocalName == "DriverDevice")   // <DriverDevice path sourceLatch heldInterrupts><Capture source samples/></DriverDevice>
+                {
+                    var device = new global::HwMgr.Devices.DriverDevice((string)e.Attribute("path"));
+                    device.HeldInterrupts = e.Attribute("heldInterrupts") == null ? 0u : (uint)ReadLong(e, "heldInterrupts");
+                    device.SourceLatch = (string)e.Attribute("sourceLatch");
+                    foreach (XElement capture in e.Elements("Capture"))
+                        device.SetSamples(ReadInt(capture, "source", 0), ReadSamples(path, (string)capture.Attribute("samples")));
+                    m_DriverDevices.Add(device);
                     continue;
                 }
                 if (e.Name.LocalName == "KnownSource" || e.Name.LocalName == "Source")
@@ -133,6 +152,24 @@ namespace HwMgr
             }
         }
 
+        /// <summary>The 32-bit words of a text file beside the devices file (signed or unsigned decimal,
+        /// or 0x hex, separated by white space or commas; a line from '#' on is a comment).</summary>
+        private int[] ReadSamples(string devicesPath, string file)
+        {
+            byte[] content = ReadContent(devicesPath, file);
+            if (content == null)
+                return new int[0];
+            var samples = new List<int>();
+            foreach (string line in System.Text.Encoding.ASCII.GetString(content).Split('\n'))
+            {
+                string text = line.Contains('#') ? line.Substring(0, line.IndexOf('#')) : line;
+                foreach (string item in text.Split(new[] { ' ', '\t', '\r', ',' }, StringSplitOptions.RemoveEmptyEntries))
+                    samples.Add(item.StartsWith("0x", StringComparison.OrdinalIgnoreCase) ? (int)uint.Parse(item.Substring(2), NumberStyles.HexNumber, CultureInfo.InvariantCulture)
+                        : (int)(uint)long.Parse(item, CultureInfo.InvariantCulture));
+            }
+            return samples.ToArray();
+        }
+
         private static int ReadInt(XElement e, string attribute, int defaultValue)
         {
             return e.Attribute(attribute) == null ? defaultValue : (int)ReadLong(e, attribute);
@@ -177,8 +214,18 @@ namespace HwMgr
             return m_Bridges.Find(d => d.Name == name && d.Suffix == (suffix ?? ""));
         }
 
-        /// <summary>The named PCI device: the instrument's devices are absent, so none (null).</summary>
-        public global::HwMgr.Devices.PciDevice GetPciDevice(string name, string suffix) { return null; }
+        /// <summary>The driver device of that path in the model, or null.</summary>
+        public global::HwMgr.Devices.DriverDevice GetDriverDevice(string path)
+        {
+            return m_DriverDevices.Find(d => string.Equals(d.Path, path, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>The named PCI device: a bridge of the devices file (its ExtensionInfo), else none (null).</summary>
+        public global::HwMgr.Devices.PciDevice GetPciDevice(string name, string suffix)
+        {
+            var bridge = m_Bridges.Find(d => d.Name == name && d.Suffix == (suffix ?? ""));
+            return bridge == null ? null : new global::HwMgr.Devices.PciDevice { ExtensionInfo = bridge };
+        }
 
         /// <summary>The device file of the named device: that of a bridge the devices file lists, else none (null).</summary>
         public string GetDevicePathName(string name, string suffix)

@@ -65,6 +65,8 @@ namespace NativeWrapper
         public uint NumBytesTransferred { get; set; }
         public bool IsCompleted { get; set; }
         public global::System.Threading.WaitHandle AsyncWaitHandle { get; set; }
+        /// <summary>How the session completes a pending I/O within a timeout (ms); gives an IOStatus.</summary>
+        internal global::System.Func<int, int> Complete { get; set; }
         /// <summary>What IOSession.EndIO returns: the I/O completed, one of the extra handles was signalled, or the wait timed out.</summary>
         public static class IOStatus
         {
@@ -74,15 +76,17 @@ namespace NativeWrapper
         }
     }
     /// <summary>
-    /// A session on a device file. On a bridge to an embedded card (by its device file, then bound to
-    /// a named channel, or by a channel's file) reads, writes and the exec control are overlapped:
-    /// they are pending until the card's end gives the bytes or the command's exit. A session on a
-    /// local file reads it.
+    /// A session on a device file. On a bridge to an embedded card (by its device file, then bound by
+    /// a control call to the channel whose zero padded ASCII name it hands in, or by a channel's file)
+    /// reads, writes and the exec control are overlapped: they are pending until the card's end gives
+    /// the bytes or the command's exit. A path of the model's driver devices (HwMgr DriverDevice)
+    /// opens that device: a control call waits for one of its interrupts and a read takes its capture
+    /// memory, both as the device gives them (see DriverDevice). A session on a local file reads it;
+    /// any other path fails to open.
     /// </summary>
     public partial class IOSession : global::System.IDisposable
     {
-        /// <summary>The control code that binds a session on a bridge to a named channel.</summary>
-        private const uint BindChannelControl = 2271256;
+        private global::HwMgr.Devices.DriverDevice m_Device;
         private global::HwMgr.Devices.NonTransparentBridgeDevice m_Bridge;
         private global::HwMgr.Devices.NonTransparentBridgeDevice.NonTransparentBridgeChannel m_Channel;
         private global::System.IO.FileStream m_File;
@@ -92,6 +96,11 @@ namespace NativeWrapper
         public global::NativeWrapper.IOResult BeginRead(object data, uint arg1, object readFifoContext)
         {
             global::HwMgr.SafePinnedObject pinned = data as global::HwMgr.SafePinnedObject;
+            if (m_Device != null && pinned != null && pinned.Target is int[])
+            {
+                m_Device.Read((int[])pinned.Target, pinned.Offset, (int)(arg1 / sizeof(int)));
+                return Pending(true, arg1);
+            }
             if (m_Channel == null || pinned == null)
                 return new global::NativeWrapper.IOResult { ErrorCode = 1 };
             var result = new global::NativeWrapper.IOResult { IOPending = true, AsyncWaitHandle = new global::System.Threading.ManualResetEvent(false) };
@@ -120,8 +129,17 @@ namespace NativeWrapper
         /// was signalled, WaitHandle.WaitTimeout (258) when the time ran out (-1: no limit).</summary>
         public int EndIO(object ioResult, global::System.Collections.Generic.List<global::System.Threading.WaitHandle> waitHandles, int waitMsTimeout)
         {
+            var result = (global::NativeWrapper.IOResult)ioResult;
+            if (result.Complete != null)
+            {
+                if (waitHandles != null && waitHandles.Count > 0 && global::System.Threading.WaitHandle.WaitAny(waitHandles.ToArray(), 0) != global::System.Threading.WaitHandle.WaitTimeout)
+                    return global::NativeWrapper.IOResult.IOStatus.Signaled;
+                int status = result.Complete(waitMsTimeout);
+                result.IsCompleted = status == global::NativeWrapper.IOResult.IOStatus.Success;
+                return status;
+            }
             var handles = new global::System.Collections.Generic.List<global::System.Threading.WaitHandle>();
-            handles.Add(((global::NativeWrapper.IOResult)ioResult).AsyncWaitHandle);
+            handles.Add(result.AsyncWaitHandle);
             if (waitHandles != null)
                 handles.AddRange(waitHandles);
             return global::System.Threading.WaitHandle.WaitAny(handles.ToArray(), waitMsTimeout);
@@ -131,6 +149,8 @@ namespace NativeWrapper
         {
             lock (m_PendingReads)
             {
+                if (m_Channel == null)
+                    return true;
                 foreach (global::System.Action serve in m_PendingReads)
                     m_Channel.Shared.ToHost.Forget(serve);
                 m_PendingReads.Clear();
@@ -140,9 +160,9 @@ namespace NativeWrapper
         /// <summary>The bytes an I/O moved; false while it is pending (last error 996, I/O incomplete).</summary>
         public bool GetResult(global::NativeWrapper.IOResult ioResult, out uint retVal)
         {
-            retVal = ioResult.NumBytesTransferred;
-            m_LastError = ioResult.IsCompleted ? 0 : 996;
-            return ioResult.IsCompleted;
+            retVal = ioResult == null ? 0 : ioResult.NumBytesTransferred;
+            m_LastError = ioResult != null && ioResult.IsCompleted ? 0 : 996;
+            return ioResult != null && ioResult.IsCompleted && ioResult.ErrorCode == 0;
         }
         public int GetLastError() { return m_LastError; }
         /// <summary>Sends arg1 bytes of the pinned buffer (from its offset) to the card on the bound channel.</summary>
@@ -156,18 +176,32 @@ namespace NativeWrapper
             m_Bridge.WriteToDevice(m_Channel, bytes, bytes.Length);
             return Completed(arg1);
         }
-        /// <summary>On a bridge session the bind control binds it to the channel named in arg1 (zero-padded ASCII).</summary>
+        /// <summary>The driver's control that waits for an interrupt (IOCTL_PHYSICS_WAIT4IRQ).</summary>
+        public const uint WaitForInterruptControl = 0x00226014;
+        /// <summary>
+        /// On a bridge session a control call that hands in a name (zero-padded ASCII) binds the session
+        /// to that channel. On a driver device the wait for the interrupts of its input word is pending
+        /// until the device raises one; any other control (clearing interrupts, ...) completes at once.
+        /// </summary>
         public global::NativeWrapper.IOResult BeginControl(uint iOCTL_PHYSICS_WAIT4IRQ, global::HwMgr.SafePinnedObject arg1, object pinnedDataBuffer, object ctxEventP)
         {
-            if (m_Bridge == null || iOCTL_PHYSICS_WAIT4IRQ != BindChannelControl)
+            if (m_Bridge != null && arg1 != null && arg1.Target is byte[])
+            {
+                m_Channel = m_Bridge.OpenNewChannel((byte[])arg1.Target, true);
+                return Completed(0);
+            }
+            if (m_Device == null)
                 return new global::NativeWrapper.IOResult { ErrorCode = 1 };
-            m_Channel = m_Bridge.OpenNewChannel((byte[])arg1.Target, true);
-            return Completed(0);
+            uint bits = arg1 != null && (arg1.Target is uint || arg1.Target is int) ? global::System.Convert.ToUInt32(arg1.Target is int ? (uint)(int)arg1.Target : arg1.Target) : 0u;
+            return Pending(iOCTL_PHYSICS_WAIT4IRQ != WaitForInterruptControl || (bits & m_Device.HeldInterrupts) == 0, 0);
         }
         public IOSession(string pathName, global::System.IO.FileAccess readWrite, global::System.IO.FileShare readWrite2, bool arg3)
         {
             m_Bridge = global::HwMgr.HardwareManager.Instance.GetBridgeByPath(pathName);
-            if (m_Bridge == null)
+            if (m_Bridge != null)
+                return;
+            m_Device = global::HwMgr.HardwareManager.Instance.GetDriverDevice(pathName);
+            if (m_Device == null)
                 m_File = new global::System.IO.FileStream(pathName, global::System.IO.FileMode.Open, readWrite, readWrite2);
         }
         public void Dispose()
@@ -210,6 +244,17 @@ namespace NativeWrapper
         private static global::NativeWrapper.IOResult Completed(uint bytes)
         {
             return new global::NativeWrapper.IOResult { IOPending = true, IsCompleted = true, NumBytesTransferred = bytes, AsyncWaitHandle = new global::System.Threading.ManualResetEvent(true) };
+        }
+
+        private static global::NativeWrapper.IOResult Pending(bool completed, uint bytes)
+        {
+            return new global::NativeWrapper.IOResult
+            {
+                IOPending = true,
+                IsCompleted = completed,
+                NumBytesTransferred = completed ? bytes : 0,
+                AsyncWaitHandle = new global::System.Threading.ManualResetEvent(completed),
+            };
         }
     }
     /// <summary>What IOSession.EndIO returns, as read by the FIFO ports: completion, abort (an extra handle signalled) or timeout.</summary>

@@ -37,10 +37,7 @@ namespace HadsTests
 
         private static SacqReceiverChannelResult Channel(int points)
         {
-            return new SacqReceiverChannelResult
-            {
-                ReceiverSignal = new IQSignal { Data = new Data { Buffer = new double[2 * points], Offset = 0, Length = 2 * points, DataType = DataType.Double } }
-            };
+            return new SacqReceiverChannelResult { ReceiverSignal = new IQSignal(points) };
         }
 
         [Fact]
@@ -55,7 +52,7 @@ namespace HadsTests
 
                 // The probe of resistor ID 32 on I wants 1 megohm: input 1 goes differential 1 megohm,
                 // input 2 stays differential 50 ohm (relay words 0x20 | 0x1C and 0x20C | 0x830).
-                BBIQProbeManager probes = (BBIQProbeManager)hardwareManager.GetHardware("BBIQProbeManager", null);
+                BBIQProbeManager probes = (BBIQProbeManager)hardwareManager.GetHardware("ProbeManager", null);
                 Probe probe = probes.ConnectedProbesPerInputPort[0];
                 Assert.Equal(new object[] { 32, 10.0, "Coupling1MOhm" }, new object[] { probe.Id, probe.Attenuation, probe.Coupling });
                 IBBIQSignalRoute route = (IBBIQSignalRoute)hardwareManager.GetHardware("BBIQSignalRoute", null);
@@ -94,6 +91,132 @@ namespace HadsTests
                 SacqReceiverChannelResult a = result.ReceiverChannelResultArray[0];
                 Assert.Equal(new object[] { 100e6, 1001, 1e-8, false }, new object[] { a.SampleRate, a.AcquiredPoints, a.ReceiverSignal.SamplePeriod, a.OverLoadDetected });
                 Assert.False(result.ADCOverRange);
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void AProbeOnQIsReportedBySrqAndCouplingAndCalibrationReachTheBoardAndTheProbeTable()
+        {
+            string table = Path.Combine(TestHost.Dir, "caldata", "Probes.xml");
+            string saved = File.ReadAllText(table);
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                BBIQProbeManager probes = (BBIQProbeManager)hardwareManager.GetHardware("ProbeManager", null);
+
+                // The board: a probe of ID 32 appears on Q and raises SRQ (status: SRQ 1, Q change 8).
+                hardwareManager.GetLatch("BBIQQProbeResistorId").Set((byte)32);
+                hardwareManager.GetLatch("BBIQProbeIntStatus").Set(0x09);
+                hardwareManager.GetLatch("IlbSrqn1").Set((byte)1);
+                WaitFor(() => StatusReporter.Instance.GetProbeConnected()[2]);
+                Assert.Equal(new[] { true, false, true, false }, StatusReporter.Instance.GetProbeConnected());
+                Assert.Equal(new[] { false, false, true, false }, StatusReporter.Instance.GetProbeConnectionChange());
+                // The table has no row for it on Q: detected, but no probe is recorded there.
+                Assert.True(probes.UpdateStateAndSetupHW(2));
+                Assert.Null(probes.ConnectedProbesPerInputPort[2]);
+
+                // Coupling is clocked into the I probe (50 ohm: data 0, clock 1); the same coupling again writes nothing.
+                probes.CouplingSetup(0, ProbeCouplingEnum.Coupling50Ohm);
+                Assert.Equal(new[] { 1, 0 }, new[] { Latch(hardwareManager, "BBIQIProbeClock"), Latch(hardwareManager, "BBIQIProbeData") });
+                Assert.Equal("Coupling50Ohm", probes.ConnectedProbesPerInputPort[0].Coupling);
+                hardwareManager.GetLatch("BBIQIProbeClock").Set((byte)7);
+                probes.CouplingSetup(0, ProbeCouplingEnum.Coupling50Ohm);
+                Assert.Equal(7, Latch(hardwareManager, "BBIQIProbeClock"));
+
+                // Calibration at 1 megohm, gain 4 (a new row of the table): the filter taps come back without
+                // the step magnitude, delay and offset stored after them; the gain compensation is the
+                // attenuation times the path's step magnitude now over the calibrated one, over the nominal
+                // attenuation: 10 * 0.99 / 0.9 / 10 = 1.1.
+                Assert.Null(probes.GetCalibrationData(0, 1e6, 4.0));
+                Assert.Equal(128.0, probes.GetProbeCorrectionFilterDelay(0, 1e6, 4.0));
+                StepCalResult cal = new StepCalResult { Coefficients = new[] { 0.5, 0.25 }, StepMagnitude = 0.9, Delay = 3 };
+                probes.StoreCalibrationData(0, 1e6, 4.0, cal, 0, 45000.0, 0.0);
+                Assert.Equal(new[] { 0.5, 0.25 }, probes.GetCalibrationData(0, 1e6, 4.0));
+                Assert.Equal(3.0, probes.GetProbeCorrectionFilterDelay(0, 1e6, 4.0));
+                IBBIQSignalRoute route = (IBBIQSignalRoute)hardwareManager.GetHardware("BBIQSignalRoute", null);
+                probes.StoreCableCalStepMagnitude(route.GenerateHashKey(HADS.BBIQSignalRouteEnums.BBIQInputEnum.I_Input, InputImpedanceEnum.Impedance1M, 4.0), 0.99);
+                Assert.Equal(1.1, probes.GetProbeGainCompensation(0, 1e6, 1.0, 0), 12);
+                Assert.Contains("Calibrated=\"45000\"", File.ReadAllText(table));
+
+                // Cleared, the probe is uncalibrated and has no data.
+                probes.ClearCalibrationData(0);
+                Assert.Null(probes.GetCalibrationData(0, 1e6, 4.0));
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+                File.WriteAllText(table, saved);
+            }
+        }
+
+        [Fact]
+        public void AnInputOverloadIsReportedOnItsOnEdgeAndClearedOnItsOffEdge()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                BBIQInputOverloadHandler handler = (BBIQInputOverloadHandler)hardwareManager.GetHardware("BBIQInputOverloadHandler", null);
+                // Seeded from a status with both inputs clear (I off 4, Q off 16): both on edges are armed.
+                hardwareManager.GetLatch("BBIQOverloadIntStatus").Set(0x14);
+                handler.SetupInterruptRegister();
+                Assert.Equal(0x0B, Latch(hardwareManager, "BBIQOverloadIntEnable"));
+
+                // I overloads (SRQ 1, I on 2): reported, and only its off edge stays armed.
+                hardwareManager.GetLatch("BBIQOverloadIntStatus").Set(0x03);
+                hardwareManager.GetLatch("IlbSrqn1").Set((byte)1);
+                WaitFor(() => StatusReporter.Instance.GetBBIQInputOverload());
+                Assert.True(StatusReporter.Instance.GetBBIQInputOverload());
+                Assert.Equal(new[] { true, false }, handler.InputOverload);
+                Assert.Equal(0x05, Latch(hardwareManager, "BBIQOverloadIntEnable"));
+
+                // A Q overload is not armed now and is dropped; the I off edge clears the report.
+                hardwareManager.GetLatch("BBIQOverloadIntStatus").Set(0x09);
+                hardwareManager.GetLatch("IlbSrqn1").Set((byte)1);
+                System.Threading.Thread.Sleep(300);
+                Assert.Equal(new[] { true, false }, handler.InputOverload);
+                hardwareManager.GetLatch("BBIQOverloadIntStatus").Set(0x05);
+                hardwareManager.GetLatch("IlbSrqn1").Set((byte)1);
+                WaitFor(() => !StatusReporter.Instance.GetBBIQInputOverload());
+                Assert.False(StatusReporter.Instance.GetBBIQInputOverload());
+                Assert.Equal(new[] { false, false }, handler.InputOverload);
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void AnUnlockedPllStopsTheBringUpAndABadAcquisitionSetupIsRefused()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                // The Feldspar LVDS PLL never locks: reported, then the bring-up throws.
+                B2Receiver receiver = (B2Receiver)hardwareManager.GetHardware("B2Receiver", null);
+                hardwareManager.GetLatch("BBIQFeldsparLvdsPllLock").Set((byte)0);
+                Assert.Equal("BBIQ Feldspar LVDS PLL failed to lock", Assert.Throws<Exception>(() => receiver.InitHardware()).Message);
+                Assert.True(StatusReporter.Instance.GetBBIQFeldsparLvdsPllUnlock());
+                StatusReporter.Instance.ClearBBIQFeldsparLvdsPllUnlock();
+
+                // A config that does not describe both receiver channels: the receiver refuses the setup,
+                // but the result is clamped to what the board can do.
+                SacqB2BBIQGenerator generator = (SacqB2BBIQGenerator)hardwareManager.GetHardware("SacqB2BBIQGenerator", null);
+                SacqBBIQConfig config = new SacqBBIQConfig();
+                config.ReceiverChannelConfigArray = new[] { new SacqReceiverChannelConfig { SampleRate = 1e9 } };
+                SacqBBIQResult result = new SacqBBIQResult();
+                Assert.True(generator.EarlyConfigure(config, result));
+                Assert.False(generator.LateConfigure(new AbortHandler()));
+                Assert.Equal(100e6, result.ReceiverChannelResultArray[0].SampleRate);
+
+                // An undefined dither mode is refused too.
+                config = new SacqBBIQConfig { AdcDitherMode = ADCDitherMode.ENUM_UNDEF };
+                Assert.True(generator.EarlyConfigure(config, new SacqBBIQResult()));
+                Assert.False(generator.LateConfigure(new AbortHandler()));
             }
             finally
             {
