@@ -160,9 +160,8 @@ namespace HadsTests
             try
             {
                 BBIQInputOverloadHandler handler = (BBIQInputOverloadHandler)hardwareManager.GetHardware("BBIQInputOverloadHandler", null);
-                // Seeded from a status with both inputs clear (I off 4, Q off 16): both on edges are armed.
-                hardwareManager.GetLatch("BBIQOverloadIntStatus").Set(0x14);
-                handler.SetupInterruptRegister();
+                // The gain compensator's Init seeded the handler from a status with both inputs clear
+                // (I off 4, Q off 16): both on edges are armed (with SRQ enable 1).
                 Assert.Equal(0x0B, Latch(hardwareManager, "BBIQOverloadIntEnable"));
 
                 // I overloads (SRQ 1, I on 2): reported, and only its off edge stays armed.
@@ -222,6 +221,49 @@ namespace HadsTests
             {
                 hardwareManager.ShutdownHardware();
             }
+        }
+
+        [Fact]
+        public void TheGainCompensatorCorrectsTheReceiverFromThePathGainsTheIQGainRatioAndTheProbe()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                BBIQGainCompensator compensator = (BBIQGainCompensator)hardwareManager.GetHardware("BBIQGainCompensator", null);
+                BBIQSignalRoute route = (BBIQSignalRoute)hardwareManager.GetHardware("BBIQSignalRoute", null);
+                BbiqCalibration calibration = (BbiqCalibration)((ReceiverApiWrapper)hardwareManager.GetHardware("BBIQReceiverApiWrapper", null)).ReceiverApi.Calibration;
+                Assert.True(route.SetupInputSignalRoute(HADS.BBIQSignalRouteEnums.BBIQInputRouteEnum.BothInputs,
+                    new[] { InputConfigEnum.Double, InputConfigEnum.Double }, new[] { InputImpedanceEnum.Input50pt0Ohms, InputImpedanceEnum.Input50pt0Ohms }));
+                compensator.SetIQGains(1.0, 2.0);
+                Assert.Equal(new[] { 0, 1 }, new[] { Latch(hardwareManager, "BBIQGainIValue"), Latch(hardwareManager, "BBIQGainQValue") });
+
+                // 50 ohm path gains: I x1 1.02, I-bar x1 0.98, Q x2 2.02, Q-bar x2 1.98; offset DACs I x1, Q x2.
+                compensator.CompensateCurrentPaths(false, true);
+                Assert.Equal(new[] { 32800, 32680 }, new[] { Latch(hardwareManager, "BBIQVoltageOffsetIDacValue"), Latch(hardwareManager, "BBIQVoltageOffsetQDacValue") });
+                Assert.Equal(new[] { 1.0, 1.02 / 0.98, 1.02 / 2.02 * 2, 1.02 / 1.98 * 2 },
+                    new[] { calibration.GainIp, calibration.GainIn, calibration.GainQp, calibration.GainQn }, new RoundedComparer());
+                // The input correction: the probe's attenuation (10:1 on I) over the path gain of
+                // channel A (Q: times the I/Q gain ratio), halved without low frequency scaling.
+                Assert.Equal(10 / 1.02, compensator.GetGainCompForInput(0), 12);
+                Assert.Equal(1 / 2.04, compensator.GetGainCompForInput(1), 12);
+                compensator.CompensateCurrentPaths(false, false);
+                Assert.Equal(5 / 1.02, compensator.GetGainCompForInput(0), 12);
+
+                // ADC direct: no correction; the receiver gains are 1.
+                compensator.CompensateCurrentPaths(true, true);
+                Assert.Equal(new[] { 1.0, 1.0, 1.0, 1.0 }, new[] { calibration.GainIp, calibration.GainIn, calibration.GainQp, calibration.GainQn });
+                Assert.Equal(1.0, compensator.GetGainCompForInput(0));
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        private class RoundedComparer : System.Collections.Generic.IEqualityComparer<double>
+        {
+            public bool Equals(double a, double b) { return Math.Abs(a - b) < 1e-12; }
+            public int GetHashCode(double a) { return 0; }
         }
     }
 }
