@@ -13,7 +13,8 @@
 // pending settling time. An argument "@name" is the segment list of a sweep of sweeps.Example.xml,
 // "@name[i]" one of its segments, or else the object(s) of an argument of arguments.Example.xml;
 // "a;b;c" is an array of values, "[n]" a new array of n items that the method fills (shown after its
-// result); "Object.A.Method(...)" calls a method of member A. The embedded cards behind the bridges
+// result); "Object.A.Method(...)" calls a method of member A. A ref or out argument "@name" keeps what
+// the call gives back under that name for later steps. The embedded cards behind the bridges
 // answer as card.Example.xml says (CardScript); the commands they got and the files they received
 // are printed at the end.
 using System;
@@ -87,7 +88,7 @@ namespace HadsExample
         /// The host's start: builds the model from devices.Example.xml in dir, constructs the objects
         /// of hardware.Example.xml with the LogicalMeasHW types of the HADS assembly, then adds,
         /// binds, pre-initialises and initialises them. The objects of the extra hardware files (in
-        /// dir) come first.
+        /// dir) come first, and an example object of the same name makes way for them.
         /// </summary>
         public static HardwareManager Start(string dir, params string[] extraHardwareFiles)
         {
@@ -124,7 +125,9 @@ namespace HadsExample
             {
                 XmlDocument hardwareXml = new XmlDocument();
                 hardwareXml.Load(Path.Combine(dir, file));
-                objects = objects.Concat(new LhwoBuilder().ConstructHardwareObjects(hardwareXml.DocumentElement, types)).ToArray();
+                // An object of an extra file takes the place of the example's object of that name.
+                LogicalMeasHW[] built = new LhwoBuilder().ConstructHardwareObjects(hardwareXml.DocumentElement, types);
+                objects = objects.Concat(built.Where(o => !objects.Any(p => p.Name == o.Name))).ToArray();
             }
 
             StringBuilder addErrors = new StringBuilder();
@@ -185,7 +188,8 @@ namespace HadsExample
                 {
                     try
                     {
-                        values = candidate.GetParameters().Select((p, i) => Convert(texts[i].Trim(), p.ParameterType)).ToArray();
+                        values = candidate.GetParameters().Select((p, i) => p.ParameterType.IsByRef ? RefArgument(texts[i].Trim(), p.ParameterType.GetElementType())
+                            : Convert(texts[i].Trim(), p.ParameterType)).ToArray();
                         method = candidate;
                         break;
                     }
@@ -204,15 +208,31 @@ namespace HadsExample
                 {
                     throw ex.InnerException;
                 }
+                // What a call gives back in a ref or out argument "@name" is kept under that name.
+                ParameterInfo[] parameters = method.GetParameters();
+                for (int i = 0; i < parameters.Length; i++)
+                {
+                    if (parameters[i].ParameterType.IsByRef && texts[i].Trim().StartsWith("@"))
+                    {
+                        if (s_ArgumentValues == null)
+                            s_ArgumentValues = new System.Collections.Generic.Dictionary<string, object>();
+                        s_ArgumentValues[texts[i].Trim().Substring(1)] = values[i];
+                    }
+                }
                 // An argument "[n]" is a new array of n items that the method fills; it is shown after the result.
                 string filled = string.Concat(texts.Select((t, i) => IsNewArray(t.Trim()) ? " " + Show(values[i]) : ""));
                 return (method.ReturnType == typeof(void) ? "done" : Show(result)) + filled;
             }
             string memberName = equals > 0 ? rest.Substring(0, equals) : rest;
-            // "Object.A.B" reads member B of member A; "Object.A[i]" item i of member A.
+            // "Object.A.B" reads member B of member A; "Object.A[i]" item i of member A (also on
+            // the way: "Object.A[i].B").
             while (equals < 0 && memberName.Contains('.'))
             {
-                target = GetMember(target, memberName.Substring(0, memberName.IndexOf('.')));
+                string part = memberName.Substring(0, memberName.IndexOf('.'));
+                if (part.EndsWith("]"))
+                    target = ((System.Collections.IList)GetMember(target, part.Substring(0, part.IndexOf('['))))[int.Parse(part.Substring(part.IndexOf('[') + 1, part.Length - part.IndexOf('[') - 2), System.Globalization.CultureInfo.InvariantCulture)];
+                else
+                    target = GetMember(target, part);
                 memberName = memberName.Substring(memberName.IndexOf('.') + 1);
             }
             if (equals < 0 && memberName.EndsWith("]"))
@@ -359,6 +379,21 @@ namespace HadsExample
                 s_ArgumentValues[name] = value;
             }
             return value;
+        }
+
+        /// <summary>
+        /// A ref or out argument: "@name" is what an earlier call gave back under that name (or the
+        /// object of the arguments file), else nothing; any other text is a value.
+        /// </summary>
+        private static object RefArgument(string text, Type type)
+        {
+            if (!text.StartsWith("@"))
+                return Convert(text, type);
+            string name = text.Substring(1);
+            if (s_ArgumentValues != null && s_ArgumentValues.ContainsKey(name))
+                return s_ArgumentValues[name];
+            XmlElement argument = LoadElements(Path.Combine(s_Dir, "arguments.Example.xml")).FirstOrDefault(e => e.GetAttribute("name") == name);
+            return argument == null ? null : Convert(text, type);
         }
 
         private static System.Collections.Generic.Dictionary<string, object[]> s_Arguments;
@@ -521,8 +556,8 @@ namespace HadsExample
         private static string Show(object value)
         {
             if (value is System.Collections.IDictionary)
-                return "{" + string.Join(", ", ((System.Collections.IDictionary)value).Cast<System.Collections.DictionaryEntry>()
-                    .Select(e => Show(e.Key) + "=" + Show(e.Value)).OrderBy(t => t, StringComparer.Ordinal)) + "}";
+                return "{" + string.Join(", ", ((System.Collections.IDictionary)value).Keys.Cast<object>()
+                    .Select(k => Show(k) + "=" + Show(((System.Collections.IDictionary)value)[k])).OrderBy(t => t, StringComparer.Ordinal)) + "}";
             if (value is System.Collections.IEnumerable && !(value is string))
                 return "[" + string.Join(", ", ((System.Collections.IEnumerable)value).Cast<object>().Select(Show)) + "]";
             return value == null ? "null" : System.Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
