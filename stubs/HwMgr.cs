@@ -40,8 +40,11 @@ namespace HwMgr
         /// <summary>
         /// Reads the devices file: &lt;Devices&gt; holds &lt;Latch name bytes elements address value
         /// stream float/&gt;, &lt;EepromLatch name bytes header text file/&gt; (text or file: the content
-        /// it holds) and &lt;JtagPort name clock/&gt; elements, the driver devices (&lt;DriverDevice path
-        /// sourceLatch heldInterrupts/&gt; with &lt;Capture source samples/&gt; children, GetDriverDevice) and the signal source entries (SourceEntries); the vendorId and deviceId attributes of a latch's parent element give its
+        /// it holds) and &lt;JtagPort name clock/&gt; elements, the bridges to embedded cards
+        /// (&lt;BridgeDevice name suffix path/&gt; with &lt;Channel name file/&gt; children, GetPciDeviceExtension),
+        /// the driver devices (&lt;DriverDevice path sourceLatch heldInterrupts/&gt; with &lt;Capture source
+        /// samples/&gt; children, GetDriverDevice) and the signal source entries (SourceEntries); the
+        /// vendorId and deviceId attributes of a latch's parent element give its
         /// device's PCI identity. A missing or malformed file leaves an empty model and an entry in ErrorList.
         /// </summary>
         public void Build(string path, string[] options, bool simulated, global::Agilent.Test.Physics.HardwareDiscoveryRequirementsFactory requirementsFactory, int debugLevel)
@@ -79,7 +82,9 @@ namespace HwMgr
                 }
                 if (e.Name.LocalName == "BridgeDevice")   // <BridgeDevice name suffix path/>
                 {
-                    var bridge = new global::HwMgr.Devices.NonTransparentBridgeDevice { Name = name, Suffix = (string)e.Attribute("suffix") ?? "", PathName = (string)e.Attribute("path") };
+                    string suffix = (string)e.Attribute("suffix") ?? "";
+                    var bridge = new global::HwMgr.Devices.NonTransparentBridgeDevice { Name = name, Suffix = suffix, Bound = true,
+                        PathName = (string)e.Attribute("path") ?? @"\\.\" + name + suffix };
                     // <Channel name file/>: a channel on the bridge; a read gets the bytes of the file.
                     foreach (XElement c in e.Elements("Channel"))
                         if (c.Attribute("file") != null)
@@ -230,14 +235,18 @@ namespace HwMgr
             return bridge == null ? null : new global::HwMgr.Devices.PciDevice { ExtensionInfo = bridge };
         }
 
-        /// <summary>The bridge of the devices file whose path is pathName, or null.</summary>
-        public global::HwMgr.Devices.NonTransparentBridgeDevice GetBridgeByPath(string pathName)
+        /// <summary>The device file of the named device: that of a bridge the devices file lists, else none (null).</summary>
+        public string GetDevicePathName(string name, string suffix)
         {
-            return m_Bridges.Find(d => d.PathName != null && d.PathName == pathName);
+            global::HwMgr.Devices.NonTransparentBridgeDevice bridge = m_Bridges.Find(d => d.Name == name && d.Suffix == (suffix ?? ""));
+            return bridge == null ? null : bridge.PathName;
         }
 
-        /// <summary>The path of the named device: the instrument's devices are absent, so none (null).</summary>
-        public string GetDevicePathName(string name, string suffix) { return null; }
+        /// <summary>The bridge whose device file is path, or null.</summary>
+        public global::HwMgr.Devices.NonTransparentBridgeDevice GetBridgeByPath(string path)
+        {
+            return m_Bridges.Find(d => string.Equals(d.PathName, path, StringComparison.OrdinalIgnoreCase));
+        }
 
         /// <summary>The headers of the EEPROM latches that carry one.</summary>
         public List<global::HwMgr.Devices.ManagedEepromHeader> GetEepromHeaders()
@@ -295,7 +304,8 @@ namespace HwMgr
         public SafePinnedObject(uint localParam) { Target = localParam; }
         public SafePinnedObject(object arg0) { Target = arg0; }
         public SafePinnedObject() { }
-        public object Target { get; }
+        /// <summary>The pinned object; a driver call that gives back a value (a status) writes it here.</summary>
+        public object Target { get; internal set; }
         public int Length { get; }
         public int Offset { get; }
     }

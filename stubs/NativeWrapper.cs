@@ -51,10 +51,11 @@ namespace NativeWrapper
     {
         public bool CorrectionEnabled { get; set; }
     }
-    public partial class IoControlCodes
+    /// <summary>Control codes of a bridge channel: the bytes waiting to be read, and the exec of the channel's command.</summary>
+    public static partial class IoControlCodes
     {
-        public static object AvailDataControl { get; set; }
-        public static object ExecControl { get; set; }
+        public const uint AvailDataControl = 1;
+        public const uint ExecControl = 2;
     }
     public partial class IOResult
     {
@@ -75,41 +76,55 @@ namespace NativeWrapper
         }
     }
     /// <summary>
-    /// A session on a device file. A path of the model's driver devices (HwMgr DriverDevice) opens
-    /// that device, another path an existing file; any other path fails to open. On a driver device a
-    /// control call waits for one of its interrupts and a read takes its capture memory; both complete
-    /// as the device gives them (see DriverDevice). A session on the path of a bridge of the model is
-    /// bound by its first control call to the channel whose (zero padded ASCII) name that call hands
-    /// in; its writes go to the channel and its reads take what the channel was given, both pending
-    /// until EndIO (a read with nothing to take times out).
+    /// A session on a device file. On a bridge to an embedded card (by its device file, then bound by
+    /// a control call to the channel whose zero padded ASCII name it hands in, or by a channel's file)
+    /// reads, writes and the exec control are overlapped: they are pending until the card's end gives
+    /// the bytes or the command's exit. A path of the model's driver devices (HwMgr DriverDevice)
+    /// opens that device: a control call waits for one of its interrupts and a read takes its capture
+    /// memory, both as the device gives them (see DriverDevice). A session on a local file reads it;
+    /// any other path fails to open.
     /// </summary>
     public partial class IOSession : global::System.IDisposable
     {
-        private readonly global::HwMgr.Devices.DriverDevice m_Device;
-        private readonly global::HwMgr.Devices.NonTransparentBridgeDevice m_Bridge;
-        private global::HwMgr.Devices.NonTransparentBridgeDevice.NamedChannel m_Channel;
+        private global::HwMgr.Devices.DriverDevice m_Device;
+        private global::HwMgr.Devices.NonTransparentBridgeDevice m_Bridge;
+        private global::HwMgr.Devices.NonTransparentBridgeDevice.NonTransparentBridgeChannel m_Channel;
+        private global::System.IO.FileStream m_File;
+        private readonly global::System.Collections.Generic.List<global::System.Action> m_PendingReads = new global::System.Collections.Generic.List<global::System.Action>();
+        private int m_LastError;
         public IOSession(string deviceName, string hardwareSuffix) { }
         public global::NativeWrapper.IOResult BeginRead(object data, uint arg1, object readFifoContext)
         {
             global::HwMgr.SafePinnedObject pinned = data as global::HwMgr.SafePinnedObject;
-            if (m_Channel != null)
+            if (m_Device != null && pinned != null && pinned.Target is int[])
             {
-                var channel = m_Channel;
-                var read = new global::NativeWrapper.IOResult { IOPending = true };
-                read.Complete = timeout =>
-                {
-                    int n = channel.Take((byte[])pinned.Target, pinned.Offset, (int)arg1, timeout);
-                    read.NumBytesTransferred = (uint)n;
-                    return n > 0 ? global::NativeWrapper.IOResult.IOStatus.Success : global::NativeWrapper.IOResult.IOStatus.Timeout;
-                };
-                return read;
+                m_Device.Read((int[])pinned.Target, pinned.Offset, (int)(arg1 / sizeof(int)));
+                return Pending(true, arg1);
             }
-            int[] buffer = pinned != null ? pinned.Target as int[] : null;
-            if (m_Device == null || buffer == null)
-                return new global::NativeWrapper.IOResult { IOPending = false, CompletedSynchronously = false, ErrorCode = 1 };
-            m_Device.Read(buffer, pinned.Offset, (int)(arg1 / sizeof(int)));
-            return Pending(true, arg1);
+            if (m_Channel == null || pinned == null)
+                return new global::NativeWrapper.IOResult { ErrorCode = 1 };
+            var result = new global::NativeWrapper.IOResult { IOPending = true, AsyncWaitHandle = new global::System.Threading.ManualResetEvent(false) };
+            var queue = m_Channel.Shared.ToHost;
+            global::System.Action serve = null;
+            serve = () =>
+            {
+                byte[] bytes = queue.Take(0, (int)arg1, 0, null);
+                if (bytes.Length == 0)
+                {
+                    queue.WhenData(serve);
+                    return;
+                }
+                lock (m_PendingReads) m_PendingReads.Remove(serve);
+                global::System.Buffer.BlockCopy(bytes, 0, (global::System.Array)pinned.Target, pinned.Offset, bytes.Length);
+                result.NumBytesTransferred = (uint)bytes.Length;
+                result.IsCompleted = true;
+                ((global::System.Threading.ManualResetEvent)result.AsyncWaitHandle).Set();
+            };
+            lock (m_PendingReads) m_PendingReads.Add(serve);
+            queue.WhenData(serve);
+            return result;
         }
+        public global::NativeWrapper.IOResult BeginRead(global::HwMgr.SafePinnedObject inBuffer, uint readCount) { return BeginRead((object)inBuffer, readCount, null); }
         /// <summary>Waits for the I/O or one of the handles: 0 when the I/O completed, i + 1 when handle i
         /// was signalled, WaitHandle.WaitTimeout (258) when the time ran out (-1: no limit).</summary>
         public int EndIO(object ioResult, global::System.Collections.Generic.List<global::System.Threading.WaitHandle> waitHandles, int waitMsTimeout)
@@ -129,39 +144,54 @@ namespace NativeWrapper
                 handles.AddRange(waitHandles);
             return global::System.Threading.WaitHandle.WaitAny(handles.ToArray(), waitMsTimeout);
         }
-        public bool CancelIO() { return true; }
+        /// <summary>Cancels the session's pending reads.</summary>
+        public bool CancelIO()
+        {
+            lock (m_PendingReads)
+            {
+                if (m_Channel == null)
+                    return true;
+                foreach (global::System.Action serve in m_PendingReads)
+                    m_Channel.Shared.ToHost.Forget(serve);
+                m_PendingReads.Clear();
+            }
+            return true;
+        }
+        /// <summary>The bytes an I/O moved; false while it is pending (last error 996, I/O incomplete).</summary>
         public bool GetResult(global::NativeWrapper.IOResult ioResult, out uint retVal)
         {
             retVal = ioResult == null ? 0 : ioResult.NumBytesTransferred;
+            m_LastError = ioResult != null && ioResult.IsCompleted ? 0 : 996;
             return ioResult != null && ioResult.IsCompleted && ioResult.ErrorCode == 0;
         }
-        public int GetLastError() { return 0; }
+        public int GetLastError() { return m_LastError; }
+        /// <summary>Sends arg1 bytes of the pinned buffer (from its offset) to the card on the bound channel.</summary>
         public global::NativeWrapper.IOResult BeginWrite(object pinnedDataBuffer, uint arg1, global::HwMgr.OverlapInfo<int> writeFifoContext)
         {
-            if (m_Channel == null)
-                return default;
-            var pinned = (global::HwMgr.SafePinnedObject)pinnedDataBuffer;
-            m_Channel.Write((byte[])pinned.Target, pinned.Offset, (int)arg1);
-            var write = new global::NativeWrapper.IOResult { IOPending = true, NumBytesTransferred = arg1 };
-            write.Complete = timeout => global::NativeWrapper.IOResult.IOStatus.Success;
-            return write;
+            global::HwMgr.SafePinnedObject pinned = pinnedDataBuffer as global::HwMgr.SafePinnedObject;
+            if (m_Channel == null || pinned == null)
+                return new global::NativeWrapper.IOResult { ErrorCode = 1 };
+            byte[] bytes = new byte[arg1];
+            global::System.Buffer.BlockCopy((global::System.Array)pinned.Target, pinned.Offset, bytes, 0, bytes.Length);
+            m_Bridge.WriteToDevice(m_Channel, bytes, bytes.Length);
+            return Completed(arg1);
         }
         /// <summary>The driver's control that waits for an interrupt (IOCTL_PHYSICS_WAIT4IRQ).</summary>
         public const uint WaitForInterruptControl = 0x00226014;
-        /// <summary>A control call of the device: the wait for the interrupts of its input word is
-        /// pending until the device raises one; any other control (clearing interrupts, ...) completes
-        /// at once.</summary>
+        /// <summary>
+        /// On a bridge session a control call that hands in a name (zero-padded ASCII) binds the session
+        /// to that channel. On a driver device the wait for the interrupts of its input word is pending
+        /// until the device raises one; any other control (clearing interrupts, ...) completes at once.
+        /// </summary>
         public global::NativeWrapper.IOResult BeginControl(uint iOCTL_PHYSICS_WAIT4IRQ, global::HwMgr.SafePinnedObject arg1, object pinnedDataBuffer, object ctxEventP)
         {
-            if (m_Bridge != null && arg1.Target is byte[])
+            if (m_Bridge != null && arg1 != null && arg1.Target is byte[])
             {
-                byte[] name = (byte[])arg1.Target;
-                int end = global::System.Array.IndexOf(name, (byte)0);
-                m_Channel = m_Bridge.GetChannel(global::System.Text.Encoding.ASCII.GetString(name, 0, end < 0 ? name.Length : end));
-                return new global::NativeWrapper.IOResult { IsCompleted = true, CompletedSynchronously = true };
+                m_Channel = m_Bridge.OpenNewChannel((byte[])arg1.Target, true);
+                return Completed(0);
             }
             if (m_Device == null)
-                return new global::NativeWrapper.IOResult { IOPending = false, CompletedSynchronously = false, ErrorCode = 1 };
+                return new global::NativeWrapper.IOResult { ErrorCode = 1 };
             uint bits = arg1 != null && (arg1.Target is uint || arg1.Target is int) ? global::System.Convert.ToUInt32(arg1.Target is int ? (uint)(int)arg1.Target : arg1.Target) : 0u;
             return Pending(iOCTL_PHYSICS_WAIT4IRQ != WaitForInterruptControl || (bits & m_Device.HeldInterrupts) == 0, 0);
         }
@@ -171,15 +201,50 @@ namespace NativeWrapper
             if (m_Bridge != null)
                 return;
             m_Device = global::HwMgr.HardwareManager.Instance.GetDriverDevice(pathName);
-            if (m_Device == null && !global::System.IO.File.Exists(pathName))
-                throw new global::System.IO.FileNotFoundException("no device " + pathName, pathName);
+            if (m_Device == null)
+                m_File = new global::System.IO.FileStream(pathName, global::System.IO.FileMode.Open, readWrite, readWrite2);
         }
-        public void Dispose() { }
-        public global::NativeWrapper.IOResult Read(global::HwMgr.SafePinnedObject arg0, uint arg1) { return default; }
-        public IOSession(object fd, bool arg1) { }
-        public global::NativeWrapper.IOResult BeginControl(object execControl, global::HwMgr.SafePinnedObject arg1, global::HwMgr.SafePinnedObject arg2) { return default; }
-        public global::NativeWrapper.IOResult BeginRead(global::HwMgr.SafePinnedObject inBuffer, uint readCount) { return default; }
+        public void Dispose()
+        {
+            if (m_File != null)
+                m_File.Dispose();
+            if (m_Channel != null && m_Bridge != null)
+                m_Channel.Dispose();
+        }
+        /// <summary>Reads up to arg1 bytes of the local file into the pinned buffer (from its offset).</summary>
+        public global::NativeWrapper.IOResult Read(global::HwMgr.SafePinnedObject arg0, uint arg1)
+        {
+            int count = m_File.Read((byte[])arg0.Target, arg0.Offset, (int)arg1);
+            return new global::NativeWrapper.IOResult { IsCompleted = true, NumBytesTransferred = (uint)count };
+        }
+        /// <summary>A session on the channel whose file is fd.</summary>
+        public IOSession(object fd, bool arg1)
+        {
+            m_Channel = global::HwMgr.Devices.NonTransparentBridgeDevice.NonTransparentBridgeChannel.FromFd(fd);
+            if (m_Channel != null)
+                m_Bridge = m_Channel.Device;
+        }
+        /// <summary>The exec control: pending until the channel's command exits; its exit status goes into arg2.</summary>
+        public global::NativeWrapper.IOResult BeginControl(object execControl, global::HwMgr.SafePinnedObject arg1, global::HwMgr.SafePinnedObject arg2)
+        {
+            if (m_Channel == null || !(execControl is uint) || (uint)execControl != global::NativeWrapper.IoControlCodes.ExecControl)
+                return new global::NativeWrapper.IOResult { ErrorCode = 1 };
+            var shared = m_Channel.Shared;
+            var result = new global::NativeWrapper.IOResult { IOPending = true, AsyncWaitHandle = new global::System.Threading.ManualResetEvent(false) };
+            global::System.Threading.ThreadPool.RegisterWaitForSingleObject(shared.Exited, (state, timedOut) =>
+            {
+                arg2.Target = shared.ExitStatus;
+                result.IsCompleted = true;
+                ((global::System.Threading.ManualResetEvent)result.AsyncWaitHandle).Set();
+            }, null, -1, true);
+            return result;
+        }
         public IOSession() { }
+
+        private static global::NativeWrapper.IOResult Completed(uint bytes)
+        {
+            return new global::NativeWrapper.IOResult { IOPending = true, IsCompleted = true, NumBytesTransferred = bytes, AsyncWaitHandle = new global::System.Threading.ManualResetEvent(true) };
+        }
 
         private static global::NativeWrapper.IOResult Pending(bool completed, uint bytes)
         {

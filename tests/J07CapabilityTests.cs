@@ -123,7 +123,7 @@ namespace HadsTests
                 Assert.Equal("Match failure for DIF capability",
                     Assert.Throws<Exception>(() => capabilities.GetDifCapabilitiesContainer(new DifCapabilitiesSpecifier(IFTypes.NarrowBand))).Message);
 
-                // The containers the start registered (the acquisition generators', J28).
+                // The containers the start registered (the acquisition generators', J28 and J32).
                 int registered = capabilities.GetDifCapabilitiesContainers().Length;
                 DifCapabilitiesContainer narrow = capabilities.GetNewDifCapabilityContainer();
                 narrow.IFType = IFTypes.NarrowBand.ToString();

@@ -203,9 +203,10 @@ namespace HadsTests
                 // The board's FPGA image has the real-time engine; the histogram (8 frequency by 4
                 // amplitude bins) that the engine gathered is in the receiver's channel 1 memory.
                 Run(hardwareManager, Rx + ".RTSA.Available=True");
-                Assert.Equal(new[] { "True", "True", "True", "sacqReturnOK", "sacqReturnOK" }, Run(hardwareManager,
+                // The board reports channel A's trigger armed.
+                Assert.Equal(new[] { "True", "True", "True", "sacqReturnOK", "done", "sacqReturnOK" }, Run(hardwareManager,
                     Rtsa + ".SupportedAcquisition(@rtsaConfig)", Rtsa + ".EarlyConfigure(@rtsaConfig,@rtsaResult)",
-                    Rtsa + ".LateConfigure(@abort)", Rtsa + ".SetupTrigger(@abort)", Rtsa + ".ArmTrigger(@abort)"));
+                    Rtsa + ".LateConfigure(@abort)", Rtsa + ".SetupTrigger(@abort)", Rx + ".RaiseEvent(TriggerArmedA)", Rtsa + ".ArmTrigger(@abort)"));
                 Run(hardwareManager, Rx + ".Channels[1].Put(0;0;0;25;0;0;25;0;0;0;0;25;25;0;0;0;0;0;0;25;0;0;25;0;0;0;0;25;25;0;0;0)");
                 Assert.Equal(new[] { "sacqReturnAUTOTRIGGERED", "True", "True" }, Run(hardwareManager,
                     Rtsa + ".VerifyTrigger(@abort)", Rtsa + ".AutoRetrieval(@abort)", Rtsa + ".DoneWithHw()"));
@@ -256,9 +257,10 @@ namespace HadsTests
             try
             {
                 const string stream = "WBDIFIQStreamGenerator";
-                Assert.Equal(new[] { "True", "True", "True", "sacqReturnOK", "sacqReturnOK", "sacqReturnAUTOTRIGGERED" }, Run(hardwareManager,
+                Assert.Equal(new[] { "True", "True", "True", "sacqReturnOK", "done", "sacqReturnOK", "sacqReturnAUTOTRIGGERED" }, Run(hardwareManager,
                     stream + ".SupportedAcquisition(@streamConfig)", stream + ".EarlyConfigure(@streamConfig,@streamResult)",
-                    stream + ".LateConfigure(@abort)", stream + ".SetupTrigger(@abort)", stream + ".ArmTrigger(@abort)", stream + ".VerifyTrigger(@abort)"));
+                    stream + ".LateConfigure(@abort)", stream + ".SetupTrigger(@abort)", Rx + ".RaiseEvent(TriggerArmedA)",
+                    stream + ".ArmTrigger(@abort)", stream + ".VerifyTrigger(@abort)"));
 
                 // The data channel (RF) streams a bounded length, both channels off free run; the IF
                 // channel triggers itself repeatedly to pull the data.
@@ -290,9 +292,9 @@ namespace HadsTests
             try
             {
                 const string fft = "WBDIFHardwareFFTGenerator";
-                Assert.Equal(new[] { "True", "True", "True", "sacqReturnOK", "sacqReturnOK" }, Run(hardwareManager,
+                Assert.Equal(new[] { "True", "True", "True", "sacqReturnOK", "done", "sacqReturnOK" }, Run(hardwareManager,
                     fft + ".SupportedAcquisition(@fftConfig)", fft + ".EarlyConfigure(@fftConfig,@fftResult)",
-                    fft + ".LateConfigure(@abort)", fft + ".SetupTrigger(@abort)", fft + ".ArmTrigger(@abort)"));
+                    fft + ".LateConfigure(@abort)", fft + ".SetupTrigger(@abort)", Rx + ".RaiseEvent(TriggerArmedA)", fft + ".ArmTrigger(@abort)"));
 
                 // Channel 0 gives 512 complex spectrum points a block at 400/3 MHz through the
                 // frequency-domain processor.

@@ -1,0 +1,269 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Agilent.CommonBaseband.HWControl;
+using Agilent.Physics;
+using Agilent.SAPhysics.AlignData;
+using Agilent.SAPhysics.BBIQ;
+using Agilent.SAPhysics.DSPSignal;
+using Agilent.SAPhysics.ProbeSetup;
+using HADS;
+using HADS.SigAcq;
+using Xunit;
+
+namespace HadsTests
+{
+    /// <summary>
+    /// J32: the baseband I/Q inputs of the start: the B2 board brought up (clocks, capture memory, PLL
+    /// locks), the Rev1 input route with the 10:1 probe of the I input, probe identification by SRQ and
+    /// probe calibration data, the input overload SRQ, and an acquisition through the B2 receiver.
+    /// </summary>
+    public class J32BasebandIQTests
+    {
+        private static int Latch(HardwareManager hardwareManager, string name)
+        {
+            int value = 0;
+            hardwareManager.GetLatch(name).Get(ref value);
+            return value;
+        }
+
+        private static void WaitFor(Func<bool> condition)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!condition() && watch.ElapsedMilliseconds < 5000)
+                System.Threading.Thread.Sleep(10);
+        }
+
+        private static SacqReceiverChannelResult Channel(int points)
+        {
+            return new SacqReceiverChannelResult { ReceiverSignal = new IQSignal(points) };
+        }
+
+        [Fact]
+        public void TheStartBringsUpTheB2BoardRoutesTheProbedInputAt1MegohmAndAcquiresIQ()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                // The board: the mainframe LVDS PLL setting, and the capture memory sized from the SPD.
+                Assert.Equal(0xC1C6, Latch(hardwareManager, "BBIQRxFeldsparPLLLVDS"));
+                Assert.Equal(512ul, ((B2MemoryController)hardwareManager.GetHardware("B2MemoryController", null)).AvailableMemoryInMegaBytes);
+
+                // The probe of resistor ID 32 on I wants 1 megohm: input 1 goes differential 1 megohm,
+                // input 2 stays differential 50 ohm (relay words 0x20 | 0x1C and 0x20C | 0x830).
+                BBIQProbeManager probes = (BBIQProbeManager)hardwareManager.GetHardware("ProbeManager", null);
+                Probe probe = probes.ConnectedProbesPerInputPort[0];
+                Assert.Equal(new object[] { 32, 10.0, "Coupling1MOhm" }, new object[] { probe.Id, probe.Attenuation, probe.Coupling });
+                IBBIQSignalRoute route = (IBBIQSignalRoute)hardwareManager.GetHardware("BBIQSignalRoute", null);
+                Assert.Equal(new[] { InputImpedanceEnum.Input1MegaOhm, InputImpedanceEnum.Input50pt0Ohms }, route.InputImpedance);
+                Assert.Equal(new[] { 0x3C, 0xA3C }, new[] { Latch(hardwareManager, "BBIQRelayControl"), Latch(hardwareManager, "BBIQSpiRelayControl") });
+
+                // An acquisition on channel A only, asking 200 MS/s (the B2 limit is 100 MS/s).
+                SacqB2BBIQGenerator generator = (SacqB2BBIQGenerator)hardwareManager.GetHardware("SacqB2BBIQGenerator", null);
+                B2Receiver receiver = (B2Receiver)hardwareManager.GetHardware("B2Receiver", null);
+                SacqBBIQConfig config = new SacqBBIQConfig();
+                config.ReceiverChannelConfigArray[0].ChannelDataInput = InputModeEnum.MeasurementCapture;
+                config.ReceiverChannelConfigArray[0].SampleRate = 200e6;
+                config.ReceiverChannelConfigArray[0].BlockSize = 1001;
+                config.ReceiverChannelConfigArray[1].ChannelDataInput = InputModeEnum.Off;
+                SacqBBIQResult result = new SacqBBIQResult { ReceiverChannelResultArray = new[] { Channel(1001), Channel(1001) } };
+                AbortHandler abort = new AbortHandler();
+
+                Assert.True(generator.EarlyConfigure(config, result));
+                Assert.True(generator.LateConfigure(abort));
+                Assert.Equal(SacqReturnCODE.sacqReturnOK, generator.SetupTrigger(abort));
+                // The board arms and triggers channel A.
+                Receiver board = ((ReceiverApiWrapper)hardwareManager.GetHardware("BBIQReceiverApiWrapper", null)).ReceiverApi;
+                board.RaiseEvent(ReceiverEvents.TriggerArmedA);
+                board.RaiseEvent(ReceiverEvents.TriggerA);
+                Assert.Equal(SacqReturnCODE.sacqReturnOK, generator.ArmTrigger(abort));
+                Assert.Equal(SacqReturnCODE.sacqReturnOK, generator.VerifyTrigger(abort));
+                Assert.True(generator.AutoRetrieval(abort));
+                Assert.True(generator.PostAcquire());
+
+                ReceiverChannel channelA = board.Channels[0];
+                Assert.Equal(new[] { true, false }, receiver.EnabledChannels);
+                Assert.Equal(100e6, channelA.SampleRate);
+                Assert.Equal(1001, channelA.BlockSize);
+                Assert.True(channelA.AutoDataOutput);
+                Assert.Equal(ReceiverChannel.DataSelection.MeasurementCaptureA, channelA.InputDataSelect);
+                SacqReceiverChannelResult a = result.ReceiverChannelResultArray[0];
+                Assert.Equal(new object[] { 100e6, 1001, 1e-8, false }, new object[] { a.SampleRate, a.AcquiredPoints, a.ReceiverSignal.SamplePeriod, a.OverLoadDetected });
+                Assert.False(result.ADCOverRange);
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void AProbeOnQIsReportedBySrqAndCouplingAndCalibrationReachTheBoardAndTheProbeTable()
+        {
+            string table = Path.Combine(TestHost.Dir, "caldata", "Probes.xml");
+            string saved = File.ReadAllText(table);
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                BBIQProbeManager probes = (BBIQProbeManager)hardwareManager.GetHardware("ProbeManager", null);
+
+                // The board: a probe of ID 32 appears on Q and raises SRQ (status: SRQ 1, Q change 8).
+                hardwareManager.GetLatch("BBIQQProbeResistorId").Set((byte)32);
+                hardwareManager.GetLatch("BBIQProbeIntStatus").Set(0x09);
+                hardwareManager.GetLatch("IlbSrqn1").Set((byte)1);
+                WaitFor(() => StatusReporter.Instance.GetProbeConnected()[2]);
+                Assert.Equal(new[] { true, false, true, false }, StatusReporter.Instance.GetProbeConnected());
+                Assert.Equal(new[] { false, false, true, false }, StatusReporter.Instance.GetProbeConnectionChange());
+                // The table has no row for it on Q: detected, but no probe is recorded there.
+                Assert.True(probes.UpdateStateAndSetupHW(2));
+                Assert.Null(probes.ConnectedProbesPerInputPort[2]);
+
+                // Coupling is clocked into the I probe (50 ohm: data 0, clock 1); the same coupling again writes nothing.
+                probes.CouplingSetup(0, ProbeCouplingEnum.Coupling50Ohm);
+                Assert.Equal(new[] { 1, 0 }, new[] { Latch(hardwareManager, "BBIQIProbeClock"), Latch(hardwareManager, "BBIQIProbeData") });
+                Assert.Equal("Coupling50Ohm", probes.ConnectedProbesPerInputPort[0].Coupling);
+                hardwareManager.GetLatch("BBIQIProbeClock").Set((byte)7);
+                probes.CouplingSetup(0, ProbeCouplingEnum.Coupling50Ohm);
+                Assert.Equal(7, Latch(hardwareManager, "BBIQIProbeClock"));
+
+                // Calibration at 1 megohm, gain 4 (a new row of the table): the filter taps come back without
+                // the step magnitude, delay and offset stored after them; the gain compensation is the
+                // attenuation times the path's step magnitude now over the calibrated one, over the nominal
+                // attenuation: 10 * 0.99 / 0.9 / 10 = 1.1.
+                Assert.Null(probes.GetCalibrationData(0, 1e6, 4.0));
+                Assert.Equal(128.0, probes.GetProbeCorrectionFilterDelay(0, 1e6, 4.0));
+                StepCalResult cal = new StepCalResult { Coefficients = new[] { 0.5, 0.25 }, StepMagnitude = 0.9, Delay = 3 };
+                probes.StoreCalibrationData(0, 1e6, 4.0, cal, 0, 45000.0, 0.0);
+                Assert.Equal(new[] { 0.5, 0.25 }, probes.GetCalibrationData(0, 1e6, 4.0));
+                Assert.Equal(3.0, probes.GetProbeCorrectionFilterDelay(0, 1e6, 4.0));
+                IBBIQSignalRoute route = (IBBIQSignalRoute)hardwareManager.GetHardware("BBIQSignalRoute", null);
+                probes.StoreCableCalStepMagnitude(route.GenerateHashKey(HADS.BBIQSignalRouteEnums.BBIQInputEnum.I_Input, InputImpedanceEnum.Impedance1M, 4.0), 0.99);
+                Assert.Equal(1.1, probes.GetProbeGainCompensation(0, 1e6, 1.0, 0), 12);
+                Assert.Contains("Calibrated=\"45000\"", File.ReadAllText(table));
+
+                // Cleared, the probe is uncalibrated and has no data.
+                probes.ClearCalibrationData(0);
+                Assert.Null(probes.GetCalibrationData(0, 1e6, 4.0));
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+                File.WriteAllText(table, saved);
+            }
+        }
+
+        [Fact]
+        public void AnInputOverloadIsReportedOnItsOnEdgeAndClearedOnItsOffEdge()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                BBIQInputOverloadHandler handler = (BBIQInputOverloadHandler)hardwareManager.GetHardware("BBIQInputOverloadHandler", null);
+                // The gain compensator's Init seeded the handler from a status with both inputs clear
+                // (I off 4, Q off 16): both on edges are armed (with SRQ enable 1).
+                Assert.Equal(0x0B, Latch(hardwareManager, "BBIQOverloadIntEnable"));
+
+                // I overloads (SRQ 1, I on 2): reported, and only its off edge stays armed.
+                hardwareManager.GetLatch("BBIQOverloadIntStatus").Set(0x03);
+                hardwareManager.GetLatch("IlbSrqn1").Set((byte)1);
+                WaitFor(() => StatusReporter.Instance.GetBBIQInputOverload());
+                Assert.True(StatusReporter.Instance.GetBBIQInputOverload());
+                Assert.Equal(new[] { true, false }, handler.InputOverload);
+                Assert.Equal(0x05, Latch(hardwareManager, "BBIQOverloadIntEnable"));
+
+                // A Q overload is not armed now and is dropped; the I off edge clears the report.
+                hardwareManager.GetLatch("BBIQOverloadIntStatus").Set(0x09);
+                hardwareManager.GetLatch("IlbSrqn1").Set((byte)1);
+                System.Threading.Thread.Sleep(300);
+                Assert.Equal(new[] { true, false }, handler.InputOverload);
+                hardwareManager.GetLatch("BBIQOverloadIntStatus").Set(0x05);
+                hardwareManager.GetLatch("IlbSrqn1").Set((byte)1);
+                WaitFor(() => !StatusReporter.Instance.GetBBIQInputOverload());
+                Assert.False(StatusReporter.Instance.GetBBIQInputOverload());
+                Assert.Equal(new[] { false, false }, handler.InputOverload);
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void AnUnlockedPllStopsTheBringUpAndABadAcquisitionSetupIsRefused()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                // The Feldspar LVDS PLL never locks: reported, then the bring-up throws.
+                B2Receiver receiver = (B2Receiver)hardwareManager.GetHardware("B2Receiver", null);
+                hardwareManager.GetLatch("BBIQFeldsparLvdsPllLock").Set((byte)0);
+                Assert.Equal("BBIQ Feldspar LVDS PLL failed to lock", Assert.Throws<Exception>(() => receiver.InitHardware()).Message);
+                Assert.True(StatusReporter.Instance.GetBBIQFeldsparLvdsPllUnlock());
+                StatusReporter.Instance.ClearBBIQFeldsparLvdsPllUnlock();
+
+                // A config that does not describe both receiver channels: the receiver refuses the setup,
+                // but the result is clamped to what the board can do.
+                SacqB2BBIQGenerator generator = (SacqB2BBIQGenerator)hardwareManager.GetHardware("SacqB2BBIQGenerator", null);
+                SacqBBIQConfig config = new SacqBBIQConfig();
+                config.ReceiverChannelConfigArray = new[] { new SacqReceiverChannelConfig { SampleRate = 1e9 } };
+                SacqBBIQResult result = new SacqBBIQResult();
+                Assert.True(generator.EarlyConfigure(config, result));
+                Assert.False(generator.LateConfigure(new AbortHandler()));
+                Assert.Equal(100e6, result.ReceiverChannelResultArray[0].SampleRate);
+
+                // An undefined dither mode is refused too.
+                config = new SacqBBIQConfig { AdcDitherMode = ADCDitherMode.ENUM_UNDEF };
+                Assert.True(generator.EarlyConfigure(config, new SacqBBIQResult()));
+                Assert.False(generator.LateConfigure(new AbortHandler()));
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void TheGainCompensatorCorrectsTheReceiverFromThePathGainsTheIQGainRatioAndTheProbe()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                BBIQGainCompensator compensator = (BBIQGainCompensator)hardwareManager.GetHardware("BBIQGainCompensator", null);
+                BBIQSignalRoute route = (BBIQSignalRoute)hardwareManager.GetHardware("BBIQSignalRoute", null);
+                BbiqCalibration calibration = (BbiqCalibration)((ReceiverApiWrapper)hardwareManager.GetHardware("BBIQReceiverApiWrapper", null)).ReceiverApi.Calibration;
+                Assert.True(route.SetupInputSignalRoute(HADS.BBIQSignalRouteEnums.BBIQInputRouteEnum.BothInputs,
+                    new[] { InputConfigEnum.Double, InputConfigEnum.Double }, new[] { InputImpedanceEnum.Input50pt0Ohms, InputImpedanceEnum.Input50pt0Ohms }));
+                compensator.SetIQGains(1.0, 2.0);
+                Assert.Equal(new[] { 0, 1 }, new[] { Latch(hardwareManager, "BBIQGainIValue"), Latch(hardwareManager, "BBIQGainQValue") });
+
+                // 50 ohm path gains: I x1 1.02, I-bar x1 0.98, Q x2 2.02, Q-bar x2 1.98; offset DACs I x1, Q x2.
+                compensator.CompensateCurrentPaths(false, true);
+                Assert.Equal(new[] { 32800, 32680 }, new[] { Latch(hardwareManager, "BBIQVoltageOffsetIDacValue"), Latch(hardwareManager, "BBIQVoltageOffsetQDacValue") });
+                Assert.Equal(new[] { 1.0, 1.02 / 0.98, 1.02 / 2.02 * 2, 1.02 / 1.98 * 2 },
+                    new[] { calibration.GainIp, calibration.GainIn, calibration.GainQp, calibration.GainQn }, new RoundedComparer());
+                // The input correction: the probe's attenuation (10:1 on I) over the path gain of
+                // channel A (Q: times the I/Q gain ratio), halved without low frequency scaling.
+                Assert.Equal(10 / 1.02, compensator.GetGainCompForInput(0), 12);
+                Assert.Equal(1 / 2.04, compensator.GetGainCompForInput(1), 12);
+                compensator.CompensateCurrentPaths(false, false);
+                Assert.Equal(5 / 1.02, compensator.GetGainCompForInput(0), 12);
+
+                // ADC direct: no correction; the receiver gains are 1.
+                compensator.CompensateCurrentPaths(true, true);
+                Assert.Equal(new[] { 1.0, 1.0, 1.0, 1.0 }, new[] { calibration.GainIp, calibration.GainIn, calibration.GainQp, calibration.GainQn });
+                Assert.Equal(1.0, compensator.GetGainCompForInput(0));
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        private class RoundedComparer : System.Collections.Generic.IEqualityComparer<double>
+        {
+            public bool Equals(double a, double b) { return Math.Abs(a - b) < 1e-12; }
+            public int GetHashCode(double a) { return 0; }
+        }
+    }
+}
