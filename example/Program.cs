@@ -177,7 +177,12 @@ namespace HadsExample
                 // "Object.A.Method(...)" calls a method of member A.
                 while (name.Contains('.'))
                 {
-                    target = GetMember(target, name.Substring(0, name.IndexOf('.')));
+                    string part = name.Substring(0, name.IndexOf('.'));
+                    // "Object.A[i].Method(...)" calls a method of item i of member A.
+                    if (part.EndsWith("]"))
+                        target = ((System.Collections.IList)GetMember(target, part.Substring(0, part.IndexOf('['))))[int.Parse(part.Substring(part.IndexOf('[') + 1, part.Length - part.IndexOf('[') - 2), System.Globalization.CultureInfo.InvariantCulture)];
+                    else
+                        target = GetMember(target, part);
                     name = name.Substring(name.IndexOf('.') + 1);
                 }
                 string[] texts = rest.Substring(open + 1, rest.LastIndexOf(')') - open - 1).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
@@ -481,6 +486,16 @@ namespace HadsExample
                     object value = BuildObject(list.ChildNodes.OfType<XmlElement>().First());
                     if (member is PropertyInfo) ((PropertyInfo)member).SetValue(target, value);
                     else ((FieldInfo)member).SetValue(target, value);
+                    continue;
+                }
+                // An array member becomes a new array of the child elements' objects.
+                if (memberType.IsArray)
+                {
+                    object[] built = list.ChildNodes.OfType<XmlElement>().Select(BuildObject).ToArray();
+                    Array array = Array.CreateInstance(memberType.GetElementType(), built.Length);
+                    Array.Copy(built, array, built.Length);
+                    if (member is PropertyInfo) ((PropertyInfo)member).SetValue(target, array);
+                    else ((FieldInfo)member).SetValue(target, array);
                     continue;
                 }
                 System.Collections.IList items = (System.Collections.IList)GetMember(target, list.LocalName);

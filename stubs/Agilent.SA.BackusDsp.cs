@@ -14,6 +14,11 @@ namespace Agilent.SA.BackusDsp
         /// place); the caller sets IsComplex and Points.</summary>
         public void SetData(object toCorrect)
         {
+            if (toCorrect is float[])
+            {
+                SetData((float[])toCorrect, IsComplex, ((float[])toCorrect).Length);
+                return;
+            }
             ArraySegmentDouble = (double[])toCorrect;
             Points = ArraySegmentDouble.Length;
         }
@@ -121,13 +126,121 @@ namespace Agilent.SA.BackusDsp
                 data[i] = f(data[i]);
             }
         }
-        public void SetData(float[] sourcebuffer, bool arg1, int totalPointsInBuffer) { }
+        /// <summary>Takes a float array as the vector's data (the array itself, from index 0): totalPointsInBuffer
+        /// values, complex points (interleaved real and imaginary parts) when arg1.</summary>
+        public void SetData(float[] sourcebuffer, bool arg1, int totalPointsInBuffer)
+        {
+            Data = sourcebuffer;
+            Offset = 0;
+            IsComplex = arg1;
+            Points = arg1 ? totalPointsInBuffer / 2 : totalPointsInBuffer;
+        }
+        /// <summary>The float data (see SetData(float[], ...)), from Offset.</summary>
         public float[] Data { get; set; }
         public int Offset { get; set; }
-        public void Inplace_RealDFT() { }
+        /// <summary>Real DFT in place of the Points (N, a power of two) real float values: the N/2 + 1 complex bins
+        /// from DC to N/2, unscaled, exp(-j2 pi kn/N). The vector becomes complex; its data grow when they cannot
+        /// hold the N + 2 values.</summary>
+        public void Inplace_RealDFT()
+        {
+            int n = Points;
+            double[] re = new double[n], im = new double[n];
+            for (int i = 0; i < n; i++)
+                re[i] = Data[Offset + i];
+            Fft(re, im, false);
+            Fit(n + 2);
+            for (int k = 0; k <= n / 2; k++)
+            {
+                Data[Offset + 2 * k] = (float)re[k];
+                Data[Offset + 2 * k + 1] = (float)im[k];
+            }
+            IsComplex = true;
+            Points = n / 2 + 1;
+        }
         public void Inplace_Magnitude() { }
-        public void Inplace_InverseRealDFT(bool arg0) { }
-        public void Binary_Multiply(global::Agilent.SA.BackusDsp.DspVector workVec, global::Agilent.SA.BackusDsp.DspVector filVec) { }
+        /// <summary>Inverse of Inplace_RealDFT: the Points complex bins from DC to N/2 become N = 2 (Points - 1)
+        /// real values (the bins above N/2 are the conjugates of those below), scaled by 1/N.</summary>
+        public void Inplace_InverseRealDFT(bool arg0)
+        {
+            int n = 2 * (Points - 1);
+            double[] re = new double[n], im = new double[n];
+            for (int k = 0; k <= n / 2; k++)
+            {
+                re[k] = Data[Offset + 2 * k];
+                im[k] = Data[Offset + 2 * k + 1];
+                if (k > 0 && k < n / 2)
+                {
+                    re[n - k] = re[k];
+                    im[n - k] = -im[k];
+                }
+            }
+            Fft(re, im, true);
+            Fit(n);
+            for (int i = 0; i < n; i++)
+                Data[Offset + i] = (float)(re[i] / n);
+            IsComplex = false;
+            Points = n;
+        }
+        /// <summary>This vector becomes the point-by-point complex product of two complex float vectors.</summary>
+        public void Binary_Multiply(global::Agilent.SA.BackusDsp.DspVector workVec, global::Agilent.SA.BackusDsp.DspVector filVec)
+        {
+            int n = global::System.Math.Min(workVec.Points, filVec.Points);
+            float[] result = new float[2 * n];
+            for (int i = 0; i < n; i++)
+            {
+                double a = workVec.Data[workVec.Offset + 2 * i], b = workVec.Data[workVec.Offset + 2 * i + 1];
+                double c = filVec.Data[filVec.Offset + 2 * i], d = filVec.Data[filVec.Offset + 2 * i + 1];
+                result[2 * i] = (float)(a * c - b * d);
+                result[2 * i + 1] = (float)(a * d + b * c);
+            }
+            Fit(2 * n);
+            global::System.Array.Copy(result, 0, Data, Offset, 2 * n);
+            IsComplex = true;
+            Points = n;
+        }
+        /// <summary>Gives the float data room for count values from Offset (a new array when they do not fit).</summary>
+        private void Fit(int count)
+        {
+            if (Data != null && Data.Length - Offset >= count)
+                return;
+            float[] grown = new float[count];
+            if (Data != null)
+                global::System.Array.Copy(Data, Offset, grown, 0, global::System.Math.Min(count, Data.Length - Offset));
+            Data = grown;
+            Offset = 0;
+        }
+        /// <summary>Radix-2 complex FFT in place (the length a power of two), unscaled; exp(+j) when inverse.</summary>
+        private static void Fft(double[] re, double[] im, bool inverse)
+        {
+            int n = re.Length;
+            for (int i = 1, j = 0; i < n; i++)
+            {
+                int bit = n >> 1;
+                for (; (j & bit) != 0; bit >>= 1)
+                    j ^= bit;
+                j ^= bit;
+                if (i < j)
+                {
+                    double t = re[i]; re[i] = re[j]; re[j] = t;
+                    t = im[i]; im[i] = im[j]; im[j] = t;
+                }
+            }
+            for (int len = 2; len <= n; len <<= 1)
+            {
+                double angle = (inverse ? 2.0 : -2.0) * global::System.Math.PI / len;
+                for (int start = 0; start < n; start += len)
+                {
+                    for (int k = 0; k < len / 2; k++)
+                    {
+                        double c = global::System.Math.Cos(angle * k), sn = global::System.Math.Sin(angle * k);
+                        int a = start + k, b = a + len / 2;
+                        double xr = re[b] * c - im[b] * sn, xi = re[b] * sn + im[b] * c;
+                        re[b] = re[a] - xr; im[b] = im[a] - xi;
+                        re[a] += xr; im[a] += xi;
+                    }
+                }
+            }
+        }
         public DspVector(double[] iqvolts, bool arg1) { }
         public DspVector(global::System.Type arg0, bool arg1, int nReturnedPoints) { }
         public void HighLevel_Resample(global::Agilent.SA.BackusDsp.DspVector vectorToDecimate, global::Agilent.SA.BackusDsp.DspVector iqv, global::Agilent.Physics.Device.DspResampleCoef decimationCoef, global::Agilent.Physics.Device.DspResampleState decimationState) { }

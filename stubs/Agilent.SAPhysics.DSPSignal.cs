@@ -3,7 +3,8 @@
 #pragma warning disable
 namespace Agilent.SAPhysics.DSPSignal
 {
-    /// <summary>ADC samples: one int per point (packed ADC words).</summary>
+    /// <summary>ADC samples: one int per point (packed ADC words), or one float per point when its data type
+    /// is set to Float before it is sized.</summary>
     public partial class ADCSignal : global::Agilent.SAPhysics.DSPSignal.Signal
     {
         public double ScaleValue { get; set; }
@@ -55,7 +56,8 @@ namespace Agilent.SAPhysics.DSPSignal
             int length = global::System.Math.Max(0, points) * ValuesPerPoint;
             if (Data.Buffer == null || Data.Buffer.Length < length)
             {
-                global::System.Array buffer = Data.DataType == DataType.ADCInt ? (global::System.Array)new int[length] : new double[length];
+                global::System.Array buffer = Data.DataType == DataType.ADCInt ? (global::System.Array)new int[length]
+                    : Data.DataType == DataType.Float || Data.DataType == DataType.float_t ? (global::System.Array)new float[length] : new double[length];
                 if (Data.Buffer != null)
                     global::System.Array.Copy(Data.Buffer, Data.Offset, buffer, 0, Data.Length);
                 Data.Buffer = buffer;

@@ -507,7 +507,8 @@ namespace HwMgr.Devices
         /// <summary>Hands in the samples of one capture source.</summary>
         public void SetSamples(int source, int[] samples) { m_Captures[source] = samples; }
 
-        /// <summary>The samples a capture of the selected source gives.</summary>
+        /// <summary>The samples a capture of the selected source gives (source 0 on a device without a
+        /// source latch).</summary>
         public int[] CurrentSamples
         {
             get
@@ -517,7 +518,7 @@ namespace HwMgr.Devices
                 if (latch != null)
                     latch.Get(ref source);
                 int[] samples;
-                return latch != null && m_Captures.TryGetValue((int)source, out samples) ? samples : Samples;
+                return (latch != null || SourceLatch == null) && m_Captures.TryGetValue((int)source, out samples) ? samples : Samples;
             }
         }
 

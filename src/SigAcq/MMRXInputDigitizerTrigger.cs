@@ -1,6 +1,7 @@
 using System;
 using Agilent.Physics;
 using Agilent.Physics.NativeWrapper;
+using NativeWrapper;
 using Agilent.Physics.Timing;
 
 namespace HADS.SigAcq

@@ -163,8 +163,8 @@ namespace HADS.SigAcq
             int resultLength = m_Result.MMRXInputDigitizerResultArray.Length;
             int configLength = m_Config.MMRXInputDigitizerConfigArray.Length;
 
-            // A config array longer than the result array fails the call, yet the loop below still
-            // indexes by config length and can run past the result array.
+            // A config array longer than the result array fails the call; the loop below fills
+            // only the entries both arrays have.
             if (configLength > resultLength)
             {
                 status = false;     // internal error
@@ -174,7 +174,7 @@ namespace HADS.SigAcq
             {
                 // Sample rate is limited first because the limited rate feeds the point count and
                 // the packing choice for the same entry.
-                for (int i = 0; i < configLength; i++)
+                for (int i = 0; i < configLength && i < resultLength; i++)
                 {
                     m_Result.MMRXInputDigitizerResultArray[i].SampleRate = m_MMRXInputDigitizerReceiver.LimitSampleRate(m_Config.MMRXInputDigitizerConfigArray[i].SampleRate);
                     m_Result.MMRXInputDigitizerResultArray[i].AcquiredPoints = m_MMRXInputDigitizerReceiver.LimitAcquiredPoints(m_Config.MMRXInputDigitizerConfigArray[i],
