@@ -122,15 +122,45 @@ namespace Agilent.SA.BackusDsp
             }
         }
         public void SetData(float[] sourcebuffer, bool arg1, int totalPointsInBuffer) { }
-        public float[] Data { get; set; }
+        /// <summary>The vector's own array (double[] or float[]), interleaved real and imaginary parts when complex.</summary>
+        public global::System.Array Data { get; set; }
         public int Offset { get; set; }
         public void Inplace_RealDFT() { }
         public void Inplace_Magnitude() { }
         public void Inplace_InverseRealDFT(bool arg0) { }
         public void Binary_Multiply(global::Agilent.SA.BackusDsp.DspVector workVec, global::Agilent.SA.BackusDsp.DspVector filVec) { }
-        public DspVector(double[] iqvolts, bool arg1) { }
-        public DspVector(global::System.Type arg0, bool arg1, int nReturnedPoints) { }
-        public void HighLevel_Resample(global::Agilent.SA.BackusDsp.DspVector vectorToDecimate, global::Agilent.SA.BackusDsp.DspVector iqv, global::Agilent.Physics.Device.DspResampleCoef decimationCoef, global::Agilent.Physics.Device.DspResampleState decimationState) { }
+        /// <summary>A vector over the given array (complex points, interleaved, when isComplex).</summary>
+        public DspVector(double[] iqvolts, bool isComplex)
+        {
+            Data = iqvolts; ArraySegmentDouble = iqvolts; IsComplex = isComplex;
+            Points = isComplex ? iqvolts.Length / 2 : iqvolts.Length;
+        }
+        /// <summary>A vector of the given element type (double or float) and number of points, zeroed.</summary>
+        public DspVector(global::System.Type elementType, bool isComplex, int points)
+        {
+            Data = global::System.Array.CreateInstance(elementType, isComplex ? 2 * points : points);
+            ArraySegmentDouble = Data as double[]; IsComplex = isComplex; Points = points;
+        }
+        /// <summary>Resamples the (double) input into this vector by the coefficients' factor: output point k is the
+        /// mean of input points k*factor .. (k+1)*factor-1 (a plain boxcar anti-alias filter), as many points as this
+        /// vector holds and the input gives. The work vector and the state are not used.</summary>
+        public void HighLevel_Resample(global::Agilent.SA.BackusDsp.DspVector vectorToDecimate, global::Agilent.SA.BackusDsp.DspVector iqv, global::Agilent.Physics.Device.DspResampleCoef decimationCoef, global::Agilent.Physics.Device.DspResampleState decimationState)
+        {
+            double[] input = (double[])vectorToDecimate.Data;
+            int width = vectorToDecimate.IsComplex ? 2 : 1;
+            double factor = decimationCoef.Factor;
+            int n = global::System.Math.Min(Points, (int)global::System.Math.Floor(vectorToDecimate.Points / factor));
+            for (int k = 0; k < n; k++)
+            {
+                int first = (int)global::System.Math.Round(k * factor), last = global::System.Math.Min(vectorToDecimate.Points, (int)global::System.Math.Round((k + 1) * factor));
+                for (int c = 0; c < width; c++)
+                {
+                    double sum = 0;
+                    for (int j = first; j < last; j++) sum += input[j * width + c];
+                    Data.SetValue(sum / global::System.Math.Max(1, last - first), k * width + c);
+                }
+            }
+        }
         public DspVector(float[] scaledData, bool arg1) { }
         public void Inplace_WindowKaiser(double arg0, object auto) { }
         public DspVector() { }

@@ -79,7 +79,8 @@ namespace Agilent.SAPhysics.DSPSignal
     {
         public int Length { get; set; }
     }
-    public enum DataType { NormalizedReal, Float, ADCInt, double_t, float_t, DoubleData, Double, Float64, Float32 }
+    /// <summary>The sample type of a signal's buffer. DoubleData and Double name one type (double samples) and share its value.</summary>
+    public enum DataType { NormalizedReal, Float, ADCInt, double_t, float_t, Double, Float64, Float32, DoubleData = Double }
     public partial class DSPSignal : global::Agilent.SAPhysics.DSPSignal.BucketSignal
     {
     }

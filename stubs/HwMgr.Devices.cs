@@ -40,7 +40,7 @@ namespace HwMgr.Devices
     }
     public partial class IDriverAdapter
     {
-        public float TriggerDelay { get; set; }
+        public double TriggerDelay { get; set; }
         public void TriggerSourceAuto() { }
         public void TriggerSourceExternal(int inputPort, int arg1, double levelRatioDefault, object triggerSlopeNeg) { }
         public void TriggerSourceIFMag(int arg0, double trigLevel, global::Keysight.Physics.IVIDriverAdapter.TriggerSlopeEnum slope) { }

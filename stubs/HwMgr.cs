@@ -20,6 +20,8 @@ namespace HwMgr
         private readonly List<global::HwMgr.Devices.NonTransparentBridgeDevice> m_Bridges = new List<global::HwMgr.Devices.NonTransparentBridgeDevice>();
         private readonly List<global::HwMgr.Devices.CrfsSerialDevice> m_SerialDevices = new List<global::HwMgr.Devices.CrfsSerialDevice>();
         private readonly List<XElement> m_SourceEntries = new List<XElement>();
+        private readonly List<XElement> m_InstrumentEntries = new List<XElement>();
+        private readonly Dictionary<string, int[]> m_InstrumentWaveforms = new Dictionary<string, int[]>();
         private readonly List<global::HwMgr.Devices.DriverDevice> m_DriverDevices = new List<global::HwMgr.Devices.DriverDevice>();
 
         public static HardwareManager Instance { get { return s_Instance; } }
@@ -33,6 +35,17 @@ namespace HwMgr
         /// <summary>The signal source entries of the model built last (&lt;KnownSource/&gt; and &lt;Source/&gt;
         /// elements, read by the source driver library's stand-in).</summary>
         public IList<XElement> SourceEntries { get { return m_SourceEntries; } }
+
+        /// <summary>The USB instruments of the model built last (&lt;UsbInstrument id serial address identity
+        /// waveform&gt; with &lt;Setting name value/&gt; children), read by UsbScanner and the VISA stand-in.</summary>
+        public IList<XElement> InstrumentEntries { get { return m_InstrumentEntries; } }
+
+        /// <summary>The waveform words of the USB instrument at that VISA address (its waveform file), or none.</summary>
+        public int[] InstrumentWaveform(string address)
+        {
+            int[] words;
+            return address != null && m_InstrumentWaveforms.TryGetValue(address, out words) ? words : new int[0];
+        }
 
         /// <summary>Problems met while building the model.</summary>
         public IList<string> ErrorList { get { return m_ErrorList; } }
@@ -55,6 +68,8 @@ namespace HwMgr
             m_Bridges.Clear();
             m_SerialDevices.Clear();
             m_SourceEntries.Clear();
+            m_InstrumentEntries.Clear();
+            m_InstrumentWaveforms.Clear();
             m_DriverDevices.Clear();
             m_ErrorList.Clear();
             XElement root;
@@ -102,6 +117,15 @@ namespace HwMgr
                     m_DriverDevices.Add(device);
                     continue;
                 }
+                if (e.Name.LocalName == "UsbInstrument")   // <UsbInstrument id serial address identity waveform><Setting name value/></UsbInstrument>
+                {
+                    m_InstrumentEntries.Add(e);
+                    if (e.Attribute("waveform") != null)
+                        m_InstrumentWaveforms[(string)e.Attribute("address") ?? ""] = ReadSamples(path, (string)e.Attribute("waveform"));
+                    continue;
+                }
+                if (e.Name.LocalName == "Setting" && e.Parent != null && e.Parent.Name.LocalName == "UsbInstrument")
+                    continue;
                 if (e.Name.LocalName == "KnownSource" || e.Name.LocalName == "Source")
                 {
                     m_SourceEntries.Add(e);
@@ -271,6 +295,32 @@ namespace HwMgr
 
 namespace HwMgr
 {
+    /// <summary>
+    /// The USB bus scan: the attached USB instruments of the model (devices file &lt;UsbInstrument id serial/&gt;),
+    /// by their vendor/product id string (e.g. "VID_1234&amp;PID_5678"). An id with none attached is not a key.
+    /// </summary>
+    public partial class UsbScanner
+    {
+        private static readonly UsbScanner s_Instance = new UsbScanner();
+        public static UsbScanner Instance { get { return s_Instance; } }
+
+        public Dictionary<string, List<global::Agilent.Physics.Device.UsbDevice>> Devices
+        {
+            get
+            {
+                var devices = new Dictionary<string, List<global::Agilent.Physics.Device.UsbDevice>>();
+                foreach (XElement e in HardwareManager.Instance.InstrumentEntries)
+                {
+                    string id = (string)e.Attribute("id") ?? "";
+                    if (!devices.ContainsKey(id))
+                        devices[id] = new List<global::Agilent.Physics.Device.UsbDevice>();
+                    devices[id].Add(new global::HwMgr.Devices.InstrumentUSBDevice { ID = (string)e.Attribute("serial") });
+                }
+                return devices;
+            }
+        }
+    }
+
     public partial class HardwareManagerException : global::System.Exception
     {
     }
