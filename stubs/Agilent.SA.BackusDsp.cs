@@ -135,8 +135,8 @@ namespace Agilent.SA.BackusDsp
             IsComplex = arg1;
             Points = arg1 ? totalPointsInBuffer / 2 : totalPointsInBuffer;
         }
-        /// <summary>The float data (see SetData(float[], ...)), from Offset.</summary>
-        public float[] Data { get; set; }
+        /// <summary>The vector's own array (double[] or float[]), interleaved real and imaginary parts when complex.</summary>
+        public global::System.Array Data { get; set; }
         public int Offset { get; set; }
         /// <summary>Real DFT in place of the Points (N, a power of two) real float values: the N/2 + 1 complex bins
         /// from DC to N/2, unscaled, exp(-j2 pi kn/N). The vector becomes complex; its data grow when they cannot
@@ -146,13 +146,13 @@ namespace Agilent.SA.BackusDsp
             int n = Points;
             double[] re = new double[n], im = new double[n];
             for (int i = 0; i < n; i++)
-                re[i] = Data[Offset + i];
+                re[i] = ((float[])Data)[Offset + i];
             Fft(re, im, false);
-            Fit(n + 2);
+            float[] data = Fit(n + 2);
             for (int k = 0; k <= n / 2; k++)
             {
-                Data[Offset + 2 * k] = (float)re[k];
-                Data[Offset + 2 * k + 1] = (float)im[k];
+                data[Offset + 2 * k] = (float)re[k];
+                data[Offset + 2 * k + 1] = (float)im[k];
             }
             IsComplex = true;
             Points = n / 2 + 1;
@@ -164,10 +164,11 @@ namespace Agilent.SA.BackusDsp
         {
             int n = 2 * (Points - 1);
             double[] re = new double[n], im = new double[n];
+            float[] bins = (float[])Data;
             for (int k = 0; k <= n / 2; k++)
             {
-                re[k] = Data[Offset + 2 * k];
-                im[k] = Data[Offset + 2 * k + 1];
+                re[k] = bins[Offset + 2 * k];
+                im[k] = bins[Offset + 2 * k + 1];
                 if (k > 0 && k < n / 2)
                 {
                     re[n - k] = re[k];
@@ -175,9 +176,9 @@ namespace Agilent.SA.BackusDsp
                 }
             }
             Fft(re, im, true);
-            Fit(n);
+            float[] data = Fit(n);
             for (int i = 0; i < n; i++)
-                Data[Offset + i] = (float)(re[i] / n);
+                data[Offset + i] = (float)(re[i] / n);
             IsComplex = false;
             Points = n;
         }
@@ -185,29 +186,30 @@ namespace Agilent.SA.BackusDsp
         public void Binary_Multiply(global::Agilent.SA.BackusDsp.DspVector workVec, global::Agilent.SA.BackusDsp.DspVector filVec)
         {
             int n = global::System.Math.Min(workVec.Points, filVec.Points);
+            float[] w = (float[])workVec.Data, f = (float[])filVec.Data;
             float[] result = new float[2 * n];
             for (int i = 0; i < n; i++)
             {
-                double a = workVec.Data[workVec.Offset + 2 * i], b = workVec.Data[workVec.Offset + 2 * i + 1];
-                double c = filVec.Data[filVec.Offset + 2 * i], d = filVec.Data[filVec.Offset + 2 * i + 1];
+                double a = w[workVec.Offset + 2 * i], b = w[workVec.Offset + 2 * i + 1];
+                double c = f[filVec.Offset + 2 * i], d = f[filVec.Offset + 2 * i + 1];
                 result[2 * i] = (float)(a * c - b * d);
                 result[2 * i + 1] = (float)(a * d + b * c);
             }
-            Fit(2 * n);
-            global::System.Array.Copy(result, 0, Data, Offset, 2 * n);
+            global::System.Array.Copy(result, 0, Fit(2 * n), Offset, 2 * n);
             IsComplex = true;
             Points = n;
         }
         /// <summary>Gives the float data room for count values from Offset (a new array when they do not fit).</summary>
-        private void Fit(int count)
+        private float[] Fit(int count)
         {
             if (Data != null && Data.Length - Offset >= count)
-                return;
+                return (float[])Data;
             float[] grown = new float[count];
             if (Data != null)
                 global::System.Array.Copy(Data, Offset, grown, 0, global::System.Math.Min(count, Data.Length - Offset));
             Data = grown;
             Offset = 0;
+            return grown;
         }
         /// <summary>Radix-2 complex FFT in place (the length a power of two), unscaled; exp(+j) when inverse.</summary>
         private static void Fft(double[] re, double[] im, bool inverse)
@@ -241,9 +243,38 @@ namespace Agilent.SA.BackusDsp
                 }
             }
         }
-        public DspVector(double[] iqvolts, bool arg1) { }
-        public DspVector(global::System.Type arg0, bool arg1, int nReturnedPoints) { }
-        public void HighLevel_Resample(global::Agilent.SA.BackusDsp.DspVector vectorToDecimate, global::Agilent.SA.BackusDsp.DspVector iqv, global::Agilent.Physics.Device.DspResampleCoef decimationCoef, global::Agilent.Physics.Device.DspResampleState decimationState) { }
+        /// <summary>A vector over the given array (complex points, interleaved, when isComplex).</summary>
+        public DspVector(double[] iqvolts, bool isComplex)
+        {
+            Data = iqvolts; ArraySegmentDouble = iqvolts; IsComplex = isComplex;
+            Points = isComplex ? iqvolts.Length / 2 : iqvolts.Length;
+        }
+        /// <summary>A vector of the given element type (double or float) and number of points, zeroed.</summary>
+        public DspVector(global::System.Type elementType, bool isComplex, int points)
+        {
+            Data = global::System.Array.CreateInstance(elementType, isComplex ? 2 * points : points);
+            ArraySegmentDouble = Data as double[]; IsComplex = isComplex; Points = points;
+        }
+        /// <summary>Resamples the (double) input into this vector by the coefficients' factor: output point k is the
+        /// mean of input points k*factor .. (k+1)*factor-1 (a plain boxcar anti-alias filter), as many points as this
+        /// vector holds and the input gives. The work vector and the state are not used.</summary>
+        public void HighLevel_Resample(global::Agilent.SA.BackusDsp.DspVector vectorToDecimate, global::Agilent.SA.BackusDsp.DspVector iqv, global::Agilent.Physics.Device.DspResampleCoef decimationCoef, global::Agilent.Physics.Device.DspResampleState decimationState)
+        {
+            double[] input = (double[])vectorToDecimate.Data;
+            int width = vectorToDecimate.IsComplex ? 2 : 1;
+            double factor = decimationCoef.Factor;
+            int n = global::System.Math.Min(Points, (int)global::System.Math.Floor(vectorToDecimate.Points / factor));
+            for (int k = 0; k < n; k++)
+            {
+                int first = (int)global::System.Math.Round(k * factor), last = global::System.Math.Min(vectorToDecimate.Points, (int)global::System.Math.Round((k + 1) * factor));
+                for (int c = 0; c < width; c++)
+                {
+                    double sum = 0;
+                    for (int j = first; j < last; j++) sum += input[j * width + c];
+                    Data.SetValue(sum / global::System.Math.Max(1, last - first), k * width + c);
+                }
+            }
+        }
         public DspVector(float[] scaledData, bool arg1) { }
         public void Inplace_WindowKaiser(double arg0, object auto) { }
         public DspVector() { }
