@@ -178,9 +178,11 @@ namespace HadsExample
                 while (name.Contains('.'))
                 {
                     string part = name.Substring(0, name.IndexOf('.'));
-                    int bracket = part.IndexOf('[');
-                    target = bracket < 0 ? GetMember(target, part)
-                        : ((System.Collections.IList)GetMember(target, part.Substring(0, bracket)))[int.Parse(part.Substring(bracket + 1, part.Length - bracket - 2), System.Globalization.CultureInfo.InvariantCulture)];
+                    // "Object.A[i].Method(...)" calls a method of item i of member A.
+                    if (part.EndsWith("]"))
+                        target = ((System.Collections.IList)GetMember(target, part.Substring(0, part.IndexOf('['))))[int.Parse(part.Substring(part.IndexOf('[') + 1, part.Length - part.IndexOf('[') - 2), System.Globalization.CultureInfo.InvariantCulture)];
+                    else
+                        target = GetMember(target, part);
                     name = name.Substring(name.IndexOf('.') + 1);
                 }
                 string[] texts = rest.Substring(open + 1, rest.LastIndexOf(')') - open - 1).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
@@ -484,6 +486,16 @@ namespace HadsExample
                     object value = BuildObject(list.ChildNodes.OfType<XmlElement>().First());
                     if (member is PropertyInfo) ((PropertyInfo)member).SetValue(target, value);
                     else ((FieldInfo)member).SetValue(target, value);
+                    continue;
+                }
+                // An array member becomes a new array of the child elements' objects.
+                if (memberType.IsArray)
+                {
+                    object[] built = list.ChildNodes.OfType<XmlElement>().Select(BuildObject).ToArray();
+                    Array array = Array.CreateInstance(memberType.GetElementType(), built.Length);
+                    Array.Copy(built, array, built.Length);
+                    if (member is PropertyInfo) ((PropertyInfo)member).SetValue(target, array);
+                    else ((FieldInfo)member).SetValue(target, array);
                     continue;
                 }
                 System.Collections.IList items = (System.Collections.IList)GetMember(target, list.LocalName);
