@@ -366,6 +366,8 @@ namespace Agilent.CommonBaseband.HWControl
         /// <summary>The digital inputs a receiver's data path can take.</summary>
         public enum DigitalInputs { Off, ADC, Lvds }
         public static int FeldsparTapCount { get; set; }
+        /// <summary>Samples added to the trigger latency under hierarchical sync.</summary>
+        public double HierarchicalSyncLatency { get; set; }
         public void Stop() { }
         public object Calibration { get; set; }
         public global::Agilent.Physics.ReceiverMemoryManager MemoryManager { get; set; }

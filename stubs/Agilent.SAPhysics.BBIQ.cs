@@ -51,9 +51,5 @@ namespace Agilent.SAPhysics.BBIQ
     /// </summary>
     public enum InputImpedanceEnum { Input50pt0Ohms, Ohm50 = Input50pt0Ohms, Input1MegaOhm, Ohm1M = Input1MegaOhm, High = Input1MegaOhm, Impedance1M = Input1MegaOhm, ImpedanceHI_Z }
     public enum InputModeEnum { NoInput, OnlyInput1, OnlyInput2, Invalid, Off, SingleA, SingleB, MeasurementCapture, InputADC0, InputADC2, SingleEnded, ChannelInputNone, BBIQ, IN_PHASE_IN, REAL_IN, OFF, QUADRATURE_IN }
-    public partial class RFPreselectorRoutes
-    {
-        public static object SaEnabled { get; set; }
-    }
 
 }

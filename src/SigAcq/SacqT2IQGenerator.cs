@@ -243,7 +243,7 @@ namespace HADS.SigAcq
 
 		private FeldsparT2PreFilterFreqRespCompensator m_PreFilterFreqRespCompensator;
 
-		private FeldsparT2RfFreqRespCompensator m_RfFreqRespCompensator;
+		private FeldsparWBDIFRfFreqRespCompensator m_RfFreqRespCompensator;
 
 		private ToronadoIfBwTables m_IfBwInfoTable;
 
@@ -429,7 +429,7 @@ namespace HADS.SigAcq
 			m_DIF25RFtoIFCompensator = hwMgr.GetHardware("FeldsparT2DIF25RFtoIFCompensator") as WidebandRFtoIFCompensator;
 			m_DIF40RFtoIFCompensator = hwMgr.GetHardware("FeldsparT2DIF40RFtoIFCompensator") as WidebandRFtoIFCompensator;
 			m_PreFilterFreqRespCompensator = hwMgr.GetHardware("FeldsparT2PreFilterFreqRespCompensator") as FeldsparT2PreFilterFreqRespCompensator;
-			m_RfFreqRespCompensator = hwMgr.GetHardware("FeldsparT2RfFreqRespCompensator") as FeldsparT2RfFreqRespCompensator;
+			m_RfFreqRespCompensator = hwMgr.GetHardware("FeldsparT2RfFreqRespCompensator") as FeldsparWBDIFRfFreqRespCompensator;
 			m_T2Dif25FractionalTrigger = hwMgr.GetHardware("T2Dif25FractionalTrigger") as ReceiverFractionalTrigger;
 			m_T2Dif40FractionalTrigger = hwMgr.GetHardware("T2Dif40FractionalTrigger") as ReceiverFractionalTrigger;
 			m_rfpreselInputControl = hwMgr.GetHardware("InputControl") as RFPreselInputControl;
@@ -920,7 +920,7 @@ namespace HADS.SigAcq
 			// If RF preselector exists, update its overload status.
 			if (m_rfpreselInputControl != null						// There's an RF presel InputControl.
 				&& m_rfPreselector != null							// There's an RF presel LodoController.
-				&& m_rfPreselector.RFPreselectorRoute == RFPreselectorRoutes.SaEnabled)	// SA path is enabled.
+				&& m_rfPreselector.RFPreselectorRoute == RFPreselector.RFPreselectorRouteSelectEnum.Preselected)	// SA path is enabled.
 			{
 				m_rfpreselInputControl.QueryRFPreselOverloadStatus();
 				m_rfpreselInputControl.ReportRFPreselOverloadStatus();
