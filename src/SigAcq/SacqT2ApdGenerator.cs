@@ -132,15 +132,15 @@ namespace HADS.SigAcq
       /// <returns>Yes if supported, otherwise No.</returns>
       public override bool SupportedAcquisition(SacqBaseConfig config)
       {
-         // Only APD requests on IF type X1 or X2 are accepted. All other request types, including
-         // plain IQ, are rejected here.
+         // Only APD requests on the default low or the wideband digital IF are accepted. All other
+         // request types, including plain IQ, are rejected here.
          if (config.SacqReqType == SacqReqTypes.ApdAcq)
          {
-            if (config.IFType == IFTypes.X1)
+            if (config.IFType == IFTypes.DigitalLowDefault)
             {
                return true;
             }
-            else if (config.IFType == IFTypes.X2)
+            else if (config.IFType == IFTypes.DigitalWideBand)
             {
                return true;
             }
@@ -193,13 +193,13 @@ namespace HADS.SigAcq
                if (null != m_T2Receiver)
                {
                   SacqReceiverConfig rxConfig = new SacqReceiverConfig();
-                  if (configApd.IFType == IFTypes.X2)
+                  if (configApd.IFType == IFTypes.DigitalWideBand)
                   {
-                     rxConfig.IFType = IFTypes.X2;
+                     rxConfig.IFType = IFTypes.DigitalWideBand;
                   }
                   else
                   {
-                     rxConfig.IFType = IFTypes.X1;
+                     rxConfig.IFType = IFTypes.DigitalLowDefault;
                   }
                   rxConfig.ReceiverChannelConfigArray[0].SampleRate = sampleRate;
                   rxConfig.ReceiverChannelConfigArray[0].BitPacking = configApd.BitPacking;
@@ -223,13 +223,14 @@ namespace HADS.SigAcq
       public override bool PreAlign(AbortHandler abortHandler)
       {
          bool res = true;
-         // The IF bandwidth gain error is measured only when corrections are on, and never for X2.
+         // The IF bandwidth gain error is measured only when corrections are on, and never for the
+         // wideband digital IF.
          // It is added to the front-end gain when the offset is computed in SetupTrigger.
          if (IQConfig.UseCorrections && m_IfBwAlignment != null)
          {
             try
             {
-               if (IQConfig.IFType != IFTypes.X2)
+               if (IQConfig.IFType != IFTypes.DigitalWideBand)
                {
 
                   m_AmpErrorsIfbwGain = m_IfBwAlignment.getGainError(this, abortHandler, true);
