@@ -65,8 +65,6 @@ namespace Agilent.CommonBaseband.HWControl
         void EndBuffering();
         int ReadRegister(uint target);
         void WriteRegister(uint target, int data);
-        /// <summary>Reads length words from target (a register block or a channel's data FIFO) into data from offset.</summary>
-        void Read(uint target, int length, int[] data, int offset);
         /// <summary>Waits the given number of microseconds on the port.</summary>
         void Wait(int microSeconds);
     }
@@ -1105,43 +1103,17 @@ namespace Agilent.CommonBaseband.HWControl
         /// <summary>Starts moving histogram memory (from a byte address, length in words) to the data output.</summary>
         public void StartHistogramDataFlush(int startAddress, int length) { }
         public void StartDataOutput(int channel, global::Agilent.CommonBaseband.HWControl.CaptureSettings captureSettings, int offset, int length) { }
-        /// <summary>
-        /// Reads the channel's data memory (raw words, oldest first) into data. A channel whose memory
-        /// holds nothing gives what the port reads from its data FIFO (target {1, 2 + channel, 0}), as
-        /// the board delivers it; what comes from neither is left as it was.
-        /// </summary>
-        public void GetRawData<T>(int channel, global::System.ArraySegment<T> data, int msTimeout, global::System.Threading.WaitHandle abortEvent)
-        {
-            int[] words = new int[data.Count * global::System.Buffer.ByteLength(new T[1]) / sizeof(int)];
-            int taken = TakeWords(channel, words);
-            global::System.Buffer.BlockCopy(words, 0, data.Array, data.Offset * global::System.Buffer.ByteLength(new T[1]), taken * sizeof(int));
-        }
-        public void GetRawData<T>(int channel, T[] data, int msTimeout, global::System.Threading.WaitHandle abortEvent) { GetRawData(channel, new global::System.ArraySegment<T>(data), msTimeout, abortEvent); }
-        /// <summary>Reads the channel's data (raw words as GetRawData) into data, each word times scale; what the data lack is left as it was, and no word is over range.</summary>
+        /// <summary>Reads the channel's data memory (raw words, oldest first) into data; with no board nothing more comes, so what the memory lacks is left as it was.</summary>
+        public void GetRawData<T>(int channel, global::System.ArraySegment<T> data, int msTimeout, global::System.Threading.WaitHandle abortEvent) { Channels[channel].Take(data.Array, data.Offset, data.Count); }
+        public void GetRawData<T>(int channel, T[] data, int msTimeout, global::System.Threading.WaitHandle abortEvent) { Channels[channel].Take(data, 0, data.Length); }
+        /// <summary>Reads the channel's data memory (raw words, oldest first) into data, each word times scale; what the memory lacks is left as it was, and no word is over range.</summary>
         public void GetData<T>(int channel, global::System.ArraySegment<T> data, out bool overRange, double scale, int msTimeout, global::System.Threading.WaitHandle abortEvent)
         {
             overRange = false;
             int[] words = new int[data.Count];
-            int taken = TakeWords(channel, words);
+            int taken = Channels[channel].Take(words, 0, words.Length);
             for (int i = 0; i < taken; i++)
                 data.Array[data.Offset + i] = (T)global::System.Convert.ChangeType(words[i] * scale, typeof(T));
-        }
-        /// <summary>The channel's words into words: its memory's, or, when that is empty, its data FIFO's (none when the FIFO times out); the number given.</summary>
-        private int TakeWords(int channel, int[] words)
-        {
-            int taken = Channels[channel].Take(words, 0, words.Length);
-            if (taken == 0 && words.Length > 0 && IOPort != null)
-            {
-                try
-                {
-                    IOPort.Read(global::Agilent.CommonBaseband.HWControl.Port.BuildTarget(1, (uint)(2 + channel), 0), words.Length, words, 0);
-                    taken = words.Length;
-                }
-                catch (global::Agilent.CommonBaseband.HWControl.TimeoutException)
-                {
-                }
-            }
-            return taken;
         }
         /// <summary>Reads a channel's data as floats, like the ArraySegment form.</summary>
         public void GetData(int channel, float[] data, out bool overRange, double scale, int msTimeout, global::System.Threading.WaitHandle abortEvent)

@@ -92,11 +92,7 @@ namespace NativeWrapper
         private global::System.IO.FileStream m_File;
         private readonly global::System.Collections.Generic.List<global::System.Action> m_PendingReads = new global::System.Collections.Generic.List<global::System.Action>();
         private int m_LastError;
-        /// <summary>A session on a named device: the model's driver device of that name (with the suffix) when there is one, else none.</summary>
-        public IOSession(string deviceName, string hardwareSuffix)
-        {
-            m_Device = global::HwMgr.HardwareManager.Instance.GetDriverDevice(deviceName + hardwareSuffix);
-        }
+        public IOSession(string deviceName, string hardwareSuffix) { }
         public global::NativeWrapper.IOResult BeginRead(object data, uint arg1, object readFifoContext)
         {
             global::HwMgr.SafePinnedObject pinned = data as global::HwMgr.SafePinnedObject;
