@@ -114,7 +114,7 @@ namespace HadsTests
         {
             HardwareManager hardwareManager = TestHost.Start();
             AdcDither dither = Get<AdcDither>(hardwareManager, "AdcDither");
-            AdcSystem adc = Get<AdcSystem>(hardwareManager, "T2AdcSystem_1A30");
+            AdcSystem adc = Get<AdcSystem>(hardwareManager, "T2AdcSystem_1030");
             try
             {
                 dither.Dither = ADCDitherMode.MinimumDither;
