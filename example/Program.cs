@@ -12,11 +12,11 @@
 // source by its VISA address. The object "HadsHardwareSettling" is the queue of
 // pending settling time. An argument "@name" is the segment list of a sweep of sweeps.Example.xml,
 // "@name[i]" one of its segments, or else the object(s) of an argument of arguments.Example.xml;
-// "a;b;c" is an array of values, "[n]" a new array of n items that the method fills (shown after its
-// result); "Object.A.Method(...)" calls a method of member A. A ref or out argument "@name" keeps what
-// the call gives back under that name for later steps. The embedded cards behind the bridges
-// answer as card.Example.xml says (CardScript); the commands they got and the files they received
-// are printed at the end.
+// "a;b;c" is an array of values ("<file" reads them from a data file), "[n]" a new array of n
+// items that the method fills (shown after its result); "Object.A.Method(...)" calls a method of
+// member A. A ref or out argument "@name" keeps what the call gives back under that name for later
+// steps. The embedded cards behind the bridges answer as card.Example.xml says (CardScript); the
+// commands they got and the files they received are printed at the end.
 using System;
 using System.ComponentModel;
 using System.IO;
@@ -317,6 +317,11 @@ namespace HadsExample
                     values.SetValue(System.Convert.ChangeType(count == 1 ? first : first + (last - first) * i / (count - 1), type.GetElementType(), System.Globalization.CultureInfo.InvariantCulture), i);
                 return values;
             }
+            // An array of values may be read from a data file beside the host: "<data/name.txt" (values
+            // separated by blanks, commas, semicolons or line ends; a line from '#' on is a comment).
+            if (type.IsArray && text.StartsWith("<"))
+                return Convert(string.Join(";", File.ReadAllLines(Path.Combine(s_Dir, text.Substring(1)))
+                    .Select(line => line.Split('#')[0]).SelectMany(line => line.Split(new[] { ' ', '\t', ',', ';' }, StringSplitOptions.RemoveEmptyEntries))), type);
             // An array of values is written "a;b;c".
             if (type.IsArray && type.GetElementType() != typeof(object) && !TypeDescriptor.GetConverter(type).CanConvertFrom(typeof(string)))
             {

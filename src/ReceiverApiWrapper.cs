@@ -565,7 +565,7 @@ namespace HADS {
             }
         }
 
-        public bool ApplyFlatness(int sChannel = 0, bool extendWindow = false)
+        public bool ApplyFlatness(int sChannel, bool extendWindow)
         {
             uint channel = (uint)sChannel;
             // Recomputes when the data changed or the window choice differs from the last computed

@@ -40,13 +40,12 @@ namespace Agilent.CommonBaseband.HWControl
                 global::System.Array.Copy(Coef, coef, global::System.Math.Min(count, global::System.Math.Min(Coef.Length, coef.Length)));
         }
     }
-    public partial class Dif40Calibration : global::NativeWrapper.IFeldsparAlignment
+    /// <summary>The IF calibration of a T2 (DIF40/DIF25) receiver, on the IF path it is set to.</summary>
+    public partial class Dif40Calibration : global::Agilent.CommonBaseband.HWControl.IFCalibration
     {
-        public object Path { get; set; }
-        public static global::Agilent.CommonBaseband.HWControl.Paths Paths { get; set; }
-        public bool ReverseFrequency { get; set; }
-        public int ncor { get; set; }
-        public int N { get; set; }
+        /// <summary>The IF path whose calibration the receiver applies.</summary>
+        public enum Paths { Dif10, Dif40, STEPCAL1, IAR_IAF, SAR_SAF, MediumBandAif, HighAccuracyAifHighLinearityAif, Bypass, Wideband, Narrowband, LowSrHiFilt }
+        public global::Agilent.CommonBaseband.HWControl.Dif40Calibration.Paths Path { get; set; }
         public global::Agilent.SAPhysics.BBIQ.CalApplyMask NeedApply { get; set; }
     }
     /// <summary>The lock a port takes while it changes its event subscriptions.</summary>
@@ -67,20 +66,6 @@ namespace Agilent.CommonBaseband.HWControl
         void WriteRegister(uint target, int data);
         /// <summary>Waits the given number of microseconds on the port.</summary>
         void Wait(int microSeconds);
-    }
-    public partial class Paths
-    {
-        public object Dif10 { get; set; }
-        public object Dif40 { get; set; }
-        public object STEPCAL1 { get; set; }
-        public object IAR_IAF { get; set; }
-        public object SAR_SAF { get; set; }
-        public object MediumBandAif { get; set; }
-        public object HighAccuracyAifHighLinearityAif { get; set; }
-        public object Bypass { get; set; }
-        public object Wideband { get; set; }
-        public object Narrowband { get; set; }
-        public object LowSrHiFilt { get; set; }
     }
     /// <summary>
     /// Base of a board's register port. A target packs {xbar, device, function}: xbar in bits 24-31,

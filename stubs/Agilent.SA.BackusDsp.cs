@@ -33,7 +33,7 @@ namespace Agilent.SA.BackusDsp
         {
             bool inverse = direction == DirectionType.Reverse || direction == DirectionType.Inverse || direction == DirectionType.FREQ_To_Time;
             int n = Points;
-            double[] data = ArraySegmentDouble;
+            double[] data = ArraySegmentDouble ?? FloatPoints();
             double[] result = new double[2 * n];
             for (int k = 0; k < n; k++)
             {
@@ -49,16 +49,36 @@ namespace Agilent.SA.BackusDsp
                 result[2 * k + 1] = inverse ? im / n : im;
             }
             global::System.Array.Copy(result, data, 2 * n);
+            KeepFloatPoints(data);
         }
         /// <summary>Each point becomes its squared magnitude (a real vector).</summary>
         public void Inplace_MagnitudeSquared()
         {
-            double[] data = ArraySegmentDouble;
+            double[] data = ArraySegmentDouble ?? FloatPoints();
             for (int i = 0; i < Points; i++)
             {
                 data[i] = IsComplex ? data[2 * i] * data[2 * i] + data[2 * i + 1] * data[2 * i + 1] : data[i] * data[i];
             }
             IsComplex = false;
+            KeepFloatPoints(data);
+        }
+        /// <summary>The values of a float vector (its Data from Offset) as doubles.</summary>
+        private double[] FloatPoints()
+        {
+            float[] floats = (float[])Data;
+            double[] data = new double[floats.Length - Offset];
+            for (int i = 0; i < data.Length; i++)
+                data[i] = floats[Offset + i];
+            return data;
+        }
+        /// <summary>Writes the values back into a float vector's Data (from Offset); a double vector works on its own array.</summary>
+        private void KeepFloatPoints(double[] data)
+        {
+            float[] floats = Data as float[];
+            if (ArraySegmentDouble != null || floats == null)
+                return;
+            for (int i = 0; i < data.Length; i++)
+                floats[Offset + i] = (float)data[i];
         }
         /// <summary>This vector becomes the point-by-point quotient of two real vectors.</summary>
         public void Binary_Divide(global::Agilent.SA.BackusDsp.DspVector measVec, global::Agilent.SA.BackusDsp.DspVector refVec)
@@ -275,8 +295,42 @@ namespace Agilent.SA.BackusDsp
                 }
             }
         }
-        public DspVector(float[] scaledData, bool arg1) { }
-        public void Inplace_WindowKaiser(double arg0, object auto) { }
+        /// <summary>A vector over the given float array (complex points, interleaved, when isComplex); the operations work on it in place.</summary>
+        public DspVector(float[] scaledData, bool isComplex) { SetData(scaledData, isComplex, scaledData.Length); }
+        /// <summary>
+        /// Multiplies the points by a Kaiser window of that beta (w(i) = I0(beta sqrt(1 - (2i/(N-1) - 1)^2)) / I0(beta));
+        /// WindowCorrType.Auto scales the window to unity gain (its mean is 1), None leaves it as it is.
+        /// </summary>
+        public void Inplace_WindowKaiser(double beta, object correction)
+        {
+            int n = Points;
+            double[] w = new double[n];
+            double sum = 0;
+            for (int i = 0; i < n; i++)
+            {
+                double x = n > 1 ? 2.0 * i / (n - 1) - 1.0 : 0.0;
+                w[i] = BesselI0(beta * global::System.Math.Sqrt(global::System.Math.Max(0.0, 1 - x * x))) / BesselI0(beta);
+                sum += w[i];
+            }
+            double scale = correction is WindowCorrType && (WindowCorrType)correction == WindowCorrType.Auto && sum > 0 ? n / sum : 1.0;
+            double[] data = ArraySegmentDouble ?? FloatPoints();
+            int width = IsComplex ? 2 : 1;
+            for (int i = 0; i < n; i++)
+                for (int c = 0; c < width; c++)
+                    data[i * width + c] *= w[i] * scale;
+            KeepFloatPoints(data);
+        }
+        /// <summary>The modified Bessel function of the first kind, order 0 (its power series).</summary>
+        private static double BesselI0(double x)
+        {
+            double sum = 1, term = 1;
+            for (int k = 1; k < 50; k++)
+            {
+                term *= (x / (2 * k)) * (x / (2 * k));
+                sum += term;
+            }
+            return sum;
+        }
         public DspVector() { }
     }
 

@@ -835,7 +835,7 @@ namespace HADS.SigAcq
                 m_T2Receiver.ReceiverApi.CurrentReceiverFlatnessSet.FlatnessData[CHANNEL0].Clear();
                 m_T2Receiver.ReceiverApi.CurrentReceiverFlatnessSet.PhaseData[CHANNEL0].Clear();
                 m_T2Receiver.ReceiverApi.CorrectionFilterStale = true;
-                m_T2Receiver.ReceiverApi.ApplyFlatness();
+                m_T2Receiver.ReceiverApi.ApplyFlatness(CHANNEL0, false);
             }
         }
 
@@ -1003,7 +1003,7 @@ namespace HADS.SigAcq
                 m_T2Receiver.ReceiverApi.CurrentReceiverFlatnessSet.FlatnessData[CHANNEL0].Clear();
                 m_T2Receiver.ReceiverApi.CurrentReceiverFlatnessSet.PhaseData[CHANNEL0].Clear();
                 m_T2Receiver.ReceiverApi.CorrectionFilterStale = true;
-                m_T2Receiver.ReceiverApi.ApplyFlatness();
+                m_T2Receiver.ReceiverApi.ApplyFlatness(CHANNEL0, false);
                 CallStackTimer.StopSegment("ApplyFlatness");
             }
 
@@ -1101,7 +1101,7 @@ namespace HADS.SigAcq
                 m_T2Receiver.ReceiverApi.CurrentReceiverFlatnessSet.FlatnessData[CHANNEL0].Clear();
                 m_T2Receiver.ReceiverApi.CurrentReceiverFlatnessSet.PhaseData[CHANNEL0].Clear();
                 m_T2Receiver.ReceiverApi.CorrectionFilterStale = true;
-                m_T2Receiver.ReceiverApi.ApplyFlatness();
+                m_T2Receiver.ReceiverApi.ApplyFlatness(CHANNEL0, false);
             }
 
             m_Receiver.Apply();

@@ -527,7 +527,7 @@ namespace HADS.SigAcq
 							config.ReceiverChannelConfigArray[i].ChannelFilterTaps);
 
 						m_ReceiverApi.ApplyChannelFilter(i);
-						m_ReceiverApi.ApplyFlatness(i);
+						m_ReceiverApi.ApplyFlatness(i, false);
 						m_ReceiverApi.SetupInputFilter(i);
 
 						SetupReceiverOutput(config.ReceiverChannelConfigArray[i].OutputDataType, i);
