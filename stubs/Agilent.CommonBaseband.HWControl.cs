@@ -419,7 +419,8 @@ namespace Agilent.CommonBaseband.HWControl
         public ReceiverSettings(global::Agilent.CommonBaseband.HWControl.HardwareType hardwareType, double inputSampleRate) { }
         public global::Agilent.CommonBaseband.HWControl.ReceiverChannel[] Channels { get; set; }
         public void Reset() { }
-        public global::Agilent.CommonBaseband.HWControl.APD APD { get; set; }
+        /// <summary>The receiver's amplitude probability distribution (histogram) settings.</summary>
+        public global::Agilent.CommonBaseband.HWControl.APD APD { get; set; } = new global::Agilent.CommonBaseband.HWControl.APD();
         public ReceiverSettings() { }
     }
     /// <summary>

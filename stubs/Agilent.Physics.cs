@@ -93,15 +93,8 @@ namespace Agilent.Physics
     }
     /// <summary>How a capture accumulates blocks; the names of no accumulation share its value.</summary>
     public enum AccumulationModeEnum { None = 0, Off = 0, OFF = 0 }
-    public partial class AccumulationModes
-    {
-        public static object Normalized { get; set; }
-        public static object None { get; set; }
-        public static object Off { get; set; }
-        public static object On { get; set; }
-        public static object Sum { get; set; }
-        public static object Histogram { get; set; }
-    }
+    /// <summary>How a receiver channel accumulates its samples; None and Off are names of no accumulation.</summary>
+    public enum AccumulationModes { None, Off = None, On, Normalized, Sum, Histogram }
     public partial class AcquisitionController
     {
     }
