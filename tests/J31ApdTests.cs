@@ -84,5 +84,71 @@ namespace HadsTests
                 hardwareManager.ShutdownHardware();
             }
         }
+        private static SacqApdConfig ApdConfig(double ifBw, IFTypes ifType, double centerAmptd, double measTime)
+        {
+            SacqApdConfig config = new SacqApdConfig();
+            config.IfBw = ifBw;
+            config.IfBwType = IfBwTypeSELECT.ifbwGAUSSIAN;
+            config.IFType = ifType;
+            config.UseCorrections = false;
+            config.CenterAmptd = centerAmptd;
+            config.MeasTime = measTime;
+            config.TriggerConfig.TriggerType = TriggerSource.TriggerFreeRun;
+            return config;
+        }
+
+        [Fact]
+        public void TheApdTakesItsRequestsRateOffsetAndBlocksByItsRules()
+        {
+            HardwareManager hardwareManager = TestHost.Start("hardware.T2.xml");
+            try
+            {
+                SacqT2ApdGenerator generator = (SacqT2ApdGenerator)hardwareManager.GetHardware("SacqT2ApdGenerator", null);
+                Receiver receiver = ((ReceiverApiWrapper)hardwareManager.GetHardware("T2ReceiverApiWrapper", null)).ReceiverApi;
+                AbortHandler abort = new AbortHandler();
+
+                // Only APD requests, on the default low or the wideband digital IF.
+                Assert.True(generator.SupportedAcquisition(ApdConfig(1e6, IFTypes.DigitalLowDefault, 0, 1e-3)));
+                Assert.True(generator.SupportedAcquisition(ApdConfig(1e6, IFTypes.DigitalWideBand, 0, 1e-3)));
+                Assert.False(generator.SupportedAcquisition(ApdConfig(1e6, IFTypes.DigitalLowNarrow, 0, 1e-3)));
+                SacqIQConfig iq = new SacqIQConfig();
+                iq.IFType = IFTypes.DigitalWideBand;
+                Assert.False(generator.SupportedAcquisition(iq));
+
+                // From 1 MHz of IF bandwidth on the rate is 10 MS/s, whatever the bandwidth; below,
+                // the IQ generator's table rate (1.5 MS/s for 100 kHz Gaussian).
+                SacqApdResult result = new SacqApdResult();
+                generator.PreviewSetupData(ApdConfig(5e6, IFTypes.DigitalWideBand, 0, 1e-3), result);
+                Assert.Equal(1e-7, result.ActualSamplePeriod, 15);
+                generator.PreviewSetupData(ApdConfig(1e5, IFTypes.DigitalWideBand, 0, 1e-3), result);
+                Assert.Equal(1 / 1.5e6, result.ActualSamplePeriod, 15);
+
+                // A center amplitude 6 dB below the receiver's scale gives the positive offset,
+                // truncated toward zero (261246.8 counts). The offset is set once per receiver setup: a second
+                // trigger setup keeps it, the next configure sets it anew.
+                SacqApdConfig config = ApdConfig(1e6, IFTypes.DigitalWideBand, -16, 1e-3);
+                Assert.True(generator.EarlyConfigure(config, result));
+                Assert.True(generator.LateConfigure(abort));
+                Assert.Equal(SacqReturnCODE.sacqReturnOK, generator.SetupTrigger(abort));
+                Assert.Equal(261246, receiver.APD.FeldsparOffsetOutA);
+                config.CenterAmptd = -4;
+                Assert.Equal(SacqReturnCODE.sacqReturnOK, generator.SetupTrigger(abort));
+                Assert.Equal(261246, receiver.APD.FeldsparOffsetOutA);
+                Assert.True(generator.LateConfigure(abort));
+                Assert.Equal(SacqReturnCODE.sacqReturnOK, generator.SetupTrigger(abort));
+                Assert.Equal(-261247, receiver.APD.FeldsparOffsetOutA);
+
+                // 300 s at 10 MS/s is 3e9 samples: the block is halved (and the count doubled)
+                // until it is at most 1e9, 7.5e8 x 4.
+                Assert.True(generator.EarlyConfigure(ApdConfig(1e6, IFTypes.DigitalWideBand, -4, 300), result));
+                Assert.True(generator.LateConfigure(abort));
+                Assert.Equal(750000000, receiver.Channels[0].BlockSize);
+                Assert.Equal(4, receiver.Channels[0].BlocksPerCapture);
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
     }
 }
