@@ -31,7 +31,7 @@ namespace HadsTests
         }
 
         [Fact]
-        public void AnIQCaptureAndAnApdFromTheT2StartGiveTheReceiverWordsAndTheHistogram()
+        public void AnIQCaptureAnApdAndAnAdcCaptureFromTheT2StartGiveTheReceiverWordsAndTheHistogram()
         {
             HardwareManager hardwareManager = TestHost.Start("hardware.T2.xml");
             try
@@ -78,6 +78,14 @@ namespace HadsTests
                 Assert.False(receiver.APD.ApdRunning);
                 Assert.Equal(0, receiver.Feldspar.OffsetOutA.I);
                 Assert.Equal(16, receiver.RxFpga.Meas0.IShift);
+
+                // Raw ADC (the IQ file's words as ADC words): shifted down by the 16 spare bits
+                // (arithmetic), two interleaved ADC channels of 100 MHz: 5 ns. Bit 0 of an even word
+                // is its over-range flag: 741455 (word 2) has it.
+                Assert.Equal(new[] { "True", "done" }, Run(hardwareManager, "SacqT2AdcGenerator.SupportedAcquisition(@adcConfig)", "@adcResult.SetDataBufferSize(@adcConfig)"));
+                Assert.Equal(ok, Acquire(hardwareManager, "SacqT2AdcGenerator", "@adcConfig", "@adcResult", "data/t2-iq.txt"));
+                Assert.Equal(new[] { "True", "[16, 0, 11, 11, 0, 16, -12, 11, -16, 0, -12, -12, 0, -16, 11, -12]", "5E-09", "True" },
+                    Run(hardwareManager, "SacqT2AdcGenerator.DoneWithHw()", "@adcResult.Signal.Data.Buffer", "@adcResult.ActualSamplePeriod", "@adcResult.ADCOverRange"));
             }
             finally
             {
