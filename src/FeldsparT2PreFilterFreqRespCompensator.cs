@@ -63,8 +63,8 @@ namespace HADS {
         /// <summary>
         /// Replaces the prefilter correction with the one for a capture of the given sample rate
         /// centred centerFrequency (Hz) off the IF centre. No correction is applied when
-        /// usePrefilterCompensation is false, when the compensator is off or when the prefilter is
-        /// bypassed.
+        /// usePrefilterCompensation is false, when the compensator is off, when the prefilter is
+        /// bypassed or when its bandwidth is not known (0 until the route's cal data give it).
         /// </summary>
         public void DoFreqRespCompensation(bool usePrefilterCompensation, double centerFrequency, double sampleRate) {
             if (m_ReceiverApi == null)
@@ -77,6 +77,8 @@ namespace HADS {
                 return;
 
             double bandwidth = m_AifSignalRoute.PrefilterBandWidthInHz;
+            if (bandwidth <= 0)
+                return;
             int bins = m_ReceiverApi.CorrectionFilterSize * 2;
             double[] flatness = new double[bins];
             for (int i = 0; i < bins; i++) {
