@@ -93,15 +93,8 @@ namespace Agilent.Physics
     }
     /// <summary>How a capture accumulates blocks; the names of no accumulation share its value.</summary>
     public enum AccumulationModeEnum { None = 0, Off = 0, OFF = 0 }
-    public partial class AccumulationModes
-    {
-        public static object Normalized { get; set; }
-        public static object None { get; set; }
-        public static object Off { get; set; }
-        public static object On { get; set; }
-        public static object Sum { get; set; }
-        public static object Histogram { get; set; }
-    }
+    /// <summary>How a receiver channel accumulates its samples; None and Off are names of no accumulation.</summary>
+    public enum AccumulationModes { None, Off = None, On, Normalized, Sum, Histogram }
     public partial class AcquisitionController
     {
     }
@@ -241,7 +234,7 @@ namespace Agilent.Physics
         void GetTimeCoef(double[] coef);
     }
     /// <summary>The IF path types the host names (analog, digital and wideband IF paths).</summary>
-    public enum IFTypes { Default, EvenOptions, Normal, NarrowBand, TwentyFiveMhz, Fifty, AuxiliaryWideBand, Acquisition, DIF_160_Wide, DIF_1G, DIF_40_Medium, DIF_25_Narrow, Signal, UWBIFOUT, OneGHzWide, BYPASS, NARROW, SHORT, DUAL_HALF_BW, MED, WIDE, TRIWIDE, WidebandIF1, DigitalIFPathIQAC, DigitalIFPathIQEX, All, AuxWideBand, WideBand, MedBandWide, DirectDigitizeIF, MBIF, AuxilliaryWBIF, WBIF, Zif, Hif, ZifNarrowBand, WideIF, Digital, IF_10p7MHz, WBandIF70, NBandIF70, ESG_SNBandIF70, NBandIF, NBIF, MBIF2Cascaded, MBIF1Cascaded, Detector, DigRaw, SVALandAnalysisIQ, SVALandMagPhase, ADCRaw, ContinuousUnDecimated, ContinuousDecimated, Video, IfAD, LOW_IF_255MHZ, IFType1, Full, DCBypassWideband, DCBypassUltraWideband, Standard, sacqDAQ, sacqNative, sacqDAQSecondIF, sacqT2DAQ, ExternalWBDIF, Auto, AnalogDefault, AnalogWideBand, DigitalWideBand, Wide, Narrow, DigitalLowDefault, DigitalLowNarrow, DigitalLowAuxiliary, EWB, DigitalIFNB, DigitalIFMB, DigitalIF, DigitalIFWB, RF, Synthetic, Millimeter, INTERNAL1, WBDIF, NarrowBandIF, WIDEBAND_ANALOG_IF, Arbitrary, DIF40, IF, DIF25, DIF10, BWVEX, DIF80, ExternalDIF, Dir4G, DirAux, EnumIFTypes_None, Direct3G, Direct25, WideBandwidth, DIF400, Type4kMHz, Wideband, DIF100, wideIfPulse, X1, X2, MultiBand, DualWideBand, Undefined }
+    public enum IFTypes { Default, EvenOptions, Normal, NarrowBand, TwentyFiveMhz, Fifty, AuxiliaryWideBand, Acquisition, DIF_160_Wide, DIF_1G, DIF_40_Medium, DIF_25_Narrow, Signal, UWBIFOUT, OneGHzWide, BYPASS, NARROW, SHORT, DUAL_HALF_BW, MED, WIDE, TRIWIDE, WidebandIF1, DigitalIFPathIQAC, DigitalIFPathIQEX, All, AuxWideBand, WideBand, MedBandWide, DirectDigitizeIF, MBIF, AuxilliaryWBIF, WBIF, Zif, Hif, ZifNarrowBand, WideIF, Digital, IF_10p7MHz, WBandIF70, NBandIF70, ESG_SNBandIF70, NBandIF, NBIF, MBIF2Cascaded, MBIF1Cascaded, Detector, DigRaw, SVALandAnalysisIQ, SVALandMagPhase, ADCRaw, ContinuousUnDecimated, ContinuousDecimated, Video, IfAD, LOW_IF_255MHZ, IFType1, Full, DCBypassWideband, DCBypassUltraWideband, Standard, sacqDAQ, sacqNative, sacqDAQSecondIF, sacqT2DAQ, ExternalWBDIF, Auto, AnalogDefault, AnalogWideBand, DigitalWideBand, Wide, Narrow, DigitalLowDefault, DigitalLowNarrow, DigitalLowAuxiliary, EWB, DigitalIFNB, DigitalIFMB, DigitalIF, DigitalIFWB, RF, Synthetic, Millimeter, INTERNAL1, WBDIF, NarrowBandIF, WIDEBAND_ANALOG_IF, Arbitrary, DIF40, IF, DIF25, DIF10, BWVEX, DIF80, ExternalDIF, Dir4G, DirAux, EnumIFTypes_None, Direct3G, Direct25, WideBandwidth, DIF400, Type4kMHz, Wideband, DIF100, wideIfPulse, MultiBand, DualWideBand, Undefined }
     public enum IQStreamingState { On, Play, Off, LeaveOn, Disabled, OFF, DATA_READY_ONLY, GLITCH_THEN_DATA_READY }
     /// <summary>The LO modes. Names the code takes for one mode share its value: the DDS synthesizer,
     /// segment and controller names of its wideband, narrow wideband and low noise PLL modes (the
