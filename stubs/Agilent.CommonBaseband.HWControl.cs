@@ -131,7 +131,7 @@ namespace Agilent.CommonBaseband.HWControl
         public enum FilterModes { Complex, Real, Default, OUTPUT_FILTER, Realtime, Void, AUTO, MANUAL }
         /// <summary>Filter shapes. Off is 0: a setting of 0 means no filter is on (OFF is its other name).
         /// NOT_SPECIFIED keeps the taps loaded last.</summary>
-        public enum FilterShapes { Off, Custom, Low, Gaussian, RaisedCosine, RootCosine, RootShortNyquist, ShortNyquist, Pulse, ZeroSpan, None, NOT_SPECIFIED, BypassSOI, OFF = Off }
+        public enum FilterShapes { Off, Custom, Low, Gaussian, RaisedCosine, RootCosine, RootShortNyquist, ShortNyquist, Pulse, ZeroSpan, None, NOT_SPECIFIED, BypassSOI, Bypass, OFF = Off }
 
         private double[] m_CustomTaps = new double[0];
         public FilterShapes Shape { get; set; }
@@ -368,7 +368,8 @@ namespace Agilent.CommonBaseband.HWControl
         public static int FeldsparTapCount { get; set; }
         /// <summary>Samples added to the trigger latency under hierarchical sync.</summary>
         public double HierarchicalSyncLatency { get; set; }
-        public void Stop() { }
+        /// <summary>Stops the receiver; a later run of the control stream starts from the stream's start.</summary>
+        public void Stop() { m_StreamRun = 0; }
         public object Calibration { get; set; }
         public global::Agilent.Physics.ReceiverMemoryManager MemoryManager { get; set; }
         public object SyncScope { get; set; }
@@ -378,7 +379,24 @@ namespace Agilent.CommonBaseband.HWControl
         public global::Agilent.CommonBaseband.HWControl.Receiver.DigitalInputs DigitalInput { get; set; }
         public object AuxiliaryMuxConnections { get; set; }
         public object Options { get; set; }
-        public void WriteUserRegister(int i, int arg1) { }
+        private readonly int[] m_UserRegisters = new int[4];
+        private int m_StreamRun;
+        /// <summary>Writes one of the four user registers; while the control stream is on (ControlStream.Enabled) the write is kept in the stream (code 4, register, value) for the board to do when it runs the stream.</summary>
+        public void WriteUserRegister(int register, int value)
+        {
+            if (ControlStream.Enabled) ControlStream.Keep(4, register, value);
+            else m_UserRegisters[register] = value;
+        }
+        public int ReadUserRegister(int register) { return m_UserRegisters[register]; }
+        /// <summary>The board's end: runs the kept control stream on from where its last run stopped (from its start after a Stop), doing its user register writes in order; a write of register 0 raises userReg0Sts.</summary>
+        public void RunControlStream()
+        {
+            for (; m_StreamRun + 3 <= ControlStream.Count; m_StreamRun += 3)
+            {
+                m_UserRegisters[ControlStream.Buffer[m_StreamRun + 1]] = ControlStream.Buffer[m_StreamRun + 2];
+                if (ControlStream.Buffer[m_StreamRun + 1] == 0) RaiseEvent(global::Agilent.CommonBaseband.HWControl.ReceiverEvents.userReg0Sts);
+            }
+        }
         public global::Agilent.Physics.ControlStream ControlStream { get; set; } = new global::Agilent.Physics.ControlStream();
         public void Apply(bool needCalSetup) { }
         public global::Agilent.CommonBaseband.HWControl.CaptureSettings GetCaptureSettings() { return default; }
@@ -1226,6 +1244,8 @@ namespace Agilent.CommonBaseband.HWControl
         }
         /// <summary>The clock phase offsets of channels 1 and 2 against the decimated clocks; 0 with no board.</summary>
         public void GetTriggerAdjustments(out double clkPhaseOffsetCh1, out double clkPhaseOffsetCh2) { clkPhaseOffsetCh1 = 0; clkPhaseOffsetCh2 = 0; }
+        /// <summary>The least and greatest trigger adjustment (seconds) of a channel's capture in a segment with its capture settings; none measured with no board.</summary>
+        public void GetTriggerAdjustments(int channel, global::Agilent.CommonBaseband.HWControl.CaptureMemorySegment segment, global::Agilent.CommonBaseband.HWControl.CaptureSettings settings, out double minTriggerAdjustment, out double maxTriggerAdjustment) { minTriggerAdjustment = 0; maxTriggerAdjustment = 0; }
     }
 }
 namespace Agilent.CommonBaseband.HWControl

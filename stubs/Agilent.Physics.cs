@@ -182,7 +182,7 @@ namespace Agilent.Physics
     public enum ExtTrigOutGate { None, ExtArmGate, ExtTrigGate, NONE = None, GateArmNotSynched = ExtArmGate, GateTrigNotSynched = ExtTrigGate }
     public partial class FastCap
     {
-        public int Mode { get; set; }
+        public uint Mode { get; set; }
         public int Ctrl { get; set; }
         public int Len { get; set; }
         public int DblBuf { get; set; }
@@ -274,8 +274,8 @@ namespace Agilent.Physics
         public int IShift { get; set; }
         public int QShift { get; set; }
         public int BlockFill { get; set; }
-        public int Sum { get; set; }
-        public int SampleSelectEnable { get; set; }
+        public uint Sum { get; set; }
+        public uint SampleSelectEnable { get; set; }
         public int SegmentCount { get; set; }
     }
     public partial class MemoryManager

@@ -31,6 +31,7 @@ namespace HADS.SigAcq
         int m_CombinedInSampleCount = 0;
         int m_CombinedOutSampleCount = 0;
         int m_OutSampleCount = 0;
+        double m_ActualInputAttenuation = 0;
        
         public double PwrAccDelay
         {
@@ -147,6 +148,16 @@ namespace HADS.SigAcq
         }
 
         /// <summary>
+        /// The input attenuation (dB) in the path of this power accumulation. Unless the NOISE
+        /// source is selected, the power's scale factor is multiplied by 10^(-attenuation/20).
+        /// </summary>
+        public double ActualInputAttenuation
+        {
+            get { return m_ActualInputAttenuation; }
+            set { m_ActualInputAttenuation = value; }
+        }
+
+        /// <summary>
         /// Copies every field from src, and deep-copies the tap array so the two objects do not
         /// share filter taps. Throws if src is null.
         /// </summary>
@@ -182,6 +193,7 @@ namespace HADS.SigAcq
             m_CombinedInSampleCount = src.m_CombinedInSampleCount;
             m_CombinedOutSampleCount = src.m_CombinedOutSampleCount;
             m_OutSampleCount = src.m_OutSampleCount;
+            m_ActualInputAttenuation = src.m_ActualInputAttenuation;
         }
     }
 }

@@ -99,6 +99,7 @@ namespace HADS.SigAcq
     protected DataAvailableDelegate m_DataAvailableDelegate;
     protected AcquisitionCompleteDelegate m_AcquisitionCompleteDelegate;
     protected EventHandler m_SequencePreparedDelegate;
+    public SourceSelectSpectrum m_SourceSelectSpectrum = new SourceSelectSpectrum();
 
     public DifCapabilitiesManager.BandwidthOptions BandwidthOption
     {

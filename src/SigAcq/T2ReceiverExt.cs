@@ -12,6 +12,8 @@ namespace HADS.SigAcq
 {
     public class T2ReceiverExt : T2Receiver
     {
+        private const int CHANNEL0 = 0;
+        private const int CHANNEL1 = 1;
         protected int[] m_sampleSelect;
 
         // =================================================================================================
