@@ -16,7 +16,8 @@
 // result); "Object.A.Method(...)" calls a method of member A. A ref or out argument "@name" keeps what
 // the call gives back under that name for later steps. The embedded cards behind the bridges
 // answer as card.Example.xml says (CardScript); the commands they got and the files they received
-// are printed at the end.
+// are printed at the end. A callback (a delegate-typed member or argument) is named by a method
+// of Callbacks, which prints each call.
 using System;
 using System.ComponentModel;
 using System.IO;
@@ -271,6 +272,15 @@ namespace HadsExample
                 return Array.CreateInstance(type.GetElementType(), int.Parse(text.Substring(1, text.Length - 2), System.Globalization.CultureInfo.InvariantCulture));
             if (text.StartsWith("@"))
                 return SweepArgument(text.Substring(1), type);
+            // A callback is a method of the host's Callbacks, by name.
+            if (typeof(Delegate).IsAssignableFrom(type))
+                return Delegate.CreateDelegate(type, typeof(Callbacks), text);
+            // An array of words may be read from a data file beside the host: "file:data/name.txt"
+            // (decimal or 0x hex words, separated by white space or commas; '#' starts a comment).
+            if (type == typeof(int[]) && text.StartsWith("file:"))
+                return File.ReadAllLines(Path.Combine(s_Dir, text.Substring(5))).Select(l => l.Split('#')[0])
+                    .SelectMany(l => l.Split(new[] { ' ', '\t', ',' }, StringSplitOptions.RemoveEmptyEntries))
+                    .Select(w => w.StartsWith("0x") ? (int)System.Convert.ToUInt32(w.Substring(2), 16) : (int)long.Parse(w, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
             if (typeof(BaseCalFile).IsAssignableFrom(type))
             {
                 if (!AlignDataFactory.Instance.GetCalFileNames().Contains(text))

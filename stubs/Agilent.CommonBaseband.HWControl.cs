@@ -222,14 +222,20 @@ namespace Agilent.CommonBaseband.HWControl
         /// <summary>When the frequency mask trigger fires: on the spectrum passing or failing the mask, or on a transition.</summary>
         public enum TriggerConditionsForFMT { None, PassCriteria, FailCriteria, PassToFailTransition, FailToPassTransition, AnyTransition, FailToPassToFailTransition, TriggerDisabled }
         /// <summary>
-        /// Scales raw words into scaled: each value times scale, as many as both segments hold. The
-        /// data type and size are not used by the stand-in; overRange is left as it is.
+        /// Scales raw words into scaled: each value times scale, as many as both segments hold. A
+        /// power value (DataTypes.power) is a 64-bit accumulation in two words, the low word first;
+        /// other types take one word a value. The data size is not used by the stand-in; overRange
+        /// is left as it is.
         /// </summary>
         public static void ScaleData<T>(global::System.ArraySegment<int> raw, global::System.ArraySegment<T> scaled, global::Agilent.CommonBaseband.HWControl.ReceiverChannel.DataTypes dataType, object dataSize, double scale, ref bool overRange)
         {
-            int n = global::System.Math.Min(raw.Count, scaled.Count);
+            int words = dataType == global::Agilent.CommonBaseband.HWControl.ReceiverChannel.DataTypes.power ? 2 : 1;
+            int n = global::System.Math.Min(raw.Count / words, scaled.Count);
             for (int i = 0; i < n; i++)
-                scaled.Array[scaled.Offset + i] = (T)global::System.Convert.ChangeType(raw.Array[raw.Offset + i] * scale, typeof(T));
+            {
+                long value = words == 2 ? ((long)raw.Array[raw.Offset + 2 * i + 1] << 32) | (uint)raw.Array[raw.Offset + 2 * i] : raw.Array[raw.Offset + i];
+                scaled.Array[scaled.Offset + i] = (T)global::System.Convert.ChangeType(value * scale, typeof(T));
+            }
         }
         /// <summary>The receiver's channels: RF (0), the data channel, and IF (1).</summary>
         public const int RF = 0;

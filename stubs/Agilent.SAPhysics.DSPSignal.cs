@@ -129,7 +129,8 @@ namespace Agilent.SAPhysics.DSPSignal
     {
         public double[] DefaultData { get; set; }
         public bool CopyFrom(global::Agilent.SAPhysics.DSPSignal.TimeRecordSignal receiverSignal) { return default; }
-        public void Resize(int size) { }
+        /// <summary>Makes the data size points long, keeping the points it had.</summary>
+        public void Resize(int size) { double[] data = DefaultData ?? new double[0]; global::System.Array.Resize(ref data, size); DefaultData = data; }
     }
 
 }
