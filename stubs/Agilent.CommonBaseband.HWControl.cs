@@ -40,13 +40,12 @@ namespace Agilent.CommonBaseband.HWControl
                 global::System.Array.Copy(Coef, coef, global::System.Math.Min(count, global::System.Math.Min(Coef.Length, coef.Length)));
         }
     }
-    public partial class Dif40Calibration : global::NativeWrapper.IFeldsparAlignment
+    /// <summary>The IF calibration of a DIF40 (T2) receiver: an IF calibration (its correction filter is the IF flatness compensators') with its path and what it must apply.</summary>
+    public partial class Dif40Calibration : global::Agilent.CommonBaseband.HWControl.IFCalibration
     {
-        public object Path { get; set; }
-        public static global::Agilent.CommonBaseband.HWControl.Paths Paths { get; set; }
-        public bool ReverseFrequency { get; set; }
-        public int ncor { get; set; }
-        public int N { get; set; }
+        /// <summary>The signal paths a DIF40 calibration is made and applied on.</summary>
+        public enum Paths { SAR_SAF, IAR_IAF, Dif10, Dif40, STEPCAL1, MediumBandAif, HighAccuracyAifHighLinearityAif, Bypass, Wideband, Narrowband, LowSrHiFilt }
+        public global::Agilent.CommonBaseband.HWControl.Dif40Calibration.Paths Path { get; set; }
         public global::Agilent.SAPhysics.BBIQ.CalApplyMask NeedApply { get; set; }
     }
     /// <summary>The lock a port takes while it changes its event subscriptions.</summary>
@@ -377,7 +376,7 @@ namespace Agilent.CommonBaseband.HWControl
         /// <summary>Stops the receiver; a later run of the control stream starts from the stream's start.</summary>
         public void Stop() { m_StreamRun = 0; }
         public object Calibration { get; set; }
-        public global::Agilent.Physics.ReceiverMemoryManager MemoryManager { get; set; }
+        public global::Agilent.Physics.ReceiverMemoryManager MemoryManager { get; set; } = new global::Agilent.Physics.ReceiverMemoryManager();
         public object SyncScope { get; set; }
         public bool MultiCaptureMode { get; set; }
         public void ClearEvents(global::Agilent.CommonBaseband.HWControl.ReceiverEvents eventsToClear) { }

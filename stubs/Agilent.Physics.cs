@@ -319,7 +319,8 @@ namespace Agilent.Physics
     public enum ReceiverExternalTrigger { SignalTriggerA, None, RxTrigIn1, RxTrigIn2, RxTrigIn3, FrontPanelTrigger, Trigger0 }
     public partial class ReceiverMemoryManager
     {
-        public global::Agilent.CommonBaseband.HWControl.CaptureMemorySegment Allocate(int arg0, object persistent) { return default; }
+        /// <summary>A new segment of the receiver's capture memory (its size and kind are not kept by the stand-in).</summary>
+        public global::Agilent.CommonBaseband.HWControl.CaptureMemorySegment Allocate(int size, object memoryType) { return new global::Agilent.CommonBaseband.HWControl.CaptureMemorySegment(); }
     }
     public partial class ReceiverOptions
     {

@@ -126,9 +126,13 @@ namespace NativeWrapper
         }
         public global::NativeWrapper.IOResult BeginRead(global::HwMgr.SafePinnedObject inBuffer, uint readCount) { return BeginRead((object)inBuffer, readCount, null); }
         /// <summary>Waits for the I/O or one of the handles: 0 when the I/O completed, i + 1 when handle i
-        /// was signalled, WaitHandle.WaitTimeout (258) when the time ran out (-1: no limit).</summary>
+        /// was signalled, WaitHandle.WaitTimeout (258) when the time ran out (-1: no limit). An overlap
+        /// info (a receiver transfer's) is complete at once.</summary>
         public int EndIO(object ioResult, global::System.Collections.Generic.List<global::System.Threading.WaitHandle> waitHandles, int waitMsTimeout)
         {
+            // An overlap of a receiver transfer: the stand-in receiver does its transfers at once.
+            if (ioResult is global::HwMgr.OverlapInfoBase)
+                return global::NativeWrapper.IOResult.IOStatus.Success;
             var result = (global::NativeWrapper.IOResult)ioResult;
             if (result.Complete != null)
             {
