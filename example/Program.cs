@@ -12,12 +12,12 @@
 // source by its VISA address. The object "HadsHardwareSettling" is the queue of
 // pending settling time. An argument "@name" is the segment list of a sweep of sweeps.Example.xml,
 // "@name[i]" one of its segments, or else the object(s) of an argument of arguments.Example.xml;
-// "a;b;c" is an array of values, "[n]" a new array of n items that the method fills (shown after its
-// result); "Object.A.Method(...)" calls a method of member A. A ref or out argument "@name" keeps what
-// the call gives back under that name for later steps. The embedded cards behind the bridges
-// answer as card.Example.xml says (CardScript); the commands they got and the files they received
-// are printed at the end. A callback (a delegate-typed member or argument) is named by a method
-// of Callbacks, which prints each call.
+// "a;b;c" is an array of values ("<file" reads them from a data file), "[n]" a new array of n
+// items that the method fills (shown after its result); "Object.A.Method(...)" calls a method of
+// member A. A ref or out argument "@name" keeps what the call gives back under that name for later
+// steps. The embedded cards behind the bridges answer as card.Example.xml says (CardScript); the
+// commands they got and the files they received are printed at the end. A callback (a
+// delegate-typed member or argument) is named by a method of Callbacks, which prints each call.
 using System;
 using System.ComponentModel;
 using System.IO;
@@ -275,12 +275,6 @@ namespace HadsExample
             // A callback is a method of the host's Callbacks, by name.
             if (typeof(Delegate).IsAssignableFrom(type))
                 return Delegate.CreateDelegate(type, typeof(Callbacks), text);
-            // An array of words may be read from a data file beside the host: "file:data/name.txt"
-            // (decimal or 0x hex words, separated by white space or commas; '#' starts a comment).
-            if (type == typeof(int[]) && text.StartsWith("file:"))
-                return File.ReadAllLines(Path.Combine(s_Dir, text.Substring(5))).Select(l => l.Split('#')[0])
-                    .SelectMany(l => l.Split(new[] { ' ', '\t', ',' }, StringSplitOptions.RemoveEmptyEntries))
-                    .Select(w => w.StartsWith("0x") ? (int)System.Convert.ToUInt32(w.Substring(2), 16) : (int)long.Parse(w, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
             if (typeof(BaseCalFile).IsAssignableFrom(type))
             {
                 if (!AlignDataFactory.Instance.GetCalFileNames().Contains(text))
@@ -327,6 +321,11 @@ namespace HadsExample
                     values.SetValue(System.Convert.ChangeType(count == 1 ? first : first + (last - first) * i / (count - 1), type.GetElementType(), System.Globalization.CultureInfo.InvariantCulture), i);
                 return values;
             }
+            // An array of values may be read from a data file beside the host: "<data/name.txt" (values
+            // separated by blanks, commas, semicolons or line ends; a line from '#' on is a comment).
+            if (type.IsArray && text.StartsWith("<"))
+                return Convert(string.Join(";", File.ReadAllLines(Path.Combine(s_Dir, text.Substring(1)))
+                    .Select(line => line.Split('#')[0]).SelectMany(line => line.Split(new[] { ' ', '\t', ',', ';' }, StringSplitOptions.RemoveEmptyEntries))), type);
             // An array of values is written "a;b;c".
             if (type.IsArray && type.GetElementType() != typeof(object) && !TypeDescriptor.GetConverter(type).CanConvertFrom(typeof(string)))
             {

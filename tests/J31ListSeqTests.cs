@@ -29,7 +29,7 @@ namespace HadsTests
             return Run(hardwareManager, "@lsResult.SetDataBufferSize(@lsConfig)", "FeldsparT2FlatnessSetCompensator.StoreSet(0)",
                 "FeldsparT2FlatnessSetCompensator.StoreSet(1)", "FeldsparT2FlatnessSetCompensator.StoreSet(2)",
                 Rx + ".Channels[0].AccumulationScaleFactor=1e-6", G + ".EarlyConfigure(@lsConfig,@lsResult)", G + ".LateConfigure(@abort)",
-                G + ".SetupTrigger(@abort)", Rx + ".Channels[0].Put(file:data/t2-listseq-power.txt)", Rx + ".RaiseEvent(TriggerArmedB)",
+                G + ".SetupTrigger(@abort)", Rx + ".Channels[0].Put(<data/t2-listseq-power.txt)", Rx + ".RaiseEvent(TriggerArmedB)",
                 G + ".ArmTrigger(@abort)");
         }
 
