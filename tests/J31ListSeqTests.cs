@@ -68,7 +68,7 @@ namespace HadsTests
         }
 
         [Fact]
-        public void StepsNeedTheirRecoveryAndTheHardwareStepAndTheNoiseSourceSkipsTheAttenuation()
+        public async Task StepsNeedTheirRecoveryAndTheHardwareStepAndTheNoiseSourceSkipsTheAttenuation()
         {
             HardwareManager hardwareManager = TestHost.Start("hardware.T2.xml");
             try
@@ -84,10 +84,10 @@ namespace HadsTests
                 Run(hardwareManager, G + ".m_SourceSelectSpectrum.Source=NOISE");
                 Assert.Equal("True", Prepare(hardwareManager)[6]);
                 Task<string> verify = Task.Run(() => HadsExample.Program.RunStep(hardwareManager, G + ".VerifyTrigger(@abort)"));
-                Assert.False(verify.Wait(300));
+                Assert.NotSame(verify, await Task.WhenAny(verify, Task.Delay(300)));
                 HadsExample.Program.RunStep(hardwareManager, Rx + ".RunControlStream()");
-                Assert.True(verify.Wait(10000));
-                Assert.Equal("sacqReturnOK", verify.Result);
+                Assert.Same(verify, await Task.WhenAny(verify, Task.Delay(10000)));
+                Assert.Equal("sacqReturnOK", await verify);
                 Assert.Equal(new[] { "True", "True" }, Run(hardwareManager, G + ".AutoRetrieval(@abort)", G + ".DoneWithHw()"));
                 Assert.Equal("[-10, 20, -20]", HadsExample.Program.RunStep(hardwareManager, "@lsResult.Signal.DefaultData"));
 
