@@ -16,7 +16,8 @@
 // items that the method fills (shown after its result); "Object.A.Method(...)" calls a method of
 // member A. A ref or out argument "@name" keeps what the call gives back under that name for later
 // steps. The embedded cards behind the bridges answer as card.Example.xml says (CardScript); the
-// commands they got and the files they received are printed at the end.
+// commands they got and the files they received are printed at the end. A callback (a
+// delegate-typed member or argument) is named by a method of Callbacks, which prints each call.
 using System;
 using System.ComponentModel;
 using System.IO;
@@ -271,6 +272,9 @@ namespace HadsExample
                 return Array.CreateInstance(type.GetElementType(), int.Parse(text.Substring(1, text.Length - 2), System.Globalization.CultureInfo.InvariantCulture));
             if (text.StartsWith("@"))
                 return SweepArgument(text.Substring(1), type);
+            // A callback is a method of the host's Callbacks, by name.
+            if (typeof(Delegate).IsAssignableFrom(type))
+                return Delegate.CreateDelegate(type, typeof(Callbacks), text);
             if (typeof(BaseCalFile).IsAssignableFrom(type))
             {
                 if (!AlignDataFactory.Instance.GetCalFileNames().Contains(text))

@@ -116,7 +116,7 @@ namespace Agilent.CommonBaseband.HWControl
         public enum FilterModes { Complex, Real, Default, OUTPUT_FILTER, Realtime, Void, AUTO, MANUAL }
         /// <summary>Filter shapes. Off is 0: a setting of 0 means no filter is on (OFF is its other name).
         /// NOT_SPECIFIED keeps the taps loaded last.</summary>
-        public enum FilterShapes { Off, Custom, Low, Gaussian, RaisedCosine, RootCosine, RootShortNyquist, ShortNyquist, Pulse, ZeroSpan, None, NOT_SPECIFIED, BypassSOI, OFF = Off }
+        public enum FilterShapes { Off, Custom, Low, Gaussian, RaisedCosine, RootCosine, RootShortNyquist, ShortNyquist, Pulse, ZeroSpan, None, NOT_SPECIFIED, BypassSOI, Bypass, OFF = Off }
 
         private double[] m_CustomTaps = new double[0];
         public FilterShapes Shape { get; set; }
@@ -207,14 +207,20 @@ namespace Agilent.CommonBaseband.HWControl
         /// <summary>When the frequency mask trigger fires: on the spectrum passing or failing the mask, or on a transition.</summary>
         public enum TriggerConditionsForFMT { None, PassCriteria, FailCriteria, PassToFailTransition, FailToPassTransition, AnyTransition, FailToPassToFailTransition, TriggerDisabled }
         /// <summary>
-        /// Scales raw words into scaled: each value times scale, as many as both segments hold. The
-        /// data type and size are not used by the stand-in; overRange is left as it is.
+        /// Scales raw words into scaled: each value times scale, as many as both segments hold. A
+        /// power value (DataTypes.power) is a 64-bit accumulation in two words, the low word first;
+        /// other types take one word a value. The data size is not used by the stand-in; overRange
+        /// is left as it is.
         /// </summary>
         public static void ScaleData<T>(global::System.ArraySegment<int> raw, global::System.ArraySegment<T> scaled, global::Agilent.CommonBaseband.HWControl.ReceiverChannel.DataTypes dataType, object dataSize, double scale, ref bool overRange)
         {
-            int n = global::System.Math.Min(raw.Count, scaled.Count);
+            int words = dataType == global::Agilent.CommonBaseband.HWControl.ReceiverChannel.DataTypes.power ? 2 : 1;
+            int n = global::System.Math.Min(raw.Count / words, scaled.Count);
             for (int i = 0; i < n; i++)
-                scaled.Array[scaled.Offset + i] = (T)global::System.Convert.ChangeType(raw.Array[raw.Offset + i] * scale, typeof(T));
+            {
+                long value = words == 2 ? ((long)raw.Array[raw.Offset + 2 * i + 1] << 32) | (uint)raw.Array[raw.Offset + 2 * i] : raw.Array[raw.Offset + i];
+                scaled.Array[scaled.Offset + i] = (T)global::System.Convert.ChangeType(value * scale, typeof(T));
+            }
         }
         /// <summary>The receiver's channels: RF (0), the data channel, and IF (1).</summary>
         public const int RF = 0;
@@ -353,9 +359,10 @@ namespace Agilent.CommonBaseband.HWControl
         public static int FeldsparTapCount { get; set; }
         /// <summary>Samples added to the trigger latency under hierarchical sync.</summary>
         public double HierarchicalSyncLatency { get; set; }
-        public void Stop() { }
+        /// <summary>Stops the receiver; a later run of the control stream starts from the stream's start.</summary>
+        public void Stop() { m_StreamRun = 0; }
         public object Calibration { get; set; }
-        public global::Agilent.Physics.ReceiverMemoryManager MemoryManager { get; set; }
+        public global::Agilent.Physics.ReceiverMemoryManager MemoryManager { get; set; } = new global::Agilent.Physics.ReceiverMemoryManager();
         public object SyncScope { get; set; }
         public bool MultiCaptureMode { get; set; }
         public void ClearEvents(global::Agilent.CommonBaseband.HWControl.ReceiverEvents eventsToClear) { }
@@ -363,7 +370,24 @@ namespace Agilent.CommonBaseband.HWControl
         public global::Agilent.CommonBaseband.HWControl.Receiver.DigitalInputs DigitalInput { get; set; }
         public object AuxiliaryMuxConnections { get; set; }
         public object Options { get; set; }
-        public void WriteUserRegister(int i, int arg1) { }
+        private readonly int[] m_UserRegisters = new int[4];
+        private int m_StreamRun;
+        /// <summary>Writes one of the four user registers; while the control stream is on (ControlStream.Enabled) the write is kept in the stream (code 4, register, value) for the board to do when it runs the stream.</summary>
+        public void WriteUserRegister(int register, int value)
+        {
+            if (ControlStream.Enabled) ControlStream.Keep(4, register, value);
+            else m_UserRegisters[register] = value;
+        }
+        public int ReadUserRegister(int register) { return m_UserRegisters[register]; }
+        /// <summary>The board's end: runs the kept control stream on from where its last run stopped (from its start after a Stop), doing its user register writes in order; a write of register 0 raises userReg0Sts.</summary>
+        public void RunControlStream()
+        {
+            for (; m_StreamRun + 3 <= ControlStream.Count; m_StreamRun += 3)
+            {
+                m_UserRegisters[ControlStream.Buffer[m_StreamRun + 1]] = ControlStream.Buffer[m_StreamRun + 2];
+                if (ControlStream.Buffer[m_StreamRun + 1] == 0) RaiseEvent(global::Agilent.CommonBaseband.HWControl.ReceiverEvents.userReg0Sts);
+            }
+        }
         public global::Agilent.Physics.ControlStream ControlStream { get; set; } = new global::Agilent.Physics.ControlStream();
         public void Apply(bool needCalSetup) { }
         public global::Agilent.CommonBaseband.HWControl.CaptureSettings GetCaptureSettings() { return default; }
@@ -1212,6 +1236,8 @@ namespace Agilent.CommonBaseband.HWControl
         }
         /// <summary>The clock phase offsets of channels 1 and 2 against the decimated clocks; 0 with no board.</summary>
         public void GetTriggerAdjustments(out double clkPhaseOffsetCh1, out double clkPhaseOffsetCh2) { clkPhaseOffsetCh1 = 0; clkPhaseOffsetCh2 = 0; }
+        /// <summary>The least and greatest trigger adjustment (seconds) of a channel's capture in a segment with its capture settings; none measured with no board.</summary>
+        public void GetTriggerAdjustments(int channel, global::Agilent.CommonBaseband.HWControl.CaptureMemorySegment segment, global::Agilent.CommonBaseband.HWControl.CaptureSettings settings, out double minTriggerAdjustment, out double maxTriggerAdjustment) { minTriggerAdjustment = 0; maxTriggerAdjustment = 0; }
     }
 }
 namespace Agilent.CommonBaseband.HWControl

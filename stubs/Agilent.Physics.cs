@@ -175,7 +175,7 @@ namespace Agilent.Physics
     public enum ExtTrigOutGate { None, ExtArmGate, ExtTrigGate, NONE = None, GateArmNotSynched = ExtArmGate, GateTrigNotSynched = ExtTrigGate }
     public partial class FastCap
     {
-        public int Mode { get; set; }
+        public uint Mode { get; set; }
         public int Ctrl { get; set; }
         public int Len { get; set; }
         public int DblBuf { get; set; }
@@ -267,8 +267,8 @@ namespace Agilent.Physics
         public int IShift { get; set; }
         public int QShift { get; set; }
         public int BlockFill { get; set; }
-        public int Sum { get; set; }
-        public int SampleSelectEnable { get; set; }
+        public uint Sum { get; set; }
+        public uint SampleSelectEnable { get; set; }
         public int SegmentCount { get; set; }
     }
     public partial class MemoryManager
@@ -312,7 +312,8 @@ namespace Agilent.Physics
     public enum ReceiverExternalTrigger { SignalTriggerA, None, RxTrigIn1, RxTrigIn2, RxTrigIn3, FrontPanelTrigger, Trigger0 }
     public partial class ReceiverMemoryManager
     {
-        public global::Agilent.CommonBaseband.HWControl.CaptureMemorySegment Allocate(int arg0, object persistent) { return default; }
+        /// <summary>A new segment of the receiver's capture memory (its size and kind are not kept by the stand-in).</summary>
+        public global::Agilent.CommonBaseband.HWControl.CaptureMemorySegment Allocate(int size, object memoryType) { return new global::Agilent.CommonBaseband.HWControl.CaptureMemorySegment(); }
     }
     public partial class ReceiverOptions
     {
