@@ -1301,6 +1301,12 @@ namespace Agilent.CommonBaseband.HWControl
             RxFpga.FFTBufferSwapCounter.Counter = (uint)++m_RTSASwaps;
             return RTSA.NumFFTsPerUpdate;
         }
+        /// <summary>Swaps the real-time buffers, the given FFT (histogram) buffer going out to be read: the FFTs the histogram took (those set per update).</summary>
+        public int SwapRTSABuffers2(int whichBuffer, global::System.Threading.WaitHandle abortEvent)
+        {
+            RxFpga.FFTBufferSwapCounter.Counter = (uint)++m_RTSASwaps;
+            return RTSA.NumFFTsPerUpdate;
+        }
         /// <summary>Stops the real-time measurement (done at once without a board) and clears its state.</summary>
         public bool StopRTSA(global::Agilent.Physics.Timing.DelayWaitHandle waitHandle) { return true; }
         public void ResetRTSA() { m_RTSASwaps = 0; RxFpga.FFTBufferSwapCounter.Counter = 0; RxFpga.PvTBufferSwapCounter.Counter = 0; RTSA.FMTTriggerState = global::Agilent.Physics.RTSA.FMTTriggerStateType.Disabled; }

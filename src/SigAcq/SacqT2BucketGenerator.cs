@@ -278,8 +278,8 @@ namespace HADS.SigAcq
 
 			// The DAC output is held while the IF is reconfigured. It is released near the end of
 			// this method, before the timing setup, under the same condition.
-			if (m_Config.AnalogOutZeroSpanState == AnalogOutZeroSpanState.PossibleValues.KeepTargetSweepTime &&
-				m_Config.AnalogOutType != AnalogOutType.PossibleValues.CwFrequency)
+			if (m_Config.AnalogOutZeroSpanState == AnalogOutZeroSpanState.KeepTargetSweepTime &&
+				m_Config.AnalogOutType != AnalogOutType.CwFrequency)
 			{
 				m_T2DigitalIf.DacOutputHold = 1;
 			}
@@ -305,9 +305,9 @@ namespace HADS.SigAcq
 			// for zero span, vbw smaller than 3*bw, and swprt < 304*vbw/bw: calculate 5LOG{1 + (swprt/Fif^2)^2}
 			// null otherwise
 			if (m_Config.IfBwType == IfBwTypes.PossibleValues.Explicit && m_Config.SweepRate > 0)
-				if (m_Config.DetectionMode == DetectorMode.PossibleValues.AverageBase2 ||
-					m_Config.DetectionMode == DetectorMode.PossibleValues.LogAmp_PosPeakBase2 ||
-					m_Config.DetectionMode == DetectorMode.PossibleValues.PosPeakBase2)
+				if (m_Config.DetectionMode == DetectorMode.AverageBase2 ||
+					m_Config.DetectionMode == DetectorMode.LogAmp_PosPeakBase2 ||
+					m_Config.DetectionMode == DetectorMode.PosPeakBase2)
 				{
 					// Gated and RF preselector step sweeps skip this correction and keep it at
 					// zero. Chirp sweeps take their value from the chirp configuration instead.
@@ -340,9 +340,9 @@ namespace HADS.SigAcq
 			{
 				// Rosenfell is looked for only in the first three detector slots, and only in
 				// slots that NumDetectors covers. Interpolation always turns it off.
-				m_RosenFell_Active = (m_Config.NumDetectors >= 1 && m_Config.DetectionModes[0] == DetectorMode.PossibleValues.Rosenfell) ||
-									(m_Config.NumDetectors >= 2 && m_Config.DetectionModes[1] == DetectorMode.PossibleValues.Rosenfell) ||
-									(m_Config.NumDetectors >= 3 && m_Config.DetectionModes[2] == DetectorMode.PossibleValues.Rosenfell);
+				m_RosenFell_Active = (m_Config.NumDetectors >= 1 && m_Config.DetectionModes[0] == DetectorMode.RosenFell) ||
+									(m_Config.NumDetectors >= 2 && m_Config.DetectionModes[1] == DetectorMode.RosenFell) ||
+									(m_Config.NumDetectors >= 3 && m_Config.DetectionModes[2] == DetectorMode.RosenFell);
 			}
 			else
 			{
@@ -395,9 +395,9 @@ namespace HADS.SigAcq
 			{
 				bool DAC_needed = false;
 
-				if (m_Config.AnalogOutType == AnalogOutType.PossibleValues.ExtAmplitude ||
-					m_Config.AnalogOutType == AnalogOutType.PossibleValues.ExtFrequency ||
-					m_Config.AnalogOutType == AnalogOutType.PossibleValues.ExtOptimizedSpan)
+				if (m_Config.AnalogOutType == AnalogOutType.ExtAmplitude ||
+					m_Config.AnalogOutType == AnalogOutType.ExtFrequency ||
+					m_Config.AnalogOutType == AnalogOutType.ExtOptimizedSpan)
 					DAC_needed = true;
 
 				m_T2DigitalIf.SetVideoProcessing(
@@ -421,7 +421,7 @@ namespace HADS.SigAcq
 				{
 					if (m_Config.ContinuousCapture == false || m_Config.IsFirstAcquisition == true)
 					{
-						if (m_Config.AnalogOutZeroSpanState == AnalogOutZeroSpanState.PossibleValues.KeepTargetSweepTime)
+						if (m_Config.AnalogOutZeroSpanState == AnalogOutZeroSpanState.KeepTargetSweepTime)
 						{
 							this.ml_ReSyncDifDspEnable.Set(0);
 							this.ml_DifFifoReset.Set(1);
@@ -450,8 +450,8 @@ namespace HADS.SigAcq
 			{
 				m_T2DigitalIf.DetSource = 0;
 			}
-			if (	m_Config.AnalogOutZeroSpanState == AnalogOutZeroSpanState.PossibleValues.KeepTargetSweepTime &&
-					m_Config.AnalogOutType != AnalogOutType.PossibleValues.CwFrequency)
+			if (	m_Config.AnalogOutZeroSpanState == AnalogOutZeroSpanState.KeepTargetSweepTime &&
+					m_Config.AnalogOutType != AnalogOutType.CwFrequency)
 			{
 				m_T2DigitalIf.DacOutputHold = 0;
 			}
@@ -473,7 +473,7 @@ namespace HADS.SigAcq
 			m_CaptureConfig.RFPreselStepMode = m_Config.GateConfig.RFPreselStepMode;
 			// The per-gate callback is registered for software gate control, or for TG and
 			// preselector stepping triggered by a source point.
-			if (m_CaptureConfig.SoftwareGateCtrl || ((m_Config.GateConfig.TGState || m_Config.GateConfig.RFPreselStepMode) && (m_Config.GateConfig.TGTriggerType == SourceTriggerSource.PossibleValues.TSPoint)))
+			if (m_CaptureConfig.SoftwareGateCtrl || ((m_Config.GateConfig.TGState || m_Config.GateConfig.RFPreselStepMode) && (m_Config.GateConfig.TGTriggerType == SourceTriggerSource.TSPoint)))
 				m_T2DmaDriver.SetGateControlMethod(m_GateControlCallback);
 
 			m_CaptureConfig.BucketLength = m_Config.BucketLengthCount;
@@ -641,7 +641,7 @@ namespace HADS.SigAcq
 			m_Config.GateConfig.AvgDetectorChannels = m_T2DigitalIf.AverageDetectorInUse;
 			m_Config.GateConfig.ClearDetectorsBetweenGates = true;
 
-			if ((m_Config.DetectionMode == DetectorMode.PossibleValues.QuasiPeak) && (m_Config.IsFirstAcquisition == true))
+			if ((m_Config.DetectionMode == DetectorMode.QuasiPeak) && (m_Config.IsFirstAcquisition == true))
 			{
 				// set up the qpd constants for dwell/crest detection
 				m_T2DigitalIf.ClearAndSetQPD(m_chirpConfig.UseChirpFilter);
@@ -729,9 +729,9 @@ namespace HADS.SigAcq
 			// for zero span, vbw smaller than 3*bw, and swprt < 304*vbw/bw: calculate 5LOG{1 + (swprt/Fif^2)^2}
 			// null otherwise
 			if (m_Config.IfBwType == IfBwTypes.PossibleValues.Explicit && m_Config.SweepRate > 0)
-				if (m_Config.DetectionMode == DetectorMode.PossibleValues.AverageBase2 ||
-					m_Config.DetectionMode == DetectorMode.PossibleValues.LogAmp_PosPeakBase2 ||
-					m_Config.DetectionMode == DetectorMode.PossibleValues.PosPeakBase2)
+				if (m_Config.DetectionMode == DetectorMode.AverageBase2 ||
+					m_Config.DetectionMode == DetectorMode.LogAmp_PosPeakBase2 ||
+					m_Config.DetectionMode == DetectorMode.PosPeakBase2)
 				{
 					double actualBW = m_T2DigitalIf.PreviewSweepCompFactor(m_Config.IfBw, m_Config.IfBwType) * m_Config.IfBw;
 					double term1 = 0.4413 * m_Config.SweepRate / (actualBW * actualBW);
@@ -760,9 +760,9 @@ namespace HADS.SigAcq
 
 			if (m_Config.Interpolating == false)
 			{
-				m_RosenFell_Active = (m_Config.NumDetectors >= 1 && m_Config.DetectionModes[0] == DetectorMode.PossibleValues.Rosenfell) ||
-									(m_Config.NumDetectors >= 2 && m_Config.DetectionModes[1] == DetectorMode.PossibleValues.Rosenfell) ||
-									(m_Config.NumDetectors >= 3 && m_Config.DetectionModes[2] == DetectorMode.PossibleValues.Rosenfell);
+				m_RosenFell_Active = (m_Config.NumDetectors >= 1 && m_Config.DetectionModes[0] == DetectorMode.RosenFell) ||
+									(m_Config.NumDetectors >= 2 && m_Config.DetectionModes[1] == DetectorMode.RosenFell) ||
+									(m_Config.NumDetectors >= 3 && m_Config.DetectionModes[2] == DetectorMode.RosenFell);
 			}
 			else
 			{
@@ -793,7 +793,7 @@ namespace HADS.SigAcq
 			m_CaptureConfig.TGState = m_Config.GateConfig.TGState;
 			m_CaptureConfig.TGTriggerType = m_Config.GateConfig.TGTriggerType;
 			m_CaptureConfig.RFPreselStepMode = m_Config.GateConfig.RFPreselStepMode;
-			if (m_CaptureConfig.SoftwareGateCtrl || ((m_Config.GateConfig.TGState || m_Config.GateConfig.RFPreselStepMode) && (m_Config.GateConfig.TGTriggerType == SourceTriggerSource.PossibleValues.TSPoint)))
+			if (m_CaptureConfig.SoftwareGateCtrl || ((m_Config.GateConfig.TGState || m_Config.GateConfig.RFPreselStepMode) && (m_Config.GateConfig.TGTriggerType == SourceTriggerSource.TSPoint)))
 				m_T2DmaDriver.SetGateControlMethod(m_GateControlCallback);
 			m_CaptureConfig.BucketLength = m_Config.BucketLengthCount;
 			m_CaptureConfig.AutoDiscardedCount = (uint)m_Config.AutoDiscardBuckets;
@@ -934,9 +934,9 @@ namespace HADS.SigAcq
 			double ampErrors = 0;
 			double offsetErrors = 0;
 
-			if(m_Config.AnalogOutType == AnalogOutType.PossibleValues.ExtAmplitude ||
-				m_Config.AnalogOutType == AnalogOutType.PossibleValues.ExtFrequency ||
-				m_Config.AnalogOutType == AnalogOutType.PossibleValues.ExtOptimizedSpan)
+			if(m_Config.AnalogOutType == AnalogOutType.ExtAmplitude ||
+				m_Config.AnalogOutType == AnalogOutType.ExtFrequency ||
+				m_Config.AnalogOutType == AnalogOutType.ExtOptimizedSpan)
 			{
 				m_T2BucketCompensator.DeriveSlopeAndOffset(ref ampErrors, ref offsetErrors,
 					m_Config.FeGain - m_AmplitudeAdjustmentForT2 + m_Config.StartFreqRfFlatGain + m_AmpErrorsRbwGain);	// Global compensation
@@ -944,11 +944,11 @@ namespace HADS.SigAcq
 				bool eitherZeroSpanKeepSweepTimeOrCw;
 				switch (m_Config.AnalogOutZeroSpanState)
 				{
-					case AnalogOutZeroSpanState.PossibleValues.KeepUserSweepTime:
+					case AnalogOutZeroSpanState.KeepUserSweepTime:
 						m_ToronadoVideoOut.CleanVideoOut ();
 						eitherZeroSpanKeepSweepTimeOrCw = true;
 						break;
-					case AnalogOutZeroSpanState.PossibleValues.KeepTargetSweepTime:
+					case AnalogOutZeroSpanState.KeepTargetSweepTime:
 						eitherZeroSpanKeepSweepTimeOrCw = true;
 						break;
 					default:
@@ -964,7 +964,7 @@ namespace HADS.SigAcq
 													m_Config.AttenuationValue, 
 													eitherZeroSpanKeepSweepTimeOrCw);
 			}
-			else if(m_Config.AnalogOutType == AnalogOutType.PossibleValues.Off)
+			else if(m_Config.AnalogOutType == AnalogOutType.Off)
 			{
 				m_ToronadoVideoOut.CleanVideoOut();
 			}
@@ -1045,7 +1045,7 @@ namespace HADS.SigAcq
 			// For point-triggered gating, the gate is armed, then the CPU trigger line is pulsed
 			// low-high-low. The code waits for the first gate duration plus 1 ms plus 7.68/IfBw.
 			// Example: with a 1 MHz RBW, that settle term is about 7.7 µs.
-			if ((m_CaptureConfig.TGState && m_Config.GateConfig.TGTriggerType == SourceTriggerSource.PossibleValues.TSPoint) || m_CaptureConfig.RFPreselStepMode)
+			if ((m_CaptureConfig.TGState && m_Config.GateConfig.TGTriggerType == SourceTriggerSource.TSPoint) || m_CaptureConfig.RFPreselStepMode)
 			{
 				m_ToronadoGate.ml_GateArmCpuRdy.Set(1);
 				m_ToronadoGate.ml_GateTrigEnable.Set(1);
@@ -1437,7 +1437,7 @@ namespace HADS.SigAcq
 				{
 					// feldspar output, if we are not in chirp capture mode.
 					// filter is flat top to generate overscan, sample rate depedent bandwidth
-					receiverConfig.ReceiverChannelConfigArray[1].InputFilterShape = ChannelFilterShapeEnum.PossibleValues.Custom;
+					receiverConfig.ReceiverChannelConfigArray[1].InputFilterShape = ChannelFilterShapeEnum.Custom;
 					// The custom taps are used at full relative bandwidth. The delay is half the
 					// tap count, which compensates the filter's delay.
 					receiverConfig.ReceiverChannelConfigArray[1].InputFilterBandwidth = 1;	// 0.4 at the old rate of 1250000
@@ -1450,7 +1450,7 @@ namespace HADS.SigAcq
 				{
 					// feldspar zero span
 					// best case rbw filter, no overscan
-					receiverConfig.ReceiverChannelConfigArray[1].InputFilterShape = ChannelFilterShapeEnum.PossibleValues.Gaussian;
+					receiverConfig.ReceiverChannelConfigArray[1].InputFilterShape = ChannelFilterShapeEnum.Gaussian;
 					receiverConfig.ReceiverChannelConfigArray[1].InputFilterBandwidth = 0.4;
 					receiverConfig.ReceiverChannelConfigArray[1].InputFilterDelay = 0;
 				}
@@ -1458,7 +1458,7 @@ namespace HADS.SigAcq
 				{
 					// analog demodulator
 					// filter has zero overshoot
-					receiverConfig.ReceiverChannelConfigArray[1].InputFilterShape = ChannelFilterShapeEnum.PossibleValues.Boxcar;
+					receiverConfig.ReceiverChannelConfigArray[1].InputFilterShape = ChannelFilterShapeEnum.Boxcar;
 					receiverConfig.ReceiverChannelConfigArray[1].InputFilterBandwidth = 0.4;
 				}
 				else if (filterType == 3)
@@ -1466,7 +1466,7 @@ namespace HADS.SigAcq
 					// analog demodulator
 					// filter taps come from the disk file
 					double[] taps = GetFilterTaps();
-					receiverConfig.ReceiverChannelConfigArray[1].InputFilterShape = ChannelFilterShapeEnum.PossibleValues.Custom;
+					receiverConfig.ReceiverChannelConfigArray[1].InputFilterShape = ChannelFilterShapeEnum.Custom;
 					receiverConfig.ReceiverChannelConfigArray[1].InputFilterBandwidth = 1;
 					receiverConfig.ReceiverChannelConfigArray[1].InputFilterTaps = taps;
 					receiverConfig.ReceiverChannelConfigArray[1].InputFilterTapCount = taps.Length;
@@ -1493,7 +1493,7 @@ namespace HADS.SigAcq
                     {
                         receiverConfig.ReceiverChannelConfigArray[1].SampleRate = m_chirpConfig.FeldsparSampleRate_Hz;
                         receiverConfig.ReceiverChannelConfigArray[1].CenterFrequency = 22.5e6;
-                        receiverConfig.ReceiverChannelConfigArray[1].ChannelFilterShape = ChannelFilterShapeEnum.PossibleValues.Gaussian;
+                        receiverConfig.ReceiverChannelConfigArray[1].ChannelFilterShape = ChannelFilterShapeEnum.Gaussian;
 
                         if (m_Config.SoftwarePreselection != null)
                         {
@@ -1509,7 +1509,7 @@ namespace HADS.SigAcq
                         {
                             receiverConfig.ReceiverChannelConfigArray[1].CenterFrequency += m_Config.SoftwarePreselection.LOShift;
                         }
-                        receiverConfig.ReceiverChannelConfigArray[1].ChannelFilterShape = ChannelFilterShapeEnum.PossibleValues.Custom;
+                        receiverConfig.ReceiverChannelConfigArray[1].ChannelFilterShape = ChannelFilterShapeEnum.Custom;
                         receiverConfig.ReceiverChannelConfigArray[1].ChannelFilterMode = Agilent.CommonBaseband.HWControl.Filter.FilterModes.Realtime;
                         receiverConfig.ReceiverChannelConfigArray[1].ChannelFilterTapCount = tapCount;
                         receiverConfig.ReceiverChannelConfigArray[1].ChannelFilterTaps = m_chirpConfig.ChannelFilterTaps;
@@ -1519,7 +1519,7 @@ namespace HADS.SigAcq
                 else
                 {
                     receiverConfig.ReceiverChannelConfigArray[1].ChannelFilterMode = Agilent.CommonBaseband.HWControl.Filter.FilterModes.Void;
-                    receiverConfig.ReceiverChannelConfigArray[1].ChannelFilterShape = ChannelFilterShapeEnum.PossibleValues.Gaussian;
+                    receiverConfig.ReceiverChannelConfigArray[1].ChannelFilterShape = ChannelFilterShapeEnum.Gaussian;
                     receiverConfig.ReceiverChannelConfigArray[1].ChannelFilterTapCount = tapCount;
                 }
 
@@ -1608,9 +1608,9 @@ namespace HADS.SigAcq
 		protected void SetupNextGate(AbortHandler abortHandler)
 		{
 			if (m_Config.GateConfig.SoftwareGateControl || 
-				(m_Config.GateConfig.TGState && m_Config.GateConfig.TGTriggerType == SourceTriggerSource.PossibleValues.TSPoint) || m_Config.GateConfig.RFPreselStepMode)
+				(m_Config.GateConfig.TGState && m_Config.GateConfig.TGTriggerType == SourceTriggerSource.TSPoint) || m_Config.GateConfig.RFPreselStepMode)
 			{
-				if (m_Config.GateConfig.TGState && m_Config.GateConfig.TGTriggerType == SourceTriggerSource.PossibleValues.TSPoint)
+				if (m_Config.GateConfig.TGState && m_Config.GateConfig.TGTriggerType == SourceTriggerSource.TSPoint)
 				{
 					m_ExtSourceControl.PointTriggerSource();
 				}
