@@ -1312,6 +1312,26 @@ namespace Agilent.CommonBaseband.HWControl
         public global::Agilent.CommonBaseband.HWControl.EMC EMC { get; } = new global::Agilent.CommonBaseband.HWControl.EMC();
         /// <summary>Pauses (true) or lets run the EMC part's short-time FFT engine, which releases it to other measurements.</summary>
         public void EMCPauseSTFFTEngine(global::Agilent.CommonBaseband.HWControl.EMC emc, bool pause, int engine) { }
+        private double[] m_EMCMeterReadings = new double[0];
+        private double[] m_EMCBarReadings = new double[0];
+        /// <summary>The board's end: the EMC part's meter (or bar) readings of its last dwell, one per detector, kept until read.</summary>
+        public void PutEMCMeterReadings(double[] readings) { m_EMCMeterReadings = readings; }
+        public void PutEMCBarReadings(double[] readings) { m_EMCBarReadings = readings; }
+        /// <summary>
+        /// Copies up to count meter readings of the last dwell (for the RBW given) into readings and takes them:
+        /// true when there were some, false (readings left as they were) when none came since the last read.
+        /// </summary>
+        public bool GetEMCMeterReadings(int count, double[] readings, double rbw) { return TakeEMCReadings(ref m_EMCMeterReadings, count, readings); }
+        /// <summary>The bar readings of the last dwell, as GetEMCMeterReadings.</summary>
+        public bool GetEMCBarReadings(int count, double[] readings, double rbw) { return TakeEMCReadings(ref m_EMCBarReadings, count, readings); }
+        private static bool TakeEMCReadings(ref double[] held, int count, double[] readings)
+        {
+            if (held.Length == 0)
+                return false;
+            global::System.Array.Copy(held, readings, global::System.Math.Min(count, held.Length));
+            held = new double[0];
+            return true;
+        }
     }
     public partial class ReceiverChannel
     {

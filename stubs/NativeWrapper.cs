@@ -3,50 +3,6 @@
 #pragma warning disable
 namespace NativeWrapper
 {
-    public partial class Dsp
-    {
-        /// <summary>The standard filter shapes of FilterStdResponse.</summary>
-        public enum FilterTypes { KaiserWindow }
-        /// <summary>
-        /// The magnitude response of a standard low-pass shape over bins 0..correctionFilterSize-1: 1 up to the cutoff
-        /// bin, a raised-cosine roll-off over width times the cutoff (bins) after it, and 0 beyond.
-        /// </summary>
-        public static double[] FilterStdResponse(FilterTypes kaiserWindow, double cutoff, double width, int correctionFilterSize)
-        {
-            double[] response = new double[correctionFilterSize];
-            double transition = width * cutoff;
-            for (int i = 0; i < correctionFilterSize; i++)
-            {
-                response[i] = i <= cutoff ? 1.0
-                    : i >= cutoff + transition ? 0.0
-                    : 0.5 * (1.0 + global::System.Math.Cos(global::System.Math.PI * (i - cutoff) / transition));
-            }
-            return response;
-        }
-        /// <summary>
-        /// In-place discrete Fourier transform of length complex points held as interleaved real and imaginary
-        /// parts. Sign 1 is the forward transform (exp(-j2 pi kn/N)), sign -1 the inverse (exp(+j2 pi kn/N)); neither
-        /// is scaled.
-        /// </summary>
-        public static void fft(double[] flatnessFilterInitialTaps, int length, int arg2)
-        {
-            double[] result = new double[2 * length];
-            for (int k = 0; k < length; k++)
-            {
-                double re = 0, im = 0;
-                for (int n = 0; n < length; n++)
-                {
-                    double a = -arg2 * 2.0 * global::System.Math.PI * (((long)k * n) % length) / length;
-                    double c = global::System.Math.Cos(a), s = global::System.Math.Sin(a);
-                    re += flatnessFilterInitialTaps[2 * n] * c - flatnessFilterInitialTaps[2 * n + 1] * s;
-                    im += flatnessFilterInitialTaps[2 * n] * s + flatnessFilterInitialTaps[2 * n + 1] * c;
-                }
-                result[2 * k] = re;
-                result[2 * k + 1] = im;
-            }
-            global::System.Array.Copy(result, flatnessFilterInitialTaps, 2 * length);
-        }
-    }
     public partial class IFeldsparAlignment
     {
         public bool CorrectionEnabled { get; set; }
