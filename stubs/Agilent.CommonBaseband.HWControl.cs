@@ -40,7 +40,7 @@ namespace Agilent.CommonBaseband.HWControl
                 global::System.Array.Copy(Coef, coef, global::System.Math.Min(count, global::System.Math.Min(Coef.Length, coef.Length)));
         }
     }
-    public partial class Dif40Calibration : global::NativeWrapper.IFeldsparAlignment
+    public partial class Dif40Calibration : global::Agilent.CommonBaseband.HWControl.IFCalibration
     {
         public object Path { get; set; }
         public static global::Agilent.CommonBaseband.HWControl.Paths Paths { get; set; }

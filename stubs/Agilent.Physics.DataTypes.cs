@@ -3,14 +3,4 @@
 #pragma warning disable
 namespace Agilent.Physics.DataTypes
 {
-    public partial class SacqMode
-    {
-        public static global::Agilent.Physics.DataTypes.SacqReqTypes SacqReqTypes { get; set; }
-    }
-    public partial class SacqReqTypes
-    {
-        public global::HADS.SigAcq.SacqReqTypes EMCTimeDomainAcq { get; set; }
-        public global::HADS.SigAcq.SacqReqTypes IQAcq { get; set; }
-    }
-
 }

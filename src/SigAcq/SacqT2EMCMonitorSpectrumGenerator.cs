@@ -356,8 +356,8 @@ namespace HADS.SigAcq
             }
 
             // Limits always come from the T2 DAQ path, whatever IF type the config carries.
-            double min_sample_rate = GetMinimumSampleRate(IFTypes.sacqT2DAQ);
-            double max_sample_rate = GetMaximumSampleRate(IFTypes.sacqT2DAQ);
+            double min_sample_rate = GetMinimumSampleRate(IFTypes.sacqDAQSecondIF);
+            double max_sample_rate = GetMaximumSampleRate(IFTypes.sacqDAQSecondIF);
 
             // Dont allow 0
             if (0 == return_sampleRate)

@@ -82,7 +82,7 @@ namespace HADS.SigAcq
 		public override bool SupportedAcquisition(SacqBaseConfig config)
 		{
 			// Accepted only for EMC time-domain requests on IF types other than DIF25 and DIF400.
-			if (config.SacqReqType == SacqMode.SacqReqTypes.EMCTimeDomainAcq &&
+			if (config.SacqReqType == SacqReqTypes.EMCTimeDomainAcq &&
                 config.IFType != Agilent.Physics.IFTypes.DIF25 && config.IFType != Agilent.Physics.IFTypes.DIF400)
 				return true;
 
@@ -94,7 +94,7 @@ namespace HADS.SigAcq
 			bool success = base.EarlyConfigure(config, result);
 
             if (m_EMCTimeDomainConfig != null && 
-                config.SacqReqType == SacqMode.SacqReqTypes.EMCTimeDomainAcq)
+                config.SacqReqType == SacqReqTypes.EMCTimeDomainAcq)
             {
                 m_CachedRawData = new IQSignal(m_DataSegmentedMemoryPool);
                 // The buffer holds MaxNumDetectors * FFTSize * NumberOfIteration / 2 doubles. The
@@ -152,7 +152,7 @@ namespace HADS.SigAcq
 			bool success = true;
 			if (IQConfig != null && IQResult != null && m_T2Receiver != null)
 			{
-				if (IQConfig.SacqReqType == SacqMode.SacqReqTypes.IQAcq)
+				if (IQConfig.SacqReqType == SacqReqTypes.IQAcq)
 				{
 					success = base.AutoRetrieval(abortHandler);
 				}
@@ -478,7 +478,7 @@ namespace HADS.SigAcq
 
 				iqResult.BitPacking32Bits = m_T2Receiver.BitPacking32Bits(receiverConfig, SA_IN_COUPLING_CH);
 			}
-			else if (iqConfig.SacqReqType == SacqMode.SacqReqTypes.IQAcq)
+			else if (iqConfig.SacqReqType == SacqReqTypes.IQAcq)
 			{
 				success = base.SetupReceiver(iqConfig, iqResult);
 			}
@@ -760,7 +760,7 @@ namespace HADS.SigAcq
         }
 
         /// <summary>
-        /// The sample rate is FFTSize * RBW / NumberOfBinsPerRBW, clamped to the DIF100 limits.
+        /// The sample rate is FFTSize * RBW / NumberOfBinsPerRBW, clamped to the limits of the DIF40 path it registers.
         /// Example: 1024 * 30e3 = 30.72e6. A zero result becomes the minimum.
         /// </summary>
         private double ComputeSampleRate(SacqEMCTimeDomainConfig config)
@@ -772,8 +772,8 @@ namespace HADS.SigAcq
                 sampleRate = sampleRate * res_bw;
             }
 
-            double min = GetMinimumSampleRate(Agilent.Physics.IFTypes.DIF100);
-            double max = GetMaximumSampleRate(Agilent.Physics.IFTypes.DIF100);
+            double min = GetMinimumSampleRate(Agilent.Physics.IFTypes.DIF40);
+            double max = GetMaximumSampleRate(Agilent.Physics.IFTypes.DIF40);
 
             if (sampleRate == 0)
                 sampleRate = min;
