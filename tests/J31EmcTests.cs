@@ -91,9 +91,9 @@ namespace HadsTests
 
                 // The next dwell: no new meter readings (kept, not updated); the EMI average bar is
                 // the mean voltage of its last readings (21 and 41 dB), the peak bar is as read.
-                Assert.Equal(new[] { "done", "True", "True", "done", "sacqReturnOK", "True", "True" },
+                Assert.Equal(new[] { "done", "True", "True", "done", "done", "sacqReturnOK", "True", "True" },
                     Run(hardwareManager, Rx + ".PutEMCBarReadings(15;41;31;41)", Ms + ".NextConfigureBeforeSignalPathSetup(@emcMsConfig,1)",
-                        Ms + ".NextConfigure(@emcMsConfig,@emcMsResult,1)", Rx + ".RaiseEvent(TriggerArmedA)", Ms + ".VerifyNextTrigger(@abort,1)",
+                        Ms + ".NextConfigure(@emcMsConfig,@emcMsResult,1)", Rx + ".RaiseEvent(TriggerArmedA)", Rx + ".RaiseEvent(TriggerA)", Ms + ".VerifyNextTrigger(@abort,1)",
                         Ms + ".AutoRetrieval(@abort)", Ms + ".DoneWithHw()"));
                 Assert.False(msResult.MeterUpdated);
                 Assert.Equal(new[] { 10.0, 20.0 }, msResult.MeterReadings.Take(2));
