@@ -40,6 +40,7 @@ namespace Agilent.CommonBaseband.HWControl
                 global::System.Array.Copy(Coef, coef, global::System.Math.Min(count, global::System.Math.Min(Coef.Length, coef.Length)));
         }
     }
+    /// <summary>The IF calibration object of a receiver on the DIF40 (T2) digital IF.</summary>
     public partial class Dif40Calibration : global::Agilent.CommonBaseband.HWControl.IFCalibration
     {
         public object Path { get; set; }

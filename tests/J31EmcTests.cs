@@ -10,7 +10,7 @@ namespace HadsTests
 {
     /// <summary>
     /// J31: EMC time-domain scans and monitor spectra on the T2 digitizer (the platform of
-    /// hardware.T2.xml with the EMC generators of hardware.T2.emc.xml).
+    /// hardware.T2.xml with its EMC generator block).
     /// </summary>
     public class J31EmcTests
     {
@@ -31,7 +31,7 @@ namespace HadsTests
         [Fact]
         public void EmcScansFromTheStartGiveDetectorTracesAndMeterAndBarReadings()
         {
-            HardwareManager hardwareManager = TestHost.Start("hardware.T2.xml", "hardware.T2.emc.xml");
+            HardwareManager hardwareManager = TestHost.Start("hardware.T2.xml");
             try
             {
                 SacqT2EMCTimeDomainGenerator td = (SacqT2EMCTimeDomainGenerator)hardwareManager.GetHardware(Td, null);
