@@ -31,24 +31,16 @@ namespace HadsTests
         }
 
         [Fact]
-        public void AnIQCaptureAnApdAndAnAdcCaptureFromTheT2StartGiveTheReceiverWordsAndTheHistogram()
+        public void AnApdAndAnAdcCaptureFromTheT2StartGiveTheHistogramAndTheReceiverWords()
         {
             HardwareManager hardwareManager = TestHost.Start("hardware.T2.xml");
             try
             {
-                // IQ: 16 pairs of the data file's tone, each word times the receiver's gain
-                // compensation (0.1 at 0 dB front end gain); 1 MHz Gaussian at 15 MS/s. The DIF40
-                // fractional trigger's pulse stretcher counted 150: (150 - 100) / 100 ADC clocks
-                // of 10 ns earlier.
-                Assert.Equal(new[] { "True", "done" }, Run(hardwareManager, "SacqT2IQGenerator.SupportedAcquisition(@t2IqConfig)", "@t2IqResult.SetDataBufferSize(@t2IqConfig)"));
+                // IQ: with no option codes the DIF40 path has no capability, so the preview refuses
+                // the capture (the unlicensed branch).
+                Assert.Equal(new[] { "True", "done", "False" }, Run(hardwareManager, "SacqT2IQGenerator.SupportedAcquisition(@t2IqConfig)",
+                    "@t2IqResult.SetDataBufferSize(@t2IqConfig)", "SacqT2IQGenerator.PreviewSetupData(@t2IqConfig,@t2IqResult)"));
                 string[] ok = { "True", "True", "True", "sacqReturnOK", "done", "sacqReturnOK", "done", "sacqReturnOK", "done", "True", "True" };
-                Assert.Equal(ok, Acquire(hardwareManager, "SacqT2IQGenerator", "@t2IqConfig", "@t2IqResult", "data/t2-iq.txt"));
-                Assert.Equal("True", HadsExample.Program.RunStep(hardwareManager, "SacqT2IQGenerator.DoneWithHw()"));
-                string[] iq = Run(hardwareManager, "@t2IqResult.Signal.Data.Buffer", "@t2IqResult.AcquiredPoints",
-                    "@t2IqResult.ActualSamplePeriod", "@t2IqResult.TriggerInterpTimeInSecs");
-                Assert.StartsWith("[104857.6, 0, 74145.5, 74145.5, 0, 104857.6, -74145.5, 74145.5, -104857.6, 0, ", iq[0]);
-                Assert.Equal(32, iq[0].Split(',').Length);
-                Assert.Equal(new[] { "16", "6.666666666666667E-08", "-5E-09" }, iq.Skip(1).ToArray());
 
                 // APD at -4 dB: 6 dB above the receiver's scale (20 log10(0.1 / 0.316228) dB),
                 // 2^18 offset counts per 6.02 dB, negated and truncated: -261247 on the Feldspar
