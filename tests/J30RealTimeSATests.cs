@@ -7,6 +7,7 @@ using Agilent.Physics;
 using HADS;
 using HADS.SigAcq;
 using Xunit;
+using static HadsTests.TestHost;
 
 namespace HadsTests
 {
@@ -186,11 +187,6 @@ namespace HadsTests
         }
 
         /// <summary>Runs the host's steps and gives their results.</summary>
-        private static string[] Run(HardwareManager hardwareManager, params string[] steps)
-        {
-            return steps.Select(step => HadsExample.Program.RunStep(hardwareManager, step)).ToArray();
-        }
-
         private const string Rtsa = "WBDIFRealTimeSAGenerator_0";
         private const string Rx = "FeldsparWBDIFReceiverApiWrapper.ReceiverApi";
 

@@ -5,6 +5,7 @@ using Agilent.Physics;
 using HADS;
 using HADS.SigAcq;
 using Xunit;
+using static HadsTests.TestHost;
 
 namespace HadsTests
 {
@@ -15,11 +16,6 @@ namespace HadsTests
     public class J31ApdTests
     {
         private const string Rx = "T2ReceiverApiWrapper.ReceiverApi";
-
-        private static string[] Run(HardwareManager hardwareManager, params string[] steps)
-        {
-            return steps.Select(step => HadsExample.Program.RunStep(hardwareManager, step)).ToArray();
-        }
 
         /// <summary>The acquisition protocol from EarlyConfigure to PostAcquire, the board raising its trigger events and giving the channel's words from a data file.</summary>
         private static string[] Acquire(HardwareManager hardwareManager, string generator, string config, string result, string dataFile)

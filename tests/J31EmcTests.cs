@@ -5,6 +5,7 @@ using Agilent.Physics;
 using HADS;
 using HADS.SigAcq;
 using Xunit;
+using static HadsTests.TestHost;
 
 namespace HadsTests
 {
@@ -16,11 +17,6 @@ namespace HadsTests
     {
         private const string Td = "SacqT2EMCTimeDomainGenerator";
         private const string Ms = "SacqT2EMCMonitorSpectrumGenerator";
-
-        private static string[] Run(HardwareManager hardwareManager, params string[] steps)
-        {
-            return steps.Select(step => HadsExample.Program.RunStep(hardwareManager, step)).ToArray();
-        }
 
         [Fact]
         public void WithoutTheB40OptionTheEmcScansFromTheStartHaveNoDif40Path()

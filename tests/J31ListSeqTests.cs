@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Agilent.Physics;
 using HADS;
 using Xunit;
+using static HadsTests.TestHost;
 
 namespace HadsTests
 {
@@ -17,11 +18,6 @@ namespace HadsTests
     {
         private const string G = "SacqT2ListSeqGenerator";
         private const string Rx = "T2ReceiverApiWrapper.ReceiverApi";
-
-        private static string[] Run(HardwareManager hardwareManager, params string[] steps)
-        {
-            return steps.Select(step => HadsExample.Program.RunStep(hardwareManager, step)).ToArray();
-        }
 
         /// <summary>The host's part up to the armed sequence: flatness sets of the steps, the receiver's accumulation scale, configure, trigger, power data, arm.</summary>
         private static string[] Prepare(HardwareManager hardwareManager)

@@ -4,17 +4,13 @@ using Agilent.Physics;
 using HADS;
 using HADS.SigAcq;
 using Xunit;
+using static HadsTests.TestHost;
 
 namespace HadsTests
 {
     /// <summary>J31 on the T2 digitizer: the T2 frequency counter over the Toronado one, borrowing the T2 swept generator's receiver set-up.</summary>
     public class J31T2FreqCountTests
     {
-        private static string[] Run(HardwareManager hardwareManager, params string[] steps)
-        {
-            return steps.Select(step => HadsExample.Program.RunStep(hardwareManager, step)).ToArray();
-        }
-
         private const string Fc = "SacqFreqCountGenerator";
 
         [Fact]

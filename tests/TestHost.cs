@@ -19,6 +19,12 @@ namespace HadsTests
             return HadsExample.Program.Start(Dir, extraHardwareFiles);
         }
 
+        /// <summary>Runs command-line steps of the example host on the started hardware and gives their results as text.</summary>
+        public static string[] Run(HardwareManager hardwareManager, params string[] steps)
+        {
+            return steps.Select(step => HadsExample.Program.RunStep(hardwareManager, step)).ToArray();
+        }
+
         /// <summary>Builds objects from hardware XML text with the HADS hardware types (and any extra types).</summary>
         public static LogicalMeasHW[] Construct(string xml, params Type[] extraTypes)
         {
