@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Linq;
 using Agilent.Physics;
 using Agilent.SAPhysics.AlignData;
 using Agilent.SAPhysics.AlignData.CalFiles;
@@ -49,6 +50,14 @@ namespace HadsTests
                 // With the sweep trigger bound (J28) the per-source tables hold its limits.
                 Assert.Equal(5.0, ((Hashtable)tables[0][TriggerSource.External1])["LevelMax"]);
                 Assert.Equal(-5.0, ((Hashtable)tables[0][TriggerSource.External2])["LevelMin"]);
+
+                // The baseband IQ capture limits come from the B2 board's capture memory (512 MB, 16 bytes a
+                // sample), the B2 trigger's longest holdoff spans it at 100 MS/s, and the sample rate limit is
+                // 2.5 times the cal file's one-channel BBIQ bandwidth (10 MHz without the option); the BBIQ
+                // generator publishes the capture limits as the BBIQ DIF capability.
+                Assert.Equal(new[] { "33554432", "64", "0.33554432", "25000000" }, TestHost.Run(hardwareManager, "SacqBBIQCapabilitiesContainer.MaxCaptureSamples",
+                    "SacqBBIQCapabilitiesContainer.MinCaptureSamples", "B2Trigger.HoldoffMaxSecs", "SacqBBIQCapabilitiesContainer.MaxSampleRate"));
+                Assert.Equal(33554432UL, capabilities.GetDifCapabilitiesContainers().Single(d => d.Name == "BBIQ").MaxCaptureSamples);
             }
             finally
             {

@@ -35,11 +35,6 @@ namespace HadsTests
                 System.Threading.Thread.Sleep(10);
         }
 
-        private static SacqReceiverChannelResult Channel(int points)
-        {
-            return new SacqReceiverChannelResult { ReceiverSignal = new IQSignal(points) };
-        }
-
         [Fact]
         public void TheStartBringsUpTheB2BoardRoutesTheProbedInputAt1MegohmAndAcquiresIQ()
         {
@@ -59,38 +54,28 @@ namespace HadsTests
                 Assert.Equal(new[] { InputImpedanceEnum.Input1MegaOhm, InputImpedanceEnum.Input50pt0Ohms }, route.InputImpedance);
                 Assert.Equal(new[] { 0x3C, 0xA3C }, new[] { Latch(hardwareManager, "BBIQRelayControl"), Latch(hardwareManager, "BBIQSpiRelayControl") });
 
-                // An acquisition on channel A only, asking 200 MS/s (the B2 limit is 100 MS/s).
-                SacqB2BBIQGenerator generator = (SacqB2BBIQGenerator)hardwareManager.GetHardware("SacqB2BBIQGenerator", null);
+                // The start's acquisition (@bbiqConfig: channel A, 8 pairs at 10 MS/s, channel B off): a step
+                // puts the board's words (data/bbiq-iq.txt) in channel A and raises its armed and trigger events.
+                const string G = "SacqB2BBIQGenerator", Rx = "BBIQReceiverApiWrapper.ReceiverApi";
+                Assert.Equal(new[] { "done", "True", "True", "sacqReturnOK", "done", "sacqReturnOK", "done", "sacqReturnOK", "True", "True", "True" },
+                    TestHost.Run(hardwareManager, Rx + ".Channels[0].Put(<data/bbiq-iq.txt)", G + ".EarlyConfigure(@bbiqConfig,@bbiqResult)",
+                        G + ".LateConfigure(@abort)", G + ".SetupTrigger(@abort)", Rx + ".RaiseEvent(TriggerArmedA)", G + ".ArmTrigger(@abort)",
+                        Rx + ".RaiseEvent(TriggerA)", G + ".VerifyTrigger(@abort)", G + ".AutoRetrieval(@abort)", G + ".PostAcquire()", G + ".DoneWithHw()"));
                 B2Receiver receiver = (B2Receiver)hardwareManager.GetHardware("B2Receiver", null);
-                SacqBBIQConfig config = new SacqBBIQConfig();
-                config.ReceiverChannelConfigArray[0].ChannelDataInput = InputModeEnum.MeasurementCapture;
-                config.ReceiverChannelConfigArray[0].SampleRate = 200e6;
-                config.ReceiverChannelConfigArray[0].BlockSize = 1001;
-                config.ReceiverChannelConfigArray[1].ChannelDataInput = InputModeEnum.Off;
-                SacqBBIQResult result = new SacqBBIQResult { ReceiverChannelResultArray = new[] { Channel(1001), Channel(1001) } };
-                AbortHandler abort = new AbortHandler();
-
-                Assert.True(generator.EarlyConfigure(config, result));
-                Assert.True(generator.LateConfigure(abort));
-                Assert.Equal(SacqReturnCODE.sacqReturnOK, generator.SetupTrigger(abort));
-                // The board arms and triggers channel A.
-                Receiver board = ((ReceiverApiWrapper)hardwareManager.GetHardware("BBIQReceiverApiWrapper", null)).ReceiverApi;
-                board.RaiseEvent(ReceiverEvents.TriggerArmedA);
-                board.RaiseEvent(ReceiverEvents.TriggerA);
-                Assert.Equal(SacqReturnCODE.sacqReturnOK, generator.ArmTrigger(abort));
-                Assert.Equal(SacqReturnCODE.sacqReturnOK, generator.VerifyTrigger(abort));
-                Assert.True(generator.AutoRetrieval(abort));
-                Assert.True(generator.PostAcquire());
-
-                ReceiverChannel channelA = board.Channels[0];
+                ReceiverChannel channelA = ((ReceiverApiWrapper)hardwareManager.GetHardware("BBIQReceiverApiWrapper", null)).ReceiverApi.Channels[0];
                 Assert.Equal(new[] { true, false }, receiver.EnabledChannels);
-                Assert.Equal(100e6, channelA.SampleRate);
-                Assert.Equal(1001, channelA.BlockSize);
-                Assert.True(channelA.AutoDataOutput);
-                Assert.Equal(ReceiverChannel.DataSelection.MeasurementCaptureA, channelA.InputDataSelect);
-                SacqReceiverChannelResult a = result.ReceiverChannelResultArray[0];
-                Assert.Equal(new object[] { 100e6, 1001, 1e-8, false }, new object[] { a.SampleRate, a.AcquiredPoints, a.ReceiverSignal.SamplePeriod, a.OverLoadDetected });
-                Assert.False(result.ADCOverRange);
+                Assert.Equal(new object[] { 10e6, 8, true, ReceiverChannel.DataSelection.MeasurementCaptureA },
+                    new object[] { channelA.SampleRate, channelA.BlockSize, channelA.AutoDataOutput, channelA.InputDataSelect });
+                // The IQ pairs in volts (counts times the gain compensation 1/32768): a 0.5 V tone, 8 pairs a cycle.
+                Assert.Equal("[0.5, 0, 0.353546142578125, 0.353546142578125, 0, 0.5, -0.353546142578125, 0.353546142578125, -0.5, 0, -0.353546142578125, -0.353546142578125, 0, -0.5, 0.353546142578125, -0.353546142578125]",
+                    HadsExample.Program.RunStep(hardwareManager, "@bbiqResult.ReceiverChannelResultArray[0].ReceiverSignal.Data.Buffer"));
+                SacqReceiverChannelResult a = (SacqReceiverChannelResult)((SacqBBIQResult)((SacqB2BBIQGenerator)hardwareManager.GetHardware(G, null)).CurrentResult).ReceiverChannelResultArray[0];
+                Assert.Equal(new object[] { 10e6, 8, 1e-7, false }, new object[] { a.SampleRate, a.AcquiredPoints, a.ReceiverSignal.SamplePeriod, a.OverLoadDetected });
+
+                // Above the B2 limit (100 MS/s) the rate is clamped; an odd deep capture packed to 16 bits grows by one point.
+                SacqReceiverChannelConfig fast = new SacqReceiverChannelConfig { SampleRate = 200e6, BlockSize = 1001, DeepCapture = true };
+                Assert.Equal(100e6, receiver.LimitSampleRate(fast.SampleRate, false));
+                Assert.Equal(1002, receiver.LimitAcquiredPoints(fast, 100e6));
             }
             finally
             {

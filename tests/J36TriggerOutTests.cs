@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Agilent.CommonBaseband.HWControl;
 using Agilent.Physics;
 using HADS;
@@ -112,7 +113,41 @@ namespace HadsTests
         }
 
         [Fact]
-        public void SweptOutputsGoToTheToronadoRouterAndUnhandledDataTypesAreOnlyRecorded()
+        public void ABasebandTriggerOutIsRoutedByTheB2BoardThroughTheDigitalIfOutputs()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                // The start's @trigOutBBIQ (B2 TriggerArm of external trigger 1, inverted): the B2 board muxes
+                // external trigger 1 onto its arm gate out, the DIF's gate arm takes it from card-cage line 1
+                // (DifTrigMux.CardTrig1) and Trigger 1 Out passes it, enabled and inverted.
+                TestHost.Run(hardwareManager, "TriggerOutManager.SetupTrigger1Out(@trigOutBBIQ)");
+                string[] out1 = { "BBIQDigitalTrig1Mux", "BBIQTrig1OutMux", "DifExtExtGateArmMux", "DifTrgOutTriggerOneOutMux", "DifTrgOutTriggerOneOutEnable", "DifTrgOutTriggerOneOutPolarity" };
+                Assert.Equal(new ulong[] { (ulong)TriggerSourceMux.ExternalTrig, 23, 3, 23, 1, 1 }, out1.Select(name => Latch(hardwareManager, name)));
+
+                // The same type from the line trigger: the changed source routes the board's mux again.
+                TriggerOutManager manager = Get<TriggerOutManager>(hardwareManager, "TriggerOutManager");
+                TriggerOutType arm = (TriggerOutType)B2TriggerOutType.TriggerArm;
+                manager.SetupTrigger1Out(Config(TriggerOutConfig.TriggerOutDataType.BBIQ, TriggerSource.LineTriggerRising, arm, TriggerOutPolarity.Normal));
+                Assert.Equal(new ulong[] { (ulong)TriggerSourceMux.LineTrig_TriggerInLine, 23, 3, 23, 1, 0 }, out1.Select(name => Latch(hardwareManager, name)));
+                // A type the board does not know keeps the route and switches the output off.
+                manager.SetupTrigger1Out(Config(TriggerOutConfig.TriggerOutDataType.BBIQ, TriggerSource.LineTriggerRising, TriggerOutType.TriggerOutHardwareReset, TriggerOutPolarity.Normal));
+                Assert.Equal(new ulong[] { (ulong)TriggerSourceMux.LineTrig_TriggerInLine, 23, 3, 23, 0, 0 }, out1.Select(name => Latch(hardwareManager, name)));
+
+                // Trigger done on output 2 passes the sweep trigger gate through the board's second muxes
+                // and the DIF's gate trigger on card-cage line 2.
+                manager.SetupTrigger2Out(Config(TriggerOutConfig.TriggerOutDataType.BBIQ, TriggerSource.ExternalTrigger1Rising, (TriggerOutType)B2TriggerOutType.TriggerDone, TriggerOutPolarity.Normal));
+                Assert.Equal(new ulong[] { (ulong)TriggerSourceMux.Sweep_Trig_, 24, 4, 24, 1 },
+                    new[] { "BBIQDigitalTrig2Mux", "BBIQTrig2OutMux", "DifExtExtGateTrigMux", "DifTrgOutTriggerTwoOutMux", "DifTrgOutTriggerTwoOutEnable" }.Select(name => Latch(hardwareManager, name)));
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void SweptOutputsGoToTheToronadoRouterAndThePxiOutIsIgnoredWithoutIt()
         {
             HardwareManager hardwareManager = TestHost.Start();
             try
@@ -126,12 +161,6 @@ namespace HadsTests
                 manager.SetupTrigger2Out(Config(TriggerOutConfig.TriggerOutDataType.SweptBuckets, TriggerSource.InternalSweep, TriggerOutType.Measuring, TriggerOutPolarity.Normal));
                 Assert.Equal((ulong)TriggerOutRouter.TrigOutputMux.SweepTrigInput, Latch(hardwareManager, "DifTrgOutTriggerTwoOutMux"));
                 Assert.Equal(0ul, Latch(hardwareManager, "DifTrgOutTriggerTwoOutEnable"));
-
-                // No BBIQ router in this instrument: nothing is written, the request is kept.
-                TriggerOutConfig bbiq = Config(TriggerOutConfig.TriggerOutDataType.BBIQ, TriggerSource.InternalSweep, TriggerOutType.InternalSweep, TriggerOutPolarity.Invert);
-                manager.SetupTrigger1Out(bbiq);
-                Assert.Equal(0ul, Latch(hardwareManager, "DifTrgOutTriggerOneOutPolarity"));
-                Assert.Equal(bbiq, manager.CurrentTrigger1OutConfig);
 
                 // The PXI trigger out is ignored on an instrument without it.
                 TriggerOutConfig pxi = Config(TriggerOutConfig.TriggerOutDataType.SweptBuckets, TriggerSource.InternalSweep, TriggerOutType.InternalSweep, TriggerOutPolarity.Invert);
