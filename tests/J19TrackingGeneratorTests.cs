@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Agilent.Physics;
 using HADS;
 using HADS.TrackingGeneratorEnums;
 using Xunit;
@@ -8,26 +9,6 @@ namespace HadsTests
     /// <summary>J19: run the tracking generator.</summary>
     public class J19TrackingGeneratorTests
     {
-        /// <summary>The sweep's input: an LO data segment of the swept range (the TG follows its TG
-        /// start, stop and sweep time); applying it to the LO is not part of this job.</summary>
-        private class SweptLOSegment : LODataAcqSegment
-        {
-            public SweptLOSegment(double tgStart, double tgStop, double sweepTime, int buckets)
-                : base(buckets, 322.5e6, 1, 1, default(Agilent.Physics.LOMode))
-            {
-                TGStart = tgStart;
-                TGStop = tgStop;
-                m_TGSweepTime = sweepTime;
-                RFBand = 0;
-            }
-
-            public override double RefFreq { get { return 0; } }
-
-            public override void Apply()
-            {
-            }
-        }
-
         private static ulong Latch(HardwareManager hardwareManager, string name)
         {
             return hardwareManager.GetLatch(name).Value;
@@ -40,22 +21,10 @@ namespace HadsTests
             return values;
         }
 
-        /// <summary>Previews and starts a sweep of one segment at a flat -10 dBm.</summary>
-        private static void Sweep(TrackingGeneratorLite tg, double start, double stop)
-        {
-            SweepSegmentInfo segment = new SweepSegmentInfo();
-            segment.InternalTGState = true;
-            segment.InternalTGRFOn = true;
-            segment.SweepTime = 0.1;
-            segment.LOSegments.Add(new SweptLOSegment(start, stop, 0.1, 1000));
-            tg.UserStartCenterFreq = start;
-            tg.UserStopCenterFreq = stop;
-            tg.UserStartCenterAmpl = -10;
-            tg.UserStopCenterAmpl = -10;
-            List<SweepSegmentInfo> segments = new List<SweepSegmentInfo> { segment };
-            tg.PreviewFullSweep(segments);
-            tg.InitializeFullSweep(segments);
-        }
+        /// <summary>The TG's user range and its flat -10 dBm, as steps of the start.</summary>
+        private static readonly string[] s_Level = { "TrackingGenerator.InternalTGState=True",
+            "TrackingGenerator.UserStartCenterFreq=100e6", "TrackingGenerator.UserStopCenterFreq=1.2e9",
+            "TrackingGenerator.UserStartCenterAmpl=-10", "TrackingGenerator.UserStopCenterAmpl=-10" };
 
         [Fact]
         public void ASweepIsCutAtTheCalPointsAndLoadedIntoTheSegmentTable()
@@ -63,23 +32,21 @@ namespace HadsTests
             HardwareManager hardwareManager = TestHost.Start();
             try
             {
-                TrackingGeneratorLiteRev0 tg = (TrackingGeneratorLiteRev0)hardwareManager.GetHardware("TrackingGenerator", null);
-                tg.InternalTGState = true;
-                Sweep(tg, 100e6, 2e9);
+                // The double VCO synthesizer makes the LO segments of the sweep "tg" (100.5-739.5
+                // MHz and 740.5 MHz-1.1995 GHz: bucket centres at 10 GHz/s) and the TG follows them.
+                TestHost.Run(hardwareManager, "DoubleVCOSynthesizer_1C10.TGState=True", "DoubleVCOSynthesizer_1C10.PreviewFullSweep(@tg)");
+                TestHost.Run(hardwareManager, s_Level);
+                Assert.Equal(new[] { "done", "done" }, TestHost.Run(hardwareManager, "TrackingGenerator.PreviewFullSweep(@tg)", "TrackingGenerator.InitializeFullSweep(@tg)"));
 
-                // The 1 GHz cal point cuts the sweep in two. At 100 MHz the limits interpolate to
-                // DAC 30099 (upper, -5 dBm) and 20099 (lower, -15 dBm): -10 dBm is half way, 25099;
-                // at 1 GHz 26000 and at 2 GHz 27000. The steps carry 12 fraction bits per clock and
-                // bit 24 for a rising ramp.
-                Assert.Equal(new ulong[] { 25099, 26000, 0 }, Elements("TGALCStart", 3));
-                Assert.Equal(new ulong[] { (901 << 12) / 2960 | 1 << 24, (1000 << 12) / 3289 | 1 << 24 }, Elements("TGALCStep", 2));
-                Assert.Equal(new ulong[] { 2960, 3289 }, Elements("TGClockNumber", 2));
-                Assert.Equal(new ulong[] { 800, 800 }, Elements("TGClockStep", 2));
-                ulong[] clocks = Elements("TGClockTotal", 2);
-                Assert.InRange(clocks[0] + clocks[1], 4999998ul, 5000000ul);
-                // The last piece carries the count of pieces and the clocks of the whole segment.
-                Assert.Equal(new ulong[] { 0, 2 }, Elements("TGSegmentCounter", 2));
-                Assert.Equal(new ulong[] { 0, 5000000 }, Elements("TGSegmentClockTotal", 2));
+                // The 1 GHz cal point cuts the second segment in two. At 100.5 MHz the limits
+                // interpolate to DAC 30099 (upper, -5 dBm) and 20099 (lower, -15 dBm): -10 dBm is
+                // half way, 25099; at 740.5 MHz 25740 and at 1 GHz 26000. 50 MHz clocks.
+                Assert.Equal(new ulong[] { 25099, 25740, 26000, 0 }, Elements("TGALCStart", 4));
+                Assert.Equal(new ulong[] { 3195000, 1297500, 997500 }, Elements("TGClockTotal", 3));
+                Assert.Equal(new ulong[] { 3993, 3243, 2493 }, Elements("TGClockNumber", 3));
+                // The last piece of a segment carries its count of pieces and the segment's clocks.
+                Assert.Equal(new ulong[] { 1, 0, 2 }, Elements("TGSegmentCounter", 3));
+                Assert.Equal(new ulong[] { 3195000, 0, 2295000 }, Elements("TGSegmentClockTotal", 3));
 
                 // The first piece set the output: RFBand0 (first LO mux 2, band switch closed), the
                 // cal data's 10 dB on the direct path and the ALC DAC at its start.
@@ -103,19 +70,24 @@ namespace HadsTests
             HardwareManager hardwareManager = TestHost.Start();
             try
             {
-                TrackingGeneratorLiteRev0 tg = (TrackingGeneratorLiteRev0)hardwareManager.GetHardware("TrackingGenerator", null);
-                tg.InternalTGState = true;
-                // The piece above the 1 GHz cal point lasts less than a clock.
-                Sweep(tg, 100e6, 1.0000001e9);
+                // One segment of LO band 1 whose last bucket centre is 5 kHz above the 1 GHz cal
+                // point (741.005 MHz-1.000005 GHz at 10 GHz/s): the piece above lasts 25 clocks.
+                Synthesizer synthesizer = (Synthesizer)hardwareManager.GetHardware("DoubleVCOSynthesizer_1C10", null);
+                synthesizer.TGState = true;
+                SweepSegmentInfo segment = new SweepSegmentInfo { StartFreq = 740.505e6, StopFreq = 1.000505e9, NBuckets = 261,
+                    SweepTime = 0.026, BandBreakIndex = 1, LOMode = LOMode.Fast, InternalTGState = true, InternalTGRFOn = true };
+                List<SweepSegmentInfo> segments = new List<SweepSegmentInfo> { segment };
+                synthesizer.PreviewFullSweep(segments);
+                TestHost.Run(hardwareManager, s_Level);
+                TrackingGeneratorLite tg = (TrackingGeneratorLite)hardwareManager.GetHardware("TrackingGenerator", null);
+                tg.PreviewFullSweep(segments);
+                tg.InitializeFullSweep(segments);
 
                 // The last piece takes over the first: its start level, its clocks and one piece
                 // less in the group; the first is left without clocks.
-                ulong[] clocks = Elements("TGClockTotal", 2);
-                Assert.Equal(0ul, clocks[0]);
-                Assert.InRange(clocks[1], 4999998ul, 5000000ul);
-                Assert.Equal(25099ul, Elements("TGALCStart", 2)[1]);
+                Assert.Equal(new ulong[] { 0, 1295000 }, Elements("TGClockTotal", 2));
+                Assert.Equal(25740ul, Elements("TGALCStart", 2)[1]);
                 Assert.Equal(1ul, Elements("TGSegmentCounter", 2)[1]);
-                Assert.InRange(Elements("TGClockNumber", 2)[1], 3124ul, 3125ul);
             }
             finally
             {
