@@ -150,5 +150,33 @@ namespace HadsTests
                 hardwareManager.ShutdownHardware();
             }
         }
+
+        [Fact]
+        public void TheScarletReceiverOpensItsDriverAndReadsItsRegistersAndSystemMonitor()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                // Bind opened \\.\ScarletDIF; the system monitor's temperature word 0x9C40 is
+                // 501.37 * 40000 / 65536 - 273.67 = 32.34 degrees. Its set-up keeps the config; no
+                // data moves.
+                string[] results = TestHost.Run(hardwareManager, "ScarletDIFReceiver.ValidHardware", "ScarletDIFReceiver.FPGARevision",
+                    "ScarletDIFReceiver.DateCode", "ScarletDIFReceiver.SetupReceiver(@adcConfig)", "ScarletDIFReceiver.GetData(null,16,true,@abort)",
+                    "ScarletDIFReceiver.ScarletDIFTemperature");
+                Assert.Equal(new[] { "True", "258", "539166229", "True", "False" }, results.Take(5));
+                Assert.Equal(32.342, double.Parse(results[5], System.Globalization.CultureInfo.InvariantCulture), 3);
+
+                // A driver that does not open leaves the receiver without hardware.
+                ScarletDIFReceiver receiver = (ScarletDIFReceiver)hardwareManager.GetHardware("ScarletDIFReceiver", null);
+                receiver.DriverName = "none";
+                receiver.Bind(hardwareManager);
+                Assert.False(receiver.ValidHardware);
+                Assert.False(receiver.GetData(null, 16, true, null));
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using Agilent.CommonBaseband.HWControl;
-using NativeWrapper = Agilent.Physics.NativeWrapper;
 
 namespace HADS.SigAcq
 {
