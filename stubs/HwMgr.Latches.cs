@@ -1,5 +1,6 @@
 // Stand-in for the host framework's latch layer (namespace HwMgr.Latches): a latch is a block of
-// memory that keeps what is written to it and reads it back; no instrument is reached.
+// memory that keeps what is written to it and reads it back (a capture latch holds the capture of the mode
+// that a write to its select latch chose); no instrument is reached.
 using System;
 using System.Threading;
 
@@ -69,7 +70,16 @@ namespace HwMgr.Latches
             }
         }
 
-        private bool WriteScalar(ulong value) { return Write(0, value, Math.Min(8, ContinuousDataStream ? m_Data.Length : NumBytes)); }
+        /// <summary>Raised after a scalar write, with the value written (a capture latch follows its select latch by it).</summary>
+        internal event Action<ulong> Written;
+
+        private bool WriteScalar(ulong value)
+        {
+            bool ok = Write(0, value, Math.Min(8, ContinuousDataStream ? m_Data.Length : NumBytes));
+            if (ok && Written != null)
+                Written(value);
+            return ok;
+        }
         private bool ReadScalar(out ulong value) { return Read(0, out value, Math.Min(8, ContinuousDataStream ? m_Data.Length : NumBytes)); }
 
         public bool Set(byte value) { return WriteScalar(value); }
@@ -180,6 +190,42 @@ namespace HwMgr.Latches
                 m_Cancelled = true;
                 Monitor.PulseAll(m_Sync);
             }
+        }
+    }
+
+    /// <summary>
+    /// A board's debug capture register (devices file: &lt;CaptureLatch name bytes address value select mask&gt; with
+    /// &lt;Capture mode value/&gt; children): it holds what the board captured in the mode last selected. A write to
+    /// the select latch with a bit of mask set selects the mode (the value written and mask); the latch then holds
+    /// that mode's capture, or its own value in a mode with none. Other writes leave the mode as it is.
+    /// </summary>
+    public class CaptureLatch : Latch
+    {
+        private readonly ulong m_Value;
+        private readonly ulong m_Mask;
+        private readonly System.Collections.Generic.Dictionary<ulong, ulong> m_Captures;
+
+        public CaptureLatch(string name, int numBytes, int address, ulong value, string select, ulong mask, System.Collections.Generic.Dictionary<ulong, ulong> captures)
+            : base(name, numBytes, 1, address, false, false)
+        {
+            m_Value = value;
+            m_Mask = mask;
+            m_Captures = captures;
+            Select = select;
+        }
+
+        /// <summary>The name of the latch whose writes select the capture mode.</summary>
+        public string Select { get; }
+
+        /// <summary>Follows the writes of the select latch.</summary>
+        internal void Follow(Latch select)
+        {
+            select.Written += written =>
+            {
+                ulong capture;
+                if ((written & m_Mask) != 0)
+                    Set(m_Captures.TryGetValue(written & m_Mask, out capture) ? capture : m_Value);
+            };
         }
     }
 

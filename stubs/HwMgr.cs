@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Xml.Linq;
 
 namespace HwMgr
@@ -52,7 +53,8 @@ namespace HwMgr
 
         /// <summary>
         /// Reads the devices file: &lt;Devices&gt; holds &lt;Latch name bytes elements address value
-        /// stream float/&gt;, &lt;EepromLatch name bytes header text file/&gt; (text or file: the content
+        /// stream float/&gt;, &lt;CaptureLatch name bytes address value select mask&gt; (with &lt;Capture mode value/&gt;
+        /// children: see CaptureLatch), &lt;EepromLatch name bytes header text file/&gt; (text or file: the content
         /// it holds) and &lt;JtagPort name clock/&gt; elements, the bridges to embedded cards
         /// (&lt;BridgeDevice name suffix path/&gt; with &lt;Channel name file/&gt; children, GetPciDeviceExtension),
         /// the driver devices (&lt;DriverDevice path sourceLatch heldInterrupts/&gt; with &lt;Capture source
@@ -131,7 +133,7 @@ namespace HwMgr
                     m_SourceEntries.Add(e);
                     continue;
                 }
-                if (e.Name.LocalName != "Latch" && e.Name.LocalName != "EepromLatch" && e.Name.LocalName != "JtagPort")
+                if (e.Name.LocalName != "Latch" && e.Name.LocalName != "EepromLatch" && e.Name.LocalName != "JtagPort" && e.Name.LocalName != "CaptureLatch")
                     continue;
                 if (string.IsNullOrEmpty(name))
                 {
@@ -160,13 +162,27 @@ namespace HwMgr
                     m_EepromLatches.Add(eeprom);
                     continue;
                 }
-                var latch = new global::HwMgr.Latches.Latch(name, bytes, ReadInt(e, "elements", 1), ReadInt(e, "address", 0),
-                    (bool?)e.Attribute("stream") ?? false, (bool?)e.Attribute("float") ?? false);
+                var captures = new Dictionary<ulong, ulong>();
+                foreach (XElement capture in e.Elements("Capture"))
+                    captures[(ulong)ReadLong(capture, "mode")] = (ulong)ReadLong(capture, "value");
+                var latch = e.Name.LocalName == "CaptureLatch"
+                    ? new global::HwMgr.Latches.CaptureLatch(name, bytes, ReadInt(e, "address", 0), e.Attribute("value") == null ? 0 : (ulong)ReadLong(e, "value"),
+                        (string)e.Attribute("select"), (ulong)ReadLong(e, "mask"), captures)
+                    : new global::HwMgr.Latches.Latch(name, bytes, ReadInt(e, "elements", 1), ReadInt(e, "address", 0),
+                        (bool?)e.Attribute("stream") ?? false, (bool?)e.Attribute("float") ?? false);
                 if (e.Attribute("value") != null)
                     latch.Set((ulong)ReadLong(e, "value"));
                 if (e.Parent != null && e.Parent.Attribute("vendorId") != null && e.Parent.Attribute("deviceId") != null)
                     latch.DeviceIdentity = (uint)ReadLong(e.Parent, "vendorId") | ((uint)ReadLong(e.Parent, "deviceId") << 16);
                 m_Latches.Add(latch);
+            }
+            // A capture latch follows the writes of its select latch.
+            foreach (var capture in m_Latches.OfType<global::HwMgr.Latches.CaptureLatch>())
+            {
+                if (GetLatch(capture.Select) != null)
+                    capture.Follow(GetLatch(capture.Select));
+                else
+                    m_ErrorList.Add("HwMgr.HardwareManager.Build() - no select latch " + capture.Select + " for " + capture.Name);
             }
         }
 

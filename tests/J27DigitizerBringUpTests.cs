@@ -47,18 +47,20 @@ namespace HadsTests
         }
 
         [Fact]
-        public void AHighPowerStartPowersTheAdcThroughThePSoCAndStopsAtTheDataReceiverAlignment()
+        public void AHighPowerStartPowersTheAdcThroughThePSoCAndAlignsTheDataReceiver()
         {
             HardwareManager hardwareManager = TestHost.Start("hardware.Aif255PowerUp.xml");
             Aif255PSoCControl psoc = Get<Aif255PSoCControl>(hardwareManager, "Aif255PSoCControl");
-            Aif255Initialization board = Get<Aif255Initialization>(hardwareManager, "Aif255Initialization_2");
+            Aif255DataReceiver receiver = Get<Aif255DataReceiver>(hardwareManager, "Aif255DataReceiver");
             try
             {
                 // The start left the board at medium power: FPGA networked, clock outputs off.
                 Assert.Equal(PSoCRunStates.FPGA_Networked, psoc.CurrentPSoCRunState);
                 Assert.Equal(0xAul, Latch(hardwareManager, "Aif255ClkAD9510ClockOutput0Level"));
+                Assert.False(receiver.Initialized);
 
-                board.Initialize(Aif255PowerStates.HighPower, Aif255ClockSources.FrequencyReference);
+                Assert.Equal(new[] { "done", "True" }, TestHost.Run(hardwareManager,
+                    "Aif255Initialization_2.Initialize(HighPower,FrequencyReference)", "Aif255Initialization_2.Initialized"));
                 Assert.Equal(PSoCRunStates.ADC_Power_On, psoc.CurrentPSoCRunState);
                 Assert.True(Get<Aif255ClockDistribution>(hardwareManager, "Aif255ClockDistribution").Initialized);
                 Assert.Equal(0x8ul, Latch(hardwareManager, "Aif255ClkAD9510ClockOutput0Level"));
@@ -66,11 +68,16 @@ namespace HadsTests
                 // The clock alignment reached the timing register; the background calibration is off.
                 Assert.NotEqual(0ul, Latch(hardwareManager, "ManzanitaAnalogTiming"));
                 Assert.Equal(0ul, Latch(hardwareManager, "Aif255PsocDbgCalControl"));
-                // The ports' captures hold the bit alignment pattern, which the word alignment
-                // check finds unaligned; the receiver gives up after its retries.
-                Assert.False(Get<Aif255DataReceiver>(hardwareManager, "Aif255DataReceiver").Initialized);
-                Assert.False(board.Initialized);
-                Assert.Contains(HadsErrorBuilder.Instance.Reports, r => r.Contains("Data receiver failed to initialize"));
+                // The ports captured the training pattern in bit alignment and one word on every lane in
+                // word alignment: the receiver aligned and feeds the data bus.
+                Assert.True(receiver.Initialized);
+                Assert.Equal(1ul, Latch(hardwareManager, "Aif255RxDataBusControl"));
+                Assert.DoesNotContain(HadsErrorBuilder.Instance.Reports, r => r.Contains("Data receiver failed to initialize"));
+
+                // Channels of a pair that differ fail the channel alignment.
+                hardwareManager.GetLatch("Aif255RxDataRxDebug2").Set(0x152A2A15u);
+                Assert.False(receiver.RunAlignChecks());
+                Assert.Contains(HadsErrorBuilder.Instance.Reports, r => r.Contains("Channel Align Error Detected: 4"));
             }
             finally
             {
