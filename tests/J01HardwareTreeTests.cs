@@ -30,6 +30,25 @@ namespace HadsTests
         }
 
         [Fact]
+        public void InitRunsOnceAndReInitOnlyAfterAReBindThatAsksForIt()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                // The licence reporter warns at its Init; its ReBind asks for a re-init, which warns again.
+                HadsErrorBuilder.Instance.Clear();
+                Assert.Equal(new[] { "done" }, TestHost.Run(hardwareManager, "HardwareManager.InitHardware()"));
+                Assert.Empty(HadsErrorBuilder.Instance.ConstructionReports);
+                TestHost.Run(hardwareManager, "HardwareManager.ReBindHardware()", "HardwareManager.InitHardware()", "HardwareManager.InitHardware()");
+                Assert.Single(HadsErrorBuilder.Instance.ConstructionReports);
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void ConstructionReportsUnknownAbstractAndNonHardwareTypesAndSkipsThem()
         {
             HadsErrorBuilder.Instance.Clear();

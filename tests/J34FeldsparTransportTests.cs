@@ -320,5 +320,42 @@ namespace HadsTests
                 hardwareManager.ShutdownHardware();
             }
         }
+
+        [Fact]
+        public void TheCardThatReportsIsPrimaryAndTheSorterPutsItFirstOnceTheDataReceiverIsUp()
+        {
+            HardwareManager hardwareManager = TestHost.Start("hardware.DualWbdif.xml");
+            Func<int, byte> idEeprom = slot =>
+            {
+                byte[] data = new byte[4];
+                HwMgr.HardwareManager.Instance.GetEepromLatch("DualWbdifIdEeprom_" + slot).Get(4, data, 0);
+                return data[0];
+            };
+            try
+            {
+                TestHost.Run(hardwareManager, "DualWbdifReceiverApiWrapper_0.InstantiateReceiverApi(Wideband)",
+                    "DualWbdifReceiverApiWrapper_1.InstantiateReceiverApi(Wideband)", "DualWbdifReceiverApiWrapper_1.ReceiverApi.RaiseEvent(NoOverloadStatusChanged)");
+                // Nothing is sorted while the AIF255 data receiver is down.
+                TestHost.Run(hardwareManager, "FeldsparDualWBDIFSorter.FindPrimary()");
+                Assert.Equal(0xFF, idEeprom(0));
+
+                HadsErrorBuilder.Instance.Clear();
+                TestHost.Run(hardwareManager, "Aif255DataReceiver.Initialize()", "FeldsparDualWBDIFSorter.FindPrimary()");
+                // The card in slot 1 reported its overload status: it is primary, and object _0 now.
+                Assert.Equal((byte)'S', idEeprom(0));
+                Assert.Equal((byte)'P', idEeprom(1));
+                Assert.Equal(new[] { "1", "0" }, TestHost.Run(hardwareManager,
+                    "DualWbdifReceiverApiWrapper_0.HardwareSuffix", "DualWbdifReceiverApiWrapper_1.HardwareSuffix"));
+                // The sort had the objects bound again, so the next initialisation re-initialises those
+                // that asked for it (the licence reporter warns again).
+                Assert.Empty(HadsErrorBuilder.Instance.ConstructionReports);
+                TestHost.Run(hardwareManager, "HardwareManager.InitHardware()");
+                Assert.Single(HadsErrorBuilder.Instance.ConstructionReports);
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
     }
 }
