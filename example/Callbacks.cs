@@ -34,6 +34,12 @@ namespace HadsExample
             Keep("AcquisitionComplete(" + currentAcq + ")");
         }
 
+        /// <summary>A PCIe hot-plug event of the monitored card (its action and identity).</summary>
+        public static void HotPlug(HADS.PcieHotPlugMonitor who)
+        {
+            Keep("HotPlug(" + string.Join(",", who.Action, who.SubsystemVendor, who.SubsystemDevice, who.Class, who.Vendor, who.Device, who.Enumerator) + ")");
+        }
+
         /// <summary>A list sequence is prepared (its control stream started, its trigger not yet armed).</summary>
         public static void SequencePrepared(object sender, EventArgs args)
         {

@@ -10,6 +10,9 @@
 // ends the message (an out-of-band 1) and then exits with 0, or until the host closes the pipe.
 // <Data channel="0|1" samples="file"/> fills a data FIFO of the card with the 32-bit words of a file
 // (decimal or 0x hex, separated by white space or commas; '#' starts a comment).
+// <Send channel="name">text</Send> sends the text on a channel of the bridge at the start (a hot-plug
+// message); with priority="n" it is a syslog record: the priority byte and the text's length (4 bytes)
+// come first, and the end of the run prints how much of the channel the host left unread.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -38,6 +41,15 @@ namespace HadsExample
         /// <summary>The shell commands the card was sent, oldest first.</summary>
         public List<string> Commands { get; } = new List<string>();
 
+        /// <summary>The channels the card sent syslog records on.</summary>
+        public List<string> Records { get; } = new List<string>();
+
+        /// <summary>The bytes the card sent on the channel that the host has not read.</summary>
+        public int Unread(string channel)
+        {
+            return m_Bridge.CardChannel(channel).Unread;
+        }
+
         /// <summary>The scripts started last, by bridge name.</summary>
         public static Dictionary<string, CardScript> Running { get; } = new Dictionary<string, CardScript>();
 
@@ -58,6 +70,16 @@ namespace HadsExample
                     script.m_Commands.Add(new KeyValuePair<string, XElement>((string)command.Attribute("text"), command));
                 foreach (XElement data in card.Elements("Data"))
                     bridge.CardWriteData((int)data.Attribute("channel"), ReadWords(Path.Combine(Path.GetDirectoryName(path), (string)data.Attribute("samples"))));
+                foreach (XElement send in card.Elements("Send"))
+                {
+                    byte[] text = Encoding.ASCII.GetBytes(send.Value.Trim());
+                    if (send.Attribute("priority") != null)
+                    {
+                        text = new[] { (byte)(int)send.Attribute("priority") }.Concat(BitConverter.GetBytes(text.Length)).Concat(text).ToArray();
+                        script.Records.Add((string)send.Attribute("channel"));
+                    }
+                    bridge.CardChannel((string)send.Attribute("channel")).CardWrite(text);
+                }
                 Running[name] = script;
                 Thread thread = new Thread(script.Run) { IsBackground = true, Name = "Card " + name };
                 thread.Start();

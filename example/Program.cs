@@ -18,6 +18,8 @@
 // steps. The embedded cards behind the bridges answer as card.Example.xml says (CardScript); the
 // commands they got and the files they received are printed at the end. A callback (a
 // delegate-typed member or argument) is named by a method of Callbacks, which prints each call.
+// An argument of a hardware type names a hardware object; "@name.Key" reads the entry Key of a
+// table that a call gave back.
 using System;
 using System.ComponentModel;
 using System.IO;
@@ -108,6 +110,7 @@ namespace HadsExample
             if (RegistryAccess.Instance.GetSAPhysicsRegistryValue("HardwarePath") == null)
                 Environment.SetEnvironmentVariable("HADS_HardwarePath", dir);
             HardwareManager hardwareManager = new HardwareManager();
+            s_HardwareManager = hardwareManager;
             // The host hands in the installed option codes; this example has none.
             string[] options = new string[0];
             hardwareManager.BuildHardware(dir, "Example", options, new Agilent.Test.Physics.HardwareDiscoveryRequirementsFactory(), 0);
@@ -247,18 +250,28 @@ namespace HadsExample
                 int index = int.Parse(memberName.Substring(bracket + 1, memberName.Length - bracket - 2), System.Globalization.CultureInfo.InvariantCulture);
                 return Show(((System.Collections.IList)GetMember(target, memberName.Substring(0, bracket)))[index]);
             }
+            // "@name.Key" reads the entry Key of a table (a Hashtable a call gave back).
+            if (equals < 0 && target is System.Collections.IDictionary && ((System.Collections.IDictionary)target).Contains(memberName))
+                return Show(((System.Collections.IDictionary)target)[memberName]);
             MemberInfo member = target.GetType().GetMember(memberName, flags).First();
             Type memberType = member is PropertyInfo ? ((PropertyInfo)member).PropertyType : ((FieldInfo)member).FieldType;
-            if (equals > 0)
+            try
             {
-                object value = Convert(rest.Substring(equals + 1), memberType);
-                if (member is PropertyInfo) ((PropertyInfo)member).SetValue(target, value);
-                else ((FieldInfo)member).SetValue(target, value);
+                if (equals > 0)
+                {
+                    object value = Convert(rest.Substring(equals + 1), memberType);
+                    if (member is PropertyInfo) ((PropertyInfo)member).SetValue(target, value);
+                    else ((FieldInfo)member).SetValue(target, value);
+                }
+                // A property that can only be set shows "done".
+                if (member is PropertyInfo && !((PropertyInfo)member).CanRead)
+                    return "done";
+                return Show(member is PropertyInfo ? ((PropertyInfo)member).GetValue(target) : ((FieldInfo)member).GetValue(target));
             }
-            // A property that can only be set shows "done".
-            if (member is PropertyInfo && !((PropertyInfo)member).CanRead)
-                return "done";
-            return Show(member is PropertyInfo ? ((PropertyInfo)member).GetValue(target) : ((FieldInfo)member).GetValue(target));
+            catch (TargetInvocationException ex)
+            {
+                throw ex.InnerException;
+            }
         }
 
         private static bool IsNewArray(string text)
@@ -284,10 +297,11 @@ namespace HadsExample
                     throw new ArgumentException(text + " is not a " + type.Name);
                 return calFile;
             }
-            // A signal source is named by its VISA address, as the source library's scan finds it.
-            if (type == typeof(Agilent.SAPhysics.ExternalSourceDriver.CompatibleSource))
+            // A signal source is named by its VISA address, as the source check finds it (an
+            // internal source "ILB::..." among the instrument's own, any other by the source library).
+            if (type == typeof(Agilent.SAPhysics.ExternalSourceDriver.CompatibleSource) && text != "null")
             {
-                Agilent.SAPhysics.ExternalSourceDriver.CompatibleSource source = Agilent.Physics.Attributes.SourceInfoUtility.CheckCompatibleSource(text);
+                Agilent.SAPhysics.ExternalSourceDriver.CompatibleSource source = ((SourceCheck)s_HardwareManager.GetHardware("SourceCheck", null)).CheckCompatibleSource(text);
                 if (source == null)
                     throw new ArgumentException("no compatible source at " + text);
                 return source;
@@ -306,6 +320,9 @@ namespace HadsExample
             // "null" is no object.
             if (text == "null" && !type.IsValueType)
                 return null;
+            // A hardware object is named by its name.
+            if (typeof(LogicalMeasHW).IsAssignableFrom(type))
+                return s_HardwareManager.GetHardware(text, null) ?? throw new ArgumentException("no hardware object " + text);
             // A segment of an array is written as the array.
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(ArraySegment<>))
                 return Activator.CreateInstance(type, Convert(text, type.GetGenericArguments()[0].MakeArrayType()));
@@ -338,8 +355,9 @@ namespace HadsExample
             return TypeDescriptor.GetConverter(type).ConvertFromInvariantString(text);
         }
 
-        // The folder of the start's files, and the segment lists of its sweeps file.
+        // The folder of the start's files, its hardware manager, and the segment lists of its sweeps file.
         private static string s_Dir;
+        private static HardwareManager s_HardwareManager;
         private static System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<SweepSegmentInfo>> s_Sweeps;
 
         /// <summary>
@@ -435,7 +453,7 @@ namespace HadsExample
             string name = open < 0 ? text : text.Substring(0, open);
             int index = open < 0 ? 0 : int.Parse(text.Substring(open + 1, text.IndexOf(']') - open - 1), System.Globalization.CultureInfo.InvariantCulture);
             if (s_ArgumentValues != null && s_ArgumentValues.ContainsKey(name))
-                return ((System.Collections.IList)s_ArgumentValues[name])[index];
+                return s_ArgumentValues[name] is System.Collections.IList ? ((System.Collections.IList)s_ArgumentValues[name])[index] : s_ArgumentValues[name];
             return ArgumentObjects(name)[index];
         }
 
@@ -508,6 +526,13 @@ namespace HadsExample
                     continue;
                 }
                 System.Collections.IList items = (System.Collections.IList)GetMember(target, list.LocalName);
+                // A list member that is still null (a segment's hardware list) is made here.
+                if (items == null)
+                {
+                    items = (System.Collections.IList)Activator.CreateInstance(memberType);
+                    if (member is PropertyInfo) ((PropertyInfo)member).SetValue(target, items);
+                    else ((FieldInfo)member).SetValue(target, items);
+                }
                 foreach (XmlElement item in list.ChildNodes.OfType<XmlElement>())
                     items.Add(BuildObject(item));
             }
@@ -563,7 +588,7 @@ namespace HadsExample
             }
         }
 
-        /// <summary>Prints the shell commands each scripted card got and the files it received.</summary>
+        /// <summary>Prints the shell commands each scripted card got, the files it received and what the host left unread of its syslog records.</summary>
         private static void PrintCards()
         {
             foreach (var card in CardScript.Running)
@@ -574,6 +599,8 @@ namespace HadsExample
                 lock (card.Value.Files)
                     foreach (var file in card.Value.Files)
                         Console.WriteLine("card " + card.Key + " file " + file.Key + ": " + BitConverter.ToString(file.Value.Take(64).ToArray()).Replace("-", "") + (file.Value.Length > 64 ? "... (" + file.Value.Length + " bytes)" : ""));
+                foreach (string channel in card.Value.Records.Distinct())
+                    Console.WriteLine("card " + card.Key + " " + channel + ": " + card.Value.Unread(channel) + " bytes unread");
             }
         }
 

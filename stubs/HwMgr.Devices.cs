@@ -285,8 +285,8 @@ namespace HwMgr.Devices
 
         /// <summary>
         /// A handle on a channel of the bridge. Fd is the handle's file: a pipe of the operating system
-        /// that gets a copy of the bytes the card sends once Fd was asked for (an invalid handle where
-        /// the system has no such file).
+        /// that gets a copy of the bytes the card sent that wait unread when Fd is first asked for and
+        /// of all it sends after (an invalid handle where the system has no such file).
         /// </summary>
         public partial class NonTransparentBridgeChannel : global::System.IDisposable
         {
@@ -393,6 +393,8 @@ namespace HwMgr.Devices
                                 m_File = global::System.IO.File.OpenHandle("/proc/self/fd/" + m_FileWriter.ClientSafePipeHandle.DangerousGetHandle(),
                                     global::System.IO.FileMode.Open, global::System.IO.FileAccess.Read, global::System.IO.FileShare.ReadWrite, global::System.IO.FileOptions.Asynchronous);
                                 m_FileWriter.DisposeLocalCopyOfClientHandle();
+                                byte[] waiting = ToHost.Waiting;
+                                m_FileWriter.Write(waiting, 0, waiting.Length);
                             }
                             catch (global::System.Exception)
                             {
@@ -419,6 +421,8 @@ namespace HwMgr.Devices
                 private readonly global::System.Collections.Generic.List<global::System.Action> m_Pending = new global::System.Collections.Generic.List<global::System.Action>();
 
                 public int Count { get { lock (this) return m_Bytes.Count; } }
+                /// <summary>The bytes that wait to be taken, left in place.</summary>
+                public byte[] Waiting { get { lock (this) return m_Bytes.ToArray(); } }
 
                 public void Add(byte[] data)
                 {

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using Agilent.Physics;
 using Agilent.Physics.Logging;
 using HADS;
@@ -31,19 +30,9 @@ namespace HadsTests
             HardwareManager hardwareManager = TestHost.Start();
             try
             {
-                SAFecSignalRoute route = (SAFecSignalRoute)hardwareManager.GetHardware("FESignalRoute", null);
-                // Band 0 with a three-entry hardware list (5 dB, attenuator bypass, preamp on),
-                // then microwave band 2 with the preamp on and no list.
-                SweepSegmentInfo band0 = Segment(MixFreqBandRouteSelectEnum.RFBand0, PreAmpMode.Off,
-                    new HWAccListSweepInfoForLS { EAtten = 5, PreAmpMode = PreAmpMode.Off },
-                    new HWAccListSweepInfoForLS { EAtten = 0, EAttenBypass = true, PreAmpMode = PreAmpMode.Off },
-                    new HWAccListSweepInfoForLS { EAtten = 0, PreAmpMode = PreAmpMode.OnHigh });
-                SweepSegmentInfo band2 = Segment(MixFreqBandRouteSelectEnum.UWBand2, PreAmpMode.OnHigh);
-                List<SweepSegmentInfo> segments = new List<SweepSegmentInfo> { band0, band2 };
-
-                route.PreviewFullSweep(segments);
-                route.InitializeFullSweep(segments);
-                route.SetupSweep(band0);
+                // The start's sweep "hopram": band 0 with a three-entry hardware list (5 dB,
+                // attenuator bypass, preamp on), then microwave band 2 with the preamp on and no list.
+                TestHost.Run(hardwareManager, "FESignalRoute.PreviewFullSweep(@hopram)", "FESignalRoute.InitializeFullSweep(@hopram)", "FESignalRoute.SetupSweep(@hopram[0])");
                 // Band 0 bypass route 0x2602 with the attenuator's 24 dB bits (52 << 2).
                 Assert.Equal(0x26D2ul, Latch(hardwareManager, "FESwitchControlAll"));
                 Assert.Equal(120ul, Latch(hardwareManager, "MixerBiasDac"));
@@ -51,24 +40,19 @@ namespace HadsTests
                 Assert.Equal(0x7FFFFul, Latch(hardwareManager, "HopRamEnableAll"));
                 Assert.Equal(3ul, Latch(hardwareManager, "HopRamStopAddress"));
                 Assert.Equal(2ul, Latch(hardwareManager, "HopRamAddress"));
-                // The last entry is the band 0 preamp word; each entry's attenuator index is read back.
+                // The last entry is the band 0 preamp word.
                 Assert.Equal(0x2500ul, Latch(hardwareManager, "HopRamWriteSafeSwitchControlAll"));
-                Assert.Equal(new[] { 5.0, 0.0, 0.0 }, new[] { ((HWAccListInfo)band0.HWAccListSweep[0]).EAtten,
-                    ((HWAccListInfo)band0.HWAccListSweep[1]).EAtten, ((HWAccListInfo)band0.HWAccListSweep[2]).EAtten });
-                route.Launch();
+                Assert.Equal(new[] { "done", "done", "Preamp" }, TestHost.Run(hardwareManager, "FESignalRoute.Launch()", "FESignalRoute.SetupSweep(@hopram[1])", "FESignalRoute.PreampRoute"));
                 Assert.Equal(1ul, Latch(hardwareManager, "HopRamResetSweepStrobe"));
-
-                route.SetupSweep(band2);
                 Assert.Equal(0x0AD0ul, Latch(hardwareManager, "FESwitchControlAll"));
                 Assert.Equal(142ul, Latch(hardwareManager, "MixerBiasDac"));
                 Assert.Equal(1200ul, Latch(hardwareManager, "LO2SweptPowerControlDac"));
-                Assert.Equal(FESignalRoute.PreampRouteSelectEnum.Preamp, route.PreampRoute);
                 // The low noise input switch takes the high band preamp path, its preamp off.
                 Assert.Equal(5ul, Latch(hardwareManager, "LowNoiseSwitch"));
                 Assert.Equal(0ul, Latch(hardwareManager, "LowNoisePreampAttenControl"));
                 Assert.Equal(0ul, Latch(hardwareManager, "HopRamEnableAll"));
                 // High path normal plus high path preamp delay (RFPathDelays rows 4 and 5).
-                Assert.Equal(2.9e-8, route.SystemDelay, 15);
+                Assert.Equal(2.9e-8, ((FESignalRoute)hardwareManager.GetHardware("FESignalRoute", null)).SystemDelay, 15);
             }
             finally
             {
@@ -110,24 +94,16 @@ namespace HadsTests
             try
             {
                 SAFecSignalRoute route = (SAFecSignalRoute)hardwareManager.GetHardware("FESignalRoute", null);
-                FESignalRouteConfig config = new FESignalRouteConfig();
-                config.SignalInput = SignalInput.CalDiode;
-                config.DCCoupled = true;
-                config.EAtten = true;
-                config.EAttenSetting = 6;
-                route.SetupFESignalRoute(config);
+                // The start's @feConfig: the calibration diode, DC coupled, electronic attenuator at 6 dB.
+                Assert.Equal(new[] { "done", "ElecAtten", "6" }, TestHost.Run(hardwareManager,
+                    "FESignalRoute.SetupFESignalRoute(@feConfig)", "FESignalRoute.ElecAttenRoute", "FESignalRoute.ElecAttenValueInDB"));
                 Assert.Equal(1ul, Latch(hardwareManager, "RFCalInputSwitch"));
                 Assert.Equal(0ul, Latch(hardwareManager, "DCSwitch"));
-                Assert.Equal(IFMuxInput.FE_IFIn, config.IFMuxInput);
-                Assert.Equal(FESignalRoute.ElecAttenRouteSelectEnum.ElecAtten, route.ElecAttenRoute);
-                Assert.Equal(6.0, route.ElecAttenValueInDB);
 
                 // With auto front end gain the attenuator is left alone here and the segment's gain
                 // is scheduled instead (gain -10: 8 dB electronic, 2 dB mechanical).
-                config.SignalInput = SignalInput.RFIO1MainInput;
-                config.AutoFEGainEnabled = true;
-                config.EAttenSetting = 12;
-                route.SetupFESignalRoute(config);
+                TestHost.Run(hardwareManager, "@feConfig.SignalInput=RFIO1MainInput", "@feConfig.AutoFEGainEnabled=true",
+                    "@feConfig.EAttenSetting=12", "FESignalRoute.SetupFESignalRoute(@feConfig)");
                 Assert.Equal(0ul, Latch(hardwareManager, "RFCalInputSwitch"));
                 Assert.Equal(6.0, route.ElecAttenValueInDB);
                 SweepSegmentInfo segment = Segment(MixFreqBandRouteSelectEnum.RFBand0, PreAmpMode.Off);

@@ -18,30 +18,23 @@ namespace HadsTests
             HardwareManager hardwareManager = TestHost.Start();
             try
             {
-                Aif255SignalRoute route = (Aif255SignalRoute)hardwareManager.GetHardware("WideBandAifSignalRoute", null);
                 Aif255NCOControl low = (Aif255NCOControl)hardwareManager.GetHardware("Aif255LowMixerNCOControl", null);
                 Aif255NCOControl high = (Aif255NCOControl)hardwareManager.GetHardware("Aif255HighMixerNCOControl", null);
-                IFPathSelection ifPath = new IFPathSelection(route, 0, new[] { 100e6, 250e6 });
-                AIFSignalRouteConfig config = new AIFSignalRouteConfig();
-                config.IFGain = 6;
-
-                config.DualIFSetting = AIFSignalRouteConfig.DualIFConfiguration.Single;
-                route.SetupIFSignalPath(ifPath, config);
+                // The start's @ifPath (first IFs 100 and 250 MHz) in single IF with 6 dB IF gain;
+                // the IF mode reads back what was written.
+                Assert.Equal(new[] { "0", "done", "IfInputToSignalPath", "6" }, TestHost.Run(hardwareManager, "WideBandAifSignalRoute.IfSignalRoute",
+                    "WideBandAifSignalRoute.SetupIFSignalPath(@ifPath,@aifSingle)", "WideBandAifSignalRoute.IfSignalRoute", "WideBandAifSignalRoute.IFGainAdjust"));
                 Assert.Equal(0ul, Latch(hardwareManager, "Aif255RxDspControl"));
                 // 100 MHz is 178956970.67 phase steps of 2.4 GHz / 2^32; the nearer step wins.
                 Assert.Equal(178956971ul, Latch(hardwareManager, "Aif255LowMixerNcoChannel1Offset"));
                 Assert.Equal(8ul * 178956971, Latch(hardwareManager, "Aif255LowMixerNcoPhaseIncrement"));
                 Assert.Equal(7ul * 178956971, Latch(hardwareManager, "Aif255LowMixerNcoChannel7Offset"));
                 Assert.Equal((ulong)Aif255IfSignalRoutes.IfInputToSignalPath, Latch(hardwareManager, "Aif255SignalPathModeWrite"));
-                Assert.Equal(6.0, route.IFGainAdjust);
 
-                // Dual IF takes the second IF; the mixers sit 205 bins / (1024 * sample period)
-                // either side of it.
-                config.DualIFSetting = AIFSignalRouteConfig.DualIFConfiguration.Dual;
-                config.SamplePeriod = 1e-6;
-                config.IFBW = 160e6;
-                route.SetupIFSignalPath(ifPath, config);
-                double delta = 205 / (512.0 * config.SamplePeriod * 2);
+                // Dual IF (@aifDual: 1 us sample period, 160 MHz IF bandwidth) takes the second IF;
+                // the mixers sit 205 bins / (1024 * sample period) either side of it.
+                TestHost.Run(hardwareManager, "WideBandAifSignalRoute.SetupIFSignalPath(@ifPath,@aifDual)");
+                double delta = 205 / (512.0 * 1e-6 * 2);
                 Assert.Equal(4ul, Latch(hardwareManager, "Aif255RxDspControl"));
                 Assert.Equal(250e6 - delta, low.CurrentFrequency);
                 Assert.Equal(250e6 + delta, high.CurrentFrequency);

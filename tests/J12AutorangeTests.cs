@@ -21,18 +21,13 @@ namespace HadsTests
             HardwareManager hardwareManager = TestHost.Start();
             try
             {
-                AutoLeveler leveler = (AutoLeveler)hardwareManager.GetHardware("AutoLeveler", null);
-                Hashtable settings = null;
-                // -5 dBm may see at most -5 dB of gain to stay under the -10 dBm mixer limit.
-                Assert.True(leveler.Level(-5, 1e9, RangingMode.RFRange, false, ref settings));
-                Assert.Equal(-10.0, settings["AutoFeGain"]);
-                Assert.Equal(false, settings["ExternalRxPreampOn"]);
-                Assert.Equal(0.0, settings["NominalPower"]);
-                // Base 12 dB plus 8 dB electronic and 2 dB mechanical attenuation.
-                Assert.Equal(22.0, settings["NoiseFigure"]);
-
-                GainScheduler scheduler = leveler.GainScheduler;
-                scheduler.Schedule((double)settings["AutoFeGain"]);
+                // -5 dBm may see at most -5 dB of gain to stay under the -10 dBm mixer limit; the
+                // settings table is kept under @levelSettings. The noise figure is the base 12 dB
+                // plus 8 dB electronic and 2 dB mechanical attenuation.
+                Assert.Equal(new[] { "True", "-10", "False", "0", "22", "done" }, TestHost.Run(hardwareManager,
+                    "AutoLeveler.Level(-5,1e9,RFRange,false,@levelSettings)", "@levelSettings.AutoFeGain", "@levelSettings.ExternalRxPreampOn",
+                    "@levelSettings.NominalPower", "@levelSettings.NoiseFigure", "AutoLeveler.GainScheduler.Schedule(-10)"));
+                GainScheduler scheduler = ((AutoLeveler)hardwareManager.GetHardware("AutoLeveler", null)).GainScheduler;
                 Assert.Equal(25ul, Latch(hardwareManager, "ElecAttenValue"));
                 Assert.Equal(1ul, Latch(hardwareManager, "MechAtten2Value"));
                 Assert.Equal(0ul, Latch(hardwareManager, "PreampSwitch"));

@@ -76,6 +76,9 @@ namespace HadsTests
                 lo.SetupSweep(segments[2]);
                 Assert.Equal(0ul, Latch(hardwareManager, "ExtLOSweepEnable"));
                 Assert.Equal(1234ul, Latch(hardwareManager, "LO2SweptPowerControlDac"));
+                // On an internal band the LO frequencies cannot be set; the start says why.
+                Assert.Equal("PathRouting: invalid at this time",
+                    Assert.Throws<System.Exception>(() => TestHost.Run(hardwareManager, "ExternalMixLo.StartFreq=5e9")).Message);
             }
             finally
             {

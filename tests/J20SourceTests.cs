@@ -73,18 +73,18 @@ namespace HadsTests
                 Assert.Equal("N900066402", tg.Model);
                 Assert.Null(sourceCheck.OpenSource(tg));
                 Assert.NotNull(sourceCheck.SourceCapability);
-                // With no driver the control calls do nothing and report nothing.
-                control.SelectedSource = tg;
-                control.RFOutputOn(true);
-                Assert.Equal(0, control.CurrentPoint);
-                Assert.Equal(0.0, control.GetSettleTimePerPointSecs(SourceTriggerSource.External1));
-                Assert.Equal(0.0, control.PreviewSettleTimePerPointSecs(tg, SourceTriggerSource.External1));
+                // Selected by its address as the start does: with no driver the control calls do
+                // nothing and report nothing.
+                Assert.Equal(new[] { "done", "done", "0", "0", "0" }, TestHost.Run(hardwareManager, "ExtSourceControl.SelectedSource=ILB::TG00017",
+                    "ExtSourceControl.RFOutputOn(true)", "ExtSourceControl.CurrentPoint", "ExtSourceControl.GetSettleTimePerPointSecs(External1)",
+                    "ExtSourceControl.PreviewSettleTimePerPointSecs(ILB::TG00017,External1)"));
 
                 // The mechanical attenuator warning comes when the range crosses the source's step.
                 CompatibleSource generator = sourceCheck.CheckCompatibleSource("GPIB0::19::INSTR");
                 Assert.True(control.PreviewMechAttenWarning(generator, -30, -10));
                 Assert.False(control.PreviewMechAttenWarning(generator, -19, -10));
-                Assert.Throws<Exception>(() => control.PreviewMechAttenWarning(null, -30, -10));
+                Assert.Equal("'selectedSource' parameter cannot be null",
+                    Assert.Throws<Exception>(() => TestHost.Run(hardwareManager, "ExtSourceControl.PreviewMechAttenWarning(null,-30,-10)")).Message);
                 Assert.Throws<Exception>(() => sourceCheck.OpenSource(null));
             }
             finally

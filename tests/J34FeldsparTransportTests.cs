@@ -222,6 +222,10 @@ namespace HadsTests
             HardwareManager hardwareManager = TestHost.Start();
             try
             {
+                // The start's card sent one record (card.Example.xml); the relay takes it off the channel.
+                HadsExample.CardScript card = HadsExample.CardScript.Running["WbdifBridge"];
+                Assert.Equal(new[] { "syslog-relay" }, card.Records);
+                WaitUntil(() => card.Unread("syslog-relay") == 0);
                 NonTransparentBridgeDevice.NonTransparentBridgeChannel log = Bridge().CardChannel("syslog-relay");
                 // An error record of 1300 bytes (read in pieces of 512) and a warning of 5 bytes.
                 log.CardWrite(new byte[] { 3 }.Concat(BitConverter.GetBytes(1300)).Concat(Enumerable.Repeat((byte)'e', 1300)).ToArray());
@@ -242,15 +246,16 @@ namespace HadsTests
             try
             {
                 FeldsparWBDIFHotPlugMonitor monitor = (FeldsparWBDIFHotPlugMonitor)hardwareManager.GetHardware("FeldsparWBDIFHotPlugMonitor", null);
-                PcieHotPlugMonitor notified = null;
-                ManualResetEventSlim done = new ManualResetEventSlim();
-                monitor.Monitor(who => { notified = who; done.Set(); });
-                Bridge().CardChannel("hotplug").CardWrite("NTB hotplug:remove 103C 1A2B 0b4000 8086 1234");
-                Assert.True(done.Wait(2000));
-                Assert.Same(monitor, notified);
-                Assert.Equal(new[] { "remove", "103C", "1A2B", "0b4000", "8086", "1234" },
-                    new[] { monitor.Action, monitor.SubsystemVendor, monitor.SubsystemDevice, monitor.Class, monitor.Vendor, monitor.Device });
-                Assert.Equal(PcieHotPlugMonitor.EnumeratorType.PciNTB, monitor.Enumerator);
+                // The start's card reported its removal (card.Example.xml); the host's callback gets it.
+                lock (HadsExample.Callbacks.Calls)
+                    HadsExample.Callbacks.Calls.Clear();
+                TestHost.Run(hardwareManager, "FeldsparWBDIFHotPlugMonitor.Monitor(HotPlug)");
+                WaitUntil(() => { lock (HadsExample.Callbacks.Calls) return HadsExample.Callbacks.Calls.Count == 1; });
+                Assert.Equal("HotPlug(remove,103C,1A2B,0b4000,8086,1234,PciNTB)", HadsExample.Callbacks.Calls[0]);
+                // Monitoring goes on: the next message is parsed and notified too.
+                Bridge().CardChannel("hotplug").CardWrite("NTB hotplug:add 103C 1A2B 0b4000 8086 1235");
+                WaitUntil(() => { lock (HadsExample.Callbacks.Calls) return HadsExample.Callbacks.Calls.Count == 2; });
+                Assert.Equal(new[] { "add", "1235" }, new[] { monitor.Action, monitor.Device });
             }
             finally
             {
