@@ -14,11 +14,12 @@ namespace Agilent.Physics.RFModel
     }
     public partial class IfBwTypes
     {
-        public static global::Agilent.Physics.RFModel.PossibleValues PossibleValues { get; set; }
+        public static global::Agilent.Physics.RFModel.PossibleValues PossibleValues { get; set; } = new global::Agilent.Physics.RFModel.PossibleValues();
     }
+    /// <summary>The model's IF bandwidth types: an explicit bandwidth is the digital IF's Gaussian filter.</summary>
     public partial class PossibleValues
     {
-        public global::HADS.IfBwTypeSELECT Explicit { get; set; }
+        public global::HADS.IfBwTypeSELECT Explicit { get; set; } = global::HADS.IfBwTypeSELECT.ifbwGAUSSIAN;
     }
     public partial class ReconSourceSelect
     {
@@ -27,12 +28,13 @@ namespace Agilent.Physics.RFModel
     public enum ResultRFPreselectorRouteTypes { RFPreselectionPath }
     public partial class SweptTriggerSource
     {
-        public static global::Agilent.Physics.RFModel.SweptTriggerSourcePossibleValues PossibleValues { get; set; }
+        public static global::Agilent.Physics.RFModel.SweptTriggerSourcePossibleValues PossibleValues { get; set; } = new global::Agilent.Physics.RFModel.SweptTriggerSourcePossibleValues();
     }
+    /// <summary>The model's swept trigger sources, as the sweep trigger names them.</summary>
     public partial class SweptTriggerSourcePossibleValues
     {
-        public global::Agilent.Physics.TriggerSource FreeRun { get; set; }
-        public global::Agilent.Physics.TriggerSource None { get; set; }
+        public global::Agilent.Physics.TriggerSource FreeRun { get; set; } = global::Agilent.Physics.TriggerSource.TriggerFreeRun;
+        public global::Agilent.Physics.TriggerSource None { get; set; } = global::Agilent.Physics.TriggerSource.None;
     }
 
 }

@@ -17,11 +17,10 @@ namespace Agilent.SAPhysics.DSPSignal
     {
     }
     /// <summary>A trace of buckets: one double per point.</summary>
-    public partial class BucketSignal : global::Agilent.SAPhysics.DSPSignal.Signal
+    public partial class BucketSignal : global::Agilent.SAPhysics.DSPSignal.DSPSignal
     {
         public BucketSignal(int acquisitionPoints, global::Agilent.SAPhysics.DSPSignal.SegmentedMemoryPool<double> segmentedMemoryPool) : base(1, DataType.Double, acquisitionPoints) { }
         public void CopyFrom(global::Agilent.SAPhysics.DSPSignal.BucketSignal arg0) { CopySignal(arg0); }
-        public double Xincrement { get; set; }
         public BucketSignal() : this(0, null) { }
     }
     public partial class BucketSignalData : global::Agilent.SAPhysics.DSPSignal.Data
@@ -85,8 +84,11 @@ namespace Agilent.SAPhysics.DSPSignal
     }
     /// <summary>The type of a signal's values; the names of one type share its value.</summary>
     public enum DataType { NormalizedReal, Float, ADCInt, Double, double_t = Double, float_t = Float, DoubleData = Double, Float64 = Double, Float32 = Float }
-    public partial class DSPSignal : global::Agilent.SAPhysics.DSPSignal.BucketSignal
+    /// <summary>A signal of points spaced Xincrement apart (the base of a trace of buckets).</summary>
+    public partial class DSPSignal : global::Agilent.SAPhysics.DSPSignal.Signal
     {
+        protected DSPSignal(int valuesPerPoint, global::Agilent.SAPhysics.DSPSignal.DataType dataType, int points) : base(valuesPerPoint, dataType, points) { }
+        public double Xincrement { get; set; }
     }
     /// <summary>A histogram: one count (int) per bin.</summary>
     public partial class HistogramSignal : global::Agilent.SAPhysics.DSPSignal.Signal

@@ -121,6 +121,33 @@ namespace HadsTests
             }
         }
         [Fact]
+        public void AT2BucketAcquisitionFromTheStartReadsTheBucketsBelowTheT2Gain()
+        {
+            HardwareManager hardwareManager = TestHost.Start("hardware.T2.xml");
+            try
+            {
+                const string G = "SacqBucketGenerator.";
+                Assert.IsType<SacqT2BucketGenerator>(hardwareManager.GetHardware("SacqBucketGenerator", null));
+                Assert.Equal(new[] { "done", "True", "True", "sacqReturnOK", "sacqReturnOK", "sacqReturnOK", "True", "True" }, TestHost.Run(hardwareManager,
+                    "@bucketResult.SetDataBufferSize(@bucketConfig)", G + "EarlyConfigure(@bucketConfig,@bucketResult)", G + "LateConfigure(@abort)",
+                    G + "SetupTrigger(@abort)", G + "ArmTrigger(@abort)", G + "VerifyTrigger(@abort)", G + "AutoRetrieval(@abort)", G + "DoneWithHw()"));
+
+                // The free-run sweep through the T2 sweep-trigger modes; the buckets of the driver's words
+                // (the Toronado trace -90 ... -20 ... -90 dBm) read 11.12 dB lower: the T2 path's extra gain.
+                Assert.Equal(1ul, Latch(hardwareManager, "T2DifExtSweepTrigMode"));
+                Assert.Equal(30000ul, Latch(hardwareManager, "DifTrgSweepLength"));
+                double[] trace = TestHost.Run(hardwareManager, "@bucketResult.Signal.Data.Buffer")[0].Trim('[', ']').Split(',')
+                    .Select(v => Math.Round(double.Parse(v, System.Globalization.CultureInfo.InvariantCulture), 3)).ToArray();
+                Assert.Equal(new double[] { -90, -90, -89, -80, -60, -20, -60, -80, -89, -90, -90 }.Select(l => Math.Round(l - 11.12, 3)), trace);
+                Assert.Equal((1e-3 / 11).ToString(System.Globalization.CultureInfo.InvariantCulture), TestHost.Run(hardwareManager, "@bucketResult.Signal.Xincrement")[0]);
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void FastSweepsAreCompensatedUpTo2Point5DBForTheNormalDetectorOnly()
         {
             HardwareManager hardwareManager = TestHost.Start();

@@ -53,7 +53,7 @@ namespace HadsTests
                 // Linear video out at 1 dB/div, reference 0 dBm: offset 1 = (192.659 - 1) / 0.005879492
                 // counts, pre-VBW gain 2^4, reconstructed IF gain 55 (written inverted on the T2 digital IF:
                 // 255 - 55) and enabled.
-                ToronadoVideoOut video = Get<ToronadoVideoOut>(hardwareManager, "VideoOut");
+                ToronadoVideoOut video = Get<ToronadoVideoOut>(hardwareManager, "ToronadoVideoOut");
                 video.SetVideoOut(AnalogOutType.Interpolated, ScaleType.Linear, 1, 0, 0, 10, false);
                 Assert.Equal(32597ul, Latch(hardwareManager, "DifSelPreVbwPreVbwOffset1"));
                 Assert.Equal(4ul, Latch(hardwareManager, "DifSelPreVbwPreVbwGain1"));
@@ -90,7 +90,7 @@ namespace HadsTests
             HardwareManager hardwareManager = TestHost.Start();
             try
             {
-                ToronadoVideoOut video = Get<ToronadoVideoOut>(hardwareManager, "VideoOut");
+                ToronadoVideoOut video = Get<ToronadoVideoOut>(hardwareManager, "ToronadoVideoOut");
                 // Sublog log video (not interpolated): no offset, distiller 2, gain 1.1 V/dB, so
                 // 403.16 x (1.1 - 1.067) + 0.5 rounds to 13, inverted on the T2 digital IF: 255 - 13.
                 video.SetVideoOut(AnalogOutType.LogVideo, ScaleType.Sublog, 10, 0, 0, 10, false);
