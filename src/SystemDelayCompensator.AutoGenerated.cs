@@ -177,10 +177,9 @@ public double GetSystemDelay(TriggerSource trigger)
             systemDelay += m_ToronadoTrigger.GetSystemDelay(trigger);
         }
 
-        if (m_ToronadoDigitalIf != null)
+        if (m_ToronadoDigitalIf != null && m_AifSignalRoute != null)
         {
-            // This dereferences m_AifSignalRoute although only m_ToronadoDigitalIf is checked, so
-            // a missing AIF route throws here.
+            // The prefilter is the analog IF route's; without that route there is none to compensate.
             systemDelay += m_ToronadoDigitalIf.PreviewPrefilterCompensationDelay(m_AifSignalRoute.PrefilterBandWidthInHz, m_AifSignalRoute.Prefilter, m_ToronadoDigitalIf.IQDecRate);
         }
 

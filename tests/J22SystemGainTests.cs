@@ -62,9 +62,12 @@ namespace HadsTests
                 // clamped to the attenuator's 30 dB.
                 Assert.Equal(24.1, preamp.AifAttenValue, 9);
 
-                gain.CompensationState = false;
+                // Compensation off from the start: the IF attenuators go to their reference (the cal
+                // data's 10 dB), and so does every segment.
+                Assert.Equal(new[] { "done", "10", "10" }, TestHost.Run(hardwareManager, "CompensatorList.SetState(GainCompensation,false)",
+                    "WideBandAifSignalRoute.AifVarAttenInDB", "AifVarAttenuator.CurrentValueInDB"));
                 gain.ComputeAifAttenForAllSegments(segments, true, false, 0, false, AIFSignalRouteConfig.DualIFConfiguration.Single, false);
-                Assert.Equal(gain.ReferenceWBAifAttenValueInDB, preamp.AifAttenValue);
+                Assert.Equal(10.0, preamp.AifAttenValue);
             }
             finally
             {

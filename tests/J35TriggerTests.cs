@@ -141,11 +141,14 @@ namespace HadsTests
                 Assert.Equal(0ul, Latch(hardwareManager, "DifExtExtTrigLevel2"));
 
                 // The RF burst path inverts the other way; its burst carrier gain DAC follows the
-                // cal file curve (no front-end gain without the AIF attenuator: 100 + 0 + 0).
+                // cal file curve of the detector's level: -20 dBm + front-end gain 9.63 - factor 2
+                // + the AIF attenuator's reference 10 - 3 = -5.37 dB, 100 - 10.74 + 2.88 = 92.
                 Assert.True(dif.SetupTrigger(Config(TriggerSource.RfBurstTrig, -20, false)));
                 Assert.Equal(6ul, Latch(hardwareManager, "DifExtExtSweepTrigMux"));
                 Assert.Equal(1ul, Latch(hardwareManager, "DifExtExtSweepTrigInv"));
-                Assert.Equal(100ul, Latch(hardwareManager, "BctGainDac"));
+                Assert.Equal(92ul, Latch(hardwareManager, "BctGainDac"));
+                dif.SetupTrigger(Config(TriggerSource.RfBurstTrig, -40, false));
+                Assert.Equal(114ul, Latch(hardwareManager, "BctGainDac"));
                 // Any other source resets the burst DAC to its minimum.
                 dif.SetupTrigger(Config(TriggerSource.ExtTrigger1, 0, false));
                 Assert.Equal(0ul, Latch(hardwareManager, "BctGainDac"));
@@ -216,6 +219,12 @@ namespace HadsTests
                 double wideband = delays.GetIQTriggerLatency(IFTypes.DCBypassWideband, TriggerSource.TriggerAnaI);
                 double full = delays.GetIQTriggerLatency(IFTypes.Full, TriggerSource.TriggerAnaI);
                 Assert.Equal(0.8e-6 - 2.5e-6 + Get<Aif255SignalRoute>(hardwareManager, "WideBandAifSignalRoute").SystemDelay, wideband - full, 15);
+                // From the start: the full path's delay (cal row 1), the trigger input's and the front
+                // end's (band 0: no preselector); the default start has no analog IF route (prefilter).
+                // A per-sweep external trigger takes only the trigger input's delay.
+                string[] steps = TestHost.Run(hardwareManager, "SystemDelayCompensator.GetSystemDelay(ExtTrigger1)", "SystemDelayCompensator.GetSystemDelay(ExternalPerSweep)");
+                Assert.Equal(2.5e-6 + 120e-9 + Get<FESignalRoute>(hardwareManager, "FESignalRoute").SystemDelay, double.Parse(steps[0], System.Globalization.CultureInfo.InvariantCulture), 15);
+                Assert.Equal(Get<ToronadoTrigger>(hardwareManager, "ToronadoTrigger").GetSystemDelay(TriggerSource.ExternalPerSweep), double.Parse(steps[1], System.Globalization.CultureInfo.InvariantCulture), 15);
                 // The frequency mask trigger compensation is the negated cal line.
                 Assert.Equal(-(2 * 1e-8 + 5e-9), delays.GetFMTTriggerDelayCompensation(1e-8), 15);
             }
