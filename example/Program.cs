@@ -163,6 +163,9 @@ namespace HadsExample
             // The owner table of the shared card-cage trigger lines and trigger out gates.
             if (target == null && step.Substring(0, dot) == "SharedTriggerManager")
                 target = SharedTriggerManager.Instance;
+            // The user amplitude-correction tables.
+            if (target == null && step.Substring(0, dot) == "ExternalAmpCorManager")
+                target = ExternalAmpCorManager.Instance;
             // An object of the arguments file: "@name" (its first object) or "@name[i]".
             if (target == null && step.StartsWith("@"))
                 target = ArgumentObject(step.Substring(1, dot - 1));

@@ -35,6 +35,12 @@ namespace HadsTests
                 Assert.Equal(0.75, flatness.GetFlatnessPoint(1.5e9, MixFreqBandRouteSelectEnum.RFBand0, true, ImageShiftFrequency.ImageShiftFreq_None), 9);
                 // Below 50 MHz no correction applies.
                 Assert.Equal(0.0, flatness.GetFlatnessPoint(20e6, MixFreqBandRouteSelectEnum.RFBand0, true, ImageShiftFrequency.ImageShiftFreq_None));
+                // The same path again, twice from the start, comes from the cache (with the PAA deltas of
+                // the switching-gain alignment) and gives the same vector.
+                TestHost.Run(hardwareManager, "FrequencyResponseCompensator.GetRFFlatnessCorrection(@flat10dB,RFBand0,false)",
+                    "FrequencyResponseCompensator.GetRFFlatnessCorrection(@flat10dB,RFBand0,false)");
+                Assert.Equal(0.35, flatness.Flatness.AmplitudeList[0], 9);
+                Assert.Equal(1.25, flatness.Flatness.AmplitudeList[3], 9);
             }
             finally
             {
@@ -73,28 +79,30 @@ namespace HadsTests
         }
 
         [Fact]
-        public void UserAmplitudeCorrectionsAreSummedIntoTheFlatnessPointsAndKeptPerOwner()
+        public void UserAmplitudeCorrectionsFromTheStartAreSummedIntoTheFlatnessPointsAndKeptPerOwner()
         {
             HardwareManager hardwareManager = TestHost.Start();
+            const string Owner = "6f1c2b3a-0000-4000-8000-000000000023";
             try
             {
-                ExternalAmplitudeCorrectionCompensator user = (ExternalAmplitudeCorrectionCompensator)hardwareManager.GetHardware("ExternalAmplitudeCorrectionCompensator", null);
-                Guid owner = Guid.NewGuid();
-                ExternalAmpCorManager.Instance.AddAmpCorData(owner, "Cable", "cable loss", new[] { 1e9, 3e9 }, new[] { 1.0, 3.0 });
-                ExternalAmpCorManager.Instance.AddAmpCorData(owner, "Antenna", "antenna factor", new[] { 1e9, 3e9 }, new[] { 10.0, 10.0 });
-
-                double[] frequencies = { 0, 1e9, 2e9, 3e9 };
+                // Two tables of one owner; applied at 1, 2 and 3 GHz into zero flatness points.
+                Assert.Equal(new[] { "done", "done", "done [11, 12, 13]" }, TestHost.Run(hardwareManager,
+                    "ExternalAmpCorManager.AddAmpCorData(" + Owner + ",Cable,cable loss,1e9;3e9,1;3)",
+                    "ExternalAmpCorManager.AddAmpCorData(" + Owner + ",Antenna,antenna factor,1e9;3e9,10;10)",
+                    "ExternalAmplitudeCorrectionCompensator.GetExtAmpCorPoints(Cable;Antenna,1e9;2e9;3e9,[3],0)"));
+                // The corrections add to the points of a segment; the trigger takes the middle point's.
                 double[] magnitudes = { 0, 0.5, 0.5, 0.5 };
                 double trigger;
-                user.GetExtAmpCorPoints(new[] { "Cable", "Antenna" }, new ArraySegment<double>(frequencies, 1, 3), new ArraySegment<double>(magnitudes, 1, 3), out trigger);
+                ((ExternalAmplitudeCorrectionCompensator)hardwareManager.GetHardware("ExternalAmplitudeCorrectionCompensator", null))
+                    .GetExtAmpCorPoints(new[] { "Cable", "Antenna" }, new ArraySegment<double>(new double[] { 0, 1e9, 2e9, 3e9 }, 1, 3), new ArraySegment<double>(magnitudes, 1, 3), out trigger);
                 Assert.Equal(new[] { 0, 11.5, 12.5, 13.5 }, magnitudes);
                 Assert.Equal(12.0, trigger);
 
-                Assert.Throws<Exception>(() => user.GetExtAmpCorPoints(new[] { "Nothing" }, new ArraySegment<double>(frequencies), new ArraySegment<double>(magnitudes), out trigger));
-                Assert.ThrowsAny<Exception>(() => ExternalAmpCorManager.Instance.AddAmpCorData(Guid.NewGuid(), "Cable", "other owner", new[] { 1e9 }, new[] { 5.0 }));
-                ExternalAmpCorManager.Instance.RemoveAmpCorData(owner, "Cable");
-                ExternalAmpCorManager.Instance.RemoveAmpCorData(owner, "Antenna");
-                Assert.Null(ExternalAmpCorManager.Instance.GetAmpCorDataByID("Cable"));
+                // An unknown table fails; another owner cannot take a table's name; its owner removes it.
+                Assert.Throws<Exception>(() => TestHost.Run(hardwareManager, "ExternalAmplitudeCorrectionCompensator.GetExtAmpCorPoints(Nothing,1e9,[1],0)"));
+                Assert.ThrowsAny<Exception>(() => TestHost.Run(hardwareManager, "ExternalAmpCorManager.AddAmpCorData(" + Guid.NewGuid() + ",Cable,other owner,1e9,5)"));
+                Assert.Equal(new[] { "done", "done", "null" }, TestHost.Run(hardwareManager, "ExternalAmpCorManager.RemoveAmpCorData(" + Owner + ",Cable)",
+                    "ExternalAmpCorManager.RemoveAmpCorData(" + Owner + ",Antenna)", "ExternalAmpCorManager.GetAmpCorDataByID(Cable)"));
             }
             finally
             {
