@@ -169,6 +169,9 @@ namespace HadsExample
             // The hardware manager itself (bind again, initialise again, ...).
             if (target == null && step.Substring(0, dot) == "HardwareManager")
                 target = hardwareManager;
+            // The user amplitude-correction tables.
+            if (target == null && step.Substring(0, dot) == "ExternalAmpCorManager")
+                target = ExternalAmpCorManager.Instance;
             // An object of the arguments file: "@name" (its first object) or "@name[i]".
             if (target == null && step.StartsWith("@"))
                 target = ArgumentObject(step.Substring(1, dot - 1));
