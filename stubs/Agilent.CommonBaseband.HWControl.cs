@@ -913,7 +913,15 @@ namespace Agilent.CommonBaseband.HWControl
     /// </summary>
     public partial class Source
     {
-        public Source(global::Agilent.CommonBaseband.HWControl.IPort port, global::Agilent.CommonBaseband.HWControl.HardwareType hardwareType) { ActivePort = port as global::Agilent.CommonBaseband.HWControl.Port; TxFpga.SlugBus.Stream = ControlStream; }
+        /// <summary>Opens the source board: its flash holds what the devices file gives it (&lt;Flash file/&gt;), else it is erased.</summary>
+        public Source(global::Agilent.CommonBaseband.HWControl.IPort port, global::Agilent.CommonBaseband.HWControl.HardwareType hardwareType)
+        {
+            ActivePort = port as global::Agilent.CommonBaseband.HWControl.Port;
+            TxFpga.SlugBus.Stream = ControlStream;
+            byte[] flash = global::HwMgr.HardwareManager.Instance.SourceFlash;
+            if (flash != null)
+                FlashMemory.Write(new global::System.ArraySegment<byte>(flash), 0);
+        }
         /// <summary>The port the source was opened on.</summary>
         public global::Agilent.CommonBaseband.HWControl.Port ActivePort { get; }
         public global::Agilent.CommonBaseband.HWControl.TxFpga TxFpga { get; } = new global::Agilent.CommonBaseband.HWControl.TxFpga();

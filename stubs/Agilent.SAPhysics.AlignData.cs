@@ -110,16 +110,17 @@ namespace Agilent.SAPhysics.AlignData
             }
         }
 
-        /// <summary>Puts one table per cal file (columns Index and Value) into the data set; the flags are not
-        /// used by this stand-in.</summary>
+        /// <summary>Puts one table per cal file (columns Index and Value) with its current rows into the data set,
+        /// in place of a table of that name it held; the flags are not used by this stand-in.</summary>
         public void FillDataSet(AlignDataSet dataSet, bool arg1, bool arg2, bool arg3)
         {
             foreach (string name in GetCalFileNames())
             {
-                if (!dataSet.Tables.Contains(name))
+                if (dataSet.Tables.Contains(name))
                 {
-                    dataSet.Tables.Add(GetCalFile(name).ToDataTable());
+                    dataSet.Tables.Remove(name);
                 }
+                dataSet.Tables.Add(GetCalFile(name).ToDataTable());
             }
         }
 

@@ -202,6 +202,8 @@ namespace HwMgr.Latches
         public string Name { get; }
         public int NumBytes { get; }
         public bool IsHeader { get; }
+        /// <summary>The hardware id of the board whose header this is (devices file: hardwareId); empty when not given.</summary>
+        public string HardwareId { get; set; } = "";
 
         public virtual bool Set(int count, byte[] buffer, int start)
         {

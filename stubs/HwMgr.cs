@@ -23,6 +23,7 @@ namespace HwMgr
         private readonly List<XElement> m_InstrumentEntries = new List<XElement>();
         private readonly Dictionary<string, int[]> m_InstrumentWaveforms = new Dictionary<string, int[]>();
         private readonly List<global::HwMgr.Devices.DriverDevice> m_DriverDevices = new List<global::HwMgr.Devices.DriverDevice>();
+        private byte[] m_SourceFlash;
 
         public static HardwareManager Instance { get { return s_Instance; } }
 
@@ -47,13 +48,17 @@ namespace HwMgr
             return address != null && m_InstrumentWaveforms.TryGetValue(address, out words) ? words : new int[0];
         }
 
+        /// <summary>What the source board's flash holds from address 0 at the start (devices file &lt;Flash file/&gt;), or null (erased).</summary>
+        public byte[] SourceFlash { get { return m_SourceFlash; } }
+
         /// <summary>Problems met while building the model.</summary>
         public IList<string> ErrorList { get { return m_ErrorList; } }
 
         /// <summary>
         /// Reads the devices file: &lt;Devices&gt; holds &lt;Latch name bytes elements address value
-        /// stream float/&gt;, &lt;EepromLatch name bytes header text file/&gt; (text or file: the content
-        /// it holds) and &lt;JtagPort name clock/&gt; elements, the bridges to embedded cards
+        /// stream float/&gt;, &lt;EepromLatch name bytes header hardwareId text file/&gt; (text or file: the
+        /// content it holds; hardwareId: the board id a header gives) and &lt;JtagPort name clock/&gt; elements,
+        /// the source board's flash content (&lt;Flash file/&gt;, SourceFlash), the bridges to embedded cards
         /// (&lt;BridgeDevice name suffix path/&gt; with &lt;Channel name file/&gt; children, GetPciDeviceExtension),
         /// the driver devices (&lt;DriverDevice path sourceLatch heldInterrupts/&gt; with &lt;Capture source
         /// samples/&gt; children, GetDriverDevice) and the signal source entries (SourceEntries); the
@@ -71,6 +76,7 @@ namespace HwMgr
             m_InstrumentEntries.Clear();
             m_InstrumentWaveforms.Clear();
             m_DriverDevices.Clear();
+            m_SourceFlash = null;
             m_ErrorList.Clear();
             XElement root;
             try
@@ -126,6 +132,11 @@ namespace HwMgr
                 }
                 if (e.Name.LocalName == "Setting" && e.Parent != null && e.Parent.Name.LocalName == "UsbInstrument")
                     continue;
+                if (e.Name.LocalName == "Flash")   // <Flash file/>: what the source board's flash holds from address 0
+                {
+                    m_SourceFlash = ReadContent(path, (string)e.Attribute("file"));
+                    continue;
+                }
                 if (e.Name.LocalName == "KnownSource" || e.Name.LocalName == "Source")
                 {
                     m_SourceEntries.Add(e);
@@ -152,6 +163,7 @@ namespace HwMgr
                 if (e.Name.LocalName == "EepromLatch")
                 {
                     var eeprom = new global::HwMgr.Latches.EepromLatch(name, bytes, (bool?)e.Attribute("header") ?? false);
+                    eeprom.HardwareId = (string)e.Attribute("hardwareId") ?? "";
                     // The content it holds: text (ASCII) or the bytes of a file beside the devices file.
                     byte[] content = e.Attribute("text") != null ? System.Text.Encoding.ASCII.GetBytes((string)e.Attribute("text"))
                         : e.Attribute("file") != null ? ReadContent(path, (string)e.Attribute("file")) : null;
@@ -278,7 +290,7 @@ namespace HwMgr
             var headers = new List<global::HwMgr.Devices.ManagedEepromHeader>();
             foreach (var latch in m_EepromLatches)
                 if (latch.IsHeader)
-                    headers.Add(new global::HwMgr.Devices.ManagedEepromHeader(ParseEeHeader(latch)));
+                    headers.Add(new global::HwMgr.Devices.ManagedEepromHeader(ParseEeHeader(latch)) { HardwareIdString = latch.HardwareId });
             return headers;
         }
 

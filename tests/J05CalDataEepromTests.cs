@@ -113,6 +113,50 @@ namespace HadsTests
         }
 
         [Fact]
+        public void TheSourceCalTablesGoThroughTheBoardsFlashAndACorruptCopyIsRefused()
+        {
+            HardwareManager hardwareManager = TestHost.Start("hardware.SigGen.xml");
+            IntegerCalFile refDac = (IntegerCalFile)AlignDataFactory.Instance.GetCalFile("Src_Ref_Dac");
+            StringCalFile board = (StringCalFile)AlignDataFactory.Instance.GetCalFile("Src_SerialNumber");
+            Agilent.CommonBaseband.HWControl.FlashMemory flash = ((SourceApiWrapper)hardwareManager.GetHardware("SourceApiWrapper", null)).SourceApi.FlashMemory;
+            try
+            {
+                // At the start the header (hardware id 0056...) matched and the flash copy was
+                // taken; the CAL source's header (0149...) is found likewise.
+                Assert.DoesNotContain(HadsErrorBuilder.Instance.ConstructionReports, r => r.Contains("CRFSEepromAccess"));
+                Assert.Equal(new[] { "EX,CalSource,EXCAL0149,CS00031,A.01.00" }, TestHost.Run(hardwareManager, "CALSource.CALSourceHeader"));
+
+                Assert.Equal(new[] { "done", "done", "done", "done", "1234" }, TestHost.Run(hardwareManager, "Src_Ref_Dac.SetValue(0,1234,true)",
+                    "CRFSEepromAccess.WriteCalFile()", "Src_Ref_Dac.SetValue(0,7,true)", "CRFSEepromAccess.ReadEepromData()", "Src_Ref_Dac.GetValue(0)"));
+                // The MD5 of the tables (its size at byte 64, itself at 128) is recorded for the board.
+                byte[] checksum = new byte[16];
+                flash.Read(new ArraySegment<byte>(checksum), 128);
+                Assert.Equal(BitConverter.ToString(checksum), board[board.Indices[0]]);
+                byte[] size = new byte[8];
+                flash.Read(new ArraySegment<byte>(size), 64);
+                Assert.Equal(16, BitConverter.ToInt64(size, 0));
+
+                // A changed byte of the tables fails the checksum: reported, the file kept.
+                byte[] b = new byte[1];
+                flash.Read(new ArraySegment<byte>(b), 300);
+                b[0] ^= 0xFF;
+                flash.Write(new ArraySegment<byte>(b), 300);
+                refDac.SetValue(0, 7, true);
+                TestHost.Run(hardwareManager, "CRFSEepromAccess.ReadEepromData()");
+                Assert.Equal(7, refDac[0]);
+                Assert.Contains(HadsErrorBuilder.Instance.Reports, r => r.Contains("checksum error"));
+            }
+            finally
+            {
+                // The write and the read put the row into the data file too.
+                refDac.SetValue(0, 2000, true);
+                refDac.Update();
+                HadsErrorBuilder.Instance.Clear();
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void DelayCompensationPacksBytesAndWordsAndFaultRecordsRoundTrip()
         {
             HardwareManager hardwareManager = TestHost.Start();

@@ -154,11 +154,10 @@ namespace HadsTests
             try
             {
                 CRFSCalibrator calibrator = Get<CRFSCalibrator>(hardwareManager, "CRFSCalibrator");
-                // Before the tables are loaded the one-entry defaults give no valid result.
-                Assert.Contains(HadsErrorBuilder.Instance.Reports, r => r.Contains("Invalid CRFS Cal Tables"));
-                Assert.False(calibrator.GetCalibrationResult(Step(1e6, -10, CRFSWaveformType.Sequence, CRFSPlaybackMode.Exact)).IsValid);
-
-                Get<SigGenService>(hardwareManager, "SigGenService").ReloadCalibrationDataFromDatabase();
+                // The source board's header (hardware id 0056...) is found at the start: the
+                // calibrator has copied the tables in its flash to the cal files and loaded them.
+                Assert.Equal(new[] { "EX,SignalSource,EXSRC0056,SRC00042,A.01.00" },
+                    ((Agilent.SAPhysics.AlignData.StringCalFile)Agilent.SAPhysics.AlignData.AlignDataFactory.Instance.GetCalFile("Src_SerialNumber")).Indices);
                 CWSourceSegmentInfo step = Step(1e6, -10, CRFSWaveformType.Sequence, CRFSPlaybackMode.Exact);
                 CRFSCalibrationResult first = calibrator.GetCalibrationResult(step);
                 Assert.True(first.IsValid);
