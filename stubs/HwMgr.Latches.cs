@@ -69,8 +69,39 @@ namespace HwMgr.Latches
             }
         }
 
-        private bool WriteScalar(ulong value) { return Write(0, value, Math.Min(8, ContinuousDataStream ? m_Data.Length : NumBytes)); }
-        private bool ReadScalar(out ulong value) { return Read(0, out value, Math.Min(8, ContinuousDataStream ? m_Data.Length : NumBytes)); }
+        /// <summary>The latch whose value selects the value this latch reads and keeps (devices file:
+        /// selectedBy), or null: a scalar write is kept for the selection of the moment and a scalar read
+        /// gives the value kept for it, or the latch's own value when none is kept.</summary>
+        public Latch SelectedBy { get; set; }
+        private readonly System.Collections.Generic.Dictionary<ulong, ulong> m_Selected = new System.Collections.Generic.Dictionary<ulong, ulong>();
+
+        /// <summary>Keeps value as the one this latch reads while its selecting latch holds selection.</summary>
+        public void SetSelected(ulong selection, ulong value)
+        {
+            int width = Math.Min(8, ContinuousDataStream ? m_Data.Length : NumBytes);
+            lock (m_Sync) { m_Selected[selection] = width >= 8 ? value : value & ((1UL << (8 * width)) - 1); }
+        }
+
+        private bool WriteScalar(ulong value)
+        {
+            if (SelectedBy == null)
+                return Write(0, value, Math.Min(8, ContinuousDataStream ? m_Data.Length : NumBytes));
+            SelectedBy.ReadScalar(out ulong selection);
+            SetSelected(selection, value);
+            return true;
+        }
+
+        private bool ReadScalar(out ulong value)
+        {
+            if (SelectedBy != null)
+            {
+                SelectedBy.ReadScalar(out ulong selection);
+                lock (m_Sync)
+                    if (m_Selected.TryGetValue(selection, out value))
+                        return true;
+            }
+            return Read(0, out value, Math.Min(8, ContinuousDataStream ? m_Data.Length : NumBytes));
+        }
 
         public bool Set(byte value) { return WriteScalar(value); }
         public bool Set(ushort value) { return WriteScalar(value); }

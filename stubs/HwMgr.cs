@@ -52,7 +52,8 @@ namespace HwMgr
 
         /// <summary>
         /// Reads the devices file: &lt;Devices&gt; holds &lt;Latch name bytes elements address value
-        /// stream float/&gt;, &lt;EepromLatch name bytes header text file/&gt; (text or file: the content
+        /// stream float selectedBy/&gt; (selectedBy: a latch whose value picks the value read, given by
+        /// &lt;Read select value/&gt; children), &lt;EepromLatch name bytes header text file/&gt; (text or file: the content
         /// it holds) and &lt;JtagPort name clock/&gt; elements, the bridges to embedded cards
         /// (&lt;BridgeDevice name suffix path/&gt; with &lt;Channel name file/&gt; children, GetPciDeviceExtension),
         /// the driver devices (&lt;DriverDevice path sourceLatch heldInterrupts/&gt; with &lt;Capture source
@@ -82,6 +83,7 @@ namespace HwMgr
                 m_ErrorList.Add("HwMgr.HardwareManager.Build() - " + path + ": " + ex.Message);
                 return;
             }
+            var selected = new List<XElement>();
             foreach (XElement e in root.Descendants())
             {
                 string name = (string)e.Attribute("name");
@@ -166,7 +168,20 @@ namespace HwMgr
                     latch.Set((ulong)ReadLong(e, "value"));
                 if (e.Parent != null && e.Parent.Attribute("vendorId") != null && e.Parent.Attribute("deviceId") != null)
                     latch.DeviceIdentity = (uint)ReadLong(e.Parent, "vendorId") | ((uint)ReadLong(e.Parent, "deviceId") << 16);
+                if (e.Attribute("selectedBy") != null)
+                    selected.Add(e);
                 m_Latches.Add(latch);
+            }
+            // selectedBy="latch": the latch reads the value its <Read select value/> child gives for the
+            // value the selecting latch (declared anywhere in the file) holds.
+            foreach (XElement e in selected)
+            {
+                var latch = GetLatch((string)e.Attribute("name"));
+                latch.SelectedBy = GetLatch((string)e.Attribute("selectedBy"));
+                if (latch.SelectedBy == null)
+                    m_ErrorList.Add("HwMgr.HardwareManager.Build() - no latch " + (string)e.Attribute("selectedBy") + " selects " + latch.Name);
+                foreach (XElement read in e.Elements("Read"))
+                    latch.SetSelected((ulong)ReadLong(read, "select"), (ulong)ReadLong(read, "value"));
             }
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
 using Agilent.SAPhysics.AlignData;
 using Agilent.SAPhysics.AlignData.CalFiles;
 using HADS;
@@ -12,7 +13,7 @@ namespace HadsTests
     public class J39DiagnosticsTests
     {
         [Fact]
-        public void DiagnosticsScaleTheirAdcCountsAndTheSelfTestStopsAtTheFirstNodeOutOfLimits()
+        public void DiagnosticsScaleTheirAdcCountsAndTheSelfTestPassesAGoodBoardAndStopsAtTheFirstNodeOutOfLimits()
         {
             string log = Path.Combine(Path.GetTempPath(), "hads-j39-fec-selftest.log");
             File.Delete(log);
@@ -30,12 +31,15 @@ namespace HadsTests
                 aif.RFDetectorEnabled = true;
                 Assert.Equal((ulong)BasicSwitch.PositionEnum.Closed, hardwareManager.GetLatch("AifRFDetectorSwitch").Value);
 
-                // The self-test reads each node through the diagnostic mux: 2048 counts on
-                // channel 0 is 1.25 V (the +1.25 V node passes) and, scaled by 100, 125 mA on the
-                // next node of that channel, above its 115 mA limit. The test fails (true) and
-                // reads no node after that one.
+                // The self-test reads each node through the diagnostic mux; each channel reads the node
+                // the mux selects (devices file: a good board). All 39 nodes pass: false, no failure.
                 EXTCFrontEndSelfTest selfTest = (EXTCFrontEndSelfTest)hardwareManager.GetHardware("EXTCFrontEndSelfTest", null);
                 EXTCFrontEndSelfTestUtils utils = (EXTCFrontEndSelfTestUtils)hardwareManager.GetHardware("EXTCFrontEndSelfTestUtils", null);
+                Assert.Equal(new[] { "False" }, TestHost.Run(hardwareManager, "EXTCFrontEndSelfTest.PowerSupplyTest()"));
+                Assert.Equal(70ul, hardwareManager.GetLatch("ExtcDiagMux").Value);
+                // 2048 counts on node 3 (channel 0) is 1.25 V, scaled by 100 125 mA, above its 115 mA
+                // limit: the test fails (true) and reads no node after that one.
+                hardwareManager.GetLatch("ExtcDiagMux").Set((byte)3);
                 hardwareManager.GetLatch("ExtcDiagAdcChan0").Set((ushort)2048);
                 Assert.True(selfTest.PowerSupplyTest());
                 Assert.Equal(3ul, hardwareManager.GetLatch("ExtcDiagMux").Value);
@@ -44,9 +48,11 @@ namespace HadsTests
                 utils.WriteCurrentTestResultString();
                 selfTest.CleanUp();
                 string[] lines = File.ReadAllLines(log);
-                Assert.Contains(lines, l => l.StartsWith("+1.25 V") && l.EndsWith("Pass"));
+                // The 39 nodes of the good board, then +1.25 V of the second run.
+                Assert.Equal(40, lines.Count(l => l.EndsWith("Pass")));
+                Assert.Contains(lines, l => l.StartsWith("-10 V") && l.Contains("-9.999") && l.EndsWith("Pass"));
                 Assert.Contains(lines, l => l.StartsWith("SAFE ICC3") && l.Contains("125.000") && l.EndsWith("Fail"));
-                Assert.DoesNotContain(lines, l => l.StartsWith("SAFE ICC5"));
+                Assert.Single(lines, l => l.StartsWith("SAFE ICC5"));
                 Assert.Contains(lines, l => l == "Test for FpgaVersionTest:");
             }
             finally
