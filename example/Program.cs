@@ -537,8 +537,8 @@ namespace HadsExample
                 ((FieldInfo)member).SetValue(owner, Convert(text, ((FieldInfo)member).FieldType));
         }
 
-        /// <summary>Prints the EEPROM latches that were written (hex bytes; an erased byte reads FF) and the
-        /// transfers made through the JTAG ports.</summary>
+        /// <summary>Prints the EEPROM latches that were written (hex bytes; an erased byte reads FF), the
+        /// transfers made through the JTAG ports and the devices on their chains.</summary>
         private static void PrintEepromLatches()
         {
             StringBuilder text = new StringBuilder();
@@ -548,7 +548,8 @@ namespace HadsExample
                 if (port != null)
                 {
                     if (port.Shifted.Count > 0)
-                        text.AppendLine(port.Name + ": " + port.Shifted.Count + " transfers" + Environment.NewLine + "  " + string.Join(Environment.NewLine + "  ", port.Shifted.Take(40)) + (port.Shifted.Count > 40 ? Environment.NewLine + "  ..." : ""));
+                        text.AppendLine(port.Name + ": " + port.Shifted.Count + " transfers" + Environment.NewLine + "  " + string.Join(Environment.NewLine + "  ", port.Shifted.Take(40)) + (port.Shifted.Count > 40 ? Environment.NewLine + "  ..." : "")
+                            + string.Concat(port.Devices.Select(d => Environment.NewLine + "  " + d)));
                     continue;
                 }
                 byte[] data = new byte[latch.NumBytes];

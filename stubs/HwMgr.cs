@@ -54,7 +54,8 @@ namespace HwMgr
         /// Reads the devices file: &lt;Devices&gt; holds &lt;Latch name bytes elements address value
         /// stream float selectedBy/&gt; (selectedBy: a latch whose value picks the value read, given by
         /// &lt;Read select value/&gt; children), &lt;EepromLatch name bytes header text file/&gt; (text or file: the content
-        /// it holds) and &lt;JtagPort name clock/&gt; elements, the bridges to embedded cards
+        /// it holds) and &lt;JtagPort name clock/&gt; elements (with &lt;Psoc idcode temperature/&gt; children: the
+        /// PSoCs on its chain), the bridges to embedded cards
         /// (&lt;BridgeDevice name suffix path/&gt; with &lt;Channel name file/&gt; children, GetPciDeviceExtension),
         /// the driver devices (&lt;DriverDevice path sourceLatch heldInterrupts/&gt; with &lt;Capture source
         /// samples/&gt; children, GetDriverDevice) and the signal source entries (SourceEntries); the
@@ -148,7 +149,11 @@ namespace HwMgr
                 int bytes = ReadInt(e, "bytes", 1);
                 if (e.Name.LocalName == "JtagPort")
                 {
-                    m_EepromLatches.Add(new global::HwMgr.Latches.JtagPort(name, bytes, e.Attribute("clock") == null ? 1.0e6 : ReadLong(e, "clock")));
+                    // <Psoc idcode temperature/> children: the PSoCs on its chain, the first nearest TDI.
+                    var devices = new List<global::HwMgr.Latches.PsocDevice>();
+                    foreach (XElement d in e.Elements("Psoc"))
+                        devices.Add(new global::HwMgr.Latches.PsocDevice((uint)ReadLong(d, "idcode"), ReadInt(d, "temperature", 25)));
+                    m_EepromLatches.Add(new global::HwMgr.Latches.JtagPort(name, bytes, e.Attribute("clock") == null ? 1.0e6 : ReadLong(e, "clock"), devices));
                     continue;
                 }
                 if (e.Name.LocalName == "EepromLatch")

@@ -141,29 +141,54 @@ namespace HadsTests
         }
 
         [Fact]
-        public void APsocHexFileIsParsedAndThePsocChainIsAskedToEnterTestMode()
+        public void APsocIsProgrammedFromAHexFileAndVerified()
         {
             HardwareManager hardwareManager = TestHost.Start();
-            ILBControl bus = (ILBControl)hardwareManager.GetHardware("ILBControl_1", null);
-            Aif255PsocUpdate psoc = (Aif255PsocUpdate)hardwareManager.GetHardware("PsocUpdateA_1A04", null);
             try
             {
-                Assert.Equal("hex", psoc.UpdateFormat());
+                Assert.Equal("hex", ((Aif255PsocUpdate)hardwareManager.GetHardware("PsocUpdateA_1A04", null)).UpdateFormat());
+                Assert.Equal(new[] { "done" }, TestHost.Run(hardwareManager, "PsocUpdateA_1A04.UpdateAssembly(" + Firmware("psoc.hex") + ")"));
 
-                // No PSoC answers on the chain: the acknowledge of the test mode key never comes.
-                Exception ex = Assert.Throws<Exception>(() => bus.AssemblyUpdate(Firmware("psoc.hex"), psoc.m_JTAGPort, UpdateDevice.PSoC3Flash, 4, 1));
-                Assert.Equal("PSoC3 JTAG Test Mode Entry error", ex.Message);
-
-                string[] shifted = Shifted("AifJtagPort");
-                // APACC selected in the first PSoC and BYPASS in the three downstream ones: 16 IR bits.
-                Assert.Contains("Ctrl 38 0 bits: 02 00 00 00 10 00 00 00 BF FF", shifted);
-                // The 68 us boot wait at the port's 1 MHz clock is 68 clocks.
-                Assert.Contains("Ctrl 39 0 bits: 0A 00 00 00 44 00 00 00 00 00 00 00 00 00 00 00 00 01", shifted);
-                Assert.Equal(81, shifted.Count(s => s.StartsWith("Ctrl 40")));
-                Assert.Equal("Ctrl 41 0 bits: ", shifted.Last());
+                // PSoC A, first on the chain, holds the file's 64 rows (byte i of row r is r + i) and its
+                // user NVL (ECC on); the three PSoCs after it were bypassed.
+                var devices = Port("AifJtagPort").Devices;
+                Assert.Equal(Enumerable.Range(0, 16384).Select(a => (byte)(a / 256 + a % 256)), devices[0].Flash.Values);
+                Assert.Equal(new byte[] { 0, 0, 0, 8 }, devices[0].Nvl(0x80));
+                Assert.All(devices.Skip(1), d => Assert.Empty(d.Flash));
+                // The chain is given back to all devices, and the PSoCs were reset.
+                Assert.Equal(3ul, hardwareManager.GetLatch("AifJtagChainSelect").Value);
+                Assert.Equal(1ul, hardwareManager.GetLatch("AifPsocsReset").Value);
             }
             finally
             {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void AFileForAnotherPsocOrWithoutAllItsRowsIsRefusedOnTheChain()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            ILBControl bus = (ILBControl)hardwareManager.GetHardware("ILBControl_1", null);
+            EepromLatch port = ((Aif255PsocUpdate)hardwareManager.GetHardware("PsocUpdateA_1A04", null)).m_JTAGPort;
+            string[] good = File.ReadAllLines(Firmware("psoc.hex"));
+            string path = Path.Combine(Path.GetTempPath(), "hads-test-" + Guid.NewGuid().ToString("N") + ".hex");
+            try
+            {
+                // The IDCODE of another part.
+                File.WriteAllLines(path, good.Select(l => l == ":040002001E07B069BC" ? ":040002001E099069DA" : l));
+                Exception ex = Assert.Throws<Exception>(() => bus.AssemblyUpdate(path, port, UpdateDevice.PSoC3Flash, 4, 1));
+                Assert.Equal("File IDCODE 0x1e099069 incorrect for device with IDCODE 0x1e07b069", ex.Message);
+
+                // 32 bytes of row 12 missing: the erased device keeps only the rows before it.
+                File.WriteAllLines(path, good.Where((l, i) => i != 101));
+                ex = Assert.Throws<Exception>(() => bus.AssemblyUpdate(path, port, UpdateDevice.PSoC3Flash, 4, 1));
+                Assert.Equal("Flash Data at address 0x     c80 missing from Hex file", ex.Message);
+                Assert.Equal(12 * 256, Port("AifJtagPort").Devices[0].Flash.Count);
+            }
+            finally
+            {
+                File.Delete(path);
                 hardwareManager.ShutdownHardware();
             }
         }
@@ -192,10 +217,12 @@ namespace HadsTests
                 Assert.Equal("Error at line 2 in " + path, ex.Message);
                 Assert.Equal(3, Port("AifJtagPort").Shifted.Count);
 
-                // What follows the end-of-file record is not read.
+                // What follows the end-of-file record is not read: the file programs PSoC D, last on the
+                // chain (position 4 of 4), and no other.
                 File.WriteAllLines(path, good.Concat(new[] { "garbage" }));
-                ex = Assert.Throws<Exception>(() => bus.AssemblyUpdate(path, port, UpdateDevice.PSoC3Flash, 4, 1));
-                Assert.Equal("PSoC3 JTAG Test Mode Entry error", ex.Message);
+                bus.AssemblyUpdate(path, port, UpdateDevice.PSoC3Flash, 4, 4);
+                Assert.Equal(16384, Port("AifJtagPort").Devices[3].Flash.Count);
+                Assert.Empty(Port("AifJtagPort").Devices[0].Flash);
             }
             finally
             {
