@@ -57,10 +57,12 @@ namespace HwMgr
 
         /// <summary>
         /// Reads the devices file: &lt;Devices&gt; holds &lt;Latch name bytes elements address value
-        /// stream float/&gt;, &lt;CaptureLatch name bytes address value select mask&gt; (with &lt;Capture mode value/&gt;
-        /// children: see CaptureLatch), &lt;EepromLatch name bytes header hardwareId text file/&gt; (text or file: the
-        /// content it holds; hardwareId: the board id a header gives) and &lt;JtagPort name clock/&gt; elements,
-        /// the source board's flash content (&lt;Flash file/&gt;, SourceFlash), the bridges to embedded cards
+        /// stream float selectedBy/&gt; (selectedBy: a latch whose value picks the value read, given by
+        /// &lt;Read select value/&gt; children), &lt;CaptureLatch name bytes address value select mask&gt; (with
+        /// &lt;Capture mode value/&gt; children: see CaptureLatch), &lt;EepromLatch name bytes header hardwareId text
+        /// file/&gt; (text or file: the content it holds; hardwareId: the board id a header gives) and &lt;JtagPort
+        /// name clock/&gt; elements (with &lt;Psoc idcode temperature/&gt; children: the PSoCs on its chain), the
+        /// source board's flash content (&lt;Flash file/&gt;, SourceFlash), the bridges to embedded cards
         /// (&lt;BridgeDevice name suffix path/&gt; with &lt;Channel name file/&gt; children, GetPciDeviceExtension),
         /// the driver devices (&lt;DriverDevice path sourceLatch heldInterrupts/&gt; with &lt;Capture source
         /// samples/&gt; children, GetDriverDevice) and the signal source entries (SourceEntries); the
@@ -90,6 +92,7 @@ namespace HwMgr
                 m_ErrorList.Add("HwMgr.HardwareManager.Build() - " + path + ": " + ex.Message);
                 return;
             }
+            var selected = new List<XElement>();
             foreach (XElement e in root.Descendants())
             {
                 string name = (string)e.Attribute("name");
@@ -159,7 +162,11 @@ namespace HwMgr
                 int bytes = ReadInt(e, "bytes", 1);
                 if (e.Name.LocalName == "JtagPort")
                 {
-                    m_EepromLatches.Add(new global::HwMgr.Latches.JtagPort(name, bytes, e.Attribute("clock") == null ? 1.0e6 : ReadLong(e, "clock")));
+                    // <Psoc idcode temperature/> children: the PSoCs on its chain, the first nearest TDI.
+                    var devices = new List<global::HwMgr.Latches.PsocDevice>();
+                    foreach (XElement d in e.Elements("Psoc"))
+                        devices.Add(new global::HwMgr.Latches.PsocDevice((uint)ReadLong(d, "idcode"), ReadInt(d, "temperature", 25)));
+                    m_EepromLatches.Add(new global::HwMgr.Latches.JtagPort(name, bytes, e.Attribute("clock") == null ? 1.0e6 : ReadLong(e, "clock"), devices));
                     continue;
                 }
                 if (e.Name.LocalName == "EepromLatch")
@@ -186,6 +193,8 @@ namespace HwMgr
                     latch.Set((ulong)ReadLong(e, "value"));
                 if (e.Parent != null && e.Parent.Attribute("vendorId") != null && e.Parent.Attribute("deviceId") != null)
                     latch.DeviceIdentity = (uint)ReadLong(e.Parent, "vendorId") | ((uint)ReadLong(e.Parent, "deviceId") << 16);
+                if (e.Attribute("selectedBy") != null)
+                    selected.Add(e);
                 m_Latches.Add(latch);
             }
             // A capture latch follows the writes of its select latch.
@@ -195,6 +204,17 @@ namespace HwMgr
                     capture.Follow(GetLatch(capture.Select));
                 else
                     m_ErrorList.Add("HwMgr.HardwareManager.Build() - no select latch " + capture.Select + " for " + capture.Name);
+            }
+            // selectedBy="latch": the latch reads the value its <Read select value/> child gives for the
+            // value the selecting latch (declared anywhere in the file) holds.
+            foreach (XElement e in selected)
+            {
+                var latch = GetLatch((string)e.Attribute("name"));
+                latch.SelectedBy = GetLatch((string)e.Attribute("selectedBy"));
+                if (latch.SelectedBy == null)
+                    m_ErrorList.Add("HwMgr.HardwareManager.Build() - no latch " + (string)e.Attribute("selectedBy") + " selects " + latch.Name);
+                foreach (XElement read in e.Elements("Read"))
+                    latch.SetSelected((ulong)ReadLong(read, "select"), (ulong)ReadLong(read, "value"));
             }
         }
 
