@@ -306,18 +306,99 @@ namespace Agilent.CommonBaseband.HWControl
         InternalTriggerBMagnitude, B, ExternalTriggerRisingEdge, TriggerArmedA, TriggerArmedB, TriggerA,
         TriggerB, SettlingInputRisingEdge
     }
-    /// <summary>The IF calibration object of a receiver: step-cal correction filter and adjustment model.</summary>
+    /// <summary>
+    /// The IF calibration object of a receiver: step-cal correction filter and adjustment model. A step
+    /// measurement is one capture of the receiver's data channel (channel 0) as the channel is set up (its
+    /// block size times its blocks, in complex samples: I then Q words), the record that the board's
+    /// averager made of the requested averages; its correction filter is as long as the record.
+    /// </summary>
     public partial class IFCalibration : global::NativeWrapper.IFeldsparAlignment
     {
+        private global::Agilent.CommonBaseband.DspLib.Complex[] m_Adjustment;
+        private global::Agilent.CommonBaseband.HWControl.StepCalComplexResult m_CorrectionFilter;
         public double IfFreqShift { get; set; }
         public double AdjFreqShift { get; set; }
-        public void SetUpStepCal(object receiverApi, int arg1, global::Agilent.Physics.CalOptions opt) { }
-        public global::Agilent.Physics.RawStepResult MeasureStep(object receiverApi, int arg1, global::Agilent.Physics.CalOptions opt, object arg3) { return default; }
-        public global::Agilent.CommonBaseband.HWControl.StepCalComplexResult CalculateCorrectionFilter(object raw, object opt) { return default; }
+        /// <summary>Sets the receiver up for a step measurement: the step is measured through the uncorrected IF, so the correction filter goes off.</summary>
+        public void SetUpStepCal(object receiverApi, int arg1, global::Agilent.Physics.CalOptions opt) { CorrectionEnabled = false; }
+        /// <summary>
+        /// Takes the averaged step record from the receiver's data channel (channel 0): one capture as the
+        /// channel is set up. A record the channel does not hold whole did not come before the timeout
+        /// (TimeoutException).
+        /// </summary>
+        public global::Agilent.Physics.RawStepResult MeasureStep(object receiverApi, int arg1, global::Agilent.Physics.CalOptions opt, object arg3)
+        {
+            global::Agilent.CommonBaseband.HWControl.ReceiverChannel channel = ((global::Agilent.CommonBaseband.HWControl.ReceiverSettings)receiverApi).Channels[0];
+            int samples, unitSize, bytes;
+            global::Agilent.CommonBaseband.HWControl.ReceiverChannel.DataTypes dataType;
+            channel.GetDataInfo(out samples, out dataType, out unitSize, out bytes);
+            int[] words = new int[2 * samples];
+            if (channel.Take(words, 0, words.Length) < words.Length)
+                throw new global::Agilent.CommonBaseband.HWControl.TimeoutException();
+            global::Agilent.CommonBaseband.DspLib.Complex[] step = new global::Agilent.CommonBaseband.DspLib.Complex[samples];
+            for (int i = 0; i < samples; i++)
+                step[i] = new global::Agilent.CommonBaseband.DspLib.Complex(words[2 * i], words[2 * i + 1]);
+            return new global::Agilent.Physics.RawStepResult { StepData = step };
+        }
+        /// <summary>
+        /// The correction filter of a measured step s (n samples): the impulse response h[i] = s[i] - s[i-1]
+        /// (h[0] = 0, the level before the step being s[0]), the step magnitude |s[n-1] - s[0]| and the tap
+        /// of the step's edge (the largest |h|) as the delay. Its spectrum is
+        /// C[k] = A[k] magnitude exp(-j 2 pi k delay / n) / H[k] (0 where H[k] is 0; A the loaded adjustment's
+        /// spectrum, 1 with none), so the corrected response is a clean step at the delay of unity gain;
+        /// the filter is its n taps.
+        /// </summary>
+        public global::Agilent.CommonBaseband.HWControl.StepCalComplexResult CalculateCorrectionFilter(object raw, object opt)
+        {
+            global::Agilent.CommonBaseband.DspLib.Complex[] step = ((global::Agilent.Physics.RawStepResult)raw).StepData;
+            int n = step.Length;
+            global::Agilent.CommonBaseband.DspLib.Complex[] h = new global::Agilent.CommonBaseband.DspLib.Complex[n];
+            int delay = 0;
+            for (int i = 1; i < n; i++)
+            {
+                h[i] = step[i] - step[i - 1];
+                if (h[i].Mag() > h[delay].Mag())
+                    delay = i;
+            }
+            double magnitude = (step[n - 1] - step[0]).Mag();
+            global::Agilent.CommonBaseband.DspLib.Complex[] spectrum = global::Agilent.CommonBaseband.DspLib.Dsp.fft(h, 1);
+            global::Agilent.CommonBaseband.DspLib.Complex[] adjustment = null;
+            if (m_Adjustment != null)
+            {
+                adjustment = new global::Agilent.CommonBaseband.DspLib.Complex[n];
+                global::System.Array.Copy(m_Adjustment, adjustment, global::System.Math.Min(n, m_Adjustment.Length));
+                global::Agilent.CommonBaseband.DspLib.Dsp.fft(adjustment, n, 1);
+            }
+            global::Agilent.CommonBaseband.DspLib.Complex[] taps = new global::Agilent.CommonBaseband.DspLib.Complex[n];
+            for (int k = 0; k < n; k++)
+            {
+                if (spectrum[k].MagSqr() == 0)
+                    continue;
+                double angle = -2.0 * global::System.Math.PI * (((long)k * delay) % n) / n;
+                taps[k] = new global::Agilent.CommonBaseband.DspLib.Complex(magnitude * global::System.Math.Cos(angle), magnitude * global::System.Math.Sin(angle)) / spectrum[k];
+                if (adjustment != null)
+                    taps[k] = taps[k] * adjustment[k];
+            }
+            global::Agilent.CommonBaseband.DspLib.Dsp.fft(taps, n, -1);
+            for (int i = 0; i < n; i++)
+                taps[i] = new global::Agilent.CommonBaseband.DspLib.Complex(taps[i].re / n, taps[i].im / n);
+            return new global::Agilent.CommonBaseband.HWControl.StepCalComplexResult(taps, magnitude, delay);
+        }
         public void CreateAdjustment(object coefficients, object coefficients2, out double[] calculatedAdjustmentModel) { calculatedAdjustmentModel = default; }
         public bool CorrectionEnabled { get; set; }
-        public void SetCorrectionFilter(global::Agilent.CommonBaseband.HWControl.StepCalComplexResult currentStepCalFilter) { }
-        public global::Agilent.CommonBaseband.DspLib.Complex[] LoadAdjustment(double[] adjustmentModel) { return default; }
+        /// <summary>Loads the correction filter into the receiver's correction path.</summary>
+        public void SetCorrectionFilter(global::Agilent.CommonBaseband.HWControl.StepCalComplexResult currentStepCalFilter) { m_CorrectionFilter = currentStepCalFilter; }
+        /// <summary>Loads an adjustment model, its complex terms as re, im pairs (none for null), and gives the terms.</summary>
+        public global::Agilent.CommonBaseband.DspLib.Complex[] LoadAdjustment(double[] adjustmentModel)
+        {
+            m_Adjustment = null;
+            if (adjustmentModel != null)
+            {
+                m_Adjustment = new global::Agilent.CommonBaseband.DspLib.Complex[adjustmentModel.Length / 2];
+                for (int i = 0; i < m_Adjustment.Length; i++)
+                    m_Adjustment[i] = new global::Agilent.CommonBaseband.DspLib.Complex(adjustmentModel[2 * i], adjustmentModel[2 * i + 1]);
+            }
+            return m_Adjustment;
+        }
         public int ncor { get; set; }
         public int N { get; set; }
         public double AdcSampleRate { get; set; }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Agilent.CommonBaseband.DspLib;
 using Agilent.CommonBaseband.HWControl;
 using HADS;
@@ -119,6 +120,40 @@ namespace HadsTests
             }
             finally
             {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void TheStepCalFromTheStartMeasuresEveryStateAndFitsTheInterpolatorFromTheFilters()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            Agilent.SAPhysics.AlignData.CalFiles.BasicCalFile calFile = (Agilent.SAPhysics.AlignData.CalFiles.BasicCalFile)Agilent.SAPhysics.AlignData.AlignDataFactory.Instance.GetCalFile("IFFilterInterpolator");
+            double[] rows = Enumerable.Range(0, 60).Select(i => calFile[i]).ToArray();
+            try
+            {
+                // An adjustment model of one unit term, then the board's step record of each of the 16
+                // attenuator states (data/wbdif-stepcal.txt: correction (1 - b) + b z^-1, b = 0.06 (3 - state)).
+                const string Comp = "FeldsparWBDIFIfFreqRespCompensator";
+                Assert.Equal(new[] { "done", "done", "Executing standard Step Cal.\n" }, TestHost.Run(hardwareManager, Comp + ".LoadAdjustment(1;0)",
+                    "FeldsparWBDIFReceiverApiWrapper.ReceiverApi.Channels[0].Put(<data/wbdif-stepcal.txt)", Comp + ".DoStepCal(@abort)"));
+                FeldsparIfFreqRespCompensator stepCal = (FeldsparIfFreqRespCompensator)hardwareManager.GetHardware(Comp, null);
+                Assert.Equal(0.82, stepCal.StepCalFilterTable[0].Coefficients[0].re, 3);
+                Assert.Equal(0.18, stepCal.StepCalFilterTable[0].Coefficients[1].re, 3);
+                Assert.Equal(16, stepCal.StepCalFilterTable[0].Delay);
+                Assert.Equal(10000, stepCal.StepCalFilterTable[0].StepMagnitude, 6);
+                Assert.Equal(-0.72, stepCal.StepCalFilterTable[15].Coefficients[1].re, 2);
+
+                // The filters of states 1 and 2 are 2/3 and 1/3 mixes of states 0 and 3, and the fit writes
+                // those weights and its error (dB) to the interpolator's cal file.
+                Assert.Equal(new[] { 0.67, 0.33, 0.33, 0.67 }, new[] { 49, 51, 56, 58 }.Select(i => Math.Round(calFile[i], 2)));
+                Assert.InRange(((FilterInterpolatorManager)hardwareManager.GetHardware("FeldsparIFInterpolator", null)).Error, 0, 0.01);
+            }
+            finally
+            {
+                for (int i = 0; i < rows.Length; i++)
+                    calFile[i] = rows[i];
+                calFile.Update();
                 hardwareManager.ShutdownHardware();
             }
         }
