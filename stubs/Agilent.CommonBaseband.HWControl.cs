@@ -1387,18 +1387,35 @@ namespace Agilent.CommonBaseband.HWControl
     public partial class Receiver
     {
         private int m_RTSASwaps;
-        /// <summary>Swaps the real-time buffers: the FFTs the histogram took (those set per update), and whether the mask trigger fired (not without a board).</summary>
+        /// <summary>Swaps the real-time buffers: the FFTs the histogram took (FFTsPerUpdate), and whether the mask trigger fired (not without a board).</summary>
         public int SwapRTSABuffers(global::System.Threading.WaitHandle abortEvent, out bool fmtTriggerDetected)
         {
             fmtTriggerDetected = false;
             RxFpga.FFTBufferSwapCounter.Counter = (uint)++m_RTSASwaps;
-            return RTSA.NumFFTsPerUpdate;
+            return FFTsPerUpdate();
         }
-        /// <summary>Swaps the real-time buffers, the given FFT (histogram) buffer going out to be read: the FFTs the histogram took (those set per update).</summary>
+        /// <summary>Swaps the real-time buffers, the given FFT (histogram) buffer going out to be read: the FFTs the histogram took (FFTsPerUpdate).</summary>
         public int SwapRTSABuffers2(int whichBuffer, global::System.Threading.WaitHandle abortEvent)
         {
             RxFpga.FFTBufferSwapCounter.Counter = (uint)++m_RTSASwaps;
-            return RTSA.NumFFTsPerUpdate;
+            return FFTsPerUpdate();
+        }
+        /// <summary>
+        /// The FFTs of one histogram update: the count set per update (RTSA.NumFFTsPerUpdate) when the code set
+        /// one; else the FFTs of channel 0 in one capture, each FFT as long as the channel's block and the next
+        /// starting RTSA.OverlapPoints before its end: the update time (block size times blocks over the sample
+        /// rate) over the FFT spacing ((block size - overlap) over the sample rate), rounded up.
+        /// </summary>
+        private int FFTsPerUpdate()
+        {
+            if (RTSA.NumFFTsPerUpdate > 0)
+                return RTSA.NumFFTsPerUpdate;
+            global::Agilent.CommonBaseband.HWControl.ReceiverChannel channel = Channels[0];
+            long fftSpacing = channel.BlockSize - RTSA.OverlapPoints;
+            if (fftSpacing <= 0)
+                return 0;
+            long updateSamples = (long)channel.BlockSize * global::System.Math.Max(1, channel.BlocksPerCapture);
+            return (int)((updateSamples + fftSpacing - 1) / fftSpacing);
         }
         /// <summary>Stops the real-time measurement (done at once without a board) and clears its state.</summary>
         public bool StopRTSA(global::Agilent.Physics.Timing.DelayWaitHandle waitHandle) { return true; }
