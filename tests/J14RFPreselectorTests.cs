@@ -159,7 +159,7 @@ namespace HadsTests
                 Step(hardwareManager, "ConductedControl.ConductedVarStepAtt=20");
                 Assert.Equal(31ul, Latch(hardwareManager, "CondVarStepAtt"));
                 Exception ex = Assert.ThrowsAny<Exception>(() => Step(hardwareManager, "ConductedControl.ConductedVarStepAtt=3.3"));
-                Assert.IsType<ArgumentException>(ex.InnerException);
+                Assert.IsType<ArgumentException>(ex);
                 Assert.Equal(31ul, Latch(hardwareManager, "CondVarStepAtt"));
             }
             finally
