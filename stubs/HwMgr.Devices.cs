@@ -486,10 +486,12 @@ namespace HwMgr.Devices
     }
     /// <summary>
     /// A device file that a driver session opens by its path (a &lt;DriverDevice path sourceLatch
-    /// heldInterrupts/&gt; element of the devices file, with &lt;Capture source samples/&gt; children).
-    /// A read of its capture memory gives the samples of the capture source that the latch
+    /// heldInterrupts/&gt; element of the devices file, with &lt;Capture source samples whenLatch/&gt;
+    /// children). A read of its capture memory gives the samples of the capture source that the latch
     /// SourceLatch selects (Samples when none are given for it) in order, from the first again when
-    /// they run out; zeros when it has none. Its interrupts come as soon as they are waited for, i.e.
+    /// they run out; zeros when it has none. A capture with a whenLatch (a signal that the code
+    /// switches in, e.g. a cal signal) takes the place of its source's samples while that latch
+    /// reads non-zero. Its interrupts come as soon as they are waited for, i.e.
     /// the instrument triggers and finishes its capture at once, except those whose bits (of the
     /// wait's input word) are in HeldInterrupts: these never come.
     /// </summary>
@@ -507,6 +509,11 @@ namespace HwMgr.Devices
         /// <summary>Hands in the samples of one capture source.</summary>
         public void SetSamples(int source, int[] samples) { m_Captures[source] = samples; }
 
+        private readonly global::System.Collections.Generic.Dictionary<int, global::System.Collections.Generic.KeyValuePair<string, int[]>> m_LatchCaptures = new global::System.Collections.Generic.Dictionary<int, global::System.Collections.Generic.KeyValuePair<string, int[]>>();
+
+        /// <summary>Hands in the samples that one capture source gives while the latch latchName reads non-zero.</summary>
+        public void SetSamples(int source, string latchName, int[] samples) { m_LatchCaptures[source] = new global::System.Collections.Generic.KeyValuePair<string, int[]>(latchName, samples); }
+
         /// <summary>The samples a capture of the selected source gives (source 0 on a device without a
         /// source latch).</summary>
         public int[] CurrentSamples
@@ -518,6 +525,13 @@ namespace HwMgr.Devices
                 if (latch != null)
                     latch.Get(ref source);
                 int[] samples;
+                global::System.Collections.Generic.KeyValuePair<string, int[]> latchCapture;
+                uint switchedIn = 0;
+                global::HwMgr.Latches.Latch when = m_LatchCaptures.TryGetValue((int)source, out latchCapture) ? global::HwMgr.HardwareManager.Instance.GetLatch(latchCapture.Key) : null;
+                if (when != null)
+                    when.Get(ref switchedIn);
+                if (switchedIn != 0)
+                    return latchCapture.Value;
                 return (latch != null || SourceLatch == null) && m_Captures.TryGetValue((int)source, out samples) ? samples : Samples;
             }
         }

@@ -56,7 +56,7 @@ namespace HwMgr
         /// it holds) and &lt;JtagPort name clock/&gt; elements, the bridges to embedded cards
         /// (&lt;BridgeDevice name suffix path/&gt; with &lt;Channel name file/&gt; children, GetPciDeviceExtension),
         /// the driver devices (&lt;DriverDevice path sourceLatch heldInterrupts/&gt; with &lt;Capture source
-        /// samples/&gt; children, GetDriverDevice) and the signal source entries (SourceEntries); the
+        /// samples whenLatch/&gt; children, GetDriverDevice) and the signal source entries (SourceEntries); the
         /// vendorId and deviceId attributes of a latch's parent element give its
         /// device's PCI identity. A missing or malformed file leaves an empty model and an entry in ErrorList.
         /// </summary>
@@ -113,7 +113,10 @@ namespace HwMgr
                     device.HeldInterrupts = e.Attribute("heldInterrupts") == null ? 0u : (uint)ReadLong(e, "heldInterrupts");
                     device.SourceLatch = (string)e.Attribute("sourceLatch");
                     foreach (XElement capture in e.Elements("Capture"))
-                        device.SetSamples(ReadInt(capture, "source", 0), ReadSamples(path, (string)capture.Attribute("samples")));
+                        if (capture.Attribute("whenLatch") != null)
+                            device.SetSamples(ReadInt(capture, "source", 0), (string)capture.Attribute("whenLatch"), ReadSamples(path, (string)capture.Attribute("samples")));
+                        else
+                            device.SetSamples(ReadInt(capture, "source", 0), ReadSamples(path, (string)capture.Attribute("samples")));
                     m_DriverDevices.Add(device);
                     continue;
                 }

@@ -93,7 +93,7 @@ namespace HADS.SigAcq
         {
             // issue sacq for getting gain error.
             SacqIQConfig alignConfig = m_IQGenerator.CurrentConfig as SacqIQConfig;
-            SacqIQResult alignResult = m_IQGenerator.CurrentResult;
+            SacqIQResult alignResult = m_IQGenerator.CurrentResult as SacqIQResult;
 
             Agilent.Physics.ADCDitherMode aifDitherMode = m_AifSignalRoute.AifDitherMode;
             HADS.AifSignalRouteEnums.AifSignalRouteSelectEnum aifInputPath = m_AifSignalRoute.AifSignalRoute;

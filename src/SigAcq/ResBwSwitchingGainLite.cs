@@ -7,7 +7,6 @@ using Agilent.PhysicsServices;
 using Agilent.SAPhysics.AlignData.CorUtilities;
 using Keysight.SAPhysics.CaptureObject;
 using HADS.TrackingGeneratorEnums;
-using BasicSwitch = Agilent.SAPhysics.HardwareObjects.Hardware.BasicSwitch;
 
 namespace HADS.SigAcq
 {

@@ -1,0 +1,114 @@
+using System;
+using HADS;
+using Xunit;
+using static HadsTests.TestHost;
+
+namespace HadsTests
+{
+    /// <summary>
+    /// J28 snapshot alignments from the start: the RBW and IF bandwidth switching-gain alignments that
+    /// the bucket and IQ generators run (PreAlign), on the Lite platform (hardware.Lite.xml) and on the
+    /// T2 analog IF route (hardware.T2.xml). While the alignment sequence is on (AsgSeqEn) the digital
+    /// IF captures the steady cal signal of data/toronado-cal-buckets.txt.
+    /// </summary>
+    public class J28SnapshotAlignmentTests
+    {
+        private static readonly string[] BucketPreAlign =
+        {
+            "@bucketResult.SetDataBufferSize(@alignBucketConfig)", "SacqBucketGenerator.EarlyConfigure(@alignBucketConfig,@bucketResult)",
+            "SacqBucketGenerator.LateConfigure(@abort)", "SacqBucketGenerator.PreAlign(@abort)"
+        };
+        private static readonly string[] IQPreAlign =
+        {
+            "@iqResult.SetDataBufferSize(@alignIqConfig)", "SacqIQGenerator.EarlyConfigure(@alignIqConfig,@iqResult)",
+            "SacqIQGenerator.LateConfigure(@abort)", "SacqIQGenerator.PreAlign(@abort)"
+        };
+
+        private static ulong Latch(HardwareManager hardwareManager, string name)
+        {
+            return hardwareManager.GetLatch(name).Value;
+        }
+
+        [Fact]
+        public void TheLiteRbwAlignmentMeasuresTheCalSignalAt10And30KHzAndRestoresTheHardware()
+        {
+            HardwareManager hardwareManager = Start("hardware.Lite.xml");
+            try
+            {
+                Assert.Equal(new[] { "done", "True", "True", "True" }, Run(hardwareManager, BucketPreAlign));
+                // The cal signal through the 10 kHz filter against the 30 kHz reference; the second
+                // call within ten minutes gives the cached delta.
+                Assert.Equal(0.4527, Math.Round(double.Parse(Run(hardwareManager, "ResBwSwitchingGain.getGainError(@abort)")[0]), 4));
+                // The cal path is switched back out and the internal sweep back on; the synthesizer
+                // keeps the 22.5 MHz segment of the cal signal it was tuned to.
+                Assert.Equal(new ulong[] { 0, 0, 1 }, new[] { Latch(hardwareManager, "AsgSeqEn"), Latch(hardwareManager, "RFCalInputSwitch"), Latch(hardwareManager, "DifTrgIntSwpEnable") });
+                Assert.Equal("22500000", Run(hardwareManager, "Synthesizer.m_SegmentsInfo[0].StartFreq")[0]);
+
+                // Not at the start of a sweep segment no alignment runs: a cleared cache gives 0.
+                Assert.Equal(new[] { "done", "False", "True", "0" }, Run(hardwareManager, "ResBwSwitchingGain.Clear()",
+                    "@alignBucketConfig.StartSegment=false", "SacqBucketGenerator.PreAlign(@abort)", "ResBwSwitchingGain.getGainError(@abort)"));
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void AnRbwAlignmentWhoseCalSignalDoesNotSettleFailsAndMeasuresAgainNextTime()
+        {
+            HardwareManager hardwareManager = Start("hardware.Lite.xml");
+            try
+            {
+                // The capture of the alignment holds the tone over the floor (more than 0.1 dB of
+                // deviation): after its retries the alignment fails, PreAlign reports it.
+                HwMgr.Devices.DriverDevice toronado = HwMgr.HardwareManager.Instance.GetDriverDevice(@"\\.\Toronado");
+                toronado.SetSamples(0, "AsgSeqEn", new[] { 1459484512, 1459484512, unchecked((int)3020000261u), 1459484512 });
+                Assert.Equal(new[] { "done", "True", "True", "False" }, Run(hardwareManager, BucketPreAlign));
+                Assert.Equal(1ul, Latch(hardwareManager, "DifTrgIntSwpEnable"));
+
+                // Nothing was kept: with a steady cal signal the next call measures.
+                toronado.SetSamples(0, "AsgSeqEn", new[] { unchecked((int)2908531556u) });
+                Assert.Equal(0.4527, Math.Round(double.Parse(Run(hardwareManager, "ResBwSwitchingGain.getGainError(@abort)")[0]), 4));
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void TheLiteIfBandwidthAlignmentMeasuresTheCalSignalInIQAndRestoresTheHardware()
+        {
+            HardwareManager hardwareManager = Start("hardware.Lite.xml");
+            try
+            {
+                Assert.Equal(new[] { "done", "True", "True", "True" }, Run(hardwareManager, IQPreAlign));
+                // The IQ magnitude through the 10 kHz Gaussian filter against the 30 kHz flattop.
+                Assert.Equal(-2.0474, Math.Round(double.Parse(Run(hardwareManager, "IfBwSwitchingGain.getGainError(@abort)")[0]), 4));
+                Assert.Equal(new ulong[] { 0, 0, 1 }, new[] { Latch(hardwareManager, "AsgSeqEn"), Latch(hardwareManager, "RFCalInputSwitch"), Latch(hardwareManager, "DifTrgIntSwpEnable") });
+                Assert.Equal("22500000", Run(hardwareManager, "Synthesizer.m_SegmentsInfo[0].StartFreq")[0]);
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void TheT2IfBandwidthAlignmentMeasuresThroughTheAnalogIFRoute()
+        {
+            HardwareManager hardwareManager = Start("hardware.T2.xml");
+            try
+            {
+                Assert.Equal(new[] { "done", "True", "True", "True" }, Run(hardwareManager, IQPreAlign));
+                Assert.Equal(-2.0474, Math.Round(double.Parse(Run(hardwareManager, "IfBwSwitchingGain.getGainError(@abort)")[0]), 4));
+                Assert.Equal(new ulong[] { 0, 1 }, new[] { Latch(hardwareManager, "AsgSeqEn"), Latch(hardwareManager, "DifTrgIntSwpEnable") });
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+    }
+}
