@@ -705,10 +705,12 @@ namespace Agilent.SAPhysics.AlignData
     public partial class AlignDataSet : global::System.Data.DataSet
     {
     }
+    /// <summary>The cal file numbers of the CAL source's files; the PAA cal data is file 2012, the
+    /// number that the PAA alignment reads it under.</summary>
     public partial class CalFileNumbers
     {
         public static int CALSourceCalibratorLevel50MHz { get; set; }
-        public static int PAACalibrationData { get; set; }
+        public static int PAACalibrationData { get; set; } = 2012;
     }
     /// <summary>A view of a cal file of doubles as an array by index: GetValue reads the file's row (NaN when
     /// the row is missing or the file has been disconnected).</summary>

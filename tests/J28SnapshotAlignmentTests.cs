@@ -1,4 +1,6 @@
 using System;
+using Agilent.SAPhysics.AlignData;
+using Agilent.SAPhysics.AlignData.CalFiles;
 using HADS;
 using Xunit;
 using static HadsTests.TestHost;
@@ -8,8 +10,9 @@ namespace HadsTests
     /// <summary>
     /// J28 snapshot alignments from the start: the RBW and IF bandwidth switching-gain alignments that
     /// the bucket and IQ generators run (PreAlign), on the Lite platform (hardware.Lite.xml) and on the
-    /// T2 analog IF route (hardware.T2.xml). While the alignment sequence is on (AsgSeqEn) the digital
-    /// IF captures the steady cal signal of data/toronado-cal-buckets.txt.
+    /// T2 analog IF route (hardware.T2.xml), and the PAA alignment of the economy microwave platform
+    /// (hardware.EconUW.xml). While the alignment sequence is on (AsgSeqEn) the digital IF captures the
+    /// steady cal signal of data/toronado-cal-buckets.txt.
     /// </summary>
     public class J28SnapshotAlignmentTests
     {
@@ -104,6 +107,35 @@ namespace HadsTests
                 Assert.Equal(new[] { "done", "True", "True", "True" }, Run(hardwareManager, IQPreAlign));
                 Assert.Equal(-2.0474, Math.Round(double.Parse(Run(hardwareManager, "IfBwSwitchingGain.getGainError(@abort)")[0]), 4));
                 Assert.Equal(new ulong[] { 0, 1 }, new[] { Latch(hardwareManager, "AsgSeqEn"), Latch(hardwareManager, "DifTrgIntSwpEnable") });
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void WithoutAFrequencyOptionThePAAAlignmentMeasuresNoPointAndGivesTheNominalDelta()
+        {
+            HardwareManager hardwareManager = Start("hardware.EconUW.xml");
+            try
+            {
+                // The sweep has tuned the synthesizer. Without the PAA option the bucket generator's
+                // PreAlign leaves the PAA alignment alone.
+                Assert.Equal(new[] { "done", "True", "done", "True", "True", "True", "False" }, Run(hardwareManager, "Synthesizer.Tune(50e6)",
+                    "@alignBucketConfig.UsePAACorrections=true", BucketPreAlign[0], BucketPreAlign[1], BucketPreAlign[2], BucketPreAlign[3],
+                    "PAASwitchingGain.PAAAlignmentFinished"));
+
+                // Run on its own, it finds no point of its cal data inside an installed frequency range
+                // (no 503/507/513/526): it measures nothing, writes no point and gives the nominal delta
+                // of the route, 10 dB bypassed and 30 dB through the preamp.
+                Assert.Equal(new[] { "10", "True", "Preamp", "30" }, Run(hardwareManager, "PAASwitchingGain.getGainError(@abort)",
+                    "PAASwitchingGain.PAAAlignmentFinished", "FrontEnd.PreampRoute=Preamp", "PAASwitchingGain.getGainError(@abort)"));
+                Assert.Empty(((BasicCalFile)AlignDataFactory.Instance.GetCalFile("PAAAlignmentData")).Indices);
+                // The CAL source and its path are switched back out, the IF attenuator unlocked at its
+                // reference and the synthesizer back on the sweep's segment.
+                Assert.Equal(new ulong[] { 0, 0, 1 }, new[] { Latch(hardwareManager, "Cal50Output"), Latch(hardwareManager, "RFCalInputSwitch"), Latch(hardwareManager, "DifTrgIntSwpEnable") });
+                Assert.Equal(new[] { "False", "50000000" }, Run(hardwareManager, "AifVarAttenuator.Locked", "Synthesizer.m_SegmentsInfo[0].StartFreq"));
             }
             finally
             {
