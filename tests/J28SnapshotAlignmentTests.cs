@@ -99,11 +99,13 @@ namespace HadsTests
         }
 
         [Fact]
-        public void TheT2IfBandwidthAlignmentMeasuresThroughTheAnalogIFRoute()
+        public void TheT2RbwAndIfBandwidthAlignmentsMeasureThroughTheAnalogIFRoute()
         {
             HardwareManager hardwareManager = Start("hardware.T2.xml");
             try
             {
+                Assert.Equal(new[] { "done", "True", "True", "True" }, Run(hardwareManager, BucketPreAlign));
+                Assert.Equal(0.4527, Math.Round(double.Parse(Run(hardwareManager, "ResBwSwitchingGain.getGainError(@abort)")[0]), 4));
                 Assert.Equal(new[] { "done", "True", "True", "True" }, Run(hardwareManager, IQPreAlign));
                 Assert.Equal(-2.0474, Math.Round(double.Parse(Run(hardwareManager, "IfBwSwitchingGain.getGainError(@abort)")[0]), 4));
                 Assert.Equal(new ulong[] { 0, 1 }, new[] { Latch(hardwareManager, "AsgSeqEn"), Latch(hardwareManager, "DifTrgIntSwpEnable") });
