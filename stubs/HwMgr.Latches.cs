@@ -1,6 +1,6 @@
 // Stand-in for the host framework's latch layer (namespace HwMgr.Latches): a latch is a block of
-// memory that keeps what is written to it and reads it back (a capture latch holds the capture of the mode
-// that a write to its select latch chose); no instrument is reached.
+// memory that keeps what is written to it and reads it back (a latch selected by another reads the value kept for that latch's value,
+// or for the mode last written to it); no instrument is reached.
 using System;
 using System.Linq;
 using System.Threading;
@@ -71,14 +71,35 @@ namespace HwMgr.Latches
             }
         }
 
-        /// <summary>Raised after a scalar write, with the value written (a capture latch follows its select latch by it).</summary>
-        internal event Action<ulong> Written;
+        /// <summary>Raised after a scalar write, with the value written (a latch selected through a mask follows it).</summary>
+        private event Action<ulong> Written;
 
         /// <summary>The latch whose value selects the value this latch reads and keeps (devices file:
         /// selectedBy), or null: a scalar write is kept for the selection of the moment and a scalar read
         /// gives the value kept for it, or the latch's own value when none is kept.</summary>
-        public Latch SelectedBy { get; set; }
+        public Latch SelectedBy { get; private set; }
         private readonly System.Collections.Generic.Dictionary<ulong, ulong> m_Selected = new System.Collections.Generic.Dictionary<ulong, ulong>();
+        private ulong m_SelectMask;
+        private ulong m_MaskedSelection;
+
+        /// <summary>Has selectedBy select this latch's value. With a mask (devices file: selectMask) the
+        /// selection is the last value written to selectedBy with a bit of the mask set, masked (a board's
+        /// debug capture of the mode last selected); other writes leave it as it is.</summary>
+        public void SelectBy(Latch selectedBy, ulong mask)
+        {
+            SelectedBy = selectedBy;
+            m_SelectMask = mask;
+            if (mask != 0)
+                selectedBy.Written += written => { if ((written & mask) != 0) m_MaskedSelection = written & mask; };
+        }
+
+        private ulong Selection()
+        {
+            ulong selection = m_MaskedSelection;
+            if (m_SelectMask == 0)
+                SelectedBy.ReadScalar(out selection);
+            return selection;
+        }
 
         /// <summary>Keeps value as the one this latch reads while its selecting latch holds selection.</summary>
         public void SetSelected(ulong selection, ulong value)
@@ -93,10 +114,7 @@ namespace HwMgr.Latches
             if (SelectedBy == null)
                 ok = Write(0, value, Math.Min(8, ContinuousDataStream ? m_Data.Length : NumBytes));
             else
-            {
-                SelectedBy.ReadScalar(out ulong selection);
-                SetSelected(selection, value);
-            }
+                SetSelected(Selection(), value);
             if (ok && Written != null)
                 Written(value);
             return ok;
@@ -106,7 +124,7 @@ namespace HwMgr.Latches
         {
             if (SelectedBy != null)
             {
-                SelectedBy.ReadScalar(out ulong selection);
+                ulong selection = Selection();
                 lock (m_Sync)
                     if (m_Selected.TryGetValue(selection, out value))
                         return true;
@@ -222,42 +240,6 @@ namespace HwMgr.Latches
                 m_Cancelled = true;
                 Monitor.PulseAll(m_Sync);
             }
-        }
-    }
-
-    /// <summary>
-    /// A board's debug capture register (devices file: &lt;CaptureLatch name bytes address value select mask&gt; with
-    /// &lt;Capture mode value/&gt; children): it holds what the board captured in the mode last selected. A write to
-    /// the select latch with a bit of mask set selects the mode (the value written and mask); the latch then holds
-    /// that mode's capture, or its own value in a mode with none. Other writes leave the mode as it is.
-    /// </summary>
-    public class CaptureLatch : Latch
-    {
-        private readonly ulong m_Value;
-        private readonly ulong m_Mask;
-        private readonly System.Collections.Generic.Dictionary<ulong, ulong> m_Captures;
-
-        public CaptureLatch(string name, int numBytes, int address, ulong value, string select, ulong mask, System.Collections.Generic.Dictionary<ulong, ulong> captures)
-            : base(name, numBytes, 1, address, false, false)
-        {
-            m_Value = value;
-            m_Mask = mask;
-            m_Captures = captures;
-            Select = select;
-        }
-
-        /// <summary>The name of the latch whose writes select the capture mode.</summary>
-        public string Select { get; }
-
-        /// <summary>Follows the writes of the select latch.</summary>
-        internal void Follow(Latch select)
-        {
-            select.Written += written =>
-            {
-                ulong capture;
-                if ((written & m_Mask) != 0)
-                    Set(m_Captures.TryGetValue(written & m_Mask, out capture) ? capture : m_Value);
-            };
         }
     }
 

@@ -57,9 +57,8 @@ namespace HwMgr
 
         /// <summary>
         /// Reads the devices file: &lt;Devices&gt; holds &lt;Latch name bytes elements address value
-        /// stream float selectedBy/&gt; (selectedBy: a latch whose value picks the value read, given by
-        /// &lt;Read select value/&gt; children), &lt;CaptureLatch name bytes address value select mask&gt; (with
-        /// &lt;Capture mode value/&gt; children: see CaptureLatch), &lt;EepromLatch name bytes header hardwareId text
+        /// stream float selectedBy selectMask/&gt; (selectedBy: a latch whose value picks the value read, given by
+        /// &lt;Read select value/&gt; children; see Latch.SelectBy), &lt;EepromLatch name bytes header hardwareId text
         /// file/&gt; (text or file: the content it holds; hardwareId: the board id a header gives) and &lt;JtagPort
         /// name clock/&gt; elements (with &lt;Psoc idcode temperature/&gt; children: the PSoCs on its chain), the
         /// source board's flash content (&lt;Flash file/&gt;, SourceFlash), the bridges to embedded cards
@@ -150,7 +149,7 @@ namespace HwMgr
                     m_SourceEntries.Add(e);
                     continue;
                 }
-                if (e.Name.LocalName != "Latch" && e.Name.LocalName != "EepromLatch" && e.Name.LocalName != "JtagPort" && e.Name.LocalName != "CaptureLatch")
+                if (e.Name.LocalName != "Latch" && e.Name.LocalName != "EepromLatch" && e.Name.LocalName != "JtagPort")
                     continue;
                 if (string.IsNullOrEmpty(name))
                 {
@@ -184,14 +183,8 @@ namespace HwMgr
                     m_EepromLatches.Add(eeprom);
                     continue;
                 }
-                var captures = new Dictionary<ulong, ulong>();
-                foreach (XElement capture in e.Elements("Capture"))
-                    captures[(ulong)ReadLong(capture, "mode")] = (ulong)ReadLong(capture, "value");
-                var latch = e.Name.LocalName == "CaptureLatch"
-                    ? new global::HwMgr.Latches.CaptureLatch(name, bytes, ReadInt(e, "address", 0), e.Attribute("value") == null ? 0 : (ulong)ReadLong(e, "value"),
-                        (string)e.Attribute("select"), (ulong)ReadLong(e, "mask"), captures)
-                    : new global::HwMgr.Latches.Latch(name, bytes, ReadInt(e, "elements", 1), ReadInt(e, "address", 0),
-                        (bool?)e.Attribute("stream") ?? false, (bool?)e.Attribute("float") ?? false);
+                var latch = new global::HwMgr.Latches.Latch(name, bytes, ReadInt(e, "elements", 1), ReadInt(e, "address", 0),
+                    (bool?)e.Attribute("stream") ?? false, (bool?)e.Attribute("float") ?? false);
                 if (e.Attribute("value") != null)
                     latch.Set((ulong)ReadLong(e, "value"));
                 if (e.Parent != null && e.Parent.Attribute("vendorId") != null && e.Parent.Attribute("deviceId") != null)
@@ -200,22 +193,19 @@ namespace HwMgr
                     selected.Add(e);
                 m_Latches.Add(latch);
             }
-            // A capture latch follows the writes of its select latch.
-            foreach (var capture in m_Latches.OfType<global::HwMgr.Latches.CaptureLatch>())
-            {
-                if (GetLatch(capture.Select) != null)
-                    capture.Follow(GetLatch(capture.Select));
-                else
-                    m_ErrorList.Add("HwMgr.HardwareManager.Build() - no select latch " + capture.Select + " for " + capture.Name);
-            }
             // selectedBy="latch": the latch reads the value its <Read select value/> child gives for the
-            // value the selecting latch (declared anywhere in the file) holds.
+            // value the selecting latch (declared anywhere in the file) holds, or with selectMask for
+            // the last value written to it with a bit of the mask set.
             foreach (XElement e in selected)
             {
                 var latch = GetLatch((string)e.Attribute("name"));
-                latch.SelectedBy = GetLatch((string)e.Attribute("selectedBy"));
-                if (latch.SelectedBy == null)
+                var selectedBy = GetLatch((string)e.Attribute("selectedBy"));
+                if (selectedBy == null)
+                {
                     m_ErrorList.Add("HwMgr.HardwareManager.Build() - no latch " + (string)e.Attribute("selectedBy") + " selects " + latch.Name);
+                    continue;
+                }
+                latch.SelectBy(selectedBy, e.Attribute("selectMask") == null ? 0 : (ulong)ReadLong(e, "selectMask"));
                 foreach (XElement read in e.Elements("Read"))
                     latch.SetSelected((ulong)ReadLong(read, "select"), (ulong)ReadLong(read, "value"));
             }
