@@ -86,6 +86,24 @@ namespace HadsTests
         }
 
         [Fact]
+        public void TheOnboardBackupClockLocksTheS6ThroughItsOwnStatusBit()
+        {
+            HardwareManager hardwareManager = TestHost.Start("hardware.Aif255PowerUp.xml");
+            try
+            {
+                Assert.Equal(new[] { "done", "True", "True" }, TestHost.Run(hardwareManager,
+                    "Aif255Initialization_2.Initialize(HighPower,OnboardBackup)", "Aif255Initialization_2.Initialized", "Aif255DataReceiver.Initialized"));
+                // The onboard path is selected (source bit 0x2 clear, path bit 0x4 set) and the S6 reports its lock bit.
+                Assert.Equal(0x5ul, Latch(hardwareManager, "Aif255ClkClockCalibratorSignalControl"));
+                Assert.Equal(0x80ul, Latch(hardwareManager, "Address0x10.Frame0.0.Read.2"));
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void APSoCRunStateErrorStopsTheTransitionAndAReachedStateIsNotCommanded()
         {
             HardwareManager hardwareManager = TestHost.Start();
