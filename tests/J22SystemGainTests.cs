@@ -62,8 +62,8 @@ namespace HadsTests
                 // clamped to the attenuator's 30 dB.
                 Assert.Equal(24.1, preamp.AifAttenValue, 9);
 
-                // Compensation off from the start: the IF attenuators go to their reference (the cal
-                // data's 10 dB), and so does every segment.
+                // Compensation off from the start: the IF attenuators go to their reference (10 dB: the
+                // wide IF's RefValueInDB, the analog IF's ThirdConvAlignTools row 3), and so does every segment.
                 Assert.Equal(new[] { "done", "10", "10" }, TestHost.Run(hardwareManager, "CompensatorList.SetState(GainCompensation,false)",
                     "WideBandAifSignalRoute.AifVarAttenInDB", "AifVarAttenuator.CurrentValueInDB"));
                 gain.ComputeAifAttenForAllSegments(segments, true, false, 0, false, AIFSignalRouteConfig.DualIFConfiguration.Single, false);
@@ -128,6 +128,23 @@ namespace HadsTests
                 route.CouplingRoute = FESignalRoute.CouplingRouteSelectEnum.AC;
                 Assert.Equal(-0.02 + 10 - 0.35, gain.GetFEGainInDB(), 9);
                 Assert.Equal(2.07, gain.GetMeasuredMechAttenValueInDB(2));
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void TheFrontEndGainOfTheStartsElecAttenSettingSubtractsItsMeasuredRow()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                // @feConfig: electronic attenuator at 6 dB, ElecAttenMeasuredAttenuation row 7 (6.12)
+                // and MechAttenMeasuredAttenuation row 1 (0.02).
+                Assert.Equal(new[] { "done", "-6.14" }, TestHost.Run(hardwareManager,
+                    "FESignalRoute.SetupFESignalRoute(@feConfig)", "GainCompensator.GetFEGainInDB()"));
             }
             finally
             {
