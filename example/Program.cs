@@ -47,7 +47,8 @@ namespace HadsExample
                 foreach (string error in HwMgr.HardwareManager.Instance.ErrorList)
                     Console.WriteLine("model error: " + error);
                 Console.WriteLine("objects: " + string.Join(", ", hardwareManager.GetHardwareNames()));
-                foreach (string report in HadsErrorBuilder.Instance.ConstructionReports)
+                var constructionReports = HadsErrorBuilder.Instance.ConstructionReports;
+                foreach (string report in constructionReports)
                     Console.WriteLine("construction report: " + report);
 
                 // A step that fails prints its error; the run goes on and ends with exit code 1.
@@ -63,6 +64,11 @@ namespace HadsExample
                         Console.WriteLine(step + " -> error: " + ex.Message);
                         exitCode = 1;
                     }
+                    // The construction reports that the step added (a re-initialisation's, ...).
+                    var added = HadsErrorBuilder.Instance.ConstructionReports;
+                    foreach (string report in added.Skip(constructionReports.Count))
+                        Console.WriteLine("construction report: " + report);
+                    constructionReports = added;
                 }
                 foreach (string report in HadsErrorBuilder.Instance.Reports)
                     Console.WriteLine("report: " + report);
@@ -80,9 +86,10 @@ namespace HadsExample
             catch (Exception ex)
             {
                 Console.Error.WriteLine("error: " + ex.Message);
-                // The bus threads would keep the process alive.
-                if (hardwareManager != null)
-                    hardwareManager.ShutdownHardware();
+                // The bus threads would keep the process alive; Start keeps its manager before it
+                // builds, so a start that throws is shut down too.
+                if (s_HardwareManager != null)
+                    s_HardwareManager.ShutdownHardware();
                 return 1;
             }
         }
