@@ -26,8 +26,8 @@ namespace HadsTests
             return hardwareManager.GetLatch(name).Value;
         }
 
-        /// <summary>A step on the RF output at 10 dB output attenuation, RF on; the frequency in kHz.</summary>
-        private static CWSourceSegmentInfo Step(double frequencykHz, double amplitude, CRFSWaveformType type, CRFSPlaybackMode mode)
+        /// <summary>A step on the RF output at 10 dB output attenuation, RF on; the frequency in Hz.</summary>
+        private static CWSourceSegmentInfo Step(double frequencyHz, double amplitude, CRFSWaveformType type, CRFSPlaybackMode mode)
         {
             CWSourceSegmentInfo step = new CWSourceSegmentInfo();
             step.RFPath = CRFSourceRFIO.RFO;
@@ -35,7 +35,7 @@ namespace HadsTests
             step.EnableRf = true;
             step.RequestedSourceStep = new TimeStepData
             {
-                Frequency = frequencykHz, Amplitude = amplitude, ID = "seq1", WaveformType = type, PlaybackMode = mode,
+                Frequency = frequencyHz, Amplitude = amplitude, ID = "seq1", WaveformType = type, PlaybackMode = mode,
                 PlayCount = 2, SampleRate = 1e6, TriggerSource = CRFSTriggerSource.Ctrl
             };
             return step;
@@ -78,7 +78,7 @@ namespace HadsTests
                 SigGenArbGenerator generator = Get<SigGenArbGenerator>(hardwareManager, "SigGenArbGenerator");
                 Assert.True(generator.ValidHardware);
                 SigGenBaseConfig config = Config(CRFSNextTriggerAction.AbortSignal, 0,
-                    Step(1e6, -10, CRFSWaveformType.Sequence, CRFSPlaybackMode.RecordCount));
+                    Step(1e9, -10, CRFSWaveformType.Sequence, CRFSPlaybackMode.RecordCount));
                 SigGenBaseResult result = new SigGenBaseResult();
                 Assert.Equal(SigGenReturnCode.Success, generator.PreviewSetup(config, result));
                 Assert.Equal(SigGenReturnCode.Success, generator.PreConfigure(config, result, null));
@@ -111,6 +111,13 @@ namespace HadsTests
                 Assert.Equal(702ul, Latch(hardwareManager, "VBLODac"));
                 // The RF output route on the RFIO module.
                 Assert.Equal(7ul, Latch(hardwareManager, "RfioRfSwitchCtrlLatch"));
+                // The step is in Hz: the synthesizer's 1 GHz band (harmonic filter 21, above the
+                // 375 MHz low band) and the 10 dB output attenuator (latch 1913 >> 1).
+                Assert.Equal(21ul, Latch(hardwareManager, "PLLHarmonicFilter"));
+                Assert.Equal(0ul, Latch(hardwareManager, "LowBandSwitch1Latch"));
+                Assert.Equal(956ul, Latch(hardwareManager, "OutputAttenLatch"));
+                // Neither the service's own look-up at the start (1 GHz, -100 dBm) nor the step's failed.
+                Assert.DoesNotContain(HadsErrorBuilder.Instance.Reports, r => r.Contains("Invalid CRFS Cal Tables"));
             }
             finally
             {
@@ -128,8 +135,8 @@ namespace HadsTests
                 LoadSequence(hardwareManager);
                 SigGenListSeqGenerator generator = Get<SigGenListSeqGenerator>(hardwareManager, "SigGenListSeqGenerator");
                 SigGenBaseConfig config = Config(CRFSNextTriggerAction.None, 1,
-                    Step(1e6, -10, CRFSWaveformType.Sequence, CRFSPlaybackMode.Exact),
-                    Step(2e6, -20, CRFSWaveformType.Sequence, CRFSPlaybackMode.Exact));
+                    Step(1e9, -10, CRFSWaveformType.Sequence, CRFSPlaybackMode.Exact),
+                    Step(2e9, -20, CRFSWaveformType.Sequence, CRFSPlaybackMode.Exact));
                 SigGenBaseResult result = new SigGenBaseResult();
                 Assert.Equal(SigGenReturnCode.Success, generator.PreConfigure(config, result, null));
                 Assert.Equal(SigGenReturnCode.Success, generator.Configure(null));
@@ -158,24 +165,24 @@ namespace HadsTests
                 // calibrator has copied the tables in its flash to the cal files and loaded them.
                 Assert.Equal(new[] { "EX,SignalSource,EXSRC0056,SRC00042,A.01.00" },
                     ((Agilent.SAPhysics.AlignData.StringCalFile)Agilent.SAPhysics.AlignData.AlignDataFactory.Instance.GetCalFile("Src_SerialNumber")).Indices);
-                CWSourceSegmentInfo step = Step(1e6, -10, CRFSWaveformType.Sequence, CRFSPlaybackMode.Exact);
+                CWSourceSegmentInfo step = Step(1e9, -10, CRFSWaveformType.Sequence, CRFSPlaybackMode.Exact);
                 CRFSCalibrationResult first = calibrator.GetCalibrationResult(step);
                 Assert.True(first.IsValid);
                 Assert.Equal(4009, first.ALCRefDac);
-                Assert.Same(first, calibrator.GetCalibrationResult(Step(1e6, -10, CRFSWaveformType.Sequence, CRFSPlaybackMode.Exact)));
+                Assert.Same(first, calibrator.GetCalibrationResult(Step(1e9, -10, CRFSWaveformType.Sequence, CRFSPlaybackMode.Exact)));
 
                 // Only the RF output (and analog IQ out) reaches 24 dBm; the RFIO ports stop at 9.
-                CWSourceSegmentInfo rfio = Step(1e6, 12, CRFSWaveformType.Sequence, CRFSPlaybackMode.Exact);
+                CWSourceSegmentInfo rfio = Step(1e9, 12, CRFSWaveformType.Sequence, CRFSPlaybackMode.Exact);
                 rfio.RFPath = CRFSourceRFIO.RFIO1;
                 rfio.TargetOpStageAttenuation = 0;
                 Assert.Equal(9.0, calibrator.GetCalibrationResult(rfio).CompensatedAmplitude);
-                CWSourceSegmentInfo rfo = Step(1e6, 12, CRFSWaveformType.Sequence, CRFSPlaybackMode.Exact);
+                CWSourceSegmentInfo rfo = Step(1e9, 12, CRFSWaveformType.Sequence, CRFSPlaybackMode.Exact);
                 rfo.TargetOpStageAttenuation = 0;
                 Assert.Equal(12.0, calibrator.GetCalibrationResult(rfo).CompensatedAmplitude);
 
                 // +15 dBm behind 20 dB asks 35.2 dBm of the ALC, over its -3 dBm (30000) limit: the
                 // attenuation drops to what leaves 6 dB of headroom, (30000 - 15193) / 1000 - 6 = 8.
-                CWSourceSegmentInfo loud = Step(1e6, 15, CRFSWaveformType.Sequence, CRFSPlaybackMode.Exact);
+                CWSourceSegmentInfo loud = Step(1e9, 15, CRFSWaveformType.Sequence, CRFSPlaybackMode.Exact);
                 loud.TargetOpStageAttenuation = 20;
                 CRFSCalibrationResult backedOff = calibrator.GetCalibrationResult(loud);
                 Assert.True(backedOff.IsValid);
@@ -198,12 +205,12 @@ namespace HadsTests
                 SigGenBaseResult result = new SigGenBaseResult();
                 // Idle: there is no previous ARB to keep.
                 SigGenBaseConfig asPrevious = Config(CRFSNextTriggerAction.AbortSignal, 0,
-                    Step(1e6, -10, CRFSWaveformType.AsPrevious, CRFSPlaybackMode.RecordCount));
+                    Step(1e9, -10, CRFSWaveformType.AsPrevious, CRFSPlaybackMode.RecordCount));
                 Assert.Equal(SigGenReturnCode.Failure, generator.PreConfigure(asPrevious, result, null));
                 Assert.Contains(HadsErrorBuilder.Instance.Reports, r => r.Contains("\"AsPrevious\" is not supported"));
 
                 SigGenBaseConfig play = Config(CRFSNextTriggerAction.AbortSignal, 0,
-                    Step(1e6, -10, CRFSWaveformType.Sequence, CRFSPlaybackMode.RecordCount));
+                    Step(1e9, -10, CRFSWaveformType.Sequence, CRFSPlaybackMode.RecordCount));
                 generator.PreConfigure(play, result, null);
                 generator.Configure(null);
                 generator.SetupTrigger(null);
@@ -212,7 +219,7 @@ namespace HadsTests
                 // While it plays, AsPrevious keeps the sequence and only moves the level: the
                 // source is not reset, the trigger not set up again.
                 SigGenBaseConfig louder = Config(CRFSNextTriggerAction.AbortSignal, 0,
-                    Step(1e6, -5, CRFSWaveformType.AsPrevious, CRFSPlaybackMode.RecordCount));
+                    Step(1e9, -5, CRFSWaveformType.AsPrevious, CRFSPlaybackMode.RecordCount));
                 Assert.Equal(SigGenReturnCode.Success, generator.PreConfigure(louder, result, null));
                 Assert.Equal(SigGenReturnCode.Success, generator.Configure(null));
                 Assert.Equal(SigGenReturnCode.Success, generator.ArmTrigger(null));
