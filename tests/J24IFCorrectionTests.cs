@@ -159,6 +159,33 @@ namespace HadsTests
         }
 
         [Fact]
+        public void WithoutAlignAllStatesTheStepCalMeasuresTheInputStatesAndInterpolatesTheOutputStates()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                // The board's step records of the states measured: all but the output states 1 and 2
+                // (data/wbdif-stepcal.txt, one line per state after its 4 comment lines).
+                int[] words = System.IO.File.ReadAllLines(System.IO.Path.Combine(TestHost.Dir, "data", "wbdif-stepcal.txt")).Skip(4)
+                    .Where((line, state) => state != 1 && state != 2).SelectMany(line => line.Split(' ', StringSplitOptions.RemoveEmptyEntries)).Select(int.Parse).ToArray();
+                ((ReceiverApiWrapper)hardwareManager.GetHardware("FeldsparWBDIFReceiverApiWrapper", null)).ReceiverApi.Channels[0].Put(words);
+                const string Comp = "FeldsparWBDIFIfFreqRespCompensator";
+                // IFFilterInterpolator's worst-error offset lies outside the zone of 16 states, so there
+                // is no test state and the cal file's weights fill states 1 and 2.
+                string[] results = TestHost.Run(hardwareManager, Comp + ".AlignAllStates=false", Comp + ".LoadAdjustment(1;0)", Comp + ".DoStepCal(@abort)");
+                Assert.StartsWith("Executing Interpolator.\nNormal interpolator execution", results[2]);
+                FeldsparIfFreqRespCompensator stepCal = (FeldsparIfFreqRespCompensator)hardwareManager.GetHardware(Comp, null);
+                Assert.Equal(0.12, stepCal.StepCalFilterTable[1].Coefficients[1].re, 3);
+                Assert.Equal(0.06, stepCal.StepCalFilterTable[2].Coefficients[1].re, 3);
+                Assert.Equal(-0.72, stepCal.StepCalFilterTable[15].Coefficients[1].re, 2);
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void TheRfFlatnessReachesTheReceiverOnlyWhileCompensationIsOn()
         {
             HardwareManager hardwareManager = TestHost.Start();
