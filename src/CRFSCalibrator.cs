@@ -461,8 +461,8 @@ namespace HADS
             {
                 calResult = new CRFSCalibrationResult();
 
-                double targetFreqkHz = requestedState.RequestedSourceStep.Frequency;  // Step frequency will be in kHz
-                int targetFreqMHz = (int)Math.Floor(targetFreqkHz / 1000.0);          // Convert to MHz
+                double targetFreqkHz = requestedState.RequestedSourceStep.Frequency;  // Step frequency is in Hz
+                int targetFreqMHz = (int)Math.Floor(targetFreqkHz / 1000.0);          // Convert to kHz, the tables' unit
                 bool openLoop = requestedState.ALCOpenLoop;
                 bool LNM = requestedState.LowNoiseMode;
 
@@ -752,9 +752,8 @@ namespace HADS
                 int DACIndex = (int)(Math.Floor((double)ALCLookupIndex) * m_NumFreqCalPoints + Math.Round((double)targetIndex, MidpointRounding.AwayFromZero));
                 int AT12_DAC = At12_Tops_Atten[DACIndex];
 
-                // The frequency is in kHz, so this threshold sits above any MHz frequency that the
-                // rest of the method handles; below it the TOPS attenuators are forced to 0 and
-                // only AT1 and AT2 come from the table word.
+                // Below 375 MHz (the step frequency is in Hz, compared here in kHz) the TOPS
+                // attenuators are forced to 0 and only AT1 and AT2 come from the table word.
                 if ((int)Math.Floor(requestedState.RequestedSourceStep.Frequency / 1000.0) < 375000)
                 {
                     // The AT12 table word is packed as bits 7-9 for AT1, 4-6 for AT2, 2-3 for TOPS
