@@ -37,13 +37,12 @@ namespace HadsExample
     {
         public static int Main(string[] args)
         {
-            HardwareManager hardwareManager = null;
             try
             {
                 // Boards kept out of the default example come from the extra hardware files that the
                 // setting ExampleHardware names (comma-separated, beside the host).
                 string extra = RegistryAccess.Instance.GetSAPhysicsRegistryValue("ExampleHardware");
-                hardwareManager = Start(AppContext.BaseDirectory, extra == null ? new string[0] : extra.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
+                HardwareManager hardwareManager = Start(AppContext.BaseDirectory, extra == null ? new string[0] : extra.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
                 foreach (string error in HwMgr.HardwareManager.Instance.ErrorList)
                     Console.WriteLine("model error: " + error);
                 Console.WriteLine("objects: " + string.Join(", ", hardwareManager.GetHardwareNames()));
