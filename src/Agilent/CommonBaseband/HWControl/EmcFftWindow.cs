@@ -26,7 +26,7 @@ namespace Agilent.CommonBaseband.HWControl
         {
             // Normalizes the tap sum by 131072 per tap, so a window whose taps all equal 131072
             // has a gain of 1.0. An empty Taps array divides zero by zero and returns NaN.
-            return fftWindow.Taps.Sum() / (Convert.ToDouble(131072) * fftWindow.Taps.Length);
+            return fftWindow.Taps.Sum(x => (long)x) / (Convert.ToDouble(131072) * fftWindow.Taps.Length);
         }
 
         /// <summary>
