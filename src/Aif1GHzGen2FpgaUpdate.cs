@@ -74,12 +74,13 @@ namespace HADS
                     try
                     {
                         // Each chunk is written at its own parsed address. A failure on one chunk
-                        // does not stop the chunks after it.
+                        // stops the update and is passed to the caller.
                         m_SpiConfEeprom.Set(chk.Data.Length, chk.Data, (Int32)chk.Address);
                     }
                     catch (Exception ex)
                     {
                         string msg = ex.Message;
+                        throw;
                     }
                 }
             }
