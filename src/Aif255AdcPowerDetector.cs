@@ -278,10 +278,9 @@ namespace HADS
             double meanResult = ReadMeanVoltage(slice);
 
             // Compensate for DC offset in the ADC measurement
-            if (Math.Abs(rmsResult) >= Math.Abs(meanResult))
+            if (rmsResult != 0 && Math.Abs(rmsResult) >= Math.Abs(meanResult))
             {
-                // If both readings are 0 this computes 0/0, giving NaN, and the method returns
-                // NaN.
+                // A zero RMS reading skips this block, so the method returns 0.
                 double ratio = meanResult / rmsResult;
                 rmsResult *= Math.Sqrt(1d - (ratio * ratio));
             }
