@@ -304,14 +304,14 @@ namespace HADS
             {
                 a = (ushort)(2);
             }
-            else if ((frequency >= (2.0 * CW_GENERATOR_MIN_FREQ_MHZ * 8)) && (frequency < CW_GENERATOR_MAX_FREQ_MHZ))
+            else if ((frequency >= (2.0 * CW_GENERATOR_MIN_FREQ_MHZ * 8)) && (frequency <= CW_GENERATOR_MAX_FREQ_MHZ))
             {
                 a = (ushort)(1);
             }
             else
             {
-                // Only reached at exactly 4400 MHz after clamping, because the band above it uses
-                // a strict upper bound. That frequency therefore gets a = 4.
+                // Not reached after clamping, because the bands above cover the full range
+                // including 4400 MHz.
                 a = (ushort)(4);
             }
         
@@ -371,7 +371,7 @@ namespace HADS
             //  Register 0
             byte FracAModMSB = (byte)(freqDivider / 512);
             byte FracAModLSB_Bit16 = (byte)(freqDivider / 2 & 0xFF);
-            byte ModLSB_Bit16 = (byte)(((freqDivider & 0x01) * 128) | (modValue / 512));
+            byte ModLSB_Bit16 = (byte)(((freqDivider & 0x01) * 128) | (modValue / 32));
             byte ModLSB = (byte)((modValue & 0x1F) * 8);
             uint Cw4Register0 = (uint)FracAModMSB << 24;
             Cw4Register0 |= (uint)FracAModLSB_Bit16 << 16;
