@@ -165,7 +165,7 @@ namespace HADS
         // 7 DDC
         // 8 DUC
         // Values for each channel are : Level, Divider Value, Divider Sync
-        readonly byte[] AD9510_OUTPUT_LEVELS_ENABLE = new byte[AD9510_NUM_OUTPUTS_DIVIDERS] {0x8, 0xA, 0xA, 0xA, 0x2, 0x2, 0x2, 0x3};
+        readonly byte[] AD9510_OUTPUT_LEVELS_ENABLE = new byte[AD9510_NUM_OUTPUTS_DIVIDERS] {0x8, 0xA, 0xA, 0xA, 0x2, 0x2, 0x2, 0x2};
         /// <summary>
         /// Indexed the same as AD9510_OUTPUT_LEVELS_ENABLE. Entries 0 to 3 and 4 to 7 use different
         /// off values, matching the two groups of enable values.
