@@ -1531,8 +1531,8 @@ namespace HADS
 
 
         /// <summary>
-        /// Captures one frame from each port and compares port 0 byte by byte with the first target
-        /// pattern. The first mismatch ends the scan.
+        /// Captures one frame from each port and compares port 0 byte by byte with the target
+        /// pattern selected from its first byte. The first mismatch ends the scan.
         /// </summary>
         private bool CheckBitAlign()
         {
@@ -1549,15 +1549,14 @@ namespace HADS
             DataRxPort1Control = DATA_RX_PORT1_SERDESDATA_CAPTURE_ENABLE;
             //Check error status
             CheckStatusPort1();
-            // The return values are discarded here, so the comparison below always uses target
-            // pattern 0 for port 0.
-            m_CurrentStatus.TargetSelect0();
+            // The port 0 selection picks the target pattern used in the comparison below.
+            int target0 = m_CurrentStatus.TargetSelect0();
             m_CurrentStatus.TargetSelect1();
 
             //Port 0 Data Bit Align Check
             for (int di = 0; di < m_CurrentStatus.port0Data.Length; di++)
             {
-                if (m_CurrentStatus.CheckData(0, di) == false)
+                if (m_CurrentStatus.port0Data[di] != m_CurrentStatus.iTargetData[target0][di])
                 {
                     m_CurrentStatus.errorStringPort0 += "ERROR: Port 0 Bit Align Error Detected in bit: " + di;
                     bail = true; //Exit the Function.  We already encountered a port 0 error.
