@@ -9,7 +9,7 @@ namespace HADS
 	public class Aif255DualVoltmeterException : System.Exception
 	{
 		/// <summary>
-		/// This is thrown only by Query when the latch read fails. Read and Align let it propagate
+		/// This is thrown when the latch read or the latch write fails. Read and Align let it propagate
 		/// to the caller.
 		/// </summary>
 		public Aif255DualVoltmeterException(string msg) : base(msg) {}
@@ -133,9 +133,12 @@ namespace HADS
 							  m_Averages,			// # of Averages
 							  (byte) m_MuxSettlingTime				// Settling Time
 							  }; // buff
-				// The result of Set is not checked. The change flag is cleared whether or not the
-				// write succeeded.
-				ml_DualVoltmeterWrite.Set(buff);	// Set it once
+				// The change flag is cleared only when the write succeeded, so a failed write is
+				// tried again on the next read.
+				if (!ml_DualVoltmeterWrite.Set(buff))	// Set it once
+				{
+					throw new Aif255DualVoltmeterException("Error on AIF255 dual voltmeter latch write");
+				} // if
 				m_LatchChange = false;  // to avoid duplicate calls
 			}
 			Query(out posAdcValue, out negAdcValue); // Get value
