@@ -85,7 +85,17 @@ namespace HADS
         {
             // Medium power only needs the PSoC state machine and the clock distribution, so it can
             // run before the rest of the chain is brought up.
-            GoToMediumPowerState();
+            if (m_ValidHardware == false)
+            {
+                if (!SimulatedHardware)
+                {
+                    insertError(ReportEnumType.ER_MISMATCH, "Aif255Initialization::PreInit() - Initialization failed. Required hardware does not exist");
+                }
+            }
+            else
+            {
+                GoToMediumPowerState();
+            }
         }
 
         /// <summary>Initialize Manzanita/FPGA as quickly as possible.</summary>
