@@ -55,8 +55,8 @@ namespace HADS
         {
             get
             {
-                // Stays 0 when the FPGA latch read fails but the CPLD read succeeds; the CPLD
-                // value is not returned.
+                // Falls back to the CPLD revision when the FPGA latch read fails but the CPLD
+                // read succeeds.
                 UInt16 fpgaVersion = 0; // FPGA Based UI format: "0xMMmm"
 
                 if ((m_FPGAVersion != null) && (m_FPGAVersion.Bound == true))
@@ -69,6 +69,7 @@ namespace HADS
                         {
                             throw new Exception("Aif255JtagUpdate.ControlCodeVersion() - CPLD access error");
                         }
+                        fpgaVersion = CPLDVersion;
                     }
                 }
                 else
