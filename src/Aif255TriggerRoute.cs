@@ -105,10 +105,11 @@ namespace HADS
             {
                 case SharedCardCageTrigger.NONE: // Trig Port Disabled          
                     // Restores the marker selection saved when a trigger port was enabled; if no
-                    // port was ever enabled there is nothing to restore.
+                    // port was enabled since the last restore there is nothing to restore.
                     if (m_MarkerSelectCache.HasValue)
                     {
                         m_MarkMuxControl.MarkerSelect = m_MarkerSelectCache.Value;
+                        m_MarkerSelectCache = null;
                     }
                     ml_Trig1Disable.Set(1);  // Trigger 1 disabled
                     ml_Trig2Disable.Set(1);  // Trigger 2 disabled
@@ -118,15 +119,16 @@ namespace HADS
                     // Enabling a port does not disable the other one, so TRIG_1 then TRIG_2 leaves
                     // both enabled.
                     ml_Trig1Disable.Set(0);  // Trigger 1 enabled
-                    // Saving again on a second enable overwrites the cache with 7, so NONE would
-                    // then restore 7 instead of the original value.
-                    m_MarkerSelectCache = m_MarkMuxControl.MarkerSelect;
+                    // Only the first enable saves the selection, so NONE restores the original value.
+                    if (!m_MarkerSelectCache.HasValue)
+                        m_MarkerSelectCache = m_MarkMuxControl.MarkerSelect;
                     m_MarkMuxControl.MarkerSelect = 7; // Set the disable ADC path, drive with +8V
                     break;
 
                 case SharedCardCageTrigger.TRIG_2: //Trigger 2 Enabled
                     ml_Trig2Disable.Set(0);  //Trigger 2 enabled
-                    m_MarkerSelectCache = m_MarkMuxControl.MarkerSelect;
+                    if (!m_MarkerSelectCache.HasValue)
+                        m_MarkerSelectCache = m_MarkMuxControl.MarkerSelect;
                     m_MarkMuxControl.MarkerSelect = 7; // Set the disable ADC path, drive with +8V
                     break;
             }
