@@ -98,10 +98,10 @@ namespace HADS
                 // Clip it to the supported hw atten.
                 valueInDB = this.HwMaxValueInDB;
             }
-            // If valueInDB is less than the min atten
-            else if(valueInDB < this.MinValueInDB) {
-                // Clip it to the min atten.
-                valueInDB = this.MinValueInDB;
+            // If valueInDB is less than the supported hw min atten
+            else if(valueInDB < this.HwMinValueInDB) {
+                // Clip it to the supported hw min atten.
+                valueInDB = this.HwMinValueInDB;
             }
 
             // Convert a value in dB to its corresponding latch value
