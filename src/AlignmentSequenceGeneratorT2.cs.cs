@@ -164,9 +164,10 @@ namespace HADS
             Sync = true;
             base.Init();
 
-            // The LO mode latch is written directly, so both the hardware and the cache-free path
+            // The LO mode latch is written directly, so both the hardware and the cached value
             // start in wide mode.
             SeqLOModeLatch.Set(0);
+            m_SeqLOMode = 0;
 
             Sync = false;
         }
