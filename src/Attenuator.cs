@@ -1,3 +1,4 @@
+using System;
 using Agilent.Physics.Tracing;
 using Agilent.Physics.Logging;
 using Agilent.Physics.Timing;
@@ -24,7 +25,7 @@ namespace HADS
             
 
             //Calculate the increments for the number of latch values assuming all are valid
-            int noOfInterfaceLatchValues = (int) ((MaxAttenInDB - MinAttenInDB) / AttenStepInDB) + 1;
+            int noOfInterfaceLatchValues = (int) Math.Round((MaxAttenInDB - MinAttenInDB) / AttenStepInDB) + 1;
 
             //The attenuation values supported are those that the hardware can actuall yaccess
             
@@ -38,7 +39,7 @@ namespace HADS
             for (int i = 0; i < noOfInterfaceLatchValues; i++)
             {
                 //calculate a latch value, i.e. round the attenuator to an int
-                attenLatchValue = (int)attenValue;
+                attenLatchValue = (int)Math.Round(attenValue);
                     
                 this.InitValueMap(attenValue, attenLatchValue, false);
 
