@@ -280,9 +280,9 @@ namespace HADS
             Array.Clear(m_frequencyResponse, 0, m_frequencyResponse.Length);
             // Rotates the filter so that the sample at index delay lands at index 0, with the
             // preceding samples wrapped to the end. This centres the impulse at 0 before
-            // resampling. It takes delay samples from each side, so delay must be no more than
-            // half the filter length.
-            Array.Copy(filter, delay, m_frequencyResponse, 0, delay);
+            // resampling. The rotation is circular, so delay is taken modulo the filter length.
+            delay %= filter.Length;
+            Array.Copy(filter, delay, m_frequencyResponse, 0, filter.Length - delay);
             Array.Copy(filter, 0, m_frequencyResponse, filter.Length - delay, delay);
             delay = 0;
 
