@@ -77,9 +77,9 @@ namespace HADS
                     //
                     if (trigMux2 != m_ToronadoTriggerOutRouter.Trig2OutputMux || m_forceTrigger2OutRouter)
                     {
-                        // Uses Trigger2Source, although SetupTriggerOutLatches programs the
+                        // Uses Trigger1Source, because SetupTriggerOutLatches programs the
                         // channel 1 latches for every mux except GateTrigNotSynched.
-                        SetupTriggerOutLatches(trigMux2, this.Trigger2Source);       // B2 specific approach
+                        SetupTriggerOutLatches(trigMux2, this.Trigger1Source);       // B2 specific approach
 
                         m_ToronadoTriggerOutRouter.Trig2OutputMux = trigMux2;
                         m_forceTrigger2OutRouter = false;
