@@ -425,12 +425,12 @@ namespace HADS
                 }
             }
 
-            // Results are stored only when a probe manager exists and no probe is on this port.
+            // Results are stored only when no probe manager exists or no probe is on this port.
             // Probe paths take their filters from the probe manager in CompensateCurrentPaths
             // instead. An unidentified probe also prevents storing.
             if (!aborting && (null != stepCalResult)
                 && !unidentifiedProbe
-                && ((m_BBIQProbeManager != null) && (m_BBIQProbeManager.ConnectedProbesPerInputPort[inputPort] == null)))
+                && ((m_BBIQProbeManager == null) || (m_BBIQProbeManager.ConnectedProbesPerInputPort[inputPort] == null)))
             {
                 double[] filterCoefficients = stepCalResult.Coefficients;
                 double stepMagnitude = stepCalResult.StepMagnitude;
