@@ -238,9 +238,9 @@ namespace HADS
 					{
 						dcOffsetVoltDac = m_dcOffsetVoltageDacDiffHT;
 					}
-					double voltOffsetVal = 0.0;
-					// With no calibration entry the DAC is written with 0 rather than left at its
-					// previous value or at the 32768 set in Init.
+					double voltOffsetVal = 32768.0;
+					// With no calibration entry the DAC is written with the 32768 midpoint, the
+					// same value set in Init.
 					if (dcOffsetVoltDac.ContainsKey(tempKey))
 					{
 						voltOffsetVal = (double)dcOffsetVoltDac[tempKey];
