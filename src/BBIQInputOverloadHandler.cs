@@ -123,7 +123,7 @@ namespace HADS
         
         public void ReportInputOverloadStatus(uint SRQstatus)
         {
-            bool[] overload = { false, false };
+            bool[] overload = { m_InputOverload[0], m_InputOverload[1] };
             uint temp = 0;
 
             if ((SRQ_EnableLatch != null) && SRQ_EnableLatch.Bound)       //Disable SRQ
@@ -143,6 +143,10 @@ namespace HADS
                 overload[0] = false;
                 temp |= I_OVERLOAD_ON;      // Mask I overload
             }
+            else
+            {
+                temp |= m_SRQnMask & (uint)(I_OVERLOAD_ON | I_OVERLOAD_OFF);     // Keep armed I edge
+            }
 
             if ((SRQstatus & Q_OVERLOAD_ON) != 0)
             {
@@ -154,6 +158,10 @@ namespace HADS
             {
                 overload[1] = false;
                 temp |= Q_OVERLOAD_ON;      // Mask Q overload
+            }
+            else
+            {
+                temp |= m_SRQnMask & (uint)(Q_OVERLOAD_ON | Q_OVERLOAD_OFF);     // Keep armed Q edge
             }
 
             // Process the I and Q input overloads.
@@ -182,8 +190,8 @@ namespace HADS
             // Pending bits are cleared before the new mask is set; InterruptEnableMask clears them
             // once more.
             InterruptClear = 0;
-            // If neither channel showed a bit, temp is 0, the mask becomes 0 and later SRQs are
-            // ignored.
+            // If neither channel showed a bit and none was armed, temp is 0, the mask becomes 0
+            // and later SRQs are ignored.
             InterruptEnableMask = temp;
             if ((SRQ_EnableLatch != null) && SRQ_EnableLatch.Bound)
             {
