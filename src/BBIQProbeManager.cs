@@ -783,6 +783,7 @@ private int m_stepMagnitudeGainCalFileIndex = 512;
 				}
 				catch
 				{
+					throw;
 				}
 			}
 
