@@ -284,8 +284,8 @@ namespace HADS
         public bool SetupInputSignalRoute(InputModeEnum[] inputMode, InputConfigEnum[] inputConfiguration, InputImpedanceEnum[] inputImpedance)
         {
             // This builds a two-bit value that is cast to BBIQInputRouteEnum. OnlyInput1 ORs 2 and
-            // OnlyInput2 ORs 1, so one of each gives 3. Any NoInput entry forces 3 and stops the
-            // scan.
+            // OnlyInput2 ORs 1, so one of each gives 3. Any NoInput entry forces the NoInputs
+            // value and stops the scan.
             int inputModeBitMap = 0;
             //valiate inputMode and build input constant
             if ((inputMode != null) && (inputMode.Length >= this.m_NumberOfInputs))
@@ -295,7 +295,7 @@ namespace HADS
                     // Entries that match none of the three checks add no bits.
                     if (inputMode[i] == InputModeEnum.NoInput)
                     {
-                        inputModeBitMap = 3;
+                        inputModeBitMap = (int)HADS.BBIQSignalRouteEnums.BBIQInputRouteEnum.NoInputs;
                         break;
                     }
                     else if (inputMode[i] == InputModeEnum.OnlyInput1)
