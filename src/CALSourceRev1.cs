@@ -1277,8 +1277,8 @@ namespace HADS
 					byte[] dataReadBack = PAACalData;
 
 					// Value saved in Cal and read back value not the same then rise exception
-					if ( (flagReadBack != true) && (!checkSumReadBack.Equals(calDataCheckSum)) &&
-						(lengthReadBack != calDataByte.Length) && (dataReadBack != calDataByte) )
+					if ( (flagReadBack != true) || (!checkSumReadBack.Equals(calDataCheckSum)) ||
+						(lengthReadBack != calDataByte.Length) || (!BitConverter.ToString(dataReadBack).Equals(BitConverter.ToString(calDataByte))) )
 					{
 						throw new Exception("UpdateFlash() recheck failed" + calFileNumber.ToString());
 					}
