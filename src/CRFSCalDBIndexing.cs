@@ -23,7 +23,7 @@ public class CRFSCalDBIndexing
         {
             return data.GetValue(0);
         }
-        else if (x - 1 > tableLength)
+        else if (x >= tableLength - 1)
         {
             return data.GetValue(tableLength - 1);
         }
