@@ -124,13 +124,14 @@ namespace HADS
             key ^= m_iqRmsTarget.GetHashCode();
             key ^= m_bypass_storedIQrmsTarget.GetHashCode();
             key ^= m_UseExternalSwitchBox.GetHashCode();
-            key ^= m_UseExternalGpsOut.GetHashCode();
-            key ^= m_ExternalInputHint.GetHashCode();
+            if (m_UseExternalSwitchBox)
+                key ^= m_UseExternalGpsOut.GetHashCode();
 
             // This condition must match the one in Equals: any field Equals skips must also be
             // left out of the hash, or equal keys could hash differently.
             if (m_UseExternalSwitchBox && !m_UseExternalGpsOut)		// for external GpsRfOut cal, Xbox switches are ignored
             {
+                key ^= m_ExternalInputHint.GetHashCode();
                 for (int i = 0; i < m_ExtNumOfPaths; i++)
                 {
                     key ^= m_ExternalTxOutOn[i].GetHashCode();
