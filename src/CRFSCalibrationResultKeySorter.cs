@@ -40,12 +40,14 @@ namespace HADS
 
             if (result == 0)
             {
-                // Ties never return 0; equal hashes give -1 both ways round, so the order of such
-                // pairs is arbitrary.
-                if (lhs.GetHashCode() - rhs.GetHashCode() > 0)
+                // Ties fall back to hash codes, then to the keys' text; only a key compared with
+                // itself gives 0, since the SortedList of the cache flush rejects 0 as a duplicate.
+                if (lhs.GetHashCode() > rhs.GetHashCode())
                     result = 1;
-                else
+                else if (lhs.GetHashCode() < rhs.GetHashCode())
                    result = -1;
+                else if (!ReferenceEquals(lhs, rhs))
+                   result = String.CompareOrdinal(lhs.ToString(), rhs.ToString());
             }
             return result;
         }
