@@ -611,12 +611,11 @@ namespace HADS
                         PhysicsTrace.Trace(TraceEventType.Information, string.Format("CRFSCalibrator lowNoiseOffset = %d mdB", lowNoiseOffset));
 
                         int targetAttenFreq = (int)Math.Floor(targetIndex);
-                        // The flatness term is divided as integers, so mdB below 1000 in magnitude
-                        // contributes nothing and larger values are truncated toward zero;
-                        // lowNoiseOffset is subtracted as it stands, without a mdB-to-dB division.
+                        // The flatness term is converted from mdB to dB before rounding;
+                        // lowNoiseOffset (Src_Low_Noise_Delta) is already in dB.
                         // The row is capped at 169 so the lookup stays inside a table of at most
                         // 170 power rows.
-                        int targetAttenPower = Math.Min((int)(Math.Round(compensatedAmplitude + systemFlatnessCorrmdB / 1000 - lowNoiseOffset, MidpointRounding.AwayFromZero)) - m_Atten_Base, 169);
+                        int targetAttenPower = Math.Min((int)(Math.Round(compensatedAmplitude + systemFlatnessCorrmdB / 1000.0 - lowNoiseOffset, MidpointRounding.AwayFromZero)) - m_Atten_Base, 169);
                         PhysicsTrace.Trace(TraceEventType.Information, string.Format("CRFSCalibrator targetAttenFreq = %d", targetAttenFreq));
                         PhysicsTrace.Trace(TraceEventType.Information, string.Format("CRFSCalibrator targetAttenPower = %d", targetAttenPower));
 
@@ -919,8 +918,7 @@ namespace HADS
 
                 // ints
                 int count;
-                // The load order matters only in that m_NumFreqCalPoints is set twice; see the IQ
-                // frequency index load below.
+                // m_NumFreqCalPoints is taken from the length of Src_Frequency_Index.
                 m_Frequency_Index = LoadIntArrayFromTable("Src_Frequency_Index", out count);
                 m_NumFreqCalPoints = count;
                 m_Ref_Dac = LoadIntArrayFromTable("Src_Ref_Dac", out count);
@@ -958,12 +956,9 @@ namespace HADS
                 // doubles
                 m_IQ_Boost = LoadDoubleArrayFromTable("Src_IQ_Boost", out count);
                 m_DetBw_Freq = LoadIntArrayFromTable("Src_DetBw_Freq", out count);
-                // The IQ frequency index load writes its length into m_NumFreqCalPoints, replacing
-                // the count taken from Src_Frequency_Index, so every later row stride for the main
-                // 2-D tables uses the IQ table length; the two tables must keep equal lengths or
-                // the flat lookups into Ref_Dac, Atten_Latch, Atten_Flatness and the AT3/AT12
-                // tables pick the wrong cells.
-                m_IQ_Frequency_Index = LoadIntArrayFromTable("Src_IQ_Frequency_Index", out m_NumFreqCalPoints);
+                // The IQ frequency index length does not change m_NumFreqCalPoints, so the row
+                // stride for the main 2-D tables stays the Src_Frequency_Index length.
+                m_IQ_Frequency_Index = LoadIntArrayFromTable("Src_IQ_Frequency_Index", out count);
                 m_IQ_VBLO = LoadIntArrayFromTable("Src_IQ_VBLO", out count);
                 m_IQ_Quad = LoadIntArrayFromTable("Src_IQ_Quad", out count);
                 m_IQ_Prelevel_Ref = LoadIntArrayFromTable("Src_IQ_Prelevel_Ref", out count);
