@@ -541,7 +541,14 @@ namespace HADS
             StringCalFile fc = AlignDataFactory.Instance.GetCalFile("Src_SerialNumber") as StringCalFile;
             // Recording the checksum here keeps CalDataChecksumChanged from reporting this write
             // as a change.
-            fc[fc.Indices[0]] = BitConverter.ToString(checksum);
+            if (fc.Indices.Count == 0)
+            {
+                fc.SetValue("Starter", BitConverter.ToString(checksum), true);
+            }
+            else
+            {
+                fc[fc.Indices[0]] = BitConverter.ToString(checksum);
+            }
 
             GetDataSetFromFlash();
         }
