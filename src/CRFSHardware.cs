@@ -232,17 +232,23 @@ namespace HADS
             // control-stream mode the delay runs on the hardware timer; otherwise it runs on the
             // host.
             m_SourceApi.LockControlStreamMode();
-            if (m_SourceApi.GetCurrentControlStreamMode())
+            try
             {
-                m_SourceApi.SourceApi.SetTimer(us2MoonstoneTime(us));
-                m_SourceApi.SourceApi.ClearEvents(SourceEvent.TIMER);
-                m_SourceApi.SourceApi.WaitForEvent(SourceEvent.TIMER);
+                if (m_SourceApi.GetCurrentControlStreamMode())
+                {
+                    m_SourceApi.SourceApi.SetTimer(us2MoonstoneTime(us));
+                    m_SourceApi.SourceApi.ClearEvents(SourceEvent.TIMER);
+                    m_SourceApi.SourceApi.WaitForEvent(SourceEvent.TIMER);
+                }
+                else
+                {
+                    SystemTimer.Tarry(us * 1e-6);
+                }
             }
-            else
+            finally
             {
-                SystemTimer.Tarry(us * 1e-6);
+                m_SourceApi.UnlockControlStreamMode();
             }
-            m_SourceApi.UnlockControlStreamMode();
         }
 
 
