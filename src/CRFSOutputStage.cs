@@ -93,9 +93,9 @@ namespace HADS
                     amplitude += calOffset;
                     // Rounds down to an even dB value, then halves it for the table index: 13.4 dB
                     // becomes 12, index 6. The index grows by one for every 2 dB of magnitude, and
-                    // the table has 61 entries, so the computed magnitude must stay below 122 dB.
+                    // the table has 61 entries, so magnitudes of 122 dB or more use the last entry.
                     int ampRound = ((int)Math.Floor(amplitude / 2)) * 2;
-                    UInt16 latchValPref = AttenuatorLookup[Math.Abs(ampRound) / 2];
+                    UInt16 latchValPref = AttenuatorLookup[Math.Min(Math.Abs(ampRound) / 2, AttenuatorLookup.Length - 1)];
                     
                     latchSet.OutputAttenLatch = latchValPref;
                 }
