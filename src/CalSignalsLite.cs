@@ -605,14 +605,14 @@ namespace HADS
 
         void CalibratorLevel22Pt5MHzRowChanged(object sender, CalFileChangedEventArgs e) {
             int index = e.Index;
-            // The value is truncated to int for both rows, so an amplitude of 44.7 is stored as
-            // 44.
+            // The value is truncated to int for the drive level row only. The amplitude row keeps
+            // its fractional part.
             int i = (int)e.Value; // latch wants an int.
 
             if (index == 1) { // Cal ALCDriveLevelTarget
                 Cal22pt5CombDriveLevel = i; // latch constraint
             } else if (index == 2) { // Cal CalAmplitude
-                Cal22Pt5MHzAmplitudeTarget = i; // latch constraint
+                Cal22Pt5MHzAmplitudeTarget = e.Value;
             }
         }
         
