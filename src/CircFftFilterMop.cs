@@ -94,6 +94,14 @@ namespace HADS
 			{
 				fftLength2 = (filSize - 1) *2;
 			}
+			else
+			{
+				// Complex data is interleaved, so block, signal and tail lengths are counted in floats.
+				fftLength2 = filSize * 2;
+				sigSize *= 2;
+				tL *= 2;
+				tL2 *= 2;
+			}
 
 			var zerothFFTIndex = 0;                                    // 1st  index of the current FFT
 			var lastFFTIndex =  zerothFFTIndex + fftLength2 - 1;       // last index of the current FFT
