@@ -200,7 +200,10 @@ namespace HADS
 
                 //To update variable step attenuator, whenever the filter band changed
                 arrayIndex = ((int)value).ToString();
-                ConductedVarStepAtt = (double)m_RfPreselVarStepAtten[arrayIndex];
+                if (m_RfPreselVarStepAtten[arrayIndex] != null)
+                {
+                    ConductedVarStepAtt = (double)m_RfPreselVarStepAtten[arrayIndex];
+                }
             }
         }
 
