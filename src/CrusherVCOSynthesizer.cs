@@ -265,6 +265,12 @@ namespace HADS
                             LODataAcqSegment segment = (LODataAcqSegment)loSegmentList[0];
                             LODataAcqSegment[] arrFirstTransitionSegments = CalcFirstTransitionSegments(segment, true);
 
+                            // The leading transition segments dropped from loSegmentList above are
+                            // also removed from segments[0] before the fresh ones go in.
+                            while (segments[0].LOSegments.Count > 0 &&
+                                ((LODataAcqSegment)segments[0].LOSegments[0]).SegmentType != SegmentType.DataAcq)
+                                segments[0].LOSegments.RemoveAt(0);
+
                             // The segments are inserted in reverse at index 0 so that they end up
                             // in their original order at the front. Because they go into
                             // segments[0] as well, the segment table stays consistent with
@@ -1015,9 +1021,9 @@ namespace HADS
                 // constant computed above still uses the segment's own bandwidth.
                 loopControl.PretuneLPF = (ushort)((ForceWidePLPF) ? 8 : segment.LoopControlBandWidth);
                 loopControl.SkipIntSwp = (ushort)((0 == segment.SkipIntSwpCount) ? 0 : 0x1);
-                // The bit is 0 for XOR mode and 1 for PFD mode. ForcePFDMode clears the bit and so
-                // yields the XOR encoding.
-                loopControl.PFD_XOR = (ushort)(((int)segment.PLLMode == (int)PLLMode.XOR) || ForcePFDMode ? 0x0 : 0x1);
+                // The bit is 0 for XOR mode and 1 for PFD mode. ForcePFDMode sets the bit and so
+                // yields the PFD encoding.
+                loopControl.PFD_XOR = (ushort)(((int)segment.PLLMode == (int)PLLMode.XOR) && !ForcePFDMode ? 0x0 : 0x1);
                 loopControl.PLLShortN = (ushort)segment.IgnoreCycleSlip; //Also used during a TF Switch.
                 loopControl.IgnoreCycleSlip = (ushort)segment.IgnoreCycleSlip;
 
