@@ -17,6 +17,7 @@ namespace HADS {
         private decimal m_Freq;
         private decimal m_FullValueD;
         private decimal m_LatchFullValueD;
+        private bool m_RefFreqChanged;
 
         public DDSFrequency() {
 
@@ -26,6 +27,7 @@ namespace HADS {
             set {
                 if (value != m_RefFreq) {
                     m_RefFreq = value;
+                    m_RefFreqChanged = true;
                 }
             }
         }
@@ -45,12 +47,12 @@ namespace HADS {
 
             // A raw value is a latch count, so it is compared by first converting it back to a
             // frequency.
-            bool bfreqSet = (freq != m_Freq) && !rawFreqValue;
+            bool bfreqSet = (freq != m_Freq || m_RefFreqChanged) && !rawFreqValue;
             decimal vlatch = 0;
 
             if (!bfreqSet && rawFreqValue) {
                 vlatch = ConvertLatchValueToFreq(freq);
-                bfreqSet = vlatch != m_Freq;
+                bfreqSet = vlatch != m_Freq || m_RefFreqChanged;
             }
             if (bfreqSet) {
                 // m_Freq is updated only after all three latches are written, so an exception from
@@ -59,6 +61,7 @@ namespace HADS {
                 ml_FreqLow.Set(freqLow);
                 ml_FreqMid.Set(freqMid);
                 ml_FreqHigh.Set(freqHigh);
+                m_RefFreqChanged = false;
                 if (!rawFreqValue) {
                     m_Freq = freq;
                 }
