@@ -82,7 +82,7 @@ namespace HADS
 
           default:
             //  m_loSegment typecast to DDSSynthLODataAcqSegment.
-            LOFreq = ((double)value / loDataAcqSegment.Divider) * loDataAcqSegment.ESOT;
+            LOFreq = (double)((value / loDataAcqSegment.Divider) * loDataAcqSegment.ESOT);
             break;
         }
       }
