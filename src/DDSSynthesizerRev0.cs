@@ -914,12 +914,16 @@ namespace HADS
                     m_YTOPretuneOffset = sm_DefaultYTOPretuneOffset;
                     results[0] = -3;
                 }
+                else
+                {
+                    results[0] = 1;
+                }
                 PhysicsTrace.Trace(TraceEventType.Critical, msg.ToString());
             }
             else
             {
-                // Verbose tracing takes the branch above, so a passing alignment with verbose on
-                // leaves results[0] at 0 rather than 1.
+                // A passing alignment with verbose tracing off is marked here; with verbose on,
+                // the branch above marks it.
                 results[0] = 1;
             }
 
