@@ -72,10 +72,12 @@ namespace HADS
             {
                 double retDBFS = 0;
 
-                // The negative peak comes back as an unsigned code, so 2^AdcNumBits is subtracted
-                // to recover the signed value. Example with 16 bits: 49152 becomes -16384.
+                // The negative peak comes back as an unsigned code, so 2^AdcNumBits is subtracted from
+                // codes at or above half scale to recover the signed value. Example with 16 bits: 49152 becomes -16384.
                 int iPeakCodePosADC = (int)PeakPositiveAdcCode;
-                int iPeakCodeNegADC = (int)PeakNegativeAdcCode - (int)Math.Pow(2, AdcNumBits);
+                int iPeakCodeNegADC = (int)PeakNegativeAdcCode;
+                if (iPeakCodeNegADC >= (int)Math.Pow(2, AdcNumBits - 1))
+                    iPeakCodeNegADC -= (int)Math.Pow(2, AdcNumBits);
 
                 //pos retDBFS
                 double posRatioDBFS = 20 * Math.Log10(Math.Abs((double)iPeakCodePosADC / (double)AdcPosFullScale));
