@@ -245,9 +245,13 @@ namespace HADS
             // if asked for, try OneShot reading first 
             if (tryOneShot)
             {
-                // When tryOneShot is false, the previous cached reading is reused unless it is
-                // invalid.
+                // When tryOneShot is false, the cached reading is cleared so that a fresh
+                // continuous reading is made.
                 m_TemperatureReading = GetOneShotTemperatureReadingInDegC();
+            }
+            else
+            {
+                m_TemperatureReading = INVALID_TEMPERATURE_READING;
             }
 
             // if OneShot reading failed, try Continuous reading
