@@ -72,7 +72,7 @@ namespace HADS
                 SwitchPos if1swPos;
 
                 byte newpos = 0;
-                ml_L01Switch.Get(ref newpos);
+                ml_LO2Switch.Get(ref newpos);
                 l01swPos = (SwitchPos)newpos;
                 ml_IF1Switch.Get(ref newpos);
                 if1swPos = (SwitchPos)newpos;
@@ -82,11 +82,11 @@ namespace HADS
                 {
                     return IfRoute.Standard;
                 } 
-                else if (l01swPos == SwitchPos.J1 && if1swPos == SwitchPos.J1 && LORoute == LoRoute.VBand)
+                else if (l01swPos == SwitchPos.J1 && if1swPos == SwitchPos.J2 && LORoute == LoRoute.VBand)
                 {
                     return IfRoute.VBand;
                 }
-                else if (l01swPos == SwitchPos.J2 && if1swPos == SwitchPos.J1 && LORoute == LoRoute.WBand)
+                else if (l01swPos == SwitchPos.J1 && if1swPos == SwitchPos.J1 && LORoute == LoRoute.WBand)
                 {
                     return IfRoute.WBand;
                 }
