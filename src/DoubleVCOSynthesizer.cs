@@ -842,6 +842,9 @@ namespace HADS
 
             switch (segIndex)
             {
+                case 13:
+                    freqList.AddRange(isFft ? DoubleVCOBaseSynthesizer.m_FftRFResiRespFreqInBand13 : DoubleVCOBaseSynthesizer.m_SweptRFResiRespFreqInBand13);
+                    break;
                 case 14:
                     // A copy is returned, so the caller cannot change the shared static list
                     // through it.
@@ -1034,6 +1037,9 @@ namespace HADS
 
             switch (segIndex)
             {
+                case 13:
+                    list.AddRange(DoubleVCOBaseSynthesizer.m_LOSpurFreqPointInBand13);
+                    break;
                 case 14:
                     // The points are copied into a new list, so the static spur tables stay
                     // unchanged by the caller.
