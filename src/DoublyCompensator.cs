@@ -224,7 +224,7 @@ namespace HADS
                 if (!m_DoublyCompensations.ContainsKey(new Tuple<double,int>(roundFreq, bands[0])))
                 {
                     tempRow = m_MeasurementCalFile[FindAlignTableIndex(freq, bands[0])];
-                    m_DoublyCompensations.Add(new Tuple<double, int>(tempRow.CenterFreq, bands[0]), tempRow);
+                    m_DoublyCompensations[new Tuple<double, int>(tempRow.CenterFreq, bands[0])] = tempRow;
                     temp.Add(tempRow);
                 }
                 else
@@ -242,7 +242,7 @@ namespace HADS
                 if (!m_DoublyCompensations.ContainsKey(new Tuple<double,int>(roundFreq, bands[1])))
                 {
                     tempRow = m_MeasurementCalFile[FindAlignTableIndex(freq, bands[1])];
-                    m_DoublyCompensations.Add(new Tuple<double, int>(tempRow.CenterFreq, bands[1]), tempRow);
+                    m_DoublyCompensations[new Tuple<double, int>(tempRow.CenterFreq, bands[1])] = tempRow;
                     temp.Add(tempRow);
                 }
                 else
