@@ -267,10 +267,10 @@ namespace HADS
             }
             else
             {
-                // A step below the lowest map key, such as 1 dB giving a 0 key, is not in the map
-                // and throws.
+                // A step below the lowest map key, such as 1 dB giving a 0 key, takes the minimum
+                // latch setting.
                 Int32 index = (Int32)Math.Floor(arg / m_StepValueInDB);
-                ret = m_ValueMap[m_StepValueInDB * index];
+                ret = (index <= 0) ? (Int32)m_minLatchSetting : m_ValueMap[m_StepValueInDB * index];
             }
 
             return ret;
