@@ -267,10 +267,11 @@ namespace HADS
             else
             {
                 // Values between steps round down to the lower step. For example 7 dB gives idx 3
-                // and looks up 6 dB, which is 0x004. An odd step multiple with no entry (such as
-                // 10) makes the dictionary lookup throw.
+                // and looks up 6 dB, which is 0x004. A step with no entry (such as 10) uses the
+                // nearest lower entry, or 0x000 below the first entry.
                 int idx = (int)Math.Floor((arg / m_StepValueInDB));
-                retVal = m_ValueMap[m_StepValueInDB * idx];
+                var lowerKeys = m_ValueMap.Keys.Where(k => k <= m_StepValueInDB * idx);
+                retVal = lowerKeys.Any() ? m_ValueMap[lowerKeys.Max()] : 0x000;
             }
 
             return retVal;
