@@ -1331,7 +1331,7 @@ namespace HADS
         private void SetHwForExtMixLoOn(SweepSegmentInfo segmentInfo)
         {
             // Only Sweep segments program the hardware. The next segment wraps to the first one,
-            // so the last segment's next start is the first segment's stop.
+            // so the last segment's next start is the first segment's start.
             for (int n = 0; n < segmentInfo.LOSegments.Count; n++)
             {
                 LODataAcqSegment segment = (LODataAcqSegment)segmentInfo.LOSegments[n];
@@ -1376,7 +1376,7 @@ namespace HADS
                     {
                         myStartFreq = segment.Start.LOFreq;
                         myStopFreq = segment.Stop.LOFreq;
-                        myNextStartFreq = nextSegment.Stop.LOFreq;
+                        myNextStartFreq = nextSegment.Start.LOFreq;
                         // The rate is divided by the magnitude of the harmonic, so a harmonic of
                         // -4 and one of 4 give the same LO rate.
                         mySweepRate = segment.SweepRate / (double)Math.Abs(segment.LOHarmonic);
