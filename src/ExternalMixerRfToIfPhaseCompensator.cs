@@ -23,7 +23,7 @@ namespace HADS
         private const double MIXER_IF_CAL_FREQ = 1E9;
 
         /// <summary>
-        /// Coefficients are cached per mixer correction set, IF frequency and span, and shared by
+        /// Coefficients are cached per mixer correction set, mixing sense, fit order, IF frequency and span, and shared by
         /// every instance; an entry holding null is also cached, so a failed fit is not retried
         /// until the key changes.
         /// </summary>
@@ -32,12 +32,14 @@ namespace HADS
         private int m_AdjustmentFitCount;
 
         /// <summary>
-        /// Identifies one cached fit: any change to the mixer correction data, the IF frequency or
-        /// the span produces a new key and a fresh fit.
+        /// Identifies one cached fit: any change to the mixer correction data, the mixing sense, the
+        /// fit order, the IF frequency or the span produces a new key and a fresh fit.
         /// </summary>
         public struct MixerCorrectionIdentifier
         {
             public int MixerCorrectionHashCode;
+            public bool NegativeMixing;
+            public int FitOrder;
             public double IfFrequency;
             public double Bandwidth;
 
@@ -45,7 +47,8 @@ namespace HADS
             {
                 // Doubles are compared exactly, so a span that differs only by rounding misses the
                 // cache and triggers a new fit.
-                return a.MixerCorrectionHashCode == b.MixerCorrectionHashCode && a.IfFrequency == b.IfFrequency && a.Bandwidth == b.Bandwidth;
+                return a.MixerCorrectionHashCode == b.MixerCorrectionHashCode && a.NegativeMixing == b.NegativeMixing && a.FitOrder == b.FitOrder &&
+                       a.IfFrequency == b.IfFrequency && a.Bandwidth == b.Bandwidth;
             }
 
             public static bool operator != (MixerCorrectionIdentifier a, MixerCorrectionIdentifier b)
@@ -60,7 +63,7 @@ namespace HADS
 
             public override int GetHashCode()
             {
-                return MixerCorrectionHashCode ^ IfFrequency.GetHashCode() ^ Bandwidth.GetHashCode();
+                return MixerCorrectionHashCode ^ NegativeMixing.GetHashCode() ^ FitOrder.GetHashCode() ^ IfFrequency.GetHashCode() ^ Bandwidth.GetHashCode();
             }
         }
 
@@ -113,6 +116,7 @@ namespace HADS
             // The span is taken from the first and last frequency points, so freqPoints is
             // expected to be ascending and non-empty.
             var mcid = new MixerCorrectionIdentifier { MixerCorrectionHashCode = ExternalMixerUSB.Instance.CorrectionHashCode, 
+                                                       NegativeMixing = NegativeMixing, FitOrder = AdjustmentFilterFitOrder,
                                                        IfFrequency = ifFreq, Bandwidth = bw };
             WidebandRfToIfCorrectionPoint cp;
             if (sm_CalculatedCoeffs.ContainsKey(mcid))
