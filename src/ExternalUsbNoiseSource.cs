@@ -614,14 +614,14 @@ namespace HADS
                 int i;
                 // The scan stops at the first NUL, the text terminator that WriteCalFileData pads
                 // with.
-                for (i = 0; i <= m_CalFileLength; i++)
+                for (i = 0; i < m_CalFileLength; i++)
                 {
                     if (buffer[i] == '\0')
                     {
                         break;
                     }
                 }
-                m_EepromData = Encoding.ASCII.GetString(buffer, 0, i - 1);
+                m_EepromData = Encoding.ASCII.GetString(buffer, 0, i);
             }
             catch(Exception ex)
             {
