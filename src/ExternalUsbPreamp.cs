@@ -531,6 +531,7 @@ namespace HADS
                     // In A.P1 the length field is a hex count of 64-byte entries. For example,
                     // "00000010" gives 16 * 64 = 1024 bytes to read.
                     m_TotalBytes = Convert.ToUInt32(totalBytesString, 16) * (uint)m_EntrySize;
+                    m_CalFileLength = m_TotalBytes;
                 }
                 // 2. REV = A, FILE VERSION = P.2
                 else if (string.Compare(m_EERev, "A.P2") == 0)
@@ -770,8 +771,9 @@ namespace HADS
         private double CorrectionAtFreq(double argTargetRF, double[] corArray)
         {
             double answer = 0;
-            // m_Freqs must be in ascending order and hold at least one point. An empty table
-            // throws IndexOutOfRangeException here.
+            // m_Freqs must be in ascending order. With no loaded points the correction is 0.
+            if (m_TotalCorPoints == 0)
+                return answer;
             double lowestFreq = m_Freqs[0];
             double highestFreq = m_Freqs[m_TotalCorPoints - 1];
 
@@ -1090,7 +1092,7 @@ namespace HADS
                 {
                     // Stop waits one second for the loop to exit on its own. After that it signals
                     // the cancel event and waits with no time limit.
-                    if (!m_OLMonitorThread.Join(1000))
+                    if ((m_OLMonitorThread.ThreadState & System.Threading.ThreadState.Unstarted) == 0 && !m_OLMonitorThread.Join(1000))
                     {
                         cancel.Set();
                         m_OLMonitorThread.Join();
