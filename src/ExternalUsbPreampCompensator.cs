@@ -321,6 +321,11 @@ namespace HADS
                 {
                     prospectiveLimit = Math.Min(m_OLHiBandMpb, prospectiveLimit);
                 }
+
+                if (!preamp.Contains(true) && !lowNoisePath && !preselectorBypass)
+                {
+                    prospectiveLimit = Math.Min(m_OLHiBandNominal, prospectiveLimit);
+                }
             }
 
             // Mechanical attenuation raises the threshold dB for dB, because it reduces the power
