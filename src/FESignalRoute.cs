@@ -402,8 +402,8 @@ namespace HADS
         private bool m_Route500MHzFilter;
         
         /// <summary>
-        /// CopyFrom carries this value over but not Route500MHzFilter or the second-input
-        /// attenuation, so those keep the destination's values.
+        /// CopyFrom carries this value over, as it does Route500MHzFilter and the second-input
+        /// attenuation.
         /// </summary>
         private Keysight.Physics.ImageShiftFrequency m_ImageShiftType;
         public Keysight.Physics.ImageShiftFrequency ImageShiftType
@@ -685,8 +685,8 @@ namespace HADS
             m_DCCoupled = false;
             m_MechAttenSetting = 0;
             m_EAttenSetting = 0.0;
-            // Defaults to 20 dB while every other attenuation defaults to zero; CopyFrom does not
-            // overwrite it.
+            // Defaults to 20 dB while every other attenuation defaults to zero; CopyFrom
+            // overwrites it.
             m_SecondInputMechanicalAttenSetting = 20.0;//for second input mechanical attenuator
             m_FrontEndAttenSetting = 0.0;
             m_EAtten = false;
@@ -790,6 +790,7 @@ namespace HADS
             m_DCCoupled = sourceConfig.m_DCCoupled;
             m_MechAttenSetting = sourceConfig.m_MechAttenSetting;
             m_EAttenSetting = sourceConfig.m_EAttenSetting;
+            m_SecondInputMechanicalAttenSetting = sourceConfig.m_SecondInputMechanicalAttenSetting;
             m_FrontEndAttenSetting = sourceConfig.m_FrontEndAttenSetting;
             m_EAtten = sourceConfig.m_EAtten;
             m_Preamp = sourceConfig.m_Preamp;
@@ -808,6 +809,7 @@ namespace HADS
 
             m_AutoFEGainEnabled = sourceConfig.m_AutoFEGainEnabled;
             m_AutoFEGain = sourceConfig.m_AutoFEGain;
+            m_Route500MHzFilter = sourceConfig.m_Route500MHzFilter;
             m_ImageShiftType = sourceConfig.m_ImageShiftType;
 
         }
