@@ -107,10 +107,18 @@ namespace HADS
         {
             // The buffer is pinned into the current read context, which is released in the inner
             // ReadFifo only when that context waits for completion.
-            m_ReadFifoContext.SetupBuffer(data, offset);
-            HwMgr.SafePinnedObject dest = m_ReadFifoContext.PinnedDataBuffer;
+            Mutex.WaitOne();
+            try
+            {
+                m_ReadFifoContext.SetupBuffer(data, offset);
+                HwMgr.SafePinnedObject dest = m_ReadFifoContext.PinnedDataBuffer;
 
-            ReadFifo(target, length, dest, msTimeout, abortEvent);
+                ReadFifo(target, length, dest, msTimeout, abortEvent);
+            }
+            finally
+            {
+                Mutex.ReleaseMutex();
+            }
         }
 
         /// <summary>
@@ -717,9 +725,9 @@ namespace HADS
                         overlapInfo);
                 if (ioResult.IOPending)
                 {
-                    // Timeout is passed unchanged, so the caller's value of 0 or less is handed
-                    // straight to EndIO.
-                    int result = m_Session.EndIO(ioResult, waitHandles, msTimeout);
+                    // A zero or negative timeout means wait forever.
+                    int waitMsTimeout = msTimeout > 0 ? msTimeout : System.Threading.Timeout.Infinite;
+                    int result = m_Session.EndIO(ioResult, waitHandles, waitMsTimeout);
 
                     switch (result)
                     {
