@@ -176,6 +176,10 @@ namespace HADS
 										newHw.Add(lhw);
 									}
 								}
+								else
+								{
+									newHw.Add(lhw);
+								}
 							
 							}
 							actionList.AddRange(newHw);
