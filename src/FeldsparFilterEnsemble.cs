@@ -102,7 +102,7 @@ namespace HADS
                 else if (shape == ChannelFilterShapeEnum.ZEROSPAN)
                 {
                     //always send up the zero span thinking the ckt is very dynamic, zero span 1 tap can change every measurement
-                    AddFilterSpec(m_zeroSpanSpec, false);
+                    AddFilterSpec(m_zeroSpanSpec, true);
                 }
                 else
                 {
