@@ -214,17 +214,23 @@ namespace HADS
         }
 
         /// <summary>
-        /// States below the DIF10 offset use the ±12.5 MHz filter around 2.5 MHz. All other states,
-        /// including those with step gain off, use ±5 MHz.
+        /// States below the DIF10 offset, and the DIF25 states with step gain off, use the ±12.5 MHz
+        /// filter around 2.5 MHz. All other states use ±5 MHz.
         /// </summary>
         public override double GetFilterStartFrequency(int state)
         {
-            return 2.5E6 + (state < dif10PathOffset ? -12.5E6 : -5.0E6);
+            return 2.5E6 + (IsDif25FilterState(state) ? -12.5E6 : -5.0E6);
         }
 
         public override double GetFilterStopFrequency(int state)
         {
-            return 2.5E6 + (state < dif10PathOffset ? 12.5E6 : 5.0E6);
+            return 2.5E6 + (IsDif25FilterState(state) ? 12.5E6 : 5.0E6);
+        }
+
+        private bool IsDif25FilterState(int state)
+        {
+            return state < dif10PathOffset ||
+                (state >= noStepGainOffset && state - noStepGainOffset < dif10PathOffset);
         }
 
         //-------------------------------------------------------------------------
