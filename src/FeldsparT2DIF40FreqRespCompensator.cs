@@ -33,14 +33,14 @@ namespace HADS
 		/// The two measured interior states. They index rows of m_InterpolationTable, so changing
 		/// them means the table rows must change too.
 		/// </summary>
-		private const int MAGICSTATE1 = 32;
-		private const int MAGICSTATE2 = 48;
+		private const int MAGICSTATE1 = 31;
+		private const int MAGICSTATE2 = 46;
 		//
 		Gain m_AifVarAtten;
 		/// <summary>
 		/// Per-state complex weights, laid out as [state, reference, re/im]. The references are
 		/// states 0, MAGICSTATE1 and MAGICSTATE2, and the weight for the last state is derived as
-		/// one minus their sum. Row 0 and the rows at 32 and 48 hold a single 1 weight, so a
+		/// one minus their sum. Row 0 and the rows at 31 and 46 hold a single 1 weight, so a
 		/// measured state reproduces itself.
 		/// </summary>
 		double[,,] m_InterpolationTable = new double[,,]
