@@ -284,7 +284,13 @@ namespace HADS
                         waitEvent = m_currentAbortHandler.getAbortEvent(ref abortRequested);
                     }
                     if (abortRequested) return;
-                    devInfo.WriteData(data, length, msTimeout, waitEvent);
+                    int[] writeData = data;
+                    if (offset != 0)
+                    {
+                        writeData = new int[length];
+                        Array.Copy(data, offset, writeData, 0, length);
+                    }
+                    devInfo.WriteData(writeData, length, msTimeout, waitEvent);
                 }
                 finally
                 {
