@@ -71,8 +71,8 @@ namespace HADS
 
         /// <summary>
         /// Stages each data chunk on the device as a file, erases the flash once, then writes each
-        /// file at its address. Parse failures and exceptions end the update silently, and the log
-        /// is never output.
+        /// file at its address. Parse failures end the update silently, exceptions are passed on to
+        /// the caller, and the log is never output.
         /// </summary>
         public override void UpdateAssembly(string srcFile)
         {
@@ -116,6 +116,7 @@ namespace HADS
            }
            catch (System.Exception)
            {
+                throw;
             }
         }
 
