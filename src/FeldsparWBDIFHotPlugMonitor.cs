@@ -67,17 +67,33 @@ namespace HADS
 
         /// <summary>
         /// Each completion parses and reports one event, then starts the next read, so monitoring
-        /// continues until a read throws.
+        /// continues until a read fails or the channel closes.
         /// </summary>
         private static void ProcessNotification(IAsyncResult result)
         {
             FeldsparWBDIFHotPlugMonitor asyncObj = result.AsyncState as FeldsparWBDIFHotPlugMonitor;
             if (asyncObj != null)
             {
-                int numBytesRead = asyncObj.m_Stream.EndRead(result);
-                asyncObj.ParseBuffer(numBytesRead);
-                asyncObj.FireNotify();
-                result = asyncObj.m_Stream.BeginRead(asyncObj.m_Buffer, 0, 1024, new AsyncCallback(ProcessNotification), asyncObj);
+                try
+                {
+                    int numBytesRead = asyncObj.m_Stream.EndRead(result);
+                    if (numBytesRead == 0)
+                        return;
+                    try
+                    {
+                        asyncObj.ParseBuffer(numBytesRead);
+                        asyncObj.FireNotify();
+                    }
+                    catch (IndexOutOfRangeException)
+                    {
+                        // A short message is skipped.
+                    }
+                    result = asyncObj.m_Stream.BeginRead(asyncObj.m_Buffer, 0, 1024, new AsyncCallback(ProcessNotification), asyncObj);
+                }
+                catch (Exception)
+                {
+                    // The channel can no longer be read; monitoring ends.
+                }
             }
         }
 
