@@ -72,8 +72,16 @@ namespace HADS
         {
             if (m_Session != null)
             {
-                m_Session.Dispose();
-                m_Session = null;
+                try
+                {
+                    if (disposing)
+                        Flush();
+                }
+                finally
+                {
+                    m_Session.Dispose();
+                    m_Session = null;
+                }
             }
             base.Dispose(disposing);
         }
@@ -200,9 +208,9 @@ namespace HADS
         {
             if (m_WritePosition > 0)
             {
-                // The WriteToDevice result is ignored, and the buffer is emptied even when the
-                // write failed or timed out.
-                WriteToDevice(m_WriteBuffer, m_WritePosition, m_WriteTimeout, null);
+                // A failed or timed-out write throws and leaves the buffered data in place.
+                if (!WriteToDevice(m_WriteBuffer, m_WritePosition, m_WriteTimeout, null))
+                    throw new IOException("FeldsparWBDIFIoChannel: write to device failed");
                 m_WritePosition = 0;
             }
             return;
@@ -270,8 +278,16 @@ namespace HADS
                 }
                 else
                 {
-                    // A write that completes at once adds numBytesTransferred, which is never
-                    // updated on this path and stays at its last value.
+                    // A write that completes at once takes its count from the session result.
+                    if (!m_Session.GetResult(ioResult, out numBytesTransferred))
+                    {
+                        if (abortHandle != null)
+                        {
+                            // Must release the AbortHandler when we are done with event
+                            abortHandle.releaseAbortEvent();
+                        }
+                        return false;
+                    }
                     numBytesWritten = (int)numBytesTransferred;
                     numLeft -= numBytesWritten;
                     numDone += numBytesWritten;
@@ -347,6 +363,15 @@ namespace HADS
                 }
                 else
                 {
+                    if (!m_Session.GetResult(ioResult, out numBytesTransferred))
+                    {
+                        if (abortHandle != null)
+                        {
+                            // Must release the AbortHandler when we are done with event
+                            abortHandle.releaseAbortEvent();
+                        }
+                        return false;
+                    }
                     numBytesRead = (int)numBytesTransferred;
                     numLeft -= numBytesRead;
                     numDone += numBytesRead;
