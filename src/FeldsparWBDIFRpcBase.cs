@@ -124,11 +124,17 @@ namespace HADS
             ArgumentType argType;
             uint argSize;
 
-            FlushBuffer();
-            ReadArgHeader(out argType, out argSize);
-            val = m_Reader.ReadInt32();
-            // An exception from the reads above leaves the lock held, unlike the byte[] overload.
-            Monitor.Exit(m_Lock);
+            try
+            {
+                FlushBuffer();
+                ReadArgHeader(out argType, out argSize);
+                val = m_Reader.ReadInt32();
+            }
+            finally
+            {
+                // As in the byte[] overload, the lock is released even if the reads above throw.
+                Monitor.Exit(m_Lock);
+            }
 
             return IPAddress.NetworkToHostOrder(val);
         }
