@@ -286,11 +286,15 @@ namespace HADS
             Complex[] fitterResponse = new Complex[stepCalFilterTable[m_inputStates[0]].Coefficients.Length];
 
             m_maxError = 0.0;
-            // j indexes the kept output states, which matches the table row only when no output
-            // was dropped for its offset.
-            for (int j = 0; j < m_outputStates.Count; j++)
+            // j indexes the stored output rows, skipping outputs whose offset does not fit the
+            // zone, so it matches the table row.
+            for (int j = 0; j < m_outputOffsets.Count; j++)
             {
-                int i = m_outputStates[j];
+                if (m_outputOffsets[j] >= m_zoneSize)
+                {
+                    continue;
+                }
+                int i = m_zoneSize * m_outputZones[j] + m_outputOffsets[j];
 
                 DspVector outputFilterResponse = FilterInterpolatorHelper.GetFrequencyVector(stepCalFilterTable[i].Coefficients, Fs, m_bw, m_fc);
                 for (int k = 0; k < 2 * inputFreqPoints; k++)
