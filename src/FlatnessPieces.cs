@@ -291,8 +291,7 @@ namespace HADS
             refParam.IFType = IFTypes.WidebandIF1; //necessary for 85703A
             relativeParam.IFType = IFTypes.WidebandIF1; //necessary for 85703A
 
-            // Coupling settings are normalised into a single key, which is what IF pieces are
-            // loaded under below.
+            // Coupling settings are normalised into a single key.
             couplingParam.ACCoupling = false;
             couplingParam.Preselector = false;
             couplingParam.MAttenValue = 10;
@@ -324,7 +323,7 @@ namespace HADS
                     }
                   }
                   if (secondaryRefParam != null && param.MajorEquals(secondaryRefParam) && 
-                       (param.SAttenValue == 99 || parameters.SAttenValue == 99))
+                       (param.SAttenValue == 99 || parameters.SAttenValue == 99 || param.SAttenValue == parameters.SAttenValue))
                     FlatnessPieces.AddCorrectionFactor(param, refBand, currentBand, secondaryRefCalFileVector);
                   break;
                 case FlatnessTypes.Relative:
@@ -342,10 +341,9 @@ namespace HADS
                     FlatnessPieces.AddCorrectionFactor(param, refBand, currentBand, couplingCalFileVector);
                   break;
                 case FlatnessTypes.IF:
-                  // The lookup uses couplingParam, not the matched IF key, so every match loads
-                  // the same normalised piece.
+                  // The lookup uses the matched IF key.
                   if (param.MajorEquals(parameters))
-                    FlatnessPieces.AddCorrectionFactor(couplingParam, refBand, currentBand, IFCalFileVector);
+                    FlatnessPieces.AddCorrectionFactor(param, refBand, currentBand, IFCalFileVector);
                   break;
               }
             }
@@ -363,8 +361,8 @@ namespace HADS
         }
 
         /// <summary>
-        /// Only entries loaded with Cache set are emptied; their keys stay, so lookups by the
-        /// Cache=true key still hit and return an empty list.
+        /// Only entries loaded with Cache set are emptied and removed; an uncached placeholder key
+        /// takes their place, so the data is loaded again on the next request.
         /// </summary>
         public static void ClearFlatnessPiecesHT()
         {
@@ -382,8 +380,16 @@ namespace HADS
                     if (thisParam.Cache)
                     {
                         pair.Value.Clear();
-                        thisParam.Cache = false;
+                        keys.Add(thisParam);
                     }
+                }
+                foreach (FlatnessParameters key in keys)
+                {
+                    m_FlatnessDataHT.Remove(key);
+                    FlatnessParameters placeholder = new FlatnessParameters(key);
+                    placeholder.Cache = false;
+                    if (!m_FlatnessDataHT.ContainsKey(placeholder))
+                        m_FlatnessDataHT.Add(placeholder, new List<double>());
                 }
                 m_CurCacheSize = 0;
             }
@@ -410,8 +416,8 @@ namespace HADS
             {
                 bLoopFlag = true;
                 j = 0;
-                // If every point lies below the start, j+2 runs past the end and throws.
-                while (bLoopFlag)
+                // The loop stops when fewer than two points remain.
+                while (bLoopFlag && j + 3 < tempVector.Count)
                 {
                     dPos0 = Convert.ToDouble(tempVector[j]);
                     dPos2 = Convert.ToDouble(tempVector[j + 2]);
@@ -441,7 +447,7 @@ namespace HADS
             if (RefVector.Count >= 4 && (tempVector.Count % 2) == 0)
             {
                 bLoopFlag = true;
-                while (bLoopFlag)
+                while (bLoopFlag && RefVector.Count >= 4)
                 {
                     j = RefVector.Count - 2;
                     dPos0 = Convert.ToDouble(RefVector[j]);
