@@ -1035,7 +1035,7 @@ namespace HADS
                     {
                         // Create the corrections key
                         corrKey = new RFFlatnessCorrectionKey(flatnessSignalPathConfig,
-                                                                     currentFlatnessBand, preamps[0],
+                                                                     currentFlatnessBand, preamp,
                                                                     currentPreselectorState, currentPreSelectAbsentState,
                                                                      RFIOLoopbackCorrections, slopeCorr, slopeRefTemp, currGainTemp,
                                                                      refGainTemp, systGainTempSlope, refGainSlozpe, refSlopeRefTemp, m_UseHighBandCalibrator, AlignHighBandPaths);
@@ -1050,11 +1050,11 @@ namespace HADS
 
                             if (m_PAACompensator != null)
                             {
-                                // Clear runs before ConfigurePAADelta because that method only
+                                // Clear runs before the ConfigurePAADelta call made by
+                                // DoConfigureTemperatureCompensation below, because that method only
                                 // appends. Without the clear, each cache hit would stack another
                                 // copy of the same deltas.
                                 flatnessResult.DeltaPAACompensation.Clear();
-                                ConfigurePAADelta(flatnessResult, flatnessSignalPathConfig.EAttenSetting, flatnessSignalPathConfig.MAttenSetting, flatnessSignalPathConfig.EAtten, !flatnessSignalPathConfig.DCCoupling, flatnessSignalPathConfig.LowBandSwitchOff, curBand, preamp);
                             }
 
                             flatnessResult.RefreshRFBands(bands);
@@ -1121,6 +1121,7 @@ namespace HADS
                 }
                 catch
                 {
+                    throw;
                 }
             }
 
@@ -1155,9 +1156,8 @@ namespace HADS
             
 
             // corrKey is assigned only inside the loop when bands.Count == 1. With a single band
-            // it is therefore non-null here, unless an exception was swallowed before it was
-            // assigned.
-            if (bands.Count == 1)
+            // it is therefore non-null here, as exceptions raised in the loop are rethrown.
+            if (bands.Count == 1 && corrKey != null)
             {
                 // Check is Hash table is too large.
                 if (m_FlatnessCorrectionsHT.Count >= FreqRespCompensator.MaxNumFlatnessVecton)
