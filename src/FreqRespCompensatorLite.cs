@@ -477,9 +477,9 @@ namespace HADS
             // i is the first index whose frequency is above point; an exact match moves i one past
             // it.
             int i = FindIndex(Freq, FreqOffset, FreqSize, point);
-            // Compares i with FreqSize, not FreqOffset+FreqSize, so the clamp to the last value is
-            // only right when the offset is 0.
-            if (i == FreqSize)
+            // Compares i with FreqOffset+FreqSize, the end of the searched range, to clamp to the
+            // last value.
+            if (i == FreqOffset + FreqSize)
             {
                 // At or beyond the last frequency, the last amplitude is held with no
                 // extrapolation.
