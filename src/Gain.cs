@@ -447,9 +447,11 @@ namespace HADS
                 rtnValue = this.m_MinLatchSetting;// use the hw min latch setting value.
             }
             else {
-                // A dB value that is not exactly a key yields latch 0, because double keys must
-                // match exactly. Values between steps are not rounded.
-                this.m_ValueMap.TryGetValue(valueInDB, out rtnValue);
+                // A dB value that is not exactly a key uses the latch of the nearest mapped dB
+                // value, because double keys must match exactly.
+                if (!this.m_ValueMap.TryGetValue(valueInDB, out rtnValue) && this.m_ValueMap.Count > 0) {
+                    rtnValue = this.m_ValueMap.OrderBy(kvp => Math.Abs(kvp.Key - valueInDB)).First().Value;
+                }
             }
 
             return rtnValue;
