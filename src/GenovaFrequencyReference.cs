@@ -2223,7 +2223,7 @@ namespace HADS
 			{
 				if (i == 1)
 				{
-					retVal.Index = 0;
+					retVal.Index = i;
 					retVal.Ratio = System.Math.Abs(gainValue - m_rangeZeroValues[i]);
 				}
 				else
@@ -2249,7 +2249,7 @@ namespace HADS
 			{
 				if (i == 1)
 				{
-					retVal.Index = 0;
+					retVal.Index = i;
 					retVal.Ratio = System.Math.Abs(gainValue - m_rangeOneValues[i]);
 				}
 				else
