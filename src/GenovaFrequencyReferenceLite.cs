@@ -223,11 +223,11 @@ namespace HADS
 
 					if(value)
 					{
-						Ref100MHZAuxOutALatch.Set(1);
+						Ref100MHZAuxOutDifLatch.Set(1);
 					}
 					else
 					{
-						Ref100MHZAuxOutALatch.Set(0);
+						Ref100MHZAuxOutDifLatch.Set(0);
 					}
                     
 					// Waits after each real write before returning. Repeated writes of the same
@@ -608,7 +608,7 @@ namespace HADS
                                 if (0 != (((uint)StatusBits.ExtRFRefNotDetected) & SRQstatus))
                                 {
                                     // disable the interrupt now
-                                    InterruptEnableMask = InterruptEnableMask & ((uint)DisableInterruptsEnum.ClearExtRFDetectedInterrupt);
+                                    InterruptEnableMask = InterruptEnableMask & ~((uint)StatusBits.ExtRFRefNotDetected);
                                     de.SetFreqRefSource(FrequencyReferenceType.InternalReference);
                                     // reenable for the next time we detect external
                                     InterruptEnableMask = InterruptEnableMask | ((uint)StatusBits.ExtRFRefDetected);
@@ -634,7 +634,15 @@ namespace HADS
                         // mode.
                         CurrentReference = detectedSource;
                     }
+                    else
+                    {
+                        InterruptEnableMask = InterruptEnableMask;
+                    }
 
+                }
+                else
+                {
+                    InterruptEnableMask = InterruptEnableMask;
                 }
 
 			} 
@@ -1173,7 +1181,7 @@ namespace HADS
                                 if (0 != (((uint)StatusBits.ExtRFRefNotDetected) & SRQstatus))
                                 {
                                     // disable the interrupt now
-                                    InterruptEnableMask = InterruptEnableMask & ((uint)DisableInterruptEnums.ClearExtRFDetectedInterrupt);
+                                    InterruptEnableMask = InterruptEnableMask & ~((uint)StatusBits.ExtRFRefNotDetected);
                                     // Latched detect status is cleared before the source is
                                     // reported, so the next enable does not fire again on this
                                     // same transition.
