@@ -542,9 +542,9 @@ namespace HADS
                   }
                   else
                   {
-                      // Clearing mode 2 writes mode-0 low and leaves the mode 2 and mode 1 latches
+                      // Clearing mode 2 writes the mode 2 latch low and leaves the mode 1 latch
                       // set.
-                      Ref100MHZPllMode0Latch.Set(0);
+                      Ref100MHZPllMode2Latch.Set(0);
                   }
               }
           }
