@@ -193,7 +193,7 @@ namespace HADS
         {
             // Interpolation runs between the previous point and this one, so the first point has
             // no segment and frequencies above this point are rejected rather than extrapolated.
-            if ((m_CurrentIndex == 0) || (freq > m_FrequencyPoints[m_CurrentIndex]))
+            if ((m_CurrentIndex == 0) || (freq > m_FrequencyPoints[m_CurrentIndex]) || (freq < m_FrequencyPoints[m_CurrentIndex - 1]))
             {
                 // Don't try anything with extrapolation, ever
                 throw new ArgumentOutOfRangeException();
