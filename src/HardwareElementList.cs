@@ -146,7 +146,7 @@ namespace HADS
 							firstSuffix = name;
 							value = pairs.Value;
 						}
-						else if (string.Compare(name, firstSuffix) < 0)
+						else if (CompareSuffix(name, firstSuffix) < 0)
 						{
 							// try to determine the lowest suffix number in the available list of suffix numbers
 							firstSuffix = name;
@@ -168,6 +168,16 @@ namespace HADS
 			}
 
 			return value;
+		}
+		
+		// Compares two numeric suffixes by their value, not by their text.
+		private static int CompareSuffix(string a, string b)
+		{
+			string x = a.TrimStart('0');
+			string y = b.TrimStart('0');
+			if (x.Length != y.Length)
+				return x.Length - y.Length;
+			return string.CompareOrdinal(x, y);
 		}
 		
 		// return a list of objects based on the generic class being used
