@@ -57,9 +57,9 @@ namespace HADS
 
         public override void DisableAllTxPorts()
         {
-            // Clears every port's bit 0 and sets only the low-power bit.
-            SetMask(m_Rfio8Portswitches0123, (UInt32)0x00001 << 16, (UInt32)0x11111);
-            SetMask(m_Rfio8Portswitches4567, (UInt32)0x00001 << 16, (UInt32)0x11111);
+            // Sets every port's bit 0 together with the low-power bit, which opens every port.
+            SetMask(m_Rfio8Portswitches0123, (UInt32)0x11111, (UInt32)0x11111);
+            SetMask(m_Rfio8Portswitches4567, (UInt32)0x11111, (UInt32)0x11111);
         }
 
         public override void DoOrderedInit()
