@@ -726,10 +726,10 @@ namespace HADS
 
             bcf = m_AlignDataFactory.GetCalFile("RFPreselConductedDeltaP1") as BasicCalFile;
 
-            // The P1 values replace the P0 values only when P0 has the larger date/time value, so
-            // the pair kept is the one with the smaller value. The radiated pair below follows the
+            // The P1 values replace the P0 values only when P0 has the smaller date/time value, so
+            // the pair kept is the one with the larger value. The radiated pair below follows the
             // same rule.
-            if (m_LastConductedAlignDateTime > bcf[1])
+            if (m_LastConductedAlignDateTime < bcf[1])
             {
                 m_LastConductedAlignTemp = bcf[0];
                 m_LastConductedAlignDateTime = bcf[1];
@@ -743,7 +743,7 @@ namespace HADS
 
             bcf = m_AlignDataFactory.GetCalFile("RFPreselRadiatedDeltaP1") as BasicCalFile;
 
-            if (m_LastRadiatedAlignDateTime > bcf[1])
+            if (m_LastRadiatedAlignDateTime < bcf[1])
             {
                 m_LastRadiatedAlignTemp = bcf[0];
                 m_LastRadiatedAlignDateTime = bcf[1];
