@@ -415,9 +415,9 @@ namespace HADS
 
                 double fskip = -fs / 2.0;
                 double d = fs / (m - 1);
-                // The search starts at the highest frequency and only moves down as fskip rises
+                // The search starts at the lowest frequency and only moves up as fskip rises
                 // past entries.
-                int freqIndex = frequencies.Length - 1;
+                int freqIndex = 0;
 
                 m_CorrectionApplied = false;
 
@@ -427,15 +427,15 @@ namespace HADS
                 for (int i = 0; i < m; i++)
                 {
                     double freq = frequencies[freqIndex];
-                    // Steps down until the entry at freqIndex is at or below the bin frequency, or
-                    // the first entry is reached.
-                    while (fskip > freq && freqIndex != 0)
+                    // Steps up while the next entry is at or below the bin frequency, until the
+                    // last entry is reached.
+                    while (freqIndex != frequencies.Length - 1 && fskip >= frequencies[freqIndex + 1])
                     {
-                        --freqIndex;
+                        ++freqIndex;
                         freq = frequencies[freqIndex];
                     }
 
-                    if (fskip < freq)
+                    if (fskip >= freq)
                     {
                         // Bins above the highest listed frequency hold the last phase value.
                         if (freqIndex == frequencies.Length - 1)
