@@ -525,6 +525,7 @@ namespace HADS
             m_IFMuxArbIFVcoFreq.Set(785);                                              // Set Aux VCO to 785MHz
 
             this.m_IFMuxOutputSel.CurrentMuxValue = 0;
+            this.m_IFOutputType = (IFMuxOutput)0;
             this.m_IFMuxInputSel.CurrentMuxValue = 0;
             // Uses the last reference attenuation from calibration or setup, so cal data loaded
             // before Init takes effect here.
@@ -537,8 +538,9 @@ namespace HADS
             this.m_IFMuxRFBurstTrigLevelDac.CurrentDacValue = 4095;
             this.m_IFMuxArbIFVcoBiasEn.SwitchPosition = BasicSwitch.PositionEnum.Opened;  // Open Switch
             this.m_IFMuxAuxIFOutSel.CurrentMuxValue = 0;
-            // Init bypasses the property setters, so the cached m_AuxIFOutType and friends are not
-            // reset to match the hardware.
+            this.m_AuxIFOutType = (AuxIFOutType)0;
+            // Init bypasses the property setters, so the cached output and aux types are reset
+            // here to match the hardware.
             this.m_HwCapabilities.AuxIFOutPresent = true;
         } 
         #endregion
