@@ -98,9 +98,13 @@ namespace HADS
         public override void Init()
         {
             // A Thread can only be started once. After Shutdown the state goes back to Undefined,
-            // so calling Init again would try to restart the same thread and throw.
+            // so calling Init again makes a new thread when the old one has already been started.
             if (m_Thread != null && m_State != ThreadState.Running)
             {
+                if (this.m_Thread.ThreadState != System.Threading.ThreadState.Unstarted)
+                {
+                    this.m_Thread = new Thread(new ThreadStart(this.QueueOnInterrupt));
+                }
                 this.m_Thread.Name = "SRQnInterrupt" + this.Suffix;
                 this.m_Thread.Priority = ThreadPriority.Normal;
                 this.m_Thread.CurrentCulture = PhysicsCulture.DefaultCulture;
