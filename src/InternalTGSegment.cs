@@ -492,7 +492,7 @@ namespace HADS
                             m_InternalTGALCStart = (int)(templimitupper + (templimitlower - templimitupper) * (m_InternalTGAmplitudeStart - uplimitcaldata[i].Amplitude) / (lowerlimitcaldata[i].Amplitude - uplimitcaldata[i].Amplitude));
                             gainflag = true;
                         }
-                        else if ((m_InternalTGFrequencyStart > uplimitcaldata[i].Frequency) && (m_InternalTGFrequencyStart < uplimitcaldata[i + 1].Frequency))
+                        else if ((i + 1 < sizeoftempcaldata) && (m_InternalTGFrequencyStart > uplimitcaldata[i].Frequency) && (m_InternalTGFrequencyStart < uplimitcaldata[i + 1].Frequency))
                         {
                             //Interpolation on uplimit
                             tempspan = uplimitcaldata[i + 1].Frequency - uplimitcaldata[i].Frequency;
@@ -522,7 +522,7 @@ namespace HADS
                             m_InternalTGALCStop = (int)(templimitupper + (templimitlower - templimitupper) * (m_InternalTGAmplitudeStop - uplimitcaldata[i].Amplitude) / (lowerlimitcaldata[i].Amplitude - uplimitcaldata[i].Amplitude));
                             alcstopflag = true;
                         }
-                        else if ((m_InternalTGFrequencyStop > uplimitcaldata[i].Frequency) && (m_InternalTGFrequencyStop < uplimitcaldata[i + 1].Frequency))
+                        else if ((i + 1 < sizeoftempcaldata) && (m_InternalTGFrequencyStop > uplimitcaldata[i].Frequency) && (m_InternalTGFrequencyStop < uplimitcaldata[i + 1].Frequency))
                         {
                             //Interpolation on uplimit
                             tempspan = uplimitcaldata[i + 1].Frequency - uplimitcaldata[i].Frequency;
