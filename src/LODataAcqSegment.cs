@@ -1263,16 +1263,16 @@ namespace HADS
         
       if (m_SweepMode == LOSweepMode.Swept)
       {
-        if (m_ActualNFIncrement > 0)
+        if (m_ActualNFIncrement != 0)
         {
           // This is the inverse of CalcNFIncrement using the quantized increment. With the numbers
           // above: 1e6 / (1e-7 * 1e8 * 1e8) = 1e-3 s. The result shows the timing error that
           // quantization adds.
-          m_ActualSweepTime = (double) ((decimal) Math.Abs(deltaFracNFreq) / (m_ActualNFIncrement * (decimal) RefFreq * (decimal) RefFreq));
+          m_ActualSweepTime = (double) ((decimal) Math.Abs(deltaFracNFreq) / (Math.Abs(m_ActualNFIncrement) * (decimal) RefFreq * (decimal) RefFreq));
         }
         else
         {
-          // Only a positive actual increment gives a time; a zero or negative one reports 0.
+          // Only a nonzero actual increment gives a time; a zero one reports 0.
           m_ActualSweepTime = 0;
         }
       }
