@@ -315,7 +315,7 @@ namespace HADS
         public void Normalize()
         {
             // If a value lies outside the 12-bit count range, its magnitude is shrunk so the
-            // larger of |I|, |Q| reaches 2048 at the same phase. At phase 0 this gives Mag 2048.
+            // larger of |I|, |Q| reaches 2047 at the same phase. At phase 0 this gives Mag 2047.
             // The entry is switched to magnitude/phase mode as a side effect.
             if (this.IVal >= 4096 || this.IVal < 0 || this.QVal >= 4096 || this.QVal < 0)
             {
@@ -323,8 +323,9 @@ namespace HADS
                 Func<double, double> inversesin = x => 1 / Math.Sin(x);
                 Func<double, double> abs = Math.Abs;
                 var phase = this.Phase;
-                var normalized = Math.Min(abs(inversecos(phase)), abs(inversesin(phase))) * 2048;
+                var normalized = Math.Min(abs(inversecos(phase)), abs(inversesin(phase))) * 2047;
                 this.Mag = normalized;
+                this.Phase = phase;
             }
         }
     }
