@@ -32,7 +32,7 @@ namespace HADS
                 m_length = value;
                 // Length must be set before stepping; Mask is used as given. For example Length 7
                 // gives m_seedMask 0x7F.
-                m_seedMask = (1 << Length) - 1;
+                m_seedMask = Length >= 32 ? -1 : (1 << Length) - 1;
             }
         }
 
