@@ -265,7 +265,7 @@ namespace HADS
 
                 if (converter != null && converter.CanConvertFrom(typeof(string)))
                 {
-                    return converter.ConvertFrom(memberXml.Value);
+                    return converter.ConvertFromInvariantString(memberXml.Value);
                 }
 
                 // Try to see if the XML data has a "type" attribute that we can use to identify type to create
@@ -286,9 +286,10 @@ namespace HADS
         {
 
             var memberName = memberXml.Name.ToString();
-            // A null from InstantiateUsingDefConstructor is passed straight into the populate step
-            // here.
+            // A null from InstantiateUsingDefConstructor is returned without populating.
             var memberObj = InstantiateUsingDefConstructor(type, memberName);
+            if (memberObj == null)
+                return null;
 
             PopulateObjectFromXml(memberObj, memberXml, memberName);
             return memberObj;
