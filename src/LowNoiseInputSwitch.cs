@@ -171,9 +171,10 @@ namespace HADS
             get
             {
                 double gain = 0;
-                // Every setting other than Off, including OffHighBandPreampOn, counts as a fixed
+                // Every setting other than Off and OffHighBandPreampOn counts as a fixed
                 // 15 dB.
-                if (this.LowNoisePreamp != LowNoiseInputSwitch.LowNoisePreampOnOff.Off)
+                if (this.LowNoisePreamp != LowNoiseInputSwitch.LowNoisePreampOnOff.Off &&
+                    this.LowNoisePreamp != LowNoiseInputSwitch.LowNoisePreampOnOff.OffHighBandPreampOn)
                     gain = 15;
                 return gain;
             }
