@@ -75,8 +75,8 @@ namespace HADS
         {
             if (IsProgramable())
             {
-                // File read errors are outside the try and reach the caller; only errors from the
-                // JTAG write are caught and dropped.
+                // File read errors are outside the try and reach the caller; errors from the
+                // JTAG write are caught and rethrown to the caller.
                 byte[] BitFileData = File.ReadAllBytes(srcFile);
 
                 int BitFileLength = BitFileData.Length;
@@ -88,6 +88,7 @@ namespace HADS
                 catch(Exception ex)
                 {
                     ex.Message.ToString();
+                    throw;
                 }
             }
         }
@@ -111,6 +112,7 @@ namespace HADS
                 catch(Exception ex)
                 {
                     ex.Message.ToString();
+                    throw;
                 }
             }
         }
@@ -133,6 +135,7 @@ namespace HADS
                 catch(Exception ex)
                 {
                     ex.Message.ToString();
+                    throw;
                 }
             }
         }
