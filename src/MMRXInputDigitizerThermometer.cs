@@ -53,7 +53,7 @@ namespace HADS
             get
             {
                 // Hardware is valid only when an IO session opened, which never happens in
-                // simulation, so simulated reads leave the value at 0.
+                // simulation, so simulated reads report the invalid-reading marker.
                 return (null != m_MMRXInputDigitizerIOSession);
             }
         }
@@ -197,8 +197,13 @@ namespace HADS
         {
             get
             {
-                uint dataByte = 0;
+                uint dataByte = uint.MaxValue;
                 this.GetTemperatureSensorValue(ref dataByte);
+                if (dataByte == uint.MaxValue)
+                {
+                    m_TemperatureReading = INVALID_TEMPERATURE_READING;
+                    return m_TemperatureReading;
+                }
                 // Convert ADC codes into Temperature value (C)
                 m_TemperatureReading = (dataByte * 250.0) / 1000.0;
                 return m_TemperatureReading;
@@ -240,7 +245,7 @@ namespace HADS
                     // Failed to construct IO Session
                     m_MMRXInputDigitizerIOSession = null;
                     // Construction failures are reported rather than thrown, so the thermometer
-                    // still exists but reads 0.
+                    // still exists but reports the invalid-reading marker.
                     HadsErrorBuilder.Instance.insertConstructionReport(ReportEnumType.Critical, ex.Message);
                 }
             }
