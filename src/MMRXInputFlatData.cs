@@ -111,7 +111,7 @@ namespace HADS
 		        m_flatnessAmpl = new double[reclevelCorrValuesCount];
 		        m_flatnessPhase = new double[reclevelCorrValuesCount];
 
-		        for (var k = 0; k < calFile.Indices.Count; k++)
+		        for (var k = 0; k < reclevelCorrValuesCount; k++)
 		        {
 			        if (n > calFile.Indices.Count - 1) 
 					        break;
