@@ -364,9 +364,9 @@ namespace HADS.Manzanita
                 uint mask = 0;
                 if (!m_latch.Get(ref mask))
                     throw new ManzanitaRegisterException("Could not query the latch.");
-                // Sign extension uses Max+1 as the sign bit, so it is only correct while Max has
-                // its default value. Example for 8 bits: raw 0xFF gives (0xFF^0x80)-0x80 = -1.
-                int sign = Max + 1;
+                // Sign extension uses the top bit of the field as the sign bit. Example for 8
+                // bits: raw 0xFF gives (0xFF^0x80)-0x80 = -1.
+                int sign = 1 << (Bits - 1);
                 return ((int)(mask ^ sign) - sign);
             }
             set
@@ -509,9 +509,9 @@ namespace HADS.Manzanita
         {
             base.Bind(lhHwMgr);
             m_multiplier = Math.Pow(2.0, FractionalBits);
-            // Max is truncated to whole units. Example: 8 bits with 4 fractional bits gives 255/16
-            // = 15.9375, stored as 15, while FloatValue can still reach 15.9375.
-            m_max = (uint)((double)base.Max / m_multiplier);
+            // Max is scaled like the value. Example: 8 bits with 4 fractional bits gives 255/16
+            // = 15.9375, the same upper value FloatValue can reach.
+            m_max = (double)base.Max / m_multiplier;
             m_min = 0;
         }
 
