@@ -106,7 +106,7 @@ namespace HADS.Manzanita
                     for (int byteIndex = 0; byteIndex < latch.NumberOfBytes; byteIndex++)
                     {
                         int bMask = m_buffer[byteIndex] & m_mask[byteIndex];
-                        int rbVal = readbuffer[byteIndex];
+                        int rbVal = readbuffer[byteIndex] & m_mask[byteIndex];
                         validated = (bMask == rbVal);
                         if (!validated)
                             break;
@@ -184,9 +184,10 @@ namespace HADS.Manzanita
                 bit += 8 - start_mod_8;
                 start_mod_8 = 0;
             } while (bit < width);
-            // For width 64, 1ul << 64 wraps to 1 in C#, so the mask becomes 0 and the value is
-            // cleared.
-            value &= ((1ul << (int)width) - 1ul);
+            // For width 64, 1ul << 64 wraps to 1 in C#, so no mask is applied and every bit is
+            // kept.
+            if (width < 64)
+                value &= ((1ul << (int)width) - 1ul);
             return true;
         }
 
