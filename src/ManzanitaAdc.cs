@@ -993,6 +993,7 @@ namespace HADS
                 insertError(ReportEnumType.FETAL, 
                     string.Format("ManzanitaAdc.Initialize() - Initialization failed. {0} Manzanita version detected, but expected {1}. Ensure AIF255 assembly hardware ID is correct",
                     chipId.ToString(), m_ExpectedRevision.ToString()));
+                result = false;
             }
             else
             {
