@@ -195,6 +195,7 @@ namespace HADS
         private void ManzanitaPowerupItemChanged(Object sender, CalFileChangedEventArgs e)
         {
             ManzanitaPowerupItemChanged(sender, e, true);
+            m_manzanita.SynchronizeRegisters();
         }
 
         /// <summary>
