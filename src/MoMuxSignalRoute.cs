@@ -20,7 +20,10 @@ namespace HADS
 
         public override void Bind(HardwareManager hardwareManager)
         {
-            SwitchControl.Bind(hardwareManager);
+            if(SwitchControl != null)
+            {
+                SwitchControl.Bind(hardwareManager);
+            }
         }
 
         /// <summary>
