@@ -127,9 +127,12 @@ namespace HADS
         public override void Bind(HardwareManager hardwareManager)
         {
             base.Bind(hardwareManager);
-            // InputOutputLatch is bound without a null check, although the other uses of it allow
-            // for null.
-            this.InputOutputLatch.Bind(hardwareManager);
+            // InputOutputLatch is optional, as in the other uses of it, so it is bound only when
+            // present.
+            if (this.InputOutputLatch != null)
+            {
+                this.InputOutputLatch.Bind(hardwareManager);
+            }
         }
 
         /// <summary>
