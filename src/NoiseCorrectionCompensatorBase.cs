@@ -162,7 +162,7 @@ namespace HADS
                         if ((sweptMode != AcquisitionType.FFTMeasurement) && (sweptMode != AcquisitionType.FFTSweep))
                         {
                             num17 = Math.Truncate(1.3 + ((0.38 * num12) / num13));
-                            num18 = num8 + (((1.35 * num14) * num17) / (num12 * num11));
+                            num18 = num8 + ((1.35 * num14) / ((num17 * num12) * num11));
                             // The argument of Math.Log stays in (0,1) only while num18 is above
                             // 0.5; smaller values yield NaN.
                             num3 = 10.0 * Math.Log10(-Math.Log(1.0 - (1.0 / (2.0 * num18))));
