@@ -141,13 +141,12 @@ namespace HADS
                     // The temperature term is in dB, converted to a power ratio below.
                     num11 = (this.m_FreqRespComp.CurrentTemperature - parameters.TempAtNoiseCorrectionAdj) * parameters.NoiseCorrectionTempSlope;
                     num15 = Math.Pow(10.0, num11 / 10.0);
-                    // For band values 2 and above the system gain is fetched only at bucket 0; in
-                    // other cases the value from an earlier bucket is kept.
+                    // The system gain is fetched again whenever the band changes.
                     if (((int) invalidBand) < 2)
                     {
                         num17 = this.m_GainComp.GetSystemGainInDBPerPath(invalidBand, preSelectorState, flag6, eAttenState, lowBandSwitchOff, IFTypes.Signal, AIFSignalRouteConfig.DualIFConfiguration.Single, SoftwarePreselectionType.none, ImageShiftFrequency.None);
                     }
-                    else if (num28 == 0)
+                    else
                     {
                         num17 = this.m_GainComp.GetSystemGainInDBPerPath(invalidBand, preSelectorState, flag6, eAttenState, lowBandSwitchOff, IFTypes.Signal, AIFSignalRouteConfig.DualIFConfiguration.Single, SoftwarePreselectionType.none, ImageShiftFrequency.None);
                     }
