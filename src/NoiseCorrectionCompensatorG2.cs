@@ -431,6 +431,12 @@ namespace HADS
             int i = startSearchIdx;
             double density ;
 
+            // A band path without a front-end table contributes no front-end density.
+            if (freqAmpl == null)
+            {
+                return 0;
+            }
+
             // A start index left at or past the end by an earlier call returns the last density
             // without searching.
             if (i >= freqAmpl.Length)
