@@ -608,10 +608,13 @@ namespace HADS
                     }
 				case CalSignalTypes.Cal50MHzCwECal:
 					{
-						m_Ecal50MhzCwSignal.EnableRoute(true);
-						// This case uses m_Ecal50MhzCwSignal directly, so selecting Cal50MHzCwECal
-						// with the signal on requires that Bind found "ECal50MHzCwSignal".
-						CalSwitchSettlingTimeInMilliSecs = (uint)m_Ecal50MhzCwSignal.SettlingInMillisecs;
+						// The route is optional; when Bind did not find "ECal50MHzCwSignal" no
+						// hardware changes and the settling time keeps its last value.
+						if (m_Ecal50MhzCwSignal != null)
+						{
+							m_Ecal50MhzCwSignal.EnableRoute(true);
+							CalSwitchSettlingTimeInMilliSecs = (uint)m_Ecal50MhzCwSignal.SettlingInMillisecs;
+						}
 						break;
 					}
                     case CalSignalTypes.Cal322MHzCombForAlign:
@@ -677,8 +680,11 @@ namespace HADS
                         break;
 					case CalSignalTypes.Cal50MHzCwECal:
 						{
-							m_Ecal50MhzCwSignal.EnableRoute(false);
-							CalSwitchSettlingTimeInMilliSecs = (uint)m_Ecal50MhzCwSignal.SettlingInMillisecs;
+							if (m_Ecal50MhzCwSignal != null)
+							{
+								m_Ecal50MhzCwSignal.EnableRoute(false);
+								CalSwitchSettlingTimeInMilliSecs = (uint)m_Ecal50MhzCwSignal.SettlingInMillisecs;
+							}
 							break;
 						}
                     case CalSignalTypes.Cal322MHzCombForAlign:
