@@ -139,8 +139,8 @@ namespace HADS
 		/// </summary>
 		public Probe()
 		{
-			// Key stays null here, so this probe cannot be the argument to Equals without an
-			// exception. The "None" strings keep Coupling and Description non-null for that
+			// Key stays null here, so this probe never compares equal when passed to Equals.
+			// The "None" strings keep Coupling and Description non-null for that
 			// comparison.
 			this.Key = null;
 			this.Id = 0;
@@ -165,11 +165,11 @@ namespace HADS
 		public virtual bool Equals(Probe input)
 		{
 		    // Id, Model and SerialNumber are not compared, and doubles are compared exactly. If
-		    // input, input.Key, input.Coupling or input.Description is null, this throws. A
-		    // default-constructed Probe has a null Key, so passing one in throws. This overloads
+		    // input, input.Coupling or input.Description is null, this throws. A null input.Key
+		    // returns false, so passing in a default-constructed Probe returns false. This overloads
 		    // Equals rather than overriding Equals(object), so code that calls Equals(object)
 		    // still compares references.
-		    return input.Key.Equals(Key)
+		    return input.Key != null && input.Key.Equals(Key)
 		           && input.NominalAttenuation == NominalAttenuation
 		           && input.Attenuation == Attenuation
 		           && input.Coupling.Equals(Coupling)
