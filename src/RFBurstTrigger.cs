@@ -210,11 +210,12 @@ namespace HADS
             // Settings rows are 1-based in the cal file, so [1] is the DAC minimum level, [2] is
             // the dB per point and [3] is the section count. All of them are 0 until the
             // row-changed events fill them in.
-            uint nSections = (uint)m_RFBurstTriggerSettings[3];
-            uint nPts = (uint)m_RFBurstTriggerSettings[2];
+            double[] settings = (m_IFMuxSigRt.IFOutputMux == IFMuxOutput.Default) ? m_RFBurstTriggerSettings : m_RFBurstWB255TriggerSettings;
+            uint nSections = (uint)settings[3];
+            uint nPts = (uint)settings[2];
             uint DACMinimum = (uint)m_BctTriggerLevelDac.MinDacValue;
             uint DACMaximum = (uint)m_BctTriggerLevelDac.MaxDacValue;
-            double dacMin = m_RFBurstTriggerSettings[1];
+            double dacMin = settings[1];
             double level = arg;
             
             double systemGain = m_GainCompensator.CurrentSystemGainInDB;
@@ -258,8 +259,8 @@ namespace HADS
 
 
             // Which table applies depends on the IF output route. Only the Default route uses the
-            // standard table; every other route uses the WB255 table. Both tables are indexed by
-            // the same settings from m_RFBurstTriggerSettings.
+            // standard table; every other route uses the WB255 table. Each table is indexed by
+            // the settings loaded for that same route.
             if (m_IFMuxSigRt.IFOutputMux == IFMuxOutput.Default)
             {
                 // Linear interpolation between table entries flore and floreH. Example: steps 3.4
