@@ -1232,9 +1232,9 @@ namespace HADS
                                             double maxdelta)
         {
             bool headerprinted = false;
-            // Each step n is compared with n + 1, so the last pass reads step startStep + nSteps;
-            // with nSteps of NUM_TX_ATTEN_STEP that is step 128, one past MAX_TX_ATTEN_STEP.
-            for (int n = startStep; n < startStep + nSteps; n++)
+            // Each step n is compared with n + 1, so the loop stops before n + 1 would pass
+            // MAX_TX_ATTEN_STEP.
+            for (int n = startStep; n < startStep + nSteps && n < MAX_TX_ATTEN_STEP; n++)
             {
                 double port_n = GetTxAttenLossmDb(index, port, n, (ExternalSignalInput)(-1), false);
                 double port_n_plus_1 = GetTxAttenLossmDb(index, port, n + 1, (ExternalSignalInput)(-1), false);
