@@ -299,7 +299,7 @@ namespace  HADS
     public void Reset()
     {
       // The reset strobe is only issued while some hop RAM enable bit is set.
-      if (m_RFIORF.RfioHopRamEnableMask != 0)
+      if (m_RFIORF != null && m_RFIORF.RfioHopRamEnableMask != 0)
       {
         this.m_RFIORF.RfioHopRamResetStrobe = (uint)1;
       }
@@ -447,9 +447,12 @@ namespace  HADS
     public void DisableSequencing()
     {
       // Clearing the mask before the addresses matches the order SetRfioPath relies on.
-      this.m_RFIORF.RfioHopRamEnableMask = (uint)0;
-      this.m_RFIORF.RfioHopRamStartAddress = (uint)0;
-      this.m_RFIORF.RfioHopRamStopAddress = (uint)0;
+      if (m_RFIORF != null)
+      {
+        this.m_RFIORF.RfioHopRamEnableMask = (uint)0;
+        this.m_RFIORF.RfioHopRamStartAddress = (uint)0;
+        this.m_RFIORF.RfioHopRamStopAddress = (uint)0;
+      }
     }
 
 
@@ -483,7 +486,10 @@ namespace  HADS
         {
             // Sequencing must be disabled before the direct write, otherwise the hop RAM would
             // keep overriding this path.
-            this.m_RFIORF.RfioHopRamEnableMask = (uint)0;
+            if (m_RFIORF != null)
+            {
+                this.m_RFIORF.RfioHopRamEnableMask = (uint)0;
+            }
             RfioSwitchCtrl = ComputeRfioSetting(RfioSetting);
         }
 
