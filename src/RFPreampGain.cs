@@ -99,6 +99,7 @@ namespace HADS
 
         public override void Init()
         {
+            tempValue = double.NaN;
             base.Init();
         }
     }
