@@ -248,7 +248,11 @@ namespace HADS
 
                 //Get variable attenuator value corresponding to the band selected.
                 binary = ((int)value).ToString();
-                this.RFPreselVarStepAtt = (double)m_rfPreselVarStepAttenTbl[binary];
+                object stepAtt = m_rfPreselVarStepAttenTbl[binary];
+                if (stepAtt != null)
+                {
+                    this.RFPreselVarStepAtt = (double)stepAtt;
+                }
             }
         }
 
