@@ -490,10 +490,10 @@ namespace HADS
                 double currFlatTemp = Convert.ToDouble(m_TempAtTimeOfFlatnessHT[currHashKey]);
                 double currGainTemp = (double)m_GainComp.GetSystemGainTemperatureSlope(currHashKey);
 
-                // The cache is used only for single-band swept requests. The key covers every
-                // input that changes the result, including temperatures and slopes, so a
-                // temperature change produces a new key instead of a stale hit.
-                if (bands.Count == 1 && SweptMode == AcquisitionType.Swept)
+                // The cache is used only for single-band swept requests that add no radiated-band
+                // data. The key covers every input that changes the result, including temperatures
+                // and slopes, so a temperature change produces a new key instead of a stale hit.
+                if (bands.Count == 1 && SweptMode == AcquisitionType.Swept && (rfPreselRBandCompensationFactors.Count == 0 || m_RBandCorrectionState == false))
                 {
                     //
                     // RFPresel path exhibit extremely long flatness corrections calculation time in a swept mode invoked by SA measurement
@@ -801,7 +801,7 @@ namespace HADS
 
             // The cache is written only after the vector is fully built. RFPreselCorrectionKey is
             // set whenever this condition held in the loop, unless the loop exited earlier.
-            if (bands.Count == 1 && SweptMode == AcquisitionType.Swept)
+            if (bands.Count == 1 && SweptMode == AcquisitionType.Swept && RFPreselCorrectionKey != null && !(flatnessSignalRouteConfig.RfPreselected && bands[0].MixingBand != MixFreqBandRouteSelectEnum.RFBand0))
             {
                 if (m_RFPreselFlatnessCorrectionsHT.Count >= RFPreselMaxNumFlatnessVecton)
                 {
@@ -1084,7 +1084,7 @@ namespace HADS
 
             // The test runs before offsetFreq is advanced, so the last point written can lie up to
             // one step past stopCompFreq. With Span = 1 MHz and FFTSize = 1000 the step is 1 kHz.
-            for (int i = 1; offsetFreq <= stopCompFreq; i++)
+            for (int i = 1; offsetFreq <= stopCompFreq && tempFreq > 0; i++)
             {
                 offsetFreq = startCompFreq + tempFreq * i;
                 rbCompensationFactors.Add(offsetFreq);
