@@ -119,15 +119,15 @@ namespace HADS
             double RMSOffset;
             if (RF1)
             {
-                // index is the preselector band value and selects an offset row directly. Arrays
-                // are zero-based while cal rows are one-based, which the loaders account for.
-                QPDOffset = m_RFPreselQPDOffsetValuesRF1[index];
-                RMSOffset = m_RFPreselRMSOffsetValuesRF1[index];
+                // index is the preselector band value, which is the one-based cal row. Arrays
+                // are zero-based, so that row's offset is held in slot index - 1.
+                QPDOffset = m_RFPreselQPDOffsetValuesRF1[index - 1];
+                RMSOffset = m_RFPreselRMSOffsetValuesRF1[index - 1];
             }
             else
             {
-                QPDOffset = m_RFPreselQPDOffsetValuesRF2[index];
-                RMSOffset = m_RFPreselRMSOffsetValuesRF2[index];
+                QPDOffset = m_RFPreselQPDOffsetValuesRF2[index - 1];
+                RMSOffset = m_RFPreselRMSOffsetValuesRF2[index - 1];
             }
 
             /*with the assumption if 3 are detectors on, then they are least one marker*/
