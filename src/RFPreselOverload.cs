@@ -393,27 +393,27 @@ namespace HADS
 
          // The band name decides whether the radiated or conducted adjustment temperature applies.
          // A band name containing neither returns 255 without a temperature correction.
-         if (bandpath.Contains("Radiated") && rfPort == InputPortSelectEnum.RFInput1)
+         if (bandpath.IndexOf("Radiated", StringComparison.OrdinalIgnoreCase) >= 0 && rfPort == InputPortSelectEnum.RFInput1)
          {
             tempOffset = m_Rf1RadiatedTempAtTimeOfOverloadAdjustmentInDegC;
          }
-         else if (bandpath.Contains("Radiated") && rfPort == InputPortSelectEnum.RFInput2 && m_Rf2OverloadDataValid)
+         else if (bandpath.IndexOf("Radiated", StringComparison.OrdinalIgnoreCase) >= 0 && rfPort == InputPortSelectEnum.RFInput2 && m_Rf2OverloadDataValid)
          {
             tempOffset = m_Rf2RadiatedTempAtTimeOfOverloadAdjustmentInDegC;
          }
-         else if (bandpath.Contains("Radiated") && rfPort == InputPortSelectEnum.RFInput2 && !m_Rf2OverloadDataValid)
+         else if (bandpath.IndexOf("Radiated", StringComparison.OrdinalIgnoreCase) >= 0 && rfPort == InputPortSelectEnum.RFInput2 && !m_Rf2OverloadDataValid)
          {
             tempOffset = m_Rf1RadiatedTempAtTimeOfOverloadAdjustmentInDegC;
          }
-         else if (bandpath.Contains("Conducted") && rfPort == InputPortSelectEnum.RFInput1)
+         else if (bandpath.IndexOf("Conducted", StringComparison.OrdinalIgnoreCase) >= 0 && rfPort == InputPortSelectEnum.RFInput1)
          {
             tempOffset = m_Rf1ConductedTempAtTimeOfOverloadAdjustmentInDegC;
          }
-         else if (bandpath.Contains("Conducted") && rfPort == InputPortSelectEnum.RFInput2 && m_Rf2OverloadDataValid)
+         else if (bandpath.IndexOf("Conducted", StringComparison.OrdinalIgnoreCase) >= 0 && rfPort == InputPortSelectEnum.RFInput2 && m_Rf2OverloadDataValid)
          {
             tempOffset = m_Rf2ConductedTempAtTimeOfOverloadAdjustmentInDegC;
          }
-         else if (bandpath.Contains("Conducted") && rfPort == InputPortSelectEnum.RFInput2 && !m_Rf2OverloadDataValid)
+         else if (bandpath.IndexOf("Conducted", StringComparison.OrdinalIgnoreCase) >= 0 && rfPort == InputPortSelectEnum.RFInput2 && !m_Rf2OverloadDataValid)
          {
             tempOffset = m_Rf1ConductedTempAtTimeOfOverloadAdjustmentInDegC;
          }
@@ -422,16 +422,16 @@ namespace HADS
             return 255;
          }
 
-         // Throws if no slope row has been stored for this band key, because unboxing a missing
-         // entry as double fails. A slope row equal to -99999 is never stored, so the band keeps
-         // its earlier slope or has none.
+         // A band with no stored slope row reads a slope of 0, so its DAC is returned
+         // uncorrected. A slope row equal to -99999 is never stored, so the band keeps its
+         // earlier slope or has none.
          if (rfPort == InputPortSelectEnum.RFInput2 && m_Rf2OverloadDataValid)
          {
-            tempCoeff = (double)m_Rf2RFPreselOverloadTempSlopeHt[bandpath];
+            tempCoeff = Convert.ToDouble(m_Rf2RFPreselOverloadTempSlopeHt[bandpath]);
          }
          else
          {
-            tempCoeff = (double)m_Rf1RFPreselOverloadTempSlopeHt[bandpath];
+            tempCoeff = Convert.ToDouble(m_Rf1RFPreselOverloadTempSlopeHt[bandpath]);
          }
 
          coeff = (m_currentTemperature - tempOffset) * tempCoeff;
