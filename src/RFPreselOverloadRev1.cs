@@ -114,8 +114,8 @@ namespace HADS
             {
                 storedTemp = m_Rf1ConductedTempAtTimeOfOverloadAdjustmentInDegC;
             }
-            else //we don't know the type of port - return default value
-                return 0x3FF;
+            else //we don't know the type of port - return uncorrected value
+                return (int)Math.Round(m_OverloadDac);
 
             // The slope follows the same RF2 fallback as the stored temperature, so RF2 without
             // valid overload data is corrected entirely with RF1 data.
