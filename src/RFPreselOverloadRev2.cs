@@ -362,30 +362,30 @@ namespace HADS
                 baseDacNoTemp = GetInterpolatedOverloadDAC(band, 0, false, rfPort, 1023);
             }
 
-            // Temperature correction is chosen by whether the band's enum name contains "Radiated"
-            // or "Conducted". A band with neither gets the maximum 1023 with no correction.
+            // Temperature correction is chosen by whether the band's enum name contains "RadPath"
+            // or "CondPath". A band with neither gets the maximum 1023 with no correction.
             string key = band.ToString();     
-            if (key.Contains("Radiated") && (InputPortSelectEnum.RFInput1 == rfPort))
+            if (key.Contains("RadPath") && (InputPortSelectEnum.RFInput1 == rfPort))
             {
                 tempOffset = m_Rf1RadiatedTempAtTimeOfOverloadAdjustmentInDegC;
             }
-            else if (key.Contains("Radiated") && (InputPortSelectEnum.RFInput2 == rfPort) && (m_Rf2OverloadDataValid))
+            else if (key.Contains("RadPath") && (InputPortSelectEnum.RFInput2 == rfPort) && (m_Rf2OverloadDataValid))
             {
                 tempOffset = m_Rf2RadiatedTempAtTimeOfOverloadAdjustmentInDegC;
             }
-            else if (key.Contains("Radiated") && (InputPortSelectEnum.RFInput2 == rfPort) && (!m_Rf2OverloadDataValid))
+            else if (key.Contains("RadPath") && (InputPortSelectEnum.RFInput2 == rfPort) && (!m_Rf2OverloadDataValid))
             {
                 tempOffset = m_Rf1RadiatedTempAtTimeOfOverloadAdjustmentInDegC;
             }
-            else if (key.Contains("Conducted") && (InputPortSelectEnum.RFInput1 == rfPort))
+            else if (key.Contains("CondPath") && (InputPortSelectEnum.RFInput1 == rfPort))
             {
                 tempOffset = m_Rf1ConductedTempAtTimeOfOverloadAdjustmentInDegC;
             }
-            else if (key.Contains("Conducted") && (InputPortSelectEnum.RFInput2 == rfPort) && (m_Rf2OverloadDataValid))
+            else if (key.Contains("CondPath") && (InputPortSelectEnum.RFInput2 == rfPort) && (m_Rf2OverloadDataValid))
             {
                 tempOffset = m_Rf2ConductedTempAtTimeOfOverloadAdjustmentInDegC;
             }
-            else if (key.Contains("Conducted") && (InputPortSelectEnum.RFInput2 == rfPort) && (!m_Rf2OverloadDataValid))
+            else if (key.Contains("CondPath") && (InputPortSelectEnum.RFInput2 == rfPort) && (!m_Rf2OverloadDataValid))
             {
                 tempOffset = m_Rf1ConductedTempAtTimeOfOverloadAdjustmentInDegC;
             }
@@ -396,13 +396,13 @@ namespace HADS
 
             if ((InputPortSelectEnum.RFInput2 == rfPort) && m_Rf2OverloadDataValid)
             {
-                // The slope table is keyed by the band name. A band missing from the table gives
-                // null, and the unboxing cast throws.
-                tempCoeff = (double)m_Rf2RFPreselOverloadTempSlopeHt[key];
+                // The slope table is keyed by the band name. A band missing from the table reads
+                // a slope of 0, so its DAC is returned uncorrected.
+                tempCoeff = Convert.ToDouble(m_Rf2RFPreselOverloadTempSlopeHt[key]);
             }
             else
             {
-                tempCoeff = (double)m_Rf1RFPreselOverloadTempSlopeHt[key];
+                tempCoeff = Convert.ToDouble(m_Rf1RFPreselOverloadTempSlopeHt[key]);
             }
 
             // Correction in decades: DAC = base × 10^((T − Tref) × slope). Example: base 500, T −
