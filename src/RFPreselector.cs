@@ -605,7 +605,7 @@ namespace HADS
 
                     if (rfpSeg.RFPreselectorActive)
                     {
-                        for (int x = 0; x < segment.LOSegments.Count; x++)
+                        for (int x = 0; rfp_ptr + x < segment.LOSegments.Count; x++)
                         {
                             // This looks forward from the current LO segment for the first
                             // data-acquisition segment, whose resolution bandwidth and frequencies
