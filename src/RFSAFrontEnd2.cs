@@ -41,7 +41,6 @@ namespace HADS
 		{
 			get
 			{
-                m_MixFreqBandRoute = MixFreqBandRouteSelectEnum.RFBand0;
 				return m_MixFreqBandRoute;
 			}
 			set
@@ -320,9 +319,8 @@ namespace HADS
 				
 				if (SettleInline)
 				{
-					// Integer division: a settling time under 1000 ms gives Tarry(0), e.g. 999 /
-					// 1000 = 0.
-					Agilent.Physics.Timing.SystemTimer.Tarry(m_settlingTimeInMilliSecs / 1000);
+					// The milliseconds are converted to seconds, e.g. 999 ms gives 0.999 s.
+					Agilent.Physics.Timing.SystemTimer.Tarry(m_settlingTimeInMilliSecs / 1000.0);
 				}
 				else if (m_settlingTimeInMilliSecs > 0)
 				{
