@@ -209,7 +209,7 @@ namespace HADS
       }
       else
       {
-        // ExMxBandX2A and ExMxBandX2B have no entry here and yield 0, while the shift register
+        // ExMxBandX2A and ExMxBandX2B share the ExMxBandX2 latch value, while the shift register
         // setting has distinct values for them.
         switch (mixBand)
         {
@@ -229,6 +229,8 @@ namespace HADS
             latchSetting = ExtMixLoX1;
             break;
           case MixFreqBandRouteSelectEnum.ExMxBandX2:
+          case MixFreqBandRouteSelectEnum.ExMxBandX2A:
+          case MixFreqBandRouteSelectEnum.ExMxBandX2B:
             latchSetting = ExtMixLoX2;
             break;
         }
