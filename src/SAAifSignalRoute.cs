@@ -897,7 +897,7 @@ namespace HADS
         {
             get
             {
-                return m_AdcDither.Dither;
+                return (m_AdcDither != null) ? m_AdcDither.Dither : ADCDitherMode.DitherOff;
             }
             set
             {
@@ -1196,7 +1196,10 @@ namespace HADS
 
             // Dither is set before any filter setter runs, so their gain DAC lookups use the table
             // for the new mode.
-            AifDitherMode = m_AdcDither.PreviewDitherMode(aifConfig.DitherMode, aifConfig.IFBW);
+            if (m_AdcDither != null)
+            {
+                AifDitherMode = m_AdcDither.PreviewDitherMode(aifConfig.DitherMode, aifConfig.IFBW);
+            }
 
             // Avoid a low variable gain situation
 
@@ -1204,7 +1207,7 @@ namespace HADS
             // The step gain takes only its minimum or maximum, and the remainder goes into
             // IFGainAdjust. With a 0/10 dB step gain, a 12.5 dB request gives a 10 dB step and a
             // 2.5 dB adjust, and a 7 dB request gives a 0 dB step and a 7 dB adjust.
-            m_IFGainAdjust = aifConfig.IFGain - m_AifStepGain.CurrentValueInDB;
+            m_IFGainAdjust = aifConfig.IFGain - ((m_AifStepGain != null) ? m_AifStepGain.CurrentValueInDB : 0.0);
             m_IFGainOffset = aifConfig.IFGainOffset;
 
             // Determine which IF Filter to use.
