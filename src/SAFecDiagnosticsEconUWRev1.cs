@@ -376,7 +376,7 @@ namespace HADS
 
                     adc_value &= 0xff;
                     voltage = adc_value * 1.0;
-                    voltage = 3.4394904458598727 * voltage * ADCRefVoltage / ADCCountRange;
+                    voltage = (-3.4394904458598727) * voltage * ADCRefVoltage / ADCCountRange;
                     break;
 
                 case 7:   // FE_CSN10v
