@@ -118,9 +118,9 @@ namespace HADS
                 double NegativeVoltage = ReadDiagADC(67, -2);
                 // The positive and negative paths are read separately; the larger magnitude wins,
                 // and a dominant negative reading is returned with its sign restored.
-                if(NegativeVoltage > PositiveVoltage)
+                if(-1*NegativeVoltage > PositiveVoltage)
                 {
-                    return -1*NegativeVoltage;
+                    return NegativeVoltage;
                 }
                 return PositiveVoltage;
             }
@@ -132,9 +132,9 @@ namespace HADS
             {
                 double PositiveVoltage = ReadDiagADC(54, 3);
                 double NegativeVoltage = ReadDiagADC(68, -2);
-                if(NegativeVoltage > PositiveVoltage)
+                if(-1*NegativeVoltage > PositiveVoltage)
                 {
-                    return -1*NegativeVoltage;
+                    return NegativeVoltage;
                 }
                 return PositiveVoltage;
             }
