@@ -645,7 +645,7 @@ namespace HADS
 			{
 				basicCalFile.ItemChanged += (sm_BandTailingCoefficient2To5 = UWBand2ToUWBand5RowChanged);
 			}
-			basicCalFile = (Agilent.SAPhysics.AlignData.AlignDataFactory.Instance.GetCalFile("UWBand2ToRFBand6") as Agilent.SAPhysics.AlignData.CalFiles.BasicCalFile);
+			basicCalFile = (Agilent.SAPhysics.AlignData.AlignDataFactory.Instance.GetCalFile("UWBand2ToUWBand6") as Agilent.SAPhysics.AlignData.CalFiles.BasicCalFile);
 			if (basicCalFile != null)
 			{
 				basicCalFile.ItemChanged += (sm_BandTailingCoefficient2To6 = UWBand2ToUWBand6RowChanged);
