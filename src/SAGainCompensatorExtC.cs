@@ -282,12 +282,13 @@ namespace HADS
                         systemGain = GetSystemGainInDBPerPath(currentMixFreqBand, preselector, false, eAtten, lowBandSwitchOff, ifType, AIFSignalRouteConfig.DualIFConfiguration.Single, SoftwarePreselectionType.none, default(Keysight.Physics.ImageShiftFrequency));
                         clippingHeadroom = GetClippingHeadroomPerPathInDB(currentMixFreqBand);
 
+                        autoGainValue = 0.0;
                         if (segment.AutoFEGainEnabled)
                         {
                             // Auto gain replaces flatness compensation. The programmed gain minus
                             // its measured value is subtracted from the attenuation, and flatness
-                            // loss is zeroed. autoGainValue is not reset per band, so a later band
-                            // without auto gain reuses the last value.
+                            // loss is zeroed. autoGainValue is reset per band, so a band without
+                            // auto gain subtracts nothing.
                             autoGainValue = segment.AutoFEGain - GetMeasuredAutoGainValueInDB(segment.AutoFEGain);
                             flatnessLoss = 0.0;
                         }
