@@ -257,7 +257,9 @@ namespace HADS
                         // zero or some very small value which has to be experimentally determined. The cal on the right
                         // is the max flatness loss for the preset(Say factory). So defauling to the worst case would mean
                         // least value for flatness loss cals i.e. 0 or very small say 0.5 db.
-                        if (m_freqRespComp.FlatnessCorrections && m_freqRespComp.TemperatureCorrections)
+                        if (m_freqRespComp == null)
+                            flatnessLoss = 0.0;
+                        else if (m_freqRespComp.FlatnessCorrections && m_freqRespComp.TemperatureCorrections)
                             flatnessLoss = segment.MinFlatnessLoss + segment.FlatnessTempComp;
                         else if (m_freqRespComp.FlatnessCorrections && !m_freqRespComp.TemperatureCorrections)
                             flatnessLoss = segment.MinFlatnessLoss;
@@ -303,8 +305,8 @@ namespace HADS
 
                         tempAifAttenValue += Convert.ToDouble(m_SystemGainOffsetHT[m_HashIndex.ToString()]);
 
-                        // Unlike the other variants, no clamp to the attenuator range is applied
-                        // here. SetupSweep only rounds up.
+                        // The value is clamped to the attenuator range here. SetupSweep only rounds up.
+                        tempAifAttenValue = Math.Max(m_AifVarAttenuator.MinValueInDB, Math.Min(m_AifVarAttenuator.MaxValueInDB, tempAifAttenValue));
                         segment.AifAttenValue = tempAifAttenValue;
                     }
                     else
