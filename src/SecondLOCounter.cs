@@ -124,7 +124,7 @@ namespace HADS
                 GenovaFrequencyReference.CounterGateClockSource counterGateClockSource =
                     GenovaFrequencyReference.CounterGateClockSource.Default;
 
-                switch ((GateClockSourceControl) (int)RefGeneralCounterClockSource.Value)
+                switch ((GateClockSourceControl) (int)RefGeneralCounterGateClockSource.Value)
                 {
                     case GateClockSourceControl.Default:
                         counterGateClockSource = GenovaFrequencyReference.CounterGateClockSource.Default;
@@ -157,22 +157,22 @@ namespace HADS
                     switch (value)
                     {
                         case GenovaFrequencyReference.CounterGateClockSource.Default:
-                            RefGeneralCounterClockSource.Set((uint)GateClockSourceControl.Default);
+                            RefGeneralCounterGateClockSource.Set((uint)GateClockSourceControl.Default);
                             break;
                         case GenovaFrequencyReference.CounterGateClockSource.ExternalPPSReference:
-                            RefGeneralCounterClockSource.Set((uint)GateClockSourceControl.ExternalPPSReference);
+                            RefGeneralCounterGateClockSource.Set((uint)GateClockSourceControl.ExternalPPSReference);
                             break;
                         case GenovaFrequencyReference.CounterGateClockSource.ExternalRFReference:
-                            RefGeneralCounterClockSource.Set((uint)GateClockSourceControl.ExternalRFReference);
+                            RefGeneralCounterGateClockSource.Set((uint)GateClockSourceControl.ExternalRFReference);
                             break;
                         case GenovaFrequencyReference.CounterGateClockSource.Internal10MHzTimebase:
-                            RefGeneralCounterClockSource.Set((uint)GateClockSourceControl.Internal10MHzTimebase);
+                            RefGeneralCounterGateClockSource.Set((uint)GateClockSourceControl.Internal10MHzTimebase);
                             break;
                         case GenovaFrequencyReference.CounterGateClockSource.PhaseDet4800MHzOutput:
-                            RefGeneralCounterClockSource.Set((uint)GateClockSourceControl.PhaseDet4800MHzOutput);
+                            RefGeneralCounterGateClockSource.Set((uint)GateClockSourceControl.PhaseDet4800MHzOutput);
                             break;
                         case GenovaFrequencyReference.CounterGateClockSource.System100MHzRefClock:
-                            RefGeneralCounterClockSource.Set((uint)GateClockSourceControl.System100MHzRefClock);
+                            RefGeneralCounterGateClockSource.Set((uint)GateClockSourceControl.System100MHzRefClock);
                             break;
                         default:
                             break;
@@ -363,7 +363,7 @@ namespace HADS
                 GenovaFrequencyReference.CounterGateClockSource counterGateClockSource =
                     GenovaFrequencyReference.CounterGateClockSource.Default;
 
-                switch ((GateClockSourceControl) (int) RefGeneralCounterClockSource.Value)
+                switch ((GateClockSourceControl) (int) RefGeneralCounterGateClockSource.Value)
                 {
                     case GateClockSourceControl.Default:
                         counterGateClockSource = GenovaFrequencyReference.CounterGateClockSource.Default;
@@ -389,7 +389,7 @@ namespace HADS
             }
             set
             {
-                // Unlike the base class, this writes to the gate clock source latch.
+                // Like the base class, this writes to the gate clock source latch.
                 switch (value)
                 {
                     case GenovaFrequencyReference.CounterGateClockSource.Default:
