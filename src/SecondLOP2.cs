@@ -133,8 +133,8 @@ namespace HADS
             double gainValue = 30000.0d / (PhaseDetSensitivity * curveSlope);
             gainValue = 20.0d * System.Math.Log10(gainValue);
 
-            // Maps range index i to drive level i+1 for indices 0 through 14.
-            for (int i = 0; i < 15; i++)
+            // Maps range index i to drive level i+1 for indices 0 through 15.
+            for (int i = 0; i < ratioIndexValue.Length; i++)
             {
                 ratioIndexValue[i] = i + 1;
             }
