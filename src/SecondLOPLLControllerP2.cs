@@ -182,6 +182,7 @@ namespace HADS
         {
             uint hwInitialInterruptEnab = 0x0; 
 
+            SecondLOFreqInHz = 0;  // force the PLL command list to be written even if 4 GHz is already stored
             SetupSecondLOFreq(4E9);
 
             // Writing a zero mask also turns SRQ off, so no lock interrupt fires while the PLL is
