@@ -27,7 +27,10 @@ namespace HADS
             // An empty valuemap element has no end tag to consume, so the method returns early and
             // the dictionary stays empty.
             if (reader.IsEmptyElement)
+            {
+                reader.Read();
                 return;
+            }
 
             reader.Read();
 
