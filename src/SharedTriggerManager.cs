@@ -46,10 +46,10 @@ namespace HADS
             Agilent.Physics.SharedCardCageTrigger rc = SharedCardCageTrigger.None;
             // Asking again under the same name returns the same slot instead of taking a second
             // one, so repeated requests from one user never use up both lines.
-            if (string.Equals(m_Trig1UserName, "") || string.Equals(m_Trig1UserName, userName))
+            if ((string.Equals(m_Trig1UserName, "") && !string.Equals(m_Trig2UserName, userName)) || string.Equals(m_Trig1UserName, userName))
             {
-                // Slot 1 is always tried first; a user who already holds slot 2 but asks again
-                // while slot 1 is free is handed slot 1 as well.
+                // Slot 1 is tried first; a user who already holds slot 2 and asks again while
+                // slot 1 is free is handed slot 2 again.
                 rc = SharedCardCageTrigger.Gaz2Trig_1;
                 m_Trig1UserName = userName;
             }
@@ -120,7 +120,7 @@ namespace HADS
         public Agilent.Physics.ExtTrigOutGate RequestExtTrigOutGate(string userName)
         {
             Agilent.Physics.ExtTrigOutGate rc = ExtTrigOutGate.None;
-            if (string.Equals(m_GateArmUserName, "") || string.Equals(m_GateArmUserName, userName))
+            if ((string.Equals(m_GateArmUserName, "") && !string.Equals(m_GateTrigUserName, userName)) || string.Equals(m_GateArmUserName, userName))
             {
                 rc = ExtTrigOutGate.ExtArmGate;
                 m_GateArmUserName = userName;
