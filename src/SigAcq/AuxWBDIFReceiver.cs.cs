@@ -217,8 +217,8 @@ namespace HADS.SigAcq
         }
 
         /// <summary>
-        /// Always returns false, even after a successful read, so callers must check AcquiredPoints
-        /// instead.
+        /// Returns the ADC over-range flag, which the caller stores as ADCOverRange; false when
+        /// there is no hardware or the acquisition was aborted.
         /// </summary>
         public bool GetADCData(SacqADCResult output, AbortHandler abortHandler)
         {
@@ -245,6 +245,7 @@ namespace HADS.SigAcq
                 // words read.
                 output.AcquiredPoints = (int)samplesRead * 2;
                 output.ADCOverRange = m_MD2DriverAdapter.IsOverload();
+                returnValue = output.ADCOverRange;
             }
 
             return returnValue;
