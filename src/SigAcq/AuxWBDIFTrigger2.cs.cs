@@ -24,10 +24,10 @@ namespace HADS.SigAcq
             // Finish the init of the base then overlay any custom requirements
             base.Init();
 
-            // This leaves the base result as it is; a missing DAC does not clear m_ValidHardware.
-            if (m_ValidHardware && m_Aif1GHzExternalTriggerLevelDac != null)
+            // This keeps the base result unless the DAC is missing; a missing DAC clears m_ValidHardware.
+            if (m_ValidHardware && m_Aif1GHzExternalTriggerLevelDac == null)
             {
-                m_ValidHardware = true;
+                m_ValidHardware = false;
             }
         }
 
