@@ -351,7 +351,7 @@ namespace HADS.SigAcq
                         m_ReceiverApi.ReceiverApi.Configuration = Receiver.Configurations.Channel;
                         m_ReceiverApi.ReceiverApi.DigitalInput = Receiver.DigitalInputs.Off;
 
-                        for (int i = 0; i < config.ReceiverChannelConfigArray.Length; i++)
+                        for (int i = 0; i < AvailableChannels; i++)
                         {
                             SetupReceiverInput(config.ReceiverChannelConfigArray[i].ChannelDataInput, i);
                             m_ReceiverApi.ReceiverApi.Channels[i].SampleRate = LimitSampleRate(config.ReceiverChannelConfigArray[i].SampleRate, config.AdcDirect);
