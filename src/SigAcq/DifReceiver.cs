@@ -325,6 +325,7 @@ namespace HADS.SigAcq {
             // start calculating the composite filter shape
 
             double[] shiftedPhase = m_FinalPhase;
+            m_FinalFlatnessPower = m_FinalFlatness;
             // ShiftSpectrum rotates its argument in place. After this step m_FinalFlatness and
             // m_FinalFlatnessPower refer to the same array.
             if (m_UseChannelFilterForFlatness || m_rotateSpectrum) {
