@@ -948,6 +948,8 @@ namespace HADS.SigAcq
                   
                     RecallCurrentState();
                     HadsHardwareSettling.Instance.RBWSettlingTimeSec = prevRBWSettling;
+                    m_AifSignalRoute.AifDitherMode = ditherMode;
+                    m_AifSignalRoute.AifSignalRoute = aifRoute;
                     m_AifSignalRoute.StepGain = stepGain;
                     m_AifSignalRoute.IFInputRoute = ifInputRoute;
                     m_AifSignalRoute.IFCalSignalLevel = ifCalSignalLevel;
