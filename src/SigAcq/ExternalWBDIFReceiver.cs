@@ -244,6 +244,12 @@ namespace HADS.SigAcq
 
         public void ReInitHardware()
         {
+            if (m_Scope != null)
+            {
+                StatusChanged(false);
+                m_Scope.Dispose();
+                m_Scope = null;
+            }
             InitHardware();
         }
 
@@ -301,6 +307,9 @@ namespace HADS.SigAcq
         /// <returns>whether its successful or not</returns>
         public bool GetData(int channel, SacqIQResult output, double gainCompensation, AbortHandler abortHandler)
         {
+            if (this.SimulatedHardware)
+                return true;
+
             if (this.ValidHardware)
             {
                 // clear the deep capture info
