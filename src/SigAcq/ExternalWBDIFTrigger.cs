@@ -330,9 +330,9 @@ namespace HADS.SigAcq
         {
             if ((m_ExternalWBDIFReceiver != null) && (m_ToronadoTrigger != null))
             {
-                // This flag is never set, so arming through Toronado and the trigger-state signals
-                // below never run. Only the settle wait takes effect.
-                bool shouldPlayWaveform = false;
+                // This flag is set, so arming through Toronado and the trigger-state signals
+                // below run after the settle wait.
+                bool shouldPlayWaveform = true;
 
                 if (abortHandle.abortRequested() == false)
                 {
