@@ -150,7 +150,7 @@ namespace HADS.SigAcq
 		/// Delay in samples paired with the revision 1 taps; keep it in step with that array if the
 		/// taps change.
 		/// </summary>
-		private static int sm_FilterDelayRev1 = 128;
+		private static int sm_FilterDelayRev1 = 256;
 		/// <summary>
 		/// Every other tap is zero and the second half mirrors the first with signs flipped; used
 		/// for FPGA revision 1 and above.
