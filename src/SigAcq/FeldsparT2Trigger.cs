@@ -69,10 +69,13 @@ namespace HADS.SigAcq
 					trigConfig.TriggerType = TriggerSource.Contingent1Video2;
 					break;
 				case TriggerSource.Contingent2Video1:
-					// The type is left as Contingent1Video2 after this call; the level is not
-					// converted here.
+					// The receiver is programmed as Contingent1Video2; the original type is
+					// restored after this call.
+					trigConfig.TriggerControlRoute = SacqTriggerConfig.TriggerControlRouteType.FeldsparReceiver;
+					trigConfig.TriggerLevel = Math.Pow(10.0, (trigConfig.TriggerLevel - 10.0) / 20.0);
 					trigConfig.TriggerType = TriggerSource.Contingent1Video2;
 					m_RxTrig.SetupInternalTrigger(trigConfig, rxChan, abortHandle);
+					trigConfig.TriggerType = TriggerSource.Contingent2Video1;
 					break;
 				case TriggerSource.TGSync:
 					trigConfig.TriggerControlRoute = SacqTriggerConfig.TriggerControlRouteType.ToFeldsparRxTrig;
