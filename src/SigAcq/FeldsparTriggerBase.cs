@@ -186,9 +186,11 @@ namespace HADS.SigAcq
                 (trigConfig.TriggerControlRoute == SacqTriggerConfig.TriggerControlRouteType.ToronadoTriggerNoSync)
                 &&
                 trigConfig.PairedSync
+                &&
+                (m_ToronadoTrigger != null)
             )             //paired sweeps with independently-owned drivers.
             {
-                // This branch does not check m_ToronadoTrigger for null, unlike the branch above.
+                // Like the branch above, this branch runs only when m_ToronadoTrigger is bound.
                 m_ToronadoTrigger.ReleaseIntSwp(trigConfig);
                 trigConfig.SignalWaitForTriggerState(true);
             }
