@@ -60,9 +60,9 @@ namespace HADS.SigAcq
         {
             if (config.SacqReqType == SacqReqTypes.ADCAcq && config.IFType == IFTypes.Video)
             {
-                // The bandwidth limit applies only when a dual generator was bound. Without one,
-                // every video ADC request is accepted.
-                if (m_FeldsparWBDIFDualAdcGenerator != null)
+                // The bandwidth limit applies only when a dual generator and the capabilities
+                // container were bound. Without them, every video ADC request is accepted.
+                if (m_FeldsparWBDIFDualAdcGenerator != null && m_HWCapabilitiesContainer != null)
                 {
                     // A direct cast throws on a wrong type rather than yielding null, so the null
                     // test only catches a null config.
@@ -73,7 +73,7 @@ namespace HADS.SigAcq
                     // Don't allow IFBW to be greater than the IF Maximum of the FRU 
                     double maxIFBW = m_HWCapabilitiesContainer.GetDifCapabilitiesContainer(new DifCapabilitiesSpecifier(IFTypes.Video, false)).MaxIFBw;
 
-                    if (m_DifCapabilitiesManager.Doubler)
+                    if (m_DifCapabilitiesManager != null && m_DifCapabilitiesManager.Doubler)
                         maxIFBW = maxIFBW / 2.0; // doubler cuts video bandwidth in half if in signal path. 
 
                     if (config.IfBw > maxIFBW)
