@@ -219,9 +219,8 @@ namespace HADS.SigAcq
                     // Active buffers are numbered from 1. Receiver index 0 fills buffer 1 and
                     // index 1 fills buffer 2.
                     merged.ActiveBuffer = (uint)(ii + 1);
-                    // Each receiver overwrites ADCOverRange, so only the last receiver's
-                    // over-range status is kept.
-                    m_Result.ADCOverRange = m_FeldsparWBDIFReceiver[ii].GetADCData(m_Result, abortHandler);
+                    // ADCOverRange is set if any receiver over-ranges during this capture.
+                    m_Result.ADCOverRange = m_FeldsparWBDIFReceiver[ii].GetADCData(m_Result, abortHandler) | (ii > 0 && m_Result.ADCOverRange);
                     // Sample counts are read per receiver only to be traced below. With an empty
                     // list they stay 0.
                     sampleOffsets[ii] = m_FeldsparWBDIFReceiver[ii].ReceiverApi.ReceiverApi.RxFpga.Meas0SampCnt.Read();
