@@ -411,7 +411,8 @@ namespace HADS.SigAcq
 
                         using (var parallelAbortHandler = new ParallelAbortHandler(abortHandler))
                         {
-                            status = m_FeldsparWBDIFReceiver[Circuit].GetData(0, IQResult, m_RxGainCompensation[Circuit], parallelAbortHandler);
+                            if (!m_FeldsparWBDIFReceiver[Circuit].GetData(0, IQResult, m_RxGainCompensation[Circuit], parallelAbortHandler))
+                                status = false;
                         }
 
                         m_TrigOutRouter[Circuit].MeasuringStopped();
