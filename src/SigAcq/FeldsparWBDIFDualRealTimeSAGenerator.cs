@@ -624,7 +624,7 @@ namespace HADS.SigAcq
                         // curMaxSlice - endSlice is the number of slices present past the start.
                         // If fewer than requested have arrived, the count to return is cut to what
                         // is there.
-                        if (this.m_RealTimeSAConfig.NumSpectrogramSlicesToReturn > (uint)(curMaxSlice - endSlice))
+                        if (this.m_RealTimeSAConfig.NumSpectrogramSlicesToReturn > (curMaxSlice - endSlice))
                         {
                             // When no slices are past the start, one slice is still returned so
                             // the spectrum fetch always has at least one slice.
@@ -648,7 +648,7 @@ namespace HADS.SigAcq
                             // spectrogram ones.
                             endSlice = this.m_RealTimeSAConfig.PowerVsTimeSliceNumber - this.m_RealTimeSAConfig.PvTCaptureOffset;
                             curMaxSlice = this.GetMinPvTSwapNumber(); // moved logic up to include immediate slices onto sweep list
-                            if (this.m_RealTimeSAConfig.NumPowerVsTimeSlicesToReturn > (uint)(curMaxSlice - endSlice))
+                            if (this.m_RealTimeSAConfig.NumPowerVsTimeSlicesToReturn > (curMaxSlice - endSlice))
                             {
                                 if ((curMaxSlice - endSlice) <= 0)  // The two fftswap counters are going to be off by 1, leaving us with 0 slices avail on the spectrum funtion. Making one slice available to get rid of the segmentation fault.
                                 {
