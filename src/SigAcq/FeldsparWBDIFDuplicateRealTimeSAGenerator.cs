@@ -251,6 +251,10 @@ namespace HADS.SigAcq
                         m_LowNcoControl.Restart();
                     }
                 }
+                else
+                {
+                    returnCode = SacqReturnCODE.sacqReturnTRIGCONFIG_FAILURE;
+                }
             }
             return returnCode;
         }
