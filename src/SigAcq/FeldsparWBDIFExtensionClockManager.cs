@@ -157,12 +157,20 @@ namespace HADS.SigAcq
 
             var wrappedEye = new List<bool>(m_Eye);
             // Rotates the eye left until both ends fail so no valid run is split across the end.
-            // With no failing phase this loop never ends.
-            while (wrappedEye[0] || wrappedEye[NumPhases - 1])
+            // The rotation stops after one full turn if no such position exists.
+            while (wrapAround < NumPhases && (wrappedEye[0] || wrappedEye[NumPhases - 1]))
             {
                 wrappedEye.Add(wrappedEye[0]);
                 wrappedEye.RemoveAt(0);
                 wrapAround++;
+            }
+
+            // Every phase passes, so the whole range is valid.
+            if (wrappedEye.All(x => x))
+            {
+                m_Lower = 0;
+                m_Upper = NumPhases - 1;
+                return;
             }
 
             // loop across the bool valid eye and find the biggest run of valid - need to do it manually because readily
