@@ -1418,9 +1418,9 @@ namespace HADS.SigAcq
             DifCapabilitiesSpecifier specifier = new DifCapabilitiesSpecifier(IFTypes.WideIF, extendFlatness);
             DifCapabilitiesContainer difContainer = m_HWCapabilitiesContainer.GetDifCapabilitiesContainer(specifier);
             st = base.LimitSampleTime(st, extendFlatness);
-            // The sample rate, oversample / st, must not exceed the real-time IF bandwidth. If it
+            // The IF bandwidth, 1 / (st * oversample), must not exceed the real-time IF bandwidth. If it
             // does, st is raised to 1 / (maxRtBw * oversample).
-            if (m_FeldsparWBDIFReceiver.OverSampleRatio / st > difContainer.MaxRealTimeIFBw )
+            if (1.0 / (st * m_FeldsparWBDIFReceiver.OverSampleRatio) > difContainer.MaxRealTimeIFBw )
             {
                 st = 1.0 / (difContainer.MaxRealTimeIFBw * m_FeldsparWBDIFReceiver.OverSampleRatio);
             }
