@@ -382,7 +382,7 @@ namespace HADS.SigAcq
                      if (dmax < r2)
                         r2 = dmax;
                      double share = (r2 - r1) / (dmax - dmin);
-                     sum += (uint)intParams.y[i * ninter + intParams.yOffset] * share;
+                     sum += (uint)intParams.y[System.Math.Min(i, intParams.Nsamples - 1) * ninter + intParams.yOffset] * share;
                   }
                   intParams.Z[bucket] = sum;
                }
@@ -404,7 +404,7 @@ namespace HADS.SigAcq
                      double share = (r2 - r1) / (dmax - dmin);
                      // Averages 2^(r/2^26) and converts back with 2^26*log2, so the mean is in the
                      // power domain, not of the raw log values.
-                     sum += System.Math.Pow(2.0, cm_twoNeg26 * (uint)intParams.y[i * ninter + intParams.yOffset]) * share;
+                     sum += System.Math.Pow(2.0, cm_twoNeg26 * (uint)intParams.y[System.Math.Min(i, intParams.Nsamples - 1) * ninter + intParams.yOffset]) * share;
                   }
                   intParams.Z[bucket] = cm_twoPos26 * System.Math.Log(sum, 2.0);
                }
@@ -427,7 +427,7 @@ namespace HADS.SigAcq
                      double share = (r2 - r1) / (dmax - dmin);
                      // Same as power averaging, but with a scale of 2^27, which is half the
                      // exponent slope.
-                     sum += System.Math.Pow(2.0, cm_twoNeg27 * (uint)intParams.y[i * ninter + intParams.yOffset]) * share;
+                     sum += System.Math.Pow(2.0, cm_twoNeg27 * (uint)intParams.y[System.Math.Min(i, intParams.Nsamples - 1) * ninter + intParams.yOffset]) * share;
                   }
                   intParams.Z[bucket] = cm_twoPos27 * System.Math.Log(sum, 2.0);
                }
