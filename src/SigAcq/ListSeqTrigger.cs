@@ -112,9 +112,11 @@ namespace HADS.SigAcq
 
             if (m_IsWBBurstTrig)
             {   // if WBBurst trigger line is in use, need to release the trigger line
-                // The flag is left set after release, so a later shutdown releases the same line
-                // again and ClearWBBurstTrigger keeps skipping.
+                // The flag is cleared after release, so a later shutdown does not release the
+                // same line again and ClearWBBurstTrigger can reset the hardware.
                 m_SharedTrigMgr.ReleaseSharedCardCageTriggerLine(Name, m_WBBurstTrigLine);
+                m_WBBurstTrigLine = SharedCardCageTrigger.TrigLine_None;
+                m_IsWBBurstTrig = false;
             }
 
             return true;
