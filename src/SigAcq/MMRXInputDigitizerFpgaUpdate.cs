@@ -90,6 +90,7 @@ namespace HADS.SigAcq
                 catch (Exception e)
                 {
                     e.Message.ToString();
+                    throw;
                 }
             }
         }
