@@ -246,12 +246,13 @@ namespace HADS.SigAcq
             ReadSpdData(SpdBytes, spdData);
 
             // A blank SPD, meaning the checksum, CAS latency and bank bytes are all zero, is taken
-            // to be a 256 MB module. The early return skips the timing latches and also skips the
-            // MaxSamplesAllowedByMemory calculation, so that value keeps whatever it held before.
+            // to be a 256 MB module. The early return skips the timing latches, but
+            // MaxSamplesAllowedByMemory is still computed from the default size.
             if ((spdData[SpdChecksumByte] == 0) && (spdData[CASLatencyByte] == 0) && (spdData[BankBitsByte] == 0))
             {
                 // set our size to the default 256MB size
                 m_SdRamSizeInMegaBytes = 256;
+                m_MaxSamplesAllowedByMemory = (AvailableMemoryInMegaBytes / (2*BytesPerNumber)) * OneMegaByte;
                 return;
             }
             else
@@ -550,8 +551,8 @@ namespace HADS.SigAcq
         private void Set_tRFC(byte val, byte valAux)
         {
             // Bits 3..1 of the low nibble feed the extension table, and bit 0 adds 256 ns. A
-            // masked low nibble above 5 (any value from 6 to 15) is not in the table and adds 0.
-            UInt32 temp = (UInt32)Math.Ceiling((val + ExtensionValuesInNanoSecs((byte)(valAux & LoNibbleMask)) + (256 * (valAux & 1))) * ClockFreqInGHz);
+            // shifted code above 5 (6 or 7) is not in the table and adds 0.
+            UInt32 temp = (UInt32)Math.Ceiling((val + ExtensionValuesInNanoSecs((byte)((valAux & LoNibbleMask) >> 1)) + (256 * (valAux & 1))) * ClockFreqInGHz);
             temp = LimitValue(temp, tRFCMin, tRFCMax);
             ml_MemCtrl_tRFC.Set(temp);
         }
