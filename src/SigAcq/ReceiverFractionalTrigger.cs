@@ -278,12 +278,14 @@ namespace HADS.SigAcq {
 						m_TrigInterpMainCounterEnable.SwitchLatch.Lock = false;
 						m_DifTrigger.ml_ExtSweepTrigMux.Lock = false;
 					}
-					// Opening the switch and clearing SweepTrigToIntSwp need those objects to be
-					// non-null. The outer check guarantees that.
+					// Opening the switch needs it to be non-null, which the outer check guarantees.
+					// SweepTrigToIntSwp is only cleared when that latch is present and bound.
 					m_TrigInterpMainCounterEnable.SwitchPosition = BasicSwitch.PositionEnum.Opened;
 					//Relay Not Wired to Instrument Model 16 - SweepTrigToIntSwp
 					//TrigEdgeDetector->.TrigOut->16; and 48 - PasaduenaDen
-					m_ToronadoTrigger.ml_SweepTrigToIntSwp.Set( 0 );
+					if ( (m_ToronadoTrigger.ml_SweepTrigToIntSwp != null) && m_ToronadoTrigger.ml_SweepTrigToIntSwp.Bound ) {
+						m_ToronadoTrigger.ml_SweepTrigToIntSwp.Set( 0 );
+					}
 
 					// Disable pulse stretcher
 					ml_PulseStretchLength.Lock = false;
