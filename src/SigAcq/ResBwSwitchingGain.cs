@@ -74,8 +74,8 @@ namespace HADS.SigAcq
     // Initializes a new instance of the bandwidth switching gain compensation class.
     public ResBwSwitchingGain()
     {
-      // Slope 1 and offset 0 are the defaults used when the cal file gives no droop correction.
-      m_DroopCorrectionSlope = 1.0;
+      // Slope 0 and offset 0 are the defaults used when the cal file gives no droop correction.
+      m_DroopCorrectionSlope = 0.0;
       m_DroopCorrectionOffset = 0.0;
       nedFirSegCheck = false;
       m_SavedGains = new Hashtable();
