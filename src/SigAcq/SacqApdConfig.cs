@@ -122,7 +122,7 @@ namespace HADS.SigAcq
                 m_ContinuousCapture = apdConfigSource.m_ContinuousCapture;
                 m_Shift = apdConfigSource.m_Shift;
                 m_Offset = apdConfigSource.m_Offset;
-                // AmptdBinRes is not copied here, so the target keeps its own value.
+                m_AmptdBinRes = apdConfigSource.m_AmptdBinRes;
                 m_MeasTime = apdConfigSource.m_MeasTime;
                 m_CenterAmptd = apdConfigSource.m_CenterAmptd;
                 m_SingleCapture = apdConfigSource.m_SingleCapture;
