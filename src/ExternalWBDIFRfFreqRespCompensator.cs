@@ -165,8 +165,8 @@ namespace HADS
         /// <returns></returns>
         public virtual uint GetFilterSize()
         {
-            // Integer division, so a correction filter size of 9 gives 4.
-            return (uint)m_DIFReceiver.CorrectionFilterSize / 2;
+            // Rounds up: a correction filter size of 9 gives 5.
+            return ((uint)m_DIFReceiver.CorrectionFilterSize + 1) / 2;
         }
 
         public void DoFreqRespCompensation()
