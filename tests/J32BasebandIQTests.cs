@@ -149,24 +149,32 @@ namespace HadsTests
                 // (I off 4, Q off 16): both on edges are armed (with SRQ enable 1).
                 Assert.Equal(0x0B, Latch(hardwareManager, "BBIQOverloadIntEnable"));
 
-                // I overloads (SRQ 1, I on 2): reported, and only its off edge stays armed.
+                // I overloads (SRQ 1, I on 2): reported; its off edge is armed and Q's on edge stays armed.
                 hardwareManager.GetLatch("BBIQOverloadIntStatus").Set(0x03);
                 hardwareManager.GetLatch("IlbSrqn1").Set((byte)1);
                 WaitFor(() => StatusReporter.Instance.GetBBIQInputOverload());
                 Assert.True(StatusReporter.Instance.GetBBIQInputOverload());
                 Assert.Equal(new[] { true, false }, handler.InputOverload);
-                Assert.Equal(0x05, Latch(hardwareManager, "BBIQOverloadIntEnable"));
+                Assert.Equal(0x0D, Latch(hardwareManager, "BBIQOverloadIntEnable"));
 
-                // A Q overload is not armed now and is dropped; the I off edge clears the report.
+                // A Q overload is reported too and keeps the I overload; each off edge clears its input.
                 hardwareManager.GetLatch("BBIQOverloadIntStatus").Set(0x09);
                 hardwareManager.GetLatch("IlbSrqn1").Set((byte)1);
-                System.Threading.Thread.Sleep(300);
-                Assert.Equal(new[] { true, false }, handler.InputOverload);
+                WaitFor(() => Latch(hardwareManager, "BBIQOverloadIntEnable") == 0x15);
+                Assert.Equal(new[] { true, true }, handler.InputOverload);
+                Assert.Equal(0x15, Latch(hardwareManager, "BBIQOverloadIntEnable"));
                 hardwareManager.GetLatch("BBIQOverloadIntStatus").Set(0x05);
+                hardwareManager.GetLatch("IlbSrqn1").Set((byte)1);
+                WaitFor(() => Latch(hardwareManager, "BBIQOverloadIntEnable") == 0x13);
+                Assert.Equal(new[] { false, true }, handler.InputOverload);
+                Assert.True(StatusReporter.Instance.GetBBIQInputOverload());
+                hardwareManager.GetLatch("BBIQOverloadIntStatus").Set(0x11);
                 hardwareManager.GetLatch("IlbSrqn1").Set((byte)1);
                 WaitFor(() => !StatusReporter.Instance.GetBBIQInputOverload());
                 Assert.False(StatusReporter.Instance.GetBBIQInputOverload());
                 Assert.Equal(new[] { false, false }, handler.InputOverload);
+                WaitFor(() => Latch(hardwareManager, "BBIQOverloadIntEnable") == 0x0B);
+                Assert.Equal(0x0B, Latch(hardwareManager, "BBIQOverloadIntEnable"));
             }
             finally
             {
@@ -238,6 +246,12 @@ namespace HadsTests
                 compensator.CompensateCurrentPaths(true, true);
                 Assert.Equal(new[] { 1.0, 1.0, 1.0, 1.0 }, new[] { calibration.GainIp, calibration.GainIn, calibration.GainQp, calibration.GainQn });
                 Assert.Equal(1.0, compensator.GetGainCompForInput(0));
+
+                // At 1 megohm no offset DAC code is stored: both DACs go to their midpoint.
+                Assert.True(route.SetupInputSignalRoute(HADS.BBIQSignalRouteEnums.BBIQInputRouteEnum.BothInputs,
+                    new[] { InputConfigEnum.Double, InputConfigEnum.Double }, new[] { InputImpedanceEnum.Input1MegaOhm, InputImpedanceEnum.Input1MegaOhm }));
+                compensator.CompensateCurrentPaths(false, true);
+                Assert.Equal(new[] { 32768, 32768 }, new[] { Latch(hardwareManager, "BBIQVoltageOffsetIDacValue"), Latch(hardwareManager, "BBIQVoltageOffsetQDacValue") });
             }
             finally
             {
