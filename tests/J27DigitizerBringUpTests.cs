@@ -64,6 +64,8 @@ namespace HadsTests
                 Assert.Equal(PSoCRunStates.ADC_Power_On, psoc.CurrentPSoCRunState);
                 Assert.True(Get<Aif255ClockDistribution>(hardwareManager, "Aif255ClockDistribution").Initialized);
                 Assert.Equal(0x8ul, Latch(hardwareManager, "Aif255ClkAD9510ClockOutput0Level"));
+                // The DDC and DUC clock outputs (LVDS) are on.
+                Assert.Equal(new[] { 0x2ul, 0x2ul }, new[] { Latch(hardwareManager, "Aif255ClkAD9510ClockOutput6Level"), Latch(hardwareManager, "Aif255ClkAD9510ClockOutput7Level") });
                 Assert.True(Get<ManzanitaAdc>(hardwareManager, "ManzanitaAdc").Initialized);
                 // The clock alignment reached the timing register; the background calibration is off.
                 Assert.NotEqual(0ul, Latch(hardwareManager, "ManzanitaAnalogTiming"));
