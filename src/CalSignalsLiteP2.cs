@@ -266,7 +266,7 @@ namespace HADS
                 }
             }
             else if (index == 2) { // Cal CalAmplitude
-                Cal22Pt5MHzAmplitudeTarget = i; 
+                Cal22Pt5MHzAmplitudeTarget = e.Value;
             }
         }
        
