@@ -190,13 +190,15 @@ namespace HADS
                     }
                 }
                 // The attenuation is looked up by the band's integer value as a string, such as
-                // "3". The table is filled only through RFPreselVarStepAttChanged. Unboxing a
-                // missing entry (null) to double throws, so every selectable band needs an entry
-                // before it is selected.
+                // "3". The table is filled only through RFPreselVarStepAttChanged; a band without
+                // an entry keeps the current attenuation.
                 string key = ((int)value).ToString();
                 // This runs even when the band did not change. The attenuation setter skips the
                 // hardware write unless the value differs or m_sync is set.
-                RadVarStepAtt = (double)(m_RfPreselVarStepAtten[key]);
+                if (m_RfPreselVarStepAtten[key] != null)
+                {
+                    RadVarStepAtt = (double)(m_RfPreselVarStepAtten[key]);
+                }
             }
         }
 
