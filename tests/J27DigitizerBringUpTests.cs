@@ -284,6 +284,9 @@ namespace HadsTests
                 Assert.Equal(-6.02, peak.DBFS, 2);
                 hardwareManager.GetLatch("Aif255PeakNegativeAdcCode").Set((ushort)8192);
                 Assert.Equal(0.0, peak.DBFS, 2);
+                // No negative excursion (code 0): that side gives no level and the positive peak is reported.
+                hardwareManager.GetLatch("Aif255PeakNegativeAdcCode").Set((ushort)0);
+                Assert.Equal(-6.02, peak.DBFS, 2);
 
                 Aif255ClampDetector clamp = Get<Aif255ClampDetector>(hardwareManager, "Aif255ClampDetector");
                 hardwareManager.GetLatch("Aif255ClampDetect").Set((byte)1);
