@@ -51,7 +51,8 @@ namespace HadsTests
                 Assert.Equal(1ul, Latch(hardwareManager, "ExtLOSweepEnable"));
                 Assert.Equal(20ul * 4096, Latch(hardwareManager, "ExtLOStartFreq"));
                 Assert.Equal(24ul * 4096, Latch(hardwareManager, "ExtLOStopFreq"));
-                Assert.Equal(24ul * 4096, Latch(hardwareManager, "ExtLONextStartFreq"));
+                // The next segment (the same one again) starts at 4.0 GHz.
+                Assert.Equal(20ul * 4096, Latch(hardwareManager, "ExtLONextStartFreq"));
                 Assert.Equal(109951ul, Latch(hardwareManager, "ExtLOSweepRate"));
                 Assert.Equal(1ul, Latch(hardwareManager, "ExtLOResetSweepStrobe"));
                 Assert.Equal(4.0e9, lo.StartFreq);
