@@ -403,9 +403,9 @@ namespace HADS
                 {
                     if (m_WriteFifoContext.WaitForCompletion)
                     {
-                        // Unlike ReadFifo, the timeout is passed through unchanged; zero is not
-                        // turned into an infinite wait.
-                        int result = m_Session.EndIO(ioResult, waitHandles, msTimeout);
+                        // A zero or negative timeout means wait forever.
+                        int waitMsTimeout = msTimeout > 0 ? msTimeout : System.Threading.Timeout.Infinite;
+                        int result = m_Session.EndIO(ioResult, waitHandles, waitMsTimeout);
                         switch (result)
                         {
                             case (int)NativeWrapper.WaitForCompletionOrAbort.Completion:
