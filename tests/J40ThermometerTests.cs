@@ -61,6 +61,10 @@ namespace HadsTests
                 hardwareManager.GetLatch("DigThermTempData").Set((ushort)0x1940);
                 Assert.False(thermometer.CheckTemperatureLimits(true, ref reading));
                 Assert.Equal(25.25, reading);
+                // Without the one-shot try the sensor is read again, not the last reading reused.
+                hardwareManager.GetLatch("DigThermTempData").Set((ushort)0x7800);
+                Assert.True(thermometer.CheckTemperatureLimits(false, ref reading));
+                Assert.Equal(120.0, reading);
                 // Below the -55 degree limit a read is invalid, and an invalid read warns.
                 hardwareManager.GetLatch("DigThermTempData").Set((ushort)0xC800);
                 Assert.True(thermometer.CheckTemperatureLimits(true, ref reading));
