@@ -90,6 +90,14 @@ namespace HadsTests
                 preamp.SetOverloadDetector(-20);
                 Assert.Equal(threshold, preamp.OverLoadThreshold);
                 Assert.True(threshold < 0);
+                // A high band path with neither the preamp, the low noise path nor the preselector
+                // bypass takes the nominal high band limit (-8 dBm) plus the 10 dB: 2 dBm.
+                Assert.True(compensator.SetupOverloadThreshold(
+                    new List<FreqRespBand> { new FreqRespBand(MixFreqBandRouteSelectEnum.UWBand1, 3.6e9, 8e9) },
+                    new List<bool> { false }, 10, -1, false, false));
+                threshold = preamp.OverLoadThreshold;
+                preamp.SetOverloadDetector(2);
+                Assert.Equal(threshold, preamp.OverLoadThreshold);
 
                 // The overload monitor reports what the event latch says.
                 hardwareManager.GetLatch("UsbPaOverloadEvent").Set(1);
