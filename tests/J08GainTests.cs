@@ -229,6 +229,9 @@ namespace HadsTests
                 atten.CurrentValueInDB = 20;
                 Assert.Equal(6ul, hardwareManager.GetLatch("EAttenValue").Value);
                 Assert.Equal(8.0, atten.CurrentValueInDB);
+                // Below the first 2 dB step the attenuator takes its minimum latch value.
+                atten.CurrentValueInDB = 1;
+                Assert.Equal(0ul, hardwareManager.GetLatch("EAttenValue").Value);
             }
             finally
             {
