@@ -99,9 +99,9 @@ namespace HADS
             uint argSize;
             bool retVal = true;
 
-            FlushBuffer();
             try
             {
+                FlushBuffer();
                 ReadArgHeader(out argType, out argSize);
                 // Copies argSize bytes into p; a reply larger than p throws here, and the lock is
                 // still released in finally.
@@ -149,39 +149,57 @@ namespace HADS
         }
 
         /// <summary>
-        /// Reply does not release the lock; it is for reading extra replies before the final
+        /// Reply releases the lock only when it throws; it is for reading extra replies before the final
         /// Result.
         /// </summary>
         protected void Reply(out int result)
         {
-            FlushBuffer();
-            ArgumentType argType;
-            uint argSize;
-            ReadArgHeader(out argType, out argSize);
-            uint resultValue = m_Reader.ReadUInt32();
-            result = IPAddress.NetworkToHostOrder((int)resultValue);
+            try
+            {
+                FlushBuffer();
+                ArgumentType argType;
+                uint argSize;
+                ReadArgHeader(out argType, out argSize);
+                uint resultValue = m_Reader.ReadUInt32();
+                result = IPAddress.NetworkToHostOrder((int)resultValue);
+            }
+            catch
+            {
+                // The final Result is not reached after a failed reply, so the lock is released here.
+                Monitor.Exit(m_Lock);
+                throw;
+            }
             return;
         }
 
         protected void Reply(byte[] buffer)
         {
-            FlushBuffer();
-            ArgumentType argType;
-            uint argSize;
-            ReadArgHeader(out argType, out argSize);
-            if (argType != ArgumentType.PVoidType)
+            try
             {
-                throw (new ArgumentException("FeldsparWBDIFRpc.Reply: Argument type mismatch"));
+                FlushBuffer();
+                ArgumentType argType;
+                uint argSize;
+                ReadArgHeader(out argType, out argSize);
+                if (argType != ArgumentType.PVoidType)
+                {
+                    throw (new ArgumentException("FeldsparWBDIFRpc.Reply: Argument type mismatch"));
+                }
+                // Checked before reading, so on a too-small buffer the payload stays unread in the
+                // stream.
+                if (argSize > buffer.Length)
+                {
+                    throw (new ArgumentException("FeldsparWBDIFRpc.Reply: Argument buffer too small"));
+                }
+                else
+                {
+                    Array.Copy(m_Reader.ReadBytes((int)argSize), buffer, (int)argSize);
+                }
             }
-            // Checked before reading, so on a too-small buffer the payload stays unread in the
-            // stream.
-            if (argSize > buffer.Length)
+            catch
             {
-                throw (new ArgumentException("FeldsparWBDIFRpc.Reply: Argument buffer too small"));
-            }
-            else
-            {
-                Array.Copy(m_Reader.ReadBytes((int)argSize), buffer, (int)argSize);
+                // As in Reply(out int), the lock is released when the reply fails.
+                Monitor.Exit(m_Lock);
+                throw;
             }
             return;
         }
