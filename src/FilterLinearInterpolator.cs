@@ -345,7 +345,13 @@ namespace HADS
             {
                 Complex[] fitterResponse = new Complex[stepCalFilterTable[m_worseErrorState].Coefficients.Length];
 
-                int j = m_outputStates.IndexOf(m_worseErrorState);
+                // j is the stored output row of the worst state, skipping outputs whose offset
+                // does not fit the zone, as in CreateCoeffs.
+                int j = 0;
+                while (j < m_outputOffsets.Count && (m_outputOffsets[j] >= m_zoneSize || m_zoneSize * m_outputZones[j] + m_outputOffsets[j] != m_worseErrorState))
+                {
+                    j++;
+                }
 
                 Evaluate(stepCalFilterTable, j, fitterResponse); 
 
