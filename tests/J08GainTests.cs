@@ -46,6 +46,9 @@ namespace HadsTests
                 mech.CurrentValueInDB = 10;
                 Assert.Equal(4ul, hardwareManager.GetLatch("MechAttenPadValue").Value);
                 Assert.InRange(Settling.CurrentSettlingTimeSec(false, false), 0.010, 0.020);
+                // A value between the steps takes the nearest step (20 dB), not latch 0 (no pads).
+                mech.CurrentValueInDB = 19.6;
+                Assert.Equal(16ul, hardwareManager.GetLatch("MechAttenPadValue").Value);
                 mech.CurrentValueInDB = 20;
                 Assert.Equal(16ul, hardwareManager.GetLatch("MechAttenPadValue").Value);
                 mech.CurrentValueInDB = 90;
