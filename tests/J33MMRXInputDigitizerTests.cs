@@ -158,9 +158,9 @@ namespace HadsTests
                 Assert.Equal(0x4F40ul, Latch(hardwareManager, "MMRXSpiControl"));
                 // The SPI port is left disabled after a read.
                 Assert.Equal(0ul, Latch(hardwareManager, "MMRXSpiRxIrpEnable"));
-                // No receive interrupt: the read times out and gives 0.
+                // No receive interrupt: the read times out and gives the invalid-reading marker.
                 hardwareManager.GetLatch("MMRXSpiRxIrpStatus").Set((byte)0);
-                Assert.Equal(0.0, thermometer.TemperatureReading);
+                Assert.Equal(Thermometer.INVALID_TEMPERATURE_READING, thermometer.TemperatureReading);
             }
             finally
             {
