@@ -82,6 +82,16 @@ namespace HadsTests
                 double gain = Math.Pow(10, 0.24);
                 double ratio = (2.5 * gain + 0.4 + 0.3 / 3.6) / (2.6 * gain + 0.4 + 0.3 / 3.6);
                 Assert.Equal(BandZeroDanl() + 10 * Math.Log10(ratio), buckets[0].NoiseCorrectionForDetector1, 9);
+
+                // A positive peak detector at a 100 kHz VBW: the span term 1.35 * 1e10 / (1e6 * 1000)
+                // = 13.5 is divided by the trunc(1.3 + 0.38 * RBW / VBW) = 5 smoothed samples, 2.7,
+                // so the peak stands 10 log(-ln(1 - 1 / (2 * (1.16365 + 2.7)))) above the power
+                // average's -2.506.
+                parms.Detector2 = DetectorMode.PosPeak;
+                parms.VBW = 1e5;
+                noise.CalculateDANL(parms, buckets, null, 0, false);
+                double peak = 10 * Math.Log10(-Math.Log(1 - 1 / (2 * (1.16365 + 2.7))));
+                Assert.Equal(peak + 2.506, buckets[0].NoiseCorrectionForDetector2 - buckets[0].NoiseCorrectionForDetector1, 9);
             }
             finally
             {
