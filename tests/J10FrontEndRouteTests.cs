@@ -47,9 +47,11 @@ namespace HadsTests
                 Assert.Equal(0x0AD0ul, Latch(hardwareManager, "FESwitchControlAll"));
                 Assert.Equal(142ul, Latch(hardwareManager, "MixerBiasDac"));
                 Assert.Equal(1200ul, Latch(hardwareManager, "LO2SweptPowerControlDac"));
-                // The low noise input switch takes the high band preamp path, its preamp off.
+                // The low noise input switch takes the high band preamp path, its preamp off, so
+                // the low noise preamp adds no gain.
                 Assert.Equal(5ul, Latch(hardwareManager, "LowNoiseSwitch"));
                 Assert.Equal(0ul, Latch(hardwareManager, "LowNoisePreampAttenControl"));
+                Assert.Equal(new[] { "0" }, TestHost.Run(hardwareManager, "LowNoiseInputSwitch.LowNoisePreampRouteGain"));
                 Assert.Equal(0ul, Latch(hardwareManager, "HopRamEnableAll"));
                 // High path normal plus high path preamp delay (RFPathDelays rows 4 and 5).
                 Assert.Equal(2.9e-8, ((FESignalRoute)hardwareManager.GetHardware("FESignalRoute", null)).SystemDelay, 15);
