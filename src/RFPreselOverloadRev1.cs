@@ -121,13 +121,13 @@ namespace HADS
             // valid overload data is corrected entirely with RF1 data.
             if ((rfPort == InputPortSelectEnum.RFInput2) && m_Rf2OverloadDataValid)
             {
-                // The slope table is indexed by the band's enum name, so every band that reaches
-                // this point needs an entry under that exact name.
-                m_TempSlope = (double)m_Rf2RFPreselOverloadTempSlopeHt[bandName];
+                // The slope table is indexed by the band's enum name; a band without an entry
+                // reads a slope of 0, so its DAC is returned uncorrected.
+                m_TempSlope = Convert.ToDouble(m_Rf2RFPreselOverloadTempSlopeHt[bandName]);
             }
             else // RF1 or there's no RF2 data
             {
-                m_TempSlope = (double)m_Rf1RFPreselOverloadTempSlopeHt[bandName];
+                m_TempSlope = Convert.ToDouble(m_Rf1RFPreselOverloadTempSlopeHt[bandName]);
             }
 
             // difference between the current temperature and the temperature at overload adjustment, units are degree C
