@@ -57,7 +57,10 @@ namespace HADS
 
         public override void SetupIFSignalPath(IFPathSelection ifPath, AIFSignalRouteConfig aifConfig)
         {
-            AifDitherMode = m_AdcDither.PreviewDitherMode(aifConfig.DitherMode, aifConfig.IFBW);
+            if (m_AdcDither != null)
+            {
+                AifDitherMode = m_AdcDither.PreviewDitherMode(aifConfig.DitherMode, aifConfig.IFBW);
+            }
 
             m_currentIFBWInHz = aifConfig.IFBW;
 

@@ -410,7 +410,10 @@ namespace HADS
 		{
 			// The dither mode is previewed first because it decides which variable-gain table
 			// SetAifVarGainDac reads.
-			AifDitherMode = m_AdcDither.PreviewDitherMode(aifConfig.DitherMode, aifConfig.IFBW);
+			if (m_AdcDither != null)
+			{
+				AifDitherMode = m_AdcDither.PreviewDitherMode(aifConfig.DitherMode, aifConfig.IFBW);
+			}
 
 			//Set the current IFBW.
 			this.m_currentIFBWInHz = aifConfig.IFBW;
