@@ -530,11 +530,14 @@ namespace HADS
                     break;
 
                 case CalSignalTypes.Cal50MHzCwECal:
-                    m_Ecal50MhzCwSignal.EnableRoute(true);
-                    // The 50 MHz ECal route is handled by a route object whose own settling time
-                    // replaces the fixed values; an unknown signal type leaves the settling time
-                    // unchanged.
-                    CalSwitchSettlingTimeInMilliSecs = (uint)m_Ecal50MhzCwSignal.SettlingInMillisecs;
+                    if (m_Ecal50MhzCwSignal != null)
+                    {
+                        m_Ecal50MhzCwSignal.EnableRoute(true);
+                        // The 50 MHz ECal route is handled by a route object whose own settling time
+                        // replaces the fixed values; an unknown signal type leaves the settling time
+                        // unchanged.
+                        CalSwitchSettlingTimeInMilliSecs = (uint)m_Ecal50MhzCwSignal.SettlingInMillisecs;
+                    }
 					break;
                 
                 case CalSignalTypes.Cal322MHzCombForAlign:
@@ -604,8 +607,11 @@ namespace HADS
                     break;
 
                 case CalSignalTypes.Cal50MHzCwECal:
-                    m_Ecal50MhzCwSignal.EnableRoute(false);
-                    CalSwitchSettlingTimeInMilliSecs = (uint)m_Ecal50MhzCwSignal.SettlingInMillisecs;
+                    if (m_Ecal50MhzCwSignal != null)
+                    {
+                        m_Ecal50MhzCwSignal.EnableRoute(false);
+                        CalSwitchSettlingTimeInMilliSecs = (uint)m_Ecal50MhzCwSignal.SettlingInMillisecs;
+                    }
 					break;
 
                 case CalSignalTypes.Cal322MHzCombForAlign:
