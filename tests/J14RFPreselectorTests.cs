@@ -42,6 +42,11 @@ namespace HadsTests
                 Assert.Equal(0ul, Latch(hardwareManager, "RadSweepEnable"));
                 Assert.Equal(1ul, Latch(hardwareManager, "RadResetSweep"));
 
+                // A radiated lock whose band has no stored temperature slope gives the TDS
+                // threshold uncorrected (full scale without overload data) instead of failing.
+                Step(hardwareManager, "RFPreselector.ConfigurePreselOverloadDACforTDS(100e6,120e3)");
+                Assert.Equal(1023ul, Latch(hardwareManager, "RadiatedOverloadDac"));
+
                 Step(hardwareManager, "RFPreselector.RFPreselBandLock=Conducted_Cxx150000_1000000");
                 Assert.Equal(0ul, Latch(hardwareManager, "RFPreselFilterPathSwitch"));
                 Assert.Equal(4ul, Latch(hardwareManager, "CondVarStepAtt"));
