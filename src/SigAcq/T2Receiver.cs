@@ -478,7 +478,7 @@ namespace HADS.SigAcq
 						calObj.ReverseFrequency = config.ReverseFrequency;
 					}
 
-					for (int i = 0; i < config.ReceiverChannelConfigArray.Length; i++)
+					for (int i = 0; i < AvailableChannels; i++)
 					{
 						m_ReceiverApi.ReceiverApi.Channels[i].ContinuousMode = false;
 						// When trigger 1 output auto-matching is enabled, each channel triggers
