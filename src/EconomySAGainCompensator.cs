@@ -156,7 +156,11 @@ namespace HADS
 
                             // When neither flatness nor temperature corrections are on, flatness
                             // stays 0.
-                            if (m_freqRespComp.FlatnessCorrections && m_freqRespComp.TemperatureCorrections)
+                            if (m_freqRespComp == null)
+                            {
+                                flatness = 0;
+                            }
+                            else if (m_freqRespComp.FlatnessCorrections && m_freqRespComp.TemperatureCorrections)
                             {
                                 flatness = seg.MinFlatnessLoss + seg.FlatnessTempComp;
                             }

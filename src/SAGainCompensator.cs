@@ -1919,7 +1919,11 @@ namespace HADS
                         (segI.MixFreqBandRoute != MixFreqBandRouteSelectEnum.ExMxBandX2B) )
                     {    
                         // Get the flatnesss loss for the current segment
-                        if (m_freqRespComp.FlatnessCorrections && m_freqRespComp.TemperatureCorrections)
+                        if (m_freqRespComp == null)
+                        {
+                            flatnessLoss = 0.0;
+                        }
+                        else if (m_freqRespComp.FlatnessCorrections && m_freqRespComp.TemperatureCorrections)
                         {
                             // Flatness and temperature corrections are each added only when
                             // enabled. With both off, the flatness loss is 0.
@@ -2117,7 +2121,11 @@ namespace HADS
                             targetVarAtten = m_ExtMixAifAttenTargets[flatMeasPointIndex];
 
                             // Get the flatnesss loss for the current segment
-                            if (m_freqRespComp.FlatnessCorrections && m_freqRespComp.TemperatureCorrections)
+                            if (m_freqRespComp == null)
+                            {
+                                flatnessLoss = 0.0;
+                            }
+                            else if (m_freqRespComp.FlatnessCorrections && m_freqRespComp.TemperatureCorrections)
                             {
                                 flatnessLoss = segI.MinFlatnessLoss + segI.FlatnessTempComp;
                             }

@@ -185,14 +185,16 @@ namespace HADS
                     if (CompensationState)
                     {
                         flatnessLoss = 0.0;
-                        if (m_freqRespComp.PAACorrections)
+                        if (m_freqRespComp != null && m_freqRespComp.PAACorrections)
                         {
                             // The PAA term is taken first, and the flatness and temperature terms
                             // below are added on top of it.
                             flatnessLoss = segment.FlatnessPAAComp;
                         }
 
-                        if (m_freqRespComp.FlatnessCorrections && m_freqRespComp.TemperatureCorrections)
+                        if (m_freqRespComp == null)
+                            flatnessLoss = 0 + flatnessLoss;
+                        else if (m_freqRespComp.FlatnessCorrections && m_freqRespComp.TemperatureCorrections)
                             flatnessLoss = segment.MinFlatnessLoss + segment.FlatnessTempComp + flatnessLoss;
                         else if (m_freqRespComp.FlatnessCorrections && !m_freqRespComp.TemperatureCorrections)
                             flatnessLoss = segment.MinFlatnessLoss + flatnessLoss;
