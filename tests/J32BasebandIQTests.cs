@@ -188,8 +188,15 @@ namespace HadsTests
             HardwareManager hardwareManager = TestHost.Start();
             try
             {
-                // The Feldspar LVDS PLL never locks: reported, then the bring-up throws.
+                // A config describing more channels than the board's two: both channels are set up from it.
                 B2Receiver receiver = (B2Receiver)hardwareManager.GetHardware("B2Receiver", null);
+                SacqBBIQConfig wide = new SacqBBIQConfig();
+                wide.ReceiverChannelConfigArray = new[] { new SacqReceiverChannelConfig { SampleRate = 10e6 }, new SacqReceiverChannelConfig { SampleRate = 20e6 }, new SacqReceiverChannelConfig { SampleRate = 40e6 } };
+                Assert.True(receiver.SetupReceiver(wide));
+                ReceiverChannel[] channels = ((ReceiverApiWrapper)hardwareManager.GetHardware("BBIQReceiverApiWrapper", null)).ReceiverApi.Channels;
+                Assert.Equal(new[] { 10e6, 20e6 }, new[] { channels[0].SampleRate, channels[1].SampleRate });
+
+                // The Feldspar LVDS PLL never locks: reported, then the bring-up throws.
                 hardwareManager.GetLatch("BBIQFeldsparLvdsPllLock").Set((byte)0);
                 Assert.Equal("BBIQ Feldspar LVDS PLL failed to lock", Assert.Throws<Exception>(() => receiver.InitHardware()).Message);
                 Assert.True(StatusReporter.Instance.GetBBIQFeldsparLvdsPllUnlock());
