@@ -691,9 +691,8 @@ namespace HADS.SigAcq
                         // offset. If fewer swaps arrived than were requested, the return count is
                         // reduced, with a floor of 1.
                         long nextSliceNumber = (m_RealTimeSAConfig.SpectrogramSliceNumber - m_RealTimeSAConfig.SpectrogramCaptureOffset);
-                        // The uint cast turns a negative difference into a huge value, so this
-                        // test is false and the request is left unchanged when no new swaps exist.
-                        if (m_RealTimeSAConfig.NumSpectrogramSlicesToReturn > (uint)(SwapNumber - nextSliceNumber))
+                        // A negative difference (no new swaps) also trims the request, to 1.
+                        if (m_RealTimeSAConfig.NumSpectrogramSlicesToReturn > (SwapNumber - nextSliceNumber))
                         {
                             if (SwapNumber - nextSliceNumber <= 0)
                             {
@@ -720,7 +719,7 @@ namespace HADS.SigAcq
                                 nextSliceNumber += m_FeldsparWBDIFReceiver.ReceiverApi.ReceiverApi.RTSA.TriggerDelaySlices;
                             }
                             // If fewer slices than requested were captured, reduce the count to what is available; exit either way.
-                            if (m_RealTimeSAConfig.NumPowerVsTimeSlicesToReturn > (uint)(PvTSwapNumber - nextSliceNumber))
+                            if (m_RealTimeSAConfig.NumPowerVsTimeSlicesToReturn > (PvTSwapNumber - nextSliceNumber))
                             {
                                 if (PvTSwapNumber - nextSliceNumber <= 0)
                                 {
