@@ -945,7 +945,7 @@ namespace HADS.SigAcq
                                     Buffer.BlockCopy(BitConverter.GetBytes(count), 0, sendBuffer, 6, 4);
                                     device.WriteToDevice(device.Channel, sendBuffer, 10, -1, abortEvent);
 
-                                    var sliceOffset = (int)slice * 2048 * 4;
+                                    var sliceOffset = (int)slice * 2048;
                                     size = 2048;
                                     device.ReadData(dataChannel, new ArraySegment<int>(buffer.Array, buffer.Offset + sliceOffset, buffer.Count - sliceOffset), size, -1, abortEvent);
                                 }
