@@ -50,6 +50,12 @@ namespace HadsTests
                 // Not at the start of a sweep segment no alignment runs: a cleared cache gives 0.
                 Assert.Equal(new[] { "done", "False", "True", "0" }, Run(hardwareManager, "ResBwSwitchingGain.Clear()",
                     "@alignBucketConfig.StartSegment=false", "SacqBucketGenerator.PreAlign(@abort)", "ResBwSwitchingGain.getGainError(@abort)"));
+
+                // A 500 Hz RBW is in the droop range (1 kHz or less); without a slope and offset
+                // from the cal file the delta is the measured one alone, not 500 more.
+                Run(hardwareManager, "ResBwSwitchingGain.Clear()", "@alignBucketConfig.StartSegment=true", "@alignBucketConfig.IfBw=500");
+                Assert.Equal(new[] { "done", "True", "True", "True" }, Run(hardwareManager, BucketPreAlign));
+                Assert.Equal(-3.2177, Math.Round(double.Parse(Run(hardwareManager, "ResBwSwitchingGain.getGainError(@abort)")[0]), 4));
             }
             finally
             {
