@@ -316,9 +316,7 @@ namespace HADS
                             temperatureCorrInDB = (currTemp - temperatureCorrInDB) * tempSlope;
                             temperatureCorrInLinear = Math.Pow(10, (temperatureCorrInDB / 10));
 
-                            // System gain is refetched only for bands below 2, UWBand7, UWBand8,
-                            // or a segment that starts at bucket 0. Other segment changes keep the
-                            // gain from the previous segment.
+                            // System gain is fetched again for every new segment.
                             if ((int)currentBand < 2)
                             {
                                 systemGainInDB = m_GainComp.GetSystemGainInDBPerPath(currentBand, preselectorState,
@@ -330,7 +328,7 @@ namespace HADS
                                 lowNoisePreampEnabled, eAttenState, lbStatus, IFTypes.IF_10p7MHz, AIFSignalRouteConfig.DualIFConfiguration.Single, SoftwarePreselectionType.none, ImageShiftFrequency.None);
 
                             }
-                            else if (index == 0)  //update left edge bucket
+                            else
                             {
 
                                 systemGainInDB = m_GainComp.GetSystemGainInDBPerPath(currentBand, preselectorState,
