@@ -40,14 +40,13 @@ namespace HADS
 
             if (result == 0)
             {
-                // Ties fall back to hash codes, then to the keys' text; only a key compared with
-                // itself gives 0, since the SortedList of the cache flush rejects 0 as a duplicate.
+                // Ties fall back to hash codes, compared without the overflow of a subtraction.
+                // Equal hashes give -1, never 0, since the SortedList of the cache flush rejects
+                // 0 as a duplicate key.
                 if (lhs.GetHashCode() > rhs.GetHashCode())
                     result = 1;
-                else if (lhs.GetHashCode() < rhs.GetHashCode())
+                else
                    result = -1;
-                else if (!ReferenceEquals(lhs, rhs))
-                   result = String.CompareOrdinal(lhs.ToString(), rhs.ToString());
             }
             return result;
         }

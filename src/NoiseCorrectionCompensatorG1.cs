@@ -142,14 +142,7 @@ namespace HADS
                     num11 = (this.m_FreqRespComp.CurrentTemperature - parameters.TempAtNoiseCorrectionAdj) * parameters.NoiseCorrectionTempSlope;
                     num15 = Math.Pow(10.0, num11 / 10.0);
                     // The system gain is fetched again whenever the band changes.
-                    if (((int) invalidBand) < 2)
-                    {
-                        num17 = this.m_GainComp.GetSystemGainInDBPerPath(invalidBand, preSelectorState, flag6, eAttenState, lowBandSwitchOff, IFTypes.Signal, AIFSignalRouteConfig.DualIFConfiguration.Single, SoftwarePreselectionType.none, ImageShiftFrequency.None);
-                    }
-                    else
-                    {
-                        num17 = this.m_GainComp.GetSystemGainInDBPerPath(invalidBand, preSelectorState, flag6, eAttenState, lowBandSwitchOff, IFTypes.Signal, AIFSignalRouteConfig.DualIFConfiguration.Single, SoftwarePreselectionType.none, ImageShiftFrequency.None);
-                    }
+                    num17 = this.m_GainComp.GetSystemGainInDBPerPath(invalidBand, preSelectorState, flag6, eAttenState, lowBandSwitchOff, IFTypes.Signal, AIFSignalRouteConfig.DualIFConfiguration.Single, SoftwarePreselectionType.none, ImageShiftFrequency.None);
                     num16 = parms.GetPreampGain(invalidBand);
                     num19 = flatInputNoiseDensity;
                     // When flatness variation exceeds 1 dB and the back-end density is negative,

@@ -317,24 +317,8 @@ namespace HADS
                             temperatureCorrInLinear = Math.Pow(10, (temperatureCorrInDB / 10));
 
                             // System gain is fetched again for every new segment.
-                            if ((int)currentBand < 2)
-                            {
-                                systemGainInDB = m_GainComp.GetSystemGainInDBPerPath(currentBand, preselectorState,
+                            systemGainInDB = m_GainComp.GetSystemGainInDBPerPath(currentBand, preselectorState,
                                 lowNoisePreampEnabled, eAttenState, lbStatus, IFTypes.IF_10p7MHz, AIFSignalRouteConfig.DualIFConfiguration.Single, SoftwarePreselectionType.none, ImageShiftFrequency.None);
-                            }
-                            else if (currentBand == MixFreqBandRouteSelectEnum.UWBand7 || currentBand == MixFreqBandRouteSelectEnum.UWBand8)
-                            {
-                                systemGainInDB = m_GainComp.GetSystemGainInDBPerPath(currentBand, preselectorState,
-                                lowNoisePreampEnabled, eAttenState, lbStatus, IFTypes.IF_10p7MHz, AIFSignalRouteConfig.DualIFConfiguration.Single, SoftwarePreselectionType.none, ImageShiftFrequency.None);
-
-                            }
-                            else
-                            {
-
-                                systemGainInDB = m_GainComp.GetSystemGainInDBPerPath(currentBand, preselectorState,
-                                lowNoisePreampEnabled, eAttenState, lbStatus, IFTypes.IF_10p7MHz, AIFSignalRouteConfig.DualIFConfiguration.Single, SoftwarePreselectionType.none, ImageShiftFrequency.None);
-
-                            }
 
                             preampCorrInDB = parms.GetPreampGain(currentBand);
                             preampCorrInLinear = Math.Pow(10, (preampCorrInDB / 10));
