@@ -263,9 +263,8 @@ namespace HADS.SigAcq
                     m_receiverLevelTriggerCapabilities.Add("PeriodSamplesMax", m_B2Trigger.PeriodMaxSamples);
 
 
-                    // The magnitude table uses the keys "PeriodMinSamples"/"PeriodMaxSamples",
-                    // unlike the "PeriodSamplesMin"/"PeriodSamplesMax" keys in the other tables; a
-                    // reader using one spelling does not find the other.
+                    // The magnitude table uses the same "PeriodSamplesMin"/"PeriodSamplesMax" keys
+                    // as the other tables.
                     m_receiverMagnitudeTriggerCapabilities.Add("LevelSupported", true);
                     m_receiverMagnitudeTriggerCapabilities.Add("DelaySupported", true);
                     m_receiverMagnitudeTriggerCapabilities.Add("SlopeSupported", true);
@@ -278,8 +277,8 @@ namespace HADS.SigAcq
                     m_receiverMagnitudeTriggerCapabilities.Add("LevelMax", m_B2Trigger.MagLevelMaxVolts);
                     m_receiverMagnitudeTriggerCapabilities.Add("TriggerLevelStableSamplesMin", m_B2Trigger.GlitchMaskMinSamples);
                     m_receiverMagnitudeTriggerCapabilities.Add("TriggerLevelStableSamplesMax", m_B2Trigger.GlitchMaskMaxSamples);
-                    m_receiverMagnitudeTriggerCapabilities.Add("PeriodMinSamples", m_B2Trigger.PeriodMinSamples);
-                    m_receiverMagnitudeTriggerCapabilities.Add("PeriodMaxSamples", m_B2Trigger.PeriodMaxSamples);
+                    m_receiverMagnitudeTriggerCapabilities.Add("PeriodSamplesMin", m_B2Trigger.PeriodMinSamples);
+                    m_receiverMagnitudeTriggerCapabilities.Add("PeriodSamplesMax", m_B2Trigger.PeriodMaxSamples);
 
 
                     //Line
