@@ -215,7 +215,7 @@ namespace HADS.SigAcq
                 // Clamped results are written even when retVal is already false, so callers see
                 // limited values either way. Acquired points and packing are derived from the
                 // clamped rate, not the requested one, so the rate must be set first.
-                for (uint chan = 0; chan < numConfigChannels; chan++)
+                for (uint chan = 0; (chan < numConfigChannels) && (chan < numAvailChannels); chan++)
                 {
                     m_Result.ReceiverChannelResultArray[chan].SampleRate = 
                         m_B2Receiver.LimitSampleRate(
