@@ -192,8 +192,7 @@ namespace HADS.SigAcq
 
 		/// <summary>
 		/// Copies every field from source, including PreviewOnly, in place of one assignment per
-		/// property. copyType is not read here; overrides receive it. FIROverRange and DataLost are
-		/// not copied, so they keep this object's values. A null source throws
+		/// property. copyType is not read here; overrides receive it. A null source throws
 		/// NullReferenceException at the first assignment.
 		/// </summary>
 		public virtual void copyFrom(SacqBaseResult source, SacqCopyType copyType)
@@ -209,6 +208,8 @@ namespace HADS.SigAcq
 			m_SpectralInversion = source.m_SpectralInversion;
 			m_SacqStatus = source.m_SacqStatus;
 			m_ADCOverRange = source.m_ADCOverRange;
+			m_FIROverRange = source.m_FIROverRange;
+			m_DataLost = source.m_DataLost;
 			m_TriggerInterpTimeInSecs = source.m_TriggerInterpTimeInSecs;
 			m_TriggerDelayRemainderInSecs = source.m_TriggerDelayRemainderInSecs;
 			m_SyncTriggerDelayInSecs = source.m_SyncTriggerDelayInSecs;
