@@ -94,6 +94,7 @@ namespace HADS.SigAcq
                     this.m_SoftwarePreselection = null;
                 }
                 this.m_CompensateZeroSpanTriggerDelay = src.CompensateZeroSpanTriggerDelay;
+                this.m_UserTriggerDelay = src.UserTriggerDelay;
                 this.m_ClearDetectorsFromPriorAbort = src.ClearDetectorsFromPriorAbort;
             }
             else
