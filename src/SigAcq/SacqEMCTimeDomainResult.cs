@@ -112,10 +112,10 @@ namespace HADS.SigAcq
             // resize buffer
             for (int i = 0; i < numOfSigs; i++)
             {
-                if (m_Signals[i] != null)
+                if (m_Signals[i] != null && emcConfig != null)
                 {
-                    // emcConfig is null for another config type, which then fails here once any
-                    // slot holds a signal.
+                    // emcConfig is null for another config type, in which case the signals
+                    // keep their current size.
                     m_Signals[i].Resize(emcConfig.FFTSize);
                 }
             }
