@@ -341,6 +341,7 @@ namespace HADS.SigAcq
             this.m_AlternatingGateSource = source.AlternatingGateSource;
             this.m_GateAltTrigStretch = source.GateAltTrigStretch;
             this.m_GateRecoveryStretch = source.GateRecoveryStretch;
+            this.m_ClearDetectorsBetweenGates = source.ClearDetectorsBetweenGates;
             this.m_GateSource2 = source.GateSource2;
             this.m_ContinuousCapture = source.ContinuousCapture;
             this.m_RFPreselStepMode = source.RFPreselStepMode;
