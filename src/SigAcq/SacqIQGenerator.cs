@@ -28,14 +28,13 @@ namespace HADS.SigAcq
       /// <summary>
       /// scaling factor
       /// </summary>
-      protected static double m_ScalingFactor;
+      protected double m_ScalingFactor;
 
       /// <summary>
       /// default constructor
       /// </summary>
       public SacqIQGenerator() : base()
       {
-         // The field is static, so every new generator resets the cached datum for all instances.
          // The sentinel makes the next SetCalFileDatum call write the datum.
          m_ScalingFactor = double.MinValue;
       }
@@ -82,7 +81,7 @@ namespace HADS.SigAcq
       protected virtual void SetCalFileDatum(double datum)
       {
          // The cal file is only written when a file name is set and the datum has changed since
-         // the last write by any instance. The cached value is updated only after SetValue
+         // the last write by this instance. The cached value is updated only after SetValue
          // returns.
          if ((CalFileName != null) && (m_ScalingFactor != datum))
          {
