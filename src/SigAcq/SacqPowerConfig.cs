@@ -217,6 +217,7 @@ namespace HADS.SigAcq
                 m_ResolutionBandwidthMode = config.ResolutionBandwidthMode;
                 m_ResolutionBandwith_Hz = config.m_ResolutionBandwith_Hz;
                 m_IncludePowerSpectrum = config.IncludePowerSpectrum;
+                IgnoreHardwareSettledLine = config.IgnoreHardwareSettledLine;
                 // The delegates and the spur and noise traces are copied by reference and shared
                 // with the source. Only the channel, window and flatness arrays are deep copied.
                 RFCompensationGetter = config.RFCompensationGetter;
