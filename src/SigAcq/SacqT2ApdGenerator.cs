@@ -346,7 +346,7 @@ namespace HADS.SigAcq
             // setup and the offset from the first setup is kept.
             SetupTrigger(abortHandler);
             ArmTrigger(abortHandler);
-            VerifyTrigger(abortHandler);
+            sacqRes = VerifyTrigger(abortHandler);
          }
 
          return sacqRes;
