@@ -1069,16 +1069,22 @@ namespace HADS.SigAcq
 				// when ExactNumberOfGates is ON, we should Fill Up Discarded Buckets With an 
 				// external trigger, because with SRQ gating, we may get more buckets than asked,
 				// so wait till all the required buckets are captured.
-				bool	trigOut1 = m_TrigOutRouter.EnableTrigger1Out;
+				bool	trigOut1 = (m_TrigOutRouter != null) && m_TrigOutRouter.EnableTrigger1Out;
 				// The trigger outputs are turned off while the CPU fills the discarded buckets, so
 				// those fills do not appear as external triggers. The user's settings are restored
 				// afterwards.
-				bool	trigOut2 = m_TrigOutRouter.EnableTrigger2Out;
-				m_TrigOutRouter.EnableTrigger1Out = false;
-				m_TrigOutRouter.EnableTrigger2Out = false;
+				bool	trigOut2 = (m_TrigOutRouter != null) && m_TrigOutRouter.EnableTrigger2Out;
+				if (m_TrigOutRouter != null)
+				{
+					m_TrigOutRouter.EnableTrigger1Out = false;
+					m_TrigOutRouter.EnableTrigger2Out = false;
+				}
 				m_ToronadoGate.FillUpDiscardedBucketsWithCPUGateTrigger(this.m_Config, abortHandler);
-				m_TrigOutRouter.EnableTrigger1Out = trigOut1;
-				m_TrigOutRouter.EnableTrigger2Out = trigOut2;
+				if (m_TrigOutRouter != null)
+				{
+					m_TrigOutRouter.EnableTrigger1Out = trigOut1;
+					m_TrigOutRouter.EnableTrigger2Out = trigOut2;
+				}
 			}
 
 
