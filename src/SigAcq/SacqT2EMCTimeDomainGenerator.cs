@@ -269,8 +269,8 @@ namespace HADS.SigAcq
                         double[] dataQPD = null;
                         int dataQPDOffset = 0;
                         // The QPD, RMS-average and EMI-average indices are only used when they lie
-                        // in 0..3. dataQPD stays null otherwise, yet the compensation loops below
-                        // still read from it.
+                        // in 0..3. dataQPD stays null otherwise, and the compensation below is
+                        // then skipped.
                         if (QPDIndex >= 0 && QPDIndex <= 3)
                         {
                             dataQPD = (double[])m_EMCTimeDomainResult.Signals[QPDIndex].Data.Buffer;
@@ -281,7 +281,7 @@ namespace HADS.SigAcq
                         // when GetDetectorPeakCompensation reports true for its index.
                         for (int iteration = 0; iteration < m_EMCTimeDomainResult.Signals.Length - 1; iteration++)
                         {
-                            if (m_T2Receiver.ReceiverApi.ReceiverApi.EMC.GetDetectorPeakCompensation(iteration))
+                            if (dataQPD != null && m_T2Receiver.ReceiverApi.ReceiverApi.EMC.GetDetectorPeakCompensation(iteration))
                             {
                                 double[] data = (double[])m_EMCTimeDomainResult.Signals[iteration].Data.Buffer;
                                 int dataOffset = m_EMCTimeDomainResult.Signals[iteration].Data.Offset;
@@ -720,7 +720,7 @@ namespace HADS.SigAcq
             }
 
             int next = 0;
-            for (int index = (response.Length - 1); index >= 0; index--)
+            for (int index = (response.Length - 1); index >= 1; index--)
             {
                 next = index - 1;
                 if (responseMag[index] - responseMag[next] > 0)
