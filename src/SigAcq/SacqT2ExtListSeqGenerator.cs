@@ -41,9 +41,13 @@ namespace HADS.SigAcq
                 return (SacqReturnCODE.sacqReturnFAILURE);
             }
             // Resets the incremental progress and the overall overrange flag for each new arm.
-            // Per-acquisition flags are only ORed later, so they are not cleared here.
+            // Per-acquisition flags are only ORed later, so they are cleared here as well.
             m_nextResultAcqIndex = 0;
             m_Result.ADCOverRange = false;
+            for (int acqIndex = 0; acqIndex < m_Result.Acquisitions.Length; ++acqIndex)
+            {
+                m_Result.Acquisitions[acqIndex].ADCOverRange = false;
+            }
             return (SacqReturnCODE.sacqReturnOK);
         }
 
