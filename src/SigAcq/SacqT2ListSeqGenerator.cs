@@ -901,10 +901,10 @@ namespace HADS.SigAcq
             
             var k = 0;
             var resIndex = 0;
-            var numAcqs = m_Config.NumAcquisitions;
+            var numAcqs = Math.Min(m_Config.NumAcquisitions, m_Config.Acquisitions.Length);
             for (int i = 0; i < numAcqs; i++)
             {
-              var numPwrAccs = m_Config.Acquisitions[i].NumPowerAccumulations;
+              var numPwrAccs = Math.Min(m_Config.Acquisitions[i].NumPowerAccumulations, m_Config.Acquisitions[i].PowerAccumulations.Length);
               for (int j = 0; j < numPwrAccs; j++)
               {
                 var offset = 0.0;
@@ -965,7 +965,7 @@ namespace HADS.SigAcq
       }
 
       m_Result.ActualIFType = ComputeIFType(m_Config);
-      var acqNum = m_Config.NumAcquisitions;
+      var acqNum = Math.Min(m_Config.NumAcquisitions, m_Config.Acquisitions.Length);
       for (int i = 0; i < acqNum; i++)
       {
         var resAcq = m_Result.Acquisitions[i];
@@ -978,7 +978,7 @@ namespace HADS.SigAcq
         resAcq.ActualSamplePeriod = 1.0 / ComputeSampleRate(cfgAcq.IFBW, cfgAcq.SampleRate, m_Result.ActualIFType);
         resAcq.ActualGainCompensation = m_RxGainCompensation[i];
 
-        var numPwrAccs = m_Config.Acquisitions[i].NumPowerAccumulations;
+        var numPwrAccs = Math.Min(m_Config.Acquisitions[i].NumPowerAccumulations, m_Config.Acquisitions[i].PowerAccumulations.Length);
         for (int j = 0; j < numPwrAccs; j++)
         {
           var resPwrAcc = resAcq.PwrAccResults[j];
