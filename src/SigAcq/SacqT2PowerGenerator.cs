@@ -1563,9 +1563,8 @@ namespace HADS.SigAcq
                         break;
                     case Physics.PowerRequestFunction.Frequency:
                         currentChannelResult.Function = Physics.PowerRequestFunction.Frequency;
-                        // Unlike the hardware FFT path, the offset is multiplied by the bin size
-                        // and no fractional bin is added.
-                        currentChannelResult.FunctionValue = (paramsForThisChannel.FilterWeights.BinFrequencies[maxBin] - (m_Config.CenterFreq_Hz + m_Config.DigitalLoShiftFreq_Hz)) * fft_bin_size_Hz;
+                        // Unlike the hardware FFT path, no fractional bin is added.
+                        currentChannelResult.FunctionValue = paramsForThisChannel.FilterWeights.BinFrequencies[maxBin] - (m_Config.CenterFreq_Hz + m_Config.DigitalLoShiftFreq_Hz);
                         break;
                     // Occupied and x-dB bandwidth are not computed for software FFT, so
                     // FunctionValue keeps its default.
