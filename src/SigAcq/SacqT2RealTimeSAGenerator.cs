@@ -86,8 +86,8 @@ namespace HADS.SigAcq
 			// its result is the one returned.
 			if (loopCount == 0)
 			{
-				// Only this first-loop verification result reaches the caller; on later loops rc
-				// stays sacqReturnOK whatever the re-arm calls return.
+				// This first-loop verification result reaches the caller; on later loops the
+				// re-arm verification result is returned instead.
 				rc = VerifyTrigger(abortHandler);
 			}
 			else
@@ -105,10 +105,10 @@ namespace HADS.SigAcq
 				// The re-arm sequence runs only after the A/D has reached IDLE, so setup, arm and
 				// verify act on a stopped converter.
 				ArmTrigger(abortHandler);
-				VerifyTrigger(abortHandler);
+				rc = VerifyTrigger(abortHandler);
 
 			}
-			// On later loops this is always sacqReturnOK, so a failed re-arm is not reported here.
+			// On later loops this is the re-arm verification result, so a failed re-arm is reported here.
 			return rc;
 		}
 
@@ -155,7 +155,7 @@ namespace HADS.SigAcq
 				// next - ie acquiring the next buffer of data
 				rc = m_T2Receiver.GetData(1, m_RealTimeSAResult.HistogramSignal.NumberOfPoints, m_RealTimeSAResult, false, m_RxGainCompensation, abortHandler);
 				// And the overflow histogram
-				rc = m_T2Receiver.GetData(0, m_RealTimeSAResult.OverflowHistogramSignal.NumberOfPoints, m_RealTimeSAResult, true, m_RxGainCompensation, abortHandler);
+				rc &= m_T2Receiver.GetData(0, m_RealTimeSAResult.OverflowHistogramSignal.NumberOfPoints, m_RealTimeSAResult, true, m_RxGainCompensation, abortHandler);
 
 				// Set after both reads so that the result carries the compensation that was
 				// actually applied to its data.
