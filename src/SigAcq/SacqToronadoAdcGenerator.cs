@@ -420,9 +420,9 @@ namespace HADS.SigAcq
                     retrieveSuccess = m_ToronadoAdcCompensator.ScaleAndCopy(m_RawData, 0, writeCount2, m_Result.Signal, writeCount1, calScale);
                 }
 
-                // The fractional trigger ratio is converted to seconds using the decimated clock
+                // The fractional trigger ratio is converted to seconds using the undecimated clock
                 // rate.
-                m_Result.TriggerInterpTimeInSecs = this.m_ToronadoFractionalTrigger.TriggerInterpolatorRatioForUndecimatedClocks / ToronadoDigitalIf.SampleClockRate;
+                m_Result.TriggerInterpTimeInSecs = this.m_ToronadoFractionalTrigger.TriggerInterpolatorRatioForUndecimatedClocks / ToronadoDigitalIf.UndecimatedSampleClockRate;
                 m_Result.AcquiredPoints = m_Config.AcquisitionPoints;
             }
 
@@ -489,9 +489,10 @@ namespace HADS.SigAcq
         public void BumpPhase(Boolean positive)
         {
            // The direction must be set before the change strobe. The 1 ms wait gives the phase
-           // step time to take effect; the change latch is not cleared here.
+           // step time to take effect; the change latch is pulsed high then low.
            this.ml_MemReadPhaseDirection.Set(positive?1:0);
            this.ml_MemReadPhaseChange.Set(1);
+           this.ml_MemReadPhaseChange.Set(0);
            SystemTimer.Tarry(0.001);
         }
         public void ResetPhase()
