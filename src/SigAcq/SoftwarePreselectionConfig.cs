@@ -498,7 +498,7 @@ namespace HADS.SigAcq
             {
                 // We need to combine all our possible settings...
                 ImageProtectedTraceMode imageMode = ImageProtectedTraceMode.LowerShift;
-                foreach (SoftwareImageSuppressionInfo item in m_SoftwareImageSuppressionInfo)
+                foreach (SoftwareImageSuppressionInfo item in m_SoftwareImageSuppressionInfo ?? new List<SoftwareImageSuppressionInfo>())
                 {
                     imageMode = imageMode | item.ImageProtectedTraceType;
                 }
@@ -518,9 +518,9 @@ namespace HADS.SigAcq
                 if (imageMode.HasFlag(ImageProtectedTraceMode.LowerAndHigher))
                 {
                     double x = 2 * span / rbw;
-                    // This mode rounds the ratio to the nearest integer, so a ratio under 0.5
-                    // gives a factor of 0.
-                    int lowerHigherDF = (int)Math.Truncate(0.5 + (x / this.m_TotalNumberOfBuckets));
+                    // This mode rounds the ratio to the nearest integer, with a factor of at
+                    // least 1.
+                    int lowerHigherDF = Math.Max(1, (int)Math.Truncate(0.5 + (x / this.m_TotalNumberOfBuckets)));
                     if (lowerHigherDF < decimationFactor)
                     {
                         decimationFactor = lowerHigherDF;
