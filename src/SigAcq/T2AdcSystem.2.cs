@@ -268,9 +268,9 @@ namespace HADS.SigAcq
 				ushort interruptType = 0;
 				InterruptsStatusLatch.Get(ref interruptType);
 
-				// Only bit 0 of the status leads to handling. Enable is zeroed first so that no
+				// Power (bit value 1), connect (2) or disconnect (4) status leads to handling. Enable is zeroed first so that no
 				// further SRQ arrives while the handler debounces.
-				if ((interruptType & 0x01) != 0)
+				if ((interruptType & 0x07) != 0)
 				{
 					// Disarm Power/Connect interrupt
 					InterruptsEnableLatch.Set((ushort)0);
