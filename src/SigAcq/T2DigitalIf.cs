@@ -87,7 +87,7 @@ namespace HADS.SigAcq
                 {
                     // FFT Filters
                     if (ChirpSweepConfig.BypassChannelFilter(requestBW))
-                        delay = (int)m_chirpConfig.GetGaussianIfbwDelay(requestBW);
+                        delay = (m_chirpConfig != null) ? (int)m_chirpConfig.GetGaussianIfbwDelay(requestBW) : 0;
                     // Traditional SA IF BW Delay
                     else // IFBW <= 3MHz
                         delay = (int)(135773 * Math.Pow(requestBW, -1.012));
