@@ -1695,10 +1695,10 @@ namespace HADS.SigAcq
 
 				try
 				{
-					// This waits on the channel 0 event whichever event was requested. Every
+					// This waits on the requested channel's completion event. Every
 					// exception is swallowed and leads to a false result, leaving no capture info
 					// set.
-					m_ReceiverApi.ReceiverApi.WaitForEvent(ReceiverEvents.AcquisitionChannel0, -1, abortHandler.getAbortEvent(ref aborted));
+					m_ReceiverApi.ReceiverApi.WaitForEvent(chanDone, -1, abortHandler.getAbortEvent(ref aborted));
 
 					complete = true;
 
@@ -2215,7 +2215,7 @@ namespace HADS.SigAcq
 				InitClocks();
 			}
 			
-			if (m_ReceiverApi != null)
+			if (m_ReceiverApi != null && m_ReceiverApi.ReceiverApi != null)
 			{
 				m_ReceiverApi.ReceiverApi.RxFpga.Command.Write(0x20000000);
 				m_ReceiverApi.ReceiverApi.RxFpga.Command.Write(0xa);
