@@ -249,7 +249,8 @@ namespace HADS.SigAcq
                         }
 
                         // Set up acquisition trigger
-                        SacqTriggerConfig zoomChannelConfig = acqConfig.TriggerConfig;
+                        SacqTriggerConfig zoomChannelConfig = new SacqTriggerConfig();
+                        zoomChannelConfig.copyFrom(acqConfig.TriggerConfig);
                         // The first acquisition has no holdoff. Each later acquisition waits for
                         // the previous acquisition time plus its recovery, minus the recovery
                         // error carried over from it.
@@ -747,7 +748,7 @@ namespace HADS.SigAcq
                     curPowerConfig.GapCount = 0;
 
                     double holdoffTime = ((double)(wantedHoldoffCount)) / inputSampleRate;
-                    curPowerResult.ActualDelay = prevPowerResult.ActualDelay + holdoffTime;
+                    curPowerResult.ActualDelay = lastTriggerTime + holdoffTime;
                     lastTriggerTime = curPowerResult.ActualDelay;
 
                     // Enter combined sample counts for previous group.
