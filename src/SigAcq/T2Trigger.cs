@@ -443,6 +443,10 @@ namespace HADS.SigAcq
 
         public override void ShutdownWBBurstLine(SacqTriggerConfig trigger)
         {
+            if (m_IsWBBurstTrig)
+            {
+                m_SharedTrigMgr.ReleaseSharedCardCageTriggerLine(Name, m_WBBurstTrigLine);
+            }
             ClearWBBurstTrigger(trigger);
         }
 
@@ -474,7 +478,7 @@ namespace HADS.SigAcq
                 }
 
                 // Each call requests a new line and overwrites m_TriggerOutLine;
-                // ShutdownDifTriggerLine disables only the most recent one.
+                // ShutdownDifTriggerLine disables and releases only the most recent one.
                 m_TriggerOutLine = m_SharedTrigMgr.RequestSharedCardCageTriggerLine(Name);
                 t2DifTrigger.SetCardCageTrigMux(m_TriggerOutLine, trigPort);
                 t2DifTrigger.SetCardCageTrigEnable(m_TriggerOutLine, true);
@@ -496,6 +500,7 @@ namespace HADS.SigAcq
                 // during the change.
                 t2DifTrigger.SetCardCageTrigEnable(m_TriggerOutLine, false);
                 t2DifTrigger.SetCardCageTrigMux(m_TriggerOutLine, 0);
+                m_SharedTrigMgr.ReleaseSharedCardCageTriggerLine(Name, m_TriggerOutLine);
             }
             else
             {
