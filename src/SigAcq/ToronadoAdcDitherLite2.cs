@@ -83,7 +83,7 @@ namespace HADS.SigAcq
           {
           // Only PreAdc turns dither on here. Auto falls to the default branch and ends as Off.
           case ADCDitherMode.PreAdc:
-            m_ToronadoDigitalIf.Dither = true;
+            if (m_ToronadoDigitalIf != null) m_ToronadoDigitalIf.Dither = true;
             // Loads the medium gain DAC value before the mode latch switches dither on.
             // m_MediumDACValue is 0 until the cal file supplies column 5.
             ml_DitherGainDAC.Set(m_MediumDACValue);
@@ -91,7 +91,7 @@ namespace HADS.SigAcq
             break;
           case ADCDitherMode.Off:
           default:
-            m_ToronadoDigitalIf.Dither = false;
+            if (m_ToronadoDigitalIf != null) m_ToronadoDigitalIf.Dither = false;
             // Zeroes the gain DAC along with turning dither off, so the next PreAdc reloads it.
             ml_DitherGainDAC.Set(0);
             ml_DitherMode.Set((int)DitherStates.Off);
