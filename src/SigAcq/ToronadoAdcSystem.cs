@@ -107,7 +107,7 @@ namespace HADS.SigAcq
       }
 
       m_ToronadoDigitalIf = 
-        (ToronadoDigitalIf) hwMgr.GetHardware("ToronadoDigitalIf", m_BusCtrl.Suffix); 
+        (m_BusCtrl != null) ? (ToronadoDigitalIf) hwMgr.GetHardware("ToronadoDigitalIf", m_BusCtrl.Suffix) : null; 
     }
 
     /// <summary>
