@@ -2223,9 +2223,9 @@ namespace HADS.SigAcq
              this.ml_SweepCpuStop.Set(0);
             this.ml_StartNewSweep.Set(0);
             this.ml_StartNewSweep.Set(1);
-            // The wait is one tenth of the reciprocal of the current IF bandwidth. Example: at 1
-            // MHz this is 0.1 us.
-            double settleTime = (1.0 / (10.0 * this.m_CurrentIfBw));
+            // The wait is ten times the reciprocal of the current IF bandwidth. Example: at 1
+            // MHz this is 10 us.
+            double settleTime = (10.0 / this.m_CurrentIfBw);
             PhysicsTrace.Trace(TraceEventType.Error,
                 String.Format("ToronadoDigitalIf::ForceWideVBWSettling wait for {0:E}", settleTime));
             SystemTimer.Tarry(settleTime);
