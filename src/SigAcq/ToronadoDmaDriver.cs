@@ -722,8 +722,8 @@ namespace HADS.SigAcq
                 if (config.ContinuousCapture && (config.UpdateInterval == 0.0))
                 {
                     // Continuous capture with no update interval interrupts once per buffer, using
-                    // the byte size as the count.
-                    ml_IntBuckets.Set(totalSize); // Interrupt at end of buffer
+                    // the buffer size in points as the count.
+                    ml_IntBuckets.Set(totalSize / SizeOfPoint(config.AcqType)); // Interrupt at end of buffer
                 }
                 else
                 {
@@ -1164,19 +1164,19 @@ namespace HADS.SigAcq
                                     }
 
                                     // issue new request
-                                    ioResult_Read = m_ToronadoIOSession.BeginControl(DMA_INT_GET, new HwMgr.SafePinnedObject(BUCKET_INTERRUPT_BIT), new HwMgr.SafePinnedObject(null), null);
-                                    if (ioResult_Read.IOPending == false)
+                                    ioResult_Buckets = m_ToronadoIOSession.BeginControl(DMA_INT_GET, new HwMgr.SafePinnedObject(BUCKET_INTERRUPT_BIT), new HwMgr.SafePinnedObject(null), null);
+                                    if (ioResult_Buckets.IOPending == false)
                                     {
-                                        if (ioResult_Read.CompletedSynchronously == false)
+                                        if (ioResult_Buckets.CompletedSynchronously == false)
                                         {
-                                            PhysicsTrace.Trace(TraceEventType.Critical, "ToronadoDmaDriver.GetData() - Device I/O control request failed with error: " + ioResult_Read.ErrorCode.ToString());
+                                            PhysicsTrace.Trace(TraceEventType.Critical, "ToronadoDmaDriver.GetData() - Device I/O control request failed with error: " + ioResult_Buckets.ErrorCode.ToString());
                                             // Do not proceed to Phase II and return with default failure value of isSucessfull=false...
                                             return false;
                                         }
                                         // else, IO request was completed synchronously, so data is ready for us...
                                     }
                                     // ... wait for completion
-                                    waitHandles[m_BucketEvent - 1] = ioResult_Read.AsyncWaitHandle;
+                                    waitHandles[m_BucketEvent - 1] = ioResult_Buckets.AsyncWaitHandle;
                                     requiresValidation = true;
                                     // Goes back to the loop test, which is true, to wait for the
                                     // next event.
@@ -1324,8 +1324,8 @@ namespace HADS.SigAcq
             // Account for stale points in DMA buffer due to minimal alignment restricion
             uint count = totalSize / (config.Channels * SizeOfPoint(config.AcqType));
             // Stale data absorbs the gap left by the 64-byte rounding; the extra flush count is
-            // not subtracted here.
-            config.StaleDataCount = count - config.PreTriggerCount - config.PostTriggerCount - config.DiscardedCount;
+            // subtracted here as well.
+            config.StaleDataCount = count - config.PreTriggerCount - config.PostTriggerCount - config.DiscardedCount - config.AdditionalPostTriggerCount;
 
             // Return indication if totalsize was adjusted
             return wasAdjusted;
@@ -1345,9 +1345,8 @@ namespace HADS.SigAcq
 
             // Determine total incremental buckets read, partial buckets being ignored...
             ml_Dma0Remain.Get(ref remainingBytes);
-            // The division is integer before the cast, so partial buckets round down and the
-            // ceiling has no effect.
-            remainingBuckets = (uint)System.Math.Ceiling((double)(remainingBytes / (m_Config.Channels * SizeOfPoint(m_Config.AcqType))));
+            // The division is done in floating point, so partial buckets round up as remaining.
+            remainingBuckets = (uint)System.Math.Ceiling((double)remainingBytes / (m_Config.Channels * SizeOfPoint(m_Config.AcqType)));
 
             // ... why we subtract 1?...so we don't accidentally race ahead of DMA and read invalid data
             // Note: Have to subtract 1 for the triggered case because the total is 1-based while the remainder is 0-based....
