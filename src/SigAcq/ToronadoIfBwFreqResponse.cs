@@ -316,7 +316,7 @@ namespace HADS.SigAcq {
             // Reads 4-bit counts from the high nibble down. Three factors are placed into the 5
             // code, then five into the 6 code, with each nibble's weight one decimal place lower.
             codeIt = (alignCode & align) >> shift;
-            while (it5 > 0) {
+            while (it5 > 0 && align != 0) {
                 weightRem = codeIt - it5;
                 if (weightRem < 0) { // More 5 factors than 6 factors
                     nextCode5 += weight * codeIt;
@@ -339,7 +339,7 @@ namespace HADS.SigAcq {
                     weight *= 0.1;
                 }
             }
-            while (it6 > 0) {
+            while (it6 > 0 && align != 0) {
                 weightRem = codeIt - it6;
                 if (weightRem < 0) { // More 6 factors than 4 factors
                     nextCode6 += weight * codeIt;
