@@ -18,7 +18,7 @@ namespace HADS.SigAcq
 		private const int TWR_SPEC = 2;				// SDRAM write recovery time is 2 clocks
 		private const int TWTR_SPEC = 1;			// SDRAM write to read turn around is 1 clock
 		private const int RESET_DELAY_SPEC = 18000;	// 200us = 18000 * 11.1ns for 90MHz clock
-		private const int TREFC_PERIOD_SPEC = 6327;	// 15.625us = 6327 * 11.1ns for 90MHz clock
+		private const int TREFC_PERIOD_SPEC = 1406;	// 15.625us = 1406 * 11.1ns for 90MHz clock
 
 		private const int SPD_BYTES = 64;
 
