@@ -1363,6 +1363,10 @@ namespace HADS.SigAcq
         {
             SacqReturnCODE retstat = SacqReturnCODE.sacqReturnOK;
             bool abortEventOccurred = false;
+            if (null == m_ToronadoIOSession)
+            {
+                return retstat;
+            }
 
             try
             {
@@ -1955,6 +1959,10 @@ namespace HADS.SigAcq
         private bool ClearInterrupts(AbortHandler abortHandler)
         {
             bool res = false;
+            if (null == m_TriggerIOSession)
+            {
+                return true;
+            }
             try
             {
                 List<WaitHandle> events = new List<WaitHandle>();
