@@ -254,13 +254,13 @@ namespace HADS.SigGen
         {
             // Signalled at start so the first loop pass arms the control stream status event wait.
             m_CSStatusOverlapInfo.WaitHandle.Set();
+            Int32 i = -1;
             while (true)
             {
                 try
                 {
                     int repeated = 0;
 
-                    Int32 i;
                     WaitHandle[] waitHandles = new WaitHandle[] {
                        m_StartCSEvent
                        ,m_StopActivityEvent
@@ -456,9 +456,14 @@ namespace HADS.SigGen
                     }
                 }
 
-                catch (Exception)
+                catch (Exception exc)
                 {
-                    // Keep the thread running when a request fails.
+                    // Keep the thread running when a request fails; the failed request is reported
+                    // and cleared so it is not handled again.
+                    insertError(ReportEnumType.HWFailure, exc.Message.ToString());
+                    if (i == 0) m_StartCSEvent.Reset();
+                    else if (i == 1) m_StopActivityEvent.Reset();
+                    else if (i == 2) m_SWTriggerEvent.Reset();
                 }
 
                 finally
