@@ -898,8 +898,8 @@ namespace HADS.SigGen
                             source.Apply();
 
                             m_CRFSHardware.Move2NextState();
-                            // i is the last index here, so ProgramIQ gets the last entry's index.
-                            m_CRFSHardware.ProgramIQ(i);
+                            // The loopback returns to entry 0, so ProgramIQ gets entry 0's index.
+                            m_CRFSHardware.ProgramIQ(0);
                         }
 
                         // Records where the control stream ends after the final entry.
@@ -1073,6 +1073,7 @@ namespace HADS.SigGen
                         // sequences for large repetition counts.
                         repetitions = (int)Math.Min(totalRepetitions, sm_MaximumSequenceRepeats);
                         int codeEntryIndex = (j == 0) ? 1 : 0;
+                        ulong chunkStart = totalSequenceSamples;
 
                         // Create the field list.
                         fields = new FieldList();
@@ -1108,10 +1109,10 @@ namespace HADS.SigGen
                         // Create the sequence
                         // One sequence
                         seqList.Add(new Sequence(fields, codeEntryIndex, ++seqIndex, repetitions, false));
-                        // Converts the single-pass total into the samples this sequence plays in
-                        // all. With 250 samples and 2 repetitions this gives 500, so the remainder
+                        // Scales this sequence's single pass into the samples it plays in all,
+                        // added to the running total. With 250 samples and 2 repetitions this gives 500, so the remainder
                         // pass below is limited to 600 - 500 = 100 samples.
-                        totalSequenceSamples *= (ulong)repetitions;
+                        totalSequenceSamples = chunkStart + (totalSequenceSamples - chunkStart) * (ulong)repetitions;
                         totalRepetitions -= repetitions;
                     }// End for (int j = 0; j < seqReps; j++)
 
