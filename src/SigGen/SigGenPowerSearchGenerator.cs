@@ -96,9 +96,12 @@ namespace HADS.SigGen
                         break;
                     }
 
-                    // This return code is overwritten straight away by Start, so only a Start
-                    // failure stops the loop.
+                    // A failure in either the source setup or Start stops the loop.
                     returnCode = m_SigGenBaseFeldsparSource.SetupFeldsparSource(feldsparConfig, m_Config);
+                    if (returnCode != SigGenReturnCode.Success)
+                    {
+                        break;
+                    }
                     returnCode = m_SigGenArbFeldsparSource.Start(true);
                     if (returnCode != SigGenReturnCode.Success)
                     {
@@ -209,8 +212,8 @@ namespace HADS.SigGen
                     continue;
                 }
                 // The remaining error is below one AT3 step, so it is corrected with the level
-                // scale. Note that this passes the raw ALC reading as dB, without the slope.
-                newScaledLevel = SetFeldsparScale(alcReadingNew);
+                // scale, converting the ALC reading to dB with the measured slope.
+                newScaledLevel = SetFeldsparScale(-slope * alcReadingNew);
                 alcReadingNew = GetAbusAlcLoopIntValue();
                 break;
             } while (--loopLim > 0);
