@@ -267,6 +267,7 @@ namespace HADS.SigGen
             this.m_CRFSHardware.HardwareInfo.QDacOffset.setCalValue(false, 0);
 
             this.m_CurrentStepSettings.BypassStoredPlatformRms = false;
+            this.m_CurrentStepSettings.BypassStoredIQRmsTarget = false;
             // 1 and 0 are the neutral RMS and imbalance values, set while their bypass flags are
             // off.
             this.m_CurrentStepSettings.PlatformRms = 1;
