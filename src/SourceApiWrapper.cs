@@ -148,8 +148,14 @@ namespace HADS
             // The flag is changed only while holding the shared mutex, so the status readers never
             // observe a change part way through.
             LockControlStreamMode();
-            SourceApi.ControlStream.Enabled = mode;
-            UnlockControlStreamMode();
+            try
+            {
+                SourceApi.ControlStream.Enabled = mode;
+            }
+            finally
+            {
+                UnlockControlStreamMode();
+            }
         }
 
         /// <summary>
