@@ -386,7 +386,7 @@ namespace HADS
             // calibration change has marked it stale (imNeedsUpdate). Otherwise the RAM contents
             // are kept, which avoids rewriting more than 500 entries for every segment.
             if ((segmentInfo.PreAmpModeSetting == 0 && this.whatsLoaded != m_WhatsInRamEnum.PAOFF)
-                || (imNeedsUpdate && this.whatsLoaded == m_WhatsInRamEnum.PAOFF))
+                || (segmentInfo.PreAmpModeSetting == 0 && imNeedsUpdate && this.whatsLoaded == m_WhatsInRamEnum.PAOFF))
             {
                 loadIandQDacRams(m_IDacPreAmpOffValues, m_QDacPreAmpOffValues);
                 // Only entry 1 of the 13-entry compensation table drives CompADac. Row 0 is never
@@ -425,7 +425,7 @@ namespace HADS
             }
             // convert startFreq to HADS Start frequency word
             double HADS_startFreq = (startFreq * START_FREQ_REGSIZE) / MAX_START_FREQ;
-            int doubleSweepRate = (int)(sweepRate + 0.5);
+            UInt32 doubleSweepRate = (UInt32)(sweepRate + 0.5);
             Int32 intHADS_startFreq = (int)(HADS_startFreq + 0.5);
             // A start frequency below zero would give a negative word, so it is clamped to 0.
             if (intHADS_startFreq < 0)
@@ -480,6 +480,8 @@ namespace HADS
             this.m_NonLinearSelectLatch.Set(0);
             this.m_StartFreqLatch.Set(0);
             this.m_ResetSweepStrobeLatch.Set(1);
+            m_IMLOSelectLatch.Set((byte)m_IMLOModeEnum.IMNULLMODE);
+            m_SweepEnableLatch.Set((byte)m_SweepEnableEnum.USERAM);
 
         }
 
