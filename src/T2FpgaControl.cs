@@ -77,6 +77,7 @@ namespace HADS
                 return -1;
             }
             // make sure the slot is used
+            LoadDirectoryInfo();
             if ((m_FpgaInfo == null) || (!m_FpgaInfo[imageNumber].SlotUsed))
             {
                 return -1;
@@ -84,6 +85,7 @@ namespace HADS
             byte[] ByteArray = null;
             FileStream fstrm = null;
             BinaryReader fread = null;
+            int result = 0;
             try
             {
                 string DirName = Path.Combine(Path.Combine(PathModelOptions.Instance.Path, "FPGA", "Reconfig"), "T2");
@@ -127,7 +129,7 @@ namespace HADS
                 while (BytesLoaded == BytesToSend);
             }
             // no-backout opportunity. so handle all exceptions.
-            catch { }
+            catch { result = -1; }
             finally
             {
                 if (ByteArray != null)
@@ -139,10 +141,10 @@ namespace HADS
                     fstrm.Close();
                 }
             }
-            // Enable is cleared even if the transfer stopped partway, and the method still returns
-            // 0.
+            // Enable is cleared even if the transfer stopped partway, and the method returns -1
+            // if an exception was caught.
             m_ReconfigEnable.Set(0);
-            return 0;
+            return result;
         }
 
         public void StoreImage(string fileName, int slotNumber, string imageName)
@@ -155,8 +157,6 @@ namespace HADS
             LoadDirectoryInfo();
             if (m_FpgaInfo != null)
             {
-                m_FpgaInfo[slotNumber].ImageName = imageName;
-                m_FpgaInfo[slotNumber].SlotUsed = true;
                 // An existing internal name is reused, so storing into a slot again overwrites the
                 // same file instead of adding a new one.
                 if (m_FpgaInfo[slotNumber].InternalFileName == null)
@@ -168,8 +168,9 @@ namespace HADS
                 try
                 {
                     File.Copy(fileName, FileName, true /* overwrite */);
-                    // InstallDate changes only after a successful copy. ImageName and SlotUsed are
-                    // already set before the copy is tried.
+                    // ImageName, SlotUsed and InstallDate change only after a successful copy.
+                    m_FpgaInfo[slotNumber].ImageName = imageName;
+                    m_FpgaInfo[slotNumber].SlotUsed = true;
                     m_FpgaInfo[slotNumber].InstallDate = DateTime.Now.ToString("f");
                 }
                 catch
