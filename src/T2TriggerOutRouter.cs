@@ -268,6 +268,8 @@ namespace HADS
                         rtr = m_RxApi.ReceiverApi.TriggerOutput[2];
                         break;
                 }
+                rtr.Mask = 0;
+                rtr.Level = false;
                 rtr.MaskField.Pulse = 1;
                 // The long stretch, together with the pulse bit, lets the line fall back to
                 // tri-state after the sweep, as the comment above describes.
