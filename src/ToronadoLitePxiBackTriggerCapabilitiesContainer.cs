@@ -98,7 +98,8 @@ namespace HADS
             else
             {
                 trigInTemp = m_PxiTrigInCurSlot;
-                // On conflict the caller's trigOut and status are reset to the held values through
+                trigIn = (TriggerSource)(trigInTemp + 52);
+                // On conflict the caller's trigIn, trigOut and status are reset to the held values through
                 // ref.
                 trigOut = m_PxiTrigOutCurSlot;
                 triggerOutStatus = m_PxiTrigOutCurSlotStatus;
