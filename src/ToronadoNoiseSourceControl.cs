@@ -285,7 +285,7 @@ namespace HADS
                 }
                 else
                 {
-                    if (true == m_SNSpowerDown || false == m_SNSConnected) return;
+                    if (false == m_SNSpowerDown || false == m_SNSConnected) return;
                     switchTime = m_SNSDacSwitchTime;
                 }
                 // 10 * 1000 * 0.12 is 1200 ticks. At 100 ns per tick that is 120 microseconds
