@@ -539,7 +539,7 @@ namespace HADS
         private TrigOutputMux MapTriggerOutTypeToTriggerOutMux (TriggerOutType arg)
         {
             // The initial value is always overwritten by the switch. Any type not listed, such as
-            // SweepArm or TriggerOutHardwareReset, selects SweepTrigInput.
+            // TriggerOutHardwareReset, selects SweepTrigInput.
             TrigOutputMux dummy = TrigOutputMux.SweepArm;
             switch (arg)
             {
@@ -577,6 +577,11 @@ namespace HADS
                 case (TriggerOutType.TwistRec):
                 {
                     dummy = TrigOutputMux.CountSweep;
+                    break;
+                }
+                case (TriggerOutType.SweepArm):
+                {
+                    dummy = TrigOutputMux.SweepArm;
                     break;
                 }
 
