@@ -165,11 +165,10 @@ namespace HADS
                                     m_SecondLOBandSwitchLatch.SwitchPosition = BasicSwitch.PositionEnum.Opened;
 
                                 }
-                                // Inverts the low two bits and clears them in the same step, so
-                                // the mux always becomes 0. For example, from 0x01 the result is
-                                // 0xFC & ~0x01 = 0xFC & 0xFE... = 0x00 in the low bits.
-                                m_FirstLOBandSwitchLatch.CurrentMuxValue = (0xFC) & (~m_FirstLOBandSwitchLatch.CurrentMuxValue);
-                                m_PreselectSwitchLatch.CurrentMuxValue = (0xFC) & (~m_PreselectSwitchLatch.CurrentMuxValue);
+                                // Clears the low two bits, so the mux always becomes 0. For
+                                // example, from 0x01 the result is 0xFC & 0x01 = 0x00.
+                                m_FirstLOBandSwitchLatch.CurrentMuxValue = (0xFC) & (m_FirstLOBandSwitchLatch.CurrentMuxValue);
+                                m_PreselectSwitchLatch.CurrentMuxValue = (0xFC) & (m_PreselectSwitchLatch.CurrentMuxValue);
                                 if (m_BandSwitchLatch.SwitchPosition == BasicSwitch.PositionEnum.Closed)
                                 {
                                     m_BandSwitchLatch.SwitchPosition = BasicSwitch.PositionEnum.Closed;
