@@ -635,14 +635,21 @@ namespace HADS
                                             // The start point is chosen the same way as for swept
                                             // pieces: the first point at or above the start, or
                                             // the point before it if that first point lies past
-                                            // the start. No points are added at the table ends
-                                            // here, so a range outside the table can leave one or
-                                            // both limits without a point.
+                                            // the start. A start below the table takes the first
+                                            // point's values at the start; a range above the table
+                                            // can leave one or both limits without a point.
                                             if (!IfUsefulSet && !IfUsefulEnd
                                                 && UpperLimitinflectionPoints[i_count].Frequency >= tg_internalTGSegment.InternalTGFrequencyStart)
                                             {
                                                 IfUsefulSet = true;
-                                                if (UpperLimitinflectionPoints[i_count].Frequency > tg_internalTGSegment.InternalTGFrequencyStart)
+                                                if (i_count == 0 && UpperLimitinflectionPoints[i_count].Frequency > tg_internalTGSegment.InternalTGFrequencyStart)
+                                                {
+                                                    tg_internalTGSegment.UpperLimitCalData.Add(new InflectionPoint { Frequency = tg_internalTGSegment.InternalTGFrequencyStart,
+                                                        AttenuatorValue = UpperLimitinflectionPoints[i_count].AttenuatorValue, DACValue = UpperLimitinflectionPoints[i_count].DACValue, Amplitude = UpperLimitinflectionPoints[i_count].Amplitude });
+                                                    tg_internalTGSegment.LowerLimitCalData.Add(new InflectionPoint { Frequency = tg_internalTGSegment.InternalTGFrequencyStart,
+                                                        AttenuatorValue = LowerLimitinflectionPoints[i_count].AttenuatorValue, DACValue = LowerLimitinflectionPoints[i_count].DACValue, Amplitude = LowerLimitinflectionPoints[i_count].Amplitude });
+                                                }
+                                                else if (UpperLimitinflectionPoints[i_count].Frequency > tg_internalTGSegment.InternalTGFrequencyStart)
                                                 {
                                                     tg_internalTGSegment.UpperLimitCalData.Add(UpperLimitinflectionPoints[i_count - 1]);
                                                     tg_internalTGSegment.LowerLimitCalData.Add(LowerLimitinflectionPoints[i_count - 1]);
@@ -789,12 +796,12 @@ namespace HADS
                                 }
                             }
                         }
-                        else
+                        else if (i > 0)
                         {
                             // A short last segment is paired with the segment before it. Its own
                             // counter is lowered, and the previous segment's clock total is set to
-                            // 0. This relies on a last segment with a short clock total having a
-                            // segment before it in the array.
+                            // 0. A short last segment with no segment before it in the array is
+                            // left as it is.
                             this.RebuildTGSegment(internalTGSegments[i - 1], internalTGSegments[i]);
                             internalTGSegments[i].InternalTGSegmentCounter--;
                             internalTGSegments[i - 1].InternalTGClockTotal = 0;
