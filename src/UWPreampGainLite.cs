@@ -52,7 +52,7 @@ namespace HADS
                     base.CurrentValueInDB = value;
                 }
 
-                else if (this.CurrentValueInDB != value)
+                else if (m_sync || this.CurrentValueInDB != value)
                 {
                     this.SettlingInMilliSecs = .05;
                     base.CurrentValueInDB = value;
