@@ -234,15 +234,15 @@ namespace HADS
 
                 // When the resolution check does not apply, the sweep stays in Swept mode with
                 // status NA, even if the increment is too coarse.
-                if (m_NFIncrement == (Decimal)0 || TGState == true ||
-                        RFPreselStepMode == true || StayOutOfStepped == true)
+                if (m_NFIncrement == (Decimal)0 || (m_ActualNFIncrement != (Decimal)0 && (TGState == true ||
+                        RFPreselStepMode == true || StayOutOfStepped == true)))
                 {
                     // The increment is calculated assuming that the next LO state will have
                     // an 'end' fine tune that is the next consecutive fine tune.  When you are
                     // rolling to a new reference that will be true only on a few cases.  Therefore
                     // the math will break and give a -inf-inf increment (which is infinitely invalid).
                     // Resolution is also ignored when TG is on, when RF Preselector Step Mode is on,
-                    // and when stepped LO is to be avoided.
+                    // and when stepped LO is to be avoided, unless the quantized increment is zero.
                     m_ResolutionStatus = ResolutionStatus.NA;
                 }
                 else if (System.Math.Abs(1.0 / ((Double)m_NFIncrement * NFflt64.TwoRaisedTo48)) > 1e-3)
