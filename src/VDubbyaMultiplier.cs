@@ -347,7 +347,7 @@ namespace HADS
                     
                     // -1 means there is no next band. The current band's value is then used
                     // without interpolation.
-                    if (segment.VWInputAttenuatorNextBand != -1)
+                    if (curAtten != 0 && segment.VWInputAttenuatorNextBand != -1)
                     {
                         Tuple<double, double, double> nextAttenSetting = SearchForAttenSetting(segment.VWInputAttenuatorNextBand, mult1State, mult2State, mult3State,
                                                                        mixerState, loHarmonic, calFile, segment.IFPath);
@@ -740,7 +740,7 @@ namespace HADS
         {
             bool vband = false;
             bool wband = false;
-            bool realData = true; // false == the highband data that didn't do anything 
+            bool realData = false; // false == the highband data that didn't do anything 
 
             foreach (VWMultiplierInputAttenFile aFile in m_CalFileData)
             {
@@ -937,6 +937,8 @@ namespace HADS
         
             // -1 matches no filter, so the first SetMultiplierRoute always writes FilterPath.
             m_CurrentFilterSetting = -1;
+            // -1 matches no route, so the first SetMultiplierRoute always writes OutputPathControl.
+            m_CurrentRoute = (VDubbyaOutputRoute)(-1);
         }
         int m_CurrentFilterSetting;
 
