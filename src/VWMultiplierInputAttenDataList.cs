@@ -449,7 +449,7 @@ namespace HADS
                     // On overlap, the band added just before the pending one is taken back as
                     // well. Re-adding it reuses its Id because PopLast winds the counter back.
                     VWMultiplierInputAttenData tempData = null;
-                    tempData = this.PopLast();
+                    tempData = m_List.Count > 0 ? this.PopLast() : lastData;
                     // The edges of the three bands, sorted and de-duplicated, mark every point
                     // where coverage can change. For example, 10-20 and 15-30 give 10, 15, 20, 30,
                     // which yields the pieces 10-15, 15-20 and 20-30.
