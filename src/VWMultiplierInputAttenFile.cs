@@ -209,9 +209,9 @@ namespace HADS
 
                 buf.AttenStates.Add(stateData, new VWMultiplierInputAttenData.AttenDetectorValue(e.Value.Value, e.Value.DetectorValue));
 
-                // Added under the event index; Add throws if that index is already a key for a row
-                // with a different frequency range.
-                m_MultiplierAttenValuesContainer.Add(e.Index, buf);
+                // Stored under the event index, replacing any earlier entry at that index that
+                // held a different frequency range.
+                m_MultiplierAttenValuesContainer[e.Index] = buf;
             }
 
             // Always true here, since other types have already returned; the last matching row
