@@ -403,6 +403,12 @@ namespace HADS
         /// </summary>
         private void LoadCalTable()
         {
+            if (m_CalFile == null)
+            {
+                m_TempCompCurves.Clear();
+                return;
+            }
+
             // A SortedDictionary forces ascending row-index order, which the key, size and
             // coefficients sequence depends on.
             SortedDictionary<int, double> CalTable = new SortedDictionary<int, double>(m_CalFile.GetTable());
