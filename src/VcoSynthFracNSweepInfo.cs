@@ -362,6 +362,10 @@ namespace HADS
                 }
                 if (0 > HiResNF)
                 {
+                    if (MaxULVal == retVal)
+                    {
+                        retVal = MaxIncBitVal;
+                    }
                     retVal = ~retVal;       //      Make negative if necessary
                     retVal++;
                 }
