@@ -412,7 +412,7 @@ namespace HADS
                                 }
                                 // After the smoothing pass, the two end points must still share
                                 // one attenuator setting. If they differ, the exception is
-                                // swallowed by the catch below and this segment and any remaining
+                                // passed on to the caller and this segment and any remaining
                                 // ones are not programmed.
                                 if (partialSpanSweepPoints[0].AttenuatorValue != partialSpanSweepPoints[partialSpanSweepPoints.Length - 1].AttenuatorValue)
                                 {
@@ -452,6 +452,7 @@ namespace HADS
             }
             catch (System.Exception)
             {
+                throw;
             }
         }
 
@@ -460,7 +461,7 @@ namespace HADS
             try
             {
                 // Only the first segment's state decides whether any segment gets configuration
-                // points. An empty list throws, and that exception is swallowed below.
+                // points. An empty list throws, and that exception is passed on to the caller.
                 if (segments[0].InternalTGState && segments[0].InternalTGRFOn)
                 {
                     base.InitializeFullSweep(segments);
@@ -520,6 +521,7 @@ namespace HADS
             }
             catch (System.Exception)
             {
+                throw;
             }
         }
 
