@@ -99,6 +99,7 @@ namespace HADS
                         // Routes not served by the receiver go to the base, but the receiver
                         // register is masked first so it stops driving a line it may still hold.
                         ShutdownRxTrigOut(m_scctTrigOut1);
+                        m_WBDIFReceiverTrig1OutStateMachineSignal = false;
 
                         base.Trigger1Out = value;
                     }
@@ -109,6 +110,7 @@ namespace HADS
                     // this output. Any earlier receiver routing is masked off before handing over
                     // to the base.
                     ShutdownRxTrigOut(m_scctTrigOut1);
+                    m_WBDIFReceiverTrig1OutStateMachineSignal = false;
 
                     base.Trigger1Out = value;
                 }
@@ -120,7 +122,7 @@ namespace HADS
         {
             set
             {
-                if (m_Trigger1Source != TriggerSource.PRETSSYNCIN && m_Trigger1Source != TriggerSource.HardwareTrigger)
+                if (m_Trigger2Source != TriggerSource.PRETSSYNCIN && m_Trigger2Source != TriggerSource.HardwareTrigger)
                 {
                     if (value == TriggerOutType.HardwareTrigger
                         || (value == TriggerOutType.FixedTrigger
@@ -196,6 +198,7 @@ namespace HADS
                     else
                     {
                         ShutdownRxTrigOut(m_scctTrigOut2);
+                        m_WBDIFReceiverTrig2OutStateMachineSignal = false;
 
                         base.Trigger2Out = value;
                     }
@@ -203,6 +206,7 @@ namespace HADS
                 else
                 {
                     ShutdownRxTrigOut(m_scctTrigOut2);
+                    m_WBDIFReceiverTrig2OutStateMachineSignal = false;
 
                     base.Trigger2Out = value;
                 }
