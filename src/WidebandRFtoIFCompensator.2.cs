@@ -402,8 +402,8 @@ namespace HADS
         /// </summary>
         public ArrayList GetBandCorrectionValues(MixFreqBandRouteSelectEnum band, UserSweepTypeEnum mixingMode)
         {
-            // With compensation off this returns null, so callers such as AddNewCorrectionPoint
-            // must only run while compensation is on.
+            // With compensation off this returns null, and callers such as AddNewCorrectionPoint
+            // then do nothing.
             if (this.m_CompensationState == false)
             {
                 return null;
@@ -483,6 +483,10 @@ namespace HADS
         {
             WidebandRfToIfCorrectionPoint point = new WidebandRfToIfCorrectionPoint(freq, terms);
             ArrayList corrections = this.GetBandCorrectionValues(band, UserSweepTypeEnum.UseVirtualMixerSweep);
+            if (corrections == null)
+            {
+                return;
+            }
 
             // The search runs before the add, so a point that compares equal (same frequency) is
             // replaced rather than duplicated. Re-sorting keeps later binary searches valid.
