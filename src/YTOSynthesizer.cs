@@ -470,12 +470,12 @@ namespace HADS
                 ultraWideIFBandBreaks = (AlignDataFactory.Instance.GetCalFile("LO_DLoopDualUltraWideIFBandBreaks") as BasicCalFile);
                 if (null != ultraWideIFBandBreaks)
                 {
-                    ultraWideIFBandBreaks.ItemChanged += sm_DualUltraWideIFBandBreaks = new BasicCalFile.ItemChangedEventHandler(UltraWideBandBreaksRowChanged);
+                    ultraWideIFBandBreaks.ItemChanged += sm_DualUltraWideIFBandBreaks = new BasicCalFile.ItemChangedEventHandler(DualUltraWideBandBreaksRowChanged);
                 }
                 ultraWideIFBandBreaks = (AlignDataFactory.Instance.GetCalFile("LO_DLoop_A_DualUltraWideIFBandBreaks") as BasicCalFile);
                 if (null != ultraWideIFBandBreaks)
                 {
-                    ultraWideIFBandBreaks.ItemChanged += sm_AlternateDualUltraWideIFBandBreaks = new BasicCalFile.ItemChangedEventHandler(UltraWideAlternateBandBreaksRowChanged);
+                    ultraWideIFBandBreaks.ItemChanged += sm_AlternateDualUltraWideIFBandBreaks = new BasicCalFile.ItemChangedEventHandler(DualUltraWideAlternateBandBreaksRowChanged);
                 }
 
                 BasicCalFile synthBandBreaksLOFreq = (AlignDataFactory.Instance.GetCalFile("LO_DLoopBandBreaksLOFreq") as BasicCalFile);
@@ -1887,6 +1887,11 @@ namespace HADS
         private void UltraWideBandBreaksRowChanged(object sender, CalFileChangedEventArgs e)
         {
             BandBreaksRowChanged(sm_UltraWideBandBreaksDict, e, "LO_DLoopUltraWideIFBandBreaks", false, LONullingSupported ? -1 : 0);
+        }
+
+        /// <summary>This method is called by clients interested in BandBreaks rowChanged.</summary>
+        private void DualUltraWideBandBreaksRowChanged(object sender, CalFileChangedEventArgs e)
+        {
             BandBreaksRowChanged(sm_DualUltraWideBandBreaksDict, e, "LO_DLoopDualUltraWideIFBandBreaks", false, LONullingSupported ? -1 : 0);
         }
 
@@ -1894,6 +1899,11 @@ namespace HADS
         private void UltraWideAlternateBandBreaksRowChanged(object sender, CalFileChangedEventArgs e)
         {
             BandBreaksRowChanged(sm_AlternateUltraWideBandBreaksDict, e, "LO_DLoop_A_UltraWideIFBandBreaks", false, LONullingSupported ? -1 : 0);
+        }
+
+        /// <summary>This method is called by clients interested in BandBreaks rowChanged.</summary>
+        private void DualUltraWideAlternateBandBreaksRowChanged(object sender, CalFileChangedEventArgs e)
+        {
             BandBreaksRowChanged(sm_AlternateDualUltraWideBandBreaksDict, e, "LO_DLoop_A_DualUltraWideIFBandBreaks", false, LONullingSupported ? -1 : 0);
         }
 
