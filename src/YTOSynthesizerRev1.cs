@@ -2487,7 +2487,7 @@ namespace HADS
                     {
                         // Remove original handler so that alignment file is used instead of cal file
                         if (m_VCOPretuneDACDef != null)
-                            { ((BasicCalFile)AlignDataFactory.Instance.GetCalFile("YTOLOPretuneDACDefaults")).ItemChanged -= m_VCOPretuneDACDef; m_VCOPretuneDACDef = null; }
+                            { ((BasicCalFile)AlignDataFactory.Instance.GetCalFile("YTOLOVCOPretuneDACDefaults")).ItemChanged -= m_VCOPretuneDACDef; m_VCOPretuneDACDef = null; }
 
                         // Set the alignment handler
                         BasicCalFile calFile = AlignDataFactory.Instance.GetCalFile("YTOLOVCOPretuneDACAlign") as BasicCalFile;
@@ -3177,7 +3177,7 @@ namespace HADS
             // A lone segment on a single page only needs the 4800 MHz reference when it is itself
             // dual loop. The multi-page or multi-segment path sets the flag if any segment is dual
             // loop.
-            if (1 < loSegments.NumPages || 1 == loSegments.GetPage(0).Count)
+            if (1 < loSegments.NumPages || 1 < loSegments.GetPage(0).Count)
             {
                 m_4800MHzRefRequired = false;
 
