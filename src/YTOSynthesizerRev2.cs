@@ -304,7 +304,10 @@ namespace HADS
             AlignData.CalFiles.BasicCalFile YTOFMCOilNoise =
                 AlignData.AlignDataFactory.Instance.GetCalFile("YTOLOFMCoilAdjust") as AlignData.CalFiles.BasicCalFile;
 
-            YTOFMCOilNoise.SetValue((int)P2Consts.FMcoilDataIndex, noiseLevel, true);
+            if (YTOFMCOilNoise != null)
+            {
+                YTOFMCOilNoise.SetValue((int)P2Consts.FMcoilDataIndex, noiseLevel, true);
+            }
         }
 
         
