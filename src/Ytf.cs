@@ -1929,7 +1929,7 @@ namespace HADS
 					if (firstSegment)
 					{
 						packetTime = preselectorSegment.DataAcqSweepTime * 2;
-						delayAfterBurstInSec = (int)(preselectorSegment.PreSweepTime * 1000); // convert to MS
+						delayAfterBurstInSec = preselectorSegment.PreSweepTime;
 						firstSegment = false;																																		
 					}
 					else
@@ -2293,7 +2293,7 @@ namespace HADS
 					uint tmpStartFreqReg = ComputeFreqCount4Register(freq);
 					SweepRateReg = preselectorSegment.SweepRateRegister;
 					FreqReg = tmpStartFreqReg;
-					RFPreselStartFreq = tmpStartFreqReg;
+					RFPreselStartFreq = freq;
 				}
 				else
 				{
