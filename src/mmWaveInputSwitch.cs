@@ -58,7 +58,7 @@ namespace HADS
             {
                 // The latch is written only when the position changes; Init relies on m_sync to
                 // force the first write.
-                if (value != m_switchPosition)
+                if (m_sync || value != m_switchPosition)
                 {
                     SwitchLatch.Set((int)value);
                     m_switchPosition = value;
