@@ -95,10 +95,10 @@ namespace HADS.SigAcq
             // resize buffer
             for (int i = 0; i < numOfSigs; i++)
             {
-                if(m_Signals[i] != null)
+                if(m_Signals[i] != null && bucketConfig != null)
                 {
-                    // bucketConfig is used even when the cast above gave null, so a non-bucket
-                    // config fails here once any slot holds a signal.
+                    // bucketConfig is null for another config type, in which case the signals
+                    // keep their current size.
                     m_Signals[i].Resize(bucketConfig.AcquisitionPoints);
                 }
             }
