@@ -216,6 +216,12 @@ namespace HadsTests
                 config = new SacqBBIQConfig { AdcDitherMode = ADCDitherMode.ENUM_UNDEF };
                 Assert.True(generator.EarlyConfigure(config, new SacqBBIQResult()));
                 Assert.False(generator.LateConfigure(new AbortHandler()));
+
+                // So is a config with more channels than the result holds; the result's two are still clamped.
+                result = new SacqBBIQResult();
+                Assert.True(generator.EarlyConfigure(wide, result));
+                Assert.False(generator.LateConfigure(new AbortHandler()));
+                Assert.Equal(20e6, result.ReceiverChannelResultArray[1].SampleRate);
             }
             finally
             {
