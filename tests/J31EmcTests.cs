@@ -30,6 +30,8 @@ namespace HadsTests
                 // receiver up with, and the scans end at LateConfigure.
                 Assert.Equal(new[] { "done", "True" }, Run(hardwareManager, "@emcTdResult.SetDataBufferSize(@emcTdConfig)", Td + ".EarlyConfigure(@emcTdConfig,@emcTdResult)"));
                 Assert.Throws<Exception>(() => ((SacqT2EMCTimeDomainGenerator)hardwareManager.GetHardware(Td, null)).LateConfigure(abort));
+                // An IQ config that is no EMC config leaves the detector traces at their size.
+                Assert.Equal(new[] { "done", "32" }, Run(hardwareManager, "@emcTdResult.SetDataBufferSize(@alignIqConfig)", "@emcTdResult.Signals[0].NumberOfPoints"));
                 Assert.Equal(new[] { "done", "True" }, Run(hardwareManager, "@emcMsResult.SetDataBufferSize(@emcMsConfig)", Ms + ".EarlyConfigure(@emcMsConfig,@emcMsResult)"));
                 Assert.Throws<Exception>(() => ((SacqT2EMCMonitorSpectrumGenerator)hardwareManager.GetHardware(Ms, null)).LateConfigure(abort));
             }
