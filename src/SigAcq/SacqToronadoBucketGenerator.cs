@@ -1049,13 +1049,17 @@ namespace HADS.SigAcq {
       else if (true == m_Config.GateConfig.ExactNumberOfGates) {
         // Trigger outputs are turned off while CPU gate triggers fill the discarded buckets, so
         // those pulses do not appear at the outputs, and are then restored.
-        bool trigger1Out = m_ToronadoTriggerOutRouter.EnableTrigger1Out;
-        bool trigger2Out = m_ToronadoTriggerOutRouter.EnableTrigger2Out;
-        m_ToronadoTriggerOutRouter.EnableTrigger1Out = false;
-        m_ToronadoTriggerOutRouter.EnableTrigger2Out = false;
+        bool trigger1Out = (m_ToronadoTriggerOutRouter != null) && m_ToronadoTriggerOutRouter.EnableTrigger1Out;
+        bool trigger2Out = (m_ToronadoTriggerOutRouter != null) && m_ToronadoTriggerOutRouter.EnableTrigger2Out;
+        if (m_ToronadoTriggerOutRouter != null) {
+          m_ToronadoTriggerOutRouter.EnableTrigger1Out = false;
+          m_ToronadoTriggerOutRouter.EnableTrigger2Out = false;
+        }
         m_ToronadoGate.FillUpDiscardedBucketsWithCPUGateTrigger(m_Config, abortHandler);
-        m_ToronadoTriggerOutRouter.EnableTrigger1Out = trigger1Out;
-        m_ToronadoTriggerOutRouter.EnableTrigger2Out = trigger2Out;
+        if (m_ToronadoTriggerOutRouter != null) {
+          m_ToronadoTriggerOutRouter.EnableTrigger1Out = trigger1Out;
+          m_ToronadoTriggerOutRouter.EnableTrigger2Out = trigger2Out;
+        }
       }
 
       m_Config.TriggerConfig.SignalDelayedTriggerEvents();
