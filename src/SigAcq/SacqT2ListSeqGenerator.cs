@@ -905,6 +905,7 @@ namespace HADS.SigAcq
             for (int i = 0; i < numAcqs; i++)
             {
               var numPwrAccs = Math.Min(m_Config.Acquisitions[i].NumPowerAccumulations, m_Config.Acquisitions[i].PowerAccumulations.Length);
+              m_Result.Acquisitions[i].ADCOverRange = false;
               for (int j = 0; j < numPwrAccs; j++)
               {
                 var offset = 0.0;
