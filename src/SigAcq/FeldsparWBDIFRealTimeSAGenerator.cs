@@ -979,7 +979,7 @@ namespace HADS.SigAcq
                         m_RealTimeSAResult.CurrentResult = ResultType.OverflowHistogram;
                 }
 
-                    status = m_FeldsparWBDIFReceiver.GetData(0, ((Signal)m_RealTimeSAResult.OverflowHistogramSignal).NumberOfPoints,
+                    status &= m_FeldsparWBDIFReceiver.GetData(0, ((Signal)m_RealTimeSAResult.OverflowHistogramSignal).NumberOfPoints,
                                                              m_RealTimeSAResult, m_RxGainCompensation, abortHandler);
                     // The newest swap may still be filling, so only SwapNumber - 1 slices are
                     // reported complete, with a floor of 0.
@@ -1035,7 +1035,7 @@ namespace HADS.SigAcq
                     }
                     if (!m_RealTimeSAResult.SharedSpectrumSpectrogram)
                     {
-                        status = m_FeldsparWBDIFReceiver.GetData(1, 2048, m_RealTimeSAResult, m_RxGainCompensation, abortHandler);
+                        status &= m_FeldsparWBDIFReceiver.GetData(1, 2048, m_RealTimeSAResult, m_RxGainCompensation, abortHandler);
                     }
                 }
 
@@ -1056,7 +1056,7 @@ namespace HADS.SigAcq
                             m_RealTimeSAResult.MarkSpectrogram = false;
                         }
 
-                        status = m_FeldsparWBDIFReceiver.GetData(1, 2048, m_RealTimeSAResult, m_RxGainCompensation, abortHandler);
+                        status &= m_FeldsparWBDIFReceiver.GetData(1, 2048, m_RealTimeSAResult, m_RxGainCompensation, abortHandler);
                     }
 
                     if (SwapNumber <= 1)
@@ -1084,7 +1084,7 @@ namespace HADS.SigAcq
 
                     // This read sits outside the check for an active spectrogram, so PvT data is
                     // fetched even when only PvT is running.
-                    status = m_FeldsparWBDIFReceiver.GetData(1, 2048, m_RealTimeSAResult, m_RxGainCompensation, abortHandler);
+                    status &= m_FeldsparWBDIFReceiver.GetData(1, 2048, m_RealTimeSAResult, m_RxGainCompensation, abortHandler);
                     if (PvTSwapNumber <= 1)
                     {
                         m_RealTimeSAResult.SliceInfo[PowerVsTimeSliceIndex].MaxSliceAvailable = 0;
