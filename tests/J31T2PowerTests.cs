@@ -113,6 +113,11 @@ namespace HadsTests
                 Assert.Equal(result.SacqChannelResults[0].Power - 20.0, less.SacqChannelResults[0].Power, 2);
                 Assert.Equal(result.SacqChannelResults[1].Power - 20.0, less.SacqChannelResults[1].Power, 2);
                 Assert.Equal(0ul, Latch(hardwareManager, "T2AdcSelect"));
+
+                // The frequency function gives the peak's offset from the center in Hz: the 800
+                // count tone 2 MHz above.
+                SacqPowerChannelConfig peak = new SacqPowerChannelConfig(1e6, 2e6, PowerChannelFilterType.BoxCar, 0.22, PowerRequestFunction.Frequency);
+                Assert.Equal(2e6, Measure(hardwareManager, Config(IFTypes.DIF40, peak)).SacqChannelResults[0].FunctionValue, 3);
             }
             finally
             {
