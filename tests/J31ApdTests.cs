@@ -67,6 +67,15 @@ namespace HadsTests
                 Assert.Equal(0, receiver.Feldspar.OffsetOutA.I);
                 Assert.Equal(16, receiver.RxFpga.Meas0.IShift);
 
+                // A deep capture on channel 1 ends with channel 1's event (the abort, 2 s on,
+                // only ends a wait for another event).
+                ReceiverEvents channel1Done = (ReceiverEvents)0x20000000;
+                receiver.RaiseEvent(channel1Done);
+                AbortHandler abort = new AbortHandler();
+                bool aborted = false;
+                using (new System.Threading.Timer(_ => abort.getAbortEvent(ref aborted).Set(), null, 2000, System.Threading.Timeout.Infinite))
+                    Assert.True(((T2Receiver)hardwareManager.GetHardware("T2Receiver", null)).VerifyCaptureComplete(abort, channel1Done));
+
                 // Raw ADC (the IQ file's words as ADC words): shifted down by the 16 spare bits
                 // (arithmetic), two interleaved ADC channels of 100 MHz: 5 ns. Bit 0 of an even word
                 // is its over-range flag: 741455 (word 2) has it.
