@@ -79,6 +79,24 @@ namespace HadsTests
         }
 
         [Fact]
+        public void TheT2SweepTriggerGivesBackTheCardCageLineOfAStreamMark()
+        {
+            HardwareManager hardwareManager = TestHost.Start("hardware.T2.xml");
+            try
+            {
+                HADS.SigAcq.ToronadoTrigger trigger = Get<HADS.SigAcq.ToronadoTrigger>(hardwareManager, "ToronadoTrigger");
+                Assert.Equal(SharedCardCageTrigger.Gaz2Trig_1, trigger.SetupDifTriggerLine(TriggerSource.External1, 1.0));
+                trigger.ShutdownDifTriggerLine();
+                Assert.Equal(SharedCardCageTrigger.None, SharedTriggerManager.Instance.GetSCCTByUserName("ToronadoTrigger"));
+            }
+            finally
+            {
+                SharedTriggerManager.Instance.ReleaseSharedCardCageTriggerLine("ToronadoTrigger", SharedCardCageTrigger.Gaz2Trig_1);
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void WithBothLinesTakenTheOutputIsEnabledButNotRoutedAndItsGateStaysLentUntilOff()
         {
             HardwareManager hardwareManager = TestHost.Start();
