@@ -82,7 +82,7 @@ namespace HADS.SigAcq
 
             config.StaleDataCount =
                 readSizeAlignedBytes / (config.Channels * SizeOfPoint(config.AcqType))          // DMA Capture Size
-                - config.PreTriggerCount - config.PostTriggerCount - config.DiscardedCount;     // minus known points
+                - config.PreTriggerCount - config.PostTriggerCount - config.DiscardedCount - config.AdditionalPostTriggerCount;     // minus known points
 
             return captureOkay;
         }
