@@ -211,6 +211,35 @@ namespace HadsTests
         }
 
         [Fact]
+        public void TheIfResponseOfAPlainRowAndPowerAveragesBelowTheirCountAreComputed()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                // The example's IF bandwidth rows have align code 0: the response comes back.
+                ToronadoDigitalIf digitalIf = (ToronadoDigitalIf)hardwareManager.GetHardware("ToronadoDigitalIf", null);
+                var response = System.Threading.Tasks.Task.Run(() => digitalIf.PreviewIfBwMagResponsePoint(1e5, IfBwTypeSELECT.ifbwGAUSSIAN, 1, false, false, 1e4));
+                Assert.True(response.Wait(10000));
+                Assert.Equal(1.0, response.Result, 4);
+
+                // Sums with exponents 1, 2 and 3 over a count with exponent 2 step evenly (6.02 dB an
+                // exponent), also where the sum's exponent is below the count's.
+                int count = (2 << 23 | 0x400000) << 5;
+                int[] words = { (1 << 20 | 0x80000) << 5, count, (2 << 20 | 0x80000) << 5, count, (3 << 20 | 0x80000) << 5, count };
+                BucketSignal averages = new BucketSignal(3, null);
+                Assert.True(((ToronadoBucketCompensator)hardwareManager.GetHardware("ToronadoBucketCompensator", null)).ScaleAndCopy(
+                    new Agilent.Common.MemoryManager.ArraySegmentEx<int>(words, 0, words.Length), 0, 3, 2, averages, 0, 0,
+                    DetectorMode.AverageVoltageLinear, VBWAverageType.Power, 1));
+                double[] trace = Trace(averages);
+                Assert.Equal(new[] { 6.0206, 6.0206 }, new[] { trace[1] - trace[0], trace[2] - trace[1] }.Select(d => Math.Round(d, 4)));
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void WithoutATriggerTheAutoTriggerStartsTheSweepAndAnAbortEndsTheWait()
         {
             HardwareManager hardwareManager = TestHost.Start();
