@@ -71,6 +71,21 @@ namespace HadsTests
         }
 
         [Fact]
+        public void TheDigitalIfMemoryIsRefreshedEvery15Point625Microseconds()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                // 1406 clocks of the 90 MHz memory clock.
+                Assert.Equal(1406u, Latch(hardwareManager, "DifMemCtrlRefPeriod"));
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void AnSpdWithABadChecksumIsRejectedAndABlankOneMeansA256MegabyteModule()
         {
             HardwareManager hardwareManager = TestHost.Start();
