@@ -137,6 +137,28 @@ namespace HadsTests
         }
 
         [Fact]
+        public void AToronadoAdcSystemOnABusWithoutAControllerBinds()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                ToronadoAdcSystem adc = Build<ToronadoAdcSystem>(hardwareManager,
+                    "<ToronadoAdcSystem><Name>ToronadoAdcSystem_9A31</Name>" +
+                    "<InterruptsStatusLatch><Name>ToronadoAdcInterruptsStatus</Name></InterruptsStatusLatch>" +
+                    "<InterruptsEnableLatch><Name>ToronadoAdcInterruptsEnable</Name></InterruptsEnableLatch>" +
+                    "<InterruptsClearLatch><Name>ToronadoAdcInterruptsClear</Name></InterruptsClearLatch>" +
+                    "<ml_ILBctrlVersion><Name>ToronadoControlCodeVersion</Name></ml_ILBctrlVersion>" +
+                    "<ml_FaultDetLatch><Name>ToronadoAdcFaultDetEeprom</Name></ml_FaultDetLatch>" +
+                    "<ml_JTAGioPort><Name>ToronadoAdcJtagPort</Name></ml_JTAGioPort></ToronadoAdcSystem>");
+                Assert.Equal(0, adc.ProgramableControlCode);
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void DitherSetsTheGainDacOfItsModeAndAnUnsupportedModeTurnsItOff()
         {
             HardwareManager hardwareManager = TestHost.Start();
