@@ -141,6 +141,27 @@ namespace HadsTests
         }
 
         [Fact]
+        public void AnFpgaImageStoredBeforeARestartStillLoads()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            string slots = Path.Combine(PathModelOptions.Instance.Path, "FPGA");
+            try
+            {
+                ((T2FpgaControl)hardwareManager.GetHardware("T2Fpga", null)).StoreImage(Firmware("t2image.bin"), 1, "Demo");
+                hardwareManager.ShutdownHardware();
+                // The new start reads the slot index from disk before it loads the slot.
+                hardwareManager = TestHost.Start();
+                Assert.Equal(0, ((T2FpgaControl)hardwareManager.GetHardware("T2Fpga", null)).loadFpgaImage(1));
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+                if (Directory.Exists(slots))
+                    Directory.Delete(slots, true);
+            }
+        }
+
+        [Fact]
         public void APsocIsProgrammedFromAHexFileAndVerified()
         {
             HardwareManager hardwareManager = TestHost.Start();
