@@ -198,5 +198,25 @@ namespace HadsTests
                 hardwareManager.ShutdownHardware();
             }
         }
+
+        [Fact]
+        public void AT2TriggerOutTakenBackFromTheReceiverLeavesItsOutputPulsedAndUndriven()
+        {
+            HardwareManager hardwareManager = TestHost.Start("hardware.T2.xml");
+            try
+            {
+                T2TriggerOutRouter router = Get<T2TriggerOutRouter>(hardwareManager, "FeldsparT2TriggerOutRouter");
+                ReceiverTriggerRegister output = Get<ReceiverApiWrapper>(hardwareManager, "T2ReceiverApiWrapper").ReceiverApi.TriggerOutput[1];
+                router.Trigger2Out = TriggerOutType.Sweeping;
+                Assert.True(output.Level);
+                router.Trigger2Out = TriggerOutType.CpuTrig;
+                Assert.False(output.Level);
+                Assert.Equal(4096, output.Stretch);
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
     }
 }
