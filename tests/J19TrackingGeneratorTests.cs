@@ -141,5 +141,36 @@ namespace HadsTests
                 hardwareManager.ShutdownHardware();
             }
         }
+
+        [Fact]
+        public void AFixedPointBelowTheCalTableTakesItsFirstPointAndRFOffParksTheBandMuxes()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                // A fixed 500 kHz point, below the cal table's first point (1 MHz): -10 dBm lies
+                // half way between that point's limits (30000 and 20000).
+                Synthesizer synthesizer = (Synthesizer)hardwareManager.GetHardware("DoubleVCOSynthesizer_1C10", null);
+                synthesizer.TGState = true;
+                List<SweepSegmentInfo> segments = new List<SweepSegmentInfo> { new SweepSegmentInfo { StartFreq = 0.5e6, StopFreq = 0.5e6,
+                    NBuckets = 11, SweepTime = 0.001, BandBreakIndex = 0, LOMode = LOMode.Fast, InternalTGState = true, InternalTGRFOn = true } };
+                synthesizer.PreviewFullSweep(segments);
+                TestHost.Run(hardwareManager, s_Level);
+                TrackingGeneratorLite tg = (TrackingGeneratorLite)hardwareManager.GetHardware("TrackingGenerator", null);
+                tg.PreviewFullSweep(segments);
+                tg.InitializeFullSweep(segments);
+                Assert.Equal(25000ul, Latch(hardwareManager, "TGALCLevel"));
+                Assert.Equal(2ul, Latch(hardwareManager, "TGFirstLOBandSwitch"));
+
+                // RF off takes the PLL off its band: the band muxes go to 0.
+                tg.InternalTGRFOn = false;
+                Assert.Equal(0ul, Latch(hardwareManager, "TGFirstLOBandSwitch"));
+                Assert.Equal(0ul, Latch(hardwareManager, "TGPreselectSwitch"));
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
     }
 }
