@@ -220,5 +220,25 @@ namespace HadsTests
                 hardwareManager.ShutdownHardware();
             }
         }
+
+        [Fact]
+        public void ASlowNarrowTGSweepOnTheVCOSynthesizerSteps()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                // 10 Hz in 100 s: the FracN increment quantizes to zero, so the LO steps.
+                Synthesizer vco = (Synthesizer)hardwareManager.GetHardware("VCOSynthesizer_1B10", null);
+                vco.TGState = true;
+                SweepSegmentInfo segment = Segment(1e9, 1e9 + 10, 0, LOMode.SingleSlow);
+                segment.SweepTime = 100;
+                vco.PreviewFullSweep(new List<SweepSegmentInfo> { segment });
+                Assert.Equal(LOSweepMode.Stepped, ((LODataAcqSegment)segment.LOSegments[0]).SweepMode);
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
     }
 }
