@@ -175,6 +175,9 @@ namespace HadsTests
                 Assert.Equal((ulong)TriggerOutRouter.TrigOutputMux.IntSwp, Latch(hardwareManager, "DifTrgOutTriggerTwoOutMux"));
                 Assert.Equal(1ul, Latch(hardwareManager, "DifTrgOutTriggerTwoOutEnable"));
                 Assert.Equal(1ul, Latch(hardwareManager, "DifTrgOutTriggerTwoOutPolarity"));
+                manager.SetupTrigger2Out(Config(TriggerOutConfig.TriggerOutDataType.SweptBuckets, TriggerSource.InternalSweep, TriggerOutType.SweepArm, TriggerOutPolarity.Normal));
+                Assert.Equal((ulong)TriggerOutRouter.TrigOutputMux.SweepArm, Latch(hardwareManager, "DifTrgOutTriggerTwoOutMux"));
+                Assert.Equal(1ul, Latch(hardwareManager, "DifTrgOutTriggerTwoOutEnable"));
                 // A type the router does not know routes the sweep trigger input, switched off.
                 manager.SetupTrigger2Out(Config(TriggerOutConfig.TriggerOutDataType.SweptBuckets, TriggerSource.InternalSweep, TriggerOutType.Measuring, TriggerOutPolarity.Normal));
                 Assert.Equal((ulong)TriggerOutRouter.TrigOutputMux.SweepTrigInput, Latch(hardwareManager, "DifTrgOutTriggerTwoOutMux"));
