@@ -23,8 +23,8 @@ namespace HADS
             // constant term.
             if (!result[0])
             {
-                // Requires compensation to be on; otherwise the lookup returns null.
-                FixCorrections(GetBandCorrectionValues(MixFreqBandRouteSelectEnum.RFBand0, UserSweepTypeEnum.UseVirtualMixerSweep));
+                // Band 0's slot, read directly since the lookup returns null with compensation off.
+                FixCorrections(correctionValues[0]);
             }
 
             return result;
