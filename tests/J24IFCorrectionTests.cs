@@ -49,6 +49,25 @@ namespace HadsTests
         }
 
         [Fact]
+        public void APointAddedWhileCompensationIsOffIsIgnored()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                WidebandRFtoIFCompensator rfToIf = (WidebandRFtoIFCompensator)hardwareManager.GetHardware("FeldsparWDIFRFtoIFCompensator", null);
+                rfToIf.CompensationState = false;
+                rfToIf.AddNewCorrectionPoint(MixFreqBandRouteSelectEnum.UWBand1, 5.1e9, new double[] { 1.0 });
+                rfToIf.CompensationState = true;
+                Assert.True(rfToIf.Apply(5.1e9, MixFreqBandRouteSelectEnum.UWBand1, new ArraySegment<double>(Points)));
+                Assert.Equal(0.31, rfToIf.RfIfCorrection[2], 9);
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void ThePhaseCorrectionIsTheInterpolatedFilterResponseAndAReversedOneIsMirroredAndNegated()
         {
             HardwareManager hardwareManager = TestHost.Start();
