@@ -91,6 +91,10 @@ namespace HadsTests
                 Assert.True(high.MaximumSweepRate < 5e11);
                 Assert.Equal(high.MaximumSweepRate, yto.MaximumSweepRate(segments));
                 Assert.Equal(5e11, low.MaximumSweepRate);
+
+                // A dual-loop segment after a single-loop one switches the 4800 MHz reference on.
+                Run(yto, new List<SweepSegmentInfo> { Segment(1e9, 2e9, 0, LOMode.SingleSlow), Segment(5e9, 5e9, 1, LOMode.DualWide) });
+                Assert.Equal(1ul, Latch(hardwareManager, "Ref4800MHzToLOSwitch"));
             }
             finally
             {
