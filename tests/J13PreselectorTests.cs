@@ -93,6 +93,9 @@ namespace HadsTests
                 Assert.Equal(0ul, Latch(hardwareManager, "YtfSweepEnable"));
                 Assert.Equal((ulong)ytf.ComputeFreqCount4Register(5.00025e9), Latch(hardwareManager, "YtfFrequency"));
                 Assert.Equal(1ul, Latch(hardwareManager, "YtfBfcEnable"));
+                // A 1 MHz step tunes 1 MHz above the midpoint.
+                ytf.RFPreselFreqStep = 1e6;
+                Assert.Equal((ulong)(ytf.ComputeFreqCount4Register(5.00025e9) + ytf.ComputeFreqCount4Register(1e6)), Latch(hardwareManager, "YtfFrequency"));
 
                 // 200 MHz in 1 ms is 200 MHz/ms, above the 100 MHz/ms where the presweep backup
                 // starts: 0.001*5*200 + 0.5*5 + 0.05*200 + 1 = 14.5 MHz below the data start.
