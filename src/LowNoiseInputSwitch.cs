@@ -88,7 +88,9 @@ namespace HADS
             // SwitchPosition is set before LowNoisePreamp. The setter configures the switch box
             // using whatever preamp setting is current at that moment, so the explicit call below
             // is still needed.
+            m_sync = true;
             this.SwitchPosition = LowNoisePreampRoute.Rf;
+            m_sync = false;
             this.LowNoisePreamp = LowNoisePreampOnOff.Off;
 
             // setup the ULNP switch box
@@ -190,13 +192,13 @@ namespace HADS
                 return m_switchPosition;
             }
             // The switch box is set up on every assignment, even when the position does not
-            // change; only the latch write is skipped for an unchanged value.
+            // change; only the latch write is skipped for an unchanged value, unless m_sync forces it.
             set 
             {
                 // setup the ULNP switch box
                 SetupUlnpEMSwitchRoute();
 
-                if (value != m_switchPosition)
+                if (m_sync || value != m_switchPosition)
                 {
                     m_switchPosition = value;
                     // A route with no case, such as an unlisted integer, is stored but never
