@@ -30,6 +30,8 @@ namespace HadsTests
             HardwareManager hardwareManager = TestHost.Start();
             try
             {
+                // The start routes the low noise input switch to RF.
+                Assert.Equal(14ul, Latch(hardwareManager, "LowNoiseSwitch"));
                 // The start's sweep "hopram": band 0 with a three-entry hardware list (5 dB,
                 // attenuator bypass, preamp on), then microwave band 2 with the preamp on and no list.
                 TestHost.Run(hardwareManager, "FESignalRoute.PreviewFullSweep(@hopram)", "FESignalRoute.InitializeFullSweep(@hopram)", "FESignalRoute.SetupSweep(@hopram[0])");
