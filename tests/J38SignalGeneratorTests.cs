@@ -146,7 +146,10 @@ namespace HadsTests
                 // The last setpoint written: 2 GHz at -20 dBm (row 30.226, 0.332 of the way up).
                 Assert.Equal(3515ul, Latch(hardwareManager, "ALCRefDacLatch"));
                 Assert.Equal(SigGenReturnCode.Success, generator.ArmTrigger(null));
-                Assert.Equal(DmaThreadStatus.InCSMode, Get<SigGenDmaThread>(hardwareManager, "SigGenDmaThread").ThreadStatus);
+                // The DMA thread takes the start request on its own thread; the start call can
+                // return on the pulse of an earlier status event, before the thread took it.
+                SigGenDmaThread thread = Get<SigGenDmaThread>(hardwareManager, "SigGenDmaThread");
+                Assert.True(System.Threading.SpinWait.SpinUntil(() => thread.ThreadStatus == DmaThreadStatus.InCSMode, 5000));
             }
             finally
             {
