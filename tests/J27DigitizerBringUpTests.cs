@@ -275,6 +275,12 @@ namespace HadsTests
                 Assert.True(StatusReporter.Instance.GetSNSConnected());
                 Assert.Equal(3ul, Latch(hardwareManager, "T2AdcInterruptsClear"));
                 Assert.Equal(5ul, Latch(hardwareManager, "T2AdcInterruptsEnable"));
+                // A disconnect interrupt on its own (bit value 4) is handled too.
+                hardwareManager.GetLatch("T2AdcRealTimeStatus").Set((ushort)0);
+                hardwareManager.GetLatch("T2AdcInterruptsStatus").Set((ushort)4);
+                RaiseSrq(hardwareManager);
+                Assert.False(StatusReporter.Instance.GetSNSConnected());
+                Assert.Equal(3ul, Latch(hardwareManager, "T2AdcInterruptsEnable"));
             }
             finally
             {
