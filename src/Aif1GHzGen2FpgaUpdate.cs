@@ -71,17 +71,9 @@ namespace HADS
                 // Process data chunks
                 foreach (DataChunk chk in dataChunks)
                 {
-                    try
-                    {
-                        // Each chunk is written at its own parsed address. A failure on one chunk
-                        // stops the update and is passed to the caller.
-                        m_SpiConfEeprom.Set(chk.Data.Length, chk.Data, (Int32)chk.Address);
-                    }
-                    catch (Exception ex)
-                    {
-                        string msg = ex.Message;
-                        throw;
-                    }
+                    // Each chunk is written at its own parsed address. A failure on one chunk
+                    // stops the update and is passed to the caller.
+                    m_SpiConfEeprom.Set(chk.Data.Length, chk.Data, (Int32)chk.Address);
                 }
             }
         }

@@ -145,7 +145,7 @@ namespace HADS
             }
             else
             {
-                temp |= m_SRQnMask & (uint)(I_OVERLOAD_ON | I_OVERLOAD_OFF);     // Keep armed I edge
+                temp |= m_SRQnMask & (I_OVERLOAD_ON | I_OVERLOAD_OFF);     // Keep armed I edge
             }
 
             if ((SRQstatus & Q_OVERLOAD_ON) != 0)
@@ -161,7 +161,7 @@ namespace HADS
             }
             else
             {
-                temp |= m_SRQnMask & (uint)(Q_OVERLOAD_ON | Q_OVERLOAD_OFF);     // Keep armed Q edge
+                temp |= m_SRQnMask & (Q_OVERLOAD_ON | Q_OVERLOAD_OFF);     // Keep armed Q edge
             }
 
             // Process the I and Q input overloads.

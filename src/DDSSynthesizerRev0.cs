@@ -914,16 +914,11 @@ namespace HADS
                     m_YTOPretuneOffset = sm_DefaultYTOPretuneOffset;
                     results[0] = -3;
                 }
-                else
-                {
-                    results[0] = 1;
-                }
                 PhysicsTrace.Trace(TraceEventType.Critical, msg.ToString());
             }
-            else
+            // A passing alignment is marked whether or not verbose tracing took the branch above.
+            if (success)
             {
-                // A passing alignment with verbose tracing off is marked here; with verbose on,
-                // the branch above marks it.
                 results[0] = 1;
             }
 

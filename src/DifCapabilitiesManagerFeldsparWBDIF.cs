@@ -293,7 +293,6 @@ namespace HADS
                     diffExtended.MinIFBw = 1;
                     // The copied sample rate is already doubled in doubler mode, so it is kept
                     // as copied.
-                    diffExtended.MaxSampleRate = diff.MaxSampleRate;
                 }
             }
             // A chirp container is only added for B160 with both B1X and B1Y and a bound chirp
@@ -313,7 +312,6 @@ namespace HADS
                 {
                     diffChirp.MaxIFBw *= 2;
                     diffChirp.MinIFBw = 1;
-                    diffChirp.MaxSampleRate = diff.MaxSampleRate;
                 }
             }
         }
