@@ -1157,7 +1157,7 @@ namespace HADS
 
             // corrKey is assigned only inside the loop when bands.Count == 1. With a single band
             // it is therefore non-null here, as exceptions raised in the loop are rethrown.
-            if (bands.Count == 1 && corrKey != null)
+            if (bands.Count == 1)
             {
                 // Check is Hash table is too large.
                 if (m_FlatnessCorrectionsHT.Count >= FreqRespCompensator.MaxNumFlatnessVecton)

@@ -109,17 +109,21 @@ namespace HADS
                     AlignDataFactory.Instance.GetCalFile("HWCapabilities") as HwCapabilitiesCalFile;
 
                 HwCapabilitiesCalFile.HwCapabilitiesRow hwCapRow = null;
-                // hwCapRow stays null when the cal file or its row is missing, and the option loop
-                // below is then skipped.
+                // When the cal file or its row is missing there is no row to update, so Init stops
+                // here.
                 if (hwCapFile != null && hwCapFile.GetRow().RowFound)
                 {
                     hwCapRow = hwCapFile.GetRow();
+                }
+                else
+                {
+                    return;
                 }
 
                 // Each option only raises a maximum, never lowers it, so the order of options in
                 // the list does not matter for the Max fields. For example, with B25 mapped to 25
                 // and B40 to 40, MaxIFBW ends as 40 whichever comes first.
-                for (int i=0; hwCapRow != null && i < m_Options.Length; i++)
+                for (int i=0; i < m_Options.Length; i++)
                 {
                     if (m_OptionKeys.ContainsKey(m_Options[i].ToString()))
                     {
@@ -229,10 +233,7 @@ namespace HADS
                 }
                 // Writes the changed row back so later readers of the HWCapabilities file see the
                 // option-driven limits.
-                if (hwCapRow != null)
-                {
-                    hwCapFile.SetRow(hwCapRow);
-                }
+                hwCapFile.SetRow(hwCapRow);
             }
         }
 

@@ -393,27 +393,27 @@ namespace HADS
 
          // The band name decides whether the radiated or conducted adjustment temperature applies.
          // A band name containing neither returns 255 without a temperature correction.
-         if (bandpath.IndexOf("Radiated", StringComparison.OrdinalIgnoreCase) >= 0 && rfPort == InputPortSelectEnum.RFInput1)
+         if (bandpath.Contains("Radiated", StringComparison.OrdinalIgnoreCase) && rfPort == InputPortSelectEnum.RFInput1)
          {
             tempOffset = m_Rf1RadiatedTempAtTimeOfOverloadAdjustmentInDegC;
          }
-         else if (bandpath.IndexOf("Radiated", StringComparison.OrdinalIgnoreCase) >= 0 && rfPort == InputPortSelectEnum.RFInput2 && m_Rf2OverloadDataValid)
+         else if (bandpath.Contains("Radiated", StringComparison.OrdinalIgnoreCase) && rfPort == InputPortSelectEnum.RFInput2 && m_Rf2OverloadDataValid)
          {
             tempOffset = m_Rf2RadiatedTempAtTimeOfOverloadAdjustmentInDegC;
          }
-         else if (bandpath.IndexOf("Radiated", StringComparison.OrdinalIgnoreCase) >= 0 && rfPort == InputPortSelectEnum.RFInput2 && !m_Rf2OverloadDataValid)
+         else if (bandpath.Contains("Radiated", StringComparison.OrdinalIgnoreCase) && rfPort == InputPortSelectEnum.RFInput2 && !m_Rf2OverloadDataValid)
          {
             tempOffset = m_Rf1RadiatedTempAtTimeOfOverloadAdjustmentInDegC;
          }
-         else if (bandpath.IndexOf("Conducted", StringComparison.OrdinalIgnoreCase) >= 0 && rfPort == InputPortSelectEnum.RFInput1)
+         else if (bandpath.Contains("Conducted", StringComparison.OrdinalIgnoreCase) && rfPort == InputPortSelectEnum.RFInput1)
          {
             tempOffset = m_Rf1ConductedTempAtTimeOfOverloadAdjustmentInDegC;
          }
-         else if (bandpath.IndexOf("Conducted", StringComparison.OrdinalIgnoreCase) >= 0 && rfPort == InputPortSelectEnum.RFInput2 && m_Rf2OverloadDataValid)
+         else if (bandpath.Contains("Conducted", StringComparison.OrdinalIgnoreCase) && rfPort == InputPortSelectEnum.RFInput2 && m_Rf2OverloadDataValid)
          {
             tempOffset = m_Rf2ConductedTempAtTimeOfOverloadAdjustmentInDegC;
          }
-         else if (bandpath.IndexOf("Conducted", StringComparison.OrdinalIgnoreCase) >= 0 && rfPort == InputPortSelectEnum.RFInput2 && !m_Rf2OverloadDataValid)
+         else if (bandpath.Contains("Conducted", StringComparison.OrdinalIgnoreCase) && rfPort == InputPortSelectEnum.RFInput2 && !m_Rf2OverloadDataValid)
          {
             tempOffset = m_Rf1ConductedTempAtTimeOfOverloadAdjustmentInDegC;
          }
