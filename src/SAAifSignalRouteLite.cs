@@ -365,9 +365,9 @@ namespace HADS
 			if (null != calFile) { calFile.ItemChanged += new BasicCalFile.ItemChangedEventHandler(AnalogIfPathRFBurstTriggerDelaysRowChanged); }
 
 			// The hardware lookups use "as", so a missing or mistyped element leaves the field
-			// null rather than throwing. SetAifVarGainDac checks m_AifVarGain for null; other
-			// members such as m_AdcDither and m_AntiAliasingFilterSwitch are used without a null
-			// check.
+			// null rather than throwing. SetAifVarGainDac checks m_AifVarGain for null and
+			// SetupIFSignalPath m_AdcDither; other members such as m_AntiAliasingFilterSwitch are
+			// used without a null check.
 			IFFilterLatch.Bind(hwMgr);
 			m_AntiAliasingFilterSwitch = hwMgr.GetHardware("AntiAliasingFilterSwitch") as BasicSwitch;
 			m_AifVarAtten = hwMgr.GetHardware("AifVarAttenuator") as Gain;

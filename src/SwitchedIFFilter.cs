@@ -385,8 +385,8 @@ namespace HADS
             // The preamp-off table is reloaded when the RAM holds something else, or when a
             // calibration change has marked it stale (imNeedsUpdate). Otherwise the RAM contents
             // are kept, which avoids rewriting more than 500 entries for every segment.
-            if ((segmentInfo.PreAmpModeSetting == 0 && this.whatsLoaded != m_WhatsInRamEnum.PAOFF)
-                || (segmentInfo.PreAmpModeSetting == 0 && imNeedsUpdate && this.whatsLoaded == m_WhatsInRamEnum.PAOFF))
+            if (segmentInfo.PreAmpModeSetting == 0
+                && (this.whatsLoaded != m_WhatsInRamEnum.PAOFF || imNeedsUpdate))
             {
                 loadIandQDacRams(m_IDacPreAmpOffValues, m_QDacPreAmpOffValues);
                 // Only entry 1 of the 13-entry compensation table drives CompADac. Row 0 is never

@@ -25,7 +25,7 @@ namespace HADS.SigAcq
             base.Init();
 
             // This keeps the base result unless the DAC is missing; a missing DAC clears m_ValidHardware.
-            if (m_ValidHardware && m_Aif1GHzExternalTriggerLevelDac == null)
+            if (m_Aif1GHzExternalTriggerLevelDac == null)
             {
                 m_ValidHardware = false;
             }

@@ -81,17 +81,9 @@ namespace HADS.SigAcq
 
             foreach (DataChunk chunk in dataChunks)
             {
-                try
-                {
-                    // Each contiguous run of data records is written as one block at its absolute
-                    // start address.
-                    ml_FpgaUpdateAddress.Set(chunk.Data.Length, chunk.Data, (int)chunk.Address);
-                }
-                catch (Exception e)
-                {
-                    e.Message.ToString();
-                    throw;
-                }
+                // Each contiguous run of data records is written as one block at its absolute
+                // start address.
+                ml_FpgaUpdateAddress.Set(chunk.Data.Length, chunk.Data, (int)chunk.Address);
             }
         }
 

@@ -246,14 +246,12 @@ namespace HADS.SigAcq
             ReadSpdData(SpdBytes, spdData);
 
             // A blank SPD, meaning the checksum, CAS latency and bank bytes are all zero, is taken
-            // to be a 256 MB module. The early return skips the timing latches, but
+            // to be a 256 MB module. The timing latches are skipped, but
             // MaxSamplesAllowedByMemory is still computed from the default size.
             if ((spdData[SpdChecksumByte] == 0) && (spdData[CASLatencyByte] == 0) && (spdData[BankBitsByte] == 0))
             {
                 // set our size to the default 256MB size
                 m_SdRamSizeInMegaBytes = 256;
-                m_MaxSamplesAllowedByMemory = (AvailableMemoryInMegaBytes / (2*BytesPerNumber)) * OneMegaByte;
-                return;
             }
             else
             {

@@ -409,7 +409,7 @@ namespace HADS.SigAcq
 
       // The result is in log2 units: exponent difference plus mantissa ratio, minus the fixed 19
       // shift, times scale and 2^27.
-      average = ((double)sumExponent - (double)countExponent + MathFunctions.logTwo(sumMantissa/countMantissa) - sm_MantissaShiftLinear)
+      average = ((double)sumExponent - countExponent + MathFunctions.logTwo(sumMantissa/countMantissa) - sm_MantissaShiftLinear)
           * scale * sm_TwoToTheTwentySeventh;
 
       return average;
