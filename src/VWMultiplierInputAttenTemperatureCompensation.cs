@@ -405,7 +405,6 @@ namespace HADS
         {
             if (m_CalFile == null)
             {
-                m_TempCompCurves.Clear();
                 return;
             }
 

@@ -88,6 +88,21 @@ namespace HadsTests
                 Assert.Equal(new ulong[] { 0, 1295000 }, Elements("TGClockTotal", 2));
                 Assert.Equal(25740ul, Elements("TGALCStart", 2)[1]);
                 Assert.Equal(1ul, Elements("TGSegmentCounter", 2)[1]);
+
+                // A fixed 500 kHz point, below the cal table's first point (1 MHz): -10 dBm lies
+                // half way between that point's limits (30000 and 20000).
+                segments = new List<SweepSegmentInfo> { new SweepSegmentInfo { StartFreq = 0.5e6, StopFreq = 0.5e6,
+                    NBuckets = 11, SweepTime = 0.001, BandBreakIndex = 0, LOMode = LOMode.Fast, InternalTGState = true, InternalTGRFOn = true } };
+                synthesizer.PreviewFullSweep(segments);
+                tg.PreviewFullSweep(segments);
+                tg.InitializeFullSweep(segments);
+                Assert.Equal(25000ul, Latch(hardwareManager, "TGALCLevel"));
+                Assert.Equal(2ul, Latch(hardwareManager, "TGFirstLOBandSwitch"));
+
+                // RF off takes the PLL off its band: the band muxes go to 0.
+                tg.InternalTGRFOn = false;
+                Assert.Equal(0ul, Latch(hardwareManager, "TGFirstLOBandSwitch"));
+                Assert.Equal(0ul, Latch(hardwareManager, "TGPreselectSwitch"));
             }
             finally
             {
@@ -135,37 +150,6 @@ namespace HadsTests
                 Assert.Equal(1500.0, tg.CheckNPINeed2LOLevel);
                 Assert.Equal(1700.0, tg.CheckNPINeedALCLevel);
                 Assert.Equal(new double[] { -40, -25, -10, 0 }, tg.CalculateAttenuatorCapability());
-            }
-            finally
-            {
-                hardwareManager.ShutdownHardware();
-            }
-        }
-
-        [Fact]
-        public void AFixedPointBelowTheCalTableTakesItsFirstPointAndRFOffParksTheBandMuxes()
-        {
-            HardwareManager hardwareManager = TestHost.Start();
-            try
-            {
-                // A fixed 500 kHz point, below the cal table's first point (1 MHz): -10 dBm lies
-                // half way between that point's limits (30000 and 20000).
-                Synthesizer synthesizer = (Synthesizer)hardwareManager.GetHardware("DoubleVCOSynthesizer_1C10", null);
-                synthesizer.TGState = true;
-                List<SweepSegmentInfo> segments = new List<SweepSegmentInfo> { new SweepSegmentInfo { StartFreq = 0.5e6, StopFreq = 0.5e6,
-                    NBuckets = 11, SweepTime = 0.001, BandBreakIndex = 0, LOMode = LOMode.Fast, InternalTGState = true, InternalTGRFOn = true } };
-                synthesizer.PreviewFullSweep(segments);
-                TestHost.Run(hardwareManager, s_Level);
-                TrackingGeneratorLite tg = (TrackingGeneratorLite)hardwareManager.GetHardware("TrackingGenerator", null);
-                tg.PreviewFullSweep(segments);
-                tg.InitializeFullSweep(segments);
-                Assert.Equal(25000ul, Latch(hardwareManager, "TGALCLevel"));
-                Assert.Equal(2ul, Latch(hardwareManager, "TGFirstLOBandSwitch"));
-
-                // RF off takes the PLL off its band: the band muxes go to 0.
-                tg.InternalTGRFOn = false;
-                Assert.Equal(0ul, Latch(hardwareManager, "TGFirstLOBandSwitch"));
-                Assert.Equal(0ul, Latch(hardwareManager, "TGPreselectSwitch"));
             }
             finally
             {

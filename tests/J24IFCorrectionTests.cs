@@ -41,21 +41,8 @@ namespace HadsTests
                 rfToIf.CompensationState = false;
                 receiver.ApplyFlatness(0, false);
                 Assert.Equal(0.0, receiver.FinalFlatness[2]);
-            }
-            finally
-            {
-                hardwareManager.ShutdownHardware();
-            }
-        }
 
-        [Fact]
-        public void APointAddedWhileCompensationIsOffIsIgnored()
-        {
-            HardwareManager hardwareManager = TestHost.Start();
-            try
-            {
-                WidebandRFtoIFCompensator rfToIf = (WidebandRFtoIFCompensator)hardwareManager.GetHardware("FeldsparWDIFRFtoIFCompensator", null);
-                rfToIf.CompensationState = false;
+                // A point added while compensation is off is ignored.
                 rfToIf.AddNewCorrectionPoint(MixFreqBandRouteSelectEnum.UWBand1, 5.1e9, new double[] { 1.0 });
                 rfToIf.CompensationState = true;
                 Assert.True(rfToIf.Apply(5.1e9, MixFreqBandRouteSelectEnum.UWBand1, new ArraySegment<double>(Points)));

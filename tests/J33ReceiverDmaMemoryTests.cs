@@ -51,6 +51,8 @@ namespace HadsTests
                 Assert.Equal(2048ul, memory.AvailableMemoryInMegaBytes);
                 Assert.Equal(new uint[] { 9, 12, 26, 1562, 5, 28, 8, 3, 1 },
                     new[] { "tRAS", "tRC", "tRFC", "RefPeriod", "CASlat", "tXSNR", "tFAW", "RTT", "SetupEnable" }.Select(n => Latch(hardwareManager, "WBDIFMemCtrl" + n)));
+                // The digital IF memory is refreshed every 15.625 us: 1406 clocks of the 90 MHz memory clock.
+                Assert.Equal(1406u, Latch(hardwareManager, "DifMemCtrlRefPeriod"));
 
                 FeldsparWBDIFReceiver receiver = (FeldsparWBDIFReceiver)hardwareManager.GetHardware("FeldsparWBDIFReceiver", null);
                 SacqIQConfig config = new SacqIQConfig { AcquisitionPoints = 4096, IfBw = 40e6 };
@@ -63,21 +65,6 @@ namespace HadsTests
                 int[] samples = new int[4];
                 receiver.ReceiverApi.DevicePort.Read(Port.BuildTarget(1, 2, 0), 4, samples);
                 Assert.Equal(new[] { 0x00007FFF, 0x7FFF0000, 0x00008001, unchecked((int)0x80010000) }, samples);
-            }
-            finally
-            {
-                hardwareManager.ShutdownHardware();
-            }
-        }
-
-        [Fact]
-        public void TheDigitalIfMemoryIsRefreshedEvery15Point625Microseconds()
-        {
-            HardwareManager hardwareManager = TestHost.Start();
-            try
-            {
-                // 1406 clocks of the 90 MHz memory clock.
-                Assert.Equal(1406u, Latch(hardwareManager, "DifMemCtrlRefPeriod"));
             }
             finally
             {

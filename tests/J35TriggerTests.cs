@@ -102,6 +102,8 @@ namespace HadsTests
                 Assert.Equal(SharedCardCageTrigger.Gaz2Trig_1, manager.GetSCCTByUserName("J35A"));
                 manager.ReleaseSharedCardCageTriggerLine("J35A", a);
                 Assert.Equal(SharedCardCageTrigger.None, manager.GetSCCTByUserName("J35A"));
+                // Asking again, the owner of the second line keeps it; the freed first line goes to the next user.
+                Assert.Equal(SharedCardCageTrigger.Gaz2Trig_2, manager.RequestSharedCardCageTriggerLine("J35B"));
                 Assert.Equal(SharedCardCageTrigger.Gaz2Trig_1, manager.RequestSharedCardCageTriggerLine("J35C"));
 
                 ExtTrigOutGate arm = manager.RequestExtTrigOutGate("J35A");
@@ -110,47 +112,20 @@ namespace HadsTests
                 Assert.Equal(ExtTrigOutGate.None, manager.RequestExtTrigOutGate("J35C"));
                 manager.ReleaseExtTrigOutGate("J35B", arm);
                 Assert.Equal(ExtTrigOutGate.None, manager.RequestExtTrigOutGate("J35C"));
-            }
-            finally
-            {
-                ReleaseAll(manager);
-            }
-        }
-
-        private static void ReleaseAll(SharedTriggerManager manager)
-        {
-            foreach (string user in new[] { "J35A", "J35B", "J35C" })
-            {
-                manager.ReleaseSharedCardCageTriggerLine(user, SharedCardCageTrigger.Gaz2Trig_1);
-                manager.ReleaseSharedCardCageTriggerLine(user, SharedCardCageTrigger.Gaz2Trig_2);
-                manager.ReleaseExtTrigOutGate(user, ExtTrigOutGate.ExtArmGate);
-                manager.ReleaseExtTrigOutGate(user, ExtTrigOutGate.ExtTrigGate);
-            }
-        }
-
-        [Fact]
-        public void AnOwnerOfTheSecondLineOrGateAskingAgainKeepsItAndLeavesTheFirstFree()
-        {
-            SharedTriggerManager manager = SharedTriggerManager.Instance;
-            try
-            {
-                // J35B holds line 2 and the trigger gate; J35A gives back line 1 and the arm gate.
-                SharedCardCageTrigger a = manager.RequestSharedCardCageTriggerLine("J35A");
-                Assert.Equal(SharedCardCageTrigger.Gaz2Trig_2, manager.RequestSharedCardCageTriggerLine("J35B"));
-                manager.ReleaseSharedCardCageTriggerLine("J35A", a);
-                ExtTrigOutGate arm = manager.RequestExtTrigOutGate("J35A");
-                Assert.Equal(ExtTrigOutGate.ExtTrigGate, manager.RequestExtTrigOutGate("J35B"));
+                // The same for the gates.
                 manager.ReleaseExtTrigOutGate("J35A", arm);
-
-                // Asking again, J35B keeps what it holds; the freed line and gate go to the next user.
-                Assert.Equal(SharedCardCageTrigger.Gaz2Trig_2, manager.RequestSharedCardCageTriggerLine("J35B"));
-                Assert.Equal(SharedCardCageTrigger.Gaz2Trig_1, manager.RequestSharedCardCageTriggerLine("J35C"));
                 Assert.Equal(ExtTrigOutGate.ExtTrigGate, manager.RequestExtTrigOutGate("J35B"));
                 Assert.Equal(ExtTrigOutGate.ExtArmGate, manager.RequestExtTrigOutGate("J35C"));
             }
             finally
             {
-                ReleaseAll(manager);
+                foreach (string user in new[] { "J35A", "J35B", "J35C" })
+                {
+                    manager.ReleaseSharedCardCageTriggerLine(user, SharedCardCageTrigger.Gaz2Trig_1);
+                    manager.ReleaseSharedCardCageTriggerLine(user, SharedCardCageTrigger.Gaz2Trig_2);
+                    manager.ReleaseExtTrigOutGate(user, ExtTrigOutGate.ExtArmGate);
+                    manager.ReleaseExtTrigOutGate(user, ExtTrigOutGate.ExtTrigGate);
+                }
             }
         }
 
