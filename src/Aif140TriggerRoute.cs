@@ -53,18 +53,18 @@ namespace HADS
 			    case SharedCardCageTrigger.Off:
 	                // Off drops the mark mux before disabling the trigger; the A and B cases
 	                // select and enable the trigger before raising the mark mux.
-	                m_Fpga.MarkMux = (int)0;
-				    ml_TrigEnable.Set((int)0);
+	                m_Fpga.MarkMux = 0;
+				    ml_TrigEnable.Set(0);
 				    break;
 			    case SharedCardCageTrigger.Trigger_A:
-				    ml_TrigSelect.Set((int)0);
-				    ml_TrigEnable.Set((int)1);
-	                m_Fpga.MarkMux = (int)1;
+				    ml_TrigSelect.Set(0);
+				    ml_TrigEnable.Set(1);
+	                m_Fpga.MarkMux = 1;
 				    break;
 			    case SharedCardCageTrigger.Trigger_B:
-				    ml_TrigSelect.Set((int)1);
-				    ml_TrigEnable.Set((int)1);
-	                m_Fpga.MarkMux = (int)1;
+				    ml_TrigSelect.Set(1);
+				    ml_TrigEnable.Set(1);
+	                m_Fpga.MarkMux = 1;
 				    break;
 			    default:
 				    break;

@@ -290,29 +290,29 @@ namespace HADS
             // to 550 gives 8, up to 1100 gives 4, up to 2200 gives 2, and up to 4400 gives 1.
             if ((frequency >= CW_GENERATOR_MIN_FREQ_MHZ) && (frequency < (2.0 * CW_GENERATOR_MIN_FREQ_MHZ)))
             {
-                a = (ushort)(16);
+                a = 16;
             }
             else if ((frequency >= (2.0 * CW_GENERATOR_MIN_FREQ_MHZ)) && (frequency < (2.0 * CW_GENERATOR_MIN_FREQ_MHZ * 2)))
             {
-                a = (ushort)(8);
+                a = 8;
             }
             else if ((frequency >= (2.0 * CW_GENERATOR_MIN_FREQ_MHZ * 2)) && (frequency < (2.0 * CW_GENERATOR_MIN_FREQ_MHZ * 4)))
             {
-                a = (ushort)(4);
+                a = 4;
             }
             else if ((frequency >= (2.0 * CW_GENERATOR_MIN_FREQ_MHZ * 4)) && (frequency < (2.0 * CW_GENERATOR_MIN_FREQ_MHZ * 8)))
             {
-                a = (ushort)(2);
+                a = 2;
             }
             else if ((frequency >= (2.0 * CW_GENERATOR_MIN_FREQ_MHZ * 8)) && (frequency <= CW_GENERATOR_MAX_FREQ_MHZ))
             {
-                a = (ushort)(1);
+                a = 1;
             }
             else
             {
                 // Not reached after clamping, because the bands above cover the full range
                 // including 4400 MHz.
-                a = (ushort)(4);
+                a = 4;
             }
         
             // Calculate frequency divider values

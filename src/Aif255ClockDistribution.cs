@@ -1400,10 +1400,10 @@ namespace HADS
             {
                 // Each read goes through the retrying helper, so a bad link can take up to about
                 // 2.5 s per register, with eight outputs and two registers each.
-                clockStatus.AD9510ClockOutputLevels[i] = (byte) GetAD9510ClockOutputLevel(i);
-                clockStatus.AD9510ClockDividerValues[i] = (byte) GetAD9510DividerCycleControl(i);
+                clockStatus.AD9510ClockOutputLevels[i] = GetAD9510ClockOutputLevel(i);
+                clockStatus.AD9510ClockDividerValues[i] = GetAD9510DividerCycleControl(i);
             }
-            clockStatus.AD9510ClockControl = (byte)AD9510ClockControl;
+            clockStatus.AD9510ClockControl = AD9510ClockControl;
 
             // V6Locked uses the same bit test as VerifyClockSource, but no error is reported here.
             if ((m_Aif255Diagnostics.V6ClockStatus & V6_LOCKED_TO_CLK_SRC) == V6_LOCKED_TO_CLK_SRC)

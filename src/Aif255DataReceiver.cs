@@ -289,7 +289,7 @@ namespace HADS
         {
             get
             {
-                byte data = (byte)0;
+                byte data = 0;
 
                 if (!ml_DspMarkerEn.Get(ref data))
                 {
@@ -1427,23 +1427,23 @@ namespace HADS
 
             //Port 0:
             byte[] temp = ReadDebugRegister(5);
-            retVal[11] = (int)(temp[3] * 256 + temp[2]);
-            retVal[10] = (int)(temp[1] * 256 + temp[0]);
+            retVal[11] = temp[3] * 256 + temp[2];
+            retVal[10] = temp[1] * 256 + temp[0];
             temp = ReadDebugRegister(4);
-            retVal[9] = (int)(temp[3] * 256 + temp[2]);
-            retVal[8] = (int)(temp[1] * 256 + temp[0]);
+            retVal[9] = temp[3] * 256 + temp[2];
+            retVal[8] = temp[1] * 256 + temp[0];
             temp = ReadDebugRegister(3);
-            retVal[7] = (int)(temp[3] * 256 + temp[2]);
-            retVal[6] = (int)(temp[1] * 256 + temp[0]);
+            retVal[7] = temp[3] * 256 + temp[2];
+            retVal[6] = temp[1] * 256 + temp[0];
             temp = ReadDebugRegister(2);
-            retVal[5] = (int)(temp[3] * 256 + temp[2]);
-            retVal[4] = (int)(temp[1] * 256 + temp[0]);
+            retVal[5] = temp[3] * 256 + temp[2];
+            retVal[4] = temp[1] * 256 + temp[0];
             temp = ReadDebugRegister(1);
-            retVal[3] = (int)(temp[3] * 256 + temp[2]);
-            retVal[2] = (int)(temp[1] * 256 + temp[0]);
+            retVal[3] = temp[3] * 256 + temp[2];
+            retVal[2] = temp[1] * 256 + temp[0];
             temp = ReadDebugRegister(0);
-            retVal[1] = (int)(temp[3] * 256 + temp[2]);
-            retVal[0] = (int)(temp[1] * 256 + temp[0]);
+            retVal[1] = temp[3] * 256 + temp[2];
+            retVal[0] = temp[1] * 256 + temp[0];
 
             return retVal;
         }
@@ -1622,7 +1622,7 @@ namespace HADS
             }
             // Bits 2 to 7 hold a 6-bit code, 0 to 63. Codes 1 to 3 have text, 0 means no error,
             // and anything above 3 is reported as undefined.
-            uint portErrCode = (uint)((m_CurrentStatus.port1Status & 0x000000FC) >> 2);
+            uint portErrCode = (m_CurrentStatus.port1Status & 0x000000FC) >> 2;
             int portErr = System.Convert.ToInt32(portErrCode);
             if (portErr == 1)
             {
@@ -1711,7 +1711,7 @@ namespace HADS
                 m_CurrentStatus.port0Fail = true;
                 m_CurrentStatus.errorStringPort0 += " Port Watchdog Timeout Occurred: 1 \r\n"  ;
             }
-            uint portErrCode = (uint)((m_CurrentStatus.port0Status & 0x000000FC) >> 2);
+            uint portErrCode = (m_CurrentStatus.port0Status & 0x000000FC) >> 2;
             int portErr = System.Convert.ToInt32(portErrCode);
             if (portErr == 1)
             {
@@ -2317,7 +2317,7 @@ namespace HADS
             temp *= 5;
             DspMemorySize = temp;
 
-            returnedSize = (uint)outputSamps;
+            returnedSize = outputSamps;
 
             return returnedSize;
         }

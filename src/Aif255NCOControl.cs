@@ -187,15 +187,15 @@ namespace HADS
                     // Eight channels run in parallel. Each advances by 8 phase steps per clock,
                     // and channel k starts k steps ahead, so together they form one continuous
                     // sequence. The products wrap modulo 2^32 like the 32-bit phase accumulator.
-                    ml_PhaseIncrement.Set((uint)(phase*8));
+                    ml_PhaseIncrement.Set(phase*8);
                     ml_Channel0Offset.Set(0);
                     ml_Channel1Offset.Set(phase);
-                    ml_Channel2Offset.Set((uint)(phase*2));
-                    ml_Channel3Offset.Set((uint)(phase*3));
-                    ml_Channel4Offset.Set((uint)(phase*4));
-                    ml_Channel5Offset.Set((uint)(phase*5));
-                    ml_Channel6Offset.Set((uint)(phase*6));
-                    ml_Channel7Offset.Set((uint)(phase*7));
+                    ml_Channel2Offset.Set(phase*2);
+                    ml_Channel3Offset.Set(phase*3);
+                    ml_Channel4Offset.Set(phase*4);
+                    ml_Channel5Offset.Set(phase*5);
+                    ml_Channel6Offset.Set(phase*6);
+                    ml_Channel7Offset.Set(phase*7);
                     // Load then reset applies the new increment and offsets together.
                     ml_Load.Set(1);
                     ml_Reset.Set(1);

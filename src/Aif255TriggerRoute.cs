@@ -90,7 +90,7 @@ namespace HADS
                 // 67; other revisions keep their latch file default.
                 if (ml_CodeRevision.Get(ref readValue) && readValue == 67)
                 {
-                    ml_HardwareConfiguration.Set((int)0X51F801);
+                    ml_HardwareConfiguration.Set(0X51F801);
                 }
             }
         }

@@ -18,8 +18,8 @@ namespace HADS
         /// </summary>
         public AifStepGain()
         {
-            InitValueMap(0, (int)0, true);
-            InitValueMap(10.0, (int)1, true);
+            InitValueMap(0, 0, true);
+            InitValueMap(10.0, 1, true);
             MinValueInDB = 0;
             MaxValueInDB = 10.0;
             StepValueInDB = 10.0;
