@@ -229,7 +229,7 @@ namespace HADS
                 }
                 // The SRQ bit is kept out of the mask and added back only when writing the enable
                 // latch.
-                m_SRQnMask = value & ~((uint)SRQ_ENABLE);
+                m_SRQnMask = value & ~SRQ_ENABLE;
                 InterruptClear = 0;
                 if ((m_SRQnMask != 0) && (InterruptsEnableLatch != null) && InterruptsEnableLatch.Bound)        // if any interrupts are enabled, enable the SRQ
                 {

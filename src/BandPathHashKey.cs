@@ -648,7 +648,7 @@ namespace HADS
 
             // With band still -1, the shift leaves the upper bits set, so undecoded indices give a
             // negative key.
-            return bitmask | (((int)band) << 16);
+            return bitmask | (band << 16);
         }
     }
 }

@@ -1263,13 +1263,13 @@ namespace HADS
 
 					// Clear FlashWriteDataFlag, latch PAACalDataLength, PAACalData and PAACalDataCheckSum in sequence,
 					// then set FlashWriteDataFlag again.
-					FlashWriteDataFlag = (bool) false;
+					FlashWriteDataFlag = false;
 					// The length must be written before the data, because the PAACalData setter
 					// writes only PAACalDataLength bytes.
 					PAACalDataLength = calDataByte.Length;
 					PAACalData = calDataByte;
 					PAACheckSum = calDataCheckSum;
-					FlashWriteDataFlag = (bool) true;
+					FlashWriteDataFlag = true;
 
 					bool flagReadBack = FlashWriteDataFlag;
 					string checkSumReadBack = PAACheckSum;
@@ -1297,7 +1297,7 @@ namespace HADS
 		{
 			// The flag is read before the file lookup, and both a flag not set to "OK" and a
 			// missing database file give an exception.
-			bool isValid = (bool)FlashWriteDataFlag;
+			bool isValid = FlashWriteDataFlag;
 			BasicCalFile file = AlignDataFactory.Instance.GetCalFile( dataFile ) as BasicCalFile;
 
 			try

@@ -280,7 +280,7 @@ namespace HADS
                     m_AifSignalRoute.AifCalOutput = AifSignalRouteEnums.CalOutputEnum.CalWidebandAlignment;
                     // The latch is only set when the AIF route exists, and it is not restored in
                     // the off branch.
-                    Cal50Or322SwitchLatch.Set((int)0);         //Cal50 closed
+                    Cal50Or322SwitchLatch.Set(0);         //Cal50 closed
                 }
             }
             else

@@ -135,7 +135,7 @@ namespace HADS
                 if (this.Aif140SignalRoute != null)
                 {
                     this.Aif140SignalRoute.AifECalOutputRoute = WBAIFECalOutputEnum.ECalIFStepCal;
-                    Cal50Or322SwitchLatch.Set((int)0);         //Cal50 closed
+                    Cal50Or322SwitchLatch.Set(0);         //Cal50 closed
                 }
 
                 //255MHz signal route
@@ -143,7 +143,7 @@ namespace HADS
                 {
                     this.Aif255SignalRoute.RfCalibratorSource = Aif255CalibratorSources.StepGenerator;
                     this.Aif255SignalRoute.RfOutputSignalRoute = Aif255RfOutputSignalRoutes.CalibratorToRfOutput;
-                    Cal50Or322SwitchLatch.Set((int)0);         //Cal50 closed
+                    Cal50Or322SwitchLatch.Set(0);         //Cal50 closed
                 }
             }
             else
@@ -179,7 +179,7 @@ namespace HADS
                 if (m_AifSignalRoute != null)
                 {
                     m_AifSignalRoute.AifCalOutput = AifSignalRouteEnums.CalOutputEnum.CalWidebandAlignment;
-                    Cal50Or322SwitchLatch.Set((int)0);         //Cal50 closed
+                    Cal50Or322SwitchLatch.Set(0);         //Cal50 closed
                 }
 
                 //140MHz signal route
