@@ -476,7 +476,7 @@ namespace HADS
             }
             // Everything past the tapered half-window is zeroed, so the kernel length equals
             // WindowSize taps.
-            for (int i = halfNumber; i < (int)(output.Length / 2); i++)
+            for (int i = halfNumber; i < output.Length / 2; i++)
             {
                 output[i * 2] = 0.0; // real part
                 output[i * 2 + 1] = 0.0; // imag part
@@ -536,11 +536,11 @@ namespace HADS
 
             if (current < a)
             {
-                returnValue = .5 * (1.0 + Math.Cos(2 * Math.PI / (ratio) * ((double)current / (double)(size - 1.0)) - Math.PI));
+                returnValue = .5 * (1.0 + Math.Cos(2 * Math.PI / (ratio) * ((double)current / (size - 1.0)) - Math.PI));
             }
             else if (current > b)
             {
-                returnValue = .5 * (1.0 + Math.Cos(2 * Math.PI / ratio - (2 * Math.PI / ratio * ((double)current / (double)(size - 1.0)) - Math.PI)));
+                returnValue = .5 * (1.0 + Math.Cos(2 * Math.PI / ratio - (2 * Math.PI / ratio * ((double)current / (size - 1.0)) - Math.PI)));
             }
             else
             {

@@ -1216,7 +1216,7 @@ namespace HADS
                     }
                     else
                     {
-                        int index = m_Evaluator.FindIndex((double[])FrequencyList.ToArray(), (double)CouplingCorrectionFreq[i]);
+                        int index = m_Evaluator.FindIndex(FrequencyList.ToArray(), CouplingCorrectionFreq[i]);
 
                         // Below the grid the new point copies the amplitude of the old first
                         // point; at the top it copies the old last point.
@@ -1311,7 +1311,7 @@ namespace HADS
                 }
                 else if (freqRefRelative.Contains(m_ConstructionFrequencyList[i]))
                 {
-                    int index = m_Evaluator.FindIndex((double[])freqPort, Convert.ToDouble(m_ConstructionFrequencyList[i]));
+                    int index = m_Evaluator.FindIndex(freqPort, Convert.ToDouble(m_ConstructionFrequencyList[i]));
                     if (index == freqPort.Length)
                     {
                         AmplitudeList.Add(ampRefRelative[Array.IndexOf(freqRefRelative, m_ConstructionFrequencyList[i])]);
@@ -1335,7 +1335,7 @@ namespace HADS
                         continue;
                     }
 
-                    int index = m_Evaluator.FindIndex((double[])freqRefRelative, Convert.ToDouble(m_ConstructionFrequencyList[i]));
+                    int index = m_Evaluator.FindIndex(freqRefRelative, Convert.ToDouble(m_ConstructionFrequencyList[i]));
                     // A port point below the reference/relative range, or not bracketed by it,
                     // gets zero rather than the port value alone.
                     if (index == freqRefRelative.Length)
@@ -1401,7 +1401,7 @@ namespace HADS
                     }
                     else if (freqRefRelative.Contains(FrequencyList[i]))
                     {
-                        int index = m_Evaluator.FindIndex((double[])freqRF, Convert.ToDouble(FrequencyList[i]));
+                        int index = m_Evaluator.FindIndex(freqRF, Convert.ToDouble(FrequencyList[i]));
 
 
                         // Above the through-path range, the last through-path value is held and
@@ -1428,7 +1428,7 @@ namespace HADS
                         }
                         else
                         {
-                            int index = m_Evaluator.FindIndex((double[])freqRefRelative, Convert.ToDouble(FrequencyList[i]));
+                            int index = m_Evaluator.FindIndex(freqRefRelative, Convert.ToDouble(FrequencyList[i]));
                             if (index == freqRefRelative.Length)
                             {
                                 AmplitudeList.Add(ampRF[Array.IndexOf(freqRF, FrequencyList[i])]);
@@ -1468,7 +1468,7 @@ namespace HADS
                     }
                     else
                     {
-                        int index = m_Evaluator.FindIndex((double[])FrequencyList.ToArray(), Convert.ToDouble(RFPreselReferenceEAttenCorrectionFreq[i]));
+                        int index = m_Evaluator.FindIndex(FrequencyList.ToArray(), Convert.ToDouble(RFPreselReferenceEAttenCorrectionFreq[i]));
 
                         if (index == 0)
                         {
@@ -1508,7 +1508,7 @@ namespace HADS
                     }
                     else
                     {
-                        int index = m_Evaluator.FindIndex((double[])FrequencyList.ToArray(), Convert.ToDouble(RFPreselRelativeEAttenCorrectionFreq[i]));
+                        int index = m_Evaluator.FindIndex(FrequencyList.ToArray(), Convert.ToDouble(RFPreselRelativeEAttenCorrectionFreq[i]));
 
                         if (index == 0)
                         {
@@ -1562,7 +1562,7 @@ namespace HADS
                     }
                     else if (freqRefRelative.Contains(FrequencyList[i]))
                     {
-                        int index = m_Evaluator.FindIndex((double[])freqRF, Convert.ToDouble(FrequencyList[i]));
+                        int index = m_Evaluator.FindIndex(freqRF, Convert.ToDouble(FrequencyList[i]));
 
 
                         if (freqRF.Length != 0 && Convert.ToDouble(FrequencyList[i]) > freqRF[freqRF.Length - 1])
@@ -1587,7 +1587,7 @@ namespace HADS
                         }
                         else
                         {
-                            int index = m_Evaluator.FindIndex((double[])freqRefRelative, Convert.ToDouble(FrequencyList[i]));
+                            int index = m_Evaluator.FindIndex(freqRefRelative, Convert.ToDouble(FrequencyList[i]));
                             if (index == freqRefRelative.Length)
                             {
                                 AmplitudeList.Add(ampRF[Array.IndexOf(freqRF, FrequencyList[i])]);
@@ -1660,7 +1660,7 @@ namespace HADS
                 }
                 else if (freqRefRelativePort.Contains(m_ConstructionFrequencyList2[i]))
                 {
-                    int index = m_Evaluator.FindIndex((double[])freqRFIO, Convert.ToDouble(m_ConstructionFrequencyList2[i]));
+                    int index = m_Evaluator.FindIndex(freqRFIO, Convert.ToDouble(m_ConstructionFrequencyList2[i]));
                     if (index == freqRFIO.Length)
                     {
                         AmplitudeList.Add(ampRefRelativePort[Array.IndexOf(freqRefRelativePort, m_ConstructionFrequencyList2[i])]);
@@ -1685,7 +1685,7 @@ namespace HADS
                         continue;
                     }
 
-                    int index = m_Evaluator.FindIndex((double[])freqRefRelativePort, Convert.ToDouble(m_ConstructionFrequencyList2[i]));
+                    int index = m_Evaluator.FindIndex(freqRefRelativePort, Convert.ToDouble(m_ConstructionFrequencyList2[i]));
                     if (index == freqRefRelativePort.Length)
                     {
                         AmplitudeList.Add(0);
