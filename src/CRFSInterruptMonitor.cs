@@ -210,7 +210,7 @@ namespace HADS
                 // OR into the existing enables so bits set elsewhere survive; both leveled and
                 // unleveled (and both lock states) start armed so the first SRQ reports the
                 // current state.
-                CRFSIntEnableAll.Set((UInt32)(sourceIntEnableOrgState | source_all_int_en), true);
+                CRFSIntEnableAll.Set(sourceIntEnableOrgState | source_all_int_en, true);
                 // Clear the slug fault and interrupts
                 SourceApi.SourceApi.ClearEvents(SourceEvent.PrelevelComp);
                 SourceApi.SourceApi.ClearErrors(SourceError.DacSat);

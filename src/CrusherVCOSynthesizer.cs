@@ -1046,7 +1046,7 @@ namespace HADS
                     segmentControl.Mode = 6;
                     if (!segment.HwAccListSweep ||
                         i == (loSegments.Length - 1))
-                        segmentControl.HoldPretune = (UInt16)(1);
+                        segmentControl.HoldPretune = 1;
                 }
                 else if ((segment.SweepMode & LOSweepMode.ZeroSpan) != 0)
                 {
@@ -1077,7 +1077,7 @@ namespace HADS
                 }
                 // Set Hold Pretune active when the last segment of a gated sweep is loaded.
                 if (GateMethod == GateMethod.NUDGE & bIsLastSegment)
-                    segmentControl.HoldPretune = (UInt16)(1);
+                    segmentControl.HoldPretune = 1;
                 if (bIsLastSegment && GateMethod != GateMethod.NUDGE)
                 {
                     // start sweep for non-gate sweeps, regardless of which LOMode we use.
@@ -1093,10 +1093,10 @@ namespace HADS
                 segmentControl.Sync = (UInt16)(segment.Sync == HADS.Sync.Auto ? 0 : 0x3);
 
                 segmentControl.LOReadyEnable = segment.LOReadyEnable ? (UInt16)1 : (UInt16)0;
-                segmentControl.SetSampleAndHold = (UInt16)0;
+                segmentControl.SetSampleAndHold = 0;
                 segmentControl.ErrorMode = (UInt16)segment.LOSegmentErrorMode;
                 segmentControl.RefSelect = (UInt16)segment.RefSelect;
-                segmentControl.PretuneEnable = (UInt16)0x1;
+                segmentControl.PretuneEnable = 0x1;
                 segmentControl.ExtendLOReady = (UInt16)(segment.ExtendLOReady ? 0x1 : 0);
                 segmentControl.FastLockEnable = (UInt16)(segment.FastLockEnable ? 0x1 : 0);
 
@@ -1137,7 +1137,7 @@ namespace HADS
                 LoopGainControlLatch.Set(loopGain);
 
                 // Write Step Strobe Count(C1) Latch if we are doing a step sweep
-                StepStrobeCountLatch.Set((UInt16)stepStrobeCount);
+                StepStrobeCountLatch.Set(stepStrobeCount);
 
                 //Write Control/Segment Ctrl Latch
                 SegmentControlLatch.Set(segmentControl.LatchValue);
@@ -1330,7 +1330,7 @@ namespace HADS
                 fracNSweep.PostStop.Freq = loSegment.Stop.FracNFreq;
                 fracNSweep.Increment.SetNF(loSegment.NFIncrement);
                 fracNSweep.Step.NF = loSegment.NFStep;
-                fracNSweep.PreStart.NF = (double)(0);
+                fracNSweep.PreStart.NF = 0;
                 return;
             }
 

@@ -752,20 +752,20 @@ namespace HADS
             {
                 sm_DebugLOMode = LOControlConsts.DebugLOModeMin;
                 BasicCalFile ddsDebugRows = AlignDataFactory.Instance.GetCalFile("DDSDebugControl") as BasicCalFile;
-                ddsDebugRows[(int)LOControlConsts.DebugLOModeIndex] = (int)ExportedLOConsts.DebugLOModeDefault;
+                ddsDebugRows[LOControlConsts.DebugLOModeIndex] = (int)ExportedLOConsts.DebugLOModeDefault;
             }
             if (sm_DefeatShortDelay != LOControlConsts.DefeatPLLShortDelayDefault)
             {
                 sm_DefeatShortDelay = LOControlConsts.DefeatPLLShortDelayDefault;
                 BasicCalFile ddsDebugRows = AlignDataFactory.Instance.GetCalFile("DDSDebugControl") as BasicCalFile;
-                ddsDebugRows[(int)LOControlConsts.DefeatPLLShortDelayIndex] = LOControlConsts.DefeatPLLShortDelayDefault;
+                ddsDebugRows[LOControlConsts.DefeatPLLShortDelayIndex] = LOControlConsts.DefeatPLLShortDelayDefault;
             }
             if (sm_CustomerSpurControl != LOControlConsts.CustomerSpurControlDefault)
             {
                 sm_CustomerSpurControl = LOControlConsts.CustomerSpurControlDefault;
                 BasicCalFile ddsCustomerSpurRows
                     = AlignDataFactory.Instance.GetCalFile("DDSCustomerSpurData") as BasicCalFile;
-                ddsCustomerSpurRows[(int)LOControlConsts.CustomerSpurControlIndex] = LOControlConsts.CustomerSpurControlDefault;
+                ddsCustomerSpurRows[LOControlConsts.CustomerSpurControlIndex] = LOControlConsts.CustomerSpurControlDefault;
             }
             // The spur lists are created only once. Once they exist, cal-file spur changes rebuild
             // them immediately.
