@@ -415,9 +415,7 @@ namespace HADS
 				// as the 0xFFFFFFFF bit pattern.
 				if( CheckData(data) )
 				{
-					int intData = BitConverter.ToInt32(data, 0);
-
-					return intData;
+					return BitConverter.ToInt32(data, 0);
 				}
 
 				return 0;
@@ -500,9 +498,7 @@ namespace HADS
 				{
 					// The stored text is the 16-character checksum made by CalculateCheckSum,
 					// written with the same Encoding.Default used here to read it.
-					string stringData = Encoding.Default.GetString(data);
-
-					return stringData;
+					return Encoding.Default.GetString(data);
 				}
 
 				return "";
@@ -2048,9 +2044,7 @@ namespace HADS
 			// PFD = ref × (1 + refDivider) / (preScaler × (1 + doubler)); for example, refDivider
 			// 1, preScaler 2 and doubler 0 give 100 MHz × 2 / 2 = 100 MHz.
 			double mult = (double) (1 + refDivider) / (double) (preScaler * (1 + doubler));
-			double pfdFrequency = refFrequency * mult;
-
-			return pfdFrequency;
+			return refFrequency * mult;
 		}
 
 		/// <summary>

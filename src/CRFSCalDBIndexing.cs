@@ -100,9 +100,7 @@ public class CRFSCalDBIndexing
             frac = (numerator != 0.0) ? (indexTmp / numerator) : 1.0;
         }
 
-        double freqIndex = (lowIndex + frac);
-
-        return freqIndex;
+        return lowIndex + frac;
     }
 
 }

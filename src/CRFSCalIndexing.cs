@@ -110,8 +110,7 @@ public class CRFSCalIndexing
             frac = (denom != 0.0F) ? (numerator / denom) : 1.0F;
         }
 
-        float result = (lowIndex + frac);
-        return result;
+        return lowIndex + frac;
     }    
 }
 }

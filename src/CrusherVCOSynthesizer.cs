@@ -1696,8 +1696,7 @@ namespace HADS
 
         protected override FracNSweepInfo[] FracNSweepInfoArr(int count)
         {
-            DualLoopLOFracNSweepInfo[] fracNSweep = new DualLoopLOFracNSweepInfo[count];
-            return fracNSweep;
+            return new DualLoopLOFracNSweepInfo[count];
         }
 
         protected override FracNSweepInfo FracNSweepInfoHelper(double refFreq)

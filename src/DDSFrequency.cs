@@ -101,8 +101,7 @@ namespace HADS {
 
         public decimal ConvertLatchValueToFreq(decimal latch) {
             // Subtracts the 0.5 rounding offset added by ConvertFreqToLatchValue.
-            decimal valOutput = (latch - 0.5m) / m_FullValueD * (decimal)m_RefFreq;
-            return valOutput;
+            return (latch - 0.5m) / m_FullValueD * (decimal)m_RefFreq;
         }
 
         public decimal GetMinFreqIncrement() {
