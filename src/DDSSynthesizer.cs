@@ -708,8 +708,8 @@ namespace HADS
                 }
                 // The gate arrays hold one entry per gate control pair (3) and are indexed by LO
                 // mode in `MaxStepSize` and `StepDelay`.
-                sm_GateMaxStepSize = new double[3];
-                sm_GateStepDelay = new double[3];
+                sm_GateMaxStepSize = new double[LOControlConsts.NumGateControlPairs];
+                sm_GateStepDelay = new double[LOControlConsts.NumGateControlPairs];
                 bandBreaksRows = alignData.GetCalFile("DDSGateControl") as BasicCalFile;
                 if (bandBreaksRows != null)
                 {
