@@ -301,7 +301,7 @@ namespace HADS
                 // Interpolate all left band edge phases
                 for (int i1 = 0; i1 < begin; i1++)
                 {
-                    double mag2 = 0, mag1 = 0, mag0 = 0, mag_1 = 0;
+                    double phase2 = 0, phase1 = 0, phase0 = 0, phaseNeg = 0;
                     double l = (i1 - minSeed) * multFactor + maxSeed;
                     // This is a floor for negative positions as well; a plain cast would truncate
                     // -0.5 to 0.
@@ -315,28 +315,28 @@ namespace HADS
                     { // Check whether intL + 2 is larger than -1.
                         if (intL > 1)
                         { // Check whether intL - 1 is bigger than -1.
-                            mag2 = phasesWithMargin[intL - 1];
+                            phase2 = phasesWithMargin[intL - 1];
                         }
                         if (intL > 0)
                         {
-                            mag1 = phasesWithMargin[intL];
+                            phase1 = phasesWithMargin[intL];
                         }
                         if (intL > -1)
                         {
-                            mag0 = phasesWithMargin[intL + 1];
+                            phase0 = phasesWithMargin[intL + 1];
                         }
                         if (intL > -2)
                         {
-                            mag_1 = phasesWithMargin[intL + 2];
+                            phaseNeg = phasesWithMargin[intL + 2];
                         }
                     
                         if (Math.Abs(frac) > 1E-10)
                         {
-                            m_InterpPhases[FftShift(i1)] = Interpolate(frac, mag2, mag1, mag0, mag_1);
+                            m_InterpPhases[FftShift(i1)] = Interpolate(frac, phase2, phase1, phase0, phaseNeg);
                         }
                         else
                         {
-                            m_InterpPhases[FftShift(i1)] = mag1;
+                            m_InterpPhases[FftShift(i1)] = phase1;
                         }
                     }
                 }
@@ -377,7 +377,7 @@ namespace HADS
                 for (int i1 = 0; i1 < m_InterpPhases.Length - end; i1++)
                 {
                     int index;
-                    double index2 = 0, index1 = 0, index0 = 0, indexNeg = 0;
+                    double phase2 = 0, phase1 = 0, phase0 = 0, phaseNeg = 0;
                     index = end + i1;
                     double d = (index - minSeed) * multFactor + maxSeed;
                     int intD = (int)d;
@@ -394,27 +394,27 @@ namespace HADS
                     {
                         // This read relies on intD being at least 1 here, because the right side
                         // lies past the channel centre.
-                        index2 = phasesWithMargin[intD - 1];
+                        phase2 = phasesWithMargin[intD - 1];
                     }
                     if (intD < phasesWithMargin.Length)
                     {
-                        index1 = phasesWithMargin[intD];
+                        phase1 = phasesWithMargin[intD];
                     }
                     if (intD < phasesWithMargin.Length - 1)
                     {
-                        index0 = phasesWithMargin[intD + 1];
+                        phase0 = phasesWithMargin[intD + 1];
                     }
                     if (intD < phasesWithMargin.Length - 2)
                     {
-                        indexNeg = phasesWithMargin[intD + 2];
+                        phaseNeg = phasesWithMargin[intD + 2];
                     }
                     if (Math.Abs(fraction) > 1E-10)
                     {
-                        m_InterpPhases[FftShift(index)] = Interpolate(fraction, index2, index1, index0, indexNeg);
+                        m_InterpPhases[FftShift(index)] = Interpolate(fraction, phase2, phase1, phase0, phaseNeg);
                     }
                     else
                     {
-                        m_InterpPhases[FftShift(index)] = index1;
+                        m_InterpPhases[FftShift(index)] = phase1;
                     }
                 }
             }
