@@ -1280,7 +1280,7 @@ namespace HADS
                 // Strobe the update registers bit.
                 ml_AD9510UpdateRegisters.Set(AD9510_STROBE_UPDATE_REG);
 
-                // SWLTT-1110 workaround. Seems like FPGA team finds out of these days that 
+                // Workaround. Seems like FPGA team finds out of these days that 
                 // cw _rst line is tied to some reset flop for OSNR input path.
                 // This can cause a shortening of the reset pulse whenever the step clock
                 // drives at a duty cycle of 50% and is out of phase with the reset pulse. 

@@ -22,8 +22,8 @@ namespace HADS
     /// </summary>
     public class CrusherVCOSynthesizer : VCOSynthesizerRev4
     {
-        public Latch ControlDCMEnable; //CI015 HWDBREQ
-        public Latch ControlPrestoReset; //CI023 HWDBREQ
+        public Latch ControlDCMEnable;
+        public Latch ControlPrestoReset;
         public Latch LO_GATE_NUDGE_SSM;
         public Latch LO_SCNTR_VALUE;
         public Latch LO_STEP_STROBE_DWELL;
@@ -1260,10 +1260,10 @@ namespace HADS
             DisableSSM();
 
             if (LO_PRETUNE_D2 != null)
-                LO_PRETUNE_D2.Set(0); // CI055 Needed for E44x0 LO
+                LO_PRETUNE_D2.Set(0); // Needed for E44x0 LO
             if (LO_PRETUNE_D3 != null)
-                LO_PRETUNE_D3.Set(0); // CI055 Needed for E44x0 LO
-            PretuneSlopeLatch.Set(0); // CI055 Needed for E44x0 LO
+                LO_PRETUNE_D3.Set(0); // Needed for E44x0 LO
+            PretuneSlopeLatch.Set(0); // Needed for E44x0 LO
             PretuneOffsetLatch.Set(m_iPretuneOffset);
 
             StrobeLatch.Set((byte)4);
