@@ -13,7 +13,7 @@ namespace HADS
     /// Class implementing sample clock, IF bandwidth, IF gain, and data packing setup.
     /// </summary>
     /// Note that the Latch functionality changed in an important way:
-    /// Previous to CFG-3604, Latch.Set(v) and Latch.Get() effectively operated
+    /// Previously, Latch.Set(v) and Latch.Get() effectively operated
     /// on wire 0 in a multi-wire latch.  Now they always operate on the entirety of
     /// a multi-wire latch.  Wire-specific operations are done with Latch.VoltageBus.Set(v,k)
     /// and Latch.VoltageBus.Get(k) where k is the wire number (a descriptive constant value). 

@@ -13,7 +13,7 @@ namespace HADS
     public class CRFSModulator : CRFSHWComponentBase
     {
         /// <summary>
-        /// List of modulation filter bandwidths in kHz.  From SR-20160, there are two filters banks:
+        /// List of modulation filter bandwidths in kHz.  There are two filters banks:
         /// 1) WLAN 2) GSM.  For now, we will just select the WLAN post-modulation filter bank.
         /// </summary>
         readonly ushort[] PostModulationFilterLookup = new ushort[] { 

@@ -3883,7 +3883,7 @@ namespace HADS
         /// </remarks>
         public override void RemapSegment(SweepSegmentInfo segment, double bucketWidth)
         {
-            // for now use the same setup as active setup, PIM-1777.
+            // for now use the same setup as active setup.
             var preselector = this.SoftwarePreselection.Clone();
             preselector.ActiveSegment =  segment;
 
