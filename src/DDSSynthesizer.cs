@@ -1152,7 +1152,7 @@ namespace HADS
             4.6e9, 5.8e9, 7.3e9, 8.8e9
         };
 
-        #region ACD.2059636 - Changes to support "A" Band
+        #region Changes to support "A" Band
 
         private bool m_HyraxBand = false;
         private BandTableMapper m_BandMapper;
@@ -1734,7 +1734,7 @@ namespace HADS
         public static int DebugLoMode() { return (sm_DebugLOMode); }
         #endregion
 
-        #region ACD.2059636 - Site policy dependant logic for hijacking "D" band
+        #region Site policy dependant logic for hijacking "D" band
 
         public bool HyraxBand
         {
@@ -3084,7 +3084,7 @@ namespace HADS
         #endregion
 
         #region Dynamic Update Handling
-        #region ACD.2294261 - XO LO Lockout ranges
+        #region XO LO Lockout ranges
         private static double[] sm_XOLockoutRanges = null;
         private static double[] sm_WBMLockoutRanges = null;
                 
@@ -3539,7 +3539,7 @@ namespace HADS
         }
         #endregion
 
-        #region ACD.2294024 - Updating internal factors table 
+        #region Updating internal factors table 
 
         /// <summary>
         /// Copies one changed cal-file row into a shared factors table and marks the internal table
@@ -3761,9 +3761,9 @@ namespace HADS
                 }
             }
         }
-        #endregion ARC_LO 39900: Pick up gate control...
+        #endregion Pick up gate control...
 
-        #region ARC_LO 21481: DDS LO Spurs to Avoid
+        #region DDS LO Spurs to Avoid
 
         private void DDSStandardSpurDataRowChanged(Object sender,
             DDSLOSpurDataChangedEventArgs e)
