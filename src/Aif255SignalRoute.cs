@@ -475,8 +475,7 @@ namespace HADS
             {
                 // Only the row at sm_delayIndex updates the delay; changes to any other row are
                 // ignored.
-                double newDelay = e.Value;
-                m_wideBandPathDelay = newDelay;
+                m_wideBandPathDelay = e.Value;
             }
         }
 

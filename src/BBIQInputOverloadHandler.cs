@@ -89,8 +89,7 @@ namespace HADS
             // SRQs on the shared bus are ignored until ReportInputOverloadStatus has set a mask.
             if (m_SRQnMask != 0)
             {
-                uint SRQstatus = InterruptRegister;
-                HandleSRQ(SRQstatus);
+                HandleSRQ(InterruptRegister);
             }
         }
 
@@ -100,8 +99,7 @@ namespace HADS
         /// </summary>
         public virtual void SetupInterruptRegister()
         {
-            uint RTstatus = InterruptRegister;
-            ReportInputOverloadStatus(RTstatus);
+            ReportInputOverloadStatus(InterruptRegister);
         }
 
         public void EnableInterrupts()

@@ -1038,8 +1038,7 @@ private int m_stepMagnitudeGainCalFileIndex = 512;
 			// A zero mask means this card has not enabled interrupts, so a shared SRQ raised by
 			// another card is ignored.
 			if (m_SRQnMask != 0x0) {
-				uint SRQstatus = InterruptRegister;
-				HandleSRQ(SRQstatus);
+				HandleSRQ(InterruptRegister);
 			}
 		}
 

@@ -95,9 +95,7 @@ namespace HADS
                     // becomes 12, index 6. The index grows by one for every 2 dB of magnitude, and
                     // the table has 61 entries, so magnitudes of 122 dB or more use the last entry.
                     int ampRound = ((int)Math.Floor(amplitude / 2)) * 2;
-                    UInt16 latchValPref = AttenuatorLookup[Math.Min(Math.Abs(ampRound) / 2, AttenuatorLookup.Length - 1)];
-                    
-                    latchSet.OutputAttenLatch = latchValPref;
+                    latchSet.OutputAttenLatch = AttenuatorLookup[Math.Min(Math.Abs(ampRound) / 2, AttenuatorLookup.Length - 1)];
                 }
 
 

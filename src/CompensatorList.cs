@@ -85,10 +85,9 @@ namespace HADS
 		{
 			if (state.Contains("CompensatorListState"))
 			{				
-				bool[] states = state["CompensatorListState"] as bool[];
 				// If the stored value is not a bool[], the 'as' cast gives null and later GetState
 				// or SetState calls throw.
-				m_CurrentState = states;
+				m_CurrentState = state["CompensatorListState"] as bool[];
 			}
 			for (int c = 0; c < m_Compensators.Length; c++)
 			{
