@@ -1722,8 +1722,8 @@ namespace HADS
             if (m_tempList.Count == 0)
                 return true;
             //0 amp last freq
-            if (System.Convert.ToDouble(((double)m_tempList[m_tempList.Count - 1])) != 0 ||
-                (System.Convert.ToDouble(((double)m_tempList[0])) != 0))
+            if (System.Convert.ToDouble(m_tempList[m_tempList.Count - 1]) != 0 ||
+                (System.Convert.ToDouble(m_tempList[0]) != 0))
                 return false;
 
             return true;
