@@ -1714,16 +1714,16 @@ namespace HADS
         /// <returns></returns>
         private bool isReferenceStateCouplingFactors()
         {
-            List<Double> m_tempList = new List<Double>();
-            m_tempList.AddRange(CouplingCorrectionAmp);
-            m_tempList.Sort();
+            List<Double> sortedAmplitudes = new List<Double>();
+            sortedAmplitudes.AddRange(CouplingCorrectionAmp);
+            sortedAmplitudes.Sort();
 
             //empty reference vector
-            if (m_tempList.Count == 0)
+            if (sortedAmplitudes.Count == 0)
                 return true;
             //0 amp last freq
-            if (System.Convert.ToDouble(m_tempList[m_tempList.Count - 1]) != 0 ||
-                (System.Convert.ToDouble(m_tempList[0]) != 0))
+            if (System.Convert.ToDouble(sortedAmplitudes[sortedAmplitudes.Count - 1]) != 0 ||
+                (System.Convert.ToDouble(sortedAmplitudes[0]) != 0))
                 return false;
 
             return true;
