@@ -546,8 +546,7 @@ namespace HADS
         /// Obtain/Store [HardbopControlEnabled]. Processor can override trigger bop logic.
         /// </summary>
         /// <remarks>
-        /// This is understood to be a Highbop related requirement.  Added to the Dif
-        /// in 00069425.
+        /// This is understood to be a Highbop related requirement.
         /// </remarks>
         public bool HardbopControlEnabled
         {
@@ -590,7 +589,7 @@ namespace HADS
         /// Obtain/Store [ADCScaleBits]. The number of bits to be scaled when dBFS mode is off
         /// </summary>
         /// <remarks>
-        /// This property affects how clipping and SNR are computed. Added by edit to DIF in 165424.
+        /// This property affects how clipping and SNR are computed.
         /// </remarks>
         public int ADCScaleBits
         {
@@ -610,7 +609,6 @@ namespace HADS
         /// </summary>
         /// <remarks>
         /// This property affects the level at which auto level begins reducing the IF gain.
-        /// Added by edit to DIF in 165424.
         /// </remarks>
         public double NominalIFGainSNR
         {

@@ -294,13 +294,13 @@ namespace HADS
         }
         #endregion
 
-        //Fix for(30611)FSeg, zone touch is broken for all the INV NI red markers.
+        //Fix for FSeg, zone touch is broken for all the INV NI red markers.
         public override void SetupSweep(double startFrequency, double stopFrequency, double sweepTime, int nBuckets)
         {
             // Stubbed for call from CrossPlatformDevApp
         }
 
-        //Fix for(30717)To fix the detector switch following Routing the Signal to the Detector inputs when performing ZeroAllSegments Sweep 
+        //To fix the detector switch following Routing the Signal to the Detector inputs when performing ZeroAllSegments Sweep 
         public override void Tune(double centerFrequency)
         {
             // Stubbed for call from CrossPlatformDevApp

@@ -254,7 +254,7 @@ namespace HADS
 			// The board is put into slave sync with no trigger and a 1024-sample block. It then
 			// waits 100 for the no-overload event.
 			hw.ReceiverApi.Stop();
-			hw.ReceiverApi.ClearEvents(ReceiverEvents.NoOverloadStatusChanged);	// workaround - FWA-1327
+			hw.ReceiverApi.ClearEvents(ReceiverEvents.NoOverloadStatusChanged);	// workaround
 			hw.ReceiverApi.Channels[0].TriggerSource = ReceiverChannel.TriggerSources.None;
 			hw.ReceiverApi.Channels[0].BlockSize = 1024;
 			hw.ReceiverApi.Channels[0].AutoDataOutput = false;
