@@ -307,52 +307,51 @@ namespace HADS
 
         /// <summary>
         /// Method that initializes the basic objects of HADS
-        /// @Jira: JDM-322
         /// </summary>
         public override void Init()
         {
             // Se obtiene el archivo estado del HW y cobertura de frecuencias.
-            m_ExtUsbFrequenciesFile = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("ExternalUsbPreampFrequencies"); // JDM-322
-            m_ExtUsbGainFile = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("ExternalUsbPreampGain"); // JDM-322
-            m_ExtUsbMatchFile = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("ExternalUsbPreampMatch"); // JDM-322
-            m_ExtUsbNoiseFigureFile = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("ExternalUsbPreampNoiseFigure"); // JDM-322
+            m_ExtUsbFrequenciesFile = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("ExternalUsbPreampFrequencies");
+            m_ExtUsbGainFile = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("ExternalUsbPreampGain");
+            m_ExtUsbMatchFile = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("ExternalUsbPreampMatch");
+            m_ExtUsbNoiseFigureFile = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("ExternalUsbPreampNoiseFigure");
             
 
-            m_BusyLedLatch.Set(1); // JDM-322
+            m_BusyLedLatch.Set(1);
 
-            m_OverloadLimit = 7.0; // JDM-322
+            m_OverloadLimit = 7.0;
 
             // Calibration loading, threshold setup and publishing to the cal files only happen
             // when the EEPROM header revision is recognized. The monitor starts either way.
-            if (GetPreampEEHeader() == true) // JDM-322
+            if (GetPreampEEHeader() == true)
             {
-                GetPreampXmlCalFile(); // JDM-322
-                ParsePreampCalFileData(); // JDM-322
-                PreampTempUpdate(); // JDM-322
+                GetPreampXmlCalFile();
+                ParsePreampCalFileData();
+                PreampTempUpdate();
                 // To trigger an update, look above and note it is called if 
                 // m_OverLoadThreshold != value
                 if (m_OverLoadThreshold < 0)
-                    SetPaOverloadThresholdVoltage(m_OverLoadThreshold); // JDM-322
+                    SetPaOverloadThresholdVoltage(m_OverLoadThreshold);
                 else
-                    SetPaOverloadThresholdVoltage(-0.1234); // JDM-322
-                PreampOverloadUpdate(); // JDM-322
-                PreampDataUpdate(); // JDM-322
+                    SetPaOverloadThresholdVoltage(-0.1234);
+                PreampOverloadUpdate();
+                PreampDataUpdate();
             }
             else
             {
-                m_ErrLedLatch.Set(1); // JDM-322
+                m_ErrLedLatch.Set(1);
                 ulong errCode = 0;
-                m_ErrLatch.Get(ref errCode); // JDM-322
+                m_ErrLatch.Get(ref errCode);
             }
 
-            m_BusyLedLatch.Set(0); // JDM-322
+            m_BusyLedLatch.Set(0);
 
             // Thread.Start can only run once per Thread object. Calling Init a second time on the
             // same monitor throws ThreadStateException.
-            m_PreampOverloadMonitor.Start(); // JDM-322
+            m_PreampOverloadMonitor.Start();
 
             // Se indica que el estado del preamplificador está conectado.
-            StatusChanged(true); // JDM-322
+            StatusChanged(true);
         }
 
         public double GetFlatnessCorAtFreq(double argRF)
@@ -423,7 +422,6 @@ namespace HADS
         /// se agrega la lógica para interpolar así se tendrá resolución de unidad en unidad.
         /// Para no cambiar el comportamiento anterior, se deja solo interpolación
         /// para valores que no son múltiplos de 5.
-        /// @Jira: HAD-136
         /// Initial version: 2024-10-03
         /// </summary>
         protected virtual double TC672TransferFunction(int dBmIn)
@@ -569,17 +567,16 @@ namespace HADS
 
         /// <summary>
         /// Método que obtiene el archivo de calibración del preamplificador USB A15
-        /// @Jira: JDM-322
         /// </summary>
         private bool GetPreampXmlCalFile()
         {
             // +1 for one byte margin
-            byte[] eepromData = new byte[m_TotalBytes + 1]; // JDM-322
+            byte[] eepromData = new byte[m_TotalBytes + 1];
             ASCIIEncoding asciiEnc = new ASCIIEncoding();
             UTF8Encoding utfEnc = new UTF8Encoding();
             try
             {
-                m_CalDataEepromLatch.Get((int)m_TotalBytes, eepromData, 0); // JDM-322
+                m_CalDataEepromLatch.Get((int)m_TotalBytes, eepromData, 0);
                 // Apply the NULL termination
                 int calFileLength;
                 // The scan stops at the first zero byte, or after m_CalFileLength + 1 bytes. Only
@@ -597,11 +594,11 @@ namespace HADS
 				if (string.Compare(m_EERev, "A.01") == 0)
                 {
                     
-                    m_XmlCalFile = utfEnc.GetString(calFileBytes); // JDM-322
+                    m_XmlCalFile = utfEnc.GetString(calFileBytes);
                 }
                 else
                 {
-                    m_XmlCalFile = asciiEnc.GetString(calFileBytes); // JDM-322
+                    m_XmlCalFile = asciiEnc.GetString(calFileBytes);
                 }
             }
             catch(Exception e)
@@ -911,7 +908,7 @@ namespace HADS
             double offset = 5e6;
             for (int ii = 0; ii < m_TotalCorPoints; ++ii)
             {
-                freq[ii] = (double)(m_Freqs[ii] + offset);
+                freq[ii] = m_Freqs[ii] + offset;
                 flatness[ii] = this.GetFlatnessCorAtFreq(freq[ii]);
                 match[ii] = this.GetNFCorAtFreq(freq[ii]);
             }
@@ -980,13 +977,11 @@ namespace HADS
 
         /// <summary>
         /// Encapsulated interface for preamp EEPROM CalData
-        /// @Jira: JDM-322
         /// </summary>
         public EepromLatch m_CalDataEepromLatch;
 
         /// <summary>
         /// Encapsulated interface for USB preamp EEPROM Cardlnfo.
-        /// @Jira: JDM-322
         /// </summary>
         public EepromLatch m_CardInfoEepromLatch;
 
