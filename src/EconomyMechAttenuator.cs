@@ -30,7 +30,7 @@ namespace HADS
 
         /// <summary>
         /// HardwareStatistics module used to set the debug stopwatch
-        /// SWDEV-47344 Measure Settling Time of Mechanical Attenuator selected
+        /// Measure Settling Time of Mechanical Attenuator selected
         /// </summary>
         private HardwareStatistics m_hardwareStatistics;
         #endregion
@@ -133,7 +133,7 @@ namespace HADS
             this.MechAtt10Latch.Bind(hwMgr);
             this.MechAtt20Latch.Bind(hwMgr);
             // Get host interface to hardware hatistics which is used to measure 
-            // Settling Time of Mechanical Attenuator for SWDEV-47344
+            // Settling Time of Mechanical Attenuator
             this.m_hardwareStatistics= (hwMgr.GetHardware("HardwareStatistics")) as HardwareStatistics;
         }
 
@@ -152,10 +152,10 @@ namespace HADS
             
             // This seemingly redundant code is here for consistency; the map can handle this.
             if (arg >= this.m_MaxValueInDB) {
-                latchValue = (int)3;
+                latchValue = 3;
             }
             else if (arg <= this.m_MinValueInDB) {
-                latchValue = (int)0;
+                latchValue = 0;
             }
             else {
                 // This rounds down to a 10 dB step. For example, 25 dB maps to the 20 dB key,
@@ -205,7 +205,7 @@ namespace HADS
                     HadsHardwareSettling.Instance.QueueSettlingTimeuSec((uint)(settlingCounts * 1000));
                 }
                 // Get the attenuators and increment the hardware statistics counter if necessary.
-                // SWDEV-47344 Measure Settling Time of Mechanical Attenuator selected
+                // Measure Settling Time of Mechanical Attenuator selected
                 // Call to the Increment functions of the HardwareStatistics Module that sets up the stopwatch.
                 // Hooking the stopwatches up to the attenuator settings need to be done here.
                 if (this.CheckAttenCards(tmpLatchValue, latchValue, (uint)AttenLatchBitsValue.EnableMatt10Bits))
