@@ -845,7 +845,7 @@ namespace HADS
             FreqRespBand previousBand = new FreqRespBand();
             if (bands.Count > 0)
             {
-                previousBand.CopyParameters((bands[0] as FreqRespBand));
+                previousBand.CopyParameters(bands[0]);
             }
             
             // In auto front-end gain mode the electronic attenuator flag on the caller's config is
@@ -892,7 +892,7 @@ namespace HADS
                 // was seeded from bands[0] above, so the first band is its own "previous" band.
                 if (i > 0 && currentFlatnessBand != null)
                 {
-                    previousBand.CopyParameters((currentFlatnessBand as FreqRespBand));
+                    previousBand.CopyParameters(currentFlatnessBand);
                 }
 
                 currentFlatnessBand = bands[i];
@@ -942,7 +942,7 @@ namespace HADS
                     }
 
 
-                    double refGainSlozpe = 0;
+                    double refGainSlope = 0;
                     double refGainTemp = 0;
                     double refSlopeRefTemp = 0;
                     double currGainTemp = 0;
@@ -977,7 +977,7 @@ namespace HADS
                     }
 
                     // The slope of the gain vs. Temp cal for Reference Route
-                    refGainSlozpe = m_GainComp.GetSystemGainTemperatureSlope(refKey);
+                    refGainSlope = m_GainComp.GetSystemGainTemperatureSlope(refKey);
 
                     // The conditions for the reference path gain 
                     MixFreqBandRouteSelectEnum curBand = currentFlatnessBand.MixingBand;
@@ -995,7 +995,7 @@ namespace HADS
                         {
                             int mixingModeKey = BandPathHashKey.BuildMixingModePathHashKey(currentBandRouteSelected, currentFlatnessBand.SMixingMode);
 
-                            refGainSlozpe = m_GainComp.GetSystemGainTemperatureMixingModeSlope(mixingModeKey);
+                            refGainSlope = m_GainComp.GetSystemGainTemperatureMixingModeSlope(mixingModeKey);
                             // In the special case the reference gain temperature and the flatness
                             // reference temperature both come from the same mixing-mode entry.
                             refGainTemp = Convert.ToDouble(m_TempAtTimeOfFlatnessMixingModeHT[mixingModeKey]);
@@ -1038,7 +1038,7 @@ namespace HADS
                                                                      currentFlatnessBand, preamp,
                                                                     currentPreselectorState, currentPreSelectAbsentState,
                                                                      RFIOLoopbackCorrections, slopeCorr, slopeRefTemp, currGainTemp,
-                                                                     refGainTemp, systGainTempSlope, refGainSlozpe, refSlopeRefTemp, m_UseHighBandCalibrator, AlignHighBandPaths);
+                                                                     refGainTemp, systGainTempSlope, refGainSlope, refSlopeRefTemp, m_UseHighBandCalibrator, AlignHighBandPaths);
 
                         // Check to see if we already have this flatness answer in our
                         // table.
@@ -1060,7 +1060,7 @@ namespace HADS
                             flatnessResult.RefreshRFBands(bands);
 
                             DoConfigureTemperatureCompensation(flatnessResult, slopeCorr, slopeRefTemp, currGainTemp,
-                                                               refGainTemp, systGainTempSlope, refGainSlozpe, refSlopeRefTemp,
+                                                               refGainTemp, systGainTempSlope, refGainSlope, refSlopeRefTemp,
                                                                currentFlatnessBand, flatnessSignalPathConfig, preamp, curBand, key);
                             // We're finished, lets get out of here.
                             return flatnessResult;
@@ -1116,7 +1116,7 @@ namespace HADS
                     }
 
                     DoConfigureTemperatureCompensation(flatnessResult, slopeCorr, slopeRefTemp, currGainTemp,
-                                                      refGainTemp, systGainTempSlope, refGainSlozpe, refSlopeRefTemp,
+                                                      refGainTemp, systGainTempSlope, refGainSlope, refSlopeRefTemp,
                                                       currentFlatnessBand, flatnessSignalPathConfig, preamp, curBand, key);
                 }
                 catch
@@ -1228,7 +1228,7 @@ namespace HADS
             {
                 m_PAASwitchGain.PAAAlignmentFinished = false;
             }
-            for (int i = 0; i < (int)(PAAAlignDataArray.Length); i++)
+            for (int i = 0; i < PAAAlignDataArray.Length; i++)
             {
                 PAACompensationPointInformation correction = new PAACompensationPointInformation();
                 // Only calibration records whose band matches the requested band add delta points.
@@ -1358,7 +1358,7 @@ namespace HADS
             }
             
 
-            if ((int)tmparray.Count > 0)
+            if (tmparray.Count > 0)
             {
                 flatness.DeltaPAACompensation.AddRange(tmparray);
             }
@@ -1576,7 +1576,7 @@ namespace HADS
 
             tmparray.Add(correction);
 
-            if ((int)tmparray.Count > 0)
+            if (tmparray.Count > 0)
             {
                 CorrectionVector flatness = new CorrectionVector();
                 flatness.DeltaPAACompensation = tmparray;
@@ -2284,7 +2284,7 @@ namespace HADS
                                 // not caught here, so it ends Init.
                                 int bandID = int.Parse(bandIDs[piecesCount]);
 
-                                // BUG 219947  Need to make a copy of our Major Path Flatness Params class instance so that we don't overwrite the previous band :CLONE
+                                // Need to make a copy of our Major Path Flatness Params class instance so that we don't overwrite the previous band :CLONE
                                 FlatnessParameters CloneCopyOfOldFlatnessParam =
                                     new FlatnessParameters(ArrayFlatnessPath[i].FlatnessParams);
                                 CloneCopyOfOldFlatnessParam.Band = bandID;
@@ -2301,7 +2301,7 @@ namespace HADS
             // The key snapshot is taken after all pieces are built, so it contains every path
             // added during this load.
             PiecesHtKeys = new FlatnessParameters[FlatnessPieces.getFlatnessPiecesHT().Count];
-            FlatnessPieces.getFlatnessPiecesHT().Keys.CopyTo((FlatnessParameters[])PiecesHtKeys, 0);
+            FlatnessPieces.getFlatnessPiecesHT().Keys.CopyTo(PiecesHtKeys, 0);
             FlatnessPieces.setFlatnessPiecesHTKeys(PiecesHtKeys);
         }
 
