@@ -715,7 +715,7 @@ namespace HADS
 
 			set
 			{
-				if ((int)Ref100MHZTuneDacLatch.Value != (int)value)
+				if ((int)Ref100MHZTuneDacLatch.Value != value)
 				{
 					Ref100MHZTuneDacLatch.Set(value);
 				}
@@ -1218,7 +1218,7 @@ namespace HADS
 		
 		public virtual void AdjustInternalRefWithBackplane10MHz()
 		{
-			//Issue0222 Added new condition when IF freq has extref as reference. 
+			//Added new condition when IF freq has extref as reference. 
 			if ((m_TimebaseSource == TimebaseSource.ExternalReference) && (m_AdjustPhase == true)
 				&& (de.GetFreqRefLockStatus() == FrequencyReferenceLockStatus.Locked) && (m_T2ClockDistribution != null) && (m_FracN != null))
 			{
@@ -1635,8 +1635,7 @@ namespace HADS
 			// Only row 1, the DAC value, is applied. Row 0 (the date) is ignored.
 			if (e.Index == (int)EepromCalDataEnum.Timebase10MHzFreqDACIndex)
 			{
-				uint tempuint = (UInt32)e.Value;
-				InternalTimebaseDacValue = tempuint;
+				InternalTimebaseDacValue = (UInt32)e.Value;
 			}
 		}
 		protected virtual void ProgramDividerAndPresto()
@@ -2007,7 +2006,7 @@ namespace HADS
 							// becomes 1235. Values above 6.5535 do not fit in a ushort.
 							tempInt16ToUInt16.UInt16Field = (ushort)((itemValue * 10000) + 0.5);
 							tempInt16ToUInt16.Int16Field = IPAddress.HostToNetworkOrder(tempInt16ToUInt16.Int16Field);
-							eepromData.LoPhaseDetSense = (ushort)tempInt16ToUInt16.UInt16Field;
+							eepromData.LoPhaseDetSense = tempInt16ToUInt16.UInt16Field;
 							break;
 						}
 
@@ -2143,16 +2142,16 @@ namespace HADS
 			// checksum is checked.
 			byte[] byteData = new byte[1];
 			Ref100MHZVCXOTankEeprom.Get(LO100MHZCENTERPOTVALUE, byteData,0);
-			eepromData.RefLoCenterPot = (byte)(byteData[0]);
+			eepromData.RefLoCenterPot = byteData[0];
 
 			Ref4800MHZREFALCEeprom.Get(LO100MHZCENTERPOTVALUE, byteData,0);
-			eepromData.LoMultAlcLevelPot = (byte)(byteData[0]);
+			eepromData.LoMultAlcLevelPot = byteData[0];
 
 			Ref4800MHZDROALCEeprom.Get(LO100MHZCENTERPOTVALUE, byteData, 0);
-			eepromData.LoDroAlcLevelPot = (byte)(byteData[0]);
+			eepromData.LoDroAlcLevelPot = byteData[0];
 
 			Ref300MHZALCEeprom.Get(LO100MHZCENTERPOTVALUE, byteData, 0);
-			eepromData.RefCwAlcLevelPot = (byte)(byteData[0]);
+			eepromData.RefCwAlcLevelPot = byteData[0];
 
 			// Operate on unwrapped value
 			if (IPAddress.NetworkToHostOrder(eepromData.CheckSum) != eepromData.ComputeFullChecksum())
