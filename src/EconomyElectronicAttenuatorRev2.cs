@@ -107,14 +107,14 @@ namespace HADS
             {
                 double val = 0;
 
-                Int32 tmp1 = 0;
-                Int32 tmp2 = 0;
+                Int32 lowBandAttValue = 0;
+                Int32 lowBandAtt16dBValue = 0;
                 Int32 combined = 0;
                 // The combined word is rebuilt here in the same layout SetAttValueInDBToHw writes,
                 // so the reverse lookup matches the map.
-                LowBandElecAttLatch.Get(ref tmp1);   
-                LowBandElecAtt16dBLatch.Get(ref tmp2);
-                combined = tmp2 << ShiftBits | tmp1;
+                LowBandElecAttLatch.Get(ref lowBandAttValue);   
+                LowBandElecAtt16dBLatch.Get(ref lowBandAtt16dBValue);
+                combined = lowBandAtt16dBValue << ShiftBits | lowBandAttValue;
 
                 // If the hardware holds a word that is not in the map, the getter falls back to 0
                 // rather than failing.

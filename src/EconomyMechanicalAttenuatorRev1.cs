@@ -96,16 +96,16 @@ namespace HADS
             {
                 double val = 0;
 
-                UInt32 tmp1 = 0;
-                MechAtt10Latch.Get(ref tmp1);
-                UInt32 tmp2 = 0;
-                MechAtt20Latch.Get(ref tmp2);
-                UInt32 tmp3 = 0;
-                MechAtt40Latch.Get(ref tmp3);
+                UInt32 att10Value = 0;
+                MechAtt10Latch.Get(ref att10Value);
+                UInt32 att20Value = 0;
+                MechAtt20Latch.Get(ref att20Value);
+                UInt32 att40Value = 0;
+                MechAtt40Latch.Get(ref att40Value);
 
                 // The three single-bit latches are repacked with the same shifts as the enum,
                 // giving the value-map word.
-                UInt32 combined = (tmp1 << 1) | tmp2 | (tmp3 << 2);
+                UInt32 combined = (att10Value << 1) | att20Value | (att40Value << 2);
                 foreach (KeyValuePair<double, Int32> kvp in m_ValueMap)
                 {
                     if (kvp.Value == combined)

@@ -141,13 +141,13 @@ namespace HADS
 
             var latchValue = GetLatchMapping(arg);
 
-            Int32 tmp1 = 0;
-            LowSwitchLatch.Get(ref tmp1);  //low - ON/OFF 
-            Int32 tmp2 = 0;
-            HighSwitchLatch.Get(ref tmp2); //high - 10/16db
+            Int32 lowSwitchValue = 0;
+            LowSwitchLatch.Get(ref lowSwitchValue);  //low - ON/OFF 
+            Int32 highSwitchValue = 0;
+            HighSwitchLatch.Get(ref highSwitchValue); //high - 10/16db
             // The readback uses the same layout as the write below, so an unchanged setting causes
             // no write and no settling.
-            var currentHwSetting = (tmp2 << (int)HighLatchShift) | tmp1;
+            var currentHwSetting = (highSwitchValue << (int)HighLatchShift) | lowSwitchValue;
 
             if (latchValue != currentHwSetting)
             {
@@ -236,11 +236,11 @@ namespace HADS
         /// <param name="latchValue">latch value to set the attenuator to</param>
         public virtual void SetLatchValueForEATT_CAL(Int32 latchValue)
         {
-            Int32 tmp1 = 0;
-            LowSwitchLatch.Get(ref tmp1);  //low - ON/OFF 
-            Int32 tmp2 = 0;
-            HighSwitchLatch.Get(ref tmp2); //high - 10/16db
-            var currentHwSetting = (tmp2 << (int)HighLatchShift) | tmp1;
+            Int32 lowSwitchValue = 0;
+            LowSwitchLatch.Get(ref lowSwitchValue);  //low - ON/OFF 
+            Int32 highSwitchValue = 0;
+            HighSwitchLatch.Get(ref highSwitchValue); //high - 10/16db
+            var currentHwSetting = (highSwitchValue << (int)HighLatchShift) | lowSwitchValue;
 
             if (latchValue != currentHwSetting)
             {
@@ -256,11 +256,11 @@ namespace HADS
         /// </summary>
         public override int GetLatchValue()
         {
-            Int32 tmp1 = 0;
-            Int32 tmp2 = 0;
-            LowSwitchLatch.Get(ref tmp1);
-            HighSwitchLatch.Get(ref tmp2);
-            return (tmp2 << (int)HighLatchShift) | tmp1;
+            Int32 lowSwitchValue = 0;
+            Int32 highSwitchValue = 0;
+            LowSwitchLatch.Get(ref lowSwitchValue);
+            HighSwitchLatch.Get(ref highSwitchValue);
+            return (highSwitchValue << (int)HighLatchShift) | lowSwitchValue;
         }
     }
 }

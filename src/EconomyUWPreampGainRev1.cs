@@ -132,13 +132,13 @@ namespace HADS
         {
             get
             {
-                Int32 tmp1 = 0;
-                LowSwitchLatch.Get(ref tmp1);
-                Int32 tmp2 = 0;
-                HighSwitchLatch.Get(ref tmp2);
+                Int32 lowSwitchValue = 0;
+                LowSwitchLatch.Get(ref lowSwitchValue);
+                Int32 highSwitchValue = 0;
+                HighSwitchLatch.Get(ref highSwitchValue);
 
                 // Any readback word outside the map, such as 0x3 or 0x0, reports as 0 dB.
-                Int32 LatchVal = ((tmp2 << (int)LatchBits.HighLatchShift) | tmp1);
+                Int32 LatchVal = ((highSwitchValue << (int)LatchBits.HighLatchShift) | lowSwitchValue);
 
                 double retVal = 0.0;
                 foreach (KeyValuePair<double, Int32> kvp in m_ValueMap)
@@ -185,11 +185,11 @@ namespace HADS
 
             var latchValue = GetLatchMapping(arg);
 
-            Int32 tmp1 = 0;
-            LowSwitchLatch.Get(ref tmp1);  //low - ON/OFF 
-            Int32 tmp2 = 0;
-            HighSwitchLatch.Get(ref tmp2); //high - 10/16db
-            var currentHwSetting = (tmp2 << (int)LatchBits.HighLatchShift) | tmp1;
+            Int32 lowSwitchValue = 0;
+            LowSwitchLatch.Get(ref lowSwitchValue);  //low - ON/OFF 
+            Int32 highSwitchValue = 0;
+            HighSwitchLatch.Get(ref highSwitchValue); //high - 10/16db
+            var currentHwSetting = (highSwitchValue << (int)LatchBits.HighLatchShift) | lowSwitchValue;
 
             if (latchValue != currentHwSetting)
             {
