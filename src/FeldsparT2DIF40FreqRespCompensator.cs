@@ -402,10 +402,10 @@ namespace HADS
 			s48 = StepCalFilter(MAGICSTATE2).Coefficients;
 
 			StepCalComplexResult s80data;
-			Agilent.CommonBaseband.DspLib.Complex[] s110;
+			Agilent.CommonBaseband.DspLib.Complex[] s80;
 			//
 			s80data = StepCalFilter(m_compensatorStates - 1);
-			s110    = s80data.Coefficients;
+			s80    = s80data.Coefficients;
 
 			double csmag;
 			int csdelay;
@@ -438,7 +438,7 @@ namespace HADS
 				{
 					// Combines the coefficients tap by tap. For example, r0=1 and the rest 0 gives
 					// s0 exactly.
-					co[j] =  (r0 * s0[j]) + (r32 * s32[j]) + (r48 * s48[j]) + (r80 * s110[j]);
+					co[j] =  (r0 * s0[j]) + (r32 * s32[j]) + (r48 * s48[j]) + (r80 * s80[j]);
 				}
 				//
 				StepCalComplexResult fi = new StepCalComplexResult(co, csmag, csdelay); 
