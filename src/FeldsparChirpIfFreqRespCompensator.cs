@@ -252,8 +252,7 @@ namespace HADS
 
             // Truncates to an index; e.g. 7 dB with min 0 and step 2 gives state 3. The value is
             // not range checked.
-            int state = (int)((atten - minValue) / stepSize);
-            return state;
+            return (int)((atten - minValue) / stepSize);
         }
 
 
