@@ -131,7 +131,7 @@ namespace HADS
             i = CalFileHeader.FirstInterpolatorEntry;
 
             // skip reserved data
-            int tableOffset = i + m_interpolators.Length * 4;
+            int tableOffset = i + m_interpolators.Length * InterpolatorEntryOffset.NextEntry;
             
             for(int j=0; j < m_interpolators.Length; j++)
             {
@@ -147,7 +147,7 @@ namespace HADS
                     default:
                         throw new Exception(string.Format("FilterInterpolatorManager: encountered an unknown filter type.  Cal file-{0} maybe corrupted.", m_CalTable));
                 }
-                i += 4;
+                i += InterpolatorEntryOffset.NextEntry;
             }
             // Valid is set only after every interpolator was built, so a throw above keeps it
             // false.
@@ -398,7 +398,7 @@ namespace HADS
                             j = CalFileHeader.FirstInterpolatorEntry;
 
                             // skip reserved data
-                            int tableOffset = j + (m_interpolators.Length * 4);
+                            int tableOffset = j + (m_interpolators.Length * InterpolatorEntryOffset.NextEntry);
 
                             for(int k=0; k < m_interpolators.Length; k++)
                             {
@@ -414,7 +414,7 @@ namespace HADS
                                     default:
                                         throw new Exception(string.Format("FilterInterpolatorManager: encountered an unknown filter type.  Cal file-{0} maybe corrupted.", m_CalTable));
                                 }
-                                j += 4;
+                                j += InterpolatorEntryOffset.NextEntry;
                             }
                             m_valid = true;
                             break;

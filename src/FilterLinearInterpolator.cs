@@ -77,13 +77,13 @@ namespace HADS
             BasicCalFile filterTableCalFile = AlignDataFactory.Instance.GetCalFile(m_calTable) as BasicCalFile;
 
             int numInputStates = (int)filterTableCalFile[index];
-            int numOutputStates = (int)filterTableCalFile[1 + index];
-            m_worseErrorZone = (int)filterTableCalFile[2 + index];
-            m_worseErrorOffset = (int)filterTableCalFile[3 + index];
-            m_maxError = filterTableCalFile[4 + index];
-            m_fc = filterTableCalFile[5 + index];
-            m_bw = filterTableCalFile[6 + index];
-            m_dynamicErrorState = filterTableCalFile[7 + index] == 1.0;
+            int numOutputStates = (int)filterTableCalFile[LinearHeaderOffset.NumberOfOutputStates + index];
+            m_worseErrorZone = (int)filterTableCalFile[LinearHeaderOffset.WorseErrorZone + index];
+            m_worseErrorOffset = (int)filterTableCalFile[LinearHeaderOffset.WorseErrorOffset + index];
+            m_maxError = filterTableCalFile[LinearHeaderOffset.MaxError + index];
+            m_fc = filterTableCalFile[LinearHeaderOffset.Fc + index];
+            m_bw = filterTableCalFile[LinearHeaderOffset.Bw + index];
+            m_dynamicErrorState = filterTableCalFile[LinearHeaderOffset.DyamicErrorState + index] == 1.0;
 
             m_inputZones = new List<int>(numInputStates);
             m_inputOffsets = new List<int>(numInputStates);
@@ -91,8 +91,8 @@ namespace HADS
             m_outputZones = new List<int>(numOutputStates);
             m_outputOffsets = new List<int>(numOutputStates);
 
-            // 13 equals LinearHeaderOffset.FirstInputState: eight fields plus five reserved slots.
-            index += 13;
+            // Eight fields plus five reserved slots.
+            index += LinearHeaderOffset.FirstInputState;
 
             for (int i = 0; i < numInputStates; i++)
             {
@@ -117,7 +117,7 @@ namespace HADS
             for (int j = 0; j < numOutputStates; j++)
             {
                 // reserved
-                index += 3;
+                index += CoeffHeaderOffset.FirstCoeff;
                 for (int i = 0; i < numInputStates; i++)
                 {
                     double re = filterTableCalFile[index++];

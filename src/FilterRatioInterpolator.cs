@@ -93,19 +93,19 @@ namespace HADS
 			// RatioHeaderOffset constant, so the reads here and the writes in CreateCoeffs must
 			// stay in step with those constants.
 			m_referenceZone = (int)calTable[index];
-			m_referenceOffset = (int)calTable[index + 1];
-			m_measureZone = (int)calTable[index + 2];
-			m_measureOffset = (int)calTable[index + 3];
-			int numStates = (int)calTable[index + 4];
-			m_worseErrorZone = (int)calTable[index + 5];
-			m_worseErrorOffset = (int)calTable[index + 6];
-			m_maxError = calTable[index + 7];
-			m_fc = calTable[index + 8];
-			m_bw = calTable[index + 9];
+			m_referenceOffset = (int)calTable[index + RatioHeaderOffset.ReferenceOffset];
+			m_measureZone = (int)calTable[index + RatioHeaderOffset.MeasureZone];
+			m_measureOffset = (int)calTable[index + RatioHeaderOffset.MeasureOffset];
+			int numStates = (int)calTable[index + RatioHeaderOffset.NumberOfRatioStates];
+			m_worseErrorZone = (int)calTable[index + RatioHeaderOffset.WorseErrorZone];
+			m_worseErrorOffset = (int)calTable[index + RatioHeaderOffset.WorseErrorOffset];
+			m_maxError = calTable[index + RatioHeaderOffset.MaxError];
+			m_fc = calTable[index + RatioHeaderOffset.Fc];
+			m_bw = calTable[index + RatioHeaderOffset.Bw];
 			// The flag is stored as a double and is on only when it equals exactly 1; any other
 			// value, including 2, leaves the worst error state fixed to the one read from the
 			// table.
-			m_dynamicErrorState = calTable[index + 10] == 1;
+			m_dynamicErrorState = calTable[index + RatioHeaderOffset.DynamicErrorState] == 1;
 			m_inputZones = new System.Collections.Generic.List<int>(numStates);
 			m_inputOffsets = new System.Collections.Generic.List<int>(numStates);
 			m_outputZones = new System.Collections.Generic.List<int>(numStates);
@@ -113,7 +113,7 @@ namespace HADS
 			// Slots 11 to 15 are reserved, so the state lists begin at offset 16. The four lists
 			// follow one another in blocks of numStates entries: all input zones, then input
 			// offsets, then output zones, then output offsets.
-			index = index + 16;
+			index = index + RatioHeaderOffset.FirstInputEntry;
 			for (int i = 0; i < numStates; i++)
 			{
 				m_inputZones.Add((int)calTable[index++]);
