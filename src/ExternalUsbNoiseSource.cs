@@ -501,31 +501,31 @@ namespace HADS
             byte[] dataTable = new byte[fileLength];
 
             // Image Model
-            Buffer.BlockCopy(Encoding.ASCII.GetBytes(Model), 0, dataTable, 0, Math.Min(Model.Length, 16));
+            Buffer.BlockCopy(Encoding.ASCII.GetBytes(Model), 0, dataTable, RAW_MODEL_INDEX, Math.Min(Model.Length, RAW_MODEL_LENGTH));
 
             // Image SerialNumber
-            Buffer.BlockCopy(Encoding.ASCII.GetBytes(SerialNumber), 0, dataTable, 16, Math.Min(SerialNumber.Length, 10));
+            Buffer.BlockCopy(Encoding.ASCII.GetBytes(SerialNumber), 0, dataTable, RAW_SN_INDEX, Math.Min(SerialNumber.Length, RAW_SN_LENGTH));
 
             // Image OptionNumber
-            Buffer.BlockCopy(Encoding.ASCII.GetBytes(m_OptionNumber), 0, dataTable, 26, Math.Min(m_OptionNumber.Length, 10));
+            Buffer.BlockCopy(Encoding.ASCII.GetBytes(m_OptionNumber), 0, dataTable, RAW_OPTION_INDEX, Math.Min(m_OptionNumber.Length, RAW_OPTION_LENGTH));
 
             // Image CalibrationDate
-            Buffer.BlockCopy(Encoding.ASCII.GetBytes(m_CalDate), 0, dataTable, 36, Math.Min(m_CalDate.Length, 8));
+            Buffer.BlockCopy(Encoding.ASCII.GetBytes(m_CalDate), 0, dataTable, RAW_CAL_DATE_INDEX, Math.Min(m_CalDate.Length, RAW_CAL_DATE_LENGTH));
 
             // Image CalibrationDueDate
-            Buffer.BlockCopy(Encoding.ASCII.GetBytes(m_CalDueDate), 0, dataTable, 44, Math.Min(m_CalDueDate.Length, 8));
+            Buffer.BlockCopy(Encoding.ASCII.GetBytes(m_CalDueDate), 0, dataTable, RAW_CAL_DUE_INDEX, Math.Min(m_CalDueDate.Length, RAW_CAL_DUE_LENGTH));
 
             // Image CalibrationPlace
-            Buffer.BlockCopy(Encoding.ASCII.GetBytes(m_CalPlace), 0, dataTable, 52, Math.Min(m_CalPlace.Length, RAW_CAL_PLACE_LENGTH));
+            Buffer.BlockCopy(Encoding.ASCII.GetBytes(m_CalPlace), 0, dataTable, RAW_CAL_PLACE_INDEX, Math.Min(m_CalPlace.Length, RAW_CAL_PLACE_LENGTH));
 
             // Image TrackingNumber
-            Buffer.BlockCopy(Encoding.ASCII.GetBytes(m_TrackingNum), 0, dataTable, 84, Math.Min(m_TrackingNum.Length, 16));
+            Buffer.BlockCopy(Encoding.ASCII.GetBytes(m_TrackingNum), 0, dataTable, RAW_TRACKING_NUMBER_INDEX, Math.Min(m_TrackingNum.Length, RAW_TRACKING_NUMBER_LENGTH));
 
             // CalibrationTemperature
-            Buffer.BlockCopy(Encoding.ASCII.GetBytes(m_CalTemp), 0, dataTable, 100, Math.Min(m_CalTemp.Length, 16));
+            Buffer.BlockCopy(Encoding.ASCII.GetBytes(m_CalTemp), 0, dataTable, RAW_CAL_TEMP_INDEX, Math.Min(m_CalTemp.Length, RAW_CAL_TEMP_LENGTH));
 
             // CalibrationHumidity
-            Buffer.BlockCopy(Encoding.ASCII.GetBytes(m_CalHumidity), 0, dataTable, 116, Math.Min(m_CalHumidity.Length, 16));
+            Buffer.BlockCopy(Encoding.ASCII.GetBytes(m_CalHumidity), 0, dataTable, RAW_CAL_HUMIDITY_INDEX, Math.Min(m_CalHumidity.Length, RAW_CAL_HUMIDITY_LENGTH));
 
             // Freq Count
             Buffer.BlockCopy(BitConverter.GetBytes(IPAddress.HostToNetworkOrder((Int16)m_CalPoints.Length)), 0, dataTable, RAW_FREQ_COUNT_OFFSET, 2);
