@@ -299,7 +299,7 @@ namespace HADS
               double retraceExtendFactor = 0.0;
               // The retrace extension is one bucket's worth of time and is added only when there
               // are more than 100 buckets.
-              if (100 < NBuckets)
+              if (SegControlConsts.MinRetracePatchBkts < NBuckets)
                 retraceExtendFactor = m_DataAcqSweepTime / NBuckets;
 
               m_SweepMode = LOSweepMode.Swept;
@@ -532,7 +532,7 @@ namespace HADS
 
               m_Divider_R = Math.Abs(divider);
               // In wideband modes N = 4 * (R + 1), so R = -8 gives |-28| = 28.
-              m_ESOT_N = Math.Abs(4 * (divider + 1));
+              m_ESOT_N = Math.Abs(SegControlConsts.WBPathFreqDivide * (divider + 1));
               DDSSynthesizer.SaveRN(divider, m_ESOT_N);
             }
             break;
@@ -541,7 +541,7 @@ namespace HADS
             divider = BestWBPLL_Rval();
 
             m_Divider_R = Math.Abs(divider);
-            m_ESOT_N = Math.Abs(4 * (divider + 1));
+            m_ESOT_N = Math.Abs(SegControlConsts.WBPathFreqDivide * (divider + 1));
             DDSSynthesizer.SaveRN(divider, m_ESOT_N);
             break;
           #endregion

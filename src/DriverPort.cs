@@ -311,8 +311,7 @@ namespace HADS
                         {
                             uint[] tempValue = new uint[1];
                             tempValue[0] = (uint)data;
-                            // Here 4 is the same as m_indexScale.
-                            targetLatch.Set(1, tempValue, latchIndex / 4);
+                            targetLatch.Set(1, tempValue, latchIndex / m_indexScale);
                         }
                         else
                         {
