@@ -2316,7 +2316,7 @@ namespace HADS
             do
             {
                 // Wait for integrator to track and measure
-                double trackTime = 2.0e-3 + Math.Abs(2.0e-6 * ((short)pdac1 - (short)prevPdac) * m_YTOPretuneSlope);
+                double trackTime = 2.0e-3 + Math.Abs(2.0e-6 * (pdac1 - (short)prevPdac) * m_YTOPretuneSlope);
                 IoDelay(trackTime);
 
                 try
@@ -2327,7 +2327,7 @@ namespace HADS
                 {
                     // An ADC read failure is treated as a saturated reading in the direction of
                     // the last step, so the search keeps moving.
-                    if ((short)pdac1 > (short)prevPdac)
+                    if (pdac1 > (short)prevPdac)
                         integratorV = 5.0;
                     else
                         integratorV = -5.0;

@@ -44,24 +44,24 @@ namespace HADS
 			
 			// The branches are tested in order and the first match wins, so the lower bounds
 			// repeated in later tests only matter if the breaks are not ascending.
-			if (VCOFreq <= (double)LowEndVCOBreakF1) 
+			if (VCOFreq <= LowEndVCOBreakF1) 
 			{
 				loopGain = 6;
 			}
-			else if (VCOFreq <= 2300000000.0 && VCOFreq > (double)LowEndVCOBreakF1)
+			else if (VCOFreq <= 2300000000.0 && VCOFreq > LowEndVCOBreakF1)
 			{
 				loopGain = 7;
 			}
 				//break F2 (Mandatory Bit)
-			else if (VCOFreq <= (double)LowEndVCOBreakF0 && VCOFreq > 2300000000.0) 
+			else if (VCOFreq <= LowEndVCOBreakF0 && VCOFreq > 2300000000.0) 
 			{
 				loopGain = 4;
 			}
-			else if (VCOFreq <= (double)LowEndVCOBreakF && VCOFreq > (double)LowEndVCOBreakF0) 
+			else if (VCOFreq <= LowEndVCOBreakF && VCOFreq > LowEndVCOBreakF0) 
 			{
 				loopGain = 5;
 			}
-			else if (VCOFreq <= 2900000000.0 && VCOFreq > (double)LowEndVCOBreakF) 
+			else if (VCOFreq <= 2900000000.0 && VCOFreq > LowEndVCOBreakF) 
 			{
 				//break F (Mandatory Bit)
 				loopGain = 5;
@@ -82,15 +82,15 @@ namespace HADS
 			{
 				loopGain = 14;  
 			}
-			else if (VCOFreq <= (double)HighEndVCOBreakF && VCOFreq > 3600000000.0) 
+			else if (VCOFreq <= HighEndVCOBreakF && VCOFreq > 3600000000.0) 
 			{
 				loopGain = 14;
 			}
-			else if (VCOFreq <= (double)InitialStartFreq && VCOFreq > HighEndVCOBreakF)  
+			else if (VCOFreq <= InitialStartFreq && VCOFreq > HighEndVCOBreakF)  
 			{
 				loopGain = 13;
 			}
-			else if (VCOFreq <= (double)HighEndVCOFreqH && VCOFreq > (double)InitialStartFreq) 
+			else if (VCOFreq <= HighEndVCOFreqH && VCOFreq > InitialStartFreq) 
 			{
 				loopGain = 10; //OLD WAS 13, CHANGED TO 10
 			}

@@ -41,28 +41,28 @@ namespace HADS
 			
 			// Unlike Rev2, the lowest range depends on LO mode: SynthNonTracking gives 6 and
 			// NormalNonTracking gives 7.
-			if (VCOFreq <= (double)LowEndVCOBreakF1 && loSegment.LOMode == LOMode.SynthNonTracking)   // 9291F
+			if (VCOFreq <= LowEndVCOBreakF1 && loSegment.LOMode == LOMode.SynthNonTracking)   // 9291F
 			{
 				loopGain = 6;
 			}
-			else if (VCOFreq <= (double)LowEndVCOBreakF1 && loSegment.LOMode == LOMode.NormalNonTracking)  // 9291F
+			else if (VCOFreq <= LowEndVCOBreakF1 && loSegment.LOMode == LOMode.NormalNonTracking)  // 9291F
 			{
 				loopGain = 7;
 			}
-			else if (VCOFreq <= 2300000000.0 && VCOFreq > (double)LowEndVCOBreakF1)
+			else if (VCOFreq <= 2300000000.0 && VCOFreq > LowEndVCOBreakF1)
 			{
 				loopGain = 7;
 			}
 				//break F2 (Mandatory Bit)
-			else if (VCOFreq <= (double)LowEndVCOBreakF0 && VCOFreq > 2300000000.0) 
+			else if (VCOFreq <= LowEndVCOBreakF0 && VCOFreq > 2300000000.0) 
 			{
 				loopGain = 4;
 			}
-			else if (VCOFreq <= (double)LowEndVCOBreakF && VCOFreq > (double)LowEndVCOBreakF0) 
+			else if (VCOFreq <= LowEndVCOBreakF && VCOFreq > LowEndVCOBreakF0) 
 			{
 				loopGain = 5;
 			}
-			else if (VCOFreq <= 2900000000.0 && VCOFreq > (double)LowEndVCOBreakF) 
+			else if (VCOFreq <= 2900000000.0 && VCOFreq > LowEndVCOBreakF) 
 			{
 				//break F (Mandatory Bit)
 				loopGain = 5;
@@ -83,15 +83,15 @@ namespace HADS
 			{
 				loopGain = 14;  
 			}
-			else if (VCOFreq <= (double)HighEndVCOBreakF && VCOFreq > 3600000000.0) 
+			else if (VCOFreq <= HighEndVCOBreakF && VCOFreq > 3600000000.0) 
 			{
 				loopGain = 14;
 			}
-			else if (VCOFreq <= (double)InitialStartFreq && VCOFreq > HighEndVCOBreakF)  
+			else if (VCOFreq <= InitialStartFreq && VCOFreq > HighEndVCOBreakF)  
 			{
 				loopGain = 13;
 			}
-			else if (VCOFreq <= (double)HighEndVCOFreqH && VCOFreq > (double)InitialStartFreq) 
+			else if (VCOFreq <= HighEndVCOFreqH && VCOFreq > InitialStartFreq) 
 			{
 				loopGain = 10; //OLD WAS 13, CHANGED TO 10
 			}

@@ -276,10 +276,10 @@ namespace HADS
             
             // This seemingly redundant code is here for consistency; the map can handle this.
             if (arg >= this.m_MaxValueInDB) {
-                latchValue = (int)0xff;
+                latchValue = 0xff;
             }
             else if (arg <= this.m_MinValueInDB) {
-                latchValue = (int)0x0;
+                latchValue = 0x0;
             }
             else {
                 // This rounds down to an even step. For example, 13.9 dB gives floor(6.95) = 6, so

@@ -138,7 +138,7 @@ namespace HADS
         {
             // Values go through an object reference because the underlying Ctrl takes ref object;
             // the cast back assumes the callee returns the same boxed type.
-            object objectdata = (uint)data;
+            object objectdata = data;
             int retval = m_InternalLatch.Ctrl(function, ref objectdata);
             data = (uint)objectdata;
             return retval;
@@ -146,7 +146,7 @@ namespace HADS
 
         public int Ctrl(int function, ref int data)
         {
-            object objectdata = (int)data;
+            object objectdata = data;
             int retval = m_InternalLatch.Ctrl(function, ref objectdata);
             data = (int)objectdata;
             return retval;
@@ -154,7 +154,7 @@ namespace HADS
 
         public int Ctrl(int function, ref double data)
         {
-            object objectdata = (double)data;
+            object objectdata = data;
             int retval = m_InternalLatch.Ctrl(function, ref objectdata);
             data = (double)objectdata;
             return retval;

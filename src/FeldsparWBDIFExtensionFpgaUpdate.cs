@@ -206,7 +206,7 @@ namespace HADS
                                 // example 16 bytes at 0x0000 followed by a record at 0x0010.
                                 if (address + biasAddress != currentAddress || currentStringSet == null)
                                 {
-                                    currentAddress = (uint)(address + biasAddress);
+                                    currentAddress = address + biasAddress;
                                     currentStringSet = new List<string>();
                                     hexStringSets.Add(new HexChunk() {Address = currentAddress, Lines = currentStringSet});
                                 }
@@ -220,7 +220,7 @@ namespace HADS
                                 
                                 // Segment base is the value times 16; for example 0x1000 gives
                                 // 0x10000.
-                                biasAddress = (uint)(uint.Parse(data, System.Globalization.NumberStyles.HexNumber) << 4);
+                                biasAddress = uint.Parse(data, System.Globalization.NumberStyles.HexNumber) << 4;
                                 break;
                             
                             case 0x04: // Extended Linear Address.
@@ -228,7 +228,7 @@ namespace HADS
 
                                 // Linear base becomes the upper 16 bits; for example 0x0001 gives
                                 // 0x10000.
-                                biasAddress = (uint)(uint.Parse(data, System.Globalization.NumberStyles.HexNumber) << 16);
+                                biasAddress = uint.Parse(data, System.Globalization.NumberStyles.HexNumber) << 16;
                                 break;
 
                             // Only an end-of-file record yields success; reaching end of input

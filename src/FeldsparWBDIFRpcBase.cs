@@ -55,7 +55,7 @@ namespace HADS
             //Write the starting argument count
             m_Writer.Write(argumentCountType);
             //Write which
-            ushort networkWhich = (ushort)IPAddress.HostToNetworkOrder((short)which);
+            ushort networkWhich = (ushort)IPAddress.HostToNetworkOrder(which);
             m_Writer.Write(networkWhich);
 
             ushort networkNumArgs = (ushort)IPAddress.HostToNetworkOrder((short)numArgs);
@@ -69,12 +69,12 @@ namespace HADS
         {
             short argumentType = IPAddress.HostToNetworkOrder((short)argType);
             m_Writer.Write(argumentType);
-            m_Writer.Write(IPAddress.HostToNetworkOrder((int)length));
+            m_Writer.Write(IPAddress.HostToNetworkOrder(length));
         }
 
         protected void Arg(int value)
         {
-            int networkValue = IPAddress.HostToNetworkOrder((int)value);
+            int networkValue = IPAddress.HostToNetworkOrder(value);
             AddArgHeader(ArgumentType.IntType, 4);
             m_Writer.Write(networkValue);
         }

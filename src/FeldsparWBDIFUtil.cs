@@ -349,7 +349,7 @@ namespace HADS
                 // ASCII. Non-ASCII characters each become one '?' byte.
                 System.Buffer.BlockCopy(System.Text.Encoding.ASCII.GetBytes(command), 0, cmdBuffer, 5, command.Length);
                 cmdBuffer[command.Length + 5] = System.Text.Encoding.ASCII.GetBytes("\n".ToCharArray())[0];
-                cmdBuffer[command.Length + 6] = (byte)0;
+                cmdBuffer[command.Length + 6] = 0;
                 // The length sent includes the newline but not the trailing NUL.
                 int len = (command.Length + 6);
 
@@ -372,7 +372,7 @@ namespace HADS
                 // Replacing the newline with NUL leaves a NUL-terminated name in the buffer, which
                 // is what OpenNewChannel is given.
                 if (numRead > 0 && cmdBuffer[numRead - 1] == '\n')
-                    cmdBuffer[numRead - 1] = (byte)0;
+                    cmdBuffer[numRead - 1] = 0;
 
                 // open the pipe channel
                 cmdChannel = devInfo.OpenNewChannel(cmdBuffer, true);
@@ -425,7 +425,7 @@ namespace HADS
             // The local file name is copied into fileBuffer, but that content is overwritten by
             // the first read. A name of 512 characters or more throws here, outside any try.
             Buffer.BlockCopy(System.Text.Encoding.ASCII.GetBytes(LocalFileName), 0, fileBuffer, 0, LocalFileName.Length);
-            fileBuffer[LocalFileName.Length] = (byte)0;
+            fileBuffer[LocalFileName.Length] = 0;
 
             using (IOSession cmdIo = new IOSession(LocalFileName, FileAccess.Read, FileShare.None, false))
             {
@@ -504,7 +504,7 @@ namespace HADS
                 return null;
 
             if (numRead > 0 && buffer[numRead - 1] == '\n')
-                buffer[numRead - 1] = (byte)0;
+                buffer[numRead - 1] = 0;
 
             // open the pipe channel
             return devInfo.OpenNewChannel(buffer, true);
@@ -632,7 +632,7 @@ namespace HADS
             }
 
             if (numRead < maxLen)
-                buffer[numRead] = (byte)0;
+                buffer[numRead] = 0;
 
             return true;
         }

@@ -115,7 +115,7 @@ namespace HADS
                 {
                     // The top bit is always set in the value written out, whatever the fields
                     // hold.
-                    return (m_latchValue | (UInt32)0x80000000);
+                    return (m_latchValue | 0x80000000);
                 }
             }
 

@@ -301,7 +301,7 @@ namespace HADS
             
             foreach (FlatnessParameters o in m_FlatnessDataHTKeys )
             {
-              FlatnessParameters param = (FlatnessParameters)o;
+              FlatnessParameters param = o;
               switch (param.FlatnessType)
               {
                 case FlatnessTypes.Reference:
