@@ -106,7 +106,7 @@ namespace HADS
             string[] supportedAccumulatorModes = new string[2] { "Off", "VectorAverage" };
             difCapabilitiesContainer.SupportedAccumulatorModes = supportedAccumulatorModes;
 
-            // Playback not supported in WB (see WB8901)
+            // Playback not supported in WB
             difCapabilitiesContainer.CapturePlaybackSupported = false;
 
             // Supported Bit Packing modes for capture.     

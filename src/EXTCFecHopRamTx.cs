@@ -54,7 +54,7 @@ namespace HADS
             {
                 // Not using HopRamWriteSafeSwitchControlAll as
                 // SetupSteps will be used for a sweep group sweep
-                // metioned in CR on 03/27/2009 and may interfer operations in progress?
+                // and may interfer operations in progress?
                 this.HopRamIntSwpSlope.Set(0);
                 this.HopRamIntSwpIgnore1stEdge.Set(0);
                 this.HopRamStartAddress.Set(0);
