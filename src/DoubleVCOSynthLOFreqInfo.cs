@@ -30,7 +30,7 @@ namespace HADS
 		{
 			get 
 			{ 
-				double freq, offset  = 0.0; // 9271
+				double freq, offset  = 0.0;
 
 				// Bands up to 6 put the LO above the input by IF.
 				if (RFBand <= 6) 
@@ -41,7 +41,7 @@ namespace HADS
 				if ( m_OffsetLOFreq )
 				{
 					// Band 1 gets twice the offset used by the other bands.
-					if ( RFBand != 1 ) // 9271
+					if ( RFBand != 1 )
 						offset = 1.1920929; 
 					else
 						offset = 2.3841858; 

@@ -22,7 +22,6 @@ namespace HADS
 		/// <param name="loSegment"></param>
 		/// <returns></returns>
 		/// <remarks>
-		/// 9279
 		/// Changed requirements:
 		///		VCO Loop Gain madatory selections based on 1st LO freq selection
 		///			Stored in DoubleVCOSynthLODataAcqSegment and written to hardware (2710 hex with MSB first and LSB last) 

@@ -21,7 +21,6 @@ namespace HADS
 		/// <param name="loSegment"></param>
 		/// <returns></returns>
 		/// <remarks>
-		/// 9279
 		/// Changed requirements:
 		///		VCO Loop Gain madatory selections based on 1st LO freq selection
 		///			Stored in LODataAcqSegmentSynth and written to hardware (2710 hex with MSB first and LSB last) 
@@ -41,11 +40,11 @@ namespace HADS
 			
 			// Unlike Rev2, the lowest range depends on LO mode: SynthNonTracking gives 6 and
 			// NormalNonTracking gives 7.
-			if (VCOFreq <= LowEndVCOBreakF1 && loSegment.LOMode == LOMode.SynthNonTracking)   // 9291F
+			if (VCOFreq <= LowEndVCOBreakF1 && loSegment.LOMode == LOMode.SynthNonTracking)
 			{
 				loopGain = 6;
 			}
-			else if (VCOFreq <= LowEndVCOBreakF1 && loSegment.LOMode == LOMode.NormalNonTracking)  // 9291F
+			else if (VCOFreq <= LowEndVCOBreakF1 && loSegment.LOMode == LOMode.NormalNonTracking)
 			{
 				loopGain = 7;
 			}
