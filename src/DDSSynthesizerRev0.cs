@@ -934,7 +934,7 @@ namespace HADS
 
         private bool CheckSerialLinkBetweenMainAndJYN()
         {
-            bool bHWaveBruise = false;
+            bool linkOk = false;
             BasicCalFile CalFile = AlignDataFactory.Instance.GetCalFile("DDSInitInfos") as BasicCalFile;
             // Loop test: writes start count 23, strobes it into the segment counter and reads it
             // back. Getting 23 back shows the serial link carries data both ways.
@@ -946,7 +946,7 @@ namespace HADS
                 // pretune entries are set to -1.
                 CalFile.SetValue(6, 1.0, true);
                 ((BaseCalFile)CalFile).Update();
-                bHWaveBruise = true;
+                linkOk = true;
             }
             else
             {
@@ -962,7 +962,7 @@ namespace HADS
                 ((BaseCalFile)CalFile).Update();
             }
 
-            return (bHWaveBruise);
+            return (linkOk);
         }
 
         public override void InitGriffin()
