@@ -36,10 +36,10 @@ namespace HADS
         {
             get
             {
-                uint peakCodePosADC = 0;
+                uint peakCodeNegADC = 0;
                 if (m_AuxWBDIFReceiver != null)
-                    peakCodePosADC = m_AuxWBDIFReceiver.DriverAdapter.MinDbfsDetector;
-                return (peakCodePosADC);
+                    peakCodeNegADC = m_AuxWBDIFReceiver.DriverAdapter.MinDbfsDetector;
+                return (peakCodeNegADC);
             }
         }
 
