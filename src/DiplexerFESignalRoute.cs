@@ -68,12 +68,12 @@ namespace HADS
         {
             get
             {
-                SwitchPos l01swPos;
+                SwitchPos lo2swPos;
                 SwitchPos if1swPos;
 
                 byte newpos = 0;
                 ml_LO2Switch.Get(ref newpos);
-                l01swPos = (SwitchPos)newpos;
+                lo2swPos = (SwitchPos)newpos;
                 ml_IF1Switch.Get(ref newpos);
                 if1swPos = (SwitchPos)newpos;
                 // Each LORoute read goes to the hardware again; this property reads the L01 latch
@@ -82,11 +82,11 @@ namespace HADS
                 {
                     return IfRoute.Standard;
                 } 
-                else if (l01swPos == SwitchPos.J1 && if1swPos == SwitchPos.J2 && LORoute == LoRoute.VBand)
+                else if (lo2swPos == SwitchPos.J1 && if1swPos == SwitchPos.J2 && LORoute == LoRoute.VBand)
                 {
                     return IfRoute.VBand;
                 }
-                else if (l01swPos == SwitchPos.J1 && if1swPos == SwitchPos.J1 && LORoute == LoRoute.WBand)
+                else if (lo2swPos == SwitchPos.J1 && if1swPos == SwitchPos.J1 && LORoute == LoRoute.WBand)
                 {
                     return IfRoute.WBand;
                 }
