@@ -102,15 +102,15 @@ namespace HADS
                 // written.
                 FrontEndConfig config = Configurations[systemGain];
 
-                SAFrontEnd temp = m_FrontEnd as SAFrontEnd;
-                if (temp != null)
+                SAFrontEnd saFrontEnd = m_FrontEnd as SAFrontEnd;
+                if (saFrontEnd != null)
                 {
                     // The latch word keeps the current ECal and mix band routes and swaps in only
                     // the scheduled preamp and attenuator routes.
-                    int value = (int)temp.GetFERouteLatchSetting(temp.ECalRoute,
+                    int value = (int)saFrontEnd.GetFERouteLatchSetting(saFrontEnd.ECalRoute,
                         config.PreampRoute,
                         config.ElecAttenRoute,
-                        temp.MixFreqBandRoute);
+                        saFrontEnd.MixFreqBandRoute);
 
                     // Nothing is written unless the hop RAM latch exists and is bound.
                     if (HopRamWriteLatch != null && HopRamWriteLatch.Bound)
