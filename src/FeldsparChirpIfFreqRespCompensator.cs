@@ -238,8 +238,7 @@ namespace HADS
         /// </summary>
         public int GetState()
         {
-            double stepValue = m_IfStepAttenuator.CurrentValueInDB;
-            return GetState(stepValue);
+            return GetState(m_IfStepAttenuator.CurrentValueInDB);
         }
 
         /// <summary>

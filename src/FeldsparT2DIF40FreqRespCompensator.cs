@@ -441,8 +441,7 @@ namespace HADS
 					co[j] =  (r0 * s0[j]) + (r32 * s32[j]) + (r48 * s48[j]) + (r80 * s80[j]);
 				}
 				//
-				StepCalComplexResult fi = new StepCalComplexResult(co, csmag, csdelay); 
-				StepCalFilter(i, fi);
+				StepCalFilter(i, new StepCalComplexResult(co, csmag, csdelay));
 			} // 
 		}
 		

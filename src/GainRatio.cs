@@ -351,8 +351,7 @@ namespace HADS
         {
             // Floating-point keys only match exactly, so lookups must use the same double values
             // that were stored here.
-            double precisionedValue = value;
-            m_ValueMap[precisionedValue] = latchValue;
+            m_ValueMap[value] = latchValue;
         }
         #endregion
     }
