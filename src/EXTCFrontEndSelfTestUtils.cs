@@ -60,10 +60,10 @@ namespace HADS
             m_StreamWriter = new StreamWriter(strPath, true);  // Open the file in Append mode
 
             // To save the latest test result
-            string strFolderName = @"E:\Agilent\Instrument\_FECSelfTestCurrentResult.txt";
+            string strCurrentResultPath = @"E:\Agilent\Instrument\_FECSelfTestCurrentResult.txt";
             // Overwritten on every open, so this file holds only the latest session, while the
             // main log keeps history.
-            m_CurrentResultWriter = new StreamWriter(strFolderName, false);
+            m_CurrentResultWriter = new StreamWriter(strCurrentResultPath, false);
 
             StringBuilder sb = new StringBuilder();
 
