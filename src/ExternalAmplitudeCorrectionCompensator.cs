@@ -59,8 +59,7 @@ namespace HADS
                 }
                 else
                 {
-                    Exception ex = new Exception("Specified Amp Cor ID already exists. Can't modify its data except its owner.");
-                    throw ex;
+                    throw new Exception("Specified Amp Cor ID already exists. Can't modify its data except its owner.");
                 }
             }
 
@@ -83,14 +82,12 @@ namespace HADS
                 }
                 else
                 {
-                    Exception ex = new Exception("Can't remove the specified Amp Cor data except its owner");
-                    throw ex;
+                    throw new Exception("Can't remove the specified Amp Cor data except its owner");
                 }
             }
             else
             {
-                Exception ex = new Exception("Specified Amp Cor ID does not exist");
-                throw ex;
+                throw new Exception("Specified Amp Cor ID does not exist");
             }
         }
 
@@ -112,8 +109,7 @@ namespace HADS
             }
             else
             {
-                Exception ex = new Exception("Specified Amp Cor ID does not exist");
-                throw ex;
+                throw new Exception("Specified Amp Cor ID does not exist");
             }
         }
 
@@ -129,14 +125,12 @@ namespace HADS
                 }
                 else
                 {
-                    Exception ex = new Exception("Can't modify Amp Cor data except its owner");
-                    throw ex;
+                    throw new Exception("Can't modify Amp Cor data except its owner");
                 }
             }
             else
             {
-                Exception ex = new Exception("Specified Amp Cor ID does not exist");
-                throw ex;
+                throw new Exception("Specified Amp Cor ID does not exist");
             }
         }
 
@@ -268,8 +262,7 @@ namespace HADS
                 }
                 else
                 {
-                    Exception ex = new Exception("A specified Amp Cor ID does not exist");
-                    throw ex;
+                    throw new Exception("A specified Amp Cor ID does not exist");
                 }
             }
 
