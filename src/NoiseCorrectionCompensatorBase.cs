@@ -25,65 +25,65 @@ namespace HADS
         /// </summary>
         protected virtual double[] CalculateMarkerNoiseCorrection(NoiseCorrectionCompensatorParams parms)
         {
-            double[] numArray = new double[3];
-            double num2 = 0.0;
-            double num3 = 0.0;
+            double[] corrections = new double[3];
+            double nbwInDB = 0.0;
+            double correction = 0.0;
             double num4 = 0.0;
             double num5 = 0.0;
             double num6 = 0.0;
             double num7 = 0.0;
             double num8 = 0.0;
             double num9 = 0.0;
-            double num10 = 3.1415926535897931;
-            double num11 = 0.0;
-            double num12 = 0.0;
-            double num13 = 0.0;
-            double num14 = 0.0;
-            double num15 = 0.0;
+            double pi = Math.PI;
+            double pointIntervals = 0.0;
+            double rbw = 0.0;
+            double vbw = 0.0;
+            double span = 0.0;
+            double sweepTime = 0.0;
             double num16 = 0.0;
             double num17 = 0.0;
             double num18 = 0.0;
-            double num19 = 0.0;
+            double nbwFactor = 0.0;
             double num20 = 0.0;
             DetectorMode mode = DetectorMode.RMSAVG;
-            VBWAverageType log = VBWAverageType.Power;
-            num12 = parms.RBW;
-            num13 = parms.VBW;
-            log = parms.AvgType;
+            VBWAverageType avgType = VBWAverageType.Power;
+            rbw = parms.RBW;
+            vbw = parms.VBW;
+            avgType = parms.AvgType;
             AcquisitionType sweptMode = parms.SweptMode;
-            num14 = parms.Span;
-            num15 = parms.SweepTime;
+            span = parms.Span;
+            sweepTime = parms.SweepTime;
             // The number of point intervals is clamped to at least 1, so a sweep with one point or
             // none does not divide by zero below.
-            num11 = parms.SweepPoints - 1;
-            if (num11 < 1.0)
+            pointIntervals = parms.SweepPoints - 1;
+            if (pointIntervals < 1.0)
             {
-                num11 = 1.0;
+                pointIntervals = 1.0;
             }
             // In FFT modes the noise bandwidth factor comes from the params; in swept modes it
             // depends on the RBW filter shape.
             if ((sweptMode == AcquisitionType.FFTMeasurement) || (sweptMode == AcquisitionType.FFTSweep))
             {
-                num19 = parms.NBWFactor;
+                nbwFactor = parms.NBWFactor;
             }
             else
             {
                 switch (parms.RBWType)
                 {
                     case RBWType.Gaussian:
-                        num19 = 1.0559;
+                        nbwFactor = 1.0559;
                         break;
 
                     case RBWType.FFT:
-                        num19 = 1.013;
+                        nbwFactor = 1.013;
                         break;
 
                     default:
-                        num19 = 1.0;
+                        nbwFactor = 1.0;
                         break;
                 }
             }
-            num2 = 10.0 * Math.Log10(num19 * num12);
+            nbwInDB = 10.0 * Math.Log10(nbwFactor * rbw);
             for (int i = 0; i < parms.NumDetectors; i++)
             {
                 if (i == 0)
@@ -104,7 +104,7 @@ namespace HADS
                     case DetectorMode.SampleWB:
                     case DetectorMode.SampleNB:
                     case DetectorMode.EnvelopeNB:
-                        switch (log)
+                        switch (avgType)
                         {
                             case VBWAverageType.Voltage:
                                 num6 = 2.7182799999999998;
@@ -128,24 +128,24 @@ namespace HADS
                         {
                             // Truncation makes this count a whole number of at least 1 for any
                             // positive RBW/VBW, so it never divides by zero.
-                            num17 = Math.Truncate(1.3 + ((0.38 * num12) / num13));
-                            num3 = 10.0 * Math.Log10(Math.Log(num6 + ((1.35 * num14) / ((num17 * num12) * num11))));
+                            num17 = Math.Truncate(1.3 + ((0.38 * rbw) / vbw));
+                            correction = 10.0 * Math.Log10(Math.Log(num6 + ((1.35 * span) / ((num17 * rbw) * pointIntervals))));
                         }
                         else
                         {
-                            num4 = ((2.0 * num10) * 1.499) * num12;
-                            num5 = 10.0 * Math.Log10(Math.Log(num6 + ((num4 * num15) / num11)));
-                            num7 = (num9 / Math.Sqrt(1.0 + ((1.056 * num12) / (num13 * num10)))) * this.norminv(1.0 - (1.0 / (2.0 + (((3.0 * num13) * num15) / num11))));
+                            num4 = ((2.0 * pi) * 1.499) * rbw;
+                            num5 = 10.0 * Math.Log10(Math.Log(num6 + ((num4 * sweepTime) / pointIntervals)));
+                            num7 = (num9 / Math.Sqrt(1.0 + ((1.056 * rbw) / (vbw * pi)))) * this.norminv(1.0 - (1.0 / (2.0 + (((3.0 * vbw) * sweepTime) / pointIntervals))));
                             // Blends the two estimates with a fourth-power norm, so the smaller of
                             // (num5 - num20) and num7 dominates; for example 1 and 1 give about
                             // 0.84 above num20.
-                            num3 = num20 + (1.0 / Math.Pow(Math.Pow(num5 - num20, -4.0) + Math.Pow(num7, -4.0), 0.25));
+                            correction = num20 + (1.0 / Math.Pow(Math.Pow(num5 - num20, -4.0) + Math.Pow(num7, -4.0), 0.25));
                         }
                         break;
 
                     case DetectorMode.PosPeak:
                     case DetectorMode.AVPeak:
-                        switch (log)
+                        switch (avgType)
                         {
                             case VBWAverageType.Voltage:
                                 num8 = 0.79098999999999999;
@@ -161,75 +161,75 @@ namespace HADS
                         }
                         if ((sweptMode != AcquisitionType.FFTMeasurement) && (sweptMode != AcquisitionType.FFTSweep))
                         {
-                            num17 = Math.Truncate(1.3 + ((0.38 * num12) / num13));
-                            num18 = num8 + ((1.35 * num14) / ((num17 * num12) * num11));
+                            num17 = Math.Truncate(1.3 + ((0.38 * rbw) / vbw));
+                            num18 = num8 + ((1.35 * span) / ((num17 * rbw) * pointIntervals));
                             // The argument of Math.Log stays in (0,1) only while num18 is above
                             // 0.5; smaller values yield NaN.
-                            num3 = 10.0 * Math.Log10(-Math.Log(1.0 - (1.0 / (2.0 * num18))));
+                            correction = 10.0 * Math.Log10(-Math.Log(1.0 - (1.0 / (2.0 * num18))));
                         }
                         else
                         {
-                            num16 = 1.0 / Math.Sqrt((1.0 / Math.Pow(((2.0 * num10) * 1.499) * num12, 2.0)) + (1.0 / Math.Pow((num13 * num10) / 2.0, 2.0)));
-                            num18 = num8 + (num16 * num15) / num11;
-                            num3 = 10.0 * Math.Log10(-Math.Log(1.0 - (1.0 / (2.0 * num18))));
+                            num16 = 1.0 / Math.Sqrt((1.0 / Math.Pow(((2.0 * pi) * 1.499) * rbw, 2.0)) + (1.0 / Math.Pow((vbw * pi) / 2.0, 2.0)));
+                            num18 = num8 + (num16 * sweepTime) / pointIntervals;
+                            correction = 10.0 * Math.Log10(-Math.Log(1.0 - (1.0 / (2.0 * num18))));
                         }
                         break;
 
-                    // Averaging detectors get a fixed offset for each averaging scale; log
+                    // Averaging detectors get a fixed offset for each averaging scale; avgType
                     // averaging in an FFT measurement uses -1.351 instead of -1.049.
                     case DetectorMode.RMSAVG:
                     case DetectorMode.CAvg:
                     case DetectorMode.EnvelopeWB:
-                        switch (log)
+                        switch (avgType)
                         {
                             case VBWAverageType.Voltage:
-                                num3 = 0.0;
+                                correction = 0.0;
                                 break;
 
                             case VBWAverageType.Log:
-                                num3 = -1.049;
+                                correction = -1.049;
                                 if (sweptMode == AcquisitionType.FFTMeasurement)
                                 {
-                                    num3 = -1.351;
+                                    correction = -1.351;
                                 }
                                 break;
 
                             case VBWAverageType.Power:
-                                num3 = -2.5059999999999998;
+                                correction = -2.5059999999999998;
                                 break;
                         }
                         break;
 
                     case DetectorMode.QPeak:
-                        num3 = -1.049;
+                        correction = -1.049;
                         break;
 
                     // The offset steps at RBW thresholds of 1410 and 70700 and is then lowered by
                     // 6.4 dB, so the result is -3.542, -0.651 or 0.37 dB before the RBW term.
                     case DetectorMode.Voltmeter:
-                        if (num12 < 1410.0)
+                        if (rbw < 1410.0)
                         {
-                            num3 = 2.8580000000000001;
+                            correction = 2.8580000000000001;
                         }
-                        else if (num12 <= 70700.0)
+                        else if (rbw <= 70700.0)
                         {
-                            num3 = 5.7489999999999997;
+                            correction = 5.7489999999999997;
                         }
                         else
                         {
-                            num3 = 6.7699999999999996;
+                            correction = 6.7699999999999996;
                         }
-                        num3 -= 6.4000000000000004;
+                        correction -= 6.4000000000000004;
                         break;
 
                     default:
-                        num3 = 0.0;
+                        correction = 0.0;
                         break;
                 }
-                num3 += num2;
-                numArray[i] = num3;
+                correction += nbwInDB;
+                corrections[i] = correction;
             }
-            return numArray;
+            return corrections;
         }
 
         /// <summary>
