@@ -86,7 +86,7 @@ namespace HADS
             int index = e.Index;
             if (index > 0)
             {
-                double num2 = e.Value;
+                double value = e.Value;
                 string key = BandPathHashKey.BuildBandPathHashKey(index);
                 NoiseModelParameters parameters = null;
                 // A repeated row for the same key overwrites the earlier value instead of adding a
@@ -100,7 +100,7 @@ namespace HADS
                     parameters = new NoiseModelParameters();
                     this.m_NoiseModelParameters.Add(key, parameters);
                 }
-                parameters.InputNoiseDensity = num2;
+                parameters.InputNoiseDensity = value;
             }
         }
 
@@ -109,7 +109,7 @@ namespace HADS
             int index = e.Index;
             if (index > 0)
             {
-                double num2 = e.Value;
+                double value = e.Value;
                 string key = BandPathHashKey.BuildBandPathHashKey(index);
                 NoiseModelParameters parameters = null;
                 if (this.m_NoiseModelParameters.ContainsKey(key))
@@ -121,7 +121,7 @@ namespace HADS
                     parameters = new NoiseModelParameters();
                     this.m_NoiseModelParameters.Add(key, parameters);
                 }
-                parameters.BackEndNoiseDensity = num2;
+                parameters.BackEndNoiseDensity = value;
             }
         }
 
@@ -130,7 +130,7 @@ namespace HADS
             int index = e.Index;
             if (index > 0)
             {
-                double num2 = e.Value;
+                double value = e.Value;
                 string key = BandPathHashKey.BuildBandPathHashKey(index);
                 NoiseModelParameters parameters = null;
                 if (this.m_NoiseModelParameters.ContainsKey(key))
@@ -142,7 +142,7 @@ namespace HADS
                     parameters = new NoiseModelParameters();
                     this.m_NoiseModelParameters.Add(key, parameters);
                 }
-                parameters.FlatInputNoiseDensity = num2;
+                parameters.FlatInputNoiseDensity = value;
             }
         }
 
@@ -151,7 +151,7 @@ namespace HADS
             int index = e.Index;
             if (index > 0)
             {
-                double num2 = e.Value;
+                double value = e.Value;
                 string key = BandPathHashKey.BuildBandPathHashKey(index);
                 NoiseModelParameters parameters = null;
                 if (this.m_NoiseModelParameters.ContainsKey(key))
@@ -163,7 +163,7 @@ namespace HADS
                     parameters = new NoiseModelParameters();
                     this.m_NoiseModelParameters.Add(key, parameters);
                 }
-                parameters.SlopedInputNoiseDensity = num2;
+                parameters.SlopedInputNoiseDensity = value;
             }
         }
 
@@ -176,7 +176,7 @@ namespace HADS
             int index = e.Index;
             if (index > 0)
             {
-                double num2 = e.Value;
+                double value = e.Value;
                 string key = BandPathHashKey.BuildBandPathHashKey(index);
                 NoiseModelParameters parameters = null;
                 if (this.m_NoiseModelParameters.ContainsKey(key))
@@ -188,7 +188,7 @@ namespace HADS
                     parameters = new NoiseModelParameters();
                     this.m_NoiseModelParameters.Add(key, parameters);
                 }
-                parameters.TempAtNoiseCorrectionAdj = num2;
+                parameters.TempAtNoiseCorrectionAdj = value;
             }
         }
 
@@ -200,7 +200,7 @@ namespace HADS
             int index = e.Index;
             if (index > 0)
             {
-                double num2 = e.Value;
+                double value = e.Value;
                 string key = BandPathHashKey.BuildBandPathHashKey(index);
                 NoiseModelParameters parameters = null;
                 if (this.m_NoiseModelParameters.ContainsKey(key))
@@ -212,7 +212,7 @@ namespace HADS
                     parameters = new NoiseModelParameters();
                     this.m_NoiseModelParameters.Add(key, parameters);
                 }
-                parameters.NoiseCorrectionTempSlope = num2;
+                parameters.NoiseCorrectionTempSlope = value;
             }
         }
 
@@ -234,9 +234,9 @@ namespace HADS
                 case 19:
                 case 22:
                 case 25:
-                    double num2 = e.Value;
-                    int num3 = index / 3;
-                    this.m_BandStopFrequencies[num3] = num2;
+                    double value = e.Value;
+                    int slot = index / 3;
+                    this.m_BandStopFrequencies[slot] = value;
                     break;
             }
         }
@@ -249,8 +249,8 @@ namespace HADS
             int index = e.Index;
             if (index > 0)
             {
-                double num2 = e.Value;
-                this.m_ExcessADCNoiseDensityNPRU = num2;
+                double value = e.Value;
+                this.m_ExcessADCNoiseDensityNPRU = value;
             }
         }
     }

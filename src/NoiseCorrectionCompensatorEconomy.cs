@@ -39,9 +39,9 @@ namespace HADS
                 case 19:
                 case 22:
                 case 25:
-                    double num = e.Value;
-                    int num2 = index / 3;
-                    this.m_BandStopFrequencies[num2] = num;
+                    double value = e.Value;
+                    int slot = index / 3;
+                    this.m_BandStopFrequencies[slot] = value;
                     break;
             }
         }
