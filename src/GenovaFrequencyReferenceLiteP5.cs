@@ -71,7 +71,7 @@ namespace HADS
             DiagMuxLatch.Set(diagMuxSelection);
             DiagADCChan3Latch.Get(ref value);
 
-            return (uint)value;
+            return value;
         }
 
         #endregion
