@@ -94,7 +94,7 @@ namespace HADS
         {
             get
             {
-                return ReadDiagADC((int)DiagMuxInternalTimebaseVoltageLatchValue, TimebaseDetectorVoltageScaling);
+                return ReadDiagADC(DiagMuxInternalTimebaseVoltageLatchValue, TimebaseDetectorVoltageScaling);
             }
         }
 
@@ -106,7 +106,7 @@ namespace HADS
         {
             get
             {
-                return ReadDiagADC((int)DiagMuxExternalTimebaseVoltageLatchValue, TimebaseDetectorVoltageScaling);
+                return ReadDiagADC(DiagMuxExternalTimebaseVoltageLatchValue, TimebaseDetectorVoltageScaling);
             }
         }
 
@@ -118,7 +118,7 @@ namespace HADS
         {
             get
             {
-                return ReadDiagADC((int)DiagMux100MHZVoltageLatchValue, TimebaseDetectorVoltageScaling);
+                return ReadDiagADC(DiagMux100MHZVoltageLatchValue, TimebaseDetectorVoltageScaling);
             }
         }
 
@@ -340,7 +340,7 @@ namespace HADS
 
             // New enables are ORed in, so bits already enabled by the base initialization stay
             // set.
-            InterruptEnableMask = (uint)(InterruptEnableMask | maskdata);//Change the Interrupt En Register
+            InterruptEnableMask = InterruptEnableMask | maskdata;//Change the Interrupt En Register
 
         }
 
@@ -383,7 +383,7 @@ namespace HADS
 
                                     // & binds tighter than |, so only ExtRFRefDetected is ORed in:
                                     // the handler now waits for the reference to return.
-                                    InterruptEnableMask = (uint)(InterruptEnableMask | (uint)StatusBits.ExtRFRefDetected & (uint)StatusBits.ExtRefDetection);     //Change the Interrupt En Register
+                                    InterruptEnableMask = InterruptEnableMask | (uint)StatusBits.ExtRFRefDetected & (uint)StatusBits.ExtRefDetection;     //Change the Interrupt En Register
 
                                 }
 
@@ -399,7 +399,7 @@ namespace HADS
 
                                     // Once the RF reference is found, only its loss is armed,
                                     // mirroring the none case.
-                                    InterruptEnableMask = (uint)(InterruptEnableMask | (uint)StatusBits.ExtRFRefNotDetected & (uint)StatusBits.ExtRefDetection);     //Change the Interrupt En Register
+                                    InterruptEnableMask = InterruptEnableMask | (uint)StatusBits.ExtRFRefNotDetected & (uint)StatusBits.ExtRefDetection;     //Change the Interrupt En Register
                                 }
 
                                 break;
@@ -407,7 +407,7 @@ namespace HADS
 
                         // CurrentReference is updated even when the matching status bit was
                         // absent, so the next SRQ compares against the new state.
-                        CurrentReference = (DetectedRefSource)detectedReference;
+                        CurrentReference = detectedReference;
                     } // end ExtRef changed
                 }
 
@@ -424,14 +424,14 @@ namespace HADS
                         {
                             de.Set100MHzFreqRefLockStatus(FrequencyReferenceLockStatus.Vcxo100MHzUnlocked);
                             InterruptEnableMask = InterruptEnableMask & (uint)DisableInterruptEnums.ClearVCXOInterrupt;
-                            InterruptEnableMask = (uint)(InterruptEnableMask | ((uint)StatusBits.VCXOLocked & (uint)StatusBits.LockStatus));     //Change the Interrupt En Register
+                            InterruptEnableMask = InterruptEnableMask | ((uint)StatusBits.VCXOLocked & (uint)StatusBits.LockStatus);     //Change the Interrupt En Register
                         }
 
                         if ((SRQstatus & (uint)StatusBits.SecondLOUnlocked) != 0) //2.4/4.8 local osc unlocked
                         {
                             de.Set4800MHzSecondLOLockStatus(FrequencyReferenceLockStatus.SecondLOUnlocked);
                             InterruptEnableMask = InterruptEnableMask & (uint)DisableInterruptEnums.ClearSecondLOInterrupt;
-                            InterruptEnableMask = (uint)(InterruptEnableMask | ((uint)StatusBits.SecondLOLocked & (uint)StatusBits.LockStatus));     //Change the Interrupt En Register
+                            InterruptEnableMask = InterruptEnableMask | ((uint)StatusBits.SecondLOLocked & (uint)StatusBits.LockStatus);     //Change the Interrupt En Register
                         }
 
                         de.SetFreqRefLockStatus(FrequencyReferenceLockStatus.Unlocked);
@@ -443,14 +443,14 @@ namespace HADS
                         {
                             de.Set100MHzFreqRefLockStatus(FrequencyReferenceLockStatus.Vcxo100MHzLocked);
                             InterruptEnableMask = InterruptEnableMask & (uint)DisableInterruptEnums.ClearVCXOInterrupt;
-                            InterruptEnableMask = (uint)(InterruptEnableMask | ((uint)StatusBits.VCXOUnlocked & (uint)StatusBits.LockStatus));     //Change the Interrupt En Register
+                            InterruptEnableMask = InterruptEnableMask | ((uint)StatusBits.VCXOUnlocked & (uint)StatusBits.LockStatus);     //Change the Interrupt En Register
                         }
 
                         if ((SRQstatus & (uint)StatusBits.SecondLOLocked) != 0) //2.4/4.8 local osc locked
                         {
                             de.Set4800MHzSecondLOLockStatus(FrequencyReferenceLockStatus.SecondLOLocked);
                             InterruptEnableMask = InterruptEnableMask & (uint)DisableInterruptEnums.ClearSecondLOInterrupt;   //Change the Interrupt Enable Latch (1)
-                            InterruptEnableMask = (uint)(InterruptEnableMask | ((uint)StatusBits.SecondLOUnlocked & (uint)StatusBits.LockStatus));     //Change the Interrupt En Register
+                            InterruptEnableMask = InterruptEnableMask | ((uint)StatusBits.SecondLOUnlocked & (uint)StatusBits.LockStatus);     //Change the Interrupt En Register
                         }
 
                         // Latched interrupts are cleared before the register is re-read, so the
