@@ -662,18 +662,18 @@ namespace HADS
             // status, so an event whose bit is masked falls through to the final else branch.
             SRQstatus &= m_SRQnMask;
             // Check New Reference & Work on Getting the Reference Lock
-            if ((SRQstatus & (uint)StatusBits.ExtRefDetection) != 0)
+            if ((SRQstatus & StatusBits.ExtRefDetection) != 0)
             {
                 // ExtRefDetection (0x1E) covers both RF and PPS detected/not-detected bits. "Not
                 // detected" is tested before "detected", so if both RF bits are present the loss
                 // wins and the reference is reported as None.
-                if ((SRQstatus & (uint)StatusBits.ExtRFRefNotDetected) != 0)
+                if ((SRQstatus & StatusBits.ExtRFRefNotDetected) != 0)
                 {
                     // Every handler follows the same three steps: drop its pair of enable bits
                     // from the mask, write InterruptClear for that pair, then re-enable only the
                     // opposite edge. The order keeps the same edge from retriggering before it has
                     // been cleared.
-                    InterruptEnableMask = InterruptEnableMask & (uint)DisableInterruptEnums.ClearExtRFDetectedInterrupt;
+                    InterruptEnableMask = InterruptEnableMask & DisableInterruptEnums.ClearExtRFDetectedInterrupt;
                     // Clear the external reference detection interrupts
                     InterruptClear = (uint)GenovaFrequencyReference.InterruptEnums.ExternalRFReferenceDetectedIntEnable |
                         (uint)GenovaFrequencyReference.InterruptEnums.ExternalRFReferenceNoLongerDetectedIntEnable;
@@ -686,9 +686,9 @@ namespace HADS
                     de.SetFreqRefSource(FrequencyReferenceType.UnknownType);
                     CurrentReference = DetectedRefSource.None;
                 }
-                else if ((SRQstatus & (uint)StatusBits.ExtRFRefDetected) != 0)
+                else if ((SRQstatus & StatusBits.ExtRFRefDetected) != 0)
                 {
-                    InterruptEnableMask = InterruptEnableMask & (uint)DisableInterruptEnums.ClearExtRFDetectedInterrupt;
+                    InterruptEnableMask = InterruptEnableMask & DisableInterruptEnums.ClearExtRFDetectedInterrupt;
                     // Clear the external reference detection interrupts
                     InterruptClear = (uint)GenovaFrequencyReference.InterruptEnums.ExternalRFReferenceDetectedIntEnable |
                         (uint)GenovaFrequencyReference.InterruptEnums.ExternalRFReferenceNoLongerDetectedIntEnable;
@@ -702,12 +702,12 @@ namespace HADS
                     CurrentReference = DetectedRefSource.ExternalRF;
                 }
                 // Deal with PPS reference path
-                else if ((SRQstatus & (uint)StatusBits.ExtPPSRefNotDetected) != 0)
+                else if ((SRQstatus & StatusBits.ExtPPSRefNotDetected) != 0)
                 {
                     // Handling PPS loss also drops the timebase-DAC-updated enable: the &
                     // 0x7FFFFFFF on the new mask clears bit 31, the same bit that
                     // StatusBits.TimebaseDACUpdatedInterrupt tests.
-                    InterruptEnableMask = InterruptEnableMask & (uint)DisableInterruptEnums.ClearExtPPSDetectedInterrupt;
+                    InterruptEnableMask = InterruptEnableMask & DisableInterruptEnums.ClearExtPPSDetectedInterrupt;
                     // Clear the external PPS reference detection interrupts
                     InterruptClear = (uint)GenovaFrequencyReference.InterruptEnums.ExternalPPSReferenceNoLongerDetectedIntEnable |
                         (uint)GenovaFrequencyReference.InterruptEnums.ExternalPPSReferenceDetectedEnable;
@@ -723,10 +723,10 @@ namespace HADS
                     // also complete the Ref Reset Process for the PPS since its internaltimebase is lost
                     PulseRefLost();
                 }
-                else if ((SRQstatus & (uint)StatusBits.ExtPPSRefDetected) != 0)
+                else if ((SRQstatus & StatusBits.ExtPPSRefDetected) != 0)
                 {
                     // Clear the external PPS reference detection interrupts
-                    InterruptEnableMask = InterruptEnableMask & (uint)DisableInterruptEnums.ClearExtPPSDetectedInterrupt;
+                    InterruptEnableMask = InterruptEnableMask & DisableInterruptEnums.ClearExtPPSDetectedInterrupt;
                     InterruptClear = (uint)GenovaFrequencyReference.InterruptEnums.ExternalPPSReferenceNoLongerDetectedIntEnable |
                         (uint)GenovaFrequencyReference.InterruptEnums.ExternalPPSReferenceDetectedEnable;
                     // Detecting PPS re-arms the DAC-updated interrupt, because in PPS mode the
@@ -749,14 +749,14 @@ namespace HADS
             }
 
             // Check Lock Status, including the 2nd LO
-            else if ((SRQstatus & (uint)StatusBits.LockStatus) != 0)
+            else if ((SRQstatus & StatusBits.LockStatus) != 0)
             {
                 // Within the lock group only one edge is handled per call, in this order: VCXO
                 // unlock, VCXO lock, second-LO unlock, second-LO lock. A second pending edge is
                 // left for a later SRQ.
-                if ((SRQstatus & (uint)StatusBits.VCXOUnlocked) != 0)
+                if ((SRQstatus & StatusBits.VCXOUnlocked) != 0)
                 {
-                    InterruptEnableMask = InterruptEnableMask & (uint)DisableInterruptEnums.ClearVCXOInterrupt;
+                    InterruptEnableMask = InterruptEnableMask & DisableInterruptEnums.ClearVCXOInterrupt;
                     // Clear the VCXO lock interrupts
                     InterruptClear = (uint)GenovaFrequencyReference.InterruptEnums.VCXOLockOKIntEnable | (uint)GenovaFrequencyReference.InterruptEnums.VCXOLockedIntEnable;
                     InterruptEnableMask = InterruptEnableMask | (uint)GenovaFrequencyReference.InterruptEnums.VCXOLockOKIntEnable;
@@ -764,9 +764,9 @@ namespace HADS
                     de.Set100MHzFreqRefLockStatus(FrequencyReferenceLockStatus.Ref100MHzUnlocked);
                     m_VCXOLockStatus = false;
                 }
-                else if ((SRQstatus & (uint)StatusBits.VCXOLocked) != 0)
+                else if ((SRQstatus & StatusBits.VCXOLocked) != 0)
                 {
-                    InterruptEnableMask = InterruptEnableMask & (uint)DisableInterruptEnums.ClearVCXOInterrupt;
+                    InterruptEnableMask = InterruptEnableMask & DisableInterruptEnums.ClearVCXOInterrupt;
                     // Clear the VCXO lock interrupts
                     InterruptClear = (uint)GenovaFrequencyReference.InterruptEnums.VCXOLockOKIntEnable | (uint)GenovaFrequencyReference.InterruptEnums.VCXOLockedIntEnable;
                     InterruptEnableMask = InterruptEnableMask | (uint)GenovaFrequencyReference.InterruptEnums.VCXOLockedIntEnable;
@@ -774,9 +774,9 @@ namespace HADS
                     de.Set100MHzFreqRefLockStatus(FrequencyReferenceLockStatus.Ref100MHzLocked);
                     m_VCXOLockStatus = true;
                 }
-                else if ((SRQstatus & (uint)StatusBits.SecondLOUnlocked) != 0)
+                else if ((SRQstatus & StatusBits.SecondLOUnlocked) != 0)
                 {
-                    InterruptEnableMask = InterruptEnableMask & (uint)DisableInterruptEnums.ClearSecondLOInterrupt;
+                    InterruptEnableMask = InterruptEnableMask & DisableInterruptEnums.ClearSecondLOInterrupt;
                     // Clear the SecondLO lock interrupts
                     InterruptClear = (uint)GenovaFrequencyReference.InterruptEnums.SecondLOLockOKIntEnable | (uint)GenovaFrequencyReference.InterruptEnums.SecondLOUnlockedIntEnable;
                     InterruptEnableMask = InterruptEnableMask | (uint)GenovaFrequencyReference.InterruptEnums.SecondLOLockOKIntEnable;
@@ -784,9 +784,9 @@ namespace HADS
                     de.Set4800MHzSecondLOLockStatus(FrequencyReferenceLockStatus.SecondLOUnlocked);
                     m_SecondLOLockStatus = false;
                 }
-                else if ((SRQstatus & (uint)StatusBits.SecondLOLocked) != 0)
+                else if ((SRQstatus & StatusBits.SecondLOLocked) != 0)
                 {
-                    InterruptEnableMask = InterruptEnableMask & (uint)DisableInterruptEnums.ClearSecondLOInterrupt;
+                    InterruptEnableMask = InterruptEnableMask & DisableInterruptEnums.ClearSecondLOInterrupt;
                     // Clear the SecondLO lock interrupts
                     InterruptClear = (uint)GenovaFrequencyReference.InterruptEnums.SecondLOLockOKIntEnable | (uint)GenovaFrequencyReference.InterruptEnums.SecondLOUnlockedIntEnable;
                     InterruptEnableMask = InterruptEnableMask | (uint)GenovaFrequencyReference.InterruptEnums.SecondLOUnlockedIntEnable;
@@ -807,22 +807,22 @@ namespace HADS
             //
             // Update frequency match status
             //
-            else if ((SRQstatus & (uint)StatusBits.ExtFreqRefValidStatus) != 0)
+            else if ((SRQstatus & StatusBits.ExtFreqRefValidStatus) != 0)
             {
                 // "Not valid" is checked before "valid", so if both bits are set the frequency is
                 // reported as invalid.
-                if ((SRQstatus & (uint)StatusBits.ExtFreqRefNotValid) != 0)
+                if ((SRQstatus & StatusBits.ExtFreqRefNotValid) != 0)
                 {
-                    InterruptEnableMask = InterruptEnableMask & (uint)DisableInterruptEnums.ClearExtFreqRefValidStatus;						// Clear the external reference valid interrupt
+                    InterruptEnableMask = InterruptEnableMask & DisableInterruptEnums.ClearExtFreqRefValidStatus;						// Clear the external reference valid interrupt
                     InterruptClear = (uint)GenovaFrequencyReference.InterruptEnums.ExternalFreqRefValidEnable | (uint)GenovaFrequencyReference.InterruptEnums.ExternalFreqRefNotValidEnable;
                     InterruptEnableMask = InterruptEnableMask | (uint)GenovaFrequencyReference.InterruptEnums.ExternalFreqRefNotValidEnable;
                     // Report Hardware Event
                     de.SetExtFreqRefValid(false);
                     ExternalFrequencyValid = false;
                 }
-                else if ((SRQstatus & (uint)StatusBits.ExtFreqRefValid) != 0)
+                else if ((SRQstatus & StatusBits.ExtFreqRefValid) != 0)
                 {
-                    InterruptEnableMask = InterruptEnableMask & (uint)DisableInterruptEnums.ClearExtFreqRefValidStatus;						// Clear the external reference valid interrupt
+                    InterruptEnableMask = InterruptEnableMask & DisableInterruptEnums.ClearExtFreqRefValidStatus;						// Clear the external reference valid interrupt
                     InterruptClear = (uint)GenovaFrequencyReference.InterruptEnums.ExternalFreqRefValidEnable | (uint)GenovaFrequencyReference.InterruptEnums.ExternalFreqRefNotValidEnable;
                     InterruptEnableMask = InterruptEnableMask | (uint)GenovaFrequencyReference.InterruptEnums.ExternalFreqRefValidEnable;
                     // Report Hardware Event
@@ -834,7 +834,7 @@ namespace HADS
             //
             // Update the internal timebase Dac if necessary
             //
-            else if ((SRQstatus & (uint)StatusBits.TimebaseDACUpdatedInterrupt) != 0)
+            else if ((SRQstatus & StatusBits.TimebaseDACUpdatedInterrupt) != 0)
             {
                 // Second part of clearing the interrupt (not the event)
                 InterruptEnableMask = InterruptEnableMask & 0x7FFFFFFF;
