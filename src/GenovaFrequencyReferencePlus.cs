@@ -62,9 +62,9 @@ namespace HADS
       set
       {
         if (value)
-          this.DisableExtRefPath.Set((int)GenovaFrequencyReferencePlus.RefPathDisableValue);
+          this.DisableExtRefPath.Set(GenovaFrequencyReferencePlus.RefPathDisableValue);
         else
-          this.DisableExtRefPath.Set((int)GenovaFrequencyReferencePlus.RefPathEnableValue);
+          this.DisableExtRefPath.Set(GenovaFrequencyReferencePlus.RefPathEnableValue);
       }
     }
 
@@ -243,14 +243,14 @@ namespace HADS
 
         if (value)
         {
-          this.RefIntOutputEnableLatch.Set((int)GenovaFrequencyReferencePlus.RefPathEnableValue);
-          this.RefIntPathEnableLatch.Set((int)GenovaFrequencyReferencePlus.RefPathEnableValue);
-          this.ReferenceLOBiasPwrLatch.Set((int)GenovaFrequencyReferencePlus.IntRefPowerOnValue);
+          this.RefIntOutputEnableLatch.Set(GenovaFrequencyReferencePlus.RefPathEnableValue);
+          this.RefIntPathEnableLatch.Set(GenovaFrequencyReferencePlus.RefPathEnableValue);
+          this.ReferenceLOBiasPwrLatch.Set(GenovaFrequencyReferencePlus.IntRefPowerOnValue);
         }
         else
         {
           this.RefIntOutputEnableLatch.Set(0);
-          this.RefIntPathEnableLatch.Set((int)GenovaFrequencyReferencePlus.RefPathDisableValue);
+          this.RefIntPathEnableLatch.Set(GenovaFrequencyReferencePlus.RefPathDisableValue);
         }
       }
     }
@@ -413,14 +413,14 @@ namespace HADS
       m_sync = true;
 
       //The 10MHz to 2.9686GHz power and driver control must be done first!!!
-      this.ReferenceLOBiasPwrLatch.Set((int)GenovaFrequencyReferencePlus.IntRefPowerOnValue);
-      this.RefIntOutputEnableLatch.Set((int)GenovaFrequencyReferencePlus.RefPathEnableValue);
+      this.ReferenceLOBiasPwrLatch.Set(GenovaFrequencyReferencePlus.IntRefPowerOnValue);
+      this.RefIntOutputEnableLatch.Set(GenovaFrequencyReferencePlus.RefPathEnableValue);
       base.Init();
 
       //Put back into sync mode 
       m_sync = true;
 
-      this.RefIntPathEnableLatch.Set((int)GenovaFrequencyReferencePlus.RefPathDisableValue);
+      this.RefIntPathEnableLatch.Set(GenovaFrequencyReferencePlus.RefPathDisableValue);
       this.TimebaseMultEnableLatch.Set(GenovaFrequencyReferencePlus.TbMultDisableValue);
       this.TimebaseMultGainLatch.Set(0);
       this.RefDividerPathEnableLatch.Set(GenovaFrequencyReferencePlus.RefPathEnableValue);
@@ -609,8 +609,8 @@ namespace HADS
 
       // This inverts the register mapping, resistor ratio = g/(256-g), so the candidates can be
       // compared in bandwidth rather than in raw register counts.
-      double requiredResistor1 = FILTER_RESISTOR * (-ceiling / (ceiling - (double)256.0)) * impedanceFactor;
-      double requiredResistor2 = FILTER_RESISTOR * (-floor / (floor - (double)256.0)) * impedanceFactor;
+      double requiredResistor1 = FILTER_RESISTOR * (-ceiling / (ceiling - 256.0)) * impedanceFactor;
+      double requiredResistor2 = FILTER_RESISTOR * (-floor / (floor - 256.0)) * impedanceFactor;
 
       double requiredPllBw1 = PHASE_DETECTOR_GAIN * requiredResistor1 * DetermineSlopeAtTuneVoltage(setToNominalValue) * 6.0 / multFactor;
       double requiredPllBw2 = PHASE_DETECTOR_GAIN * requiredResistor2 * DetermineSlopeAtTuneVoltage(setToNominalValue) * 6.0 / multFactor;
@@ -955,16 +955,16 @@ namespace HADS
       switch (fileN)
       {
         case EepromCalDataEnum.TimebaseFreqFileNum:
-          Read10MHzFreqDACAdjust((BasicCalFile)file);
+          Read10MHzFreqDACAdjust(file);
           break;
         case EepromCalDataEnum.PotsAdjustFileNum:
-          ReadPotsAdjust((BasicCalFile)file);
+          ReadPotsAdjust(file);
           break;
         case EepromCalDataEnum.FaultDetectiveFileNum:
-          ReadFaultDetectiveData((BasicCalFile)file, this.RefFaultDetLatch);
+          ReadFaultDetectiveData(file, this.RefFaultDetLatch);
           break;
         case EepromCalDataEnum.TuningCurveFileNum:
-          ReadTuningCurveEeprom((BasicCalFile)file);
+          ReadTuningCurveEeprom(file);
           break;
         default:
           PhysicsTrace.Trace(
@@ -985,16 +985,16 @@ namespace HADS
       switch (fileN)
       {
         case EepromCalDataEnum.TimebaseFreqFileNum:
-          Write10MHzFreqDACAdjust((BasicCalFile)file);
+          Write10MHzFreqDACAdjust(file);
           break;
         case EepromCalDataEnum.PotsAdjustFileNum:
-          WritePotsAdjust((BasicCalFile)file);
+          WritePotsAdjust(file);
           break;
         case EepromCalDataEnum.FaultDetectiveFileNum:
-          WriteFaultDetectiveData((BasicCalFile)file, this.RefFaultDetLatch);
+          WriteFaultDetectiveData(file, this.RefFaultDetLatch);
           break;
         case EepromCalDataEnum.TuningCurveFileNum:
-          WriteTuningCurveEeprom((BasicCalFile)file);
+          WriteTuningCurveEeprom(file);
           break;
         default:
           PhysicsTrace.Trace(
@@ -1143,15 +1143,15 @@ namespace HADS
         {
           // BitConverter uses the host byte order, so the bytes stored here are in that order,
           // while the checksum alone is swapped to network order before it is written.
-          Buffer.BlockCopy(BitConverter.GetBytes((UInt64)DateTime), 0, m_EepromData, 2, 8);
+          Buffer.BlockCopy(BitConverter.GetBytes(DateTime), 0, m_EepromData, 2, 8);
           // Only the low byte of the UInt16 is copied, so the valid flag takes exactly one byte
           // and does not overwrite coefficient A at offset 11.
           Buffer.BlockCopy(BitConverter.GetBytes((UInt16)ValidCoefficients), 0, m_EepromData, VALIDCOEFFSINDEX, 1);
-          Buffer.BlockCopy(BitConverter.GetBytes((UInt64)CoefficientA), 0, m_EepromData, COEFFICIENTAINDEX, 8);
-          Buffer.BlockCopy(BitConverter.GetBytes((UInt64)CoefficientB), 0, m_EepromData, COEFFICIENTBINDEX, 8);
-          Buffer.BlockCopy(BitConverter.GetBytes((UInt64)CoefficientC), 0, m_EepromData, COEFFICIENTCINDEX, 8);
-          Buffer.BlockCopy(BitConverter.GetBytes((UInt64)CoefficientD), 0, m_EepromData, COEFFICIENTDINDEX, 8);
-          Buffer.BlockCopy(BitConverter.GetBytes((UInt64)CoefficientE), 0, m_EepromData, COEFFICIENTEINDEX, 8);
+          Buffer.BlockCopy(BitConverter.GetBytes(CoefficientA), 0, m_EepromData, COEFFICIENTAINDEX, 8);
+          Buffer.BlockCopy(BitConverter.GetBytes(CoefficientB), 0, m_EepromData, COEFFICIENTBINDEX, 8);
+          Buffer.BlockCopy(BitConverter.GetBytes(CoefficientC), 0, m_EepromData, COEFFICIENTCINDEX, 8);
+          Buffer.BlockCopy(BitConverter.GetBytes(CoefficientD), 0, m_EepromData, COEFFICIENTDINDEX, 8);
+          Buffer.BlockCopy(BitConverter.GetBytes(CoefficientE), 0, m_EepromData, COEFFICIENTEINDEX, 8);
         }
       }
     }
