@@ -89,7 +89,7 @@ namespace HADS
                 bitmask = (UInt32)0x01 << ((port - 4) * 4);
             }
             // Checks only bit 0 of the port's nibble in the "Current" latch, not the other bits.
-            return (bool)((param & bitmask) > 0);
+            return (param & bitmask) > 0;
         }
 
         public override bool SetupLoopbackLockTxRx(int port, bool loopbackOn, bool lowPowerPathOn)
@@ -116,7 +116,7 @@ namespace HADS
                 {
                     // Example: port 2 with low power on gives 0x11111 & ~0x100 = 0x11011 for latch
                     // 0123, and latch 4567 stays 0x11111.
-                    senddata01 = senddata47 = (UInt32)0x11111;
+                    senddata01 = senddata47 = 0x11111;
                     // All ports except the selected one are set to through path:
                     if (port < 4)
                         senddata01 &= (UInt32)(~(0x00001  << (port * 4)));
@@ -171,10 +171,10 @@ namespace HADS
             base.DoOrderedInit();
             // This runs after the base init so that these values replace whatever the base init
             // wrote.
-            this.m_Rfio8EnableMkDownlink.Set((int)1);
+            this.m_Rfio8EnableMkDownlink.Set(1);
             m_Rfio8PortOrder.Set(1);
-            m_Rfio8RxSeqTrigSrc.Set((int)2);   // Use PulseTriggerTest1 as trigger for RX hop RAM
-            m_Rfio8TxSeqTrigSrc.Set((int)3);   // Use PulseTriggerTest0 as trigger for TX hop RAM
+            m_Rfio8RxSeqTrigSrc.Set(2);   // Use PulseTriggerTest1 as trigger for RX hop RAM
+            m_Rfio8TxSeqTrigSrc.Set(3);   // Use PulseTriggerTest0 as trigger for TX hop RAM
         }
 
         protected override void ComputeTxSequenceStep(CRFSCalibrationResult configArray,
@@ -318,7 +318,7 @@ namespace HADS
         {
             base.DoOrderedInit();
             // The base init runs first, then the combined RX attenuator control is cleared to 0.
-            m_Rfio8RxAttnControlAll.Set((int)0);
+            m_Rfio8RxAttnControlAll.Set(0);
         }
 
     }
