@@ -487,7 +487,7 @@ namespace HADS
             // across the real and imag parts.
             writer.Write((data.Length * 8 + namelen + 56));
             //Array flags	1	Matrix flags, Class, Nonzero/complex
-            writer.Write((int)6);		//miUINT32);
+            writer.Write(6);		//miUINT32);
             writer.Write(8);			// Always
             // Class 6 is the double class; 0x800 is the complex flag, so an imaginary part must
             // follow the real part.
@@ -517,7 +517,7 @@ namespace HADS
             writer.Write((data.Length / 2) * 8);			// 8 bytes per point
             for (int i = 0; i < data.Length; i += 2)
             {
-                double pointData = (double)data[i];
+                double pointData = data[i];
                 writer.Write(pointData);
             }
 
@@ -525,7 +525,7 @@ namespace HADS
             writer.Write((data.Length / 2) * 8);			// 8 bytes per point
             for (int i = 0; i < data.Length; i += 2)
             {
-                double writePup = (double)data[i + 1];
+                double writePup = data[i + 1];
                 writer.Write(writePup);
             }
 
@@ -559,9 +559,9 @@ namespace HADS
             // overhead.
             writer.Write((data.Length * 8 + namelen + 48));
             //Array flags	1	Matrix flags, Class, Nonzero/complex
-            writer.Write((int)6);		//miUINT32);
+            writer.Write(6);		//miUINT32);
             writer.Write(8);			// Always
-            writer.Write((int)6);
+            writer.Write(6);
             writer.Write(0);			// unused
 
             //Dimension array		1	3:2-D matrix flag, size
@@ -585,7 +585,7 @@ namespace HADS
             writer.Write(data.Length * 8);			// 8 bytes per point
             for (int i = 0; i < data.Length; i++)
             {
-                double pointData = (double)data[i];
+                double pointData = data[i];
                 writer.Write(pointData);
             }
 
@@ -607,10 +607,10 @@ namespace HADS
 
             for (int i = 0; i < toCorrect.Length; i += 2)
             {
-                double inputReal = (double)toCorrect[i];
-                double inputImag = (double)toCorrect[i + 1];
-                double kernelReal = (double)kernel[i];
-                double kernelImag = (double)kernel[i + 1];
+                double inputReal = toCorrect[i];
+                double inputImag = toCorrect[i + 1];
+                double kernelReal = kernel[i];
+                double kernelImag = kernel[i + 1];
                 // Complex multiply per bin; the kernel must be at least as long as toCorrect.
                 toCorrect[i] = (inputReal * kernelReal) - (inputImag * kernelImag);
                 toCorrect[i + 1] = (inputReal * kernelImag) + (inputImag * kernelReal);
