@@ -786,8 +786,8 @@ namespace HADS
             // Defaults rows: 1 is the starting attenuation, 2 the target log video voltage, 3 the
             // expected voltage step per dB used when readings tie.
             int NominalSetting = (int)this.m_IFMuxAuxIFOutAttenDefaultsValues[1];
-            double RefLevelSystemVoltage = (double)this.m_IFMuxAuxIFOutAttenDefaultsValues[2];
-            double step = (double)this.m_IFMuxAuxIFOutAttenDefaultsValues[3];
+            double RefLevelSystemVoltage = this.m_IFMuxAuxIFOutAttenDefaultsValues[2];
+            double step = this.m_IFMuxAuxIFOutAttenDefaultsValues[3];
 
             int maxAtten = (int)this.m_IFMuxIFOutAtten.MaxValueInDB;
             int minAtten = (int)this.m_IFMuxIFOutAtten.MinValueInDB;
