@@ -599,7 +599,7 @@ namespace HADS
                                 // by the clock count, which gives a per-clock step with 12
                                 // fractional bits. For example, a difference of 100 becomes
                                 // 409600, and over 4000 clocks that is 102.
-                                m_InternalTGALCStep = (int)(((m_InternalTGALCStop - m_InternalTGALCStart) << 12) / m_InternalTGClockNumber);
+                                m_InternalTGALCStep = ((m_InternalTGALCStop - m_InternalTGALCStart) << 12) / m_InternalTGClockNumber;
                             }
                             else
                             {
