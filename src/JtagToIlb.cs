@@ -178,7 +178,7 @@ namespace HADS
                     captured = (byte)(captured & mask);
                 }
 
-                if ((byte)expected != (byte)captured)
+                if (expected != captured)
                 {
                     equal = false;          
                 }
