@@ -14,8 +14,8 @@ namespace HADS
         /// </summary>
         public LCStepGain()
         {
-            InitValueMap(0, (int)0, true);
-            InitValueMap(10.0, (int)1, true);
+            InitValueMap(0, 0, true);
+            InitValueMap(10.0, 1, true);
             this.MaxValueInDB = 10.0;
             this.MinValueInDB = 0;
             this.StepValueInDB = 10.0;
