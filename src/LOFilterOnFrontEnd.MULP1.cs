@@ -63,11 +63,11 @@ namespace HADS
         {
             uint value = 0;
             // The low 16 bits go to the low latch; for 0x5165AB69 that is 0xAB69.
-            value = (uint)((latchSetting & MULSwitchValues.FilterLowBits) >> MULSwitchValues.FilterLowShift);
+            value = (latchSetting & MULSwitchValues.FilterLowBits) >> MULSwitchValues.FilterLowShift;
             MULCtrlLowLatch.Set(value);
             // The high 16 bits are masked and shifted down by 16; for 0x5165AB69 the high latch
             // gets 0x5165.
-            value = (uint)((latchSetting & MULSwitchValues.FilterHighBits) >> MULSwitchValues.FilterHighShift);
+            value = (latchSetting & MULSwitchValues.FilterHighBits) >> MULSwitchValues.FilterHighShift;
             MULCtrlHighLatch.Set(value);
         }
     }
