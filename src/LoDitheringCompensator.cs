@@ -322,7 +322,7 @@ namespace HADS
                             this.m_SweepRate = ((this.m_K * 27M) * ((decimal)this.m_LoMultiplier)) * sampleRateSquared / accumulatorScale;
                             this.DitherCycles = (double)(acqTime / this.m_SweepPeriod);
                             // Bandwidth is half of the sweep rate times the period.
-                            this.DitherBandwidth = (double)((decimal)((this.m_SweepRate * this.m_SweepPeriod) / (2)));
+                            this.DitherBandwidth = (double)((this.m_SweepRate * this.m_SweepPeriod) / (2));
                         }
                     }
                 }
@@ -452,7 +452,7 @@ namespace HADS
 		    while (maxN >= minN){
 			    decimal product = nFactor * maxN;
 			    // nFactor × N must be an integer to within 1e-12.
-			    if (Math.Abs((decimal) (product - Math.Round(product))) < (1M/1000000000000)){
+			    if (Math.Abs(product - Math.Round(product)) < (1M/1000000000000)){
 				    decimal period = ((4 * maxN) / 300000000M);
 
 				    decimal cycleCount = ((decimal) sweepTime) / period;
@@ -461,7 +461,7 @@ namespace HADS
 				    if (cycles != 0){
 					    // Relative cycle error; for example 10.05 cycles rounds to 10, which gives
 					    // 0.005.
-					    error = (double) (Math.Abs((decimal) (cycleCount - cycles)) / ((decimal) cycles));
+					    error = (double) (Math.Abs(cycleCount - cycles) / ((decimal) cycles));
 				    }
 
 				    if (error <= sweepFitError){
@@ -500,7 +500,7 @@ namespace HADS
                     decimal candidateN = array[j];
                     // If the current choice is already within 0.5% and the candidate would move to
                     // fewer cycles (fast mode) or more cycles (normal mode), the search stops.
-                    if ((bestError <= temporalFastFitError) && Convert.ToBoolean((bool)((this.AlignmentForceFastDithering && (cycles1 > validSettings[candidateN].Cycles)) | (!this.AlignmentForceFastDithering && (cycles1 < validSettings[candidateN].Cycles)))))
+                    if ((bestError <= temporalFastFitError) && Convert.ToBoolean((this.AlignmentForceFastDithering && (cycles1 > validSettings[candidateN].Cycles)) | (!this.AlignmentForceFastDithering && (cycles1 < validSettings[candidateN].Cycles))))
                     {
                         break;
                     }
