@@ -52,7 +52,7 @@ namespace HADS
             /// likely score, and 3 through 106 are single ASCII bytes. That gives the 107 rows the
             /// read and write methods require.
             /// </summary>
-            TotalFailIndex      =   (int)CalFileIndices.DateTimeIndex + 1,
+            TotalFailIndex      =   CalFileIndices.DateTimeIndex + 1,
             LikelyFailIndex     =   TotalFailIndex + 1,
             FirstASCIIIndex     =   LikelyFailIndex + 1,
             /// <summary>
