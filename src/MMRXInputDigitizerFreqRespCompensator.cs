@@ -415,7 +415,7 @@ namespace HADS
             // source index is always the larger one.
             for (int i = 0; i < count; i++)
             {
-                ((float[])m_resultVector.Data)[m_resultVector.Offset + i] = ((float[])m_resultVector.Data)[m_resultVector.Offset + i + (int)m_cFftSpec.tailLength];
+                ((float[])m_resultVector.Data)[m_resultVector.Offset + i] = ((float[])m_resultVector.Data)[m_resultVector.Offset + i + m_cFftSpec.tailLength];
 
             }
             Array.Copy(m_resultVector.Data, m_resultVector.Offset, destinationbuffer, destinationbufferOffset, count);
