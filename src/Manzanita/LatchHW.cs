@@ -473,7 +473,7 @@ namespace HADS.Manzanita
             base.Bind(lhHwMgr);
             // Mask is the sign bit of the field, e.g. Bits 40 gives 1<<39. It is used to
             // sign-extend the raw value on read.
-            m_mask = 1L << (int)(Bits - 1);
+            m_mask = 1L << (Bits - 1);
         }
 
         public override string ToString()
