@@ -318,7 +318,7 @@ namespace HADS.Manzanita
             uint fineval = m_fineLatch.Value;
             uint coarseval = m_coarseLatch.Value;
 
-            val = (coarseval << (int)m_fineLatch.Bits) | (uint)fineval;
+            val = (coarseval << (int)m_fineLatch.Bits) | fineval;
 
             return true;
         }
@@ -416,7 +416,7 @@ namespace HADS.Manzanita
         {
             // Slice n selects bit n-1. Slice 0 gives the value 8, which is the same code as slice
             // 4.
-            byte bitPosition = slice > 0 ? (byte)(1 << (int)(slice - 1)) : (byte)8;
+            byte bitPosition = slice > 0 ? (byte)(1 << (slice - 1)) : (byte)8;
 
             // All test sources are cleared before the mux is switched so two sources never drive
             // the meter together.
