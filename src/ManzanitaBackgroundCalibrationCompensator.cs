@@ -586,7 +586,7 @@ namespace HADS
 
             // With apparent gear 0, the cal control is switched off before the registers change
             // and stays off afterwards.
-            if (ApparentGear() == (int)0)
+            if (ApparentGear() == 0)
             {
                 m_manzanita.PSocDBGCalControl = Manzanita.Enable.Off;
             }
@@ -596,7 +596,7 @@ namespace HADS
             int start = ApparentOffset();
             for (int i = 0; i < (int)(CalFileIndex.CalFileEnd); ++i)
             {
-                int idx = i * (int)4 + start;
+                int idx = i * 4 + start;
                 // The handler is called directly with each current value so the same mapping code
                 // serves both full syncs and single-item edits.
                 this.ManzanitaBackgroundCalibrationItemChanged(this, new CalFileChangedEventArgs(idx, m_calFile[idx]));
@@ -611,7 +611,7 @@ namespace HADS
 
             // The cal control is switched back on only after the new values are committed, and
             // only when a non-zero gear is active.
-            if (ApparentGear() != (int)0)
+            if (ApparentGear() != 0)
             {
                 m_manzanita.PSocDBGCalControl = Manzanita.Enable.On;
             }
@@ -627,133 +627,133 @@ namespace HADS
         /// </summary>
         public void SetIntMaxBEStg(int index, uint value)
         {
-            m_calFile[ApparentOffset() + ((int)4 * ((int)16 + index))] = value;
+            m_calFile[ApparentOffset() + (4 * (16 + index))] = value;
         }
         public uint GetIntMaxBEStg(int index)
         {
-            return Convert.ToUInt32(m_calFile[ApparentOffset() + ((int)4 * ((int)16 + index))]);
+            return Convert.ToUInt32(m_calFile[ApparentOffset() + (4 * (16 + index))]);
         }
         public void SetIntMaxBEStgDefault(int index, uint value)
         {
-            m_calFile[DefaultOffset() + ((int)4 * ((int)16 + index))] = value;
+            m_calFile[DefaultOffset() + (4 * (16 + index))] = value;
         }
         public uint GetIntMaxBEStgDefault(int index)
         {
-            return Convert.ToUInt32(m_calFile[DefaultOffset() + ((int)4 * ((int)16 + index))]);
+            return Convert.ToUInt32(m_calFile[DefaultOffset() + (4 * (16 + index))]);
         }
         /// <summary>
         /// The base item is 26, matching AddSubStg01Radix in the enum.
         /// </summary>
         public void SetAddSubStgRadix(int index, uint value)
         {
-            m_calFile[ApparentOffset() + ((int)4 * ((int)26 + index))] = value;
+            m_calFile[ApparentOffset() + (4 * (26 + index))] = value;
         }
         public uint GetAddSubStgRadix(int index)
         {
-            return Convert.ToUInt32(m_calFile[ApparentOffset() + ((int)4 * ((int)26 + index))]);
+            return Convert.ToUInt32(m_calFile[ApparentOffset() + (4 * (26 + index))]);
         }
         public void SetAddSubStgRadixDefault(int index, uint value)
         {
-            m_calFile[DefaultOffset() + ((int)4 * ((int)26 + index))] = value;
+            m_calFile[DefaultOffset() + (4 * (26 + index))] = value;
         }
         public uint GetAddSubStgRadixDefault(int index)
         {
-            return Convert.ToUInt32(m_calFile[DefaultOffset() + ((int)4 * ((int)26 + index))]);
+            return Convert.ToUInt32(m_calFile[DefaultOffset() + (4 * (26 + index))]);
         }
         /// <summary>
         /// The base item is 36, matching MuBEStg01Radix.
         /// </summary>
         public void SetMuBEStgRadix(int index, uint value)
         {
-            m_calFile[ApparentOffset() + ((int)4 * ((int)36 + index))] = value;
+            m_calFile[ApparentOffset() + (4 * (36 + index))] = value;
         }
         public uint GetMuBEStgRadix(int index)
         {
-            return Convert.ToUInt32(m_calFile[ApparentOffset() + ((int)4 * ((int)36 + index))]);
+            return Convert.ToUInt32(m_calFile[ApparentOffset() + (4 * (36 + index))]);
         }
         public void SetMuBEStgRadixDefault(int index, uint value)
         {
-            m_calFile[DefaultOffset() + ((int)4 * ((int)36 + index))] = value;
+            m_calFile[DefaultOffset() + (4 * (36 + index))] = value;
         }
         public uint GetMuBEStgRadixDefault(int index)
         {
-            return Convert.ToUInt32(m_calFile[DefaultOffset() + ((int)4 * ((int)36 + index))]);
+            return Convert.ToUInt32(m_calFile[DefaultOffset() + (4 * (36 + index))]);
         }
         /// <summary>
         /// The base item is 46, matching LatBEStg01Radix.
         /// </summary>
         public void SetLatBEStgRadix(int index, uint value)
         {
-            m_calFile[ApparentOffset() + ((int)4 * ((int)46 + index))] = value;
+            m_calFile[ApparentOffset() + (4 * (46 + index))] = value;
         }
         public uint GetLatBEStgRadix(int index)
         {
-            return Convert.ToUInt32(m_calFile[ApparentOffset() + ((int)4 * ((int)46 + index))]);
+            return Convert.ToUInt32(m_calFile[ApparentOffset() + (4 * (46 + index))]);
         }
         public void SetLatBEStgRadixDefault(int index, uint value)
         {
-            m_calFile[DefaultOffset() + ((int)4 * ((int)46 + index))] = value;
+            m_calFile[DefaultOffset() + (4 * (46 + index))] = value;
         }
         public uint GetLatBEStgRadixDefault(int index)
         {
-            return Convert.ToUInt32(m_calFile[DefaultOffset() + ((int)4 * ((int)46 + index))]);
+            return Convert.ToUInt32(m_calFile[DefaultOffset() + (4 * (46 + index))]);
         }
         /// <summary>
         /// The base item is 65, matching FlashMismatchEn0. The valid index range is 0..14.
         /// </summary>
         public void SetFlashMismatchEn(int index, uint value)
         {
-            m_calFile[ApparentOffset() + ((int)4 * ((int)65 + index))] = value;
+            m_calFile[ApparentOffset() + (4 * (65 + index))] = value;
         }
         public uint GetFlashMismatchEn(int index)
         {
-            return Convert.ToUInt32(m_calFile[ApparentOffset() + ((int)4 * ((int)65 + index))]);
+            return Convert.ToUInt32(m_calFile[ApparentOffset() + (4 * (65 + index))]);
         }
         public void SetFlashMismatchEnDefault(int index, uint value)
         {
-            m_calFile[DefaultOffset() + ((int)4 * ((int)65 + index))] = value;
+            m_calFile[DefaultOffset() + (4 * (65 + index))] = value;
         }
         public uint GetFlashMismatchEnDefault(int index)
         {
-            return Convert.ToUInt32(m_calFile[DefaultOffset() + ((int)4 * ((int)65 + index))]);
+            return Convert.ToUInt32(m_calFile[DefaultOffset() + (4 * (65 + index))]);
         }
         /// <summary>
         /// The base item is 80, matching CmosRadixEn0. The valid index range is 0..9.
         /// </summary>
         public void SetCmosRadixEn(int index, uint value)
         {
-            m_calFile[ApparentOffset() + ((int)4 * ((int)80 + index))] = value;
+            m_calFile[ApparentOffset() + (4 * (80 + index))] = value;
         }
         public uint GetCmosRadixEn(int index)
         {
-            return Convert.ToUInt32(m_calFile[ApparentOffset() + ((int)4 * ((int)80 + index))]);
+            return Convert.ToUInt32(m_calFile[ApparentOffset() + (4 * (80 + index))]);
         }
         public void SetCmosRadixEnDefault(int index, uint value)
         {
-            m_calFile[DefaultOffset() + ((int)4 * ((int)80 + index))] = value;
+            m_calFile[DefaultOffset() + (4 * (80 + index))] = value;
         }
         public uint GetCmosRadixEnDefault(int index)
         {
-            return Convert.ToUInt32(m_calFile[DefaultOffset() + ((int)4 * ((int)80 + index))]);
+            return Convert.ToUInt32(m_calFile[DefaultOffset() + (4 * (80 + index))]);
         }
         /// <summary>
         /// The base item is 94, matching CmosThreshDitherEn0. The valid index range is 0..14.
         /// </summary>
         public void SetCmosThreshDitherEn(int index, uint value)
         {
-            m_calFile[ApparentOffset() + ((int)4 * ((int)94 + index))] = value;
+            m_calFile[ApparentOffset() + (4 * (94 + index))] = value;
         }
         public uint GetCmosThreshDitherEn(int index)
         {
-            return Convert.ToUInt32(m_calFile[ApparentOffset() + ((int)4 * ((int)94 + index))]);
+            return Convert.ToUInt32(m_calFile[ApparentOffset() + (4 * (94 + index))]);
         }
         public void SetCmosThreshDitherEnDefault(int index, uint value)
         {
-            m_calFile[DefaultOffset() + ((int)4 * ((int)94 + index))] = value;
+            m_calFile[DefaultOffset() + (4 * (94 + index))] = value;
         }
         public uint GetCmosThreshDitherEnDefault(int index)
         {
-            return Convert.ToUInt32(m_calFile[DefaultOffset() + ((int)4 * ((int)94 + index))]);
+            return Convert.ToUInt32(m_calFile[DefaultOffset() + (4 * (94 + index))]);
         }
 
 
