@@ -1150,11 +1150,11 @@ namespace HADS
             }
             else
             {
-                Ramp2Value = (Int32)(delayCompTable[ramp2Band]);
-                Ramp3Value = (Int32)(delayCompTable[ramp2Band + 4]);
-                Ramp4Value = (Int32)(delayCompTable[ramp2Band + 8]);
-                Ramp5Value = (Int32)(delayCompTable[ramp2Band + 12]);
-                Ramp6Value = (Int32)(delayCompTable[ramp2Band + 16]);
+                Ramp2Value = delayCompTable[ramp2Band];
+                Ramp3Value = delayCompTable[ramp2Band + 4];
+                Ramp4Value = delayCompTable[ramp2Band + 8];
+                Ramp5Value = delayCompTable[ramp2Band + 12];
+                Ramp6Value = delayCompTable[ramp2Band + 16];
             }
         }
 
@@ -1288,19 +1288,19 @@ namespace HADS
             }
             else if (whichRow == 5)
             {
-                PreselectorDelayCompBandSelect = (int)val;
+                PreselectorDelayCompBandSelect = val;
                 return;
             }
             else if ((whichRow > 5) && (whichRow < 50))
             {
-                m_OriginalDelayCoefficients[whichRow] = (Int32)val;
+                m_OriginalDelayCoefficients[whichRow] = val;
                 if (!m_UseAlignedDelayCoefficients)
                 {
                     Latch delayCompLatch = m_DelayCoeffIndexLatchMapping[whichRow];
-                    if ((m_CurrentDelayCoefficients[whichRow] != (int)val) && (delayCompLatch != null) && (delayCompLatch.Bound))
+                    if ((m_CurrentDelayCoefficients[whichRow] != val) && (delayCompLatch != null) && (delayCompLatch.Bound))
                     {
-                        m_CurrentDelayCoefficients[whichRow] = (int)val;
-                        delayCompLatch.Set((int)val);
+                        m_CurrentDelayCoefficients[whichRow] = val;
+                        delayCompLatch.Set(val);
                         if ((whichRow >= 6) && (whichRow < 10))
                         {
                             whichRow += 44;
@@ -1369,14 +1369,14 @@ namespace HADS
             }
             else if ((whichRow > 5) && (whichRow < 50))
             {
-                m_AlignedDelayCoefficients[whichRow] = (Int32)val;
+                m_AlignedDelayCoefficients[whichRow] = val;
                 if (m_UseAlignedDelayCoefficients)
                 {
                     Latch delayCompLatch = m_DelayCoeffIndexLatchMapping[whichRow];
-                    if ((m_CurrentDelayCoefficients[whichRow] != (Int32)val) && (delayCompLatch != null) && (delayCompLatch.Bound))
+                    if ((m_CurrentDelayCoefficients[whichRow] != val) && (delayCompLatch != null) && (delayCompLatch.Bound))
                     {
-                        m_CurrentDelayCoefficients[whichRow] = (Int32)val;
-                        delayCompLatch.Set((Int32)val);
+                        m_CurrentDelayCoefficients[whichRow] = val;
+                        delayCompLatch.Set(val);
                         // Rows in this range that are below 10 are band 1 (6..9). Their scan
                         // copies at 50..53 are written too.
                         if (whichRow < 10)	// Also write the shadow version of band 1 delay coeffs
@@ -1385,7 +1385,7 @@ namespace HADS
                             delayCompLatch = m_DelayCoeffIndexLatchMapping[whichRow];
                             if ((delayCompLatch != null) && (delayCompLatch.Bound))
                             {
-                                delayCompLatch.Set((Int32)val);
+                                delayCompLatch.Set(val);
                             }
                         }
                     }
