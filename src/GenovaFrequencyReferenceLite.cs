@@ -1285,7 +1285,7 @@ namespace HADS
             // read the real-time value 
             StatusLatch.Get(ref status);
 
-            // Bug6847: the interrupt is almost always happening twice very close
+            // The interrupt is almost always happening twice very close
             // together - possibly due to a glitch in the hardware
             // now mask out the interrupt and re-read the data to 
             // set our internal data
