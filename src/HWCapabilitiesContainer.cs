@@ -2055,8 +2055,7 @@ namespace HADS
 
             rowIndex -= 1;
 
-            double TOIFrequenciesRow = e.Value;
-            this.m_TOIFrequencies[rowIndex] = TOIFrequenciesRow;
+            this.m_TOIFrequencies[rowIndex] = e.Value;
         }
 
 
@@ -2073,8 +2072,7 @@ namespace HADS
 
             rowIndex -= 1;
 
-            double TOIRFPathNormalRow = e.Value;
-            this.m_TOIRFPathNormal[rowIndex] = TOIRFPathNormalRow;
+            this.m_TOIRFPathNormal[rowIndex] = e.Value;
         }
 
         private void TOIRFPathEAttenOrPreselectorBypassRowChanged(Object sender, CalFileChangedEventArgs e)
@@ -2090,8 +2088,7 @@ namespace HADS
 
             rowIndex -= 1;
 
-            double TOIRFPathEAttenOrPreselectorBypassRow = e.Value;
-            this.m_TOIRFPathEAttenOrPreselectorBypass[rowIndex] = TOIRFPathEAttenOrPreselectorBypassRow;
+            this.m_TOIRFPathEAttenOrPreselectorBypass[rowIndex] = e.Value;
         }
 
         private void TOIRFPathPreampRowChanged(Object sender, CalFileChangedEventArgs e)
@@ -2107,8 +2104,7 @@ namespace HADS
 
             rowIndex -= 1;
 
-            double TOIRFPathPreampRow = e.Value;
-            this.m_TOIRFPathPreamp[rowIndex] = TOIRFPathPreampRow;
+            this.m_TOIRFPathPreamp[rowIndex] = e.Value;
         }
 
         private void TOIRFPathPreampAndPreselectorBypassRowChanged(Object sender, CalFileChangedEventArgs e)
@@ -2124,8 +2120,7 @@ namespace HADS
 
             rowIndex -= 1;
 
-            double TOIRFPathPreampAndPreselectorBypassRow = e.Value;
-            this.m_TOIRFPathPreampAndPreselectorBypass[rowIndex] = TOIRFPathPreampAndPreselectorBypassRow;
+            this.m_TOIRFPathPreampAndPreselectorBypass[rowIndex] = e.Value;
         }
 
         private void cf124RowChanged(Object sender, CalFileChangedEventArgs e)
