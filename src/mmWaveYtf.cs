@@ -857,16 +857,14 @@ namespace HADS
         {
             // Same 54 GHz / 2^19 scale as the dehysteresis registers, but rounded rather than
             // truncated. Negative frequencies are not handled.
-            UInt32 freqCount = (UInt32)(System.Math.Round(freqInHz / 54e9 * System.Math.Pow(2, 19)));
-            return freqCount;
+            return (UInt32)(System.Math.Round(freqInHz / 54e9 * System.Math.Pow(2, 19)));
         }
 
         protected UInt32 ComputeScanRate4Register(Double scanRateInMHzPerMilliSec)
         {
             // 2.3981e-7 MHz/ms per LSB. Example: 1 MHz/ms gives about 4169950. Negative rates are
             // outside the register's range.
-            UInt32 scanRate = (UInt32)(scanRateInMHzPerMilliSec / 2.3981E-7);
-            return scanRate;
+            return (UInt32)(scanRateInMHzPerMilliSec / 2.3981E-7);
         }
 
         protected void PullDelayCompCalFiles()
