@@ -36,8 +36,8 @@ namespace HADS
             bool wbHardware = (m_WBBurstTrigger != null);
             bool siggenTrigger = (m_SigGenTrigger != null);
 
-            int temp = 6;   // Remember index of next supported trigger
-            int triggers = temp;
+            int nextIndex = 6;   // Remember index of next supported trigger
+            int triggers = nextIndex;
             if (wbHardware)
             {
                 triggers++;
@@ -56,13 +56,13 @@ namespace HADS
             // Add addition trigger sources
             if (siggenTrigger)
             {
-                m_supportedTriggers[temp++] = TriggerSource.INTERNAL;
+                m_supportedTriggers[nextIndex++] = TriggerSource.INTERNAL;
             }
             if (wbHardware)
             {
-                m_supportedTriggers[temp++] = TriggerSource.RFRELATIVE;
+                m_supportedTriggers[nextIndex++] = TriggerSource.RFRELATIVE;
             }
-            m_supportedTriggers[temp++] = TriggerSource.RF_WB;
+            m_supportedTriggers[nextIndex++] = TriggerSource.RF_WB;
         }
         #endregion protected Members
 	}
