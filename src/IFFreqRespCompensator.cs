@@ -517,16 +517,14 @@ namespace HADS
             writer.Write((data.Length / 2) * 8);			// 8 bytes per point
             for (int i = 0; i < data.Length; i += 2)
             {
-                double pointData = data[i];
-                writer.Write(pointData);
+                writer.Write(data[i]);
             }
 
             writer.Write(9);		// miDOUBLE, Double Float
             writer.Write((data.Length / 2) * 8);			// 8 bytes per point
             for (int i = 0; i < data.Length; i += 2)
             {
-                double writePup = data[i + 1];
-                writer.Write(writePup);
+                writer.Write(data[i + 1]);
             }
 
             writer.Flush();
@@ -585,8 +583,7 @@ namespace HADS
             writer.Write(data.Length * 8);			// 8 bytes per point
             for (int i = 0; i < data.Length; i++)
             {
-                double pointData = data[i];
-                writer.Write(pointData);
+                writer.Write(data[i]);
             }
 
             writer.Flush();
