@@ -405,8 +405,7 @@ namespace HADS
             }
             set
             {
-                byte _value = (byte)value;
-                if (!ml_V6ManzanitaChipId.Set(_value))
+                if (!ml_V6ManzanitaChipId.Set((byte)value))
                 {
                     throw new ManzanitaAdcException("V6 Manzanita chip ID latch write failed");
                 }
