@@ -25,7 +25,7 @@ namespace HADS
         /// </summary>
         protected virtual double[] CalculateMarkerNoiseCorrection(NoiseCorrectionCompensatorParams parms)
         {
-            double[] corrections = new double[3];
+            double[] corrections = new double[MAXDETECTORS];
             double nbwInDB = 0.0;
             double correction = 0.0;
             double num4 = 0.0;

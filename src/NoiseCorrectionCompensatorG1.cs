@@ -242,7 +242,7 @@ namespace HADS
         /// </summary>
         protected virtual double[] CalculateAttenuationCorrection(NoiseCorrectionCompensatorParams parms)
         {
-            double[] corrections = new double[2];
+            double[] corrections = new double[FREQBANDGROUPS];
             double attenInDB = this.m_GainComp.GetMeasuredMechAttenValueInDB(parms.MechAttenSetting);
             corrections[1] = attenInDB;
             if (parms.EAttenState)
