@@ -271,18 +271,18 @@ namespace HADS
             // Attenuation is limited to 0-63 dB.
             this.m_CalFileIndex |= (this.m_Frequency & 0xffff) << 16;
             this.m_CalFileIndex |= (this.m_Attenuation & 0x3f) << 10;
-            this.m_CalFileIndex |= ((int)this.m_IFFrequency & 0xf) << 6;
-            this.m_CalFileIndex |= ((int)this.m_InputSwitchSetting & 3) << 4;
+            this.m_CalFileIndex |= ((int)this.m_IFFrequency & 0xf) << IFFrequencyShift;
+            this.m_CalFileIndex |= ((int)this.m_InputSwitchSetting & InputSwitchSettingMask) << InputSwitchSettingShift;
         }
 
         public static IFFrequency IFPathFromKey(int key)
         {
-            return (IFFrequency)((key >> 6) & 0x3);
+            return (IFFrequency)((key >> IFFrequencyShift) & IFFrequencyMask);
         }
 
         public static InputSwitchSetting InputFromKey(int key)
         {
-            return (InputSwitchSetting)((key >> 4) & 0x3);
+            return (InputSwitchSetting)((key >> InputSwitchSettingShift) & InputSwitchSettingMask);
         }
 
         public static IFFrequency IFPathFromType(IFTypes ifType)
