@@ -153,7 +153,7 @@ namespace HADS
                 {
                     // Bytes 0-1 are left for the checksum; the 8-byte time follows.
                     DateTime = BitConverter.ToUInt64(m_EepromData, 2);
-                    RefLoCenterPot = m_EepromData[10];
+                    RefLoCenterPot = m_EepromData[MAINVCXOTANK100MHZINDEX];
                     LoMultAlcLevelPot = m_EepromData[MAINALC300MHZINDEX];
                 }
                 else
@@ -161,7 +161,7 @@ namespace HADS
                     Buffer.BlockCopy(BitConverter.GetBytes(DateTime), 0, m_EepromData, 2, 8);
                     // Copies only the low byte of the short, which on little-endian hosts is the
                     // pot value.
-                    Buffer.BlockCopy(BitConverter.GetBytes((short)RefLoCenterPot), 0, m_EepromData, 10, 1);
+                    Buffer.BlockCopy(BitConverter.GetBytes((short)RefLoCenterPot), 0, m_EepromData, MAINVCXOTANK100MHZINDEX, 1);
                     Buffer.BlockCopy(BitConverter.GetBytes((short)LoMultAlcLevelPot), 0, m_EepromData,
                         MAINALC300MHZINDEX, 1);
                 }
