@@ -125,7 +125,7 @@ namespace HADS
 
             // Each hop step takes three hop RAM words: switches 0123, switches 4567, and the
             // receiver switch word.
-            m_NumElementsPerStep = (uint)3;
+            m_NumElementsPerStep = 3;
         }
 
         public void SetUpRxPath( ExternalSignalInput sigInPort, bool preampOn )

@@ -301,7 +301,7 @@ namespace  HADS
       // The reset strobe is only issued while some hop RAM enable bit is set.
       if (m_RFIORF != null && m_RFIORF.RfioHopRamEnableMask != 0)
       {
-        this.m_RFIORF.RfioHopRamResetStrobe = (uint)1;
+        this.m_RFIORF.RfioHopRamResetStrobe = 1;
       }
     }
 
@@ -449,9 +449,9 @@ namespace  HADS
       // Clearing the mask before the addresses matches the order SetRfioPath relies on.
       if (m_RFIORF != null)
       {
-        this.m_RFIORF.RfioHopRamEnableMask = (uint)0;
-        this.m_RFIORF.RfioHopRamStartAddress = (uint)0;
-        this.m_RFIORF.RfioHopRamStopAddress = (uint)0;
+        this.m_RFIORF.RfioHopRamEnableMask = 0;
+        this.m_RFIORF.RfioHopRamStartAddress = 0;
+        this.m_RFIORF.RfioHopRamStopAddress = 0;
       }
     }
 
@@ -488,7 +488,7 @@ namespace  HADS
             // keep overriding this path.
             if (m_RFIORF != null)
             {
-                this.m_RFIORF.RfioHopRamEnableMask = (uint)0;
+                this.m_RFIORF.RfioHopRamEnableMask = 0;
             }
             RfioSwitchCtrl = ComputeRfioSetting(RfioSetting);
         }
@@ -580,8 +580,8 @@ namespace  HADS
     {
 
       // The address must be latched before the data write that stores the row.
-      this.m_RFIORF.RfioHopRamAddress = (uint)address;
-      this.m_RFIORF.RfioHopRamWriteSwitchControlAll = (uint)bitPattern;
+      this.m_RFIORF.RfioHopRamAddress = address;
+      this.m_RFIORF.RfioHopRamWriteSwitchControlAll = bitPattern;
 
     }
   }

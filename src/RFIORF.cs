@@ -37,7 +37,7 @@ namespace HADS
             }
             set
             {
-                this.m_RfioRfSwitchCtrlLatch.Set((uint)value);
+                this.m_RfioRfSwitchCtrlLatch.Set(value);
             }
         }
 
@@ -49,7 +49,7 @@ namespace HADS
             }
             set
             {
-                this.m_RfioRfSdaOutLatch.Set((uint)value);
+                this.m_RfioRfSdaOutLatch.Set(value);
             }
         }
 
@@ -61,7 +61,7 @@ namespace HADS
             }
             set
             {
-                this.m_RfioRfSclOutLatch.Set((uint)value);
+                this.m_RfioRfSclOutLatch.Set(value);
             }
         }
 
@@ -99,7 +99,7 @@ namespace HADS
             }
             set
             {
-                if (this.m_RfioHopRamEnableMaskLatch.Bound) { this.m_RfioHopRamEnableMaskLatch.Set((uint)value); }
+                if (this.m_RfioHopRamEnableMaskLatch.Bound) { this.m_RfioHopRamEnableMaskLatch.Set(value); }
             }
         }
 
@@ -111,7 +111,7 @@ namespace HADS
             }
             set
             {
-                if (this.m_RfioHopRamSlopeLatch.Bound) { this.m_RfioHopRamSlopeLatch.Set((uint)value); }
+                if (this.m_RfioHopRamSlopeLatch.Bound) { this.m_RfioHopRamSlopeLatch.Set(value); }
             }
         }
 
@@ -124,7 +124,7 @@ namespace HADS
             }
             set
             {
-                if (this.m_RfioHopRamTriggerSignalLatch.Bound) { this.m_RfioHopRamTriggerSignalLatch.Set((uint)value); }
+                if (this.m_RfioHopRamTriggerSignalLatch.Bound) { this.m_RfioHopRamTriggerSignalLatch.Set(value); }
             }
         }
 
@@ -138,7 +138,7 @@ namespace HADS
             }
             set
             {
-                if (this.m_RfioHopRamStartAddressLatch != null && this.m_RfioHopRamStartAddressLatch.Bound) { this.m_RfioHopRamStartAddressLatch.Set((uint)value); }
+                if (this.m_RfioHopRamStartAddressLatch != null && this.m_RfioHopRamStartAddressLatch.Bound) { this.m_RfioHopRamStartAddressLatch.Set(value); }
             }
         }
 
@@ -150,7 +150,7 @@ namespace HADS
             }
             set
             {
-                if (this.m_RfioHopRamStopAddressLatch != null && this.m_RfioHopRamStopAddressLatch.Bound) { this.m_RfioHopRamStopAddressLatch.Set((uint)value); }
+                if (this.m_RfioHopRamStopAddressLatch != null && this.m_RfioHopRamStopAddressLatch.Bound) { this.m_RfioHopRamStopAddressLatch.Set(value); }
             }
         }
 
@@ -164,7 +164,7 @@ namespace HADS
             {
                 // This is a strobe: the written value triggers the reset, and there is no stored
                 // state to keep.
-                if (this.m_RfioHopRamResetStrobeLatch != null && this.m_RfioHopRamResetStrobeLatch.Bound) { this.m_RfioHopRamResetStrobeLatch.Set((uint)value); }
+                if (this.m_RfioHopRamResetStrobeLatch != null && this.m_RfioHopRamResetStrobeLatch.Bound) { this.m_RfioHopRamResetStrobeLatch.Set(value); }
             }
         }
 
@@ -176,7 +176,7 @@ namespace HADS
             }
             set
             {
-                if (this.m_RfioHopRamAddressLatch != null && this.m_RfioHopRamAddressLatch.Bound) { this.m_RfioHopRamAddressLatch.Set((uint)value); }
+                if (this.m_RfioHopRamAddressLatch != null && this.m_RfioHopRamAddressLatch.Bound) { this.m_RfioHopRamAddressLatch.Set(value); }
             }
         }
 
@@ -190,7 +190,7 @@ namespace HADS
             {
                 // The data written goes to the row chosen by RfioHopRamAddress, which must be set
                 // first.
-                if (this.m_RfioHopRamWriteSwitchControlAllLatch != null && this.m_RfioHopRamWriteSwitchControlAllLatch.Bound) { this.m_RfioHopRamWriteSwitchControlAllLatch.Set((uint)value); }
+                if (this.m_RfioHopRamWriteSwitchControlAllLatch != null && this.m_RfioHopRamWriteSwitchControlAllLatch.Bound) { this.m_RfioHopRamWriteSwitchControlAllLatch.Set(value); }
             }
         }
 
