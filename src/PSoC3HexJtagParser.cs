@@ -951,8 +951,8 @@ namespace HADS
                 encodeDPAPaccess((uint)(m_BytesPerRow + 12) + (evenRow ? EvenRowSRAMadrs : OddRowSRAMadrs), APACC_TRNS_ADDR, DP_AP_Write, m_DRbytes, m_APACC_AdrsBuf);
 
                 // Only the low 8 bits of the row number fit in this word. Rows go up to 255.
-                encodeDPAPaccess((uint)((m_DieTempMagnitude << 16) | (m_DieTempSign << 8) |
-                                        (uint)(row & 0xFF)), APACC_DATA_RW, DP_AP_Write, m_DRbytes, m_DPAPACC_DataBuf);
+                encodeDPAPaccess((m_DieTempMagnitude << 16) | (m_DieTempSign << 8) |
+                                        (uint)(row & 0xFF), APACC_DATA_RW, DP_AP_Write, m_DRbytes, m_DPAPACC_DataBuf);
                 writeAPACCAdrsData(m_APACC_AdrsBuf, m_DPAPACC_DataBuf);
 
                 //enable DMA request

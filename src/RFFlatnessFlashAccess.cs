@@ -564,7 +564,7 @@ namespace HADS
             {
                 // Temperatures use cal file indices 1..44.
                 dbarr[j] = calFile[j + 1];
-                UnitesTemp.Add(System.BitConverter.GetBytes((System.Double)dbarr[j]));
+                UnitesTemp.Add(System.BitConverter.GetBytes(dbarr[j]));
                 ConvertArrayListintoByteArray(UnitesTemp, 8, tempwrite);
             }
             // The write is checked by hashing the written and read-back buffers.

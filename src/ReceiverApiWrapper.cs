@@ -374,11 +374,11 @@ namespace HADS {
         {
             if (inputSampleRate > m_MaxSampleRate)
             {
-                inputSampleRate = (double)m_MaxSampleRate;
+                inputSampleRate = m_MaxSampleRate;
             }
             if (inputSampleRate < m_MinSampleRate)
             {
-                inputSampleRate = (double)m_MinSampleRate;
+                inputSampleRate = m_MinSampleRate;
             }
             return inputSampleRate;
         }
