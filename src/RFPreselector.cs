@@ -597,7 +597,7 @@ namespace HADS
             List<RFPreselectorSegment> rfpreselectorSegments = new List<RFPreselectorSegment>();
             for (int segmentsNum = 0; segmentsNum < segments.Count; segmentsNum++)
             {
-                SweepSegmentInfo segment = (SweepSegmentInfo)segments[segmentsNum];
+                SweepSegmentInfo segment = segments[segmentsNum];
                 for (int rfp_ptr = 0; rfp_ptr < segment.RFPreselectorSegments.Count; rfp_ptr++)
                 {
                     RFPreselectorSegment rfpSeg = (RFPreselectorSegment)segment.RFPreselectorSegments[rfp_ptr];
@@ -689,8 +689,8 @@ namespace HADS
 
                     // The unused filter's overload threshold is set to 0xFF, so only the active
                     // filter's calculated threshold can trip an overload.
-                    m_rfpreselInputControl.ConductedOverloadThreshold = (int)0xFF;
-                    m_rfpreselInputControl.RadiatedOverloadThreshold = (int)rfpSeg.RFPreselOverloadDac;
+                    m_rfpreselInputControl.ConductedOverloadThreshold = 0xFF;
+                    m_rfpreselInputControl.RadiatedOverloadThreshold = rfpSeg.RFPreselOverloadDac;
                     m_radiatedFilterControl.SetupSweep(segment);
                     // Overload is reset after setup so that switching transients from the route
                     // and filter changes are not reported.
@@ -701,8 +701,8 @@ namespace HADS
                     RFPreselectorRoute = RFPreselectorRouteSelectEnum.Preselected;
                     FilterRoute = FilterPathEnum.Conducted;
 
-                    m_rfpreselInputControl.RadiatedOverloadThreshold = (int)0xFF;
-                    m_rfpreselInputControl.ConductedOverloadThreshold = (int)rfpSeg.RFPreselOverloadDac;
+                    m_rfpreselInputControl.RadiatedOverloadThreshold = 0xFF;
+                    m_rfpreselInputControl.ConductedOverloadThreshold = rfpSeg.RFPreselOverloadDac;
                     m_conductedFilterControl.SetupSweep(segment);
                     m_rfpreselInputControl.ResetHardwareOverload(); // Recommended by FPGA Dev
                 }

@@ -311,7 +311,7 @@ namespace HADS
             bool settingNeeded = false;
             while (enumerator.MoveNext())
             {
-                SweepSegmentInfo segment = (SweepSegmentInfo)enumerator.Current;
+                SweepSegmentInfo segment = enumerator.Current;
                 settingNeeded = segment.RfPreselPreAmpState;
                 // The caller must supply the container. The previous plan is cleared so each
                 // preview rebuilds it from scratch.
@@ -329,7 +329,7 @@ namespace HADS
                     RFPreselectorSegment segBase = new RFPreselectorSegment();
 
                     //assuming that DC is not part of the coupled preselector LO Bands.
-                    if (((int)RFPreselBandLock == -1) && (((this.BandLock == 0) && (LOSeg.RFBand == 0)) || (((int)this.BandLock == -1) && (segment.MixFreqBandRoute == MixFreqBandRouteSelectEnum.RFBand0))))//if the preselector is coupled, do not preview the segment associated with DC
+                    if (((int)RFPreselBandLock == -1) && (((this.BandLock == 0) && (LOSeg.RFBand == 0)) || ((this.BandLock == -1) && (segment.MixFreqBandRoute == MixFreqBandRouteSelectEnum.RFBand0))))//if the preselector is coupled, do not preview the segment associated with DC
                     {
                         //preselector is never applied to harmonic mixing LO bands
                         if (LOSeg.SegmentType == SegmentType.DataAcq)

@@ -321,7 +321,7 @@ namespace HADS
                     // If m_hardwareStatistics is still null, as the constructor leaves it, a real
                     // relay change would throw here unless Bind or a base class assigns it first.
                     int res = (int)m_rfp2ndInputSwitch.SwitchPosition;
-                    if ((int)priorState != (int)res)
+                    if ((int)priorState != res)
                         m_hardwareStatistics.IncrementRFPresel2ndInputSwitch(); 
                 }
             }
