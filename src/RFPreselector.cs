@@ -855,7 +855,7 @@ namespace HADS
                     case 18: // band break start freq 3600 MHz
                         FilterRBand = RFPresel_BandLockEnum.RFPRESEL_BAND_RADIATED_3GHZ;
                         break;
-                    //Decision 3/11/14 : change from 2GHZ to 3GHZ as much as use DT#649954:Undefrequency behavior in 3-5.1 GHz continuous sweep with Preselector
+                    //Decision 3/11/14 : change from 2GHZ to 3GHZ because of undefined frequency behavior in 3-5.1 GHz continuous sweep with Preselector
                     //From a filter overload perspective, this won't make any difference. From a filter loading perspective,
                     //the 2 GHz filter will reasonably well behaved from 2-3.6 GHz. So there will be higher losses in the preselector.
                 }
