@@ -607,26 +607,26 @@ namespace HADS
                         int16ToUint16.UInt16Field = eepromData.CurveKg1;
                         // Reverses the write: swap back to host order and divide by 100, so 1235
                         // reads back as 12.35.
-                        double doubleValue1 = System.Net.IPAddress.NetworkToHostOrder((short)int16ToUint16.Int16Field) / 100.0;
+                        double doubleValue1 = System.Net.IPAddress.NetworkToHostOrder(int16ToUint16.Int16Field) / 100.0;
                         file.SetValue(index, doubleValue1, false);
                         break;
 
                     // -BctGainCurveFile: Gain Conversion
                     case BCT_GAIN_CURVE_KG2_INDEX:
-                        double doubleValue2 = System.Net.IPAddress.NetworkToHostOrder((short)eepromData.CurveKg2) / 1000.0;
+                        double doubleValue2 = System.Net.IPAddress.NetworkToHostOrder(eepromData.CurveKg2) / 1000.0;
                         file.SetValue(index, doubleValue2, false);
                         break;
 
                     // -BctGainCurveFile: Foreshortening
                     case BCT_GAIN_CURVE_KG3_INDEX:
-                        double doubleValue3 = System.Net.IPAddress.NetworkToHostOrder((short)eepromData.CurveKg3) / 10000.0;
+                        double doubleValue3 = System.Net.IPAddress.NetworkToHostOrder(eepromData.CurveKg3) / 10000.0;
                         file.SetValue(index, doubleValue3, false);
                         break;
                     // -BctGainCurveFile: Gain Offset DAC
                     case BCT_GAIN_OFFSET_DAC_INDEX:
                         Int16ToUInt16 int16ToUint16Gain = new Int16ToUInt16();
                         int16ToUint16Gain.UInt16Field = eepromData.DacVal;
-                        double doubleValue4 = System.Net.IPAddress.NetworkToHostOrder((short)int16ToUint16Gain.Int16Field);
+                        double doubleValue4 = System.Net.IPAddress.NetworkToHostOrder(int16ToUint16Gain.Int16Field);
                         file.SetValue(index, doubleValue4, false);
                         break;
                     default:

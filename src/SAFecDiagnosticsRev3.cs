@@ -197,7 +197,7 @@ namespace HADS
 
             if((DiagMuxLatch != null) && (DiagMuxLatch.Bound))
             {
-                DiagMuxLatch.Set((UInt32)diagMuxSelection);
+                DiagMuxLatch.Set(diagMuxSelection);
                 // Waits 10 ms after switching the mux so the input settles before conversion.
                 Agilent.Physics.Timing.SystemTimer.Tarry(0.010);
                 try
@@ -235,7 +235,7 @@ namespace HADS
 
             if((DiagMuxLatch != null) && (DiagMuxLatch.Bound))
             {
-                DiagMuxLatch.Set((UInt32)diagMuxSelection);
+                DiagMuxLatch.Set(diagMuxSelection);
                 Agilent.Physics.Timing.SystemTimer.Tarry(0.010);
                 try
                 {

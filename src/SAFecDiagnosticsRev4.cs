@@ -449,9 +449,9 @@ namespace HADS
                 {
                     // BitConverter uses host byte order. Network order is applied by the callers,
                     // so this class leaves byte order alone.
-                    m_DateTime = BitConverter.ToUInt64(m_EepromData, (int)(SAFecDiagnosticsRev4.AUXIFOUTSTATSBYTELEN - 24));
-                    m_IfRelay = BitConverter.ToUInt64(m_EepromData, (int)(SAFecDiagnosticsRev4.IFRELAYINDEX));
-                    m_LogVideoRelay = BitConverter.ToUInt64(m_EepromData, (int)(SAFecDiagnosticsRev4.LOGVIDEORELAYINDEX));
+                    m_DateTime = BitConverter.ToUInt64(m_EepromData, SAFecDiagnosticsRev4.AUXIFOUTSTATSBYTELEN - 24);
+                    m_IfRelay = BitConverter.ToUInt64(m_EepromData, SAFecDiagnosticsRev4.IFRELAYINDEX);
+                    m_LogVideoRelay = BitConverter.ToUInt64(m_EepromData, SAFecDiagnosticsRev4.LOGVIDEORELAYINDEX);
                 }
                 else
                 {
