@@ -1859,10 +1859,10 @@ namespace HADS
             // path changes. Otherwise the segment reuses the last computed value held in t.
             for (int i = 0; i < segments.Count; ++i)
             {
-                SweepSegmentInfo segI = (SweepSegmentInfo)segments[i];
-                MixFreqBandRouteSelectEnum currMixFreqBandRoute = (MixFreqBandRouteSelectEnum)segI.MixFreqBandRoute;
-                SoftwarePreselectionType softwarePreselectionSetting = (SoftwarePreselectionType)segI.SoftwarePreselectionState;
-                ImageShiftFrequency imageShiftType= (ImageShiftFrequency)segI.ImageShiftType;
+                SweepSegmentInfo segI = segments[i];
+                MixFreqBandRouteSelectEnum currMixFreqBandRoute = segI.MixFreqBandRoute;
+                SoftwarePreselectionType softwarePreselectionSetting = segI.SoftwarePreselectionState;
+                ImageShiftFrequency imageShiftType= segI.ImageShiftType;
                 // Bands at or above UWBand7, software preselection and image shift all count as
                 // multiple-STP. These always take the full computation, because their gain can
                 // differ from segment to segment.
@@ -2232,8 +2232,8 @@ namespace HADS
 
             for (int i = 0; i < segments.Count; ++i)
             {
-                SweepSegmentInfo segI = (SweepSegmentInfo)segments[i];
-                MixFreqBandRouteSelectEnum currMixFreqBandRoute = (MixFreqBandRouteSelectEnum)segI.MixFreqBandRoute;
+                SweepSegmentInfo segI = segments[i];
+                MixFreqBandRouteSelectEnum currMixFreqBandRoute = segI.MixFreqBandRoute;
 
                 if ((null != m_RFPreselector && segI.RFPreselectorSegments.Count > 0) & useRfPreselector)
                 {
@@ -2641,14 +2641,14 @@ namespace HADS
                 (null != m_measuredWBAifAttenValueInDB &&
                 attenValue < m_measuredWBAifAttenValueInDB.Count))
             {
-                attenMeasured = (double)m_measuredWBAifAttenValueInDB[(int)attenValue];
+                attenMeasured = (double)m_measuredWBAifAttenValueInDB[attenValue];
             } 
             else if ((m_WBAifSignalRoute is Aif255SignalRoute) && 
                 (dualIFSetting != AIFSignalRouteConfig.DualIFConfiguration.Dual) &&
                 (null != m_Aif255AttenMeasuredAttenuationCalFile))
             {
                 // Note that the attenuator step size is 1 dB so explicit conversion is not needed.
-                int steppedAttenValue = (int)attenValue + 1;
+                int steppedAttenValue = attenValue + 1;
                 attenMeasured = m_Aif255AttenMeasuredAttenuationCalFile[steppedAttenValue];
             }
             else if ((m_WBAifSignalRoute is Aif255SignalRoute) && 
@@ -2656,7 +2656,7 @@ namespace HADS
                 (null != m_Aif500AttenMeasuredAttenuationCalFile))
             {
                 // Note that the attenuator step size is 1 dB so explicit conversion is not needed.
-                int steppedAttenValue = (int)attenValue + 1;
+                int steppedAttenValue = attenValue + 1;
                 attenMeasured = m_Aif500AttenMeasuredAttenuationCalFile[steppedAttenValue];
             }
             return attenMeasured; // really value in dB
