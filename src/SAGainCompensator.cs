@@ -2888,8 +2888,7 @@ namespace HADS
 
 			if( index == 3 )
 			{
-				double val = e.Value;
-				m_ReferenceAifAttenValueInDB = val;
+				m_ReferenceAifAttenValueInDB = e.Value;
 			}
 		}
 
@@ -3000,8 +2999,7 @@ namespace HADS
 			int pAlignToolsIndex = e.Index;
 			if( pAlignToolsIndex == 2 ) // wb ref if attenuator row/index
 			{
-				double pRefIfAttenDbValue = e.Value;
-				m_ReferenceWBAifAttenValueInDB = pRefIfAttenDbValue;
+				m_ReferenceWBAifAttenValueInDB = e.Value;
 			}
 		}
 
@@ -3011,8 +3009,7 @@ namespace HADS
             {
                 return;
             }
-            double pMeasuredStepGainDbValue = e.Value;
-            m_MeasuredAifStepGainValueInDB = pMeasuredStepGainDbValue;
+            m_MeasuredAifStepGainValueInDB = e.Value;
         }
         
 
@@ -3216,8 +3213,7 @@ namespace HADS
         {
             if (e.Index == 1)
             {
-                double val = e.Value;
-                m_WBAIFPathGainDelta = val;
+                m_WBAIFPathGainDelta = e.Value;
             }
         }
 
@@ -3233,8 +3229,7 @@ namespace HADS
                 // The row index is converted to its attenuator setting, so lookups can use the
                 // setting directly.
                 double steppedAttenValue = m_Dif40AifVarAttenuator.GetAttenuatorSettingFromIndex(index);
-                double val = e.Value;
-                m_measuredDif40AifAttenValueInDB[steppedAttenValue] = val;
+                m_measuredDif40AifAttenValueInDB[steppedAttenValue] = e.Value;
             }
         }
 
@@ -3567,8 +3562,7 @@ namespace HADS
 
             pKey = BandPathHashKey.GetConductedBandPathKey(index);
 
-            double val = e.Value;
-            m_RFPFilterDeltaP0Ht[pKey] = val;
+            m_RFPFilterDeltaP0Ht[pKey] = e.Value;
         }
 
         protected void RFPreselConductedDeltaEAttenP0RowChanged(object sender, CalFileChangedEventArgs e)
@@ -3589,8 +3583,7 @@ namespace HADS
 
             pKey = BandPathHashKey.GetConductedBandPathKey(index);
 
-            double val = e.Value;
-            m_RFPFilterDeltaEAttenP0Ht[pKey] = val;
+            m_RFPFilterDeltaEAttenP0Ht[pKey] = e.Value;
         }
 
         protected void RFPreselConductedDeltaP1RowChanged(object sender, CalFileChangedEventArgs e)
@@ -3611,8 +3604,7 @@ namespace HADS
 
             pKey = BandPathHashKey.GetConductedBandPathKey(index);
 
-            double val = e.Value;
-            m_RFPFilterDeltaP1Ht[pKey] = val;
+            m_RFPFilterDeltaP1Ht[pKey] = e.Value;
         }
 
         protected void RFPreselRadiatedDeltaP0RowChanged(object sender, CalFileChangedEventArgs e)
@@ -3633,8 +3625,7 @@ namespace HADS
 
             pKey = BandPathHashKey.GetRadiatedBandPathKey(index);
 
-            double val = e.Value;
-            m_RFPFilterDeltaP0Ht[pKey] = val;
+            m_RFPFilterDeltaP0Ht[pKey] = e.Value;
         }
 
         protected void RFPreselRadiatedDeltaEAttenP0RowChanged(object sender, CalFileChangedEventArgs e)
@@ -3655,8 +3646,7 @@ namespace HADS
 
             pKey = BandPathHashKey.GetRadiatedBandPathKey(index);
 
-            double val = e.Value;
-            m_RFPFilterDeltaEAttenP0Ht[pKey] = val;
+            m_RFPFilterDeltaEAttenP0Ht[pKey] = e.Value;
         }
 
         protected void RFPreselRadiatedDeltaP1RowChanged(object sender, CalFileChangedEventArgs e)
@@ -3677,16 +3667,14 @@ namespace HADS
 
             pKey = BandPathHashKey.GetRadiatedBandPathKey(index);
 
-            double val = e.Value;
-            m_RFPFilterDeltaP1Ht[pKey] = val;
+            m_RFPFilterDeltaP1Ht[pKey] = e.Value;
         }
 
         protected void RFPreselSecondRfGainOffsetRowChanged(object sender, CalFileChangedEventArgs e)
         {
             if (e.Index == 1)
             {
-                double val = e.Value;
-                m_rfpresel2ndInputOffsetInDB = val;
+                m_rfpresel2ndInputOffsetInDB = e.Value;
             }
         }
 
