@@ -1214,8 +1214,7 @@ namespace HADS
             // Alignment is needed whenever the stored status version is at or below the tolerance,
             // i.e. effectively 0; ClearSysAlignData writes 0 here and UpdateSysAlignData writes
             // ALIGN_VERSION, so this flips only through those two paths.
-            bool result = m_SysAlignStatus.GetValue(0) < NEEDS_TO_ALIGN_DOUBLE_TOLERANCE;
-            return result;
+            return m_SysAlignStatus.GetValue(0) < NEEDS_TO_ALIGN_DOUBLE_TOLERANCE;
         }
 
         #endregion Align
@@ -1302,9 +1301,7 @@ namespace HADS
             double freqkHz = 8 * freqMult / 2e6d; // a fake formula for testing...
             // Only the step changes the value: step * 250 + 4000 mdB, e.g. step 2 gives 4500;
             // freqIndex is not used.
-            int nloss = attenStepMult + (int)(freqkHz * 1000);
-
-            return nloss;
+            return attenStepMult + (int)(freqkHz * 1000);
         }
 
         private static int GenerateTestRxLossmDm(int freqIndex, bool preampOn)
@@ -1314,9 +1311,7 @@ namespace HADS
             double freqkHz = 1 * freqMult; // a fake formula for testing...
             // The same value is returned for every frequency index: 15005 mdB with the preamp off
             // and 5 mdB with it on.
-            int nloss = (int)((freqkHz / 1e9d) * 5000d + 15000d) + (preampOn ? -15000 : 0);
-
-            return nloss;
+            return (int)((freqkHz / 1e9d) * 5000d + 15000d) + (preampOn ? -15000 : 0);
         }
 
         private static int GenerateTestKhzFreq(int step)

@@ -583,8 +583,7 @@ namespace HADS
             int[] values = new int[numElements];
             for (int i = 0; i < numElements; ++i)
             {
-                int val = (int)calFile.GetValue(i);
-                values[i] = val;
+                values[i] = (int)calFile.GetValue(i);
             }
 
             //Pack and get checksum for eeprom
@@ -1042,8 +1041,7 @@ namespace HADS
             byte[] md5Arr = new byte[md5Size];
             ReadRawEEprom(fileN, new ArraySegment<byte>(md5Arr), CHECKSUM_DATA_ADDRESS);
             // Hyphen-separated hex, the same form ReadCalFile stores as the checksum.
-            string md5String = BitConverter.ToString(md5Arr);
-            return (md5String);
+            return BitConverter.ToString(md5Arr);
         }
 
         /// <summary>
