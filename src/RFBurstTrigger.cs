@@ -494,9 +494,8 @@ namespace HADS
             // if we don't have a valid index just dump out of the function
             if (nIndex <= 0) return;
 
-            double dVal = e.Value;
             // The stored DAC value is truncated to an integer.
-            m_RFBurstTriggerDacValues[nIndex - 1] = (int)dVal;
+            m_RFBurstTriggerDacValues[nIndex - 1] = (int)e.Value;
 
 
         }
@@ -509,8 +508,7 @@ namespace HADS
             // if we don't have a valid index just dump out of the function
             if (nIndex <= 0) return;
 
-            double dVal = e.Value;
-            m_RFBurstTriggerSettings[nIndex - 1] = dVal;
+            m_RFBurstTriggerSettings[nIndex - 1] = e.Value;
 
 
         }
@@ -522,8 +520,7 @@ namespace HADS
             // if we don't have a valid index just dump out of the function
             if (nIndex <= 0) return;
 
-            double dVal = e.Value;
-            m_RFBurstWB255TriggerDacValues[nIndex - 1] = (int)dVal;
+            m_RFBurstWB255TriggerDacValues[nIndex - 1] = (int)e.Value;
 
 
         }
@@ -536,8 +533,7 @@ namespace HADS
             // if we don't have a valid index just dump out of the function
             if (nIndex <= 0) return;
 
-            double dVal = e.Value;
-            m_RFBurstWB255TriggerSettings[nIndex - 1] = dVal;
+            m_RFBurstWB255TriggerSettings[nIndex - 1] = e.Value;
 
 
         }

@@ -1037,9 +1037,7 @@ namespace HADS
                 return;
             }
 
-            double value = e.Value;
-
-            m_RFPreselRf1ExcessADCNoiseDensityNPRU = value;
+            m_RFPreselRf1ExcessADCNoiseDensityNPRU = e.Value;
         }
 
         /// -------------------------------------
@@ -1375,11 +1373,9 @@ namespace HADS
                 return;
             }
 
-            double value = e.Value;
-
             // Any positive row overwrites the single RF2 ADC density, so the last row changed
             // wins.
-            m_RFPreselRf2ExcessADCNoiseDensityNPRU = value;
+            m_RFPreselRf2ExcessADCNoiseDensityNPRU = e.Value;
         }
 
         /// -------------------------------------
@@ -1597,11 +1593,9 @@ namespace HADS
             {
                 return;
             }
-            double value = e.Value;
-
             // The last positive row changed sets the RF2 gain offset in dB. CalculateDANL applies
             // it only when the second input is selected.
-            m_rfpRf2GainOffset = value;
+            m_rfpRf2GainOffset = e.Value;
         }
     }
 }
