@@ -596,7 +596,7 @@ namespace HADS
         {
             Dictionary<int, double> dict = new Dictionary<int, double>();
 
-            for (int n = 0; n < 240; n++)
+            for (int n = 0; n < NUM_TX_ATTEN_FREQ; n++)
             {
                 int freqKhz = GenerateTestKhzFreq(n);
                 dict.Add(n, freqKhz);
@@ -615,7 +615,7 @@ namespace HADS
             int index = 0;
             for (int attenStep = 0; attenStep < NUM_TX_ATTEN_STEP; attenStep++)
             {
-                for (int freqIndex = 0; freqIndex < 240; freqIndex++)
+                for (int freqIndex = 0; freqIndex < NUM_TX_ATTEN_FREQ; freqIndex++)
                 {
                     int lossnDb = GenerateTestAttenLossmDm(attenStep, freqIndex);
                     dict.Add(index++, lossnDb);
@@ -632,7 +632,7 @@ namespace HADS
         {
             Dictionary<int, double> dict = new Dictionary<int, double>();
 
-            for (int n = 0; n < 240; n++)
+            for (int n = 0; n < NUM_RX_FREQ_INDEX; n++)
             {
                 double freqKhz = GenerateTestKhzFreq(n);
                 dict.Add(n, freqKhz);
@@ -651,7 +651,7 @@ namespace HADS
             int index = 0;
             for (int pathPreampOffOn = 0; pathPreampOffOn < 2; pathPreampOffOn++)
             {
-                for (int freqIndex = 0; freqIndex < 240; freqIndex++)
+                for (int freqIndex = 0; freqIndex < NUM_RX_FREQ_INDEX; freqIndex++)
                 {
                     int lossnDb = GenerateTestRxLossmDm(freqIndex, pathPreampOffOn == 1);
                     dict.Add(index++, lossnDb);
@@ -687,7 +687,7 @@ namespace HADS
         {
             Dictionary<int, double> dict = new Dictionary<int, double>();
 
-            for (int n = 0; n < 240; n++)
+            for (int n = 0; n < NUM_GPS_FREQ; n++)
             {
                 double freqKhz = GenerateTestKhzFreq(n);
                 dict.Add(n, freqKhz);
@@ -703,7 +703,7 @@ namespace HADS
         {
             Dictionary<int, double> dict = new Dictionary<int, double>();
 
-            for (int n = 0; n < 240; n++)
+            for (int n = 0; n < NUM_GPS_FREQ; n++)
             {
                 // Placeholder loss for every GPS row.
                 double lossnDb = 32800d;
@@ -721,7 +721,7 @@ namespace HADS
             Dictionary<int, double> dict = new Dictionary<int, double>();
 
             int index = 0;
-            for (int n = 0; n < 240; n++)
+            for (int n = 0; n < NUM_TX_ATTEN_FREQ; n++)
             {
                 double lossnDb = 0;
                 dict.Add(index++, lossnDb);
@@ -737,7 +737,7 @@ namespace HADS
         {
             Dictionary<int, double> dict = new Dictionary<int, double>();
 
-            for (int n = 0; n < 240; n++)
+            for (int n = 0; n < NUM_TX_ATTEN_FREQ; n++)
             {
                 // Placeholder 7 dB delta, stored in mdB, for every row.
                 dict.Add(n, 7000);

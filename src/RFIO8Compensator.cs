@@ -793,8 +793,8 @@ namespace HADS
       CRFSCalibrationResult calResult = new CRFSCalibrationResult();
       cwSegmentInfo.UseExternalSwitchBox = true;
       cwSegmentInfo.ExternalTxOutOn = new bool[] { true, true, true, true, true, true, true, true };
-      cwSegmentInfo.ExternalTxAmpCorrection = new double[8];
-      for (int i = 0; i < 8; ++i )
+      cwSegmentInfo.ExternalTxAmpCorrection = new double[MAX_PORTS];
+      for (int i = 0; i < MAX_PORTS; ++i )
       {
         if (portDeltaType == 1)
         {
@@ -827,7 +827,7 @@ namespace HADS
         double portLossmdB = portAmpError + steppedAttenLossmDb;
 
         builder.AppendFormat("{0}, {1}, ", freq, foundBiasPort);
-        for (int port = 0; port < 8; ++port)
+        for (int port = 0; port < MAX_PORTS; ++port)
         {
           int deltaLoss = 0;
           if ( port != foundBiasPort)
@@ -856,7 +856,7 @@ namespace HADS
         builder.AppendFormat( "{0}, ", freq);
         int freqkHz = (int)(freq / 1000);
         double txFreqIndex = m_calData.GetTxFreqTargetIndex(freqkHz);
-        for (int port = 0; port < 8; ++port)
+        for (int port = 0; port < MAX_PORTS; ++port)
         {
           double attenLossmDb = m_calData.GetTxAttenLossmDb(txFreqIndex, port, step, ExternalSignalInput.External_NONE, false);
           builder.AppendFormat( "{0}, ", attenLossmDb);
