@@ -140,7 +140,7 @@ namespace HADS
             {
                 // The 7 entries match FirstMixerBiasIndex..LastMixerBiasIndex (1..7) of the cal
                 // file row.
-                this.MixerBias = new byte[7];
+                this.MixerBias = new byte[MBDACLEN];
             }
 
             public override void Synchronize(EepromCalDataSyncOptions direction)
@@ -149,11 +149,11 @@ namespace HADS
                 {
                     // Data starts at offset 2 because offsets 0 and 1 belong to the checksum
                     // handled by EepromCalData.
-                    Buffer.BlockCopy(m_EepromData, 2, this.MixerBias, 0, this.MixerBias.Length);
+                    Buffer.BlockCopy(m_EepromData, MIXERBIASINDEX, this.MixerBias, 0, this.MixerBias.Length);
                 }
                 else
                 {
-                    Buffer.BlockCopy(this.MixerBias, 0, m_EepromData, 2, this.MixerBias.Length);
+                    Buffer.BlockCopy(this.MixerBias, 0, m_EepromData, MIXERBIASINDEX, this.MixerBias.Length);
                 }
             }
         }
@@ -176,16 +176,16 @@ namespace HADS
             {
                 if (direction == EepromCalDataSyncOptions.FromByteArrayToFields)
                 {
-                    this.IfAmpBiasCurrent = m_EepromData[2];
-                    this.IfAmpBiasVoltage = m_EepromData[3];
+                    this.IfAmpBiasCurrent = m_EepromData[IFAMPBIASCURRENTINDEX];
+                    this.IfAmpBiasVoltage = m_EepromData[IFAMPBIASVOLTAGEINDEX];
                 }
                 else
                 {
                     // Only the first byte of the 2-byte host-order short is copied. On a
                     // little-endian host that is the low byte, which equals the original byte
                     // value.
-                    Buffer.BlockCopy(BitConverter.GetBytes((short)this.IfAmpBiasCurrent), 0, m_EepromData, 2, 1);
-                    Buffer.BlockCopy(BitConverter.GetBytes((short)this.IfAmpBiasVoltage), 0, m_EepromData, 3, 1);
+                    Buffer.BlockCopy(BitConverter.GetBytes((short)this.IfAmpBiasCurrent), 0, m_EepromData, IFAMPBIASCURRENTINDEX, 1);
+                    Buffer.BlockCopy(BitConverter.GetBytes((short)this.IfAmpBiasVoltage), 0, m_EepromData, IFAMPBIASVOLTAGEINDEX, 1);
                 }
             }
         }
@@ -201,19 +201,19 @@ namespace HADS
             public DetectorOffsetData(EepromLatch latch, int byteCount)
                 : base(latch, byteCount)
             {
-                this.DetectorOffsets = new byte[5];
+                this.DetectorOffsets = new byte[DOFSTLEN];
             }
 
             public override void Synchronize(EepromCalDataSyncOptions direction)
             {
                 if (direction == EepromCalDataSyncOptions.FromByteArrayToFields)
                 {
-                    Buffer.BlockCopy(m_EepromData, 2, this.DetectorOffsets, 0,
+                    Buffer.BlockCopy(m_EepromData, DETOFFSETINDEX, this.DetectorOffsets, 0,
                         this.DetectorOffsets.Length);
                 }
                 else
                 {
-                    Buffer.BlockCopy(this.DetectorOffsets, 0, m_EepromData, 2, 
+                    Buffer.BlockCopy(this.DetectorOffsets, 0, m_EepromData, DETOFFSETINDEX, 
                         this.DetectorOffsets.Length);
                 }
             }
@@ -231,7 +231,7 @@ namespace HADS
             public InternalLoPwrData(EepromLatch latch, int byteCount)
                 : base(latch, byteCount)
             {
-                this.LoPower = new short[8];
+                this.LoPower = new short[INTLOPWRLEN];
             }
 
             public override void Synchronize(EepromCalDataSyncOptions direction)
@@ -239,7 +239,7 @@ namespace HADS
                 if (direction == EepromCalDataSyncOptions.FromByteArrayToFields)
                 {
                     // The count passed to Buffer.BlockCopy is in bytes, so 8 shorts need 16 bytes.
-                    Buffer.BlockCopy(m_EepromData, 2, this.LoPower, 0, 
+                    Buffer.BlockCopy(m_EepromData, INTLOPWRINDEX, this.LoPower, 0, 
                         (this.LoPower.Length * 2));
                 }
                 else
@@ -248,7 +248,7 @@ namespace HADS
                     // has already been applied to the array elements.
                     byte[] buffer = new byte[this.LoPower.Length * 2];
                     Buffer.BlockCopy(this.LoPower, 0, buffer, 0, buffer.Length);
-                    Buffer.BlockCopy(buffer, 0, m_EepromData, 2, buffer.Length);
+                    Buffer.BlockCopy(buffer, 0, m_EepromData, INTLOPWRINDEX, buffer.Length);
                 }
             }
         }
@@ -266,8 +266,8 @@ namespace HADS
             public PretestData(EepromLatch latch, int byteCount)
                 : base(latch, byteCount)
             {
-                this.PretestCurrent = new int[7];
-                this.PretestVoltage = new short[5];
+                this.PretestCurrent = new int[PRETESTCURRENTLEN];
+                this.PretestVoltage = new short[PRETESTVOLTAGELEN];
             }
 
             public override void Synchronize(EepromCalDataSyncOptions direction)
@@ -276,23 +276,23 @@ namespace HADS
                 {
                     // BitConverter reads in host order. The value stays byte-swapped here, and the
                     // callers apply NetworkToHostOrder when they use it.
-                    this.PretestTemp = BitConverter.ToInt16(m_EepromData, 2);
-                    Buffer.BlockCopy(m_EepromData, 4, this.PretestCurrent, 0, 
+                    this.PretestTemp = BitConverter.ToInt16(m_EepromData, PRETESTTEMPINDEX);
+                    Buffer.BlockCopy(m_EepromData, PRETESTCURRENTINDEX, this.PretestCurrent, 0, 
                         (this.PretestCurrent.Length * 4));
                     // The offset 32 must equal 4 + 7 × 4. If PretestCurrent changes length, this
                     // offset must move with it.
-                    Buffer.BlockCopy(m_EepromData, 32, this.PretestVoltage, 0, 
+                    Buffer.BlockCopy(m_EepromData, PRETESTVOLTAGEINDEX, this.PretestVoltage, 0, 
                         (this.PretestVoltage.Length * 2));
                 }
                 else
                 {
-                    Buffer.BlockCopy(BitConverter.GetBytes(this.PretestTemp), 0, m_EepromData, 2, 2);
+                    Buffer.BlockCopy(BitConverter.GetBytes(this.PretestTemp), 0, m_EepromData, PRETESTTEMPINDEX, 2);
                     byte[] buffer = new byte[this.PretestCurrent.Length * 4];
                     Buffer.BlockCopy(this.PretestCurrent, 0, buffer, 0, buffer.Length);
-                    Buffer.BlockCopy(buffer, 0, m_EepromData, 4, buffer.Length);
+                    Buffer.BlockCopy(buffer, 0, m_EepromData, PRETESTCURRENTINDEX, buffer.Length);
                     buffer = new byte[this.PretestVoltage.Length * 2];
                     Buffer.BlockCopy(this.PretestVoltage, 0, buffer, 0, buffer.Length);
-                    Buffer.BlockCopy(buffer, 0, m_EepromData, 32, buffer.Length);
+                    Buffer.BlockCopy(buffer, 0, m_EepromData, PRETESTVOLTAGEINDEX, buffer.Length);
                 }
             }
         }
@@ -308,21 +308,21 @@ namespace HADS
             public LoFreqDefault(EepromLatch latch, int byteCount)
                 : base(latch, byteCount)
             {
-                this.LoFreq = new short[8];
+                this.LoFreq = new short[LOFREQLEN];
             }
 
             public override void Synchronize(EepromCalDataSyncOptions direction)
             {
                 if (direction == EepromCalDataSyncOptions.FromByteArrayToFields)
                 {
-                    Buffer.BlockCopy(m_EepromData, 2, this.LoFreq, 0,
+                    Buffer.BlockCopy(m_EepromData, LOFREQINDEX, this.LoFreq, 0,
                         (this.LoFreq.Length * 2));
                 }
                 else
                 {
                     byte[] buffer = new byte[this.LoFreq.Length * 2];
                     Buffer.BlockCopy(this.LoFreq, 0, buffer, 0, buffer.Length);
-                    Buffer.BlockCopy(buffer, 0, m_EepromData, 2, buffer.Length);
+                    Buffer.BlockCopy(buffer, 0, m_EepromData, LOFREQINDEX, buffer.Length);
                 }
             }
         }
@@ -338,21 +338,21 @@ namespace HADS
             public LoVoltDefault(EepromLatch latch, int byteCount)
                 : base(latch, byteCount)
             {
-                this.LoVolt = new short[8];
+                this.LoVolt = new short[LOVOLTLEN];
             }
 
             public override void Synchronize(EepromCalDataSyncOptions direction)
             {
                 if (direction == EepromCalDataSyncOptions.FromByteArrayToFields)
                 {
-                    Buffer.BlockCopy(m_EepromData, 2, this.LoVolt, 0,
+                    Buffer.BlockCopy(m_EepromData, LOVOLTINDEX, this.LoVolt, 0,
                         (this.LoVolt.Length * 2));
                 }
                 else
                 {
                     byte[] buffer = new byte[this.LoVolt.Length * 2];
                     Buffer.BlockCopy(this.LoVolt, 0, buffer, 0, buffer.Length);
-                    Buffer.BlockCopy(buffer, 0, m_EepromData, 2, buffer.Length);
+                    Buffer.BlockCopy(buffer, 0, m_EepromData, LOVOLTINDEX, buffer.Length);
                 }
             }
         }
@@ -369,23 +369,23 @@ namespace HADS
             public LoPowerDefault(EepromLatch latch, int byteCount)
                 : base(latch, byteCount)
             {
-                this.LoPower = new short[8];
+                this.LoPower = new short[LOPWRLEN];
             }
 
             public override void Synchronize(EepromCalDataSyncOptions direction)
             {
                 if (direction == EepromCalDataSyncOptions.FromByteArrayToFields)
                 {
-                    this.LoPowerTempInterval = BitConverter.ToInt16(m_EepromData, 2);
-                    Buffer.BlockCopy(m_EepromData, 4, this.LoPower, 0,
+                    this.LoPowerTempInterval = BitConverter.ToInt16(m_EepromData, LOPWRTEMPINDEX);
+                    Buffer.BlockCopy(m_EepromData, LOPWRINDEX, this.LoPower, 0,
                         (this.LoPower.Length * 2));
                 }
                 else
                 {
-                    Buffer.BlockCopy(BitConverter.GetBytes(this.LoPowerTempInterval), 0, m_EepromData, 2, 2);
+                    Buffer.BlockCopy(BitConverter.GetBytes(this.LoPowerTempInterval), 0, m_EepromData, LOPWRTEMPINDEX, 2);
                     byte[] buffer = new byte[this.LoPower.Length * 2];
                     Buffer.BlockCopy(this.LoPower, 0, buffer, 0, buffer.Length);
-                    Buffer.BlockCopy(buffer, 0, m_EepromData, 4, buffer.Length);
+                    Buffer.BlockCopy(buffer, 0, m_EepromData, LOPWRINDEX, buffer.Length);
                 }
             }
         }
@@ -416,13 +416,13 @@ namespace HADS
 
                 if (direction == EepromCalDataSyncOptions.FromByteArrayToFields)
                 {
-                    Buffer.BlockCopy(m_EepromData, 2, this.FloatVal, 0, FloatVal.Length * 4);
+                    Buffer.BlockCopy(m_EepromData, GENERICINDEX, this.FloatVal, 0, FloatVal.Length * 4);
                 }
                 else
                 {
                     byte[] buffer = new byte[this.FloatVal.Length * 4];
                     Buffer.BlockCopy(this.FloatVal, 0, buffer, 0, buffer.Length);
-                    Buffer.BlockCopy(buffer, 0, m_EepromData, 2, buffer.Length);
+                    Buffer.BlockCopy(buffer, 0, m_EepromData, GENERICINDEX, buffer.Length);
                 }
             }
         }
