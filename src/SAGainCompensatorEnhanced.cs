@@ -125,19 +125,19 @@ namespace HADS
                 return;
             }
 
-            double dd          = e.Value;
+            double ditherLevel = e.Value;
             // The row holds a fraction of full scale, and this converts the remaining fraction to
             // dB as a negative value. For example, 0.1 gives 20·log10(0.9), about -0.92 dB. A
             // value of 1 or more gives -Infinity or NaN.
-            dd                 = 20 * Math.Log10(1 - dd );
+            ditherLevel        = 20 * Math.Log10(1 - ditherLevel );
 
             switch (rowIndex)
             {
                 case 2: // Dither Level Full Scale Fraction
-                    m_DitherLevelFullScaleFractionInDB = dd;
+                    m_DitherLevelFullScaleFractionInDB = ditherLevel;
                     break;
                 case 3: // Dither Level High Full Scale Fraction
-                    m_DitherLevelHighFullScaleFractionInDB = dd;
+                    m_DitherLevelHighFullScaleFractionInDB = ditherLevel;
                     break;
 
             }
