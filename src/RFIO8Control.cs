@@ -161,7 +161,7 @@ namespace HADS
             // Set Hopram owner to FPGA instead of CPU
             m_Rfio8TxHopRamSeqCtrlHopramOwn.Set(0x00);
 
-            // Set the default port switch arbitration, based on CTLM-639.
+            // Set the default port switch arbitration.
             m_Rfio8PortSwArbCtrl.Set(0x2e);
 
             m_Rfio8TxHopRamCtrlIaRegRw.Set(0);

@@ -552,7 +552,7 @@ namespace HADS
                             rfpSeg.PreSweepTime = losegment.SweepDelay + Math.Abs(losegment.Start.Freq - losegment.DataAcqStart.Freq) / losegment.SweepRate;
                         }
                     }
-                    // Override PDW auto band switching - SW-3148 changes in SCPI
+                    // Override PDW auto band switching
                     if (RFPreselBandLock != RFPresel_BandLockEnum.RFPRESEL_BAND_NONE)
                     {
                         rfpSeg.RFPreselectorActive = true;
