@@ -85,7 +85,7 @@ namespace HADS
             {
                 byte u8Ready = 1;
                 uint u32Humidity = 0;
-                double RelativeHumidity = 0;
+                double capacitance = 0;
 
                 // Polls up to 80 times, a bit longer than the temperature wait.
                 for (int i = 0; i < 80; i++)
@@ -107,7 +107,7 @@ namespace HADS
 
                     // Full positive scale 8388607 maps to 8.192e-12, so the result is capacitance
                     // rather than percent humidity.
-                    RelativeHumidity = ((int)u32Humidity * 8.192e-12 / 8388607);
+                    capacitance = ((int)u32Humidity * 8.192e-12 / 8388607);
 
                 }
                 if (u8Ready == 1)
@@ -115,7 +115,7 @@ namespace HADS
                     throw new Exception("RFIOEnvironmentSensor::TemperatureReading: conversion timed out");
                 }
 
-                return RelativeHumidity;
+                return capacitance;
             }
         }
 
