@@ -45,17 +45,17 @@ namespace Agilent.Physics.Dsp
         }
 
         /// <summary>Adds a constant to the response.</summary>
-        public void Offset(double arg0) { m_Offset += arg0; }
+        public void Offset(double offset) { m_Offset += offset; }
 
         /// <summary>Halves the sample rate: the response at x becomes the one at x / 2 of the full rate.</summary>
         public void DownSampleBy2() { m_Scale *= 0.5; }
 
-        /// <summary>Writes the response at x = arg2 + i * arg3 into the first rfToIfCorrectionsSize entries.</summary>
-        public void Synthesize(double[] rfToIfCorrections, int rfToIfCorrectionsSize, double arg2, double arg3)
+        /// <summary>Writes the response at x = start + i * step into the first rfToIfCorrectionsSize entries.</summary>
+        public void Synthesize(double[] rfToIfCorrections, int rfToIfCorrectionsSize, double start, double step)
         {
             for (int i = 0; i < rfToIfCorrectionsSize; i++)
             {
-                double x = (arg2 + i * arg3) * m_Scale;
+                double x = (start + i * step) * m_Scale;
                 double value = m_Taps.Length > 0 ? m_Taps[0] : 0.0;
                 for (int k = 1; 2 * k - 1 < m_Taps.Length; k++)
                 {
