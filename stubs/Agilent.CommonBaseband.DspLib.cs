@@ -44,7 +44,7 @@ namespace Agilent.CommonBaseband.DspLib
         /// The magnitude response of a standard low-pass shape over bins 0..correctionFilterSize-1: 1 up to the cutoff
         /// bin, a raised-cosine roll-off over width times the cutoff (bins) after it, and 0 beyond.
         /// </summary>
-        public static double[] FilterStdResponse(FilterTypes kaiserWindow, double cutoff, double width, int correctionFilterSize)
+        public static double[] FilterStdResponse(FilterTypes filterType, double cutoff, double width, int correctionFilterSize)
         {
             double[] response = new double[correctionFilterSize];
             double transition = width * cutoff;
@@ -61,7 +61,7 @@ namespace Agilent.CommonBaseband.DspLib
         /// parts. Sign 1 is the forward transform (exp(-j2 pi kn/N)), sign -1 the inverse (exp(+j2 pi kn/N)); neither
         /// is scaled.
         /// </summary>
-        public static void fft(double[] flatnessFilterInitialTaps, int length, int arg2)
+        public static void fft(double[] data, int length, int sign)
         {
             double[] result = new double[2 * length];
             for (int k = 0; k < length; k++)
@@ -69,15 +69,15 @@ namespace Agilent.CommonBaseband.DspLib
                 double re = 0, im = 0;
                 for (int n = 0; n < length; n++)
                 {
-                    double a = -arg2 * 2.0 * global::System.Math.PI * (((long)k * n) % length) / length;
+                    double a = -sign * 2.0 * global::System.Math.PI * (((long)k * n) % length) / length;
                     double c = global::System.Math.Cos(a), s = global::System.Math.Sin(a);
-                    re += flatnessFilterInitialTaps[2 * n] * c - flatnessFilterInitialTaps[2 * n + 1] * s;
-                    im += flatnessFilterInitialTaps[2 * n] * s + flatnessFilterInitialTaps[2 * n + 1] * c;
+                    re += data[2 * n] * c - data[2 * n + 1] * s;
+                    im += data[2 * n] * s + data[2 * n + 1] * c;
                 }
                 result[2 * k] = re;
                 result[2 * k + 1] = im;
             }
-            global::System.Array.Copy(result, flatnessFilterInitialTaps, 2 * length);
+            global::System.Array.Copy(result, data, 2 * length);
         }
     
         /// <summary>
