@@ -100,7 +100,7 @@ namespace Agilent.SA.BackusDsp
         /// <summary>Each (real) point x becomes 10 to the x.</summary>
         public void Inplace_Exp10() { Apply(x => global::System.Math.Pow(10.0, x)); }
         /// <summary>Adds a constant to each (real) point.</summary>
-        public void Inplace_Offset(int arg0) { Apply(x => x + arg0); }
+        public void Inplace_Offset(int offset) { Apply(x => x + offset); }
         /// <summary>This vector becomes one point, the mean of the (real) points of the given vector.</summary>
         public void Stat_Mean(global::Agilent.SA.BackusDsp.DspVector measVec)
         {
@@ -116,14 +116,14 @@ namespace Agilent.SA.BackusDsp
         }
         /// <summary>The data: the points, interleaved real and imaginary parts when complex.</summary>
         public double[] ArraySegmentDouble { get; set; }
-        /// <summary>Takes the segment's values as the data (a copy), complex points when arg1.</summary>
-        public void SetData(global::Agilent.Common.MemoryManager.ArraySegmentEx<double> vvect, bool arg1)
+        /// <summary>Takes the segment's values as the data (a copy), complex points when isComplex.</summary>
+        public void SetData(global::Agilent.Common.MemoryManager.ArraySegmentEx<double> segment, bool isComplex)
         {
-            double[] data = new double[vvect.Count];
-            global::System.Array.Copy(vvect.InnerArray(), vvect.InnerLowerBound, data, 0, vvect.Count);
+            double[] data = new double[segment.Count];
+            global::System.Array.Copy(segment.InnerArray(), segment.InnerLowerBound, data, 0, segment.Count);
             ArraySegmentDouble = data;
-            IsComplex = arg1;
-            Points = arg1 ? vvect.Count / 2 : vvect.Count;
+            IsComplex = isComplex;
+            Points = isComplex ? segment.Count / 2 : segment.Count;
         }
         /// <summary>Swaps the first and the second half of the points (point i goes to (i + Points/2) mod Points).</summary>
         public void Inplace_SwapHalves()
@@ -147,13 +147,13 @@ namespace Agilent.SA.BackusDsp
             }
         }
         /// <summary>Takes a float array as the vector's data (the array itself, from index 0): totalPointsInBuffer
-        /// values, complex points (interleaved real and imaginary parts) when arg1.</summary>
-        public void SetData(float[] sourcebuffer, bool arg1, int totalPointsInBuffer)
+        /// values, complex points (interleaved real and imaginary parts) when isComplex.</summary>
+        public void SetData(float[] sourcebuffer, bool isComplex, int totalPointsInBuffer)
         {
             Data = sourcebuffer;
             Offset = 0;
-            IsComplex = arg1;
-            Points = arg1 ? totalPointsInBuffer / 2 : totalPointsInBuffer;
+            IsComplex = isComplex;
+            Points = isComplex ? totalPointsInBuffer / 2 : totalPointsInBuffer;
         }
         /// <summary>The vector's own array (double[] or float[]), interleaved real and imaginary parts when complex.</summary>
         public global::System.Array Data { get; set; }
