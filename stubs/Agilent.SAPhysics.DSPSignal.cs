@@ -10,7 +10,7 @@ namespace Agilent.SAPhysics.DSPSignal
         public double ScaleValue { get; set; }
         public bool Packed { get; set; }
         public bool CopyFrom(global::Agilent.SAPhysics.DSPSignal.ADCSignal signal) { return CopySignal(signal); }
-        public ADCSignal(int sm_DefaultBufferSize) : base(1, DataType.ADCInt, sm_DefaultBufferSize) { }
+        public ADCSignal(int points) : base(1, DataType.ADCInt, points) { }
         public ADCSignal() : this(0) { }
     }
     public partial class ADCSignalData : global::Agilent.SAPhysics.DSPSignal.Data
@@ -20,7 +20,7 @@ namespace Agilent.SAPhysics.DSPSignal
     public partial class BucketSignal : global::Agilent.SAPhysics.DSPSignal.DSPSignal
     {
         public BucketSignal(int acquisitionPoints, global::Agilent.SAPhysics.DSPSignal.SegmentedMemoryPool<double> segmentedMemoryPool) : base(1, DataType.Double, acquisitionPoints) { }
-        public void CopyFrom(global::Agilent.SAPhysics.DSPSignal.BucketSignal arg0) { CopySignal(arg0); }
+        public void CopyFrom(global::Agilent.SAPhysics.DSPSignal.BucketSignal signal) { CopySignal(signal); }
         public BucketSignal() : this(0, null) { }
     }
     public partial class BucketSignalData : global::Agilent.SAPhysics.DSPSignal.Data
@@ -115,7 +115,7 @@ namespace Agilent.SAPhysics.DSPSignal
     /// <summary>IQ pairs: two doubles (I, Q) per point.</summary>
     public partial class IQSignal : global::Agilent.SAPhysics.DSPSignal.Signal
     {
-        public IQSignal(int arg0) : base(2, DataType.Double, arg0) { }
+        public IQSignal(int points) : base(2, DataType.Double, points) { }
         public bool CopyFrom(object signal) { return CopySignal(signal as global::Agilent.SAPhysics.DSPSignal.IQSignal); }
         public IQSignal(int acquisitionPoints, global::Agilent.SAPhysics.DSPSignal.SegmentedMemoryPool<double> segmentedMemoryPool) : this(acquisitionPoints) { }
         public IQSignal(global::Agilent.SAPhysics.DSPSignal.SegmentedMemoryPool<double> dataSegmentedMemoryPool) : this(0) { }
