@@ -1081,7 +1081,7 @@ namespace Agilent.SAPhysics.AlignData
         }
         /// <summary>The parameters of a signal route for a band: attenuators, coupling, port, switches and IF type from
         /// the route; the filter path of the RF preselector only when the route is RF preselected.</summary>
-        public FlatnessParameters(global::Agilent.SAPhysics.AlignData.FlatnessSignalRouteConfig flatnessSignalPathConfig, int arg1, bool preamp, bool currentPreselectorState, bool currentPreSelectAbsentState, global::Keysight.Physics.UserSweepTypeEnum sMixingMode, int sIFFrequency)
+        public FlatnessParameters(global::Agilent.SAPhysics.AlignData.FlatnessSignalRouteConfig flatnessSignalPathConfig, int band, bool preamp, bool currentPreselectorState, bool currentPreSelectAbsentState, global::Keysight.Physics.UserSweepTypeEnum sMixingMode, int sIFFrequency)
         {
             EAtten = flatnessSignalPathConfig.EAtten;
             EAttenValue = flatnessSignalPathConfig.EAttenSetting;
@@ -1100,7 +1100,7 @@ namespace Agilent.SAPhysics.AlignData
             SecondRFInput = flatnessSignalPathConfig.RfPreselSecondInputSelected;
             RFPreselected = flatnessSignalPathConfig.RfPreselected;
             FilterPath = flatnessSignalPathConfig.RfPreselected ? (int)flatnessSignalPathConfig.RfPreselFilterPath : 0;
-            Band = arg1;
+            Band = band;
             Preamp = preamp;
             Preselector = currentPreselectorState;
             PreselectorAbsent = currentPreSelectAbsentState;
