@@ -551,7 +551,7 @@ namespace Agilent.Physics
     public partial class Version
     {
         private readonly global::System.Version m_Value;
-        public Version(string arg0) { m_Value = global::System.Version.Parse(arg0); }
+        public Version(string version) { m_Value = global::System.Version.Parse(version); }
         public Version() { m_Value = new global::System.Version(0, 0, 0, 0); }
         public override string ToString() { return m_Value.ToString(); }
     }
@@ -560,7 +560,7 @@ namespace Agilent.Physics
     {
         private double m_FlatBw;
         public double GetFlatBw() { return m_FlatBw; }
-        public void SetFlatBw(double extendedFrequency) { m_FlatBw = extendedFrequency; }
+        public void SetFlatBw(double flatBw) { m_FlatBw = flatBw; }
     }
     /// <summary>The zero-span channel filter. Its taps come from the host's zero-span set-up, which is
     /// not had here, so GetTimeCoef writes no taps.</summary>
