@@ -42,8 +42,8 @@ namespace Agilent.Physics.Timing
     {
         private readonly global::System.Diagnostics.Stopwatch m_Clock = global::System.Diagnostics.Stopwatch.StartNew();
         private readonly double m_DelaySec;
-        public DelayWaitHandle(bool arg0, double arg1) { m_DelaySec = arg1; }
-        public DelayWaitHandle(double arg0, global::System.Threading.EventWaitHandle arg1) { m_DelaySec = arg0; }
+        public DelayWaitHandle(bool arg0, double delaySec) { m_DelaySec = delaySec; }
+        public DelayWaitHandle(double delaySec, global::System.Threading.EventWaitHandle arg1) { m_DelaySec = delaySec; }
         public int TimeRemainingMs { get { return (int)global::System.Math.Max(0.0, 1000.0 * m_DelaySec - m_Clock.Elapsed.TotalMilliseconds); } }
         public DelayWaitHandle() { }
     }
