@@ -386,14 +386,14 @@ namespace HwMgr
     /// <summary>A buffer (or value) handed to a driver call: Target, with Length elements from Offset.</summary>
     public partial class SafePinnedObject
     {
-        public SafePinnedObject(uint eventMaskT, int arg1, int arg2) { Target = eventMaskT; Length = arg1; Offset = arg2; }
-        public SafePinnedObject(object arg0, int arg1, int arg2) { Target = arg0; Length = arg1; Offset = arg2; }
-        public SafePinnedObject(byte[] localName, int arg1, int arg2) { Target = localName; Length = arg1; Offset = arg2; }
-        public SafePinnedObject(int ctrlBuff) { Target = ctrlBuff; }
+        public SafePinnedObject(uint target, int length, int offset) { Target = target; Length = length; Offset = offset; }
+        public SafePinnedObject(object target, int length, int offset) { Target = target; Length = length; Offset = offset; }
+        public SafePinnedObject(byte[] target, int length, int offset) { Target = target; Length = length; Offset = offset; }
+        public SafePinnedObject(int target) { Target = target; }
         public SafePinnedObject(sbyte[] buffer) { Target = buffer; }
-        public SafePinnedObject(object arg0, object length, object innerLowerBound) { Target = arg0; }
-        public SafePinnedObject(uint localParam) { Target = localParam; }
-        public SafePinnedObject(object arg0) { Target = arg0; }
+        public SafePinnedObject(object target, object length, object innerLowerBound) { Target = target; }
+        public SafePinnedObject(uint target) { Target = target; }
+        public SafePinnedObject(object target) { Target = target; }
         public SafePinnedObject() { }
         /// <summary>The pinned object; a driver call that gives back a value (a status) writes it here.</summary>
         public object Target { get; internal set; }
