@@ -49,13 +49,13 @@ namespace NativeWrapper
         private readonly global::System.Collections.Generic.List<global::System.Action> m_PendingReads = new global::System.Collections.Generic.List<global::System.Action>();
         private int m_LastError;
         public IOSession(string deviceName, string hardwareSuffix) { }
-        public global::NativeWrapper.IOResult BeginRead(object data, uint arg1, object readFifoContext)
+        public global::NativeWrapper.IOResult BeginRead(object data, uint readCount, object readFifoContext)
         {
             global::HwMgr.SafePinnedObject pinned = data as global::HwMgr.SafePinnedObject;
             if (m_Device != null && pinned != null && pinned.Target is int[])
             {
-                m_Device.Read((int[])pinned.Target, pinned.Offset, (int)(arg1 / sizeof(int)));
-                return Pending(true, arg1);
+                m_Device.Read((int[])pinned.Target, pinned.Offset, (int)(readCount / sizeof(int)));
+                return Pending(true, readCount);
             }
             if (m_Channel == null || pinned == null)
                 return new global::NativeWrapper.IOResult { ErrorCode = 1 };
@@ -64,7 +64,7 @@ namespace NativeWrapper
             global::System.Action serve = null;
             serve = () =>
             {
-                byte[] bytes = queue.Take(0, (int)arg1, 0, null);
+                byte[] bytes = queue.Take(0, (int)readCount, 0, null);
                 if (bytes.Length == 0)
                 {
                     queue.WhenData(serve);
@@ -125,16 +125,16 @@ namespace NativeWrapper
             return ioResult != null && ioResult.IsCompleted && ioResult.ErrorCode == 0;
         }
         public int GetLastError() { return m_LastError; }
-        /// <summary>Sends arg1 bytes of the pinned buffer (from its offset) to the card on the bound channel.</summary>
-        public global::NativeWrapper.IOResult BeginWrite(object pinnedDataBuffer, uint arg1, global::HwMgr.OverlapInfo<int> writeFifoContext)
+        /// <summary>Sends writeCount bytes of the pinned buffer (from its offset) to the card on the bound channel.</summary>
+        public global::NativeWrapper.IOResult BeginWrite(object pinnedDataBuffer, uint writeCount, global::HwMgr.OverlapInfo<int> writeFifoContext)
         {
             global::HwMgr.SafePinnedObject pinned = pinnedDataBuffer as global::HwMgr.SafePinnedObject;
             if (m_Channel == null || pinned == null)
                 return new global::NativeWrapper.IOResult { ErrorCode = 1 };
-            byte[] bytes = new byte[arg1];
+            byte[] bytes = new byte[writeCount];
             global::System.Buffer.BlockCopy((global::System.Array)pinned.Target, pinned.Offset, bytes, 0, bytes.Length);
             m_Bridge.WriteToDevice(m_Channel, bytes, bytes.Length);
-            return Completed(arg1);
+            return Completed(writeCount);
         }
         /// <summary>The driver's control that waits for an interrupt (IOCTL_PHYSICS_WAIT4IRQ).</summary>
         public const uint WaitForInterruptControl = 0x00226014;
@@ -143,26 +143,26 @@ namespace NativeWrapper
         /// to that channel. On a driver device the wait for the interrupts of its input word is pending
         /// until the device raises one; any other control (clearing interrupts, ...) completes at once.
         /// </summary>
-        public global::NativeWrapper.IOResult BeginControl(uint iOCTL_PHYSICS_WAIT4IRQ, global::HwMgr.SafePinnedObject arg1, object pinnedDataBuffer, object ctxEventP)
+        public global::NativeWrapper.IOResult BeginControl(uint controlCode, global::HwMgr.SafePinnedObject inBuffer, object pinnedDataBuffer, object ctxEventP)
         {
-            if (m_Bridge != null && arg1 != null && arg1.Target is byte[])
+            if (m_Bridge != null && inBuffer != null && inBuffer.Target is byte[])
             {
-                m_Channel = m_Bridge.OpenNewChannel((byte[])arg1.Target, true);
+                m_Channel = m_Bridge.OpenNewChannel((byte[])inBuffer.Target, true);
                 return Completed(0);
             }
             if (m_Device == null)
                 return new global::NativeWrapper.IOResult { ErrorCode = 1 };
-            uint bits = arg1 != null && (arg1.Target is uint || arg1.Target is int) ? global::System.Convert.ToUInt32(arg1.Target is int ? (uint)(int)arg1.Target : arg1.Target) : 0u;
-            return Pending(iOCTL_PHYSICS_WAIT4IRQ != WaitForInterruptControl || (bits & m_Device.HeldInterrupts) == 0, 0);
+            uint bits = inBuffer != null && (inBuffer.Target is uint || inBuffer.Target is int) ? global::System.Convert.ToUInt32(inBuffer.Target is int ? (uint)(int)inBuffer.Target : inBuffer.Target) : 0u;
+            return Pending(controlCode != WaitForInterruptControl || (bits & m_Device.HeldInterrupts) == 0, 0);
         }
-        public IOSession(string pathName, global::System.IO.FileAccess readWrite, global::System.IO.FileShare readWrite2, bool arg3)
+        public IOSession(string pathName, global::System.IO.FileAccess access, global::System.IO.FileShare share, bool arg3)
         {
             m_Bridge = global::HwMgr.HardwareManager.Instance.GetBridgeByPath(pathName);
             if (m_Bridge != null)
                 return;
             m_Device = global::HwMgr.HardwareManager.Instance.GetDriverDevice(pathName);
             if (m_Device == null)
-                m_File = new global::System.IO.FileStream(pathName, global::System.IO.FileMode.Open, readWrite, readWrite2);
+                m_File = new global::System.IO.FileStream(pathName, global::System.IO.FileMode.Open, access, share);
         }
         public void Dispose()
         {
@@ -171,10 +171,10 @@ namespace NativeWrapper
             if (m_Channel != null && m_Bridge != null)
                 m_Channel.Dispose();
         }
-        /// <summary>Reads up to arg1 bytes of the local file into the pinned buffer (from its offset).</summary>
-        public global::NativeWrapper.IOResult Read(global::HwMgr.SafePinnedObject arg0, uint arg1)
+        /// <summary>Reads up to readCount bytes of the local file into the pinned buffer (from its offset).</summary>
+        public global::NativeWrapper.IOResult Read(global::HwMgr.SafePinnedObject buffer, uint readCount)
         {
-            int count = m_File.Read((byte[])arg0.Target, arg0.Offset, (int)arg1);
+            int count = m_File.Read((byte[])buffer.Target, buffer.Offset, (int)readCount);
             return new global::NativeWrapper.IOResult { IsCompleted = true, NumBytesTransferred = (uint)count };
         }
         /// <summary>A session on the channel whose file is fd.</summary>
@@ -184,8 +184,8 @@ namespace NativeWrapper
             if (m_Channel != null)
                 m_Bridge = m_Channel.Device;
         }
-        /// <summary>The exec control: pending until the channel's command exits; its exit status goes into arg2.</summary>
-        public global::NativeWrapper.IOResult BeginControl(object execControl, global::HwMgr.SafePinnedObject arg1, global::HwMgr.SafePinnedObject arg2)
+        /// <summary>The exec control: pending until the channel's command exits; its exit status goes into exitStatus.</summary>
+        public global::NativeWrapper.IOResult BeginControl(object execControl, global::HwMgr.SafePinnedObject arg1, global::HwMgr.SafePinnedObject exitStatus)
         {
             if (m_Channel == null || !(execControl is uint) || (uint)execControl != global::NativeWrapper.IoControlCodes.ExecControl)
                 return new global::NativeWrapper.IOResult { ErrorCode = 1 };
@@ -193,7 +193,7 @@ namespace NativeWrapper
             var result = new global::NativeWrapper.IOResult { IOPending = true, AsyncWaitHandle = new global::System.Threading.ManualResetEvent(false) };
             global::System.Threading.ThreadPool.RegisterWaitForSingleObject(shared.Exited, (state, timedOut) =>
             {
-                arg2.Target = shared.ExitStatus;
+                exitStatus.Target = shared.ExitStatus;
                 result.IsCompleted = true;
                 ((global::System.Threading.ManualResetEvent)result.AsyncWaitHandle).Set();
             }, null, -1, true);
