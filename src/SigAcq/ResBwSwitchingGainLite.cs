@@ -19,7 +19,7 @@ namespace HADS.SigAcq
 		/// <summary>
 		/// Cached deltas older than this are re-measured, but only at the start of a segment.
 		/// </summary>
-		private readonly TimeSpan sm_AlignInterval = new TimeSpan(0, 10, 0); // Jira QC-31119
+		private readonly TimeSpan sm_AlignInterval = new TimeSpan(0, 10, 0);
 
 		private SacqBucketGenerator m_BucketGenerator;
 
@@ -78,7 +78,6 @@ namespace HADS.SigAcq
 			base.Clear();
 		}
 
-		// Jira QC-31119
 		public override double getGainError(AbortHandler abortHandler)
 		{
 			SacqBucketConfig acqConfig = m_BucketGenerator.CurrentConfig as SacqBucketConfig;
@@ -92,7 +91,7 @@ namespace HADS.SigAcq
             // Delta is normally only within the DLIRetuneManger's HardwareTelemetry measurement and NOT in the user application measurements
             if (acqConfig.IfBw == m_AifSignalRoute.ReferenceIFBWInHz && // no bandwith change
                 (int)currentDitherMode == (int)ADCDitherMode.On &&              // dither on
-                currentAifSignalRoute == HADS.AifSignalRouteEnums.AifSignalRouteSelectEnum.NarrowBandSwept3  //QC-31279
+                currentAifSignalRoute == HADS.AifSignalRouteEnums.AifSignalRouteSelectEnum.NarrowBandSwept3
                 ) // Ref Path route
             {
                 // The reference bandwidth on the reference route with dither on needs no switching

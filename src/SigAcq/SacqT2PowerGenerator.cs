@@ -29,13 +29,13 @@ namespace HADS.SigAcq
         /// change here shifts every hardware FFT power, peak and spectrum value by the same number
         /// of dB.
         /// </summary>
-        private const double m_hardwareFftGain_dB = 13.002;// From SPR-9423
+        private const double m_hardwareFftGain_dB = 13.002;
         /// <summary>
         /// Gain in dB passed as offset_dB to CreateCompensatedChannelFilterWeights for the software
         /// FFT path. It scales every software FFT bin weight.
         /// </summary>
-        private const double m_softwareFftGain_dB = 6.75; // From SPR-10276
-        private const double m_powerAccumulationGain_dB = 0.0;// From SPR-10370
+        private const double m_softwareFftGain_dB = 6.75;
+        private const double m_powerAccumulationGain_dB = 0.0;
         /// <summary>
         /// Floor in dBm that replaces negative infinity, which is what 10*log10 gives for zero
         /// power. It keeps results finite when a channel reads all zeros.
