@@ -49,7 +49,6 @@ namespace HADS.SigAcq
 					previousI = dat;
 				}
 
-				// CF-2 Fix
 				// 0 is an acceptable I or Q sample
 				// if this is a Q sample and the I sample is 0, we need some
 				// varying amplitude for singular tone calibration
@@ -57,7 +56,7 @@ namespace HADS.SigAcq
 				{
 					// set random IQ pair on non-zero value
 					destData[(destOffset + i - 1)] = FindRandomMinimumAmplitude() * iqscale;
-					destData[(destOffset + i)] = (double)0.0;
+					destData[(destOffset + i)] = 0.0;
 				}
 				else
 				{
