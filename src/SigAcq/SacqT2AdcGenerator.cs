@@ -273,7 +273,7 @@ namespace HADS.SigAcq
                     int numPoints = (int)m_CaptureConfig.TotalPoints;
 
                     //  The minumum of copy size between the destination and source buffer
-                    numPoints = Math.Min(m_Result.Signal.Data.Length, (int)numPoints);
+                    numPoints = Math.Min(m_Result.Signal.Data.Length, numPoints);
                     int numberOfBits = 16;
                     
                     // The Direct3G ADC gives 14 bits and every other path gives 16; this sets the

@@ -339,7 +339,7 @@ namespace HADS.SigAcq
                     // the same count as each per-detector signal.
                     IQResult.AcquiredPoints = fftSize*numberOfIteration;
                     IQResult.ActualIFType = IQConfig.IFType;
-                    IQResult.ActualSamplePeriod = (double)(1.0 / (double)sampleRate);
+                    IQResult.ActualSamplePeriod = (1.0 / sampleRate);
                     IQResult.ADCOverRange = receiverChanRes.OverLoadDetected;
                     IQResult.ActualIFBW = PreviewIfBandwidth(IQConfig.IfBw, IQResult.ActualSamplePeriod, IQConfig.IfBwType, IQConfig.IfWideMax, IQConfig.IFType, IQConfig.ArbitrarySampleRate);
                     IQResult.TriggerDelayRemainderInSecs = 0.0;

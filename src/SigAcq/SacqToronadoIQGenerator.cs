@@ -874,7 +874,7 @@ namespace HADS.SigAcq
                         gateCounts += (UInt32)Math.Ceiling(m_Config.TriggerDelaySec * ToronadoDigitalIf.SampleClockRate);   // negative value
                     }
 
-                    totalGatingSamples += (UInt32)gateCounts;
+                    totalGatingSamples += gateCounts;
 
                     // Update the last gate to account for rounding errors in the durations.
                     if (i == m_Config.GateConfig.GateDurationsCount.Length - 1)
