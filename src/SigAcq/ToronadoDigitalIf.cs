@@ -363,7 +363,7 @@ namespace HADS.SigAcq
             get
             {
                 // Toronado uses PDSF Rate * Digital Video decimation rate
-                return (int)this.PdsfDecRate * (int)this.VideoDecimation;
+                return this.PdsfDecRate * (int)this.VideoDecimation;
             }
         }
 
@@ -3313,7 +3313,7 @@ namespace HADS.SigAcq
                 }
 
                 // now do the asynchronous read
-                UInt32 controlCode = (UInt32)whichBit;
+                UInt32 controlCode = whichBit;
 
                 // The bit mask is passed as the input buffer of an asynchronous control request.
                 // Completion means the interrupt bit was seen.
@@ -3465,7 +3465,7 @@ namespace HADS.SigAcq
                 intScale = 127;
             }
 
-            this.ScaleRbw = (int)intScale;
+            this.ScaleRbw = intScale;
 
             // The demodulator gain depends on ScaleRbw, so it is refreshed after every scale
             // change.

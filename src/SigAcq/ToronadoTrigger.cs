@@ -1057,11 +1057,11 @@ namespace HADS.SigAcq
                 // subtraction wraps if loVal is smaller than the hysteresis.
                 if (trigger.TriggerSlopeInvert)
                 {
-                    lVal += (uint)m_MagnitudeTriggerHysteresis;   // hysteresis
+                    lVal += m_MagnitudeTriggerHysteresis;   // hysteresis
                 }
                 else
                 {
-                    loVal -= (uint)m_MagnitudeTriggerHysteresis;   // hysteresis
+                    loVal -= m_MagnitudeTriggerHysteresis;   // hysteresis
                 }
 
                 if (SacqTriggerConfig.TrigDataType.LogMag == trigger.TrigData || trigger.TrigData == SacqTriggerConfig.TrigDataType.ADC)
