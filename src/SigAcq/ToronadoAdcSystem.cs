@@ -151,20 +151,20 @@ namespace HADS.SigAcq
         m_SNSConnected = true;
         // While connected, only the disconnect bit 0x04 is watched. The disconnected branch
         // watches 0x02. Each state arms the interrupt for the opposite transition.
-        m_SRQnMask = (ushort)0x04;
+        m_SRQnMask = 0x04;
         de.SetSNSConnected();
       }
       else if ((status & 0x04) != 0)
       {
         // as we default to not-connected
         m_SNSConnected = false;
-        m_SRQnMask = (ushort)0x02;
+        m_SRQnMask = 0x02;
         de.ClearSNSConnected();
       }
       else // got back some invalid status, probably sleeping
       {
         // A zero mask makes StatusInterrupt ignore all later interrupts.
-        m_SRQnMask = (ushort)0;
+        m_SRQnMask = 0;
         throw new Exception("ToronadoAdcSystem::Init(), Digital IF assembly status error");
       }
       // enable interrupts for either rooftop connected or disconnected, configure 
@@ -304,21 +304,21 @@ namespace HADS.SigAcq
       {
         // really connected
         m_SNSConnected = true;
-        m_SRQnMask = (ushort)0x0004;
+        m_SRQnMask = 0x0004;
         de.SetSNSConnected();
       }
       else if ((0x0004 & SRQstatus) != 0)
       {
         // as we default to not-connected
         m_SNSConnected = false;
-        m_SRQnMask = (ushort)0x0002;
+        m_SRQnMask = 0x0002;
         de.ClearSNSConnected();
       }
       else // got back some invalid status, probably sleeping
       {
         // The interrupt stays disabled after this throw, because the enable latch was zeroed in
         // StatusInterrupt.
-        m_SRQnMask = (ushort)0;
+        m_SRQnMask = 0;
         throw new Exception("ToronadoAdcSystem::StatusInterrupt(), Digital IF assembly status error");
       }
 

@@ -83,14 +83,14 @@ namespace HADS.SigAcq
       if (SNSisConnected())
       {
         m_SNSConnected = true;
-        m_SRQnMask = (ushort)0x0004;
+        m_SRQnMask = 0x0004;
         de.SetSNSConnected();
       }
       else 
       {
         // as we default to not-connected
         m_SNSConnected = false;
-        m_SRQnMask = (ushort)0x0002;
+        m_SRQnMask = 0x0002;
         de.ClearSNSConnected();
       }
 
