@@ -590,7 +590,7 @@ namespace HADS.SigAcq
             // Gate length in sample clocks, rounded up so a fractional sample still gets a whole
             // count. This is the single-gate value; a gate list or level-sensitive gating replaces
             // it before it reaches the latch.
-            UInt32 GateLength = (UInt32)Math.Ceiling((double)gate.GateDuration * ToronadoDigitalIf.SampleClockRate);
+            UInt32 GateLength = (UInt32)Math.Ceiling(gate.GateDuration * ToronadoDigitalIf.SampleClockRate);
 
             ml_GateRecoveryEdgeEn.Set(0);
             ml_IntSwpTrigOutEnCntr.Set(0);
@@ -1444,7 +1444,7 @@ namespace HADS.SigAcq
                                     DifTriggerLite difTriggerLite = m_DifTrigger as DifTriggerLite;
                                     if (null != difTriggerLite)
                                     {
-                                        ml_GateTrigMux.Set((uint)GateConsts.ExtTrig);
+                                        ml_GateTrigMux.Set(GateConsts.ExtTrig);
                                         m_ExtGateTrigMux = 4; //BNC3 rear panel connector
                                         m_DifTrigger.SetGateTriggerPolarity(GateSlope.Positive == gate.GateSlope);
                                         m_ToronadoTrigger.ml_FrameSyncInvert.Set(0);
@@ -1487,7 +1487,7 @@ namespace HADS.SigAcq
                     DifTriggerLite difTriggerLite = m_DifTrigger as DifTriggerLite;
                     if (null != difTriggerLite)
                     {
-                        ml_GateTrigMux.Set((uint)GateConsts.ExtTrig);
+                        ml_GateTrigMux.Set(GateConsts.ExtTrig);
                         m_ExtGateTrigMux = 4; //BNC3 rear panel connector
                         m_DifTrigger.SetGateTriggerPolarity(GateSlope.Positive == gate.GateSlope);
                         SetTriggerPolarity(false);

@@ -465,14 +465,14 @@ namespace HADS.SigAcq
 
             SweepControl sweepControl = new SweepControl(latchval);
 
-            sweepControl.TriggerEnable = (byte)0;
-            sweepControl.CpuStop = (byte)1;
-            sweepControl.CpuStart = (byte)0;
-            sweepControl.GateSweep = (byte)0;
-            sweepControl.TrigWithGate = (byte)0;
-            sweepControl.HoldoffType = (byte)0;
-            sweepControl.LevelTrigger = (byte)0;
-            sweepControl.TriggerMode = (byte)0;
+            sweepControl.TriggerEnable = 0;
+            sweepControl.CpuStop = 1;
+            sweepControl.CpuStart = 0;
+            sweepControl.GateSweep = 0;
+            sweepControl.TrigWithGate = 0;
+            sweepControl.HoldoffType = 0;
+            sweepControl.LevelTrigger = 0;
+            sweepControl.TriggerMode = 0;
 
             ml_SweepControl.Set((uint)sweepControl);
             ml_SweepArmInvert.Set((int)0);
@@ -516,9 +516,9 @@ namespace HADS.SigAcq
             ml_SweepControl.Get(ref latchVal);
 
             SweepControl sweepControl = new SweepControl(latchVal);
-            sweepControl.TriggerEnable = (byte)0;
-            sweepControl.CpuStop = (byte)0;
-            sweepControl.LevelTrigger = (byte)0;
+            sweepControl.TriggerEnable = 0;
+            sweepControl.CpuStop = 0;
+            sweepControl.LevelTrigger = 0;
             ml_SweepControl.Set((uint)sweepControl);
 
             // Glitch masks are converted to clock counts, and the high-time mask feeds the counter
@@ -1181,11 +1181,11 @@ namespace HADS.SigAcq
             ml_SweepControl.Get(ref latchValue);
 
             SweepControl sweepControl = new SweepControl(latchValue);
-            sweepControl.StartPreDelay = (byte)0;
-            sweepControl.LoadSweepCount = (byte)0;
-            sweepControl.LoadBucketCount = (byte)0;
-            sweepControl.LoadBucketLsb = (byte)0;
-            sweepControl.StartNewSweep = (byte)0;
+            sweepControl.StartPreDelay = 0;
+            sweepControl.LoadSweepCount = 0;
+            sweepControl.LoadBucketCount = 0;
+            sweepControl.LoadBucketLsb = 0;
+            sweepControl.StartNewSweep = 0;
 
             // When the trigger mode changed since the last arm, the hardware is first written as
             // Disarmed. The new mode is then loaded by the second write, so the mode change always
@@ -1206,9 +1206,9 @@ namespace HADS.SigAcq
             }
 
             sweepControl.TriggerMode = (byte)m_TriggerMode;
-            sweepControl.LoadSweepCount = (byte)0x01;
-            sweepControl.LoadBucketCount = (byte)0x01;
-            sweepControl.LoadBucketLsb = (byte)0x01;
+            sweepControl.LoadSweepCount = 0x01;
+            sweepControl.LoadBucketCount = 0x01;
+            sweepControl.LoadBucketLsb = 0x01;
             ml_SweepControl.Set((uint)sweepControl);
 
             if (trigger.BucketLength != 0)
@@ -1221,8 +1221,8 @@ namespace HADS.SigAcq
             // Buffers are flushed before StartNewSweep so no stale data precedes the new sweep.
             FlushIoBuffers();
 
-            sweepControl.StartNewSweep = (byte)0x01;
-            sweepControl.TriggerEnable = (byte)1;
+            sweepControl.StartNewSweep = 0x01;
+            sweepControl.TriggerEnable = 1;
             ml_SweepControl.Set((uint)sweepControl);
 
             // Milliseconds of trigger enable delay. These are added to the 1 s guard in
@@ -1470,8 +1470,8 @@ namespace HADS.SigAcq
                 ml_SweepControl.Get(ref latchval);
 
                 SweepControl sweepControl = new SweepControl(latchval);
-                sweepControl.TriggerEnable = (byte)0;
-                sweepControl.CpuStop = (byte)1;
+                sweepControl.TriggerEnable = 0;
+                sweepControl.CpuStop = 1;
                 ml_SweepControl.Set((uint)sweepControl);
             }
 
@@ -1621,7 +1621,7 @@ namespace HADS.SigAcq
             }
             else
             {
-                pseudoPreTriggerCount = (uint)config.PreTriggerCount;
+                pseudoPreTriggerCount = config.PreTriggerCount;
             }
 
             // TotalCount is added before the modulo so the unsigned subtraction of the pre-trigger
@@ -1633,9 +1633,9 @@ namespace HADS.SigAcq
                 (trigOfst -                         // hardware trigger offset +
                 pseudoPreTriggerCount +             // hardware padding before the trigger +
                 SixtFourByteBoundaryAlignment +     // working around channel skewing glitch
-                (uint)config.DiscardedCount +       // skip discarded buckets
-				(uint)config.TotalCount) %          // to be sure of the result.
-				(uint)config.TotalCount;            // and convert back to buckets
+                config.DiscardedCount +             // skip discarded buckets
+				config.TotalCount) %                // to be sure of the result.
+				config.TotalCount;                  // and convert back to buckets
 
 
             return firstIndex;
