@@ -251,7 +251,7 @@ namespace HADS.SigAcq
 
                 // The amount the postTriggerDelay is rounded up above means that the actual raw data to be captured
                 // is a bit later than we claimed.
-                m_Result.TriggerDelayRemainderInSecs = m_Config.TriggerDelaySec - (trigTiming.PostTriggerDelay / (double)ToronadoDigitalIf.SampleClockRate);
+                m_Result.TriggerDelayRemainderInSecs = m_Config.TriggerDelaySec - (trigTiming.PostTriggerDelay / ToronadoDigitalIf.SampleClockRate);
             }
 
             m_CaptureConfig.SweepLength = trigTiming.SweepLength;

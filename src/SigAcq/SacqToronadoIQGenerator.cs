@@ -366,7 +366,7 @@ namespace HADS.SigAcq
             // Each IQ pair takes two channels, so the pair period is 2 * decimation / sample
             // clock; e.g. decimation 4 at a 100 MHz clock gives 80 ns.
             m_Result.ActualSamplePeriod = m_CaptureConfig.Channels * m_Result.DecimationRatio /
-                                        ((double)ToronadoDigitalIf.SampleClockRate) ;
+                                        ToronadoDigitalIf.SampleClockRate ;
 
             m_CaptureConfig.PostTriggerCount = (uint)m_Config.AcquisitionPoints;
 
@@ -413,7 +413,7 @@ namespace HADS.SigAcq
                 m_CaptureConfig.PreTriggerCount = (UInt32)(-triggerDelaySec / m_Result.ActualSamplePeriod + 0.5);
                 if (m_CaptureConfig.PostTriggerCount > m_CaptureConfig.PreTriggerCount)
                 {
-                    m_CaptureConfig.PostTriggerCount -= (UInt32)m_CaptureConfig.PreTriggerCount;
+                    m_CaptureConfig.PostTriggerCount -= m_CaptureConfig.PreTriggerCount;
                 }
                 else
                 {
@@ -688,7 +688,7 @@ namespace HADS.SigAcq
                     result.ActualIFType = IFTypes.NBandIF;
                     result.DecimationRatio = m_ToronadoDigitalIf.PreviewIQDecRate(config.IfBw, config.IfBwType, result.ActualVideoDecimation);
                     // Same two-channel period formula as in LateConfigure.
-                    iqResult.ActualSamplePeriod = 2 * result.DecimationRatio / ((double)ToronadoDigitalIf.SampleClockRate);
+                    iqResult.ActualSamplePeriod = 2 * result.DecimationRatio / ToronadoDigitalIf.SampleClockRate;
                     result.IfBwDelay = m_ToronadoDigitalIf.PreviewIfBwDelay(config.IfBw, config.IfBwType, SacqCaptureSELECT.sacqIQcapture);
 
 				}

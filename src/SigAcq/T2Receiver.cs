@@ -2634,7 +2634,7 @@ namespace HADS.SigAcq
 				// The minimum recovery after the previous gate is twice the transit estimate plus
 				// 6 samples, at this gate's rate. 94 + 6 = 100 samples at 1 MHz gives 200 us.
 				int deltaDelay = (int)(6 + Receiver.EstimateTransitDelay( receiver, 0, 0 ) );
-				double minRecovery = ((double)deltaDelay) * 2.0 / ((double)powerCfg.SampleRate);
+				double minRecovery = ((double)deltaDelay) * 2.0 / powerCfg.SampleRate;
 
 				acqResult.PwrAccResults[i - 1].MinRecovery = minRecovery;
 
@@ -2805,11 +2805,11 @@ namespace HADS.SigAcq
 
 			// We should be fail safe by now, but analysis above are base of measurement can not caver all the cases. We
 			// will retry if this error happens.
-			if (((double)prevAcquisition.AcquisitionRecovery) < dCurrentTime
-				|| ((double)prevAcquisition.AcquisitionRecovery) < lnoEnableWaitTime)
+			if (prevAcquisition.AcquisitionRecovery < dCurrentTime
+				|| prevAcquisition.AcquisitionRecovery < lnoEnableWaitTime)
 			{
 				string message;
-				if (((double)prevAcquisition.AcquisitionRecovery) < dCurrentTime)
+				if (prevAcquisition.AcquisitionRecovery < dCurrentTime)
 				{
 					message = string.Format("The recovery time at acquisition #{0} is less than the minimum acquisition recovery time {1} with TapCount {2}",
 					acqIndex.ToString(), dCurrentTime.ToString(), Receiver.FeldsparTapCount.ToString());
