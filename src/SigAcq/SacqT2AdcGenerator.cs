@@ -291,7 +291,7 @@ namespace HADS.SigAcq
                     m_Result.AcquiredPoints = m_Config.AcquisitionPoints;
                     // Interleaving two ADC channels doubles the rate, so the period is 1 / (clock
                     // rate * 2).
-                    m_Result.ActualSamplePeriod = 1.0 / (double)(T2AdcSystem.UndecimatedSampleClockRate * NUMBER_OF_CHANNEL);
+                    m_Result.ActualSamplePeriod = 1.0 / (T2AdcSystem.UndecimatedSampleClockRate * NUMBER_OF_CHANNEL);
                     m_Result.ActualIFType = m_Config.IFType;
 
                     m_Result.Signal.SamplePeriod = m_Result.ActualSamplePeriod;
@@ -374,7 +374,7 @@ namespace HADS.SigAcq
 
                 // Uses the same period formula as AutoRetrieval, so the preview matches a real
                 // capture.
-                adcResult.ActualSamplePeriod = 1.0 / (double)( T2AdcSystem.UndecimatedSampleClockRate * NUMBER_OF_CHANNEL );
+                adcResult.ActualSamplePeriod = 1.0 / ( T2AdcSystem.UndecimatedSampleClockRate * NUMBER_OF_CHANNEL );
             }
             catch (Exception)
             {

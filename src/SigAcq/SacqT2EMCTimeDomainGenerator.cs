@@ -907,13 +907,13 @@ namespace HADS.SigAcq
                             // The vertex is used only when it lies within half a bin of the centre
                             // sample.
                             if (x > -.5 && x <= .5)   // parabolic interpolation is valid only when x is between -.5 and .5
-                                ycorr = (double)(y2 - ((y1 - y3) * x) / 4);
+                                ycorr = y2 - ((y1 - y3) * x) / 4;
 
                             if (ycorr != y2 && !(ycorr == y2))   // ycorr = y2 + .85(ycorr - y2)  pullback of interpolation to 85%
-                                ycorr = (double)(y2 + (ycorr - y2) * h1);
+                                ycorr = y2 + (ycorr - y2) * h1;
 
                             // Interpolation may raise a bin by at most 2 dB.
-                            if ((double)(ycorr - y2) > 2)        // clip to an upper bound
+                            if ((ycorr - y2) > 2)        // clip to an upper bound
                                 ycorr = y2 + 2;
 
                             interpolationPoints[i] = ycorr;

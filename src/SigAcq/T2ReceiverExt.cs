@@ -404,7 +404,7 @@ namespace HADS.SigAcq
                             // Capture transition retuning corrections for power accumulation mode.
                             if (i > 0 && m_TurnOnTailCompensation)
                             {
-                                double NewRecoveryErrLapsval = (double)(prevAcqConfig.AcquisitionRecovery);
+                                double NewRecoveryErrLapsval = prevAcqConfig.AcquisitionRecovery;
                                 double transientGainTC;
                                 if (TailCompensationData(acqConfig, prevAcqConfig, NewRecoveryErrLapsval, out transientGainTC))
                                 {
@@ -440,7 +440,7 @@ namespace HADS.SigAcq
                                     // the accumulation delay plus the previous recovery. The gain
                                     // correction stops at the first step that returns no
                                     // correction.
-                                    double NewRecoveryErrLapsval = (double)(pwrConfigSave.PwrAccDelay + prevAcqConfig.AcquisitionRecovery + iteration * dMEASUREMENT_RESET_DELAY_uSec * 1E-6);
+                                    double NewRecoveryErrLapsval = pwrConfigSave.PwrAccDelay + prevAcqConfig.AcquisitionRecovery + iteration * dMEASUREMENT_RESET_DELAY_uSec * 1E-6;
                                     double transientGainLapsval;
                                     if (TailCompensationData(acqConfig, prevAcqConfig, NewRecoveryErrLapsval, out transientGainLapsval))
                                     {
