@@ -2226,7 +2226,7 @@ namespace HADS.SigAcq
             // A negative address wraps to the far end of the circular buffer.
             if (workaddr < 0)
             {
-                workaddr = (long)(preTrigCurrEnd + workaddr);
+                workaddr = preTrigCurrEnd + workaddr;
             }
 
             // The first acquisition always starts at a fixed 160 bytes per channel, whatever was
@@ -2294,7 +2294,7 @@ namespace HADS.SigAcq
             if (workaddr < 0)
             {
                 // Wrap around if the earliest point lies before the start of the buffer.
-                workaddr = (long)(preTrigCurrEnd + workaddr);
+                workaddr = preTrigCurrEnd + workaddr;
             }
 
 			// Align the start address to a 64-byte boundary
