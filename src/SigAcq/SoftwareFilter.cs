@@ -151,8 +151,7 @@ namespace HADS.SigAcq
         {
             // Cost is the per-tap-per-point time times the work, plus the time spent acquiring the
             // extra points; it is zero on the first call, before any filtering has been timed.
-            var cost = m_iterTime * acqSize * m_taps.TapCount + CalcExtraAcqPoints() / sampleRate;
-            return cost;
+            return m_iterTime * acqSize * m_taps.TapCount + CalcExtraAcqPoints() / sampleRate;
         }
         // Will filter the data already present in m_input (i.e. for use with data driver styles)
         // ***Not thread safe*** because of use of internal buffers

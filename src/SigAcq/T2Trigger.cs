@@ -426,8 +426,7 @@ namespace HADS.SigAcq
 
 		protected virtual bool SetupTriggerThroughCardCageTriggerLine(SacqTriggerConfig trigger, AbortHandler abortHandler)
 		{
-            bool result = m_DifTrigger.SetupTrigger(trigger);
-			return result;
+            return m_DifTrigger.SetupTrigger(trigger);
 		}
 
         protected override void SetupWBBurstSyncSource(SacqTriggerConfig trigger)

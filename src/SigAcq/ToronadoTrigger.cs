@@ -1440,26 +1440,22 @@ namespace HADS.SigAcq
 
         public bool VerifySweepBegin(AbortHandler abortHandler)
         {
-            bool result = VerifyInterruptBit((uint)TriggerConsts.IntSweepBegin, abortHandler);
-            return result;
+            return VerifyInterruptBit((uint)TriggerConsts.IntSweepBegin, abortHandler);
         }
 
         public bool VerifySweepPause(AbortHandler abortHandler)
         {
-            bool result = VerifyInterruptBit((uint)TriggerConsts.IntSweepPause, abortHandler);
-            return result;
+            return VerifyInterruptBit((uint)TriggerConsts.IntSweepPause, abortHandler);
         }
 
         public bool VerifySweepEnd(AbortHandler abortHandler)
         {
-            bool result = VerifyInterruptBit((uint)TriggerConsts.IntSweepStop, abortHandler);
-            return result;
+            return VerifyInterruptBit((uint)TriggerConsts.IntSweepStop, abortHandler);
         }
 
         public bool VerifySweepArmBegin(AbortHandler abortHandler, double settleValInMs)
         {
-            bool result = VerifyInterruptBit((uint)TriggerConsts.IntSweepArmBegin, abortHandler, settleValInMs);
-            return result;
+            return VerifyInterruptBit((uint)TriggerConsts.IntSweepArmBegin, abortHandler, settleValInMs);
         }
 
         public virtual bool ShutdownTrigger(SacqTriggerConfig trigger)
