@@ -71,9 +71,9 @@ namespace HADS.SigAcq
                 if (config.m_MMRXInputDigitizerConfigArray.Length <= m_MMRXInputDigitizerConfigArray.Length)
                 {
                     // copy each member of config array contents
-                    for (int foo = 0; foo < config.m_MMRXInputDigitizerConfigArray.Length; foo++)
+                    for (int i = 0; i < config.m_MMRXInputDigitizerConfigArray.Length; i++)
                     {
-                        m_MMRXInputDigitizerConfigArray[foo].copyFrom( config.m_MMRXInputDigitizerConfigArray[foo] );
+                        m_MMRXInputDigitizerConfigArray[i].copyFrom( config.m_MMRXInputDigitizerConfigArray[i] );
                     }
                 }
                 else

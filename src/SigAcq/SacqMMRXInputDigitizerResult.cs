@@ -63,9 +63,9 @@ namespace HADS.SigAcq
                 if (result.m_MMRXInputDigitizerResultArray.Length <= m_MMRXInputDigitizerResultArray.Length)
                 {
                     // copy each member of receiverResult contents
-                    for (int foo = 0; foo < result.m_MMRXInputDigitizerResultArray.Length; foo++)
+                    for (int i = 0; i < result.m_MMRXInputDigitizerResultArray.Length; i++)
                     {
-                        m_MMRXInputDigitizerResultArray[foo].copyFrom( result.m_MMRXInputDigitizerResultArray[foo], copyType );
+                        m_MMRXInputDigitizerResultArray[i].copyFrom( result.m_MMRXInputDigitizerResultArray[i], copyType );
                     }
                 }
                 else
@@ -99,9 +99,9 @@ namespace HADS.SigAcq
                 if (result.m_MMRXInputDigitizerResultArray.Length <= m_MMRXInputDigitizerResultArray.Length)
                 {
                     // copy each member of receiverResult contents
-                    for (int foo = 0; foo < result.m_MMRXInputDigitizerResultArray.Length; foo++)
+                    for (int i = 0; i < result.m_MMRXInputDigitizerResultArray.Length; i++)
                     {
-                        m_MMRXInputDigitizerResultArray[foo].SetBufferRef( result.m_MMRXInputDigitizerResultArray[foo] );
+                        m_MMRXInputDigitizerResultArray[i].SetBufferRef( result.m_MMRXInputDigitizerResultArray[i] );
                     }
                 }
                 else
