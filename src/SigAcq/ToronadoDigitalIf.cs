@@ -2448,7 +2448,7 @@ namespace HADS.SigAcq
                     // 1/2.6, so Gaussian and custom modes use beta 2.6 and gamma 1 in the same
                     // formula as the flattop branch. 1.5e7 is half the 30 MHz clock.
                     compLocation = (int)(131072.0 * (1.0 - 2.6*Math.Atan((0.3846153846153846) * (1.0 
-                        - Math.Exp(-1.0 * PreviewPdsfDecRate(requestBw, mode) * 3.141592653589793 * prefiltBw / 1.5e7)))) + 0.5);
+                        - Math.Exp(-1.0 * PreviewPdsfDecRate(requestBw, mode) * Math.PI * prefiltBw / 1.5e7)))) + 0.5);
 
                 }
                 else
@@ -2478,7 +2478,7 @@ namespace HADS.SigAcq
 
                     // flat top including Wide mode
                     compLocation = (int)(131072.0* (1.0 - beta*Math.Atan((1.0/beta)*(1.0
-                        - Math.Exp(-1.0* gamma* PreviewPdsfDecRate(requestBw, mode) * 3.141592653589793*prefiltBw/1.5e7))))+0.5);
+                        - Math.Exp(-1.0* gamma* PreviewPdsfDecRate(requestBw, mode) * Math.PI*prefiltBw/1.5e7))))+0.5);
                 }
 
                 // This caps the location at 117964, just under 0.9 * 131072, which keeps 1 -
@@ -3143,7 +3143,7 @@ namespace HADS.SigAcq
             double delay = 0.0;
             // The nominal delay is 1/(pi*bw). The second term subtracts the discrete-time
             // correction for a sample interval of 2*decimation/30e6. Bypass returns 0.
-            double nominalDelay = 1.0 / (3.141592653589793 * prefiltBw);
+            double nominalDelay = 1.0 / (Math.PI * prefiltBw);
             double den = 2 * rbwDecimation / ToronadoDigitalIf.SampleClockRate;
             if (prefiltType != HADS.AifSignalRouteEnums.PrefilterSelectEnum.PrefilterBypass)
             {
