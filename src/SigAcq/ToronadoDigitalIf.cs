@@ -1274,9 +1274,9 @@ namespace HADS.SigAcq
             {
                 channelCount = 1;
             }
-            else if (channelCount > 4)
+            else if (channelCount > sm_AvailableChannels)
             {
-                channelCount = 4;
+                channelCount = sm_AvailableChannels;
             }
             
           
@@ -1432,7 +1432,7 @@ namespace HADS.SigAcq
                         // common VBW BW structures used for sims average.  While [1] and [2]
                         // hold the simulated average structure.  This branch allows you to use
                         // up those open slots.
-                        for (int j = 0; j < 4; j++)
+                        for (int j = 0; j < sm_AvailableVbws; j++)
                         {
                             // A vbw of 0 marks a free slot. The first free slot among the four
                             // takes the detector, and slots set to -1 or to a real bandwidth are
@@ -1485,7 +1485,7 @@ namespace HADS.SigAcq
             // now check to see how many "detector channels" you need for the sweep
             /*********************************************************/
             int maxChan = 0;
-            for (int ix = 0; ix < 4; ix++)
+            for (int ix = 0; ix < sm_AvailableChannels; ix++)
             {
                 if (m_DetectorInfo[ix].index != -1)
                 {
@@ -1507,7 +1507,7 @@ namespace HADS.SigAcq
             // inner loop - calculates the digital VBW bandwidth 
             // and computes the number of points needed for the 'skirt' portion
             double skirt = 0;
-            for(i = 0; i < 4; i++)
+            for(i = 0; i < sm_AvailableVbws; i++)
             {
                 if(m_VbwInfo[i].vbw > 0)
                 {
@@ -1798,7 +1798,7 @@ namespace HADS.SigAcq
  
             // now check to see how many "detector channels" you need for the sweep
             /*********************************************************/
-            for (int ix = 0; ix < 4; ix++)
+            for (int ix = 0; ix < sm_AvailableChannels; ix++)
             {
                 if (m_DetectorInfo[ix].index != -1)
                 {
@@ -1874,7 +1874,7 @@ namespace HADS.SigAcq
             // and computes the number of points needed for the 'skirt' portion
             double skirt = 0;
 
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < sm_AvailableVbws; i++)
             {
                 if (m_VbwInfo[i].vbw != 0)
                 {
@@ -3181,9 +3181,9 @@ namespace HADS.SigAcq
                 }
             }
 
-            if (channelsUsed > 4)
+            if (channelsUsed > sm_AvailableChannels)
             {
-                channelsUsed = 4;
+                channelsUsed = sm_AvailableChannels;
             }
 
             if (channelsUsed == 3)
