@@ -844,7 +844,7 @@ namespace HADS.SigAcq
             double totalBwNeeded = m_Config.TotalBandwidthNeeded;
 
             // Moonstone constants FFT Length = 10
-            int moonstoneRxFFTOrder = 10;
+            int moonstoneRxFFTOrder = HARDWARE_FFT_ORDER;
             int moonstoneRxFFTLength = 1 << moonstoneRxFFTOrder;
             double moonstoneRefBw = 0.8;
             // Usable bins of the 1024-point FFT at 80% width, forced to an odd count.
