@@ -460,8 +460,8 @@ namespace HADS.SigAcq
 
       if (listSeqConfig.IFType == IFTypes.DigitalIF && option25MHz)
       {
-        var numAcue = Math.Min(listSeqConfig.NumAcquisitions, listSeqConfig.Acquisitions.Length);
-        for (int i = 0; i < numAcue && computedIfType == IFTypes.DigitalIF; i++ )
+        var numAcqs = Math.Min(listSeqConfig.NumAcquisitions, listSeqConfig.Acquisitions.Length);
+        for (int i = 0; i < numAcqs && computedIfType == IFTypes.DigitalIF; i++ )
         {
           var acq = listSeqConfig.Acquisitions[i];
           // A bandwidth above 10 MHz, or a sample rate above the DIF10 maximum when IFBW is 0,
