@@ -132,7 +132,7 @@ namespace HADS.SigAcq
 
 
                 SacqListSeqAcqConfig prevAcqConfig = new SacqListSeqAcqConfig();
-                double estimatedTransitDelayLapsval = 0;
+                double estimatedTransitDelayChan0 = 0;
                 double estimatedTransitDelayChan1 = 0;
                 double prevEstimatedTransitDelay = 0;
                 double prevEstimatedTransitDelayChan1 = 0;
@@ -404,9 +404,9 @@ namespace HADS.SigAcq
                             // Capture transition retuning corrections for power accumulation mode.
                             if (i > 0 && m_TurnOnTailCompensation)
                             {
-                                double NewRecoveryErrLapsval = prevAcqConfig.AcquisitionRecovery;
+                                double newRecoveryError = prevAcqConfig.AcquisitionRecovery;
                                 double transientGainTC;
-                                if (TailCompensationData(acqConfig, prevAcqConfig, NewRecoveryErrLapsval, out transientGainTC))
+                                if (TailCompensationData(acqConfig, prevAcqConfig, newRecoveryError, out transientGainTC))
                                 {
                                     powerChannel.ScalingFactorOn = true;
                                     channel.ScalingFactorOn = true;
@@ -433,18 +433,18 @@ namespace HADS.SigAcq
                                 // The number of 10 microsecond steps that fit into the first
                                 // accumulation. Example: 1000 samples at 10 MHz take 100
                                 // microseconds, which gives 10 steps.
-                                int maxIterationsLapsval = (int)Math.Floor((pwrConfigSave.PwrAccSamples / pwrConfigSave.SampleRate) / (dMEASUREMENT_RESET_DELAY_uSec * 1.0E-6));
-                                for (int iteration = 0; iteration < maxIterationsLapsval; iteration++)
+                                int maxIterations = (int)Math.Floor((pwrConfigSave.PwrAccSamples / pwrConfigSave.SampleRate) / (dMEASUREMENT_RESET_DELAY_uSec * 1.0E-6));
+                                for (int iteration = 0; iteration < maxIterations; iteration++)
                                 {
                                     // Each step moves the recovery time on by 10 microseconds from
                                     // the accumulation delay plus the previous recovery. The gain
                                     // correction stops at the first step that returns no
                                     // correction.
-                                    double NewRecoveryErrLapsval = pwrConfigSave.PwrAccDelay + prevAcqConfig.AcquisitionRecovery + iteration * dMEASUREMENT_RESET_DELAY_uSec * 1E-6;
-                                    double transientGainLapsval;
-                                    if (TailCompensationData(acqConfig, prevAcqConfig, NewRecoveryErrLapsval, out transientGainLapsval))
+                                    double newRecoveryError = pwrConfigSave.PwrAccDelay + prevAcqConfig.AcquisitionRecovery + iteration * dMEASUREMENT_RESET_DELAY_uSec * 1E-6;
+                                    double transientGain;
+                                    if (TailCompensationData(acqConfig, prevAcqConfig, newRecoveryError, out transientGain))
                                     {
-                                        double transientScalingTC = Math.Pow(10.0, transientGainLapsval / (20.0));
+                                        double transientScalingTC = Math.Pow(10.0, transientGain / (20.0));
                                         powerChannel.ScalingFactorOn = true;
                                         channel.ScalingFactorOn = true;
                                         powerChannel.ScalingFactor = transientScalingTC;
@@ -478,13 +478,13 @@ namespace HADS.SigAcq
                         receiver.WriteUserRegister(1, 3); // PRG STEP 3
                         SetupPowerAcc(receiver, acqConfig, listResult.Acquisitions[i], i);
 
-                        estimatedTransitDelayLapsval = Receiver.EstimateTransitDelay(receiver, CHANNEL0, CHANNEL0);
+                        estimatedTransitDelayChan0 = Receiver.EstimateTransitDelay(receiver, CHANNEL0, CHANNEL0);
                         if (i > 0)
                         {
                             // When the recovery check fails, this acquisition is redone from the
                             // saved control stream position. The first acquisition is never
                             // checked.
-                            needCalSetup = CheckRecoveryTime(receiver, acqConfig, prevAcqConfig, estimatedTransitDelayLapsval, estimatedTransitDelayChan1, prevEstimatedTransitDelay, prevEstimatedTransitDelayChan1, channel.SampleRate, powerChannel.SampleRate, prevSampleRate, m_PrevFeldsparTapCount, i, zoomChannelConfig.TriggerHoldoff);
+                            needCalSetup = CheckRecoveryTime(receiver, acqConfig, prevAcqConfig, estimatedTransitDelayChan0, estimatedTransitDelayChan1, prevEstimatedTransitDelay, prevEstimatedTransitDelayChan1, channel.SampleRate, powerChannel.SampleRate, prevSampleRate, m_PrevFeldsparTapCount, i, zoomChannelConfig.TriggerHoldoff);
                         }
                     } while (needCalSetup == true);
 
@@ -517,7 +517,7 @@ namespace HADS.SigAcq
                     // Save copy parameters
                     prevAcqConfig.copyFrom(acqConfig);
                     m_PrevFeldsparTapCount = Receiver.FeldsparTapCount;
-                    prevEstimatedTransitDelay = estimatedTransitDelayLapsval;
+                    prevEstimatedTransitDelay = estimatedTransitDelayChan0;
                     prevEstimatedTransitDelayChan1 = estimatedTransitDelayChan1;
                     prevSampleRate = channel.SampleRate;
                 }
@@ -605,14 +605,14 @@ namespace HADS.SigAcq
                     // up, and the last segment takes the remainder. Example: 300000 samples over 3
                     // outputs gives 100000, 100000 and 100000, while 300001 gives 100001, 100001
                     // and 99999.
-                    int powerRunningAverageCountLalsval = (chndMeasSamples + pwrAccConfig.OutSampleCount - 1) / pwrAccConfig.OutSampleCount;
+                    int powerRunningAverageCount = (chndMeasSamples + pwrAccConfig.OutSampleCount - 1) / pwrAccConfig.OutSampleCount;
                     for (int i = 0; i < pwrAccConfig.OutSampleCount - 1; i++)
                     {
                         // Each sample-select entry holds its count minus 5, the same offset used
                         // for gaps below. This is why SetPowerTimes never lets a count fall below
                         // 5.
-                        m_sampleSelect[useSegmentCount++] = new Agilent.CommonBaseband.HWControl.SampleSelect(1, 1, powerRunningAverageCountLalsval - 5).ToInt32();
-                        chndMeasSamples -= powerRunningAverageCountLalsval;
+                        m_sampleSelect[useSegmentCount++] = new Agilent.CommonBaseband.HWControl.SampleSelect(1, 1, powerRunningAverageCount - 5).ToInt32();
+                        chndMeasSamples -= powerRunningAverageCount;
                     }
                     m_sampleSelect[useSegmentCount++] = new Agilent.CommonBaseband.HWControl.SampleSelect(1, 1, chndMeasSamples - 5).ToInt32();
 
@@ -682,8 +682,8 @@ namespace HADS.SigAcq
             prevPowerConfig.GapCount = 0;
             prevPowerConfig.HoldoffCount = 0;
             prevPowerResult.ActualDelay = prevPowerConfig.PwrAccDelay;
-            int combinedInLengthLalsval = prevPowerConfig.PwrAccSamples;
-            int combinedOutLengthLalsval = prevPowerConfig.OutSampleCount;
+            int combinedInLength = prevPowerConfig.PwrAccSamples;
+            int combinedOutLength = prevPowerConfig.OutSampleCount;
 
             for (int pwrIndex = 0; pwrIndex < numPowerAccumulations - 1; ++pwrIndex)
             {
@@ -693,7 +693,7 @@ namespace HADS.SigAcq
                 SacqListSeqPwrAccResult curPowerResult = acqResult.PwrAccResults[pwrIndex + 1];
 
                 double sampleRate = prevPowerConfig.SampleRate;
-                double timeLalsval = prevPowerConfig.PwrAccSamples / sampleRate;
+                double prevPowerTime = prevPowerConfig.PwrAccSamples / sampleRate;
 
                 // See if we can combine with the next one.
                 bool canCombine = (sampleRate == curPowerConfig.SampleRate)
@@ -705,7 +705,7 @@ namespace HADS.SigAcq
                 if (canCombine)
                 {
                     // Compute the number of gap samples.
-                    int wantedGapCount = (int)Math.Round((curPowerConfig.PwrAccDelay - prevPowerResult.ActualDelay - timeLalsval) * sampleRate);
+                    int wantedGapCount = (int)Math.Round((curPowerConfig.PwrAccDelay - prevPowerResult.ActualDelay - prevPowerTime) * sampleRate);
                     if (wantedGapCount < 5)
                     {
                         // A gap of 1 to 4 samples is never programmed. Gaps of 3 or 4 round up to
@@ -724,7 +724,7 @@ namespace HADS.SigAcq
 
                     // Adjust sample counts to try to reduce power measurement recovery times.
                     double gapTime = wantedGapCount / sampleRate;
-                    curPowerResult.ActualDelay = prevPowerResult.ActualDelay + timeLalsval + gapTime;
+                    curPowerResult.ActualDelay = prevPowerResult.ActualDelay + prevPowerTime + gapTime;
                     double curTimeEnd = curPowerResult.ActualDelay + (samples / sampleRate);
                     // The adjustment is only allowed to shorten the accumulation, so that the
                     // current one ends no later than its requested end time. Any overrun caused by
@@ -736,8 +736,8 @@ namespace HADS.SigAcq
 
                     curPowerConfig.PwrAccSamples = samples;
 
-                    combinedInLengthLalsval += wantedGapCount + samples;
-                    combinedOutLengthLalsval += curPowerConfig.OutSampleCount;
+                    combinedInLength += wantedGapCount + samples;
+                    combinedOutLength += curPowerConfig.OutSampleCount;
                 }
                 else
                 {
@@ -752,16 +752,16 @@ namespace HADS.SigAcq
                     lastTriggerTime = curPowerResult.ActualDelay;
 
                     // Enter combined sample counts for previous group.
-                    acqConfig.PowerAccumulations[prevPowerIndex].CombinedInSampleCount = combinedInLengthLalsval;
-                    combinedInLengthLalsval = samples;
-                    acqConfig.PowerAccumulations[prevPowerIndex].CombinedOutSampleCount = combinedOutLengthLalsval;
-                    combinedOutLengthLalsval = curPowerConfig.OutSampleCount;
+                    acqConfig.PowerAccumulations[prevPowerIndex].CombinedInSampleCount = combinedInLength;
+                    combinedInLength = samples;
+                    acqConfig.PowerAccumulations[prevPowerIndex].CombinedOutSampleCount = combinedOutLength;
+                    combinedOutLength = curPowerConfig.OutSampleCount;
                     prevPowerIndex = pwrIndex + 1;
                 }
             }
             // Stores the totals for the last group, which the loop never closes.
-            acqConfig.PowerAccumulations[prevPowerIndex].CombinedInSampleCount = combinedInLengthLalsval;
-            acqConfig.PowerAccumulations[prevPowerIndex].CombinedOutSampleCount = combinedOutLengthLalsval;
+            acqConfig.PowerAccumulations[prevPowerIndex].CombinedInSampleCount = combinedInLength;
+            acqConfig.PowerAccumulations[prevPowerIndex].CombinedOutSampleCount = combinedOutLength;
         }
 
         // =================================================================================================
