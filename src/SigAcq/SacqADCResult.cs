@@ -54,8 +54,8 @@ namespace HADS.SigAcq
         public override void SetBufferRef(SacqBaseResult source)
         {
             // The cast throws if the source is not an ADC result.
-            SacqADCResult iqResult = (SacqADCResult)source;
-            m_Signal = iqResult.m_Signal;
+            SacqADCResult adcResult = (SacqADCResult)source;
+            m_Signal = adcResult.m_Signal;
         }
         public override void SetDataBufferSize(SacqBaseConfig config)
         {
