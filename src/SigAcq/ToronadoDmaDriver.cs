@@ -678,16 +678,16 @@ namespace HADS.SigAcq
             // not disturbed.
             if ((config.ContinuousCapture == false) || (config.IsFirstAcquisition == true))
             {
-                ml_CaptureEnable.Set((int)0);
+                ml_CaptureEnable.Set(0);
                 ml_CaptureReset.Set(1);
                 ml_CaptureReset.Set(0);
             }
 
-            ml_IntClearCBDone.Set((int)1);
+            ml_IntClearCBDone.Set(1);
 
             m_TrackingDMA = false;
             ml_IntBuckets.Set(0);
-            ml_IntClearBucket.Set((int)1);
+            ml_IntClearBucket.Set(1);
 
             m_SoftwareGateControl = false;
             m_TGState = config.TGState;
@@ -775,7 +775,7 @@ namespace HADS.SigAcq
                 // Switches GetData to the bucket-interrupt path instead of waiting for buffer
                 // done.
                 m_TrackingDMA = true;
-                ml_IntClearBucket.Set((int)1);
+                ml_IntClearBucket.Set(1);
 
                 m_SoftwareGateControl = config.SoftwareGateCtrl;
                 if (m_SoftwareGateControl || m_BusTGState || m_RFPreselStepMode)

@@ -614,7 +614,7 @@ namespace HADS.SigAcq
                 // assumed to have the same length.
                 for (int i = 0; i < gate.GateDurationsCount.Length; i++)
                 {
-                    GateLength = (uint)gate.GateDurationsCount[i];
+                    GateLength = gate.GateDurationsCount[i];
                     // Only the first list entry is padded: +1 always, +6 more in TG state,
                     // otherwise +1 more in RF preselector step mode. For example, a first entry of
                     // 100 becomes 107 in TG state and 102 in step mode.
@@ -718,14 +718,14 @@ namespace HADS.SigAcq
 						if (gate.TGTriggerType == SourceTriggerSource.Internal_ASG && m_GateArmCpuSupported)
 						{
 							ml_GateArmCpuEnable.Set(1);
-							ml_GateArmMux.Set((UInt32)(GateConsts.ExtGateArm + 2));
+							ml_GateArmMux.Set(GateConsts.ExtGateArm + 2);
 							QualifierMux = 0;
 							ml_GateRecoveryEdgeEn.Set(0);
 						}
 						else
 						{
 							ml_GateArmCpuEnable.Set(0);
-							ml_GateArmMux.Set((UInt32)(GateConsts.ExtGateArm + 2));
+							ml_GateArmMux.Set(GateConsts.ExtGateArm + 2);
 							ml_GateRecoveryEdgeEn.Set(1);
 							ml_GateRecoveryEdgePol.Set(1);  // positive edge
 							ml_GateRecoveryEdgeSel.Set(2);  // neg edge
@@ -799,7 +799,7 @@ namespace HADS.SigAcq
 
                             ml_IntSwpTrigOutEnCntr.Set(gate.NBuckets - 1); // triggerOutAfterLastGateOnly state machine
                             ml_GateArmCpuEnable.Set(1);
-							ml_GateArmMux.Set((UInt32)(GateConsts.ExtGateArm + 2));
+							ml_GateArmMux.Set(GateConsts.ExtGateArm + 2);
                             QualifierMux = 0;
                             ml_GateRecoveryEdgeEn.Set(0);
                             ArmMux = 8;
@@ -861,7 +861,7 @@ namespace HADS.SigAcq
                                     {
                                         m_GateMode = GateConsts.StateTrigger;
                                         ml_GateArmCpuEnable.Set(1);
-					ml_GateArmMux.Set((UInt32)(GateConsts.AlwaysArmed));
+					ml_GateArmMux.Set(GateConsts.AlwaysArmed);
                                     }
                                     else
                                     {

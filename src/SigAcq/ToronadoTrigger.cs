@@ -475,7 +475,7 @@ namespace HADS.SigAcq
             sweepControl.TriggerMode = 0;
 
             ml_SweepControl.Set((uint)sweepControl);
-            ml_SweepArmInvert.Set((int)0);
+            ml_SweepArmInvert.Set(0);
             ml_FreeRunPeriod.Set((ushort)(TriggerConsts.FreeRunCount));
 
             if (null != m_ToronadoDigitalIf)
@@ -1313,10 +1313,10 @@ namespace HADS.SigAcq
                                 m_TriggerMode = (uint)TriggerConsts.EdgeTrigger;
                                 ml_SweepTrigMode.Set(m_TriggerMode);
                                 m_LastTriggerMode = (uint)TriggerConsts.Disarmed;
-                                ml_SweepLevelTrig.Set((int)0);
-                                ml_SweepCpuStart.Set((int)0);
-                                ml_SweepCpuStart.Set((int)1);
-                                ml_SweepCpuStart.Set((int)0);
+                                ml_SweepLevelTrig.Set(0);
+                                ml_SweepCpuStart.Set(0);
+                                ml_SweepCpuStart.Set(1);
+                                ml_SweepCpuStart.Set(0);
                                 trigger.SignalTriggeredState(true);
                                 break;
 
@@ -1330,10 +1330,10 @@ namespace HADS.SigAcq
                                 m_TriggerMode = (uint)TriggerConsts.EdgeTrigger;
                                 ml_SweepTrigMode.Set(m_TriggerMode);
                                 m_LastTriggerMode = (uint)TriggerConsts.Disarmed;
-                                ml_SweepLevelTrig.Set((int)0);
-                                ml_SweepCpuStart.Set((int)0);
-                                ml_SweepCpuStart.Set((int)1);
-                                ml_SweepCpuStart.Set((int)0);
+                                ml_SweepLevelTrig.Set(0);
+                                ml_SweepCpuStart.Set(0);
+                                ml_SweepCpuStart.Set(1);
+                                ml_SweepCpuStart.Set(0);
                                 retstat = SacqReturnCODE.sacqReturnAUTOTRIGGERED;
                                 trigger.SignalTriggeredState(true);
                                 break;
@@ -1873,7 +1873,7 @@ namespace HADS.SigAcq
                 bucketLength = 1;
             }
 
-            uint bucket = (uint)(bucketLength * 2);
+            uint bucket = bucketLength * 2;
 
             actualBucketTime = bucket / ToronadoDigitalIf.SampleClockRate;
 
@@ -2056,7 +2056,7 @@ namespace HADS.SigAcq
             // This returns 0 or 1 (the Disarmed and EdgeTrigger values) as an index correction.
             // The correction is 1 only when the latched trigger bucket count + 1 is at most half
             // the bucket length.
-            if ((uint)(cnt + 1) > (uint)(bktLen / 2))
+            if ((cnt + 1) > (bktLen / 2))
             {
                 return (uint)TriggerConsts.Disarmed;
             }
@@ -2166,11 +2166,11 @@ namespace HADS.SigAcq
         {
             if (true == invert)
             {
-                ml_SweepTrigInvert.Set((int)1);
+                ml_SweepTrigInvert.Set(1);
             }
             else
             {
-                ml_SweepTrigInvert.Set((int)0);
+                ml_SweepTrigInvert.Set(0);
             }
         }
 
