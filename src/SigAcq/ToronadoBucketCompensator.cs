@@ -335,9 +335,9 @@ namespace HADS.SigAcq
       // and shift.
       countMantissa = countAdjusted & 0x007fffff;
 
-      sumExponent = (uint)((sumAdjusted >> 20) & 0x7f);
+      sumExponent = (sumAdjusted >> 20) & 0x7f;
       // Only 4 exponent bits are kept for the count, and 7 for the sum.
-      countExponent = (uint)((countAdjusted >> 23) & 0xf);
+      countExponent = (countAdjusted >> 23) & 0xf;
 
       // For example, sum exponent 2 and mantissa 65536 give 4 * (65536/32768) = 8.
       imageMantissa = (1 << (int)sumExponent) * (sumMantissa / sm_MantissaShiftLog);
@@ -394,8 +394,8 @@ namespace HADS.SigAcq
       sumMantissa = sumTemp & 0xffffflu;
       countMantissa = countTemp & 0x7ffffflu;
 
-      sumExponent = (uint)((sumTemp >> 20) & 0x7f);
-      countExponent = (uint)((countTemp >> 23) & 0xf);
+      sumExponent = (sumTemp >> 20) & 0x7f;
+      countExponent = (countTemp >> 23) & 0xf;
 
       // A zero mantissa is clamped to 1 so logTwo stays finite.
       if (sumMantissa <= 0)

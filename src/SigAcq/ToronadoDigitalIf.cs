@@ -2542,7 +2542,7 @@ namespace HADS.SigAcq
         /// </summary>
         public double GetMaxIfBandwidth(IfBwTypeSELECT type)
         {
-            return ((ToronadoIfBwTables)(this.m_IfBwInfoTable)).GetMaxBandwidth(type);
+            return this.m_IfBwInfoTable.GetMaxBandwidth(type);
         }
 
         public virtual int PreviewIfBwDelay(double requestBw, IfBwTypeSELECT mode, SacqCaptureSELECT type)
@@ -3706,7 +3706,7 @@ sweep to the same IQ position.
                 // two slots of 0, then one slot of 1, and the remaining slots stay 0.
                 for (int i = 4; i >= 0; i--)
                 {
-                    j = (int)(((value >> (4 * i) ) & 0x000f));
+                    j = ((value >> (4 * i) ) & 0x000f);
                     for (int inner = 0; inner < j; inner++)
                     {
                         alignment[k] = q;
