@@ -284,7 +284,7 @@ namespace HADS.SigAcq
                     }
                     
                     m_Result.ADCOverRange = ScaleAndCopy(
-                        (ADCSignal)m_Result.Signal,
+                        m_Result.Signal,
                         numPoints,
                         numberOfBits);
 

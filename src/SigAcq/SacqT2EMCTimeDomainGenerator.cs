@@ -181,7 +181,7 @@ namespace HADS.SigAcq
                     // extract the packed data into seperate buffers
                     double[] rawData = (double[])m_CachedRawData.Data.Buffer;
                     int rawDataOffset = m_CachedRawData.Data.Offset;
-                    for (int det=0;det<(int)m_EMCTimeDomainResult.Signals.Length ;det++)
+                    for (int det=0;det<m_EMCTimeDomainResult.Signals.Length ;det++)
                     {
                         double[] emcTimeDomainData = (double[])m_EMCTimeDomainResult.Signals[det].Data.Buffer;
                         int emcTimeDomainDataOffset = m_EMCTimeDomainResult.Signals[det].Data.Offset;
