@@ -798,7 +798,7 @@ namespace HADS.SigAcq
 					m_swFilter.FilterData(IQResult.Signal);
 					results.ReceiverSignal = IQResult.Signal;
 				}
-				// A missing rate is replaced by the receiver minimum, so the else branch at 787 is
+				// A missing rate is replaced by the receiver minimum, so the else branch below is
 				// not reached.
 				if (results.SampleRate <= 0)
 				{
