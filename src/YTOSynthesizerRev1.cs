@@ -722,7 +722,7 @@ namespace HADS
         {
             get
             {
-                return (ConvertAdc(AdcReading(AdcMainLoopPreTuneVoltage), (double)VCOPretuneDACVoltRange, 3.16, 10e6, 0));
+                return (ConvertAdc(AdcReading(AdcMainLoopPreTuneVoltage), VCOPretuneDACVoltRange, 3.16, 10e6, 0));
             }
         }
 
@@ -1794,7 +1794,7 @@ namespace HADS
             {
                 // Any failure restores the polynomial bias mode and the saved centre setting
                 // before rethrowing.
-                SrdBiasDac = (int)SrdBiasDacFreqSetting;
+                SrdBiasDac = SrdBiasDacFreqSetting;
                 m_UseSrdBiasCenter = m_UseSrdBiasCenterSave;
                 throw e;
             }
@@ -1803,7 +1803,7 @@ namespace HADS
 
         public override void OffsetLoopRestore()
         {
-            SrdBiasDac = (int)SrdBiasDacFreqSetting;
+            SrdBiasDac = SrdBiasDacFreqSetting;
             m_UseSrdBiasCenter = m_UseSrdBiasCenterSave;
         }
 
@@ -1837,7 +1837,7 @@ namespace HADS
             if ((0 > m_iPretuneOffset) || ((int)LOControlValues.MLPreTuneDACMax < m_iPretuneOffset))
             { m_iPretuneOffset = (int)LOControlValues.MLPreTuneDACMid; }
 
-            int tempOffset = (int)m_iPretuneOffset;
+            int tempOffset = m_iPretuneOffset;
 
             DirectSetMLPretuneDAC();
             mlIntVoltage = MLIntegratorVoltage;
@@ -1868,7 +1868,7 @@ namespace HADS
                     m_iPretuneOffset = 0;
                     DirectSetMLPretuneDAC();
 
-                    m_iPretuneOffset = (int)iSavedOffset;
+                    m_iPretuneOffset = iSavedOffset;
                     throw new Exception("YTOSynthesizerRev1::ZeroMLIntegratorVoltage ML Pretune Offset out of range");
                 }
 
@@ -1987,7 +1987,7 @@ namespace HADS
             // direction holds how many equal readings followed the best value, so half of it is
             // added to return the middle of a flat top. Example: five equal readings starting at
             // DAC 100 give direction 5, and 100 + 2 = 102.
-            maxDac += (int)(Math.Abs(direction) / 2);
+            maxDac += Math.Abs(direction) / 2;
 
             if (PhysicsTrace.ConvertTraceLevelToInt(PhysicsTrace.TraceLevel) > 2)
             {
@@ -2083,7 +2083,7 @@ namespace HADS
             }
 
             // Same plateau-centring rule as PeakSRDBiasDAC, applied to the lowest reading.
-            minDac += (int)(Math.Abs(direction) / 2);
+            minDac += Math.Abs(direction) / 2;
 
             if (PhysicsTrace.ConvertTraceLevelToInt(PhysicsTrace.TraceLevel) > 2)
             {
@@ -2335,7 +2335,7 @@ namespace HADS
             {
                 if ((direction > 0) && (volts[j - 1] > volts[j]))
                 {
-                    tempDacs[peakCount] = (ushort)PeakSRDBiasDAC((int)dacs[j - 1], dacIncrement, ref finalVolt);
+                    tempDacs[peakCount] = PeakSRDBiasDAC((int)dacs[j - 1], dacIncrement, ref finalVolt);
                     tempVolts[peakCount] = finalVolt;
 
                     if (PhysicsTrace.ConvertTraceLevelToInt(PhysicsTrace.TraceLevel) > 2)
@@ -2428,7 +2428,7 @@ namespace HADS
                     // rather than being clamped.
                     if ((0 > val) || ((int)LOControlValues.SrdBiasDacMax < val))
                     {
-                        val = (int)m_SrdBiasDacPit;
+                        val = m_SrdBiasDacPit;
                     }
                 }
             }
@@ -3184,7 +3184,7 @@ namespace HADS
                 // The comparison starts from the last segment of the last page, so the first
                 // segment is judged against the wrap-around from the end of the sweep.
                 IList<LODataAcqSegment> loSegList = loSegments.GetPage(loSegments.NumPages - 1);
-                YTOSynthLODataAcqSegment prevLoSegment = (YTOSynthLODataAcqSegment) ((IList<LODataAcqSegment>) loSegList)[((IList<LODataAcqSegment>) loSegList).Count - 1];
+                YTOSynthLODataAcqSegment prevLoSegment = (YTOSynthLODataAcqSegment) loSegList[loSegList.Count - 1];
 
                 for (int pageNum = 0; pageNum < loSegments.NumPages; pageNum++)
                 {
@@ -3887,7 +3887,7 @@ namespace HADS
                         if (loSegment.GatedBackupTime >= 0 || GateType.Time == loSegment.GateType)
                         {
                             // We need to sweep until we reach the turn around point
-                            stepCount = (uint)YTOSynthesizer.MaxStepCount;
+                            stepCount = YTOSynthesizer.MaxStepCount;
                         }
                         else
                         {
@@ -3900,7 +3900,7 @@ namespace HADS
 
                 // The latch holds the step rate count minus 1, and it is written only when the
                 // count is above 1.
-                StepRateCountLatch.Set((uint)loSegment.StepRateCount - 1);
+                StepRateCountLatch.Set(loSegment.StepRateCount - 1);
             }
 
             // YTO Interrupt Controls
@@ -4454,28 +4454,28 @@ namespace HADS
                 //
                 // Fault Detective
                 //
-                case (int)EepromCalDataEnum.FaultDetectiveFileNum:
+                case EepromCalDataEnum.FaultDetectiveFileNum:
                     WriteFaultDetectiveData(file, LoFaultDetLatch);
                     break;
 
                 //
                 // Pretune DAC Cal File
                 //
-                case (int)EepromCalDataEnum.PretuneDACDefaults:
+                case EepromCalDataEnum.PretuneDACDefaults:
                     WriteMLPretuneDacCal(file);
                     break;
 
                 //
                 // VCO Pretune DAC Cal File
                 //
-                case (int)EepromCalDataEnum.VCOPretuneDACDefaults:
+                case EepromCalDataEnum.VCOPretuneDACDefaults:
                     WriteOLPretuneDacCal(file);
                     break;
 
                 //
                 // SRD Bias DAC Defaults
                 //
-                case (int)EepromCalDataEnum.SRDBiasDACDefaults:
+                case EepromCalDataEnum.SRDBiasDACDefaults:
                     WriteSRDBiasDacDefaults(file);
                     break;
 
@@ -4491,28 +4491,28 @@ namespace HADS
                 //
                 // Fault Detective
                 //
-                case (int)EepromCalDataEnum.FaultDetectiveFileNum:
+                case EepromCalDataEnum.FaultDetectiveFileNum:
                     ReadFaultDetectiveData(file, LoFaultDetLatch);
                     break;
 
                 //
                 // Pretune DAC Cal File
                 //
-                case (int)EepromCalDataEnum.PretuneDACDefaults:
+                case EepromCalDataEnum.PretuneDACDefaults:
                     ReadMLPretuneDacCal( file );
                     break;
 
                 //
                 // VCO Pretune DAC Cal File
                 //
-                case (int)EepromCalDataEnum.VCOPretuneDACDefaults:
+                case EepromCalDataEnum.VCOPretuneDACDefaults:
                     ReadOLPretuneDacCal( file );
                     break;
 
                 //
                 // SRD Bias DAC Defaults
                 //
-                case (int)EepromCalDataEnum.SRDBiasDACDefaults:
+                case EepromCalDataEnum.SRDBiasDACDefaults:
                     ReadSRDBiasDacDefaults( file );
                     break;
 
@@ -4545,18 +4545,18 @@ namespace HADS
                     case 0:
                         eeData.DateTime = (UInt64)EepromConverter.ConvertCalDataToEepromData(value, EepromConverter.EepromDataType.UInt64);
                         break;
-                    case (int)EepromCalDataEnum.MLPTDacSlopeIndex:
+                    case EepromCalDataEnum.MLPTDacSlopeIndex:
                         eeData.DacSlope = (UInt64)EepromConverter.ConvertCalDataToEepromData(value, EepromConverter.EepromDataType.UInt64);
                         break;
-                    case (int)EepromCalDataEnum.MLPTDacOffsetIndex:
+                    case EepromCalDataEnum.MLPTDacOffsetIndex:
                         eeData.DacOffset = (UInt64)EepromConverter.ConvertCalDataToEepromData(value, EepromConverter.EepromDataType.UInt64);
                         break;
-                    case (int)EepromCalDataEnum.MLPTDacSenseIndex:
+                    case EepromCalDataEnum.MLPTDacSenseIndex:
                         eeData.DacSensitivity = (UInt64)EepromConverter.ConvertCalDataToEepromData(value, EepromConverter.EepromDataType.UInt64);
                         break;
-                    case (int)EepromCalDataEnum.MLPTDacCoeffaIndex:
-                    case (int)EepromCalDataEnum.MLPTDacCoeffbIndex:
-                    case (int)EepromCalDataEnum.MLPTDacCoeffcIndex:
+                    case EepromCalDataEnum.MLPTDacCoeffaIndex:
+                    case EepromCalDataEnum.MLPTDacCoeffbIndex:
+                    case EepromCalDataEnum.MLPTDacCoeffcIndex:
                         break;
                     default:
                         throw new Exception(String.Format("YTOSynthesizerRev1::WriteMLPretuneDacCal: {0}; CalFile overflow", file.FileName));
@@ -4594,18 +4594,18 @@ namespace HADS
                     case 0:
                         file[i] = EepromConverter.ConvertEepromDataToCalData(eeData.DateTime);
                         break;
-                    case (int)EepromCalDataEnum.MLPTDacSlopeIndex:
+                    case EepromCalDataEnum.MLPTDacSlopeIndex:
                         file[i] = EepromConverter.ConvertEepromDataToCalData(eeData.DacSlope);
                         break;
-                    case (int)EepromCalDataEnum.MLPTDacOffsetIndex:
+                    case EepromCalDataEnum.MLPTDacOffsetIndex:
                         file[i] = EepromConverter.ConvertEepromDataToCalData(eeData.DacOffset);
                         break;
-                    case (int)EepromCalDataEnum.MLPTDacSenseIndex:
+                    case EepromCalDataEnum.MLPTDacSenseIndex:
                         file[i] = EepromConverter.ConvertEepromDataToCalData(eeData.DacSensitivity);
                         break;
-                    case (int)EepromCalDataEnum.MLPTDacCoeffaIndex:
-                    case (int)EepromCalDataEnum.MLPTDacCoeffbIndex:
-                    case (int)EepromCalDataEnum.MLPTDacCoeffcIndex:
+                    case EepromCalDataEnum.MLPTDacCoeffaIndex:
+                    case EepromCalDataEnum.MLPTDacCoeffbIndex:
+                    case EepromCalDataEnum.MLPTDacCoeffcIndex:
                         break;
                     default:
                         throw new Exception(String.Format("YTOSynthesizerRev1::ReadMLPretuneDacCal: {0}; CalFile overflow", file.FileName));
@@ -4633,22 +4633,22 @@ namespace HADS
                     case 0:
                         eeData.DateTime = (UInt64)EepromConverter.ConvertCalDataToEepromData(value, EepromConverter.EepromDataType.UInt64);
                         break;
-                    case (int)EepromCalDataEnum.OLPTDacCoeffaIndex:
+                    case EepromCalDataEnum.OLPTDacCoeffaIndex:
                         eeData.CoeffA = (UInt64)EepromConverter.ConvertCalDataToEepromData(value, EepromConverter.EepromDataType.UInt64);
                         break;
-                    case (int)EepromCalDataEnum.OLPTDacCoeffbIndex:
+                    case EepromCalDataEnum.OLPTDacCoeffbIndex:
                         eeData.CoeffB  = (UInt64)EepromConverter.ConvertCalDataToEepromData(value, EepromConverter.EepromDataType.UInt64);
                         break;
-                    case (int)EepromCalDataEnum.OLPTDacCoeffcIndex:
+                    case EepromCalDataEnum.OLPTDacCoeffcIndex:
                         eeData.CoeffC = (UInt64)EepromConverter.ConvertCalDataToEepromData(value, EepromConverter.EepromDataType.UInt64);
                         break;
-                    case (int)EepromCalDataEnum.OLPTDacVCOfreq1Index:
+                    case EepromCalDataEnum.OLPTDacVCOfreq1Index:
                         eeData.Freq1 = (UInt64)EepromConverter.ConvertCalDataToEepromData(value, EepromConverter.EepromDataType.UInt64);
                         break;
-                    case (int)EepromCalDataEnum.OLPTDacVCOfreq2Index:
+                    case EepromCalDataEnum.OLPTDacVCOfreq2Index:
                         eeData.Freq2 = (UInt64)EepromConverter.ConvertCalDataToEepromData(value, EepromConverter.EepromDataType.UInt64);
                         break;
-                    case (int)EepromCalDataEnum.OLPTDacVCOfreq3Index:
+                    case EepromCalDataEnum.OLPTDacVCOfreq3Index:
                         eeData.Freq3 = (UInt64)EepromConverter.ConvertCalDataToEepromData(value, EepromConverter.EepromDataType.UInt64);
                         break;
                     default:
@@ -4684,22 +4684,22 @@ namespace HADS
                     case 0:
                         file[i] = EepromConverter.ConvertEepromDataToCalData(eeData.DateTime);
                         break;
-                    case (int)EepromCalDataEnum.OLPTDacCoeffaIndex:
+                    case EepromCalDataEnum.OLPTDacCoeffaIndex:
                         file[i] = EepromConverter.ConvertEepromDataToCalData(eeData.CoeffA);
                         break;
-                    case (int)EepromCalDataEnum.OLPTDacCoeffbIndex:
+                    case EepromCalDataEnum.OLPTDacCoeffbIndex:
                         file[i] = EepromConverter.ConvertEepromDataToCalData(eeData.CoeffB);
                         break;
-                    case (int)EepromCalDataEnum.OLPTDacCoeffcIndex:
+                    case EepromCalDataEnum.OLPTDacCoeffcIndex:
                         file[i] = EepromConverter.ConvertEepromDataToCalData(eeData.CoeffC);
                         break;
-                    case (int)EepromCalDataEnum.OLPTDacVCOfreq1Index:
+                    case EepromCalDataEnum.OLPTDacVCOfreq1Index:
                         file[i] = EepromConverter.ConvertEepromDataToCalData(eeData.Freq1);
                         break;
-                    case (int)EepromCalDataEnum.OLPTDacVCOfreq2Index:
+                    case EepromCalDataEnum.OLPTDacVCOfreq2Index:
                         file[i] = EepromConverter.ConvertEepromDataToCalData(eeData.Freq2);
                         break;
-                    case (int)EepromCalDataEnum.OLPTDacVCOfreq3Index:
+                    case EepromCalDataEnum.OLPTDacVCOfreq3Index:
                         file[i] = EepromConverter.ConvertEepromDataToCalData(eeData.Freq3);
                         break;
                     default:
@@ -4730,22 +4730,22 @@ namespace HADS
                     case 0:
                         eeData.DateTime = (UInt64)EepromConverter.ConvertCalDataToEepromData(value, EepromConverter.EepromDataType.UInt64);
                         break;
-                    case (int)EepromCalDataEnum.SRDBiasDacCoeffaIndex:
+                    case EepromCalDataEnum.SRDBiasDacCoeffaIndex:
                         eeData.CoeffA = (UInt64)EepromConverter.ConvertCalDataToEepromData(value, EepromConverter.EepromDataType.UInt64);
                         break;
-                    case (int)EepromCalDataEnum.SRDBiasDacCoeffbIndex:
+                    case EepromCalDataEnum.SRDBiasDacCoeffbIndex:
                         eeData.CoeffB = (UInt64)EepromConverter.ConvertCalDataToEepromData(value, EepromConverter.EepromDataType.UInt64);
                         break;
-                    case (int)EepromCalDataEnum.SRDBiasDacCoeffcIndex:
+                    case EepromCalDataEnum.SRDBiasDacCoeffcIndex:
                         eeData.CoeffC = (UInt64)EepromConverter.ConvertCalDataToEepromData(value, EepromConverter.EepromDataType.UInt64);
                         break;
-                    case (int)EepromCalDataEnum.SRDBiasDacPitIndex:
+                    case EepromCalDataEnum.SRDBiasDacPitIndex:
                         eeData.DacPit = (byte)(value + 0.5);
                         break;
-                    case (int)EepromCalDataEnum.SRDBiasDacCenterIndex:
+                    case EepromCalDataEnum.SRDBiasDacCenterIndex:
                         eeData.DacCenter = (byte)(value + 0.5);
                         break;
-                    case (int)EepromCalDataEnum.SRDBiasDacTempIndex:
+                    case EepromCalDataEnum.SRDBiasDacTempIndex:
                         LogicalMeasHW.Int16ToUInt16 tvalue = new LogicalMeasHW.Int16ToUInt16();
                         // The temperature is stored as signed hundredths of a degree in network
                         // order. Example: 25.37 is written as 2537 and -1.5 as -150.
@@ -4753,19 +4753,19 @@ namespace HADS
                         tvalue.Int16Field = IPAddress.HostToNetworkOrder(tvalue.Int16Field);
                         eeData.ExecTemp = tvalue.UInt16Field;
                         break;
-                    case (int)EepromCalDataEnum.SRDBiasDacFreqCenterIndex:
+                    case EepromCalDataEnum.SRDBiasDacFreqCenterIndex:
                         eeData.FreqCenter = (UInt64)EepromConverter.ConvertCalDataToEepromData(value, EepromConverter.EepromDataType.UInt64);
                         break;
-                    case (int)EepromCalDataEnum.SRDBiasDacFreq1Index:
+                    case EepromCalDataEnum.SRDBiasDacFreq1Index:
                         eeData.Freq1 = (UInt64)EepromConverter.ConvertCalDataToEepromData(value, EepromConverter.EepromDataType.UInt64);
                         break;
-                    case (int)EepromCalDataEnum.SRDBiasDacFreq2Index:
+                    case EepromCalDataEnum.SRDBiasDacFreq2Index:
                         eeData.Freq2 = (UInt64)EepromConverter.ConvertCalDataToEepromData(value, EepromConverter.EepromDataType.UInt64);
                         break;
-                    case (int)EepromCalDataEnum.SRDBiasDacFreq3Index:
+                    case EepromCalDataEnum.SRDBiasDacFreq3Index:
                         eeData.Freq3 = (UInt64)EepromConverter.ConvertCalDataToEepromData(value, EepromConverter.EepromDataType.UInt64);
                         break;
-                    case (int)EepromCalDataEnum.SRDBiasDacFreqPitIndex:
+                    case EepromCalDataEnum.SRDBiasDacFreqPitIndex:
                         eeData.FreqPit = (UInt64)EepromConverter.ConvertCalDataToEepromData(value, EepromConverter.EepromDataType.UInt64);
                         break;
                     default:
@@ -4801,41 +4801,41 @@ namespace HADS
                     case 0:
                         file[i] = EepromConverter.ConvertEepromDataToCalData(eeData.DateTime);
                         break;
-                    case (int)EepromCalDataEnum.SRDBiasDacCoeffaIndex:
+                    case EepromCalDataEnum.SRDBiasDacCoeffaIndex:
                         file[i] = EepromConverter.ConvertEepromDataToCalData(eeData.CoeffA);
                         break;
-                    case (int)EepromCalDataEnum.SRDBiasDacCoeffbIndex:
+                    case EepromCalDataEnum.SRDBiasDacCoeffbIndex:
                         file[i] = EepromConverter.ConvertEepromDataToCalData(eeData.CoeffB);
                         break;
-                    case (int)EepromCalDataEnum.SRDBiasDacCoeffcIndex:
+                    case EepromCalDataEnum.SRDBiasDacCoeffcIndex:
                         file[i] = EepromConverter.ConvertEepromDataToCalData(eeData.CoeffC);
                         break;
-                    case (int)EepromCalDataEnum.SRDBiasDacPitIndex:
+                    case EepromCalDataEnum.SRDBiasDacPitIndex:
                         file[i] = eeData.DacPit;
                         break;
-                    case (int)EepromCalDataEnum.SRDBiasDacCenterIndex:
+                    case EepromCalDataEnum.SRDBiasDacCenterIndex:
                         file[i] = eeData.DacCenter;
                         break;
-                    case (int)EepromCalDataEnum.SRDBiasDacTempIndex:
+                    case EepromCalDataEnum.SRDBiasDacTempIndex:
                         LogicalMeasHW.Int16ToUInt16 tvalue = new LogicalMeasHW.Int16ToUInt16();
                         tvalue.UInt16Field = eeData.ExecTemp;
                         tvalue.Int16Field = IPAddress.NetworkToHostOrder(tvalue.Int16Field);
                         // Reverses the write: converts back to host order, then divides by 100.
                         file[i] = tvalue.Int16Field / 100.0;
                         break;
-                    case (int)EepromCalDataEnum.SRDBiasDacFreqCenterIndex:
+                    case EepromCalDataEnum.SRDBiasDacFreqCenterIndex:
                         file[i] = EepromConverter.ConvertEepromDataToCalData(eeData.FreqCenter);
                         break;
-                    case (int)EepromCalDataEnum.SRDBiasDacFreq1Index:
+                    case EepromCalDataEnum.SRDBiasDacFreq1Index:
                         file[i] = EepromConverter.ConvertEepromDataToCalData(eeData.Freq1);
                         break;
-                    case (int)EepromCalDataEnum.SRDBiasDacFreq2Index:
+                    case EepromCalDataEnum.SRDBiasDacFreq2Index:
                         file[i] = EepromConverter.ConvertEepromDataToCalData(eeData.Freq2);
                         break;
-                    case (int)EepromCalDataEnum.SRDBiasDacFreq3Index:
+                    case EepromCalDataEnum.SRDBiasDacFreq3Index:
                         file[i] = EepromConverter.ConvertEepromDataToCalData(eeData.Freq3);
                         break;
-                    case (int)EepromCalDataEnum.SRDBiasDacFreqPitIndex:
+                    case EepromCalDataEnum.SRDBiasDacFreqPitIndex:
                         file[i] = EepromConverter.ConvertEepromDataToCalData(eeData.FreqPit);
                         break;
                     default:
