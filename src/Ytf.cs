@@ -1299,7 +1299,7 @@ namespace HADS
 			{
 				// The coefficient is looked up through the generation specific latch index for
 				// band 2 ramp, honoring whether the current segment backed up to start.
-				return (int)m_CurrentDelayCoefficients[FindDelayCompLatchIndex(2, DelayCoefficientType.Ramp, m_BackedUpToStart)];
+				return m_CurrentDelayCoefficients[FindDelayCompLatchIndex(2, DelayCoefficientType.Ramp, m_BackedUpToStart)];
 			}
 			set
 			{
@@ -1315,7 +1315,7 @@ namespace HADS
 		{
 			get
 			{
-				return (int)m_CurrentDelayCoefficients[FindDelayCompLatchIndex(3, DelayCoefficientType.Ramp, m_BackedUpToStart)];
+				return m_CurrentDelayCoefficients[FindDelayCompLatchIndex(3, DelayCoefficientType.Ramp, m_BackedUpToStart)];
 			}
 			set
 			{
@@ -1331,7 +1331,7 @@ namespace HADS
 		{
 			get
 			{
-				return (int)m_CurrentDelayCoefficients[FindDelayCompLatchIndex(4, DelayCoefficientType.Ramp, m_BackedUpToStart)];
+				return m_CurrentDelayCoefficients[FindDelayCompLatchIndex(4, DelayCoefficientType.Ramp, m_BackedUpToStart)];
 			}
 			set
 			{
@@ -2215,7 +2215,7 @@ namespace HADS
 			double stepFactor = 0.0;
 
 			// get factor from hash table;
-			object hashKey = ConstructHashKey((int)band, (int)userStartBand);
+			object hashKey = ConstructHashKey(band, userStartBand);
 			// A missing table or key falls back to a factor of 0.
 			if (m_stepFactors != null
 				&& m_stepFactors.ContainsKey(hashKey))
@@ -2507,7 +2507,7 @@ namespace HADS
 		private double ComputeFirstSweepTimeDelay(double segmentStartFreqInHz)
 		{
 			// Min time is the dehysteresis pulse width
-			double tmp = (double) this.m_dehysteresisPulseWidthInMilliSecs;
+			double tmp = this.m_dehysteresisPulseWidthInMilliSecs;
 			// The settling table spreads 0..27 GHz over m_postDehysteresisSettlingTimeDataSize
 			// entries, 64 by default. For example, 13.5 GHz gives floor(13.5e9 / 2.7e10 * 64) =
 			// 32. Anything at or above 27 GHz is clamped to the last entry, 63.
