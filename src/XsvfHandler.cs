@@ -478,7 +478,7 @@ namespace HADS
 			else
 			{
 				XsvfReadVal(xsvfInfo.Tdi, shiftLengthBytes);
-				err = XsvfShift(ref xsvfInfo.TapState, XTAPSTATE_SHIFTIR, (int) shiftLengthBits, xsvfInfo.Tdi, xsvfInfo.TdoCaptured, null, null, xsvfInfo.EndIR, xsvfInfo.RunTestTime, 0);
+				err = XsvfShift(ref xsvfInfo.TapState, XTAPSTATE_SHIFTIR, shiftLengthBits, xsvfInfo.Tdi, xsvfInfo.TdoCaptured, null, null, xsvfInfo.EndIR, xsvfInfo.RunTestTime, 0);
 			}
 			if (XSVF_ERROR_NONE != err)
 			{
@@ -497,7 +497,7 @@ namespace HADS
 			// XSDR uses the length, expected value, mask, end state, wait and repeat limit set by
 			// earlier commands. This is why those commands have to come first in the file.
 			XsvfReadVal(xsvfInfo.Tdi, xsvfInfo.ShiftLengthBytes);
-			int err = XsvfShift(ref xsvfInfo.TapState, XTAPSTATE_SHIFTDR, (int) xsvfInfo.ShiftLengthBits, xsvfInfo.Tdi, xsvfInfo.TdoCaptured, xsvfInfo.TdoExpected, xsvfInfo.TdoMask, xsvfInfo.EndDR, xsvfInfo.RunTestTime, xsvfInfo.MaxRepeat);
+			int err = XsvfShift(ref xsvfInfo.TapState, XTAPSTATE_SHIFTDR, xsvfInfo.ShiftLengthBits, xsvfInfo.Tdi, xsvfInfo.TdoCaptured, xsvfInfo.TdoExpected, xsvfInfo.TdoMask, xsvfInfo.EndDR, xsvfInfo.RunTestTime, xsvfInfo.MaxRepeat);
 			if (XSVF_ERROR_NONE != err)
 			{
 				xsvfInfo.ErrorCode = err;
@@ -566,7 +566,7 @@ namespace HADS
 		/// <returns>successIndicator == 0 ? Success: Failure;</returns>
 		private int XsvfDoXSDRTDO (XsvfInfo xsvfInfo)
 		{
-			int err = XsvfBasicXSDRTDO(ref xsvfInfo.TapState, (int)xsvfInfo.ShiftLengthBits, xsvfInfo.ShiftLengthBytes, xsvfInfo.Tdi, xsvfInfo.TdoCaptured, xsvfInfo.TdoExpected, xsvfInfo.TdoMask, xsvfInfo.EndDR, xsvfInfo.RunTestTime, xsvfInfo.MaxRepeat);
+			int err = XsvfBasicXSDRTDO(ref xsvfInfo.TapState, xsvfInfo.ShiftLengthBits, xsvfInfo.ShiftLengthBytes, xsvfInfo.Tdi, xsvfInfo.TdoCaptured, xsvfInfo.TdoExpected, xsvfInfo.TdoMask, xsvfInfo.EndDR, xsvfInfo.RunTestTime, xsvfInfo.MaxRepeat);
 			if (XSVF_ERROR_NONE != err)
 			{
 				xsvfInfo.ErrorCode = err;
@@ -584,7 +584,7 @@ namespace HADS
 			// Only XSDRE honours the ENDDR state. XSDRB and XSDRC stay in Shift-DR so the next
 			// segment continues the same scan.
 			byte endState = (byte) (XSDRE == xsvfInfo.Command ? xsvfInfo.EndDR : XTAPSTATE_SHIFTDR);
-			int err = XsvfBasicXSDRTDO(ref xsvfInfo.TapState, (int)xsvfInfo.ShiftLengthBits, xsvfInfo.ShiftLengthBytes, xsvfInfo.Tdi, null, null, null, endState, 0, 0);
+			int err = XsvfBasicXSDRTDO(ref xsvfInfo.TapState, xsvfInfo.ShiftLengthBits, xsvfInfo.ShiftLengthBytes, xsvfInfo.Tdi, null, null, null, endState, 0, 0);
             if (XSVF_ERROR_NONE != err)
 			{
 				xsvfInfo.ErrorCode = err;
@@ -602,7 +602,7 @@ namespace HADS
 			// Only XSDRTDOE honours the ENDDR state. The B and C forms compare without any mask,
 			// wait or retry.
 			byte endState = (byte) ((XSDRTDOE == xsvfInfo.Command) ? xsvfInfo.EndDR : XTAPSTATE_SHIFTDR);
-			int err = XsvfBasicXSDRTDO(ref xsvfInfo.TapState, (int)xsvfInfo.ShiftLengthBits, xsvfInfo.ShiftLengthBytes, xsvfInfo.Tdi, xsvfInfo.TdoCaptured, xsvfInfo.TdoExpected, null, endState, 0, 0);
+			int err = XsvfBasicXSDRTDO(ref xsvfInfo.TapState, xsvfInfo.ShiftLengthBits, xsvfInfo.ShiftLengthBytes, xsvfInfo.Tdi, xsvfInfo.TdoCaptured, xsvfInfo.TdoExpected, null, endState, 0, 0);
             if (XSVF_ERROR_NONE != err)
 			{
 				xsvfInfo.ErrorCode = err;
@@ -755,7 +755,7 @@ namespace HADS
 			{
 				do
 				{
-					XsvfGotoTapState(ref tapState, (byte)startState);
+					XsvfGotoTapState(ref tapState, startState);
 					if (!XsvfShiftOnly(numBits, tdi, tdoCaptured, isIrScan))
 					{
 						return XSVF_ERROR_IO_EXCEPTION;
@@ -871,7 +871,7 @@ namespace HADS
 			{
 				XsvfReadVal(tdoExpected, shiftLengthBytes);
 			}
-			successIndicator = XsvfShift(ref tapState, (byte)XTAPSTATE_SHIFTDR, (int) shiftLengthBits, tdi, tdoCaptured, tdoExpected, tdoMask, endState, runTestTime, maxRepeat);
+			successIndicator = XsvfShift(ref tapState, XTAPSTATE_SHIFTDR, shiftLengthBits, tdi, tdoCaptured, tdoExpected, tdoMask, endState, runTestTime, maxRepeat);
 		 
 			return successIndicator;
 		}
@@ -1116,7 +1116,7 @@ namespace HADS
 			// pending run is flushed by XsvfCommand when the value changes, before a shift, or
 			// before a wait. For example, five resets in a row queue one latch write of 5 bits
 			// instead of five writes.
-			if (m_XsvfInfo.TmsCode != (byte) tms)
+			if (m_XsvfInfo.TmsCode != tms)
 			{
 				if (0 < m_XsvfInfo.TmsCount)
 				{
@@ -1125,9 +1125,9 @@ namespace HADS
 				// A TMS value of zero is not queued; it is written to the latch register at once
 				// and TmsCode is left unchanged, so the next non-zero value still starts a fresh
 				// run.
-				if (0 == (byte) tms)
+				if (0 == tms)
 				{
-					byte insertHi = (byte) tms;
+					byte insertHi = tms;
 					m_EepromLatch.Set (0x01, BitConverter.GetBytes((Int16) insertHi), 0);
 				}
 				else
