@@ -386,7 +386,7 @@ namespace HADS.SigAcq
             }
           case PeriodTrigSyncSource.SACQ_SENT_SPEED_SLOW:
             {
-              srcType = (TriggerSource) (TriggerSource.RemoteFpgaMaskBase |  TriggerSource.SACQ_ARB_0);
+              srcType = TriggerSource.RemoteFpgaMaskBase |  TriggerSource.SACQ_ARB_0;
               break;
             }
           case PeriodTrigSyncSource.SACQ_SENT_SPEED_SLOWEST:

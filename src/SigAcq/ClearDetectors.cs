@@ -45,18 +45,18 @@ namespace HADS.SigAcq
 
             // Zero sweep rate and a 1 µs sweep time keep the dummy sweep as short as possible; the
             // one detector and the discarded bucket keep its output out of real results.
-            bucketConfig.SweepRate = (double)0;
+            bucketConfig.SweepRate = 0;
             bucketConfig.AcquisitionPoints = 10;
             bucketConfig.BucketLengthCount = 2;
-            bucketConfig.CompLagDelay = (int)0;
-            bucketConfig.CompLeadDelay = (int)3;
+            bucketConfig.CompLagDelay = 0;
+            bucketConfig.CompLeadDelay = 3;
             bucketConfig.CompensateZeroSpanTriggerDelay = false;
             bucketConfig.DiscardBuckets = 1;
             bucketConfig.Interpolating = false;
             bucketConfig.NumDetectors = 1;
-            bucketConfig.SegSweeptime = (double)0.000001;
+            bucketConfig.SegSweeptime = 0.000001;
             bucketConfig.SweepLength = 82;
-            bucketConfig.SweepTime = (double)0.000001;
+            bucketConfig.SweepTime = 0.000001;
             // An immediate trigger with no delay, no settling and no auto trigger means the sweep
             // never waits on an external event.
             bucketConfig.TriggerConfig.TriggerType = TriggerSource.Immediate;

@@ -193,7 +193,7 @@ namespace HADS.SigAcq
         /// </summary>
         public void SetGateTrigMux(byte pxiTrigInIndex)
         {
-            this.ml_PxiTrigInputMux.Set((byte)pxiTrigInIndex);
+            this.ml_PxiTrigInputMux.Set(pxiTrigInIndex);
             SetPxiTrigInSel(pxiTrigInIndex);
         }
 

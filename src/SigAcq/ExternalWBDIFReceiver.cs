@@ -559,7 +559,7 @@ namespace HADS.SigAcq
 		    if ( this.SimulatedHardware )
 				return true;
 
-            SacqIQConfig iqConfig = (SacqIQConfig)config;
+            SacqIQConfig iqConfig = config;
 
             int numPointsPerRecord = iqConfig.AcquisitionPoints;
 
