@@ -77,7 +77,7 @@ namespace HADS.SigAcq
                 }
                 m_CaptureInfo.Generator = this;
                 m_CaptureInfo.IsDualAcquisition = true;
-                return (DualDeepCaptureInfo)m_CaptureInfo;
+                return m_CaptureInfo;
             }
         }
 
@@ -225,7 +225,7 @@ namespace HADS.SigAcq
                 m_hardbopControl.RestoreState(m_FeldsparWBDIFReceiver[i].ReceiverApi);
             }
             
-            return((bool)status);
+            return status;
         }
 
         public override bool LateConfigure(AbortHandler abortHandler)

@@ -1841,7 +1841,7 @@ namespace HADS.SigAcq
             if (spectrogramEnabled || pvtEnabled)
             {
                 firstReceiver.SetRTSABufferMode(spectrogramEnabled, pvtEnabled, histogramEnabled, abortHandler);
-                firstReceiver.StartRTSASpectrogramIO((uint)this.m_RealTimeSAConfig.NumberOfSpectrogramSlices, rtsaTrigConfig.UpdatesPerTrigger, this.m_CaptureOffset, m_RealTimeSAConfig.HistogramUpdateRate, abortHandler);
+                firstReceiver.StartRTSASpectrogramIO(this.m_RealTimeSAConfig.NumberOfSpectrogramSlices, rtsaTrigConfig.UpdatesPerTrigger, this.m_CaptureOffset, m_RealTimeSAConfig.HistogramUpdateRate, abortHandler);
   
                 // Tell the receiver to poll for Persistence updates faster if its > than 1ms
                 // You should typically use the histogram update rate for the polling rate

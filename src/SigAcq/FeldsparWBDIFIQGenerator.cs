@@ -949,7 +949,7 @@ namespace HADS.SigAcq
             }
             if (IQConfig is SacqRealTimeSAConfig)
             {
-                SacqRealTimeSAConfig realTimeConfig = (SacqRealTimeSAConfig)IQConfig as SacqRealTimeSAConfig;
+                SacqRealTimeSAConfig realTimeConfig = (SacqRealTimeSAConfig)IQConfig;
                 IQConfig.TriggerConfig.PairedSync = realTimeConfig.AuxiliaryMode;
             }
             else

@@ -404,7 +404,7 @@ namespace HADS.SigAcq
             m_CaptureOffset = m_RealTimeSAConfig.SpectrogramCaptureOffset;
             if (!m_RealTimeSAConfig.IsActive(ActiveResults.Spectrogram))
             {
-                m_CaptureOffset = (long)m_RealTimeSAConfig.PvTCaptureOffset;
+                m_CaptureOffset = m_RealTimeSAConfig.PvTCaptureOffset;
             }
             m_SwapNumber = m_LastSwapRegNumber = 0;
             m_PreviousSwaps = 0;
@@ -1744,7 +1744,7 @@ namespace HADS.SigAcq
                 ret = m_PvTSwapNumber = (long)(test + (m_PvTSwapNumberRollCount * 8388608u));
                 m_LastPvTSwapRegNumber = test;
             }
-            return (long)ret;
+            return ret;
         }
 
                 /// <summary>
