@@ -178,7 +178,7 @@ namespace HADS.SigAcq
                                 // Otherwise the lines are appended to the current chunk.
                                 if ((addr + segment) != address || hexStrings == null)
                                 {
-                                    address = (UInt32)(addr + segment);
+                                    address = addr + segment;
                                     hexStrings = new List<string>();
                                     hexStringSets.Add(new HexChunk() { Address = address, Lines = hexStrings });
                                 }

@@ -545,7 +545,7 @@ namespace HADS.SigAcq
         {
             // The time to fill the output at 625 kSPS, plus 20 s of margin. For example, 1,250,000
             // points gives 2 s + 20 s = 22000 ms.
-            this.m_CaptureTimeout = (((double)output.ReceiverSignal.Data.Length / (double)MMRXInputDigitizerSampleClockRate) + 20.0);
+            this.m_CaptureTimeout = (((double)output.ReceiverSignal.Data.Length / MMRXInputDigitizerSampleClockRate) + 20.0);
             int timeout = (int)Math.Ceiling(this.m_CaptureTimeout * 1000.0);
             // A non-positive result becomes -1, which the wait treats as no timeout.
             timeout = (timeout > 0) ? timeout : -1;
