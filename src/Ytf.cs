@@ -2002,26 +2002,24 @@ namespace HADS
 			// preselectorsweeprate is in Hz/sec
 			double preselectorSweepRateInHzPerNanoSec = (preselectorSegment.SweepRate / 1e9);
 			double startFreqInGHz = preselectorSegment.DataAcqStartFreq / 1e9;
-			double backupFreqHz;
+			double backupFreqMHz;
 
 			// Rates below 100 MHz/ms, that is below 1e11 Hz/s, get no backup at all. A negative
 			// fit is clamped to zero, so the start frequency is never moved upward.
 			if (preselectorSweepRateInHzPerNanoSec < 100)
 			{
-				backupFreqHz = 0.0;
+				backupFreqMHz = 0.0;
 			}
 			else
 			{
 				// The coefficients are applied with frequency in GHz and rate in Hz per ns, which
 				// is the same as MHz per ms. The polynomial's result is treated as MHz, and the
 				// multiply by 1e6 below turns it into Hz.
-				backupFreqHz = x1 * startFreqInGHz * preselectorSweepRateInHzPerNanoSec + x2 * startFreqInGHz + x3 * preselectorSweepRateInHzPerNanoSec + x4;
-				if (backupFreqHz < 0 )  { backupFreqHz = 0;}
+				backupFreqMHz = x1 * startFreqInGHz * preselectorSweepRateInHzPerNanoSec + x2 * startFreqInGHz + x3 * preselectorSweepRateInHzPerNanoSec + x4;
+				if (backupFreqMHz < 0 )  { backupFreqMHz = 0;}
 			}
 
-			double backupFreqInHz = backupFreqHz * 1e6;
-
-			return backupFreqInHz;
+			return backupFreqMHz * 1e6;
 		}
 
         /// <summary>
