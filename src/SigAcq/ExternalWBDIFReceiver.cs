@@ -426,14 +426,13 @@ namespace HADS.SigAcq
                 // For example, 2e9 / 50e6 gives 40.
                 double ratio = samplerate / this.m_actualSampleRate;
 
-                double Fs = ratio;
                 DspResampleCoef decimationCoef = new DspResampleCoef(typeof(double));
 
                 DspResampleState decimationState = new DspResampleState(decimationCoef, false);
 
                 DspVector iqv = new DspVector();
 
-                decimationCoef.Setup(Fs, true, ResamplingType.ComplexResampling);
+                decimationCoef.Setup(ratio, true, ResamplingType.ComplexResampling);
 
                 DspResampleState decimationState2 = new DspResampleState(decimationCoef, false);
 
@@ -443,7 +442,7 @@ namespace HADS.SigAcq
 
                 // Points in the output equal the input points divided by the factor and rounded
                 // down. The caller's buffer must hold offset plus this count.
-                int nReturnedPoints = (int)Math.Floor((double)(VectorToDecimate.Points / Fs));
+                int nReturnedPoints = (int)Math.Floor((double)(VectorToDecimate.Points / ratio));
 
                 DspVector ReturnedVector = new DspVector(typeof(double), true, nReturnedPoints);
 
