@@ -1127,8 +1127,7 @@ namespace HADS
 				// run.
 				if (0 == tms)
 				{
-					byte insertHi = tms;
-					m_EepromLatch.Set (0x01, BitConverter.GetBytes((Int16) insertHi), 0);
+					m_EepromLatch.Set (0x01, BitConverter.GetBytes((Int16) tms), 0);
 				}
 				else
 				{

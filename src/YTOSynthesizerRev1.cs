@@ -2582,10 +2582,7 @@ namespace HADS
         ///</summary>
         protected virtual double SamplerPositiveRaw(uint MUXChannel)
         {
-            double raw = ConvertAdc(AnalogMuxAdcReading(MUXChannel), 0.1, 1e6, 1e6, 0);
-
-
-            return raw;
+            return ConvertAdc(AnalogMuxAdcReading(MUXChannel), 0.1, 1e6, 1e6, 0);
         }
 
 
