@@ -275,8 +275,7 @@ namespace HADS.SigAcq
             if (m_DBFSDetector != null)
             {
                 // Write back the DBFS level
-                double dbfs = m_DBFSDetector.DBFS;
-                m_Result.DBFS = dbfs;
+                m_Result.DBFS = m_DBFSDetector.DBFS;
             }
 
             

@@ -172,9 +172,7 @@ namespace HADS.SigAcq
             SacqIQConfig c = (SacqIQConfig)config;
 
             // Do the following for IFType is Millimeter Only
-            double lbw = LimitIFBw(config.IfBw);
-
-            r.ActualIFBW = lbw;
+            r.ActualIFBW = LimitIFBw(config.IfBw);
             r.ActualIFType = IFTypes.Millimeter;
             r.ActualVideoDecimation = 1;
             c.IfBw = r.ActualIFBW; // set config ifBW same as actual if BW

@@ -1862,9 +1862,7 @@ namespace HADS.SigAcq
                 }
             }
 
-            SacqReturnCODE returnCode = base.StartReceiver(abortHandler, whichReceiver);
-
-            return returnCode;
+            return base.StartReceiver(abortHandler, whichReceiver);
         }
 
         /// <summary>

@@ -899,9 +899,7 @@ namespace HADS.SigAcq
             }
             IQConfig.SampleTime = LimitSampleTime(IQConfig.SampleTime, IQConfig.ExtendIfFlatness);
 
-            bool returnOk = m_FeldsparWBDIFReceiver.SetupReceiver(IQConfig);
-
-            return returnOk;
+            return m_FeldsparWBDIFReceiver.SetupReceiver(IQConfig);
         }
 
         // m_RxGainCompensation needs to be enhanced to implement the Auto Range functionality where
