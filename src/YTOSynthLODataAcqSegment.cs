@@ -469,20 +469,20 @@ namespace HADS
 			{
 				// taking off 0.5 for long truncation
 				decimal	tmp = m_HiResNFCompensation * NFInfo.TwoRaisedTo80D - 0.5m;
-				Int64	succaricedRes;
+				Int64	quantizedRes;
 				try
 				{
 					// A checked context can make an oversize cast throw. The catch puts a positive
 					// 1 in its place, which the sign test below rejects.
-					succaricedRes = (Int64)( tmp );
+					quantizedRes = (Int64)( tmp );
 				}
 				catch ( System.OverflowException )
 				{
-					succaricedRes = 1;
+					quantizedRes = 1;
 				}
 				// A negative compensation has to lie in [-2^54, -1]. Rounding to zero or an
 				// overflow counts as an error.
-				if ( -( 1L << 54 ) > succaricedRes || 0 <= succaricedRes )
+				if ( -( 1L << 54 ) > quantizedRes || 0 <= quantizedRes )
 				{
 					PhysicsTrace.Trace( TraceEventType.Information, "Compensation error.  YTOSynthLODataAcqSegment::QuantizeNFCompensation()" );
 					m_CompensationError = -( 1L << 54 );
@@ -492,18 +492,18 @@ namespace HADS
 			{
 				// adding 0.5 for long truncation
 				decimal	tmp = m_HiResNFCompensation * NFInfo.TwoRaisedTo80D + 0.5m;
-				Int64	succaricedRes;
+				Int64	quantizedRes;
 				try
 				{
-					succaricedRes = (Int64)( tmp );
+					quantizedRes = (Int64)( tmp );
 				}
 				catch ( System.OverflowException )
 				{
-					succaricedRes = -1;
+					quantizedRes = -1;
 				}
 				// A positive compensation has to lie in [1, 2^54-1], the positive range of a
 				// signed 55-bit field.
-				if ( ( ( 1L << 54 ) - 1 ) < succaricedRes || 0 > succaricedRes )
+				if ( ( ( 1L << 54 ) - 1 ) < quantizedRes || 0 > quantizedRes )
 				{
 					PhysicsTrace.Trace( TraceEventType.Information, "Compensation error.  YTOSynthLODataAcqSegment::QuantizeNFCompensation()" );
 					m_CompensationError = ( 1L << 54 ) - 1;
