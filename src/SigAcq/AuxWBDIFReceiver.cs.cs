@@ -840,13 +840,13 @@ namespace HADS.SigAcq
 
             long currentDestOffset = 0;
             long currentSourceOffset = 0;
-            for (long xx = 0; xx < segmentCount; xx++)
+            for (long segmentIndex = 0; segmentIndex < segmentCount; segmentIndex++)
             {
                 long segmentRequestSize = m_DefaultAcquisitionSegmentSize;
                 long fpgaRequestSize = m_DefaultAcquisitionSegmentSize;
                 // The last segment requests only the remainder, measured against the destination
                 // and source progress.
-                if (xx == segmentCount - 1)
+                if (segmentIndex == segmentCount - 1)
                 {
                     segmentRequestSize = totalRequested - currentDestOffset;
                     fpgaRequestSize = deviceRequestedCount - currentSourceOffset;
@@ -859,7 +859,7 @@ namespace HADS.SigAcq
                                             ref samplesRead, ref sourceDataOffset);
 
                 //Handle unrequested samples
-                if (xx == 0)
+                if (segmentIndex == 0)
                 {
                     // The first segment starts after the skipped words and holds that many fewer
                     // useful samples.
