@@ -1078,7 +1078,7 @@ namespace HADS.SigAcq
                     if (sacqConfig.IsActive(ActiveResults.AmodCombined) || sacqConfig.TriggerConfig.TriggerType == TriggerSource.Spectrogram)
                     {
                         uint timeStep;
-                        uint ntetPerUpdate;
+                        uint fftsPerUpdate;
                         uint overlap;
                         // The hardware adjusts the update rate and returns the time step, the FFTs
                         // per update and the overlap. The power versus time result uses those
@@ -1086,11 +1086,11 @@ namespace HADS.SigAcq
                         fxSacqResult.HistogramUpdateRate = m_ReceiverApi.ReceiverApi.RTSA.AdjustSliceTime(singleDifAcquisitionRate,
                             m_ReceiverApi.FpgaSandboxClockRate,
                             sacqConfig.HistogramUpdateRate,
-                            out timeStep, out ntetPerUpdate,
+                            out timeStep, out fftsPerUpdate,
                             (uint)sacqConfig.FFTOverlapPoints, out overlap);
 
                         fxSacqResult.PvTSamplesPerBin = timeStep;
-                        fxSacqResult.NumPvTSpectrogramFFTs = ntetPerUpdate;
+                        fxSacqResult.NumPvTSpectrogramFFTs = fftsPerUpdate;
                         fxSacqResult.PvTFFTOverlap = overlap;
                         pointsPerFFT = (1024.0 - fxSacqResult.PvTFFTOverlap);
                     }
@@ -1100,8 +1100,8 @@ namespace HADS.SigAcq
                         // The update rate is rounded up to a whole number of FFT spacings. For
                         // example, 1 ms with 512 points at 10 ns gives ceil(195.3) = 196 FFTs, or
                         // 1.00352 ms.
-                        var NtetPerUpdate = (int)Math.Ceiling(sacqConfig.HistogramUpdateRate / (pointsPerFFT * samplePeriod));
-                        fxSacqResult.HistogramUpdateRate = NtetPerUpdate * pointsPerFFT * samplePeriod;
+                        var fftsPerUpdate = (int)Math.Ceiling(sacqConfig.HistogramUpdateRate / (pointsPerFFT * samplePeriod));
+                        fxSacqResult.HistogramUpdateRate = fftsPerUpdate * pointsPerFFT * samplePeriod;
                     }
 
                     fxSacqResult.MinSignalDurationForFullPOI = CalculateMinSignalDurationForFullPOIInRTSA(fxSacqResult.FFTWindowLength,
