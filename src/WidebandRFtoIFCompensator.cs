@@ -451,7 +451,7 @@ namespace HADS
                 case MixFreqBandRouteSelectEnum.UWBand8:
                     // Band7 and Band8 resolve only when the VW slots exist; otherwise there is no
                     // table for them.
-                    if (correctionValues.Length > 8)
+                    if (correctionValues.Length > s_StandardBandCount)
                     {
                         return GetVWBandCorrections(band, mixingMode);
                     }
@@ -469,7 +469,7 @@ namespace HADS
             // Relies on UWBand8 following UWBand7 by one. Each band uses two slots: N for other
             // mixing modes and P for VectorWaveformSweep. Example: UWBand8 with
             // VectorWaveformSweep gives 8 + 1*2 + 1 = 11, which is the Band8P slot.
-            int index = (8 + (((int)band - (int)MixFreqBandRouteSelectEnum.UWBand7) * 2) + (mixingMode == UserSweepTypeEnum.VectorWaveformSweep ? 1 : 0));
+            int index = (s_StandardBandCount + (((int)band - (int)MixFreqBandRouteSelectEnum.UWBand7) * 2) + (mixingMode == UserSweepTypeEnum.VectorWaveformSweep ? 1 : 0));
 
             return correctionValues[index];
         }
@@ -739,7 +739,7 @@ namespace HADS
 
         private void LoadVWTables()
         {
-            int index = 8;
+            int index = s_StandardBandCount;
 
             for (int count = 7; count < 9; count++)
             {
