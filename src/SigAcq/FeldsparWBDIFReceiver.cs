@@ -1776,7 +1776,7 @@ namespace HADS.SigAcq
             m_ReceiverApi.ReceiverApi.SyncScope = SyncScopes.FME_SCOPE;
 
             // The rate is set directly to a third of 400 MHz, without LimitSampleRate.
-            m_ReceiverApi.ReceiverApi.Channels[0].SampleRate = 400e6 / 3.0;
+            m_ReceiverApi.ReceiverApi.Channels[0].SampleRate = sm_WBDIFAdcClockRate / 3.0;
             m_ReceiverApi.ReceiverApi.Apply();
 
             m_ReceiverApi.ReceiverApi.Feldspar.ModeA.OutputType = 0; //Pseudo FFT mode
