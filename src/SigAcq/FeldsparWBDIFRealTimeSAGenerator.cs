@@ -603,7 +603,7 @@ namespace HADS.SigAcq
             // No need to check for abort at this point, because the abort handler doesn't work until you try and gather data.
             // Checking for abort when trigger is being verified can cause errors where the user can
             // get out of sync data and possible lock the DIF hardware.
-            SacqReturnCODE verifyResult = SacqReturnCODE.sacqReturnOK;  // Will eventually call on VerifyTrigger, we need to read it and see the results to make use of the ideas recommended in FAS-1082
+            SacqReturnCODE verifyResult = SacqReturnCODE.sacqReturnOK;  // Will eventually call on VerifyTrigger, we need to read it and see the results
             // Only the first sweep and the first sweep after a re-arm pay for VerifyTrigger. Later
             // loops return OK straight away.
             if (loopCount == 0 || m_TriggerVerifyNeeded)
@@ -678,7 +678,6 @@ namespace HADS.SigAcq
                 // Operate in automatic mode with modern code, it still polls, but waits for the 'assumed' last event, if it times out, we
                 // can get out of sync, so an inner while loop exits out.
                 //
-                // Bypassing FAS-1082? 
                 //      If return value was sacqReturnOK, then just exit with a break, otherwise fall down to outer loop and keep trying this.
                 while (retval == SacqReturnCODE.sacqReturnOK  && !RequiredSlicesReceived())
                 {
@@ -1723,7 +1722,7 @@ namespace HADS.SigAcq
         {
                 m_FeldsparWBDIFReceiver.ReceiverApi.ReceiverApi.RxFpga.PvTBufferSwapCounter.Read();
                 test = (uint)m_FeldsparWBDIFReceiver.ReceiverApi.ReceiverApi.RxFpga.PvTBufferSwapCounter.Counter;
-                // FAS-1082: In Auto FMT mode, there is no way to know if the trigger delay count is negative, or in the offset calculation, yet we are including the 
+                // In Auto FMT mode, there is no way to know if the trigger delay count is negative, or in the offset calculation, yet we are including the 
                 // post trigger slices regardless, when we speify 0, we get the correct offset (i.e. Swap number = slice number)
                 // when we specify the correct trigger delay with the correct 'negative value' then the other offset must also be included.
                 // Maybe this should be its own case statement, as the Spectrogram/Histogram don't observe it.

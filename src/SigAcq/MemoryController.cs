@@ -342,7 +342,7 @@ namespace HADS.SigAcq
         } // End of SetupMemoryController
 
 
-        // This function initialises the memory controller after been setup (SACQ-598).
+        // This function initialises the memory controller after been setup.
         public virtual void InitMemCtrl()
         {
             // Setup is enabled first, then Init is pulsed high and back low. The controller sees
