@@ -175,10 +175,8 @@ namespace HADS.SigAcq
             // loop across the bool valid eye and find the biggest run of valid - need to do it manually because readily
             // available max algorithms only return largest value, not the length of the run.
 
-            int ri = 1;         // running best index end
-            // Despite the names, risize holds the start index and ri the end index of the best
-            // run.
-            int risize = 1;     // running best index start
+            int bestEnd = 1;         // running best index end
+            int bestStart = 1;     // running best index start
 
             int i = 1;          // run first index
             int e = i;          // run end
@@ -196,18 +194,18 @@ namespace HADS.SigAcq
 
                     // A strictly longer run is needed to replace the best, so among runs of equal
                     // length the first found wins.
-                    if ((e - i) > (ri - risize))
+                    if ((e - i) > (bestEnd - bestStart))
                     {
-                        ri = e;
-                        risize = i;
+                        bestEnd = e;
+                        bestStart = i;
                     }
                 }
             }
 
             // Rotation is undone modulo NumPhases. For example, with 8 phases, a rotation of 2 and
             // best run 5..6, the bounds are 7 and 0, so the upper bound can be below the lower.
-            m_Upper = (ri + wrapAround) % NumPhases;
-            m_Lower = (risize + wrapAround) % NumPhases;
+            m_Upper = (bestEnd + wrapAround) % NumPhases;
+            m_Lower = (bestStart + wrapAround) % NumPhases;
         }
 
         private bool IsPassing(double dwellTime)
