@@ -597,7 +597,7 @@ namespace HADS.SigAcq
             {
                 while ((returnCode == SacqReturnCODE.sacqReturnOK) && !this.RequiredSlicesReceived())
                 {
-                    bool postTrigCompleteForAny = true;
+                    bool postTrigCompleteForAll = true;
 
                     Parallel.For(0, receiverCount,
                         i =>
@@ -608,12 +608,10 @@ namespace HADS.SigAcq
                     // Determine if the RT-SA triggering has completed
                     for (int i = 0; i < receiverCount; i++)
                     {
-                        // Despite its name, postTrigCompleteForAny is true only when every
-                        // receiver is complete (a logical AND).
-                        postTrigCompleteForAny = postTrigCompleteForAny && postTriggerCompletePerReceiver[i];
+                        postTrigCompleteForAll = postTrigCompleteForAll && postTriggerCompletePerReceiver[i];
                     }
 
-                    if (postTrigCompleteForAny)
+                    if (postTrigCompleteForAll)
                     {
                         // Adjust number of slices to return
                         this.ReadSwapCounter(FeldsparWBDIFRealTimeSAGenerator.CounterType.spectrogram);
@@ -1825,14 +1823,13 @@ namespace HADS.SigAcq
 
         protected override SacqReturnCODE StartReceiver(AbortHandler abortHandler, int whichReceiver)
         {
-            // Despite its name, firstReceiver is the receiver being started.
-            FeldsparWBDIFReceiver firstReceiver = this.m_FeldsparWBDIFReceiver[whichReceiver];
+            FeldsparWBDIFReceiver receiver = this.m_FeldsparWBDIFReceiver[whichReceiver];
             SacqRealTimeSATriggerConfig rtsaTrigConfig = this.m_RealTimeSAConfig.TriggerConfig as SacqRealTimeSATriggerConfig;
   
-            bool useAutoSwap = firstReceiver.ReceiverApi.ReceiverApi.RTSA.AutoSwapping;
-            bool spectrogramEnabled = firstReceiver.ReceiverApi.ReceiverApi.RTSA.IsMeasurementActive(RTSA.MeasurementType.RawFFTBufferIO) && useAutoSwap;
-            bool pvtEnabled = firstReceiver.ReceiverApi.ReceiverApi.RTSA.IsMeasurementActive(RTSA.MeasurementType.RawPvTBufferIO);
-            bool histogramEnabled = firstReceiver.ReceiverApi.ReceiverApi.RTSA.IsMeasurementActive(RTSA.MeasurementType.HistogramFFTBufferIO);
+            bool useAutoSwap = receiver.ReceiverApi.ReceiverApi.RTSA.AutoSwapping;
+            bool spectrogramEnabled = receiver.ReceiverApi.ReceiverApi.RTSA.IsMeasurementActive(RTSA.MeasurementType.RawFFTBufferIO) && useAutoSwap;
+            bool pvtEnabled = receiver.ReceiverApi.ReceiverApi.RTSA.IsMeasurementActive(RTSA.MeasurementType.RawPvTBufferIO);
+            bool histogramEnabled = receiver.ReceiverApi.ReceiverApi.RTSA.IsMeasurementActive(RTSA.MeasurementType.HistogramFFTBufferIO);
 
             this.m_RealTimeSAResult.SpectrogramBufferMode = spectrogramEnabled;
             this.m_RealTimeSAResult.PvTBufferMode = pvtEnabled;
@@ -1840,8 +1837,8 @@ namespace HADS.SigAcq
 
             if (spectrogramEnabled || pvtEnabled)
             {
-                firstReceiver.SetRTSABufferMode(spectrogramEnabled, pvtEnabled, histogramEnabled, abortHandler);
-                firstReceiver.StartRTSASpectrogramIO(this.m_RealTimeSAConfig.NumberOfSpectrogramSlices, rtsaTrigConfig.UpdatesPerTrigger, this.m_CaptureOffset, m_RealTimeSAConfig.HistogramUpdateRate, abortHandler);
+                receiver.SetRTSABufferMode(spectrogramEnabled, pvtEnabled, histogramEnabled, abortHandler);
+                receiver.StartRTSASpectrogramIO(this.m_RealTimeSAConfig.NumberOfSpectrogramSlices, rtsaTrigConfig.UpdatesPerTrigger, this.m_CaptureOffset, m_RealTimeSAConfig.HistogramUpdateRate, abortHandler);
   
                 // Tell the receiver to poll for Persistence updates faster if its > than 1ms
                 // You should typically use the histogram update rate for the polling rate
@@ -1858,7 +1855,7 @@ namespace HADS.SigAcq
                 // example, 0.0005 s × 1000 × 100 gives 50.
                 if (this.m_RealTimeSAConfig.HistogramUpdateRate < 0.001 && histCount > 10)
                 {
-                    firstReceiver.SetRTSAPollRate((uint)(this.m_RealTimeSAConfig.HistogramUpdateRate * 1000.0 * histCount), (uint)ReceiverEvents.DataReady, abortHandler);
+                    receiver.SetRTSAPollRate((uint)(this.m_RealTimeSAConfig.HistogramUpdateRate * 1000.0 * histCount), (uint)ReceiverEvents.DataReady, abortHandler);
                 }
             }
 
@@ -1875,12 +1872,12 @@ namespace HADS.SigAcq
         private bool NewTriggerRequired(int whichReceiver, int loopCount, bool arming)
         {
             SacqRealTimeSATriggerConfig rtsaTrigConfig = this.m_RealTimeSAConfig.TriggerConfig as SacqRealTimeSATriggerConfig;
-            FeldsparWBDIFReceiver firstReceiver = this.m_FeldsparWBDIFReceiver[whichReceiver];
+            FeldsparWBDIFReceiver receiver = this.m_FeldsparWBDIFReceiver[whichReceiver];
 
             // If 'auto' mode is ON, then trigger a new aquisition every so often or when finished
             if (loopCount != 0 && rtsaTrigConfig != null)
             {
-                if (!firstReceiver.ReceiverApi.ReceiverApi.RTSA.AutoSwapping)
+                if (!receiver.ReceiverApi.ReceiverApi.RTSA.AutoSwapping)
                 {
                     // In manual mode, a trigger is due every UpdatesPerTrigger loops. Zero turns
                     // this off.
@@ -1898,7 +1895,7 @@ namespace HADS.SigAcq
                         // Arming
                         // This condition must have been here to consume the data
                         // I didn't consume the data because this generator doesn't have uData to consume
-                        if (!firstReceiver.ReceiverApi.ReceiverApi.RTSA.AutoSwapping && this.m_RealTimeSAConfig.TriggerConfig.TriggerType !=
+                        if (!receiver.ReceiverApi.ReceiverApi.RTSA.AutoSwapping && this.m_RealTimeSAConfig.TriggerConfig.TriggerType !=
                             TriggerSource.FrameMultiplexedTrigger)
                         {
                             // Was here originally when you get the uData, maybe here because getting data overwrote it
@@ -1910,7 +1907,7 @@ namespace HADS.SigAcq
                 else
                 {
                     // In auto swap mode, a new trigger follows post-trigger completion.
-                    bool newTrigger = firstReceiver.ReceiverApi.ReceiverApi.RTSAPostTriggerComplete();
+                    bool newTrigger = receiver.ReceiverApi.ReceiverApi.RTSAPostTriggerComplete();
 
                     // check to see if we collected the slices before returning new trigger
                     if (newTrigger && (!this.m_RealTimeSAConfig.IsRequired(ActiveResults.Spectrogram)) &&
