@@ -336,8 +336,8 @@ namespace HADS.SigAcq
             double m_lowerBreakPoint_Hz;
             double m_upperBreakPoint_Hz;
 
-            double m_constant1;
-            double m_constant2;
+            double m_cosineScale;
+            double m_cosineOffset_Hz;
 
             public RootRaisedCosineFilter(double symbolRate, double alpha)
             {
@@ -352,9 +352,9 @@ namespace HADS.SigAcq
 
                 // If alpha is 0, this constant is infinite. The cosine branch is then never
                 // reached because both break points are equal.
-                m_constant1 = Math.PI / (2* symbolRate * alpha);
+                m_cosineScale = Math.PI / (2* symbolRate * alpha);
 
-                m_constant2 = symbolRate * (1 - alpha) / 2;
+                m_cosineOffset_Hz = symbolRate * (1 - alpha) / 2;
             }
 
             public double GetMagnitude(double freq)
@@ -371,7 +371,7 @@ namespace HADS.SigAcq
                 {
                     // The cosine argument runs from 0 at the lower break point to pi/2 at the
                     // upper one, so the magnitude falls from 1 to 0.
-                    magnitude = Math.Cos(m_constant1 * (f - m_constant2));
+                    magnitude = Math.Cos(m_cosineScale * (f - m_cosineOffset_Hz));
                 }
                 else
                 {
