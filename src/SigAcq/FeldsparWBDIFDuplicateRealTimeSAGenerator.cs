@@ -360,12 +360,12 @@ namespace HADS.SigAcq
             // tell the receivers to arm - this is legacy code that could easily use
             // the ArmTrigger method, but rather is done seperate due to scaling 
             // dependencies.
-            bool m_OK = true;
+            bool armedOk = true;
             foreach (FeldsparWBDIFRealTimeSAGenerator gen in armedList)
             {
                 gen.IQStreamingArmTriggerSetup();
                 // The AND keeps arming the remaining receivers after one fails.
-                m_OK &= gen.TriggerController.ArmRxTrigger(m_rtsaConfig.TriggerConfig, 0, abortHandler);
+                armedOk &= gen.TriggerController.ArmRxTrigger(m_rtsaConfig.TriggerConfig, 0, abortHandler);
             }
 
             // apparently, there's no FMT equivalent of arm on Toronado
@@ -373,10 +373,10 @@ namespace HADS.SigAcq
             {
                 // Only the first armed receiver's controller arms the Toronado trigger, which is
                 // shared by the pair.
-                armedList[0].TriggerController.ArmToronadoTrigger(m_rtsaConfig.TriggerConfig, abortHandler, ref m_OK);
+                armedList[0].TriggerController.ArmToronadoTrigger(m_rtsaConfig.TriggerConfig, abortHandler, ref armedOk);
             }
 
-            if (!m_OK)
+            if (!armedOk)
             {
                 returnCode = SacqReturnCODE.sacqReturnFAILURE;
             }
