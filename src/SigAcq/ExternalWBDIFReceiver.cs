@@ -753,8 +753,8 @@ m_Scope.DoCommand(":TIMebase:POSition 0.0");
                 {
                     // Only the first matching USB device is opened. If none is attached, indexing
                     // fails and the error is rethrown as a driver initialization failure.
-                    System.Collections.Generic.List<UsbDevice> m_usbDevices = HwMgr.UsbScanner.Instance.Devices["VID_2A8D&PID_9044"];
-                    m_SerialNumber = ((HwMgr.Devices.InstrumentUSBDevice)m_usbDevices[0]).ID;
+                    System.Collections.Generic.List<UsbDevice> usbDevices = HwMgr.UsbScanner.Instance.Devices["VID_2A8D&PID_9044"];
+                    m_SerialNumber = ((HwMgr.Devices.InstrumentUSBDevice)usbDevices[0]).ID;
                     m_Scope = new VisaInstrument("USB0::0x2A8D::0x9044::" + m_SerialNumber + "::0::INSTR");
                 }
             }
