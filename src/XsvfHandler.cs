@@ -723,19 +723,19 @@ namespace HADS
 		private int XsvfShift (ref byte tapState, byte startState, int numBits, LenVal tdi, LenVal tdoCaptured, LenVal tdoExpected, LenVal tdoMask, byte endState, int runTestTime, byte maxRepeat)
 		{
 			int successIndicator = XSVF_ERROR_NONE;
-			int isIrScan;
+			int exitShift;
 			byte repeatCount = 0;
 			bool compareError = false;
-			// The name is kept as it stands. It is zero only when the shift ends in its own start
+			// exitShift is zero only when the shift ends in its own start
 			// state; the B and C data-register variants do this to chain several shifts without
 			// leaving Shift-DR. When it is nonzero, the last bit exits the shift state.
 			if (startState == endState)
 			{
-				isIrScan = 0;
+				exitShift = 0;
 			}
 			else
 			{
-				isIrScan = 1;
+				exitShift = 1;
 			}
 			PhysicsTrace.Trace(TraceEventType.Verbose, "XsvfHandler.XsvfShift() - Shift length = " + numBits.ToString());
 			PrintLenVal("XsvfHandler.XsvfShift() - TDI = ", tdi, TraceEventType.Verbose);
@@ -756,7 +756,7 @@ namespace HADS
 				do
 				{
 					XsvfGotoTapState(ref tapState, startState);
-					if (!XsvfShiftOnly(numBits, tdi, tdoCaptured, isIrScan))
+					if (!XsvfShiftOnly(numBits, tdi, tdoCaptured, exitShift))
 					{
 						return XSVF_ERROR_IO_EXCEPTION;
 					}
@@ -767,7 +767,7 @@ namespace HADS
 					{
 						compareError = !EqualLenVal(tdoExpected, tdoCaptured, tdoMask);
 					}
-					if (0 != isIrScan)
+					if (0 != exitShift)
 					{
 						// The shift moved the port from Shift-xR to Exit1-xR. Those codes are one
 						// apart, so adding one keeps the tracked state matched to the hardware.
