@@ -51,13 +51,13 @@ namespace HADS
             UInt32 IntValue = (UInt32)(frequency / RoundedFrequency);
             UInt32 fractionalValue = (UInt32)(PowerTwentyFive * ((double)(frequency / RoundedFrequency) - (double)(IntValue)));
 
-            // Despite the names, the low 13 bits of the fraction go into word 3 at bit 12, and the
+            // The low 13 bits of the fraction go into word 3 at bit 12, and the
             // upper 12 bits go into the low bits of word 4 with the integer part at bit 12 and
             // above. An integer part above the word's upper field overflows into the base bits.
-            uint FracPart_MSB_13bits = fractionalValue & 0x01FFF;
-            uint FracPart_LSB_12bits = fractionalValue & 0x01FFE000;
-            PLLSettings[3] |= (FracPart_MSB_13bits << 12);
-            PLLSettings[4] |= ((FracPart_LSB_12bits >> 13) | (IntValue << 12));
+            uint FracPart_LSB_13bits = fractionalValue & 0x01FFF;
+            uint FracPart_MSB_12bits = fractionalValue & 0x01FFE000;
+            PLLSettings[3] |= (FracPart_LSB_13bits << 12);
+            PLLSettings[4] |= ((FracPart_MSB_12bits >> 13) | (IntValue << 12));
 
             // Written in descending order, from divider four down to divider zero, with word 4
             // last.

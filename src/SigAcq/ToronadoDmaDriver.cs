@@ -633,7 +633,7 @@ namespace HADS.SigAcq
         /// </summary>
         /// <param name="config">ref to DMA capture configuration data structure</param>
         /// <param name="setCaptureTimeout">Flag indicating if a capture timeout should be computed</param>
-        /// <returns>bool indication if the capture totalsize was adjusted to be multiples of NOPoints and CAPTHMULTSIZE</returns>
+        /// <returns>true when the capture fit in memory, false when its size had to be cut</returns>
         public bool SetupCapture(CaptureConfig config, bool setCaptureTimeout)
         {
             uint additionalCount = 0;
@@ -667,7 +667,7 @@ namespace HADS.SigAcq
             uint totalSize = config.TotalSize + additionalCount * SizeOfPoint(config.AcqType);
             uint captureEnd = 0;
             // SDRAMSize is in megabytes; the product is in bytes and is uint, so it wraps at 4 GB.
-            bool wasAdjusted = GetCaptureBufferEnd(out captureEnd, m_BufferBase, totalSize, RAM_SIZE_BYTE_FACTOR * m_ToronadoMemoryController.SDRAMSize, config);
+            bool captureOkay = GetCaptureBufferEnd(out captureEnd, m_BufferBase, totalSize, RAM_SIZE_BYTE_FACTOR * m_ToronadoMemoryController.SDRAMSize, config);
             ml_Cb0End.Set(captureEnd);
             // The hardware sample count covers post-trigger, discard and extra points; pre-trigger
             // and stale data are not counted here.
@@ -838,8 +838,8 @@ namespace HADS.SigAcq
             // During the special case (such as TGSweep),  only CaptureEnable bit should be changed or reset.
             ml_CaptureEnable.Set(1);
 
-            // Return indication if capture totalsize was adjusted to ensure the CB0END is exactly on buffer end
-            return wasAdjusted;
+            // True when the capture fit in memory, false when its size had to be cut
+            return captureOkay;
         }
 
         /// <summary>
@@ -1275,10 +1275,10 @@ namespace HADS.SigAcq
         /// <param name="requiredSize">total required size of acquisition in RAM</param>
         /// <param name="maxSize">maximum allowable size to be acquired</param>
         /// <param name="config">Ref to CaptureConfig data type</param>
-        /// <returns>bool indication if totalsize was adjusted to ensure CB0END is exactly on the buffer end</returns>
+        /// <returns>true when the capture fit in memory, false when its size had to be cut</returns>
         protected virtual bool GetCaptureBufferEnd(out uint captureEnd, uint bufferBase, uint requiredSize, uint maxSize, CaptureConfig config)
         {
-            bool wasAdjusted = true;
+            bool captureOkay = true;
             // Rounds the size to a multiple of 64 bytes, since the end address is aligned to that
             // unit.
             uint totalSize = MathFunctions.RoundToNearestMultiple(requiredSize, GATE_DONE_INTERRUPT_BIT);
@@ -1310,9 +1310,8 @@ namespace HADS.SigAcq
                     }
                 } while (totalSize > maxSize);
 
-                // Despite the name, false means the size had to be cut to fit memory, and true
-                // means it fit.
-                wasAdjusted = false;
+                // False means the size had to be cut to fit memory, and true means it fit.
+                captureOkay = false;
             }
 
             // The Output of GetCaptureBufferEnd is end of buffer (cb0end) ...so it must be less or equal to SDRAM + base...
@@ -1327,8 +1326,8 @@ namespace HADS.SigAcq
             // subtracted here as well.
             config.StaleDataCount = count - config.PreTriggerCount - config.PostTriggerCount - config.DiscardedCount - config.AdditionalPostTriggerCount;
 
-            // Return indication if totalsize was adjusted
-            return wasAdjusted;
+            // True when the capture fit in memory, false when its size had to be cut
+            return captureOkay;
         }
 
         /// <summary>
