@@ -8,7 +8,7 @@ namespace HADS
         /// <summary>
         /// Data member that points to SAFecDiagnostics.
         /// </summary>
-        protected SAFecDiagnosticsEconUWRev1 m_PSReadTemperature;
+        protected SAFecDiagnosticsEconUWRev1 m_FecDiagnostics;
         /// <summary>
         /// Average of ten front end temperature readings.
         /// </summary>
@@ -22,7 +22,7 @@ namespace HADS
                 // readings summing to 453 give 45.3.
                 for (int i = 0; i < 10; i++)
                 {
-                    tempReading = this.m_PSReadTemperature.FETemperature;
+                    tempReading = this.m_FecDiagnostics.FETemperature;
                     reading += tempReading;
                 }
                 tempReading = reading / 10;
@@ -39,7 +39,7 @@ namespace HADS
         {
             // The "as" cast yields null for a missing or different device, and TemperatureReading
             // would then throw.
-            m_PSReadTemperature = hwMgr.GetHardware("SAFecDiagnostics") as SAFecDiagnosticsEconUWRev1;
+            m_FecDiagnostics = hwMgr.GetHardware("SAFecDiagnostics") as SAFecDiagnosticsEconUWRev1;
         }
 
     }

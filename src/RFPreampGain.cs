@@ -59,7 +59,7 @@ namespace HADS
     public class RFPreampGainLite : RFPreampGain
     {
         protected double m_CurrentValueInDB;
-        protected double tempValue;
+        protected double m_LastRequestedValueInDB;
         public override double CurrentValueInDB
         {
             get
@@ -72,7 +72,7 @@ namespace HADS
             {
                 // A value that differs from the last request is applied with the current settling
                 // time.
-                if(value != tempValue)
+                if(value != m_LastRequestedValueInDB)
                 {
                     SetCurrentValueInDB(value, false);
                 }
@@ -88,7 +88,7 @@ namespace HADS
                 }
                 // Both fields are updated even when nothing was written.
                 m_CurrentValueInDB = value;
-                tempValue = value;
+                m_LastRequestedValueInDB = value;
             }
         }
 
@@ -99,7 +99,7 @@ namespace HADS
 
         public override void Init()
         {
-            tempValue = double.NaN;
+            m_LastRequestedValueInDB = double.NaN;
             base.Init();
         }
     }
