@@ -547,7 +547,7 @@ namespace HADS
             this.m_StartFreqLatch.Set(0);
             this.m_ResetSweepStrobeLatch.Set(1);
 
-            this.m_SweepRateLatch.Set((UInt32)sweepRate);
+            this.m_SweepRateLatch.Set(sweepRate);
             this.m_SweepEnableLatch.Set((byte)m_SweepEnableEnum.USERAM);
             this.m_IMLOSelectLatch.Set((byte)m_IMLOModeEnum.LONULLMODE);
 
@@ -568,7 +568,7 @@ namespace HADS
             // value before the cast.
             UInt32 sweepRate = (UInt32)Math.Round(SWP_RATE_REGSIZE * SCALING_FACTOR / (m_sweepTimeSeg * COUNTER_CLK));
             this.m_StartFreqLatch.Set(0);
-            this.m_SweepRateLatch.Set((UInt32)sweepRate);
+            this.m_SweepRateLatch.Set(sweepRate);
             this.m_SweepEnableLatch.Set((byte)m_SweepEnableEnum.USERAM);
             this.m_IMLOSelectLatch.Set((byte)m_IMLOModeEnum.LONULLMODE);
         }

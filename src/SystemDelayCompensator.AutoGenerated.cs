@@ -349,7 +349,7 @@ public double GetFMTTriggerDelayCompensation(double sampleTime)  // sec
 {
     // Sign inverted, so the compensation is negative for a positive slope and offset. Example:
     // slope 2, sampleTime 1e-9, offset 5e-9 gives -7e-9.
-    return -1*((double)m_FMTTriggerDelayCompensationSlope*sampleTime + (double)m_FMTTriggerDelayCompensationOffset);
+    return -1*(m_FMTTriggerDelayCompensationSlope*sampleTime + m_FMTTriggerDelayCompensationOffset);
 }
 
 // ===================================

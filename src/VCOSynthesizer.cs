@@ -1134,7 +1134,7 @@ namespace HADS
                     SRQ_EnableLatch.Set((ushort)0);
 
                     // Process only those bits that I am interested in.
-                    LO_IR_REG_VALUE &= (ushort)m_SRQnMask;
+                    LO_IR_REG_VALUE &= m_SRQnMask;
 
                     // Lock Error
                     if ((LO_IR_REG_VALUE & (ushort)LOInterrupts.LockErrorTrue) != 0)
@@ -2173,7 +2173,7 @@ namespace HADS
                 }
                 else
                 {
-                    InterruptEnableMask = (ushort)0;
+                    InterruptEnableMask = 0;
                 }
                 ControlSSM.Set((ushort)0);
                 if (m_BusCtrl != null)
@@ -2266,7 +2266,7 @@ namespace HADS
                     // clears internal RF and QS errors
                     ControlPretuneMltReset.Set(0);
 
-                    InterruptEnableMask = (ushort)0;
+                    InterruptEnableMask = 0;
 
                     // Clear Any Pending Interrupts
                     this.InterruptClear = (ushort)0;
@@ -2390,7 +2390,7 @@ namespace HADS
                 iPretuneOffset = 65536 + iPretuneOffset;
             }
 
-            PretuneSlopeLatch.Set((int)iPretuneSlope);
+            PretuneSlopeLatch.Set(iPretuneSlope);
             PretuneOffsetLatch.Set(iPretuneOffset);
 
             LoopCtrlBand.Set(LoopControlBand(loDataAcqSegment));
@@ -2526,7 +2526,7 @@ namespace HADS
                 }
                 //the capabilities
                 CycleSlipTimerCountLatch.Set((int)(cycleSlipTimerValue / 100e-9));
-                PretuneSlopeLatch.Set((int)iPretuneSlope);
+                PretuneSlopeLatch.Set(iPretuneSlope);
                 PretuneOffsetLatch.Set(iPretuneOffset);
 
                 // Loop Control Band Settings

@@ -184,7 +184,7 @@ namespace HADS
             {
                 // Here the word is built from the decimal frequency, so precision lost in the
                 // double path does not leak into it.
-                NFflt64 NF = new NFflt64((Decimal)m_HiResFreq / (Decimal)m_RefFreq);
+                NFflt64 NF = new NFflt64(m_HiResFreq / (Decimal)m_RefFreq);
                 return NF.getBits();
             }
         }

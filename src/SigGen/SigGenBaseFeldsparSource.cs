@@ -226,8 +226,8 @@ namespace HADS.SigGen
 		#region SetupMarkerRoutingAndPolarity
 		protected void SetupMarkerRoutingAndPolarity(SigGenFeldsparSourceConfig config)
 		{
-			byte rfBlankMarker = (byte)0;
-			byte alcHoldMarker = (byte)0;
+			byte rfBlankMarker = 0;
+			byte alcHoldMarker = 0;
 			short markerPolarity = 0;
 
 			// Only list and sweep waveforms use routing from the config; other types not named
