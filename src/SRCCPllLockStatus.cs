@@ -94,8 +94,7 @@ namespace HADS
         {
             get
             {
-                int lock_status = get_lockedStatus(Fpga200MHzPllLockStatus);
-                return lock_status;
+                return get_lockedStatus(Fpga200MHzPllLockStatus);
             }
         }
 

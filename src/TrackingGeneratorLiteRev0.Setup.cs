@@ -75,15 +75,13 @@ namespace HADS
                 attCapability.Add(currBreakData.Stop);
             }
 
-            double[] ret = (double[])(attCapability.ToArray(typeof(Double)));
-            return ret;
+            return (double[])(attCapability.ToArray(typeof(Double)));
 
         }
 
         public override double[] CalculateFrequencyCapability()
         {
-            double[] ret = new double[1];
-            return ret;
+            return new double[1];
         }
 
         /// <summary>

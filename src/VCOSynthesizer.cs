@@ -1815,9 +1815,7 @@ namespace HADS
             // In the case of things with programming multipliers
             // the start value will always be the end of the hardware
             // Sweep.
-            LODataAcqSegment loSegment = (LODataAcqSegment)segments[0].LOSegments[0];
-
-            return loSegment;
+            return (LODataAcqSegment)segments[0].LOSegments[0];
         }
 
         public virtual void DirectSetPretuneDAC(int iNum)
@@ -4261,8 +4259,7 @@ namespace HADS
 
         protected virtual FracNSweepInfo[] FracNSweepInfoArr(int count)
         {
-            WallabyLOFracNSweepInfo[] wallabyLOFracNSweepInfo = new WallabyLOFracNSweepInfo[count];
-            return wallabyLOFracNSweepInfo;
+            return new WallabyLOFracNSweepInfo[count];
         }
 
         // For LO

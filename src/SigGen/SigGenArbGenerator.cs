@@ -158,20 +158,17 @@ namespace HADS.SigGen
 
         public override SigGenReturnCode VerifyTrigger(AbortHandler abortHandler)
         {
-            SigGenReturnCode rtnCode = SigGenReturnCode.Success;
-            return rtnCode;
+            return SigGenReturnCode.Success;
         }
 
         public override SigGenReturnCode RetrieveResults(AbortHandler abortHandler)
         {
-            SigGenReturnCode rtnCode = SigGenReturnCode.Success;
-            return rtnCode;
+            return SigGenReturnCode.Success;
         }
 
         public override SigGenReturnCode PostConfigure()
         {
-            SigGenReturnCode rtnCode = SigGenReturnCode.Success;
-            return rtnCode;
+            return SigGenReturnCode.Success;
         }
 
         // Private methods
