@@ -245,7 +245,7 @@ namespace HADS
                 // This term pairs the current temperature with RefSystemGainTemp, not
                 // m_slopeRefTemp, and uses the non-PAA slope coefficient.
                 double q = (currentTemp - RefSystemGainTemp) * ghz * m_slopeCorrTemp;
-                slopeCorrection = z + q;  // could add another flatness term, but see bug 23779  
+                slopeCorrection = z + q;  // could add another flatness term
             }
             return slopeCorrection;
         }
