@@ -989,7 +989,7 @@ namespace HADS.SigGen
                                         Math.Floor((double)totalSamples / (double)totalWaveformSamples));
                     // The plays are split into chunks of up to 65536 with a ceiling. For example,
                     // 200,000 plays needs 4 sequences.
-                    int seqRepetitions = (int)Math.Max(1, Math.Ceiling((double)totalRepetitions / 65536.0));
+                    int seqRepetitions = (int)Math.Max(1, Math.Ceiling((double)totalRepetitions / sm_MaximumSequenceRepeats));
 
                     samplesRemaining = (totalSamples < totalWaveformSamples) ? 0:
                                     (ulong)totalSamples - (ulong)totalRepetitions * totalWaveformSamples;
@@ -1058,7 +1058,7 @@ namespace HADS.SigGen
                     // example, 600 samples of a 250-sample sequence gives 2 passes and a remainder
                     // of 100.
                     totalRepetitions = (int)Math.Max(1, Math.Floor((double)totalSamples / (double)cumulativeSampleCount));
-                    seqRepetitions = (int)Math.Max(1, Math.Ceiling((double)totalRepetitions / 65536.0));
+                    seqRepetitions = (int)Math.Max(1, Math.Ceiling((double)totalRepetitions / sm_MaximumSequenceRepeats));
 
                     samplesRemaining = (totalSamples < cumulativeSampleCount) ? 0 :
                                     (ulong)totalSamples - (ulong)totalRepetitions * cumulativeSampleCount;
