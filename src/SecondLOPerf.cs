@@ -112,12 +112,12 @@ namespace HADS
 				if(direction == EepromCalData.EepromCalDataSyncOptions.FromByteArrayToFields)
 				{
 					DateTime			  = BitConverter.ToUInt64(m_EepromData,2);
-					Nltl300MHzAlcPot	  = (byte)m_EepromData[10];
-					Ref2400MHzAlcPot	  = (byte)m_EepromData[11];
-					Nltl2400MHzAlc1Pot    = (byte)m_EepromData[12];
-					Nltl2400MHzAlc2Pot    = (byte)m_EepromData[13];
-					Lo4800MHzAlcPot       = (byte)m_EepromData[14];
-					Lo2400MHzAlcPot       = (byte)m_EepromData[15];
+					Nltl300MHzAlcPot	  = m_EepromData[10];
+					Ref2400MHzAlcPot	  = m_EepromData[11];
+					Nltl2400MHzAlc1Pot    = m_EepromData[12];
+					Nltl2400MHzAlc2Pot    = m_EepromData[13];
+					Lo4800MHzAlcPot       = m_EepromData[14];
+					Lo2400MHzAlcPot       = m_EepromData[15];
 				} else
 				{
 					Buffer.BlockCopy(BitConverter.GetBytes(DateTime)		  ,0,m_EepromData,2,8);
