@@ -45,7 +45,7 @@ namespace HADS
 			public UInt64 DateTime;
 			public UInt16 LoPhaseDetSense;
 
-			public LoPhaseDetSenseData(EepromLatch eepromLatch) : base(eepromLatch, 12) { }
+			public LoPhaseDetSenseData(EepromLatch eepromLatch) : base(eepromLatch, LOPHASEDETSENSEBYTELEN) { }
 
 			/// <summary>
 			/// Direction decides whether the raw buffer is unpacked into the fields or the fields
@@ -57,7 +57,7 @@ namespace HADS
 				if(direction == EepromCalData.EepromCalDataSyncOptions.FromByteArrayToFields)
 				{
 					DateTime			  = BitConverter.ToUInt64(m_EepromData,2);
-					LoPhaseDetSense		  = BitConverter.ToUInt16(m_EepromData,10);
+					LoPhaseDetSense		  = BitConverter.ToUInt16(m_EepromData,LOPHASEDETSENSEINDEX);
 
 				} else
 				{
@@ -65,7 +65,7 @@ namespace HADS
 					// lays them out. The sensitivity is byte-swapped by the caller before it gets
 					// here.
 					Buffer.BlockCopy(BitConverter.GetBytes(DateTime)		  ,0,m_EepromData,2,8);
-					Buffer.BlockCopy(BitConverter.GetBytes(LoPhaseDetSense)	  ,0,m_EepromData,10,2);
+					Buffer.BlockCopy(BitConverter.GetBytes(LoPhaseDetSense)	  ,0,m_EepromData,LOPHASEDETSENSEINDEX,2);
 				}
 			}
 
@@ -105,30 +105,30 @@ namespace HADS
 			public byte Lo4800MHzAlcPot;  
 			public byte Lo2400MHzAlcPot;
 
-			public PotsData(EepromLatch eepromLatch) : base(eepromLatch, 16) { }
+			public PotsData(EepromLatch eepromLatch) : base(eepromLatch, SECONDLOPOTSEEPROMBYTELEN) { }
 
 			public override void Synchronize(EepromCalData.EepromCalDataSyncOptions direction)
 			{
 				if(direction == EepromCalData.EepromCalDataSyncOptions.FromByteArrayToFields)
 				{
 					DateTime			  = BitConverter.ToUInt64(m_EepromData,2);
-					Nltl300MHzAlcPot	  = m_EepromData[10];
-					Ref2400MHzAlcPot	  = m_EepromData[11];
-					Nltl2400MHzAlc1Pot    = m_EepromData[12];
-					Nltl2400MHzAlc2Pot    = m_EepromData[13];
-					Lo4800MHzAlcPot       = m_EepromData[14];
-					Lo2400MHzAlcPot       = m_EepromData[15];
+					Nltl300MHzAlcPot	  = m_EepromData[NLTL300MHZALCINDEX];
+					Ref2400MHzAlcPot	  = m_EepromData[REF2400MHZALCINDEX];
+					Nltl2400MHzAlc1Pot    = m_EepromData[NLTL2400MHZALC1INDEX];
+					Nltl2400MHzAlc2Pot    = m_EepromData[NLTL2400MHZALC2INDEX];
+					Lo4800MHzAlcPot       = m_EepromData[LO4800MHZALCINDEX];
+					Lo2400MHzAlcPot       = m_EepromData[LO2400MHZALCINDEX];
 				} else
 				{
 					Buffer.BlockCopy(BitConverter.GetBytes(DateTime)		  ,0,m_EepromData,2,8);
 					// Only the first byte of the 2-byte value is copied. On a little-endian host
 					// that byte is the pot value itself, so a pot stays in the range 0 to 255.
-					Buffer.BlockCopy(BitConverter.GetBytes((Int16)Nltl300MHzAlcPot)	  ,0,m_EepromData,10,1);
-					Buffer.BlockCopy(BitConverter.GetBytes((Int16)Ref2400MHzAlcPot)	  ,0,m_EepromData,11,1);
-					Buffer.BlockCopy(BitConverter.GetBytes((Int16)Nltl2400MHzAlc1Pot),0,m_EepromData,12,1);
-					Buffer.BlockCopy(BitConverter.GetBytes((Int16)Nltl2400MHzAlc2Pot),0,m_EepromData,13,1);
-					Buffer.BlockCopy(BitConverter.GetBytes((Int16)Lo4800MHzAlcPot),0,m_EepromData,14,1);
-					Buffer.BlockCopy(BitConverter.GetBytes((Int16)Lo2400MHzAlcPot),0,m_EepromData,15,1);
+					Buffer.BlockCopy(BitConverter.GetBytes((Int16)Nltl300MHzAlcPot)	  ,0,m_EepromData,NLTL300MHZALCINDEX,1);
+					Buffer.BlockCopy(BitConverter.GetBytes((Int16)Ref2400MHzAlcPot)	  ,0,m_EepromData,REF2400MHZALCINDEX,1);
+					Buffer.BlockCopy(BitConverter.GetBytes((Int16)Nltl2400MHzAlc1Pot),0,m_EepromData,NLTL2400MHZALC1INDEX,1);
+					Buffer.BlockCopy(BitConverter.GetBytes((Int16)Nltl2400MHzAlc2Pot),0,m_EepromData,NLTL2400MHZALC2INDEX,1);
+					Buffer.BlockCopy(BitConverter.GetBytes((Int16)Lo4800MHzAlcPot),0,m_EepromData,LO4800MHZALCINDEX,1);
+					Buffer.BlockCopy(BitConverter.GetBytes((Int16)Lo2400MHzAlcPot),0,m_EepromData,LO2400MHZALCINDEX,1);
 				}
 			}
 
