@@ -52,7 +52,7 @@ namespace HADS
         protected StatusReporter m_StatusReporter;
         protected T2ClockDistribution m_Master10MHzClock;
 
-        protected string[] m_Capabilities = new string[3] { "", "", "" }; // From the sweep summary file
+        protected string[] m_Capabilities = new string[CapabilityVal.CapabilityLength] { "", "", "" }; // From the sweep summary file
 
         protected static class CapabilityVal
         {
