@@ -359,7 +359,7 @@ private void SystemDelayRowChanged(object sender, CalFileChangedEventArgs e)
     if ((index >= sm_startSystemDelayIndex) && (index <= sm_stopSystemDelayIndex))
     {
          // Cal rows 1..3 map onto array slots 0..2.
-         m_SystemDelay[(int)(index - sm_startSystemDelayIndex)] = e.Value;
+         m_SystemDelay[index - sm_startSystemDelayIndex] = e.Value;
     }
 }
 
