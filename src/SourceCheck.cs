@@ -488,7 +488,7 @@ namespace HADS
 
                 if (!string.IsNullOrEmpty(eepromHeader.HeaderString))
                 {
-                    char[] splitChar = { (char)',' };
+                    char[] splitChar = { ',' };
                     string[] header = eepromHeader.HeaderString.Split(splitChar);
 
                     // Split gives fewer than four fields when the header has fewer than three

@@ -384,7 +384,7 @@ namespace HADS
                 String calDate = theBuf.Substring(SNSCALDATEOFFSET, SNSCALDATELEN).Trim();
                 m_EepromData.Add("CalDate", calDate);
                 // The point count is stored as a 16-bit value right after the header block.
-                ml_SNSeeprom.Get(sizeof(Int16), theCmdResp.Bytes, (Int16)respDataLen);
+                ml_SNSeeprom.Get(sizeof(Int16), theCmdResp.Bytes, respDataLen);
                 short tablePointNum = IPAddress.NetworkToHostOrder(theCmdResp.Value);
                 ml_SNSeepromIndex.Get(sizeof(Int16), theCmdResp.Bytes, SNSFREQDATABLOCKSIZE);
                 // The frequency block holds a 4-byte prefix plus 44 bytes per point. For example,
@@ -401,9 +401,9 @@ namespace HADS
                 {
                     // Point i starts at header + 4 + 44*i. Its first 4 bytes are the frequency and
                     // the next 4 are the ENR as IEEE float bits.
-                    ml_SNSeeprom.Get(sizeof(Int32), CalTableBufInt.Bytes, (Int32)respDataLen + 4 + i * (Int32)SNSPERFREQPOINTSIZE);
+                    ml_SNSeeprom.Get(sizeof(Int32), CalTableBufInt.Bytes, (Int32)respDataLen + 4 + i * SNSPERFREQPOINTSIZE);
                     Int32 freq = IPAddress.NetworkToHostOrder(CalTableBufInt.Value);
-                    ml_SNSeeprom.Get(sizeof(Int32), CalTableBufInt.Bytes, (Int32)respDataLen + 8 + i * (Int32)SNSPERFREQPOINTSIZE);
+                    ml_SNSeeprom.Get(sizeof(Int32), CalTableBufInt.Bytes, (Int32)respDataLen + 8 + i * SNSPERFREQPOINTSIZE);
                     temStruct.Int32Field = IPAddress.NetworkToHostOrder(CalTableBufInt.Value);
                     float enr = temStruct.FloatField;
                     // A repeated frequency makes Hashtable.Add throw.

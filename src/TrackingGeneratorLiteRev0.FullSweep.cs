@@ -912,7 +912,7 @@ namespace HADS
 					SRQ_EnableLatch.Set((ushort)0);
 					// Sources not in the mask are dropped, so a source that is pending but
 					// disabled is never acted on.
-					Interrupt &= (ushort)this.m_SRQnMask;	//mask out the disabled irqs
+					Interrupt &= this.m_SRQnMask;	//mask out the disabled irqs
 
 					// Bits 4 and 2 take turns. Handling bit 4 clears it and enables only source 2.
 					// Handling bit 2 clears it and enables only source 4.

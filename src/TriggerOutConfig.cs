@@ -118,7 +118,7 @@ namespace HADS
                 ((int)this.m_TriggerSourceSetting << 4) |
                 ((int)this.m_TriggerOutSetting << (12)) |
                 ((int)this.m_TriggerOutPolaritySetting << (20)) |
-                ((int)this.m_PxiTriggerOutputIndex << (28)));
+                (this.m_PxiTriggerOutputIndex << (28)));
         }
 
     };

@@ -550,7 +550,7 @@ namespace HADS
                 m_SRQnMask = (ushort)(value & ~LOInterrupts.SRQEnable);
 
                 // Clear Any Pending Interrupts
-                this.InterruptClear = (ushort)0;
+                this.InterruptClear = 0;
 
                 // Write the Mask to the Interrupt Enable Latch (Mask will have SRQ on if needed)
                 if (m_SRQnMask != 0)
@@ -1127,7 +1127,7 @@ namespace HADS
                 // Get the status from the card 
                 ushort LO_IR_REG_VALUE = InterruptRegister;
 
-                if ((LO_IR_REG_VALUE & (ushort)LOInterrupts.SRQEnable) != 0)
+                if ((LO_IR_REG_VALUE & LOInterrupts.SRQEnable) != 0)
                 {
                     // SRQ is turned off before the status is decoded. Each branch below re-enables
                     // it, if at all, through InterruptEnableMask.
@@ -1137,7 +1137,7 @@ namespace HADS
                     LO_IR_REG_VALUE &= m_SRQnMask;
 
                     // Lock Error
-                    if ((LO_IR_REG_VALUE & (ushort)LOInterrupts.LockErrorTrue) != 0)
+                    if ((LO_IR_REG_VALUE & LOInterrupts.LockErrorTrue) != 0)
                     {
                         ReportUnlock();
 
@@ -1162,14 +1162,14 @@ namespace HADS
                         if ((LO_IR_REG_VALUE & (ushort)LOInterrupts.RelockTrue) == 0)
                         {
                             Agilent.Physics.Logging.PhysicsTrace.Trace(TraceEventType.Resume, "Lock Error only");
-                            this.InterruptClear = (ushort)LOInterrupts.LockErrorTrue;
+                            this.InterruptClear = LOInterrupts.LockErrorTrue;
                             InterruptEnableMask = (ushort)(InterruptEnableMask & ~LOInterrupts.LockErrorTrue);
                         }
                         else
                         {
                             Agilent.Physics.Logging.PhysicsTrace.Trace(TraceEventType.Resume, "Lock Error and then Relock");
                             this.InterruptClear = (ushort)LOInterrupts.RelockTrue;
-                            InterruptEnableMask |= (ushort)LOInterrupts.LockErrorTrue | (short)LOInterrupts.RelockTrue | (ushort)LOInterrupts.FailToLockErrorTrue;
+                            InterruptEnableMask |= LOInterrupts.LockErrorTrue | (short)LOInterrupts.RelockTrue | LOInterrupts.FailToLockErrorTrue;
                             this.ReportClearUnlock();
                         }
                     }
@@ -1178,12 +1178,12 @@ namespace HADS
                         Agilent.Physics.Logging.PhysicsTrace.Trace(TraceEventType.Resume, "Relock only");
                         this.InterruptClear = (ushort)LOInterrupts.RelockTrue;
 
-                        InterruptEnableMask |= (ushort)LOInterrupts.LockErrorTrue | (short)LOInterrupts.RelockTrue | (ushort)LOInterrupts.FailToLockErrorTrue;
+                        InterruptEnableMask |= LOInterrupts.LockErrorTrue | (short)LOInterrupts.RelockTrue | LOInterrupts.FailToLockErrorTrue;
                         this.ReportClearUnlock();
                     }
 
                         // Fail to Lock interrupt
-                    else if ((LO_IR_REG_VALUE & (ushort)LOInterrupts.FailToLockErrorTrue) != 0)
+                    else if ((LO_IR_REG_VALUE & LOInterrupts.FailToLockErrorTrue) != 0)
                     {
                         StringBuilder str = new StringBuilder();
                         DateTime now = System.DateTime.Now;
@@ -1203,7 +1203,7 @@ namespace HADS
                         WriteSegmentsToFile(m_LOSegments);
                         str.Append(Environment.NewLine);
                         Agilent.Physics.Logging.PhysicsTrace.Trace(TraceEventType.Resume, "Fail to lock");
-                        this.InterruptClear = (ushort)LOInterrupts.FailToLockErrorTrue;
+                        this.InterruptClear = LOInterrupts.FailToLockErrorTrue;
 
                         // A fail-to-lock is reported as an unlock only when the cycle-slip status
                         // is still set and the crusher segment does not ask to ignore cycle slips.
@@ -1215,11 +1215,11 @@ namespace HADS
                         InterruptEnableMask = (ushort)LOInterrupts.RelockTrue;
                     }
                         // Programmed End of Sweep or End of Gate interrupt
-                    else if ((LO_IR_REG_VALUE & (ushort)LOInterrupts.LOReadyTrue) != 0)
+                    else if ((LO_IR_REG_VALUE & LOInterrupts.LOReadyTrue) != 0)
                     {
-                        this.InterruptClear = (ushort)LOInterrupts.LOReadyTrue;
+                        this.InterruptClear = LOInterrupts.LOReadyTrue;
 
-                        InterruptEnableMask |= (ushort)LOInterrupts.LockErrorTrue | (short)LOInterrupts.RelockTrue | (ushort)LOInterrupts.FailToLockErrorTrue;
+                        InterruptEnableMask |= LOInterrupts.LockErrorTrue | (short)LOInterrupts.RelockTrue | LOInterrupts.FailToLockErrorTrue;
                         this.ReportClearUnlock();
                     }
                         // Catch anything left and don't worry about it !
@@ -1419,7 +1419,7 @@ namespace HADS
             {
                 LODataAcqSegment[] loTransitionSegments = CalcTransitionSegments(firstSegment, lastSegment);
 
-                int i = (int)(segments[segments.Count - 1].LOSegments.Count) - 1;
+                int i = segments[segments.Count - 1].LOSegments.Count - 1;
                 for (int j = 0; j < loTransitionSegments.Length; j++)
                 {
                     LODataAcqSegment loTransitionSegment = loTransitionSegments[j];
@@ -2267,7 +2267,7 @@ namespace HADS
                     InterruptEnableMask = 0;
 
                     // Clear Any Pending Interrupts
-                    this.InterruptClear = (ushort)0;
+                    this.InterruptClear = 0;
 
                     ArrayList allSegments = new ArrayList();
                     for (int i = 0; i < segments.Count; i++)  // it is done in this format just to make it compatible for debugging program.

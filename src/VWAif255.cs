@@ -69,9 +69,9 @@ namespace HADS
         public Aif255DBFSDetector()
         {
             //peak detector
-            this.AdcNumBits = (int)14;
-            this.AdcPosFullScale = (int)8191;
-            this.AdcNegFullScale = (int)-8192;
+            this.AdcNumBits = 14;
+            this.AdcPosFullScale = 8191;
+            this.AdcNegFullScale = -8192;
         }
 
         /// <summary>

@@ -1002,7 +1002,7 @@ namespace HADS.SigGen
                     {
                         // Each chunk takes at most sm_MaximumSequenceRepeats plays from the count
                         // still left.
-                        repetitions = (int)Math.Min(totalRepetitions, sm_MaximumSequenceRepeats);
+                        repetitions = Math.Min(totalRepetitions, sm_MaximumSequenceRepeats);
                         // The code value 1 marks the first sequence of this entry; later chunks
                         // use 0.
                         int codeEntryIndex = (i == 0) ? 1 : 0;
@@ -1071,7 +1071,7 @@ namespace HADS.SigGen
                     {
                         // Play the sequence N times, split into several
                         // sequences for large repetition counts.
-                        repetitions = (int)Math.Min(totalRepetitions, sm_MaximumSequenceRepeats);
+                        repetitions = Math.Min(totalRepetitions, sm_MaximumSequenceRepeats);
                         int codeEntryIndex = (j == 0) ? 1 : 0;
                         ulong chunkStart = totalSequenceSamples;
 
