@@ -35,8 +35,7 @@ namespace HADS
 
 		protected void VCOReferenceRowChanged(object sender, CalFileChangedEventArgs e)
 		{
-			int rPos = e.Index;
-			int calFileIndex = rPos;
+			int calFileIndex = e.Index;
 
 			double val = e.Value;
 
