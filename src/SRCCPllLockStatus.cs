@@ -55,8 +55,7 @@ namespace HADS
         {
             get
             {
-                int lock_status = get_lockedStatus(FeldsparCclkPllLockStatus);
-                return lock_status;
+                return get_lockedStatus(FeldsparCclkPllLockStatus);
             }
         }
 
@@ -65,8 +64,7 @@ namespace HADS
         {
             get
             {
-                int lock_status = get_lockedStatus(FeldsparLvdsPllLockStatus);
-                return lock_status;
+                return get_lockedStatus(FeldsparLvdsPllLockStatus);
             }
         }
 
@@ -74,8 +72,7 @@ namespace HADS
         {
             get
             {
-                int lock_status = get_lockedStatus(Fpga100MHzPllLockStatus);
-                return lock_status;
+                return get_lockedStatus(Fpga100MHzPllLockStatus);
             }
         }
 
@@ -84,8 +81,7 @@ namespace HADS
         {
             get
             {
-                int lock_status = get_lockedStatus(FpgaLvdsPllLockStatus);
-                return lock_status;
+                return get_lockedStatus(FpgaLvdsPllLockStatus);
             }
         }
 
