@@ -41,9 +41,7 @@ namespace HADS.SigGen
 
         public override SigGenReturnCode PreviewSetup(SigGenBaseConfig config, SigGenBaseResult result)
         {
-            SigGenReturnCode rtnCode = SigGenReturnCode.Success;
-
-            return rtnCode;
+            return SigGenReturnCode.Success;
         }
 
         public override SigGenReturnCode PreConfigure(SigGenBaseConfig config, SigGenBaseResult result, AbortHandler abortHandler)
