@@ -91,21 +91,18 @@ namespace HADS
         public override bool Equals(object arg)
         {
             TriggerOutConfig tempITrigOutConfig = arg as TriggerOutConfig;
-            bool thisEqualsObj;
 
             if (tempITrigOutConfig == null)
             {
                 return false;
             }
 
-            thisEqualsObj =
+            return
                 (this.m_TriggerOutDataSetting == tempITrigOutConfig.m_TriggerOutDataSetting) &&
                 (this.m_TriggerSourceSetting == tempITrigOutConfig.m_TriggerSourceSetting) &&
                 (this.m_TriggerOutSetting == tempITrigOutConfig.m_TriggerOutSetting) &&
                 (this.m_TriggerOutPolaritySetting == tempITrigOutConfig.m_TriggerOutPolaritySetting) &&
                 (this.m_PxiTriggerOutputIndex == tempITrigOutConfig.m_PxiTriggerOutputIndex);
-
-            return thisEqualsObj;
         }
 
         public override Int32 GetHashCode()

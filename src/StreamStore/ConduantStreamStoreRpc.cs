@@ -121,8 +121,7 @@ namespace HADS.StreamStore
             Arg(length);
             Arg(offset);
             Reply(buffer);
-            int result = Result();
-            return result == 0;
+            return Result() == 0;
         }
 
     }
