@@ -902,7 +902,7 @@ namespace HADS
             // NumBands to 0 and back is what clears them.
             if (null != setup as DerivedMixerSetup)
             {
-                // FB1243 Need to clear the LOBand GUIDs when the setup arrays change.
+                // Need to clear the LOBand GUIDs when the setup arrays change.
                 setup.LOBandID = Guid.Empty;
                 setup.LOBandSigID = Guid.Empty;
             }
@@ -945,7 +945,7 @@ namespace HADS
                 //
                 if (mixerSetup.SetupArraysChanged())
                 {
-                    // FB2889 force recalculation of external mixer tables.
+                    // force recalculation of external mixer tables.
                     ClearMixerSetupGuids(mixerSetup);
                 }
 
@@ -1402,7 +1402,7 @@ namespace HADS
                 //              
                 if ((mixerSetup.SetupArraysChanged()))
                 {
-                    // FB2889 force recalculation of external mixer tables.
+                    // force recalculation of external mixer tables.
                     ClearMixerSetupGuids(mixerSetup);
                 }
 
@@ -1659,7 +1659,7 @@ namespace HADS
                     mixerSetup.LOBandSigID = Guid.Empty;
 
                     // For USB downed External Mixers, the Frequency limits from USB should take
-                    // priority over the selected mixer cal file.  FB2925
+                    // priority over the selected mixer cal file.
                     if ((MixerSelection.MMW_102 == mixerSetup.MixerID ||
                         MixerSelection.MMW_102_CT == mixerSetup.MixerID ||
                         MixerSelection.MMW_102_BT == mixerSetup.MixerID) &&
