@@ -364,7 +364,6 @@ namespace HADS
         /// </summary>
         private Int32 OffsetCompensation
         {
-            // This algorithm is specific to bugs 26569 / 21580
             get
             {
                 // flex mode
