@@ -71,12 +71,12 @@ namespace HADS
         {
             get
             {
-                Boolean NotBypassRouted = false;
-                // Despite the local name, true means the switch is Opened, which this class treats
-                // as the bypass being routed.
+                Boolean isBypassRouted = false;
+                // True means the switch is Opened, which this class treats as the bypass being
+                // routed.
                 if (base.SwitchPosition == BasicSwitch.PositionEnum.Opened)
-                    NotBypassRouted = true;
-                return NotBypassRouted;
+                    isBypassRouted = true;
+                return isBypassRouted;
             }
 
         }
