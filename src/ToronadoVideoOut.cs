@@ -236,13 +236,12 @@ namespace HADS
 
             double totalGain = 0;
 
-            // The names look swapped: invDecFine reads InterpScale and invDecScale reads DecFine.
             // totalGain = 2^InterpScale·zeroToneRef/(DecFine+1)².
-            uint invDecFine = m_toronadoDigitalIF.InterpScale;
-            uint invDecScale = m_toronadoDigitalIF.DecFine;
+            uint interpScale = m_toronadoDigitalIF.InterpScale;
+            uint decFine = m_toronadoDigitalIF.DecFine;
 
-            totalGain = Math.Pow(2, invDecFine) * zeroToneReferenceVolts
-                      / Math.Pow(invDecScale + 1, 2);
+            totalGain = Math.Pow(2, interpScale) * zeroToneReferenceVolts
+                      / Math.Pow(decFine + 1, 2);
 
             short offset = 0;
 
