@@ -1097,10 +1097,10 @@ namespace HADS
                     {
                         converged = true;
                     }
-                    int notWrappingCount = 0;
+                    int wrappingCount = 0;
                     // The loop is bounded by two locked passes, convergence, two passes that keep
                     // wrapping, or an abort. Reading AbortRequested clears the flag.
-                    while ((lockPasses < 2) && (converged == false) & (notWrappingCount < 2) && !AbortRequested)
+                    while ((lockPasses < 2) && (converged == false) & (wrappingCount < 2) && !AbortRequested)
                     {
                         // allows control for acquiring buckets using bucket generator
                         doAcquisitionViaGenerator(abortHandler);
@@ -1159,9 +1159,8 @@ namespace HADS
                         }
                         else
                         {
-                            // Counted when the phase is still wrapping after correction, despite
-                            // the counter's name.
-                            notWrappingCount++;
+                            // Counted when the phase is still wrapping after correction.
+                            wrappingCount++;
                         }
                     }
                     ADemodSync = false;
