@@ -118,12 +118,12 @@ namespace HADS
                     String msg = "Aux WBDIF connection failed - It is possible that no custom FPGA was found or that there is a bad IVI driver installation";
                     if (m_MD2DriverAdapter != null)
                     {
-                        string tmp = m_MD2DriverAdapter.GetConstructionErrorMessages();
+                        string constructionErrors = m_MD2DriverAdapter.GetConstructionErrorMessages();
                         // The adapter's own construction errors replace the generic message only
                         // when they are non-empty.
-                        if (!((tmp == null) || (tmp == "")))
+                        if (!((constructionErrors == null) || (constructionErrors == "")))
                         {
-                            msg = tmp;
+                            msg = constructionErrors;
                         }
                     }
 
