@@ -710,8 +710,7 @@ namespace HADS
             {
                 return;
             }
-            double tmp = e.Value;
-            m_IDacPreAmpOffValues[index] = (Int32)tmp;
+            m_IDacPreAmpOffValues[index] = (Int32)e.Value;
             imNeedsUpdate = true;
         }
 
@@ -722,8 +721,7 @@ namespace HADS
             {
                 return;
             }
-            double tmp = e.Value;
-            m_QDacPreAmpOffValues[index] = (Int32)tmp;
+            m_QDacPreAmpOffValues[index] = (Int32)e.Value;
             imNeedsUpdate = true;
         }
 
@@ -734,8 +732,7 @@ namespace HADS
             {
                 return;
             }
-            double tmp = e.Value;
-            m_TDacPreAmpOffValues[index] = (Int32)tmp;
+            m_TDacPreAmpOffValues[index] = (Int32)e.Value;
             imNeedsUpdate = true;
         }
 
@@ -746,8 +743,7 @@ namespace HADS
             {
                 return;
             }
-            double tmp = e.Value;
-            m_IDacPreAmpOnValues[index] = (Int32)tmp;
+            m_IDacPreAmpOnValues[index] = (Int32)e.Value;
             imNeedsUpdate = true;
         }
 
@@ -758,8 +754,7 @@ namespace HADS
             {
                 return;
             }
-            double tmp = e.Value;
-            m_QDacPreAmpOnValues[index] = (Int32)tmp;
+            m_QDacPreAmpOnValues[index] = (Int32)e.Value;
             imNeedsUpdate = true;
         }
 
@@ -770,8 +765,7 @@ namespace HADS
             {
                 return;
             }
-            double tmp = e.Value;
-            m_TDacPreAmpOnValues[index] = (Int32)tmp;
+            m_TDacPreAmpOnValues[index] = (Int32)e.Value;
             imNeedsUpdate = true;
         }
 
@@ -782,8 +776,7 @@ namespace HADS
             {
                 return;
             }
-            double tmp = e.Value;
-            m_CalWindowValues[index] = (Int32)tmp;
+            m_CalWindowValues[index] = (Int32)e.Value;
             imAlignNeedsUpdate = true;
             // Window row 6 equal to 1 arms IM alignment for the following non-LO segments. Any
             // other value disarms it.
