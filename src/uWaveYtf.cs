@@ -881,8 +881,8 @@ namespace HADS
          double driftx = 0.0;
          double tempDriftx = 0.0;
          m_CoilTempEstimate = 0.0;
-         double yJunk1 = 0.0;
-         double yJunk2 = 0.0;
+         double impulseSum = 0.0;
+         double ambientImpulseSum = 0.0;
 
          // The given impulse responses only apply for a queue of a certain size.
          if ((m_RecalcImpulse == true) ||
@@ -930,12 +930,12 @@ namespace HADS
             // this index is necessary to keep the impulse response array in the right place
             double impVal = m_Impulse[index];
 
-            yJunk1 += impVal;
+            impulseSum += impVal;
 
             driftx += drift[offset].ExpectedOffset_MHz * impVal;
 
             impVal = m_AmbientImpulse[index];
-            yJunk2 += impVal;
+            ambientImpulseSum += impVal;
 
             // Ambient temperature rise since the last two-point alignment, minus the estimated
             // self-heating part, scaled by the drift per degree.
@@ -946,7 +946,7 @@ namespace HADS
 
          if (m_PreselDriftAdjEnabled == true)
          {
-            m_DriftAt26pt5GHz_MHz = driftx / yJunk1;
+            m_DriftAt26pt5GHz_MHz = driftx / impulseSum;
 
             if ((Double.IsNaN(m_DriftAt26pt5GHz_MHz) == true) ||
                 (Double.IsPositiveInfinity(m_DriftAt26pt5GHz_MHz)) ||
@@ -962,13 +962,13 @@ namespace HADS
 
          // The coil temperature estimate is the ambient-kernel weighted mean of the thermometer
          // readings.
-         m_CoilTempEstimate /= yJunk2;
+         m_CoilTempEstimate /= ambientImpulseSum;
 
          if (m_PreselTempDriftAdjEnabled == true)
          {
             // Subtracting the offset latched at the last slope change makes ambient drift zero at
             // that moment.
-            m_AmbientDriftAt26pt5GHz_MHz = tempDriftx / yJunk2 - m_AmbientZeroOffset;
+            m_AmbientDriftAt26pt5GHz_MHz = tempDriftx / ambientImpulseSum - m_AmbientZeroOffset;
 
             if ((Double.IsNaN(m_AmbientDriftAt26pt5GHz_MHz) == true) ||
                 (Double.IsPositiveInfinity(m_AmbientDriftAt26pt5GHz_MHz)) ||
@@ -992,7 +992,7 @@ namespace HADS
       private double CalculateSelfHeatingDelta()
       {
          double yTemp = 0.0;
-         double yJunk3 = 0.0;
+         double selfHeatImpulseSum = 0.0;
 
 
          // The given impulse responses only apply for a queue of a certain size.
@@ -1026,11 +1026,11 @@ namespace HADS
          {
             int index = i - offset;
             double impVal = m_SelfHeatImpulse[index];
-            yJunk3 += impVal;
+            selfHeatImpulseSum += impVal;
             yTemp += sqr[offset].ExpectedTempDrift_C * impVal;
          }
 
-         return yTemp / (yJunk3 > 1.0 ? yJunk3 : 1.0);
+         return yTemp / (selfHeatImpulseSum > 1.0 ? selfHeatImpulseSum : 1.0);
       }
 
       private Boolean AdjustmentTimeElapsed()
