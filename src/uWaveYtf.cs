@@ -1018,16 +1018,16 @@ namespace HADS
          }
 
 
-         DriftElement[] sqr = m_FreqDriftQueue.ToArray();
+         DriftElement[] driftHistory = m_FreqDriftQueue.ToArray();
 
-         int i = sqr.Length - 1;
+         int i = driftHistory.Length - 1;
 
          for (int offset = i; offset >= 0; --offset)
          {
             int index = i - offset;
             double impVal = m_SelfHeatImpulse[index];
             selfHeatImpulseSum += impVal;
-            yTemp += sqr[offset].ExpectedTempDrift_C * impVal;
+            yTemp += driftHistory[offset].ExpectedTempDrift_C * impVal;
          }
 
          return yTemp / (selfHeatImpulseSum > 1.0 ? selfHeatImpulseSum : 1.0);
