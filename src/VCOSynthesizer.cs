@@ -602,9 +602,7 @@ namespace HADS
             }
             get
             {
-                ulong tempValue = 0;
-                tempValue = ControlFastLockLatch.Value;
-                return (int)tempValue;
+                return (int)ControlFastLockLatch.Value;
             }
         }
 
