@@ -324,10 +324,7 @@ namespace HADS.SigGen
         /// </summary>
         public int ConvertToMoonstoneSample(double sample)
         {
-            int val;
-            val = (int)Math.Round(Math.Min(8388607.0, Math.Max(-8388608.0, sample * 8388608.0))) << 8;
-
-            return val;
+            return (int)Math.Round(Math.Min(8388607.0, Math.Max(-8388608.0, sample * 8388608.0))) << 8;
         }
 
         
