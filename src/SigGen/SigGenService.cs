@@ -319,7 +319,7 @@ namespace HADS.SigGen
         private double FromSample(int ival)
         {
             // The quotient is rounded to a whole number, so the result is only -1, 0 or 1.
-            return (double)Math.Round((Math.Min(1.0f, Math.Max(-1.0, ival / (double)(8388608)))));
+            return Math.Round((Math.Min(1.0f, Math.Max(-1.0, ival / (double)(8388608)))));
         }
         #endregion
     }
