@@ -586,7 +586,7 @@ namespace HADS
 			{
 				// The first argument picks the diagnostic ADC channel: 0 is temperature, 1 is the
 				// second LO level and 2 is the ALC level. Each is read with a scale of 1.0.
-				return ReadDiagADC(0, 1.0);
+				return ReadDiagADC((uint)TrackingGeneratorEnums.DiagMuxEnum.Temperature, 1.0);
 			}
 		}
 		
@@ -598,7 +598,7 @@ namespace HADS
 		{
 			get
 			{
-				return ReadDiagADC(1, 1.0);
+				return ReadDiagADC((uint)TrackingGeneratorEnums.DiagMuxEnum.NPINeed2LOLevel, 1.0);
 			}
 		}
 
@@ -610,7 +610,7 @@ namespace HADS
 		{
 			get
 			{
-				return ReadDiagADC(2, 1.0);
+				return ReadDiagADC((uint)TrackingGeneratorEnums.DiagMuxEnum.NPINeedALCLevel, 1.0);
 			}
 		}
 
