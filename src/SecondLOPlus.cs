@@ -590,25 +590,25 @@ namespace HADS
             {
                 switch (l_i)
                 {
-                    case 0:
+                    case EepromCalFileIndex.DateTimeIndex:
                         file[l_i] = EepromConverter.ConvertEepromDataToCalData(l_tuningCurveData.DateTime);
                         break;
-                    case 1:
+                    case EepromCalFileIndex.ValidCoeffsIndex:
                         file[l_i] = l_tuningCurveData.ValidCoefficients;
                         break;
-                    case 2:
+                    case EepromCalFileIndex.CoefficientAIndex:
                         file[l_i] = EepromConverter.ConvertEepromDataToCalData(l_tuningCurveData.CoefficientA);
                         break;
-                    case 3:
+                    case EepromCalFileIndex.CoefficientBIndex:
                         file[l_i] = EepromConverter.ConvertEepromDataToCalData(l_tuningCurveData.CoefficientB);
                         break;
-                    case 4:
+                    case EepromCalFileIndex.CoefficientCIndex:
                         file[l_i] = EepromConverter.ConvertEepromDataToCalData(l_tuningCurveData.CoefficientC);
                         break;
-                    case 5:
+                    case EepromCalFileIndex.CoefficientDIndex:
                         file[l_i] = EepromConverter.ConvertEepromDataToCalData(l_tuningCurveData.CoefficientD);
                         break;
-                    case 6:
+                    case EepromCalFileIndex.CoefficientEIndex:
                         file[l_i] = EepromConverter.ConvertEepromDataToCalData(l_tuningCurveData.CoefficientE);
                         break;
                     default:
@@ -635,25 +635,25 @@ namespace HADS
                 l_dataRead = file.GetValue(l_i);
                 switch (l_i)
                 {
-                    case 0:
+                    case EepromCalFileIndex.DateTimeIndex:
                         l_tuningCurveData.DateTime = (ulong)EepromConverter.ConvertCalDataToEepromData(l_dataRead, EepromConverter.EepromDataType.UInt64);
                         break;
-                    case 1:
+                    case EepromCalFileIndex.ValidCoeffsIndex:
                         l_tuningCurveData.ValidCoefficients = (byte)l_dataRead;
                         break;
-                    case 2:
+                    case EepromCalFileIndex.CoefficientAIndex:
                         l_tuningCurveData.CoefficientA = (ulong)EepromConverter.ConvertCalDataToEepromData(l_dataRead, EepromConverter.EepromDataType.UInt64);
                         break;
-                    case 3:
+                    case EepromCalFileIndex.CoefficientBIndex:
                         l_tuningCurveData.CoefficientB = (ulong)EepromConverter.ConvertCalDataToEepromData(l_dataRead, EepromConverter.EepromDataType.UInt64);
                         break;
-                    case 4:
+                    case EepromCalFileIndex.CoefficientCIndex:
                         l_tuningCurveData.CoefficientC = (ulong)EepromConverter.ConvertCalDataToEepromData(l_dataRead, EepromConverter.EepromDataType.UInt64);
                         break;
-                    case 5:
+                    case EepromCalFileIndex.CoefficientDIndex:
                         l_tuningCurveData.CoefficientD = (ulong)EepromConverter.ConvertCalDataToEepromData(l_dataRead, EepromConverter.EepromDataType.UInt64);
                         break;
-                    case 6:
+                    case EepromCalFileIndex.CoefficientEIndex:
                         l_tuningCurveData.CoefficientE = (ulong)EepromConverter.ConvertCalDataToEepromData(l_dataRead, EepromConverter.EepromDataType.UInt64);
                         break;
                     default:
