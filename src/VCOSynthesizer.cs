@@ -4629,19 +4629,17 @@ namespace HADS
                 {
                     // The segment control word is packed LSB first: Mode in bits 0-2, Sync in bits
                     // 3-4, SetSampleAndHold in bit 5, ErrorMode in bits 6-7, then one flag per bit
-                    // from 8 to 15. GatedSwpstatusEnable is shifted by VCOREFDACINDEX (10) and
-                    // HoldPretune by VCOREFDACBYTELEN (12), so changing either EEPROM constant
-                    // also moves those two bits in this register. Example: Mode=Sweep, Sync=3,
-                    // RefSelect=1 and PretuneEnable=1 give Mode | 0x18 | 0x800 | 0x2000.
+                    // from 8 to 15. Example: Mode=Sweep, Sync=3, RefSelect=1 and PretuneEnable=1
+                    // give Mode | 0x18 | 0x800 | 0x2000.
                     return (ulong)(Mode |
                                    Sync << 3 |
                                    SetSampleAndHold << 5 |
                                    ErrorMode << 6 |
                                    LOReadyEnable << 8 |
                                    FastLockEnable << 9 |
-                                   GatedSwpstatusEnable << VCOREFDACINDEX |
+                                   GatedSwpstatusEnable << 10 |
                                    RefSelect << 11 |
-                                   HoldPretune << VCOREFDACBYTELEN |
+                                   HoldPretune << 12 |
                                    PretuneEnable << 13 |
                                    DitherResetEnable << 14 |
                                    ExtendLOReady << 15);
