@@ -4679,7 +4679,7 @@ namespace HADS
         {
             public byte FracNDelay;
             public FracNDelayData(EepromLatch latch)
-                : base(latch, 4) { } // store CheckSum
+                : base(latch, VCOFRACNDELAYBYTELEN) { } // store CheckSum
 
             public override void Synchronize(EepromCalDataSyncOptions syncDirection)
             {
@@ -4703,7 +4703,7 @@ namespace HADS
             public byte RefDac;
 
             public RefDacData(EepromLatch eepromLatch)
-                : base(eepromLatch, 12)
+                : base(eepromLatch, VCOREFDACBYTELEN)
             {
             }
 
