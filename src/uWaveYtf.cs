@@ -1139,27 +1139,27 @@ namespace HADS
          switch ((index - 4) % 6)
          {
             case (int)DelayCoefficientType.Step:
-               maxValue = 0xFF;
+               maxValue = MAX_STEP_COEFF;
                minValue = MIN_STEP_COEFF;
                break;
             case (int)DelayCoefficientType.Slope:
                maxValue = MAX_SLOPE_COEFF;
-               minValue = 0;
+               minValue = MIN_SLOPE_COEFF;
                break;
             case (int)DelayCoefficientType.Ramp:
-               maxValue = 0xFF;
-               minValue = 0;
+               maxValue = MAX_RAMP_COEFF;
+               minValue = MIN_RAMP_COEFF;
                break;
             case (int)DelayCoefficientType.AddRamp:
-               maxValue = 0xFF;
-               minValue = 0;
+               maxValue = MAX_ADD_RAMP_COEFF;
+               minValue = MIN_ADD_RAMP_COEFF;
                break;
             case (int)DelayCoefficientType.RampTime:
-               maxValue = 16 << 10;
+               maxValue = MAX_RAMP_TIME_COEFF;
                minValue = MIN_RAMP_TIME_COEFF;
                break;
             case (int)DelayCoefficientType.AddRampTime:
-               maxValue = 16 << 10;
+               maxValue = MAX_ADD_RAMP_TIME_COEFF;
                minValue = MIN_ADD_RAMP_TIME_COEFF;
                break;
          }
