@@ -540,58 +540,58 @@ namespace HADS
         {
             // The initial value is always overwritten by the switch. Any type not listed, such as
             // TriggerOutHardwareReset, selects SweepTrigInput.
-            TrigOutputMux dummy = TrigOutputMux.SweepArm;
+            TrigOutputMux mux = TrigOutputMux.SweepArm;
             switch (arg)
             {
                 case (TriggerOutType.LoonArm):
                 case (TriggerOutType.InternalSweep):
                 {
-                    dummy = TrigOutputMux.IntSwp;
+                    mux = TrigOutputMux.IntSwp;
                     break;
                 }
                 case (TriggerOutType.CpuOut):
                 {
-                    dummy = TrigOutputMux.CpuOut;
+                    mux = TrigOutputMux.CpuOut;
                     break;
                 }
                 case (TriggerOutType.SweepIn):
                 {
-                    dummy = TrigOutputMux.GateTrigInput;
+                    mux = TrigOutputMux.GateTrigInput;
                     break;
                 }
                 case (TriggerOutType.FreqCounter):
                 {
-                    dummy = TrigOutputMux.Gate;
+                    mux = TrigOutputMux.Gate;
                     break;
                 }
                 case (TriggerOutType.MeasParam1):
                 {
-                    dummy = TrigOutputMux.BucketLSB;
+                    mux = TrigOutputMux.BucketLSB;
                     break;
                 }
                 case (TriggerOutType.ComplexPair):
                 {
-                    dummy = TrigOutputMux.MagnitudeTrig;
+                    mux = TrigOutputMux.MagnitudeTrig;
                     break;
                 }
                 case (TriggerOutType.TwistRec):
                 {
-                    dummy = TrigOutputMux.CountSweep;
+                    mux = TrigOutputMux.CountSweep;
                     break;
                 }
                 case (TriggerOutType.SweepArm):
                 {
-                    dummy = TrigOutputMux.SweepArm;
+                    mux = TrigOutputMux.SweepArm;
                     break;
                 }
 
                 default:
                 {
-                    dummy = TrigOutputMux.SweepTrigInput;
+                    mux = TrigOutputMux.SweepTrigInput;
                     break;
                 }
             }
-            return dummy;
+            return mux;
         }
 
         //-------------------------------------------------------------------
