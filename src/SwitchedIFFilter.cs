@@ -434,7 +434,7 @@ namespace HADS
             }
             // The word must leave room for 512 steps below the 2^21 register limit. Words at or
             // above 2^21 - 512 (about 4094 MHz) turn nulling off instead of loading a sweep.
-            if (intHADS_startFreq < (int)(Math.Pow(2.0, 21) - 512))
+            if (intHADS_startFreq < (int)(START_FREQ_REGSIZE - 512))
             {
                 this.m_NonLinearSelectLatch.Set(0); // Linear mode
                 this.m_SweepRateLatch.Set(doubleSweepRate);
