@@ -1140,10 +1140,8 @@ namespace HADS
                         ReportUnlock();
 
                         StringBuilder str = new StringBuilder();
-                        DateTime now = System.DateTime.Now;
-                        str.Append(now.ToString());
-                        string data = ", LockErrorTrue";
-                        str.Append(data);
+                        str.Append(System.DateTime.Now.ToString());
+                        str.Append(", LockErrorTrue");
                         CrusherVCOSynthesizer crusher = this as CrusherVCOSynthesizer;
                         if (crusher != null)
                         {
@@ -1184,10 +1182,8 @@ namespace HADS
                     else if ((LO_IR_REG_VALUE & LOInterrupts.FailToLockErrorTrue) != 0)
                     {
                         StringBuilder str = new StringBuilder();
-                        DateTime now = System.DateTime.Now;
-                        str.Append(now.ToString());
-                        string data = ", FailToLockErrorTrue";
-                        str.Append(data);
+                        str.Append(System.DateTime.Now.ToString());
+                        str.Append(", FailToLockErrorTrue");
                         bool ignoreCycleSlip = false;
                         CrusherVCOSynthesizer crusher = this as CrusherVCOSynthesizer;
                         if (crusher != null)
