@@ -524,8 +524,7 @@ namespace HADS
         {
             if (e.Index == 1)
             {
-                Double val = e.Value;
-                this.SettlingInMilliSecs = val;
+                this.SettlingInMilliSecs = e.Value;
             }
         }
 
