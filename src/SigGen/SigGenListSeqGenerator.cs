@@ -141,8 +141,7 @@ namespace HADS.SigGen
             for (int stepIndex = 0; stepIndex < segmentCount; stepIndex++)
             {
                 CWSourceSegmentInfo segmentInfo = m_Config.SourceSegmentInfoList[stepIndex];
-                CRFSCalibrationResult result = m_CRFSCalibrator.GetCalibrationResult(segmentInfo);
-                resultList[stepIndex] = result;
+                resultList[stepIndex] = m_CRFSCalibrator.GetCalibrationResult(segmentInfo);
             }
 
             return resultList;

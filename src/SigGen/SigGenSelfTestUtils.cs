@@ -641,8 +641,7 @@ namespace HADS.SigGen
 
             for (int i = 0; i < totalCount; i++)
             {
-                int temp = min + i * step;
-                m_CRFSHardware.VBLODac.Set(temp, true);
+                m_CRFSHardware.VBLODac.Set(min + i * step, true);
                 output[i] = m_SigGenDiagnostics.ReadAbusScaled("ABUS_DET_MOD", 2);
             }
             return output;
