@@ -1931,7 +1931,7 @@ namespace HADS
 
             double slope = 0;
             double offset = 0;
-            FindSlopeAndOffset(loSegment.RefSelect, (int)(loSegment.LOBand),
+            FindSlopeAndOffset(loSegment.RefSelect, loSegment.LOBand,
                 ref slope, ref offset);
 
             if (useSlopeAndOffset)
@@ -2069,7 +2069,7 @@ namespace HADS
             double slope = 0;
             double offset = 0;
             FindSlopeAndOffset(loSegment.RefSelect,
-                              (int)(loSegment.LOBand),
+                              loSegment.LOBand,
                               ref slope,
                               ref offset);
             if (useSlopeAndOffset)
@@ -2367,7 +2367,7 @@ namespace HADS
             double offset = 0;
             FindSlopeAndOffset(
                 loDataAcqSegment.RefSelect,
-                (int)(loDataAcqSegment.LOBand),
+                loDataAcqSegment.LOBand,
                 ref slope,
                 ref offset);
 
@@ -2456,7 +2456,7 @@ namespace HADS
                 double offset = 0;
                 FindSlopeAndOffset(
                     loSegment.RefSelect,
-                    (int)(loSegment.LOBand),
+                    loSegment.LOBand,
                     ref slope,
                     ref offset);
 
@@ -2571,7 +2571,7 @@ namespace HADS
                 }
 
                 // Loop Control PLL Short N
-                LoopCtrlPLPF.Set((int)(loSegment.LoopControlBandWidth));
+                LoopCtrlPLPF.Set(loSegment.LoopControlBandWidth);
                 LoopCtrlPllShortN.Set(1);  // Not Needed, Defaulted to 1
                 LoopCtrlWideBw.Set(0);     //  Legacy
 
