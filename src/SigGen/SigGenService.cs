@@ -194,11 +194,11 @@ namespace HADS.SigGen
             switch (cmd)
             {
                 case CRFSourceServiceCommand.GetIGain:      // 23
-                    retVal = (double)this.m_CRFSHardware.HardwareInfo.FeldsparIGain.Value;
+                    retVal = this.m_CRFSHardware.HardwareInfo.FeldsparIGain.Value;
                     break;
 
                 case CRFSourceServiceCommand.GetQGain:      // 24
-                    retVal = (double)this.m_CRFSHardware.HardwareInfo.FeldsparQGain.Value;
+                    retVal = this.m_CRFSHardware.HardwareInfo.FeldsparQGain.Value;
                     break;
 
                 case CRFSourceServiceCommand.GetIDacGain:   // 25
@@ -220,11 +220,11 @@ namespace HADS.SigGen
                 case CRFSourceServiceCommand.GetIQImbalance:   // 30
                     // Read from HardwareInfo, so this is the value last programmed, which may
                     // differ from the IQImbalance held in m_CurrentStepSettings.
-                    retVal = (double)this.m_CRFSHardware.HardwareInfo.IQImbalance;
+                    retVal = this.m_CRFSHardware.HardwareInfo.IQImbalance;
                     break;
 
                 case CRFSourceServiceCommand.GetIQRmsTarget:    // 29
-                    retVal = (double)this.m_CRFSHardware.HardwareInfo.IQRmsTarget;
+                    retVal = this.m_CRFSHardware.HardwareInfo.IQRmsTarget;
                     break;
 
                 case CRFSourceServiceCommand.GetIDCValue:       // 21
