@@ -15,7 +15,7 @@ namespace HADS
         /// reachable from here.
         /// </summary>
         protected double m_CurrentValueInDB;
-        protected double tempValue;
+        protected double m_LastRequestedValueInDB;
         private FECapabilitiesContainer m_FECapabilitiesContainer;
         private FrontEndCapabilityHandler m_FrontEndCapabilityDelegate;
 
@@ -45,9 +45,9 @@ namespace HADS
 
             set
             {
-                // tempValue holds the last value requested; a new request passes straight through
+                // A new request, differing from the last value requested, passes straight through
                 // with the current settling time.
-                if (value != tempValue)
+                if (value != m_LastRequestedValueInDB)
                 {
                     base.CurrentValueInDB = value;
                 }
@@ -59,7 +59,7 @@ namespace HADS
                     this.SettlingInMilliSecs = 600.0;
                 }
                 m_CurrentValueInDB = value;
-                tempValue = value;
+                m_LastRequestedValueInDB = value;
             }
         }
 
