@@ -124,7 +124,7 @@ namespace HADS
                 SRQ_ClearLatch.Set(1);  // Assert SRQ_Clear bit
 
                 ManzanitaOverTemp.Get(ref temp);
-                de.SetAif255AdcOverTemp(temp != 0);
+                m_StatusReporter.SetAif255AdcOverTemp(temp != 0);
                 if (temp != 0)
                 {
                     SRQ_ClearManzanitaLatch.Set(1);     // Assert Manzanita_SRQ_Clear bit
@@ -132,7 +132,7 @@ namespace HADS
                 // temp is reused, so the FPGA read overwrites the Manzanita value already
                 // reported.
                 FPGAOverTemp.Get(ref temp);
-                de.SetAif255FPGAOverTemp(temp != 0);
+                m_StatusReporter.SetAif255FPGAOverTemp(temp != 0);
                 if (temp != 0)
                 {
                     SRQ_ClearFPGALatch.Set(1);          // Assert FPGA_SRQ_Clear bit

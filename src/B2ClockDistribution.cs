@@ -237,7 +237,7 @@ namespace HADS
                 // stays false.
                 if (!locked)
                 {
-                    de.SetBBIQ100MHzDcmPllUnlock();
+                    m_StatusReporter.SetBBIQ100MHzDcmPllUnlock();
                     throw new Exception("BBIQClockDistribution.Initialize() - BBIQ 100MHz DCM PLL failed to lock");
                 }
                 this.Sync = false;

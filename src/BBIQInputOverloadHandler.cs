@@ -171,7 +171,7 @@ namespace HADS
                     // change post nothing.
                     if (m_InputOverload[bbiq] == false)
                     {
-                        de.SetBBIQInputOverload(bbiq);
+                        m_StatusReporter.SetBBIQInputOverload(bbiq);
                         m_InputOverload[bbiq] = true;
                     }
                 }
@@ -179,7 +179,7 @@ namespace HADS
                 {
                     if (m_InputOverload[bbiq])
                     {
-                        de.ClearBBIQInputOverload(bbiq);
+                        m_StatusReporter.ClearBBIQInputOverload(bbiq);
                         m_InputOverload[bbiq] = false;
                     }
                 }

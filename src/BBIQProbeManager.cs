@@ -199,7 +199,7 @@ private int m_stepMagnitudeGainCalFileIndex = 512;
 			m_BBIQQVoltOffsetDac = hwMgr.GetHardware("BBIQVoltageOffsetQDac") as Dac16Bit;
 			m_ReceiverApi = hwMgr.GetHardware("BBIQReceiverApiWrapper") as ReceiverApiWrapper;
 
-			de = StatusReporter.Instance;
+			m_StatusReporter = StatusReporter.Instance;
 			
 			// setup Calibration and Alignment APIs
 			m_alignDataFactory = AlignDataFactory.Instance;
@@ -608,9 +608,9 @@ private int m_stepMagnitudeGainCalFileIndex = 512;
 				m_probeConnectionStateChangePerInput[index] = !(old == m_probeConnectedPerInput[index]);
 				if (m_probeConnectionStateChangePerInput[index])
 				{
-					if (de != null)
+					if (m_StatusReporter != null)
 					{
-						de.SetProbeConnectionsChange(m_probeConnectedPerInput, m_probeConnectionStateChangePerInput);
+						m_StatusReporter.SetProbeConnectionsChange(m_probeConnectedPerInput, m_probeConnectionStateChangePerInput);
 					}
 				}
 			}
@@ -850,9 +850,9 @@ private int m_stepMagnitudeGainCalFileIndex = 512;
 					m_probeConnectionStateChangePerInput[index] = !(old == m_probeConnectedPerInput[index]);
 					if (m_probeConnectionStateChangePerInput[index])
 					{
-						if (de != null)
+						if (m_StatusReporter != null)
 						{
-							de.SetProbeConnectionsChange(m_probeConnectedPerInput, m_probeConnectionStateChangePerInput);
+							m_StatusReporter.SetProbeConnectionsChange(m_probeConnectedPerInput, m_probeConnectionStateChangePerInput);
 						}
 					}
 				}
@@ -1104,9 +1104,9 @@ private int m_stepMagnitudeGainCalFileIndex = 512;
 			// update non-null probes in hardware as required
 			if (connected)
 			{
-				if (de != null)
+				if (m_StatusReporter != null)
 				{
-					de.SetProbeConnectionsChange(m_probeConnectedPerInput, m_probeConnectionStateChangePerInput);
+					m_StatusReporter.SetProbeConnectionsChange(m_probeConnectedPerInput, m_probeConnectionStateChangePerInput);
 				}
 			}
 		}
@@ -1140,9 +1140,9 @@ private int m_stepMagnitudeGainCalFileIndex = 512;
 					change |= SetupProbeConnectionState(SRQstatus, QBarProbeResistorIdLatch, StatusBits.QBarProbeConnectionChange, 3);
 					if (change)
 					{
-						if (de != null)
+						if (m_StatusReporter != null)
 						{
-							de.SetProbeConnectionsChange(m_probeConnectedPerInput, m_probeConnectionStateChangePerInput);
+							m_StatusReporter.SetProbeConnectionsChange(m_probeConnectedPerInput, m_probeConnectionStateChangePerInput);
 						}
 					}
 

@@ -87,7 +87,7 @@ namespace HADS
             // load reads valid indices.
             m_alignDataLoaded = false;
             LoadDefaults();
-            de = global::StatusReporter.Instance;
+            m_StatusReporter = global::StatusReporter.Instance;
             m_CalCache = new Hashtable();
             m_CurrentWaveformID = "";
         }

@@ -40,7 +40,7 @@ namespace HADS
             // register.
             m_CRFSInterruptEnableLock = new Mutex(false, "CRFSInterruptEnableLock");
 
-            de = StatusReporter.Instance;
+            m_StatusReporter = StatusReporter.Instance;
             CRFSIntEnableAll.Bind(hwMgr);
             CRFSIntClearAll.Bind(hwMgr);
             CRFSIntStatusAll.Bind(hwMgr);
@@ -309,7 +309,7 @@ namespace HADS
                 if ((intRead & (1 << INT_ALC_LEVELED_BIT)) != 0)
                 {
                     // ALC in leveled state
-                    de.ClearCRFSourceALCUnlevelled();
+                    m_StatusReporter.ClearCRFSourceALCUnlevelled();
                 }
 
                 // Update Interrupt Enable to monitor Unleveled State
@@ -323,9 +323,9 @@ namespace HADS
                 if ((intRead & (1 << INT_ALC_UNLEVELED_BIT)) != 0)
                 {
                     // ALC Unleveled State
-                    if (de.GetSourceWaitingForTrigger() == false)
+                    if (m_StatusReporter.GetSourceWaitingForTrigger() == false)
                     {
-                        de.SetCRFSourceALCUnlevelled();
+                        m_StatusReporter.SetCRFSourceALCUnlevelled();
                     }
                 }
 
@@ -346,7 +346,7 @@ namespace HADS
                 if ((!synthPdOver) && (!synthPdUnder))
                 {
                     // Synth NOT OOL
-                    de.ClearCRFSourceFreqUnlock();
+                    m_StatusReporter.ClearCRFSourceFreqUnlock();
                 }
 
                 // Update Interrupt Enable to monitor OOL State
@@ -360,7 +360,7 @@ namespace HADS
                 if ((synthPdOver) || (synthPdUnder))
                 {
                     // Synth OOL
-                    de.SetCRFSourceFreqUnlock();
+                    m_StatusReporter.SetCRFSourceFreqUnlock();
                 }
 
                 // Update Interrupt Enable to monitor Locked State
@@ -389,11 +389,11 @@ namespace HADS
             // the flag either way.
             if (this.SourceApi.SourceApi.TxFpga.Error.DacOvld > 0)
             {
-                this.de.SetCRFSourceDACOverload();
+                this.m_StatusReporter.SetCRFSourceDACOverload();
             }
             else
             {
-                this.de.ClearCRFSourceDACOverload();
+                this.m_StatusReporter.ClearCRFSourceDACOverload();
             }
 
             this.SourceApi.SourceApi.ClearErrors(SourceError.DacSat);

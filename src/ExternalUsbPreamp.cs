@@ -277,7 +277,7 @@ namespace HADS
             m_PreampOverloadMonitor.AbortRequest = true;
 
             // Se limpia la sobrecarga del preamplificador
-            de.ClearExternalUsbPreampOverload();
+            m_StatusReporter.ClearExternalUsbPreampOverload();
         }
 
         public override void Bind(HardwareManager hwMgr) 
@@ -292,7 +292,7 @@ namespace HADS
             m_OverloadEventLatch.Bind(hwMgr);
             m_OverloadThresholdVoltageLatch.Bind(hwMgr);
 
-            de = StatusReporter.Instance;
+            m_StatusReporter = StatusReporter.Instance;
             m_UsbPreampThermometer =hwMgr.GetHardware("UsbPreampThermometer") as RemoteThermometer;
 
             m_CalDataEepromLatch.Bind(hwMgr);
@@ -492,12 +492,12 @@ namespace HADS
                 //Agregar USB preamp USB al contenedor
                 AddUSBInfo();
                 
-                de.SetUSBDeviceConnected();
+                m_StatusReporter.SetUSBDeviceConnected();
             }
             else
             {
                 RemoveUSBInfo();
-                de.ClearUSBDeviceConnected();
+                m_StatusReporter.ClearUSBDeviceConnected();
             }
         }
 
@@ -863,14 +863,14 @@ namespace HADS
                 if (Overloadvalue == 1 && Latesterr == 0)
                 {
                     m_ErrLedLatch.Set(1);
-                    de.SetExternalUsbPreampOverload();
+                    m_StatusReporter.SetExternalUsbPreampOverload();
                 }
                 else
                 {
                     //No hay sobrecarga.
                     //se apaga el led
                     //se limpia el estado de la sobrecarga del preamplificador
-                    de.ClearExternalUsbPreampOverload();
+                    m_StatusReporter.ClearExternalUsbPreampOverload();
                     m_ErrLedLatch.Set(0);
                 }
                 // The timer is only re-armed when a poll actually ran, so the interval counts from
@@ -888,14 +888,14 @@ namespace HADS
             if (arg == 1)
             {
                 m_ErrLedLatch.Set(1);
-                de.SetExternalUsbPreampOverload();
+                m_StatusReporter.SetExternalUsbPreampOverload();
             }
             else
             {
                 //No hay sobrecarga.
                 //se apaga el led
                 //se limpia el estado de la sobrecarga del preamplificador
-                de.ClearExternalUsbPreampOverload();
+                m_StatusReporter.ClearExternalUsbPreampOverload();
                 m_ErrLedLatch.Set(0);
             }
         }

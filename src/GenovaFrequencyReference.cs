@@ -370,7 +370,7 @@ namespace HADS
 			m_NeedPllGainCalc = true;
 			m_RefSyncPhaseEnable = false;
 
-			de = StatusReporter.Instance;
+			m_StatusReporter = StatusReporter.Instance;
 
 			m_ExtRefPulseCapable = false;
 			m_ExtRefPulseEnabled = true;
@@ -1189,7 +1189,7 @@ namespace HADS
 			uint dac = 0x0;
 			if (Ref10MHZTuneDacShadowLatch != null)
 				if ((Ref10MHZTuneDacShadowLatch.Bound) && Ref10MHZTuneDacShadowLatch.Get(ref dac))
-					de.SetTimebaseDacValue(dac);
+					m_StatusReporter.SetTimebaseDacValue(dac);
 
 			SetFrequencyRefCapabilities();
 			
@@ -1220,7 +1220,7 @@ namespace HADS
 		{
 			//Added new condition when IF freq has extref as reference. 
 			if ((m_TimebaseSource == TimebaseSource.ExternalReference) && (m_AdjustPhase == true)
-				&& (de.GetFreqRefLockStatus() == FrequencyReferenceLockStatus.Locked) && (m_T2ClockDistribution != null) && (m_FracN != null))
+				&& (m_StatusReporter.GetFreqRefLockStatus() == FrequencyReferenceLockStatus.Locked) && (m_T2ClockDistribution != null) && (m_FracN != null))
 			{
 				//program the 10MHz Fine Tune0 register in the T2 clock distribution chip
 				m_T2ClockDistribution.ClockDistribution10MHzOutPhaseOffset.Set((int)m_fineDelayAdjust);
@@ -1504,15 +1504,15 @@ namespace HADS
 				switch (m_TimebaseSource)
 				{
 					case TimebaseSource.InternalReference:
-						de.SetTimebaseState(FrequencyReferenceType.Internal10MHz);
+						m_StatusReporter.SetTimebaseState(FrequencyReferenceType.Internal10MHz);
 						break;
 
 					case TimebaseSource.ExternalReference:
-						de.SetTimebaseState(FrequencyReferenceType.ExternalRF);
+						m_StatusReporter.SetTimebaseState(FrequencyReferenceType.ExternalRF);
 						break;
 
 					case TimebaseSource.ExternalPulseReference:
-						de.SetTimebaseState(FrequencyReferenceType.ExternalPulse);
+						m_StatusReporter.SetTimebaseState(FrequencyReferenceType.ExternalPulse);
 						break;
 				}
 

@@ -458,9 +458,9 @@ namespace HADS
 			// reference seen now.
 			SetupInterruptRegister();
 
-            de.Set100MHzFreqRefLockStatus(FrequencyReferenceLockStatus.Unknown);
+            m_StatusReporter.Set100MHzFreqRefLockStatus(FrequencyReferenceLockStatus.Unknown);
 
-            de.SetFreqRefLockStatus(FrequencyReferenceLockStatus.Unlocked);
+            m_StatusReporter.SetFreqRefLockStatus(FrequencyReferenceLockStatus.Unlocked);
 
 			m_sync = false;
 
@@ -508,14 +508,14 @@ namespace HADS
 
             if (CurrentReference == DetectedRefSource.None)
             {
-                de.SetFreqRefSource(FrequencyReferenceType.InternalReference);
+                m_StatusReporter.SetFreqRefSource(FrequencyReferenceType.InternalReference);
                 // With no external reference present, only the arrival interrupt is armed. When
                 // one is present, only the loss interrupt is armed.
                 currentEnableMask |= ((uint)StatusBits.ExtRFRefDetected);
             }
             else if (CurrentReference == DetectedRefSource.ExternalRF)
             {
-                de.SetFreqRefSource(FrequencyReferenceType.ExternalRF);
+                m_StatusReporter.SetFreqRefSource(FrequencyReferenceType.ExternalRF);
                 currentEnableMask |= ((uint)StatusBits.ExtRFRefNotDetected);
             }
 
@@ -609,7 +609,7 @@ namespace HADS
                                 {
                                     // disable the interrupt now
                                     InterruptEnableMask = InterruptEnableMask & ~((uint)StatusBits.ExtRFRefNotDetected);
-                                    de.SetFreqRefSource(FrequencyReferenceType.InternalReference);
+                                    m_StatusReporter.SetFreqRefSource(FrequencyReferenceType.InternalReference);
                                     // reenable for the next time we detect external
                                     InterruptEnableMask = InterruptEnableMask | ((uint)StatusBits.ExtRFRefDetected);
                                 }
@@ -622,7 +622,7 @@ namespace HADS
                                 {
                                     // disable the interrupt now
                                     InterruptEnableMask = InterruptEnableMask & ((uint)DisableInterruptsEnum.ClearExtRFDetectedInterrupt);
-                                    de.SetFreqRefSource(FrequencyReferenceType.ExternalRF);
+                                    m_StatusReporter.SetFreqRefSource(FrequencyReferenceType.ExternalRF);
                                     // reenable for the next time we lose external
                                     InterruptEnableMask = InterruptEnableMask | ((uint)StatusBits.ExtRFRefNotDetected);
                                 }
@@ -691,7 +691,7 @@ namespace HADS
 							{
 								DisableExternalReferencePath = true;
 							}
-							de.SetTimebaseState(FrequencyReferenceType.InternalReference);
+							m_StatusReporter.SetTimebaseState(FrequencyReferenceType.InternalReference);
 
                             MaskOscillatorUnlocks = false;
 
@@ -708,7 +708,7 @@ namespace HADS
 							RefVcoPllLatch.Set(VCOPLLVALUE1);
 							RefVcoPllLatch.Set(VCOPLLVALUE2);
 							RefVcoPllLatch.Set(VCOPLLVALUE3);
-							de.SetTimebaseState(FrequencyReferenceType.ExternalReference);
+							m_StatusReporter.SetTimebaseState(FrequencyReferenceType.ExternalReference);
                             MaskOscillatorUnlocks = false;
 
                         }
@@ -1070,12 +1070,12 @@ namespace HADS
 				
             if (CurrentReference == DetectedRefSource.None)
             {
-                de.SetFreqRefSource(FrequencyReferenceType.InternalReference);
+                m_StatusReporter.SetFreqRefSource(FrequencyReferenceType.InternalReference);
                 currentEnableMask |= ((uint)StatusBits.ExtRFRefDetected);
             }
             else if (CurrentReference == DetectedRefSource.ExternalRF)
             {
-                de.SetFreqRefSource(FrequencyReferenceType.ExternalRF);
+                m_StatusReporter.SetFreqRefSource(FrequencyReferenceType.ExternalRF);
                 currentEnableMask |= ((uint)StatusBits.ExtRFRefNotDetected);
             }
 
@@ -1089,12 +1089,12 @@ namespace HADS
             // VCXO status
             if ((status & (uint) StatusBits.VCXOUnlocked) != 0)
             {
-                de.SetFreqRefLockStatus(FrequencyReferenceLockStatus.Locked);
+                m_StatusReporter.SetFreqRefLockStatus(FrequencyReferenceLockStatus.Locked);
                 currentEnableMask |= ((uint)StatusBits.VCXOLocked);
             }
             else if ((status & (uint)StatusBits.VCXOLocked) != 0)
             {
-                de.SetFreqRefLockStatus(FrequencyReferenceLockStatus.Unlocked);
+                m_StatusReporter.SetFreqRefLockStatus(FrequencyReferenceLockStatus.Unlocked);
                 currentEnableMask |= ((uint)StatusBits.VCXOUnlocked);
             }            
  
@@ -1186,7 +1186,7 @@ namespace HADS
                                     // reported, so the next enable does not fire again on this
                                     // same transition.
                                     InterruptClear = ((uint)StatusBits.ExtRefDetection);
-                                    de.SetFreqRefSource(FrequencyReferenceType.InternalReference);
+                                    m_StatusReporter.SetFreqRefSource(FrequencyReferenceType.InternalReference);
                                     // reenable for the next time we detect external
                                     InterruptEnableMask = InterruptEnableMask | ((uint)StatusBits.ExtRFRefDetected);
                                 }
@@ -1197,12 +1197,12 @@ namespace HADS
                                     // disable the interrupt now
                                     InterruptEnableMask = InterruptEnableMask & ((uint)DisableInterruptEnums.ClearExtRFDetectedInterrupt);
                                     InterruptClear = ((uint)StatusBits.ExtRefDetection);
-                                    de.SetFreqRefSource(FrequencyReferenceType.ExternalRF);
+                                    m_StatusReporter.SetFreqRefSource(FrequencyReferenceType.ExternalRF);
                                     // reenable for the next time we lose external
                                     InterruptEnableMask = InterruptEnableMask | ((uint)StatusBits.ExtRFRefNotDetected);
                                     // A newly detected external reference is also reported as
                                     // valid here, without waiting for the validity interrupt.
-                                    de.SetExtFreqRefValid(true);
+                                    m_StatusReporter.SetExtFreqRefValid(true);
                                 }
                                 break;
                             default:
@@ -1226,7 +1226,7 @@ namespace HADS
                         InterruptEnableMask = InterruptEnableMask & ((uint)DisableInterruptEnums.ClearExtFreqRefValidStatus);
                         InterruptClear = ((uint)StatusBits.ExtFreqRefValidStatus);
                         InterruptEnableMask = InterruptEnableMask | ((uint)StatusBits.ExtFreqRefNotValid);
-                        de.SetExtFreqRefValid(true);
+                        m_StatusReporter.SetExtFreqRefValid(true);
                     }
                     else if (0 != (((uint)StatusBits.ExtFreqRefNotValid) & SRQstatus))
                     {
@@ -1234,7 +1234,7 @@ namespace HADS
                         InterruptEnableMask = InterruptEnableMask & ((uint)DisableInterruptEnums.ClearExtFreqRefValidStatus);
                         InterruptClear = ((uint)StatusBits.ExtFreqRefValidStatus);
                         InterruptEnableMask = InterruptEnableMask | ((uint)StatusBits.ExtFreqRefValid);
-                        de.SetExtFreqRefValid(false);
+                        m_StatusReporter.SetExtFreqRefValid(false);
                     }
                     else
                     {
@@ -1300,14 +1300,14 @@ namespace HADS
                 // re-enable the other interrupt
                 InterruptEnableMask = InterruptEnableMask | ((uint)StatusBits.VCXOLocked);
 
-                de.SetFreqRefLockStatus(FrequencyReferenceLockStatus.Locked);
+                m_StatusReporter.SetFreqRefLockStatus(FrequencyReferenceLockStatus.Locked);
             }
             else
             {
                 // re-enable the other interrupt
                 InterruptEnableMask = InterruptEnableMask | ((uint)StatusBits.VCXOUnlocked);
                 
-                de.SetFreqRefLockStatus(FrequencyReferenceLockStatus.Unlocked);
+                m_StatusReporter.SetFreqRefLockStatus(FrequencyReferenceLockStatus.Unlocked);
             }
     
         }
@@ -1367,7 +1367,7 @@ namespace HADS
 						RefVcoPllLatch.Set(VCOPLLVALUE1);
 						RefVcoPllLatch.Set(VCOPLLVALUE2);
 						RefVcoPllLatch.Set(VCOPLLVALUE3);
-						de.SetTimebaseState(FrequencyReferenceType.InternalReference);
+						m_StatusReporter.SetTimebaseState(FrequencyReferenceType.InternalReference);
 						MaskOscillatorUnlocks=false;
 						// Waits ExternalReferenceSwitchingSettlingTime after every switch, so the
 						// caller returns only once the new reference has had time to settle.
@@ -1388,7 +1388,7 @@ namespace HADS
 						// Resets the tracked reference so that the first ResetVCO call after this
 						// switch is compared against None.
 						m_ExtReference = DetectedRefSource.None;
-						de.SetTimebaseState(FrequencyReferenceType.ExternalReference);
+						m_StatusReporter.SetTimebaseState(FrequencyReferenceType.ExternalReference);
 						MaskOscillatorUnlocks=false;
 						SystemTimer.Tarry(ExternalReferenceSwitchingSettlingTime);
 						break;

@@ -285,13 +285,13 @@ namespace HADS
             // edge.
             if ((CurrentReference == DetectedRefSource.None)) //Extref not detected
             {
-                de.SetFreqRefSource(FrequencyReferenceType.Internal);
+                m_StatusReporter.SetFreqRefSource(FrequencyReferenceType.Internal);
                 maskdata |= (uint)(StatusBits.ExtRFRefDetected);
 
             }
             else if (CurrentReference == DetectedRefSource.ExternalRF)
             {
-                de.SetFreqRefSource(FrequencyReferenceType.ExternalRF);
+                m_StatusReporter.SetFreqRefSource(FrequencyReferenceType.ExternalRF);
                 maskdata |= (uint)(StatusBits.ExtRFRefNotDetected);
             }
 
@@ -305,11 +305,11 @@ namespace HADS
             // unlocked.
             if ((status & (uint)StatusBits.RefUnlockedStatus) != 0)
             {
-                de.SetFreqRefLockStatus(FrequencyReferenceLockStatus.Unlocked);
+                m_StatusReporter.SetFreqRefLockStatus(FrequencyReferenceLockStatus.Unlocked);
             }
             else
             {
-                de.SetFreqRefLockStatus(FrequencyReferenceLockStatus.Locked);
+                m_StatusReporter.SetFreqRefLockStatus(FrequencyReferenceLockStatus.Locked);
             }
 
 
@@ -317,23 +317,23 @@ namespace HADS
             // next change of lock state raises an SRQ.
             if ((status & (uint)StatusBits.VCXOUnlocked) != 0)
             {
-                de.Set100MHzFreqRefLockStatus(FrequencyReferenceLockStatus.Vcxo100MHzUnlocked);
+                m_StatusReporter.Set100MHzFreqRefLockStatus(FrequencyReferenceLockStatus.Vcxo100MHzUnlocked);
                 maskdata |= (uint)StatusBits.VCXOLocked;
             }
             else if ((status & (uint)StatusBits.VCXOLocked) != 0)
             {
-                de.Set100MHzFreqRefLockStatus(FrequencyReferenceLockStatus.Vcxo100MHzLocked);
+                m_StatusReporter.Set100MHzFreqRefLockStatus(FrequencyReferenceLockStatus.Vcxo100MHzLocked);
                 maskdata |= (uint)StatusBits.VCXOUnlocked;
             }
 
             if ((status & (uint)StatusBits.SecondLOUnlocked) != 0)
             {
-                de.Set4800MHzSecondLOLockStatus(FrequencyReferenceLockStatus.SecondLOUnlocked);
+                m_StatusReporter.Set4800MHzSecondLOLockStatus(FrequencyReferenceLockStatus.SecondLOUnlocked);
                 maskdata |= (uint)StatusBits.SecondLOLocked;
             }
             else if ((status & (uint)StatusBits.SecondLOLocked) != 0)
             {
-                de.Set4800MHzSecondLOLockStatus(FrequencyReferenceLockStatus.SecondLOLocked);
+                m_StatusReporter.Set4800MHzSecondLOLockStatus(FrequencyReferenceLockStatus.SecondLOLocked);
                 maskdata |= (uint)StatusBits.SecondLOUnlocked;
             }
 
@@ -379,7 +379,7 @@ namespace HADS
                                     //Change the Interrupt Enable Latch (1)
                                     InterruptEnableMask = InterruptEnableMask & (uint)DisableInterruptEnums.ClearExtRFDetectedInterrupt;
 
-                                    de.SetFreqRefSource(FrequencyReferenceType.Internal);
+                                    m_StatusReporter.SetFreqRefSource(FrequencyReferenceType.Internal);
 
                                     // & binds tighter than |, so only ExtRFRefDetected is ORed in:
                                     // the handler now waits for the reference to return.
@@ -395,7 +395,7 @@ namespace HADS
                                     //Change the Interrupt Enable Latch (1)
                                     InterruptEnableMask = InterruptEnableMask & (uint)DisableInterruptEnums.ClearExtRFDetectedInterrupt;   
 
-                                    de.SetFreqRefSource(FrequencyReferenceType.ExternalRF);
+                                    m_StatusReporter.SetFreqRefSource(FrequencyReferenceType.ExternalRF);
 
                                     // Once the RF reference is found, only its loss is armed,
                                     // mirroring the none case.
@@ -422,33 +422,33 @@ namespace HADS
 
                         if ((SRQstatus & (uint)StatusBits.VCXOUnlocked) != 0) //vcxo unlocked
                         {
-                            de.Set100MHzFreqRefLockStatus(FrequencyReferenceLockStatus.Vcxo100MHzUnlocked);
+                            m_StatusReporter.Set100MHzFreqRefLockStatus(FrequencyReferenceLockStatus.Vcxo100MHzUnlocked);
                             InterruptEnableMask = InterruptEnableMask & (uint)DisableInterruptEnums.ClearVCXOInterrupt;
                             InterruptEnableMask = InterruptEnableMask | ((uint)StatusBits.VCXOLocked & (uint)StatusBits.LockStatus);     //Change the Interrupt En Register
                         }
 
                         if ((SRQstatus & (uint)StatusBits.SecondLOUnlocked) != 0) //2.4/4.8 local osc unlocked
                         {
-                            de.Set4800MHzSecondLOLockStatus(FrequencyReferenceLockStatus.SecondLOUnlocked);
+                            m_StatusReporter.Set4800MHzSecondLOLockStatus(FrequencyReferenceLockStatus.SecondLOUnlocked);
                             InterruptEnableMask = InterruptEnableMask & (uint)DisableInterruptEnums.ClearSecondLOInterrupt;
                             InterruptEnableMask = InterruptEnableMask | ((uint)StatusBits.SecondLOLocked & (uint)StatusBits.LockStatus);     //Change the Interrupt En Register
                         }
 
-                        de.SetFreqRefLockStatus(FrequencyReferenceLockStatus.Unlocked);
+                        m_StatusReporter.SetFreqRefLockStatus(FrequencyReferenceLockStatus.Unlocked);
 
                     }
                     else
                     {
                         if ((SRQstatus & (uint)StatusBits.VCXOLocked) != 0) //vcxo locked
                         {
-                            de.Set100MHzFreqRefLockStatus(FrequencyReferenceLockStatus.Vcxo100MHzLocked);
+                            m_StatusReporter.Set100MHzFreqRefLockStatus(FrequencyReferenceLockStatus.Vcxo100MHzLocked);
                             InterruptEnableMask = InterruptEnableMask & (uint)DisableInterruptEnums.ClearVCXOInterrupt;
                             InterruptEnableMask = InterruptEnableMask | ((uint)StatusBits.VCXOUnlocked & (uint)StatusBits.LockStatus);     //Change the Interrupt En Register
                         }
 
                         if ((SRQstatus & (uint)StatusBits.SecondLOLocked) != 0) //2.4/4.8 local osc locked
                         {
-                            de.Set4800MHzSecondLOLockStatus(FrequencyReferenceLockStatus.SecondLOLocked);
+                            m_StatusReporter.Set4800MHzSecondLOLockStatus(FrequencyReferenceLockStatus.SecondLOLocked);
                             InterruptEnableMask = InterruptEnableMask & (uint)DisableInterruptEnums.ClearSecondLOInterrupt;   //Change the Interrupt Enable Latch (1)
                             InterruptEnableMask = InterruptEnableMask | ((uint)StatusBits.SecondLOUnlocked & (uint)StatusBits.LockStatus);     //Change the Interrupt En Register
                         }
@@ -462,11 +462,11 @@ namespace HADS
                         // locked, e.g. a VCXO lock with the LO still unlocked reports Unlocked.
                         if (((InterruptRegister & (uint)StatusBits.SecondLOLocked) != 0) && ((InterruptRegister & (uint)StatusBits.VCXOLocked) != 0))
                         {
-                            de.SetFreqRefLockStatus(FrequencyReferenceLockStatus.Locked);
+                            m_StatusReporter.SetFreqRefLockStatus(FrequencyReferenceLockStatus.Locked);
                         }
                         else
                         {
-                            de.SetFreqRefLockStatus(FrequencyReferenceLockStatus.Unlocked);
+                            m_StatusReporter.SetFreqRefLockStatus(FrequencyReferenceLockStatus.Unlocked);
                         }
 
                     }

@@ -470,7 +470,7 @@ namespace HADS
                 // Setup interrupt register for VCXO reference lock okay
                 iEnableMask |= (uint)GenovaFrequencyReference.InterruptEnums.VCXOLockOKIntEnable;
                 // Report Hardware Event
-                de.Set100MHzFreqRefLockStatus(FrequencyReferenceLockStatus.Ref100MHzUnlocked);
+                m_StatusReporter.Set100MHzFreqRefLockStatus(FrequencyReferenceLockStatus.Ref100MHzUnlocked);
                 m_VCXOLockStatus = false;
             }
             else
@@ -478,7 +478,7 @@ namespace HADS
                 // Setup interrupt register for VCXO reference unlock
                 iEnableMask |= (uint)GenovaFrequencyReference.InterruptEnums.VCXOLockedIntEnable;
                 // Report Hardware Event
-                de.Set100MHzFreqRefLockStatus(FrequencyReferenceLockStatus.Ref100MHzLocked);
+                m_StatusReporter.Set100MHzFreqRefLockStatus(FrequencyReferenceLockStatus.Ref100MHzLocked);
                 m_VCXOLockStatus = true;
             }
 
@@ -489,7 +489,7 @@ namespace HADS
                 // Setup interrupt register for external RF reference detected
                 iEnableMask |= (uint)GenovaFrequencyReference.InterruptEnums.ExternalRFReferenceNoLongerDetectedIntEnable;
                 // Report Hardware Event
-                de.SetFreqRefSource(FrequencyReferenceType.ExternalRF);
+                m_StatusReporter.SetFreqRefSource(FrequencyReferenceType.ExternalRF);
                 CurrentReference = DetectedRefSource.ExternalRF;
             }
             else if ((realtimeStatus & (uint)RealTimeStatus.RealTimeExtPPSRefDetectedStatus) != 0)
@@ -498,7 +498,7 @@ namespace HADS
                 // enable external PPS reference lost and timebase DAC updated
                 iEnableMask |= (uint)GenovaFrequencyReference.InterruptEnums.ExternalPPSReferenceNoLongerDetectedIntEnable | (uint)GenovaFrequencyReference.InterruptEnums.InternalREFTimebaseDACUpdated;
                 // Report Hardware Event
-                de.SetFreqRefSource(FrequencyReferenceType.ExternalPPS);
+                m_StatusReporter.SetFreqRefSource(FrequencyReferenceType.ExternalPPS);
                 this.CurrentReference = DetectedRefSource.ExternalPPS;
             }
             else
@@ -508,7 +508,7 @@ namespace HADS
                 // Enable RF and PPS reference detected
                 iEnableMask |= (uint)GenovaFrequencyReference.InterruptEnums.ExternalRFReferenceDetectedIntEnable | (uint)GenovaFrequencyReference.InterruptEnums.ExternalPPSReferenceDetectedEnable;
                 // Report Hardware Event
-                de.SetFreqRefSource(FrequencyReferenceType.UnknownType);
+                m_StatusReporter.SetFreqRefSource(FrequencyReferenceType.UnknownType);
                 this.CurrentReference = DetectedRefSource.None;
             }
 
@@ -521,14 +521,14 @@ namespace HADS
                 // Enable external reference frequency "matches" my expectation 
                 iEnableMask |= (uint)GenovaFrequencyReference.InterruptEnums.ExternalFreqRefValidEnable;
                 // Report Hardware Event
-                de.SetExtFreqRefValid(true);
+                m_StatusReporter.SetExtFreqRefValid(true);
                 ExternalFrequencyValid = true;
             }
             else
             {
                 iEnableMask |= (uint)GenovaFrequencyReference.InterruptEnums.ExternalFreqRefNotValidEnable;
                 // Report Hardware Event
-                de.SetExtFreqRefValid(false);
+                m_StatusReporter.SetExtFreqRefValid(false);
                 ExternalFrequencyValid = false;
             }
 
@@ -541,7 +541,7 @@ namespace HADS
                 // Setup interrupt register for RF2 lock okay
                 iEnableMask |= (uint)GenovaFrequencyReference.InterruptEnums.SecondLOLockOKIntEnable;
                 // Report Hardware Event
-                de.Set4800MHzSecondLOLockStatus(FrequencyReferenceLockStatus.SecondLOUnlocked);
+                m_StatusReporter.Set4800MHzSecondLOLockStatus(FrequencyReferenceLockStatus.SecondLOUnlocked);
                 m_SecondLOLockStatus = false;
             }
             else
@@ -549,16 +549,16 @@ namespace HADS
                 // Setup interrupt register for RF2 unlocked
                 iEnableMask |= (uint)GenovaFrequencyReference.InterruptEnums.SecondLOUnlockedIntEnable;
                 // Report Hardware Event
-                de.Set4800MHzSecondLOLockStatus(FrequencyReferenceLockStatus.SecondLOLocked);
+                m_StatusReporter.Set4800MHzSecondLOLockStatus(FrequencyReferenceLockStatus.SecondLOLocked);
                 m_SecondLOLockStatus = true;
             }
 
             // Recomputed from the two flags just refreshed from hardware, so the lock state
             // reported at setup matches the snapshot.
             if (m_SecondLOLockStatus && m_VCXOLockStatus)
-                de.SetFreqRefLockStatus(FrequencyReferenceLockStatus.Locked);
+                m_StatusReporter.SetFreqRefLockStatus(FrequencyReferenceLockStatus.Locked);
             else
-                de.SetFreqRefLockStatus(FrequencyReferenceLockStatus.Unlocked);
+                m_StatusReporter.SetFreqRefLockStatus(FrequencyReferenceLockStatus.Unlocked);
 
             // Establish completed register
             InterruptEnableMask = iEnableMask;
@@ -683,7 +683,7 @@ namespace HADS
                         (uint)GenovaFrequencyReference.InterruptEnums.ExternalRFReferenceDetectedIntEnable |
                         (uint)GenovaFrequencyReference.InterruptEnums.ExternalPPSReferenceDetectedEnable;
                     // Report Hardware Event
-                    de.SetFreqRefSource(FrequencyReferenceType.UnknownType);
+                    m_StatusReporter.SetFreqRefSource(FrequencyReferenceType.UnknownType);
                     CurrentReference = DetectedRefSource.None;
                 }
                 else if ((SRQstatus & StatusBits.ExtRFRefDetected) != 0)
@@ -698,7 +698,7 @@ namespace HADS
                         (uint)GenovaFrequencyReference.InterruptEnums.ExternalRFReferenceNoLongerDetectedIntEnable |
                         (uint)GenovaFrequencyReference.InterruptEnums.ExternalPPSReferenceDetectedEnable;
                     // Report Hardware Event
-                    de.SetFreqRefSource(FrequencyReferenceType.ExternalRF);
+                    m_StatusReporter.SetFreqRefSource(FrequencyReferenceType.ExternalRF);
                     CurrentReference = DetectedRefSource.ExternalRF;
                 }
                 // Deal with PPS reference path
@@ -716,7 +716,7 @@ namespace HADS
                         (uint)GenovaFrequencyReference.InterruptEnums.ExternalRFReferenceDetectedIntEnable) &
                         0x7FFFFFFF;
                     // Report Hardware Event
-                    de.SetFreqRefSource(FrequencyReferenceType.UnknownType);
+                    m_StatusReporter.SetFreqRefSource(FrequencyReferenceType.UnknownType);
                     // CurrentReference has to be set to None before PulseRefLost() runs, so the
                     // pulse-reference reset starts from a state with no reference.
                     CurrentReference = DetectedRefSource.None;
@@ -738,7 +738,7 @@ namespace HADS
                     (uint)GenovaFrequencyReference.InterruptEnums.ExternalRFReferenceDetectedIntEnable |
                     (uint)GenovaFrequencyReference.InterruptEnums.InternalREFTimebaseDACUpdated;
                     // Report Hardware Event
-                    de.SetFreqRefSource(FrequencyReferenceType.ExternalPPS);
+                    m_StatusReporter.SetFreqRefSource(FrequencyReferenceType.ExternalPPS);
                     CurrentReference = DetectedRefSource.ExternalPPS;
                     // The state machine is only started after the mask and the clear register have
                     // been written, so its own register activity cannot race with these interrupt
@@ -761,7 +761,7 @@ namespace HADS
                     InterruptClear = (uint)GenovaFrequencyReference.InterruptEnums.VCXOLockOKIntEnable | (uint)GenovaFrequencyReference.InterruptEnums.VCXOLockedIntEnable;
                     InterruptEnableMask = InterruptEnableMask | (uint)GenovaFrequencyReference.InterruptEnums.VCXOLockOKIntEnable;
                     // Report Hardware Event
-                    de.Set100MHzFreqRefLockStatus(FrequencyReferenceLockStatus.Ref100MHzUnlocked);
+                    m_StatusReporter.Set100MHzFreqRefLockStatus(FrequencyReferenceLockStatus.Ref100MHzUnlocked);
                     m_VCXOLockStatus = false;
                 }
                 else if ((SRQstatus & StatusBits.VCXOLocked) != 0)
@@ -771,7 +771,7 @@ namespace HADS
                     InterruptClear = (uint)GenovaFrequencyReference.InterruptEnums.VCXOLockOKIntEnable | (uint)GenovaFrequencyReference.InterruptEnums.VCXOLockedIntEnable;
                     InterruptEnableMask = InterruptEnableMask | (uint)GenovaFrequencyReference.InterruptEnums.VCXOLockedIntEnable;
                     // Report Hardware Event
-                    de.Set100MHzFreqRefLockStatus(FrequencyReferenceLockStatus.Ref100MHzLocked);
+                    m_StatusReporter.Set100MHzFreqRefLockStatus(FrequencyReferenceLockStatus.Ref100MHzLocked);
                     m_VCXOLockStatus = true;
                 }
                 else if ((SRQstatus & StatusBits.SecondLOUnlocked) != 0)
@@ -781,7 +781,7 @@ namespace HADS
                     InterruptClear = (uint)GenovaFrequencyReference.InterruptEnums.SecondLOLockOKIntEnable | (uint)GenovaFrequencyReference.InterruptEnums.SecondLOUnlockedIntEnable;
                     InterruptEnableMask = InterruptEnableMask | (uint)GenovaFrequencyReference.InterruptEnums.SecondLOLockOKIntEnable;
                     // Report Hardware Event
-                    de.Set4800MHzSecondLOLockStatus(FrequencyReferenceLockStatus.SecondLOUnlocked);
+                    m_StatusReporter.Set4800MHzSecondLOLockStatus(FrequencyReferenceLockStatus.SecondLOUnlocked);
                     m_SecondLOLockStatus = false;
                 }
                 else if ((SRQstatus & StatusBits.SecondLOLocked) != 0)
@@ -791,7 +791,7 @@ namespace HADS
                     InterruptClear = (uint)GenovaFrequencyReference.InterruptEnums.SecondLOLockOKIntEnable | (uint)GenovaFrequencyReference.InterruptEnums.SecondLOUnlockedIntEnable;
                     InterruptEnableMask = InterruptEnableMask | (uint)GenovaFrequencyReference.InterruptEnums.SecondLOUnlockedIntEnable;
                     // Report Hardware Event
-                    de.Set4800MHzSecondLOLockStatus(FrequencyReferenceLockStatus.SecondLOLocked);
+                    m_StatusReporter.Set4800MHzSecondLOLockStatus(FrequencyReferenceLockStatus.SecondLOLocked);
                     m_SecondLOLockStatus = true;
                 }
 
@@ -799,9 +799,9 @@ namespace HADS
                 // The flags default to true, so this reads as locked until either one is seen
                 // unlocked.
                 if (m_SecondLOLockStatus && m_VCXOLockStatus)
-                    de.SetFreqRefLockStatus(FrequencyReferenceLockStatus.Locked);
+                    m_StatusReporter.SetFreqRefLockStatus(FrequencyReferenceLockStatus.Locked);
                 else
-                    de.SetFreqRefLockStatus(FrequencyReferenceLockStatus.Unlocked);
+                    m_StatusReporter.SetFreqRefLockStatus(FrequencyReferenceLockStatus.Unlocked);
             }
 
             //
@@ -817,7 +817,7 @@ namespace HADS
                     InterruptClear = (uint)GenovaFrequencyReference.InterruptEnums.ExternalFreqRefValidEnable | (uint)GenovaFrequencyReference.InterruptEnums.ExternalFreqRefNotValidEnable;
                     InterruptEnableMask = InterruptEnableMask | (uint)GenovaFrequencyReference.InterruptEnums.ExternalFreqRefNotValidEnable;
                     // Report Hardware Event
-                    de.SetExtFreqRefValid(false);
+                    m_StatusReporter.SetExtFreqRefValid(false);
                     ExternalFrequencyValid = false;
                 }
                 else if ((SRQstatus & StatusBits.ExtFreqRefValid) != 0)
@@ -826,7 +826,7 @@ namespace HADS
                     InterruptClear = (uint)GenovaFrequencyReference.InterruptEnums.ExternalFreqRefValidEnable | (uint)GenovaFrequencyReference.InterruptEnums.ExternalFreqRefNotValidEnable;
                     InterruptEnableMask = InterruptEnableMask | (uint)GenovaFrequencyReference.InterruptEnums.ExternalFreqRefValidEnable;
                     // Report Hardware Event
-                    de.SetExtFreqRefValid(true);
+                    m_StatusReporter.SetExtFreqRefValid(true);
                     this.ExternalFrequencyValid = true;
                 }
             }
@@ -856,7 +856,7 @@ namespace HADS
                 InterruptEnableMask = InterruptEnableMask | (uint)InterruptEnums.InternalREFTimebaseDACUpdated;
 
                 m_InternalTimebaseDacValue = vCPLLdacValue;
-                de.SetTimebaseDacValue(vCPLLdacValue);
+                m_StatusReporter.SetTimebaseDacValue(vCPLLdacValue);
             }
 
             else

@@ -1003,20 +1003,20 @@ namespace HADS
             if ((Status & (UInt32)RealTimeStatus.RealTimeVCXOUnlockStatus) != 0)                      // 100MHz VCXO unlock interrupt
             {
                 InterruptEnable |= (UInt32)StatusBits.VCXOLocked;
-                de.Set100MHzFreqRefLockStatus(FrequencyReferenceLockStatus.Ref100MHzFailedToLock);
+                m_StatusReporter.Set100MHzFreqRefLockStatus(FrequencyReferenceLockStatus.Ref100MHzFailedToLock);
                 m_VCXOLockStatus = false;
             }
             else
             {
                 InterruptEnable |= (UInt32)StatusBits.VCXOUnlocked;
-                de.Set100MHzFreqRefLockStatus(FrequencyReferenceLockStatus.Ref100MHzLock);
+                m_StatusReporter.Set100MHzFreqRefLockStatus(FrequencyReferenceLockStatus.Ref100MHzLock);
                 m_VCXOLockStatus = true;
             }
             //============External RF REF Detection===============================
             if ((Status & (UInt32)RealTimeStatus.RealTimeExtRFRefDetectedStatus) != 0) // ExtRF Detected
             {
                 InterruptEnable |= (UInt32)StatusBits.ExtRFRefNotDetected;
-                de.SetFreqRefSource(FrequencyReferenceType.ExternalRF);
+                m_StatusReporter.SetFreqRefSource(FrequencyReferenceType.ExternalRF);
                 CurrentReference = DetectedRefSource.ExternalRF;
             }
             //===============================================================
@@ -1024,7 +1024,7 @@ namespace HADS
             else if ((Status & (UInt32)RealTimeStatus.RealTimeExtPPSRefDetectedStatus) != 0) // ExtPPS Detected
             {
                 InterruptEnable |= (UInt32)StatusBits.ExtPPSRefNotDetected | (UInt32)StatusBits.TimebaseDACUpdatedInterrupt;
-                de.SetFreqRefSource(FrequencyReferenceType.ExternalPulse);
+                m_StatusReporter.SetFreqRefSource(FrequencyReferenceType.ExternalPulse);
                 CurrentReference = DetectedRefSource.ExternalPPS;
             }
             //==============================================================
@@ -1032,20 +1032,20 @@ namespace HADS
             {
                 // With nothing detected, both RF and PPS arrival are armed.
                 InterruptEnable |= (UInt32)StatusBits.ExtRFRefDetected | (UInt32)StatusBits.ExtPPSRefDetected;
-                de.SetFreqRefSource(FrequencyReferenceType.Internal);
+                m_StatusReporter.SetFreqRefSource(FrequencyReferenceType.Internal);
                 CurrentReference = DetectedRefSource.None;
             }
             //=====ExtFreqRefValid bit is only valid when ExtRF is detected=========
             if ((Status & (UInt32)RealTimeStatus.RealTimeExtRefFreqValidStatus) != 0)
             {
                 InterruptEnable |= (UInt32)StatusBits.ExtFreqRefNotValid;
-                de.SetExtFreqRefValid(true);
+                m_StatusReporter.SetExtFreqRefValid(true);
                 ExternalFrequencyValid = true;
             }
             else
             {
                 InterruptEnable |= (UInt32)StatusBits.ExtFreqRefValid;
-                de.SetExtFreqRefValid(false);
+                m_StatusReporter.SetExtFreqRefValid(false);
                 ExternalFrequencyValid = false;
             }
             InterruptEnableMask = InterruptEnable;
@@ -1102,23 +1102,23 @@ namespace HADS
             if ((Status & (UInt32)RealTimeStatus_DaughterBoard.RealTimeSecondLOUnlockStatus) != 0)   //  SecondLO unlock interrupt
             {
                 InterruptEnable |= (UInt32)StatusBits_DaughterBoard.SecondLOLocked;
-                de.Set4800MHzSecondLOLockStatus(FrequencyReferenceLockStatus.SecondLOFailedToLock);
+                m_StatusReporter.Set4800MHzSecondLOLockStatus(FrequencyReferenceLockStatus.SecondLOFailedToLock);
                 m_SecondLOLockStatus = false;
             }
             else
             {
                 InterruptEnable |= (UInt32)StatusBits_DaughterBoard.SecondLOUnlocked;
-                de.Set4800MHzSecondLOLockStatus(FrequencyReferenceLockStatus.SecondLOLock);
+                m_StatusReporter.Set4800MHzSecondLOLockStatus(FrequencyReferenceLockStatus.SecondLOLock);
                 m_SecondLOLockStatus = true;
             }
             // Overall lock requires both the 100 MHz VCXO and the second LO.
             if (m_SecondLOLockStatus && m_VCXOLockStatus)
             {
-                de.SetFreqRefLockStatus(FrequencyReferenceLockStatus.Lock);
+                m_StatusReporter.SetFreqRefLockStatus(FrequencyReferenceLockStatus.Lock);
             }
             else
             {
-                de.SetFreqRefLockStatus(FrequencyReferenceLockStatus.FailedToLock);
+                m_StatusReporter.SetFreqRefLockStatus(FrequencyReferenceLockStatus.FailedToLock);
             }
             DaughterBoardInterruptEnableMask = InterruptEnable;
         }
@@ -1216,15 +1216,15 @@ namespace HADS
                 EnableInterrupts();
                 if (m_TimebaseSource == GenovaFrequencyReference.TimebaseSource.InternalReference)
                 {
-                    de.SetTimebaseState(FrequencyReferenceType.Internal);
+                    m_StatusReporter.SetTimebaseState(FrequencyReferenceType.Internal);
                 }
                 else if (m_TimebaseSource == GenovaFrequencyReference.TimebaseSource.ExternalReference)
                 {
-                    de.SetTimebaseState(FrequencyReferenceType.ExternalRF);
+                    m_StatusReporter.SetTimebaseState(FrequencyReferenceType.ExternalRF);
                 }
                 else if (m_TimebaseSource == GenovaFrequencyReference.TimebaseSource.ExternalPulseReference)
                 {
-                    de.SetTimebaseState(FrequencyReferenceType.ExternalPulse);
+                    m_StatusReporter.SetTimebaseState(FrequencyReferenceType.ExternalPulse);
                 }
                 // Cleared last so that the gain-recalculation request survives until the full
                 // relock has completed.
@@ -1271,7 +1271,7 @@ namespace HADS
                     InterruptEnableMask &= (UInt32)DisableInterruptEnums.ClearExtRFDetectedInterrupt;
                     InterruptClear = (UInt32)StatusBits.ExtRFRefDetected + (UInt32)StatusBits.ExtRFRefNotDetected;
                     InterruptEnableMask |= (UInt32)StatusBits.ExtRFRefDetected;
-                    de.SetFreqRefSource(FrequencyReferenceType.Internal);
+                    m_StatusReporter.SetFreqRefSource(FrequencyReferenceType.Internal);
                     CurrentReference = DetectedRefSource.None;
                 }
                 else if ((SRQstatus & (UInt32)StatusBits.ExtRFRefDetected) != 0)
@@ -1279,7 +1279,7 @@ namespace HADS
                     InterruptEnableMask &= (UInt32)DisableInterruptEnums.ClearExtRFDetectedInterrupt;
                     InterruptClear = (UInt32)StatusBits.ExtRFRefDetected + (UInt32)StatusBits.ExtRFRefNotDetected;
                     InterruptEnableMask |= (UInt32)StatusBits.ExtRFRefNotDetected;
-                    de.SetFreqRefSource(FrequencyReferenceType.ExternalRF);
+                    m_StatusReporter.SetFreqRefSource(FrequencyReferenceType.ExternalRF);
                     CurrentReference = DetectedRefSource.ExternalRF;
                 }
                 else if ((SRQstatus & (UInt32)StatusBits.ExtPPSRefNotDetected) != 0)
@@ -1287,7 +1287,7 @@ namespace HADS
                     InterruptEnableMask &= (UInt32)DisableInterruptEnums.ClearExtPPSDetectedInterrupt;
                     InterruptClear = (UInt32)StatusBits.ExtPPSRefDetected + (UInt32)StatusBits.ExtPPSRefNotDetected;
                     InterruptEnableMask |= (UInt32)StatusBits.ExtPPSRefDetected;
-                    de.SetFreqRefSource(FrequencyReferenceType.Internal);
+                    m_StatusReporter.SetFreqRefSource(FrequencyReferenceType.Internal);
                     CurrentReference = DetectedRefSource.None;
                     // Loss of PPS must also stop the pulse state machine.
                     PulseRefLost();
@@ -1299,7 +1299,7 @@ namespace HADS
                     // While PPS is the reference, the timebase DAC update interrupt is armed too,
                     // so DAC changes made by the pulse state machine are reported.
                     InterruptEnableMask |= (UInt32)StatusBits.ExtPPSRefNotDetected | (UInt32)StatusBits.TimebaseDACUpdatedInterrupt;
-                    de.SetFreqRefSource(FrequencyReferenceType.ExternalPulse);
+                    m_StatusReporter.SetFreqRefSource(FrequencyReferenceType.ExternalPulse);
                     CurrentReference = DetectedRefSource.ExternalPPS;
                     // The state machine runs only if pulse reference was requested. Detection
                     // alone does not switch the timebase.
@@ -1315,7 +1315,7 @@ namespace HADS
                     InterruptEnableMask &= (UInt32)DisableInterruptEnums.ClearVCXOInterrupt;
                     InterruptClear = (UInt32)StatusBits.VCXOUnlocked + (UInt32)StatusBits.VCXOLocked;
                     InterruptEnableMask |= (UInt32)StatusBits.VCXOLocked;
-                    de.Set100MHzFreqRefLockStatus(FrequencyReferenceLockStatus.Ref100MHzFailedToLock);
+                    m_StatusReporter.Set100MHzFreqRefLockStatus(FrequencyReferenceLockStatus.Ref100MHzFailedToLock);
                     m_VCXOLockStatus = false;
                 }
                 else if ((SRQstatus & (UInt32)StatusBits.VCXOLocked) != 0)
@@ -1323,16 +1323,16 @@ namespace HADS
                     InterruptEnableMask &= (UInt32)DisableInterruptEnums.ClearVCXOInterrupt;
                     InterruptClear = (UInt32)StatusBits.VCXOUnlocked + (UInt32)StatusBits.VCXOLocked;
                     InterruptEnableMask |= (UInt32)StatusBits.VCXOUnlocked;
-                    de.Set100MHzFreqRefLockStatus(FrequencyReferenceLockStatus.Ref100MHzLock);
+                    m_StatusReporter.Set100MHzFreqRefLockStatus(FrequencyReferenceLockStatus.Ref100MHzLock);
                     m_VCXOLockStatus = true;
                 }
                 if (m_SecondLOLockStatus && m_VCXOLockStatus)
                 {
-                    de.SetFreqRefLockStatus(FrequencyReferenceLockStatus.Lock);
+                    m_StatusReporter.SetFreqRefLockStatus(FrequencyReferenceLockStatus.Lock);
                 }
                 else
                 {
-                    de.SetFreqRefLockStatus(FrequencyReferenceLockStatus.FailedToLock);
+                    m_StatusReporter.SetFreqRefLockStatus(FrequencyReferenceLockStatus.FailedToLock);
                 }
             }
             //==============================================================
@@ -1345,7 +1345,7 @@ namespace HADS
                     InterruptEnableMask &= (UInt32)DisableInterruptEnums.ClearExtFreqRefValidStatus;
                     InterruptClear = (UInt32)StatusBits.ExtFreqRefValidStatus;
                     InterruptEnableMask |= (UInt32)StatusBits.ExtFreqRefValid;
-                    de.SetExtFreqRefValid(false);
+                    m_StatusReporter.SetExtFreqRefValid(false);
                     ExternalFrequencyValid = false;
                 }
                 else if ((SRQstatus & (UInt32)StatusBits.ExtFreqRefValid) != 0)
@@ -1353,7 +1353,7 @@ namespace HADS
                     InterruptEnableMask &= (UInt32)DisableInterruptEnums.ClearExtFreqRefValidStatus;
                     InterruptClear = (UInt32)StatusBits.ExtFreqRefValidStatus;
                     InterruptEnableMask |= (UInt32)StatusBits.ExtFreqRefNotValid;
-                    de.SetExtFreqRefValid(true);
+                    m_StatusReporter.SetExtFreqRefValid(true);
                     ExternalFrequencyValid = true;
                 }
             }
@@ -1374,7 +1374,7 @@ namespace HADS
             InterruptEnableMask |= ((uint)StatusBits.TimebaseDACUpdatedInterrupt);
 
             m_InternalTimebaseDacValue = DacVal;
-            de.SetTimebaseDacValue(DacVal);
+            m_StatusReporter.SetTimebaseDacValue(DacVal);
             }
           else
           {
@@ -1399,7 +1399,7 @@ namespace HADS
                     // explicitly. Both forms clear the same pair.
                     DaughterBoardInterruptClear = (UInt32)StatusBits_DaughterBoard.LockStatus;
                     DaughterBoardInterruptEnableMask |= (UInt32)StatusBits_DaughterBoard.SecondLOLocked;
-                    de.Set4800MHzSecondLOLockStatus(FrequencyReferenceLockStatus.SecondLOFailedToLock);
+                    m_StatusReporter.Set4800MHzSecondLOLockStatus(FrequencyReferenceLockStatus.SecondLOFailedToLock);
                     m_SecondLOLockStatus = false;
                 }
                 else if ((SRQstatus & (UInt32)StatusBits_DaughterBoard.SecondLOLocked) != 0)
@@ -1407,16 +1407,16 @@ namespace HADS
                     DaughterBoardInterruptEnableMask &= (UInt32)DisableInterruptEnums.ClearSecondLOInterrupt;
                     DaughterBoardInterruptClear = (UInt32)StatusBits_DaughterBoard.LockStatus;
                     DaughterBoardInterruptEnableMask |= (UInt32)StatusBits_DaughterBoard.SecondLOUnlocked;
-                    de.Set4800MHzSecondLOLockStatus(FrequencyReferenceLockStatus.SecondLOLock);
+                    m_StatusReporter.Set4800MHzSecondLOLockStatus(FrequencyReferenceLockStatus.SecondLOLock);
                     m_SecondLOLockStatus = true;
                 }
                 if (m_SecondLOLockStatus && m_VCXOLockStatus)
                 {
-                    de.SetFreqRefLockStatus(FrequencyReferenceLockStatus.Lock);
+                    m_StatusReporter.SetFreqRefLockStatus(FrequencyReferenceLockStatus.Lock);
                 }
                 else
                 {
-                    de.SetFreqRefLockStatus(FrequencyReferenceLockStatus.FailedToLock);
+                    m_StatusReporter.SetFreqRefLockStatus(FrequencyReferenceLockStatus.FailedToLock);
                 }
             }
             else

@@ -509,13 +509,13 @@ namespace HADS
         switch (m_TimebaseSource)
         {
           case GenovaFrequencyReference.TimebaseSource.InternalReference:
-            this.de.SetTimebaseState(FrequencyReferenceType.InternalSingleSynthesizer);
+            this.m_StatusReporter.SetTimebaseState(FrequencyReferenceType.InternalSingleSynthesizer);
             break;
           case GenovaFrequencyReference.TimebaseSource.ExternalReference:
-            this.de.SetTimebaseState(FrequencyReferenceType.ExternalDivided);
+            this.m_StatusReporter.SetTimebaseState(FrequencyReferenceType.ExternalDivided);
             break;
           case GenovaFrequencyReference.TimebaseSource.ExternalPulseReference:
-            this.de.SetTimebaseState(FrequencyReferenceType.ExternalPulse);
+            this.m_StatusReporter.SetTimebaseState(FrequencyReferenceType.ExternalPulse);
             break;
         }
         // Cleared only after a full pass, so a pending recalculation still forces the next
@@ -659,7 +659,7 @@ namespace HADS
           this.InterruptClear = 6;
           this.InterruptEnableMask |= StatusBits.ExtRFRefDetected;
 
-          this.de.SetFreqRefSource(FrequencyReferenceType.InternalSingleSynthesizer);
+          this.m_StatusReporter.SetFreqRefSource(FrequencyReferenceType.InternalSingleSynthesizer);
           CurrentReference = GenovaFrequencyReference.DetectedRefSource.None;
         }
         else if ((SRQstatus & StatusBits.ExtRFRefDetected) != 0)
@@ -679,7 +679,7 @@ namespace HADS
            */
           this.InterruptEnableMask |= StatusBits.ExtRFRefNotDetected;
 
-          this.de.SetFreqRefSource(FrequencyReferenceType.ExternalDivided);
+          this.m_StatusReporter.SetFreqRefSource(FrequencyReferenceType.ExternalDivided);
           CurrentReference = GenovaFrequencyReference.DetectedRefSource.ExternalRF;
 
         }
@@ -695,7 +695,7 @@ namespace HADS
           this.InterruptClear = (StatusBits.VCXOUnlocked | StatusBits.VCXOLocked);
           this.InterruptEnableMask |= StatusBits.VCXOLocked;
 
-          de.Set100MHzFreqRefLockStatus(FrequencyReferenceLockStatus.VCXOUnlocked);
+          m_StatusReporter.Set100MHzFreqRefLockStatus(FrequencyReferenceLockStatus.VCXOUnlocked);
           m_VCXOLockStatus = false;
         }
         else if ((SRQstatus & StatusBits.VCXOLocked) != 0)
@@ -706,7 +706,7 @@ namespace HADS
           this.InterruptClear = (StatusBits.VCXOUnlocked | StatusBits.VCXOLocked);
           this.InterruptEnableMask |= StatusBits.VCXOUnlocked;
 
-          de.Set100MHzFreqRefLockStatus(FrequencyReferenceLockStatus.VCXOLocked);
+          m_StatusReporter.Set100MHzFreqRefLockStatus(FrequencyReferenceLockStatus.VCXOLocked);
           m_VCXOLockStatus = true;
         }
 
@@ -716,11 +716,11 @@ namespace HADS
          */
         if (m_SecondLOLockStatus && m_VCXOLockStatus)
         {
-          de.SetFreqRefLockStatus(FrequencyReferenceLockStatus.Locked);
+          m_StatusReporter.SetFreqRefLockStatus(FrequencyReferenceLockStatus.Locked);
         }
         else
         {
-          de.SetFreqRefLockStatus(FrequencyReferenceLockStatus.Unlocked);
+          m_StatusReporter.SetFreqRefLockStatus(FrequencyReferenceLockStatus.Unlocked);
         }
       }
       else if ((SRQstatus & (StatusBits.ExtFreqRefValid | StatusBits.ExtFreqRefNotValid)) != 0)
@@ -733,7 +733,7 @@ namespace HADS
           this.InterruptClear = (StatusBits.ExtFreqRefValid | StatusBits.ExtFreqRefNotValid);
           this.InterruptEnableMask |= StatusBits.ExtFreqRefValid;
 
-          this.de.SetExtFreqRefValid(false);
+          this.m_StatusReporter.SetExtFreqRefValid(false);
           this.ExternalFrequencyValid = false;
         }
         else if ((SRQstatus & StatusBits.ExtFreqRefValid) != 0)
@@ -744,7 +744,7 @@ namespace HADS
           this.InterruptClear = (StatusBits.ExtFreqRefValid | StatusBits.ExtFreqRefNotValid);
           this.InterruptEnableMask |= StatusBits.ExtFreqRefNotValid;
 
-          this.de.SetExtFreqRefValid(true);
+          this.m_StatusReporter.SetExtFreqRefValid(true);
           this.ExternalFrequencyValid = true;
         }
       }
@@ -787,39 +787,39 @@ namespace HADS
       if ((intValue & RealTimeStatus.RealTimeVCXOUnlockStatus) != 0)
       {
         enableInterruptMask |= StatusBits.VCXOLocked;
-        this.de.Set100MHzFreqRefLockStatus(FrequencyReferenceLockStatus.VCXOUnlocked);
+        this.m_StatusReporter.Set100MHzFreqRefLockStatus(FrequencyReferenceLockStatus.VCXOUnlocked);
         m_VCXOLockStatus = false;
       }
       else
       {
         enableInterruptMask |= StatusBits.VCXOUnlocked;
-        this.de.Set100MHzFreqRefLockStatus(FrequencyReferenceLockStatus.VCXOLocked);
+        this.m_StatusReporter.Set100MHzFreqRefLockStatus(FrequencyReferenceLockStatus.VCXOLocked);
         m_VCXOLockStatus = true;
       }
 
       if ((intValue & RealTimeStatus.RealTimeExtRFRefDetectedStatus) != 0)
       {
         enableInterruptMask |= StatusBits.ExtRFRefNotDetected;
-        this.de.SetFreqRefSource(FrequencyReferenceType.ExternalDivided);
+        this.m_StatusReporter.SetFreqRefSource(FrequencyReferenceType.ExternalDivided);
         CurrentReference = GenovaFrequencyReference.DetectedRefSource.ExternalRF;
       }
       else
       {
         enableInterruptMask |= StatusBits.ExtRFRefDetected;
-        this.de.SetFreqRefSource(FrequencyReferenceType.InternalSingleSynthesizer);
+        this.m_StatusReporter.SetFreqRefSource(FrequencyReferenceType.InternalSingleSynthesizer);
         CurrentReference = GenovaFrequencyReference.DetectedRefSource.None;
       }
 
       if ((intValue & RealTimeStatus.RealTimeExtRefFreqValidStatus) != 0)
       {
         enableInterruptMask |= StatusBits.ExtFreqRefNotValid;
-        this.de.SetExtFreqRefValid(true);
+        this.m_StatusReporter.SetExtFreqRefValid(true);
         this.ExternalFrequencyValid = true;
       }
       else
       {
         enableInterruptMask |= StatusBits.ExtFreqRefValid;
-        this.de.SetExtFreqRefValid(false);
+        this.m_StatusReporter.SetExtFreqRefValid(false);
         this.ExternalFrequencyValid = false;
       }
 

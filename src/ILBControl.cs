@@ -390,7 +390,7 @@ namespace HADS
                 try
                 {
                     // if LOUnlockAbortPending, then wait until timer expires
-                    if (de.GetLOUnlockAbortPending())
+                    if (m_StatusReporter.GetLOUnlockAbortPending())
                     {
                         waitTime = LO_UNLOCK_WAIT;
                     }
@@ -408,7 +408,7 @@ namespace HADS
 
                     // The LO unlock timeout is checked on every pass, including passes after the
                     // 700 wait expired with no interrupt.
-                    if (de.LOUnlockTimedOut())
+                    if (m_StatusReporter.LOUnlockTimedOut())
                     {
                         FireIlbEvent(LOUnlockAbort);    // fire ilb LOUnlockAbort
                     }

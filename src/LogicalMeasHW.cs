@@ -152,7 +152,7 @@ namespace HADS
         protected HadsHardwareSettling m_HadsHardwareSettling;
         protected PathModelOptions m_PathModelOptions;
 		protected AlignDataFactory m_AlignDataFactory;
-		protected StatusReporter de;
+		protected StatusReporter m_StatusReporter;
         protected Agilent.Physics.HadsErrorBuilder m_HadsErrorBuilder;
 
         /// <summary>
@@ -182,7 +182,7 @@ namespace HADS
             m_HadsHardwareSettling  =   HadsHardwareSettling.Instance;
             m_PathModelOptions      =   PathModelOptions.Instance;
             m_AlignDataFactory      =   AlignDataFactory.Instance;
-            de  =   StatusReporter.Instance;
+            m_StatusReporter  =   StatusReporter.Instance;
 
             m_sync                  = false;
             m_ReadLatchValue        = false;

@@ -47,7 +47,7 @@ namespace HADS
 		public RFPreselInputControl() : base()
 		{
 			// ctor
-			de = StatusReporter.Instance;
+			m_StatusReporter = StatusReporter.Instance;
 
 			// initialize error registers
 			m_InterruptErrorRegister = new bool[3];
@@ -379,13 +379,13 @@ namespace HADS
 			{
 				if (m_PreviousInterruptErrorRegister[0] == false)
 				{
-					de.SetRFPreselOverload();
+					m_StatusReporter.SetRFPreselOverload();
 					m_PreviousInterruptErrorRegister[0] = true;
 				}
 			}
 			else if (m_PreviousInterruptErrorRegister[0])
 			{
-				de.ClearRFPreselOverload();
+				m_StatusReporter.ClearRFPreselOverload();
 				m_PreviousInterruptErrorRegister[0] = false;
 			}
 
@@ -393,26 +393,26 @@ namespace HADS
 			{
 				if (m_PreviousInterruptErrorRegister[1] == false)
 				{
-					de.SetRFPreselBypassSwitchError();
+					m_StatusReporter.SetRFPreselBypassSwitchError();
 					m_PreviousInterruptErrorRegister[1] = true;
 				}
 			}
 			else if (m_PreviousInterruptErrorRegister[1] == true)
 			{
-				de.ClearRFPreselBypassSwitchError();
+				m_StatusReporter.ClearRFPreselBypassSwitchError();
 				m_PreviousInterruptErrorRegister[1] = false;
 			}
 			if (m_InterruptErrorRegister[2])
 			{
 				if (m_PreviousInterruptErrorRegister[2] == false)
 				{
-					de.SetRFPreselRF2SwitchError();
+					m_StatusReporter.SetRFPreselRF2SwitchError();
 					m_PreviousInterruptErrorRegister[2] = true;
 				}
 			}
 			else if (m_PreviousInterruptErrorRegister[2])
 			{
-				de.ClearRFPreselRF2SwitchError();
+				m_StatusReporter.ClearRFPreselRF2SwitchError();
 				m_PreviousInterruptErrorRegister[2] = false;
 			}
 			InterruptStatusClear();

@@ -80,7 +80,7 @@ namespace HADS
 
         public SAFecDiagnosticsEconUWRev2()
         {
-            this.de = StatusReporter.Instance;
+            this.m_StatusReporter = StatusReporter.Instance;
         }
 
         public override double PSTemperature
@@ -413,7 +413,7 @@ namespace HADS
         public override void Init()
         {
             this.SetupInterruptRegister();
-            this.de.SetModuleOverTemperatureStatus(false);
+            this.m_StatusReporter.SetModuleOverTemperatureStatus(false);
         }
 
         public virtual void SetupInterruptRegister()
@@ -432,7 +432,7 @@ namespace HADS
             this.InterruptClear = (uint)StatusBits.OverTempStatus;
             if ((status & (uint)StatusBits.OverTempStatus) != 0)
             {
-                this.de.SetModuleOverTemperatureStatus(true);
+                this.m_StatusReporter.SetModuleOverTemperatureStatus(true);
             }
 
             // Enable bits in the hardware
@@ -475,7 +475,7 @@ namespace HADS
                     // The bit is cleared before the status is reported, so the same condition can
                     // raise a new interrupt afterwards.
                     this.InterruptClear = (uint)StatusBits.OverTempStatus;
-                    this.de.SetModuleOverTemperatureStatus(true);
+                    this.m_StatusReporter.SetModuleOverTemperatureStatus(true);
                 }
 
                 // status is still 0 at this point. That leaves SRQ disabled and the stored mask

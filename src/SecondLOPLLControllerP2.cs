@@ -46,7 +46,7 @@ namespace HADS
 
             SecondLOFreqInHz = 0;
 
-            de = StatusReporter.Instance;
+            m_StatusReporter = StatusReporter.Instance;
         }
 
         protected ushort FEInterruptEnableMask
@@ -194,7 +194,7 @@ namespace HADS
             // unlock when locked.
             if (!WaitForSecondLOLock(0.8))
             {
-                de.Set4800MHzSecondLOLockStatus(FrequencyReferenceLockStatus.UnlockedUnknownCause);
+                m_StatusReporter.Set4800MHzSecondLOLockStatus(FrequencyReferenceLockStatus.UnlockedUnknownCause);
                 // Stale pending events are cleared before the new source is enabled so they cannot
                 // raise an immediate interrupt.
                 FEInterruptClear = 0;
@@ -202,7 +202,7 @@ namespace HADS
             }
             else
             {
-                de.Set4800MHzSecondLOLockStatus(FrequencyReferenceLockStatus.LockedFullValidation);
+                m_StatusReporter.Set4800MHzSecondLOLockStatus(FrequencyReferenceLockStatus.LockedFullValidation);
                 FEInterruptClear = 0;
                 FEInterruptEnableMask = (ushort)(hwInitialInterruptEnab | (uint)FEInterrupts.SecondLOUnlocked);
             }
@@ -226,7 +226,7 @@ namespace HADS
 
                     if ((interruptSource & (ushort)FEInterrupts.SecondLOUnlocked) != 0)  // LO Unlock
                     {
-                        de.Set4800MHzSecondLOLockStatus(FrequencyReferenceLockStatus.UnlockedUnknownCause);
+                        m_StatusReporter.Set4800MHzSecondLOLockStatus(FrequencyReferenceLockStatus.UnlockedUnknownCause);
 
                         FEInterruptClear = (ushort)(FEInterruptRegister & (ushort)FEInterrupts.SecondLOUnlocked);  // we have done setting of interrupt enables, responded to known, clear chip
                         // Swapping the enabled source also re-enables SRQ through the mask setter,
@@ -235,7 +235,7 @@ namespace HADS
                     }
                     else if ((interruptSource & (ushort)FEInterrupts.SecondLORelocked) != 0)  // LO Re-lock
                     {
-                        de.Set4800MHzSecondLOLockStatus(FrequencyReferenceLockStatus.LockedFullValidation);
+                        m_StatusReporter.Set4800MHzSecondLOLockStatus(FrequencyReferenceLockStatus.LockedFullValidation);
 
                         FEInterruptClear = (ushort)(FEInterruptRegister & (ushort)FEInterrupts.SecondLORelocked);  // we have done setting of interrupt enables, responded to known, clear chip
                         FEInterruptEnableMask = (ushort)((FEInterruptEnableMask | (ushort)FEInterrupts.SecondLOUnlocked) & ~(ushort)FEInterrupts.SecondLORelocked);  // only look for Unlock

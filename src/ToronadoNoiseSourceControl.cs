@@ -220,10 +220,10 @@ namespace HADS
             }
             m_ValidHardware = true;
             // Add SNS listening
-            de = StatusReporter.Instance;
+            m_StatusReporter = StatusReporter.Instance;
             // The handler is kept in m_EventHandler so the same delegate instance is available to
             // unsubscribe later.
-            de.OnConnectionEvent += m_EventHandler = new EventHandler(StatusUpdateHandler);
+            m_StatusReporter.OnConnectionEvent += m_EventHandler = new EventHandler(StatusUpdateHandler);
             // Toronado
             ml_DNSpower.Bind(hwMgr);
             ml_SNSpower.Bind(hwMgr);
@@ -267,7 +267,7 @@ namespace HADS
         {
             // This checks the live connection state on the reporter, not the cached
             // m_SNSConnected.
-            if (null == de || false == de.GetSNSConnected()) throw new Exception("SNS Cal Data Error: No SNS Device Connected");
+            if (null == m_StatusReporter || false == m_StatusReporter.GetSNSConnected()) throw new Exception("SNS Cal Data Error: No SNS Device Connected");
             if (false == NewDifCPLD() && false == m_SNSPowerOn) throw new Exception("SNS Cal Data Error: SNS +15V power supply needs to be turned on first!"); 
 			WriteEeprom(eepromIndexBlk,eepromDataBlk);	
         }
@@ -306,8 +306,8 @@ namespace HADS
 
         private void StatusUpdateHandler(object obj, EventArgs ev)
         {
-            if (null == de) return;
-            if (false == de.GetSNSConnected())
+            if (null == m_StatusReporter) return;
+            if (false == m_StatusReporter.GetSNSConnected())
             {// SNS disconnt power off
                 // Power is turned off only on a connected-to-disconnected transition, so repeated
                 // disconnect events do nothing.

@@ -40,7 +40,7 @@ namespace HADS.SigAcq
             m_PerformanceMarker = 0;
 
             // Status reports go through the shared StatusReporter singleton.
-            de = StatusReporter.Instance;
+            m_StatusReporter = StatusReporter.Instance;
         }
 
         public abstract void StatusInterrupt(Object obj, EventArgs ev);

@@ -26,7 +26,7 @@ namespace HADS.SigAcq {
         }
 
         public override void Bind(HardwareManager hwMgr) {
-            de = global::StatusReporter.Instance;
+            m_StatusReporter = global::StatusReporter.Instance;
         }
 
         public override void Init() {
@@ -41,12 +41,12 @@ namespace HADS.SigAcq {
         public void ReportAdcOverloadStatus(bool overload) {
             if (overload) {
                 if (!m_AdcOverload) {
-                    de.SetAdcOverload();
+                    m_StatusReporter.SetAdcOverload();
                     m_AdcOverload = true;
                 }
             } else {
                 if (m_AdcOverload) {
-                    de.ClearAdcOverload();
+                    m_StatusReporter.ClearAdcOverload();
                     m_AdcOverload = false;
                 }
             }

@@ -101,18 +101,18 @@ namespace HADS.SigAcq
             if (arg)
             {
                 AddUSBInfo();
-                de.SetUSBDeviceConnected();
+                m_StatusReporter.SetUSBDeviceConnected();
             }
             else
             {
                 RemoveUSBInfo();
-                de.ClearUSBDeviceConnected();
+                m_StatusReporter.ClearUSBDeviceConnected();
             }
         }
 
         public ExternalWBDIFReceiver()
         {
-            de = StatusReporter.Instance;
+            m_StatusReporter = StatusReporter.Instance;
 
             m_OverSampleRatio = 1.25;
             m_MaxRamAccumulatorRate = 50e6;

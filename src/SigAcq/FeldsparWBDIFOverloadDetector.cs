@@ -18,7 +18,7 @@ namespace HADS.SigAcq
     public override void Bind(HardwareManager hwMgr)
     {
       // The reporter is taken here, so reporting before Bind has no reporter to call.
-      de = StatusReporter.Instance;
+      m_StatusReporter = StatusReporter.Instance;
     }
 
     public override void Init()
@@ -43,13 +43,13 @@ namespace HADS.SigAcq
       {
         if (!m_AdcOverload)
         {
-          de.SetAdcOverload();
+          m_StatusReporter.SetAdcOverload();
           m_AdcOverload = true;
         }
       }
       else if (m_AdcOverload)
       {
-        de.ClearAdcOverload();
+        m_StatusReporter.ClearAdcOverload();
         m_AdcOverload = false;
       }
     }

@@ -196,7 +196,7 @@ namespace HADS.SigAcq
 
             // de must be set here before ReportAdcOverloadStatus is called, or that call has
             // nothing to report to.
-            de = StatusReporter.Instance;
+            m_StatusReporter = StatusReporter.Instance;
 		}
 
 		/// <summary>
@@ -234,11 +234,11 @@ namespace HADS.SigAcq
             // overload report. Non-short-circuit | has the same effect on bools here.
             if (AdcOverload | this.FirOverRange)
             {
-                this.de.SetAdcOverload();
+                this.m_StatusReporter.SetAdcOverload();
             }
             else
             {
-                this.de.ClearAdcOverload();
+                this.m_StatusReporter.ClearAdcOverload();
             }
         }
 	}

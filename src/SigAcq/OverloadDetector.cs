@@ -98,7 +98,7 @@ namespace HADS.SigAcq
             }
 
             // Lastly pick up the status reporter
-            de = StatusReporter.Instance;
+            m_StatusReporter = StatusReporter.Instance;
 
         }
 
@@ -137,13 +137,13 @@ namespace HADS.SigAcq
                 //Don't report again if we've already reported
                 if(false == m_OverloadStatus)
                 {
-                    de.SetAdcOverload();
+                    m_StatusReporter.SetAdcOverload();
                     m_OverloadStatus = true;
                 }
             }
             else if (m_OverloadStatus == true)
                     {
-                de.ClearAdcOverload();
+                m_StatusReporter.ClearAdcOverload();
                 m_OverloadStatus = false;
             }
         }

@@ -381,7 +381,7 @@ namespace HADS.SigAcq
 				m_SNSConnected = true;
 				// Bit value 4 watches for a disconnect.
 				m_SRQnMask = 4;			// Watch for a disconnect
-				de.SetSNSConnected();
+				m_StatusReporter.SetSNSConnected();
 			}
 			else
 			{
@@ -389,7 +389,7 @@ namespace HADS.SigAcq
 				m_SNSConnected = false;
 				// Bit value 2 watches for a connect.
 				m_SRQnMask = 2;
-				de.ClearSNSConnected();
+				m_StatusReporter.ClearSNSConnected();
 			}
 
 			// Enable interrupts if a mask has been chosen

@@ -152,14 +152,14 @@ namespace HADS.SigAcq
         // While connected, only the disconnect bit 0x04 is watched. The disconnected branch
         // watches 0x02. Each state arms the interrupt for the opposite transition.
         m_SRQnMask = 0x04;
-        de.SetSNSConnected();
+        m_StatusReporter.SetSNSConnected();
       }
       else if ((status & 0x04) != 0)
       {
         // as we default to not-connected
         m_SNSConnected = false;
         m_SRQnMask = 0x02;
-        de.ClearSNSConnected();
+        m_StatusReporter.ClearSNSConnected();
       }
       else // got back some invalid status, probably sleeping
       {
@@ -305,14 +305,14 @@ namespace HADS.SigAcq
         // really connected
         m_SNSConnected = true;
         m_SRQnMask = 0x0004;
-        de.SetSNSConnected();
+        m_StatusReporter.SetSNSConnected();
       }
       else if ((0x0004 & SRQstatus) != 0)
       {
         // as we default to not-connected
         m_SNSConnected = false;
         m_SRQnMask = 0x0002;
-        de.ClearSNSConnected();
+        m_StatusReporter.ClearSNSConnected();
       }
       else // got back some invalid status, probably sleeping
       {

@@ -84,14 +84,14 @@ namespace HADS.SigAcq
       {
         m_SNSConnected = true;
         m_SRQnMask = 0x0004;
-        de.SetSNSConnected();
+        m_StatusReporter.SetSNSConnected();
       }
       else 
       {
         // as we default to not-connected
         m_SNSConnected = false;
         m_SRQnMask = 0x0002;
-        de.ClearSNSConnected();
+        m_StatusReporter.ClearSNSConnected();
       }
 
       // re-enable interrupt

@@ -70,7 +70,7 @@ namespace HADS.SigGen
             m_SigGenTrigger = (SigGenTrigger)hwMgr.GetHardware("SigGenTrigger");
             // Taken here rather than in Init because Shutdown can run before Init and needs the
             // status reporter.
-            de = global::StatusReporter.Instance;   // NOTE - can't do this in Init() because Shutdown() is called prior to Init() and the Status class falls apart if Sigen is not defined yet
+            m_StatusReporter = global::StatusReporter.Instance;   // NOTE - can't do this in Init() because Shutdown() is called prior to Init() and the Status class falls apart if Sigen is not defined yet
             m_CRFSInterruptMonitor = (CRFSInterruptMonitor)hwMgr.GetHardware("CRFSInterruptMonitor");
         }
 
@@ -312,7 +312,7 @@ namespace HADS.SigGen
                                 // them again at once.
                                 m_StartCSEvent.Reset();
 
-                                this.de.SetSourceInControlStream(true);
+                                this.m_StatusReporter.SetSourceInControlStream(true);
                             }
                             break;
 
@@ -332,8 +332,8 @@ namespace HADS.SigGen
                             // Set the status. Don't leave the source in waiting for trigger state.
                             m_FeldsparDmaControlLatch.Set(uint.MaxValue);
                             Thread.CurrentThread.Priority = ThreadPriority.AboveNormal;
-                            this.de.SetSourceWaitingForTrigger(false);
-                            this.de.SetSourceInControlStream(false);
+                            this.m_StatusReporter.SetSourceWaitingForTrigger(false);
+                            this.m_StatusReporter.SetSourceInControlStream(false);
 
                             m_StopActivityEvent.Reset();
                             break;
@@ -388,7 +388,7 @@ namespace HADS.SigGen
                                 {
                                     // Assert the TriggerOut so the scope will capture the rising edge.
                                     m_SigGenTrigger.SetTriggerOut();
-                                    this.de.SetSourceWaitingForTrigger(true);
+                                    this.m_StatusReporter.SetSourceWaitingForTrigger(true);
                                 }
                             }
                             m_WaitingForTriggerOverlapInfo.WaitHandle.Reset();
@@ -410,7 +410,7 @@ namespace HADS.SigGen
 
                                 if (m_SourceApi.SourceApi.ReadUserRegister(2) != 2)
                                 {
-                                    this.de.SetSourceWaitingForTrigger(false);
+                                    this.m_StatusReporter.SetSourceWaitingForTrigger(false);
                                 }
                             }
                             m_TriggeredOverlapInfo.WaitHandle.Reset();
@@ -425,11 +425,11 @@ namespace HADS.SigGen
                                 // the control stream.
                                 if ((status & 1) != 0)
                                 {
-                                    this.de.SetSourceWaitingForTrigger(true);
+                                    this.m_StatusReporter.SetSourceWaitingForTrigger(true);
                                 }
                                 else
                                 {
-                                    this.de.SetSourceWaitingForTrigger(false);
+                                    this.m_StatusReporter.SetSourceWaitingForTrigger(false);
                                 }
 
                                 if ((status & 2) != 0)
@@ -437,7 +437,7 @@ namespace HADS.SigGen
                                     m_SourceApi.SourceApi.ControlStream.Disconnect();
                                     m_DmaThreadStatus = DmaThreadStatus.EndOfCS;
                                     Thread.CurrentThread.Priority = ThreadPriority.AboveNormal;
-                                    this.de.SetSourceInControlStream(false);
+                                    this.m_StatusReporter.SetSourceInControlStream(false);
 
                                     m_CRFSInterruptMonitor.EnableStatusInterrupts();
                                     m_CRFSInterruptMonitor.ReleaseInterruptThread();
