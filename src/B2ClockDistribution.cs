@@ -233,7 +233,7 @@ namespace HADS
                     }
                 }
 
-                // On failure the unlock is reported through de before throwing, and m_Initialized
+                // On failure the unlock is reported through m_StatusReporter before throwing, and m_Initialized
                 // stays false.
                 if (!locked)
                 {

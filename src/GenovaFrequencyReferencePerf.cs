@@ -1389,7 +1389,7 @@ namespace HADS
             m_SecondLOPerf.REFDB_SRQ_EnableLatch.Set(0);
             SRQstatus &= m_REFDB_SRQnMask;
             // Lock bits on this board pair with the main board's VCXO state to form the overall
-            // lock status reported to de.
+            // lock status reported to m_StatusReporter.
             if ((SRQstatus & (UInt32)StatusBits_DaughterBoard.LockStatus) != 0)
             {
                 if ((SRQstatus & (UInt32)StatusBits_DaughterBoard.SecondLOUnlocked) != 0)    // SecondLO loss of lock interrupt

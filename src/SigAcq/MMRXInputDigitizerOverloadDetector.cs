@@ -194,7 +194,7 @@ namespace HADS.SigAcq
             ml_FirOverRangeIntClear.Bind(hwMgr);
             ml_FirOverRangeIntRequest.Bind(hwMgr);
 
-            // de must be set here before ReportAdcOverloadStatus is called, or that call has
+            // m_StatusReporter must be set here before ReportAdcOverloadStatus is called, or that call has
             // nothing to report to.
             m_StatusReporter = StatusReporter.Instance;
 		}
