@@ -130,6 +130,8 @@ namespace HadsTests
                 // Cleared, the probe is uncalibrated and has no data.
                 probes.ClearCalibrationData(0);
                 Assert.Null(probes.GetCalibrationData(0, 1e6, 4.0));
+                // The cal files stay loaded for the next start: the I probe goes back to 1 megohm.
+                probes.CouplingSetup(0, ProbeCouplingEnum.Coupling1MOhm);
             }
             finally
             {
