@@ -793,7 +793,6 @@ namespace Agilent.CommonBaseband.HWControl
 
     /// <summary>Serial bus rates, in bits per second.</summary>
     public enum BaudRate { RATE_312500 = 312500 }
-    /// <summary>The source's serial instrument bus and the rates it reads and writes at.</summary>
     /// <summary>The source's slug bus: it keeps the last value written at each address.</summary>
     public partial class SlugBus
     {
@@ -835,10 +834,6 @@ namespace Agilent.CommonBaseband.HWControl
         private readonly global::System.Threading.Mutex m_Mutex = new global::System.Threading.Mutex();
         public global::System.Threading.Mutex Mutex { get { return m_Mutex; } }
     }
-    /// <summary>
-    /// The source FPGA. UpdateFromHardware refreshes the status, error and event flags from the
-    /// board; with no board they keep their values.
-    /// </summary>
     /// <summary>
     /// A board's flash memory, addressed by byte: it keeps what is written and reads it back; a byte
     /// never written reads 0xFF (erased).

@@ -208,7 +208,6 @@ namespace Agilent.Physics
     public enum FpgaCapability { NotSet, DDR, Standard, INTERNAL, EspH, DCBypass4900 }
     public enum FrequencyReferenceLockStatus { Locked, Undetermined, NotApplicable, Unlocked, Vcxo100MHzUnlocked, Vcxo100MHzLocked, SecondLOUnlocked, SecondLOLocked, Ref100MHzFailedToLock, Ref100MHzLock, SecondLOFailedToLock, SecondLOLock, Lock, FailedToLock, Unknown, UnlockedUnknownCause, LockedFullValidation, Ref100MHzUnlocked, Ref100MHzLocked, VCXOUnlocked, VCXOLocked }
     public enum FrequencyReferenceType { AnalogSource, Internal, ExternalRF, InternalReference, ExternalPulse, ExternalReference, Internal10MHz, ExternalPPS, UnknownType, InternalSingleSynthesizer, ExternalDivided }
-    /// <summary>How a sweep is gated (the host's gate methods).</summary>
     /// <summary>The gate methods. GMLogAmp, the method of a gate config that nobody set (the
     /// ungated alignment acquisitions keep it), is the gate switched off: it shares Disable's value.
     /// TriggeredGate, the frequency counter's gate that one CPU trigger opens for its length, is the
