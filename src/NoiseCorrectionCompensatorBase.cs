@@ -34,7 +34,6 @@ namespace HADS
             double num7 = 0.0;
             double num8 = 0.0;
             double num9 = 0.0;
-            double pi = Math.PI;
             double pointIntervals = 0.0;
             double rbw = 0.0;
             double vbw = 0.0;
@@ -133,9 +132,9 @@ namespace HADS
                         }
                         else
                         {
-                            num4 = ((2.0 * pi) * 1.499) * rbw;
+                            num4 = ((2.0 * Math.PI) * 1.499) * rbw;
                             num5 = 10.0 * Math.Log10(Math.Log(num6 + ((num4 * sweepTime) / pointIntervals)));
-                            num7 = (num9 / Math.Sqrt(1.0 + ((1.056 * rbw) / (vbw * pi)))) * this.norminv(1.0 - (1.0 / (2.0 + (((3.0 * vbw) * sweepTime) / pointIntervals))));
+                            num7 = (num9 / Math.Sqrt(1.0 + ((1.056 * rbw) / (vbw * Math.PI)))) * this.norminv(1.0 - (1.0 / (2.0 + (((3.0 * vbw) * sweepTime) / pointIntervals))));
                             // Blends the two estimates with a fourth-power norm, so the smaller of
                             // (num5 - num20) and num7 dominates; for example 1 and 1 give about
                             // 0.84 above num20.
@@ -169,7 +168,7 @@ namespace HADS
                         }
                         else
                         {
-                            num16 = 1.0 / Math.Sqrt((1.0 / Math.Pow(((2.0 * pi) * 1.499) * rbw, 2.0)) + (1.0 / Math.Pow((vbw * pi) / 2.0, 2.0)));
+                            num16 = 1.0 / Math.Sqrt((1.0 / Math.Pow(((2.0 * Math.PI) * 1.499) * rbw, 2.0)) + (1.0 / Math.Pow((vbw * Math.PI) / 2.0, 2.0)));
                             num18 = num8 + (num16 * sweepTime) / pointIntervals;
                             correction = 10.0 * Math.Log10(-Math.Log(1.0 - (1.0 / (2.0 * num18))));
                         }
@@ -238,44 +237,44 @@ namespace HADS
         /// </summary>
         protected double norminv(double p)
         {
-            double[] numArray = new double[] { -39.696830286653759, 220.94609842452049, -275.92851044696868, 138.357751867269, -30.66479806614716, 2.5066282774592391 };
-            double[] numArray2 = new double[] { -54.476098798224058, 161.58583685804089, -155.6989798598866, 66.80131188771972, -13.280681552885721 };
-            double[] numArray3 = new double[] { -0.0077848940024302925, -0.32239645804113648, -2.400758277161838, -2.5497325393437338, 4.3746641414649678, 2.9381639826987831 };
-            double[] numArray4 = new double[] { 0.0077846957090414623, 0.32246712907003982, 2.4451341371429958, 3.7544086619074162 };
-            double num = 0.0;
-            double num2 = 0.0;
-            double num3 = 0.0;
+            double[] centreNumerator = new double[] { -39.696830286653759, 220.94609842452049, -275.92851044696868, 138.357751867269, -30.66479806614716, 2.5066282774592391 };
+            double[] centreDenominator = new double[] { -54.476098798224058, 161.58583685804089, -155.6989798598866, 66.80131188771972, -13.280681552885721 };
+            double[] tailNumerator = new double[] { -0.0077848940024302925, -0.32239645804113648, -2.400758277161838, -2.5497325393437338, 4.3746641414649678, 2.9381639826987831 };
+            double[] tailDenominator = new double[] { 0.0077846957090414623, 0.32246712907003982, 2.4451341371429958, 3.7544086619074162 };
+            double q = 0.0;
+            double r = 0.0;
+            double x = 0.0;
             // The tails below 0.02425 and above 0.97575 use the log-based variable; the upper tail
             // mirrors the lower one by sign.
             if ((p > 0.0) && (p < 0.02425))
             {
-                num = Math.Sqrt((-2.0 * Math.Log(p)));
-                num3 = (((((numArray3[0] * num + numArray3[1]) * num + numArray3[2]) * num + numArray3[3]) * num + numArray3[4]) * num + numArray3[5]) / ((((numArray4[0] * num + numArray4[1]) * num + numArray4[2]) * num + numArray4[3]) * num + 1.0);
+                q = Math.Sqrt((-2.0 * Math.Log(p)));
+                x = (((((tailNumerator[0] * q + tailNumerator[1]) * q + tailNumerator[2]) * q + tailNumerator[3]) * q + tailNumerator[4]) * q + tailNumerator[5]) / ((((tailDenominator[0] * q + tailDenominator[1]) * q + tailDenominator[2]) * q + tailDenominator[3]) * q + 1.0);
             }
             else if ((p > 0.97575) && (p < 1.0))
             {
-                num = Math.Sqrt(-2.0 * Math.Log(1.0 - p));
-                num3 = -(((((numArray3[0] * num + numArray3[1]) * num + numArray3[2]) * num + numArray3[3]) * num + numArray3[4]) * num + numArray3[5]) / ((((numArray4[0] * num + numArray4[1]) * num + numArray4[2]) * num + numArray4[3]) * num + 1.0);
+                q = Math.Sqrt(-2.0 * Math.Log(1.0 - p));
+                x = -(((((tailNumerator[0] * q + tailNumerator[1]) * q + tailNumerator[2]) * q + tailNumerator[3]) * q + tailNumerator[4]) * q + tailNumerator[5]) / ((((tailDenominator[0] * q + tailDenominator[1]) * q + tailDenominator[2]) * q + tailDenominator[3]) * q + 1.0);
             }
             else if ((p >= 0.02425) && (p <= 0.97575))
             {
-                num = p - 0.5;
-                num2 = num * num;
-                num3 = (((((numArray[0] * num2 + numArray[1]) * num2 + numArray[2]) * num2 + numArray[3]) * num2 + numArray[4]) * num2 + numArray[5]) * num / (((((numArray2[0] * num2 + numArray2[1]) * num2 + numArray2[2]) * num2 + numArray2[3]) * num2 + numArray2[4]) * num2 + 1.0);
+                q = p - 0.5;
+                r = q * q;
+                x = (((((centreNumerator[0] * r + centreNumerator[1]) * r + centreNumerator[2]) * r + centreNumerator[3]) * r + centreNumerator[4]) * r + centreNumerator[5]) * q / (((((centreDenominator[0] * r + centreDenominator[1]) * r + centreDenominator[2]) * r + centreDenominator[3]) * r + centreDenominator[4]) * r + 1.0);
             }
             else if (p == 0.0)
             {
-                num3 = -1.7976931348623157E+308;
+                x = -double.MaxValue;
             }
             else if (p == 1.0)
             {
-                num3 = 1.7976931348623157E+308;
+                x = double.MaxValue;
             }
             else
             {
-                num3 = -999.0;
+                x = -999.0;
             }
-            return num3;
+            return x;
         }
     }
 }
