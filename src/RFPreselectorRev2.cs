@@ -57,7 +57,7 @@ namespace HADS
 			}
 			set
 			{
-				bool flag = false;
+				bool bypassEnableToggled = false;
 				// Any instance whose Name contains "PredictSettings" only records the requested
 				// route and never touches hardware, so settings can be predicted without moving
 				// relays.
@@ -70,14 +70,14 @@ namespace HADS
 				if (m_rfpreselectorRoute == RFPreselectorRouteSelectEnum.Bypassed
 						&& m_previousUiRFPreselEnabled != m_uiRFPreselEnabled)
 				{
-					flag = true;
+					bypassEnableToggled = true;
 				}
 
 				// The route is reprogrammed when it changes, when m_sync forces a full resync, or
 				// when the route is already Bypassed and the UI preselector enable flag has
 				// toggled since it was last recorded. The non-short-circuit "|" evaluates both
 				// sides, which makes no difference here because neither side has side effects.
-				if ((m_rfpreselectorRoute != value || m_sync) | flag  )
+				if ((m_rfpreselectorRoute != value || m_sync) | bypassEnableToggled  )
 				{
 					m_rfpreselectorRoute = value;
 
