@@ -368,7 +368,7 @@ namespace HADS
             List<double> tmpRFPreselThruPathFlatness = new List<double>();
             List<double> tmpRFPreselReferenceEAttenFlatness = new List<double>();
             List<double> tmpRFPreselRelativeEAttenFlatness = new List<double>();
-            List<double> tmp = new List<double>();
+            List<double> bandFlatness = new List<double>();
             StringBuilder message = new StringBuilder();
             string attenType;
             int atten;
@@ -537,15 +537,15 @@ namespace HADS
 
                     if (i > 0 && internalRFPreselRBand.FreqRespBand.MixingBand == MixFreqBandRouteSelectEnum.UWBand1)
                     {
-                        tmp.Clear();
+                        bandFlatness.Clear();
 
                         // Using current spectrum segment, remove tails of flatness data arrays from the previous sweep segment.
-                        tmpRFReferenceFlatness.AddRange(FlatnessPieces.TrimFlatnessData(tmpRFReferenceFlatness, currentReturnRFPreselRBand.FreqRespBand, tmp, internalRFPreselRBand.FreqRespBand));
-                        tmpRFRelativeFlatness.AddRange(FlatnessPieces.TrimFlatnessData(tmpRFRelativeFlatness, currentReturnRFPreselRBand.FreqRespBand, tmp, internalRFPreselRBand.FreqRespBand));
-                        tmpCouplingFlatness.AddRange(FlatnessPieces.TrimFlatnessData(tmpCouplingFlatness, currentReturnRFPreselRBand.FreqRespBand, tmp, internalRFPreselRBand.FreqRespBand));
-                        tmpRFPreselThruPathFlatness.AddRange(FlatnessPieces.TrimFlatnessData(tmpRFPreselThruPathFlatness, currentReturnRFPreselRBand.FreqRespBand, tmp, internalRFPreselRBand.FreqRespBand));
-                        tmpRFPreselReferenceEAttenFlatness.AddRange(FlatnessPieces.TrimFlatnessData(tmpRFPreselReferenceEAttenFlatness, currentReturnRFPreselRBand.FreqRespBand, tmp, internalRFPreselRBand.FreqRespBand));
-                        tmpRFPreselRelativeEAttenFlatness.AddRange(FlatnessPieces.TrimFlatnessData(tmpRFPreselRelativeEAttenFlatness, currentReturnRFPreselRBand.FreqRespBand, tmp, internalRFPreselRBand.FreqRespBand));
+                        tmpRFReferenceFlatness.AddRange(FlatnessPieces.TrimFlatnessData(tmpRFReferenceFlatness, currentReturnRFPreselRBand.FreqRespBand, bandFlatness, internalRFPreselRBand.FreqRespBand));
+                        tmpRFRelativeFlatness.AddRange(FlatnessPieces.TrimFlatnessData(tmpRFRelativeFlatness, currentReturnRFPreselRBand.FreqRespBand, bandFlatness, internalRFPreselRBand.FreqRespBand));
+                        tmpCouplingFlatness.AddRange(FlatnessPieces.TrimFlatnessData(tmpCouplingFlatness, currentReturnRFPreselRBand.FreqRespBand, bandFlatness, internalRFPreselRBand.FreqRespBand));
+                        tmpRFPreselThruPathFlatness.AddRange(FlatnessPieces.TrimFlatnessData(tmpRFPreselThruPathFlatness, currentReturnRFPreselRBand.FreqRespBand, bandFlatness, internalRFPreselRBand.FreqRespBand));
+                        tmpRFPreselReferenceEAttenFlatness.AddRange(FlatnessPieces.TrimFlatnessData(tmpRFPreselReferenceEAttenFlatness, currentReturnRFPreselRBand.FreqRespBand, bandFlatness, internalRFPreselRBand.FreqRespBand));
+                        tmpRFPreselRelativeEAttenFlatness.AddRange(FlatnessPieces.TrimFlatnessData(tmpRFPreselRelativeEAttenFlatness, currentReturnRFPreselRBand.FreqRespBand, bandFlatness, internalRFPreselRBand.FreqRespBand));
                     }
                     break;
                 }
@@ -580,36 +580,36 @@ namespace HADS
                             //
                             // This code assumes elec atten first and mech atten second.
                             //
-                            tmp = GetRFPreselFlatnessData(attenType, false, false, false, flatnessSignalRouteConfig.LowBandSwitchOff, false, (int)internalRFPreselRBand.FreqRespBand.MixingBand, 0, flatnessSignalRouteConfig.RfPreselSecondInputSelected, true, (int)RFPresel_BandLockEnum.RF1_InputThru, IFTypes.IFType1, flatnessSignalRouteConfig.UlnpEnabled);
+                            bandFlatness = GetRFPreselFlatnessData(attenType, false, false, false, flatnessSignalRouteConfig.LowBandSwitchOff, false, (int)internalRFPreselRBand.FreqRespBand.MixingBand, 0, flatnessSignalRouteConfig.RfPreselSecondInputSelected, true, (int)RFPresel_BandLockEnum.RF1_InputThru, IFTypes.IFType1, flatnessSignalRouteConfig.UlnpEnabled);
 
-                            if (FlatnessPieces.VectorIsNonZero(tmp))
+                            if (FlatnessPieces.VectorIsNonZero(bandFlatness))
                             {
-                                tmpRFPreselThruPathFlatness.AddRange(FlatnessPieces.TrimFlatnessData(tmpRFPreselThruPathFlatness, currentReturnRFPreselRBand.FreqRespBand, tmp, internalRFPreselRBand.FreqRespBand));
+                                tmpRFPreselThruPathFlatness.AddRange(FlatnessPieces.TrimFlatnessData(tmpRFPreselThruPathFlatness, currentReturnRFPreselRBand.FreqRespBand, bandFlatness, internalRFPreselRBand.FreqRespBand));
                             }
 
-                            tmp = GetRFPreselFlatnessData(attenType, false, preamp, false, flatnessSignalRouteConfig.LowBandSwitchOff, false, (int)internalRFPreselRBand.FreqRespBand.MixingBand, 99, flatnessSignalRouteConfig.RfPreselSecondInputSelected, flatnessSignalRouteConfig.RfPreselected, (int)internalRFPreselRBand.FilterBand, IFTypes.IFType1, flatnessSignalRouteConfig.UlnpEnabled);
+                            bandFlatness = GetRFPreselFlatnessData(attenType, false, preamp, false, flatnessSignalRouteConfig.LowBandSwitchOff, false, (int)internalRFPreselRBand.FreqRespBand.MixingBand, 99, flatnessSignalRouteConfig.RfPreselSecondInputSelected, flatnessSignalRouteConfig.RfPreselected, (int)internalRFPreselRBand.FilterBand, IFTypes.IFType1, flatnessSignalRouteConfig.UlnpEnabled);
 
                             // Using current spectrum segment, remove tails of flatness data arrays from the previous sweep segment.
-                            if (FlatnessPieces.VectorIsNonZero(tmp))
+                            if (FlatnessPieces.VectorIsNonZero(bandFlatness))
                             {
-                                tmpRFReferenceFlatness.AddRange(FlatnessPieces.TrimFlatnessData(tmpRFReferenceFlatness, currentReturnRFPreselRBand.FreqRespBand, tmp, internalRFPreselRBand.FreqRespBand));
+                                tmpRFReferenceFlatness.AddRange(FlatnessPieces.TrimFlatnessData(tmpRFReferenceFlatness, currentReturnRFPreselRBand.FreqRespBand, bandFlatness, internalRFPreselRBand.FreqRespBand));
                             }
 
                             if (internalRFPreselRBand.FilterBand != RFPresel_BandLockEnum.RF1_InputThru)
                             {
-                                tmp = GetRFPreselFlatnessData(attenType, false, preamp, false, flatnessSignalRouteConfig.LowBandSwitchOff, false, (int)internalRFPreselRBand.FreqRespBand.MixingBand, flatnessSignalRouteConfig.EAttenSetting, flatnessSignalRouteConfig.RfPreselSecondInputSelected, flatnessSignalRouteConfig.RfPreselected, (int)internalRFPreselRBand.FilterBand, IFTypes.IFType1, flatnessSignalRouteConfig.UlnpEnabled);
+                                bandFlatness = GetRFPreselFlatnessData(attenType, false, preamp, false, flatnessSignalRouteConfig.LowBandSwitchOff, false, (int)internalRFPreselRBand.FreqRespBand.MixingBand, flatnessSignalRouteConfig.EAttenSetting, flatnessSignalRouteConfig.RfPreselSecondInputSelected, flatnessSignalRouteConfig.RfPreselected, (int)internalRFPreselRBand.FilterBand, IFTypes.IFType1, flatnessSignalRouteConfig.UlnpEnabled);
 
-                                if (FlatnessPieces.VectorIsNonZero(tmp))
+                                if (FlatnessPieces.VectorIsNonZero(bandFlatness))
                                 {
-                                    tmpRFPreselRelativeEAttenFlatness.AddRange(FlatnessPieces.TrimFlatnessData(tmpRFPreselRelativeEAttenFlatness, currentReturnRFPreselRBand.FreqRespBand, tmp, internalRFPreselRBand.FreqRespBand));
+                                    tmpRFPreselRelativeEAttenFlatness.AddRange(FlatnessPieces.TrimFlatnessData(tmpRFPreselRelativeEAttenFlatness, currentReturnRFPreselRBand.FreqRespBand, bandFlatness, internalRFPreselRBand.FreqRespBand));
                                 }
                             }
 
-                            tmp = GetRFPreselFlatnessData("mech", DDS_flagforpath, preamp, false, flatnessSignalRouteConfig.LowBandSwitchOff, false, (int)internalRFPreselRBand.FreqRespBand.MixingBand, flatnessSignalRouteConfig.MAttenSetting, flatnessSignalRouteConfig.RfPreselSecondInputSelected, flatnessSignalRouteConfig.RfPreselected, (int)internalRFPreselRBand.FilterBand, IFTypes.IFType1, flatnessSignalRouteConfig.UlnpEnabled);
+                            bandFlatness = GetRFPreselFlatnessData("mech", DDS_flagforpath, preamp, false, flatnessSignalRouteConfig.LowBandSwitchOff, false, (int)internalRFPreselRBand.FreqRespBand.MixingBand, flatnessSignalRouteConfig.MAttenSetting, flatnessSignalRouteConfig.RfPreselSecondInputSelected, flatnessSignalRouteConfig.RfPreselected, (int)internalRFPreselRBand.FilterBand, IFTypes.IFType1, flatnessSignalRouteConfig.UlnpEnabled);
 
-                            if (FlatnessPieces.VectorIsNonZero(tmp))
+                            if (FlatnessPieces.VectorIsNonZero(bandFlatness))
                             {
-                                tmpRFRelativeFlatness.AddRange(FlatnessPieces.TrimFlatnessData(tmpRFRelativeFlatness, currentReturnRFPreselRBand.FreqRespBand, tmp, internalRFPreselRBand.FreqRespBand));
+                                tmpRFRelativeFlatness.AddRange(FlatnessPieces.TrimFlatnessData(tmpRFRelativeFlatness, currentReturnRFPreselRBand.FreqRespBand, bandFlatness, internalRFPreselRBand.FreqRespBand));
                             }
                         }
                         else
@@ -628,115 +628,115 @@ namespace HADS
                                     m_rfPreselRF1InputThruFlatness.AddRange(GetRFPreselFlatnessData(attenType, true, false, false, flatnessSignalRouteConfig.LowBandSwitchOff, false, (int)internalRFPreselRBand.FreqRespBand.MixingBand, 10, false, true, (int)RFPresel_BandLockEnum.RF1_InputThru, IFTypes.IFType1, flatnessSignalRouteConfig.UlnpEnabled));
                                     m_getInputThruFlatness = false;
                                 }
-                                tmp.Clear();
+                                bandFlatness.Clear();
                                 if (flatnessSignalRouteConfig.RfPreselSecondInputSelected)
                                 {
-                                    tmp.AddRange(m_rfPreselRF2InputThruFlatness);
+                                    bandFlatness.AddRange(m_rfPreselRF2InputThruFlatness);
                                 }
                                 else
                                 {
-                                    tmp.AddRange(m_rfPreselRF1InputThruFlatness);
+                                    bandFlatness.AddRange(m_rfPreselRF1InputThruFlatness);
                                 }
-                                if (FlatnessPieces.VectorIsNonZero(tmp))
+                                if (FlatnessPieces.VectorIsNonZero(bandFlatness))
                                 {
-                                    tmpRFPreselThruPathFlatness.AddRange(FlatnessPieces.TrimFlatnessData(tmpRFPreselThruPathFlatness, currentReturnRFPreselRBand.FreqRespBand, tmp, internalRFPreselRBand.FreqRespBand));
+                                    tmpRFPreselThruPathFlatness.AddRange(FlatnessPieces.TrimFlatnessData(tmpRFPreselThruPathFlatness, currentReturnRFPreselRBand.FreqRespBand, bandFlatness, internalRFPreselRBand.FreqRespBand));
                                 }
 
                             }
 
-                            tmp.Clear();
+                            bandFlatness.Clear();
 
                             if (flatnessSignalRouteConfig.RfPreselected == true)
                             {
-                                tmp.AddRange(GetRFPreselFlatnessData(attenType, true, preamp, false, flatnessSignalRouteConfig.LowBandSwitchOff, false, (int)internalRFPreselRBand.FreqRespBand.MixingBand, 99, flatnessSignalRouteConfig.RfPreselSecondInputSelected, flatnessSignalRouteConfig.RfPreselected, (int)internalRFPreselRBand.FilterBand, IFTypes.IFType1, flatnessSignalRouteConfig.UlnpEnabled));
+                                bandFlatness.AddRange(GetRFPreselFlatnessData(attenType, true, preamp, false, flatnessSignalRouteConfig.LowBandSwitchOff, false, (int)internalRFPreselRBand.FreqRespBand.MixingBand, 99, flatnessSignalRouteConfig.RfPreselSecondInputSelected, flatnessSignalRouteConfig.RfPreselected, (int)internalRFPreselRBand.FilterBand, IFTypes.IFType1, flatnessSignalRouteConfig.UlnpEnabled));
                             }
                             else
                             {
-                                tmp.AddRange(GetRFPreselFlatnessData(attenType, true, preamp, false, flatnessSignalRouteConfig.LowBandSwitchOff, false, (int)internalRFPreselRBand.FreqRespBand.MixingBand, 99, flatnessSignalRouteConfig.RfPreselSecondInputSelected, flatnessSignalRouteConfig.RfPreselected, (int)RFPresel_BandLockEnum.NotLocked, IFTypes.IFType1, flatnessSignalRouteConfig.UlnpEnabled));
+                                bandFlatness.AddRange(GetRFPreselFlatnessData(attenType, true, preamp, false, flatnessSignalRouteConfig.LowBandSwitchOff, false, (int)internalRFPreselRBand.FreqRespBand.MixingBand, 99, flatnessSignalRouteConfig.RfPreselSecondInputSelected, flatnessSignalRouteConfig.RfPreselected, (int)RFPresel_BandLockEnum.NotLocked, IFTypes.IFType1, flatnessSignalRouteConfig.UlnpEnabled));
                             }
 
 
                             //Remove overlapping region data only for RF1
                             if (SweptMode == AcquisitionType.Swept)
                             {
-                                RemoveOverlapRegionCorrection(tmp, internalRFPreselRBand.FilterBand);
+                                RemoveOverlapRegionCorrection(bandFlatness, internalRFPreselRBand.FilterBand);
                             }
 
 
                             // Using current spectrum segment, remove tails of flatness data arrays from the previous sweep segment.
-                            tmp = FlatnessPieces.TrimFlatnessData(tmpRFReferenceFlatness, currentReturnRFPreselRBand.FreqRespBand, tmp, internalRFPreselRBand.FreqRespBand);
-                            if (tmp.Count > 0)
+                            bandFlatness = FlatnessPieces.TrimFlatnessData(tmpRFReferenceFlatness, currentReturnRFPreselRBand.FreqRespBand, bandFlatness, internalRFPreselRBand.FreqRespBand);
+                            if (bandFlatness.Count > 0)
                             {
-                                tmpRFReferenceFlatness.AddRange(tmp);
+                                tmpRFReferenceFlatness.AddRange(bandFlatness);
                             }
 
-                            tmp.Clear();
+                            bandFlatness.Clear();
 
                             if (flatnessSignalRouteConfig.RfPreselected == true)
                             {
-                                tmp.AddRange(GetRFPreselFlatnessData(attenType, true, preamp, false, flatnessSignalRouteConfig.LowBandSwitchOff, false, (int)internalRFPreselRBand.FreqRespBand.MixingBand, atten, flatnessSignalRouteConfig.RfPreselSecondInputSelected, flatnessSignalRouteConfig.RfPreselected, (int)internalRFPreselRBand.FilterBand, IFTypes.IFType1, flatnessSignalRouteConfig.UlnpEnabled));
+                                bandFlatness.AddRange(GetRFPreselFlatnessData(attenType, true, preamp, false, flatnessSignalRouteConfig.LowBandSwitchOff, false, (int)internalRFPreselRBand.FreqRespBand.MixingBand, atten, flatnessSignalRouteConfig.RfPreselSecondInputSelected, flatnessSignalRouteConfig.RfPreselected, (int)internalRFPreselRBand.FilterBand, IFTypes.IFType1, flatnessSignalRouteConfig.UlnpEnabled));
                             }
                             else
                             {
-                                tmp.AddRange(GetRFPreselFlatnessData(attenType, true, preamp, false, flatnessSignalRouteConfig.LowBandSwitchOff, false, (int)internalRFPreselRBand.FreqRespBand.MixingBand, atten, flatnessSignalRouteConfig.RfPreselSecondInputSelected, flatnessSignalRouteConfig.RfPreselected, (int)RFPresel_BandLockEnum.NotLocked, IFTypes.IFType1, flatnessSignalRouteConfig.UlnpEnabled));
+                                bandFlatness.AddRange(GetRFPreselFlatnessData(attenType, true, preamp, false, flatnessSignalRouteConfig.LowBandSwitchOff, false, (int)internalRFPreselRBand.FreqRespBand.MixingBand, atten, flatnessSignalRouteConfig.RfPreselSecondInputSelected, flatnessSignalRouteConfig.RfPreselected, (int)RFPresel_BandLockEnum.NotLocked, IFTypes.IFType1, flatnessSignalRouteConfig.UlnpEnabled));
                             }
 
-                            if (FlatnessPieces.VectorIsNonZero(tmp))
+                            if (FlatnessPieces.VectorIsNonZero(bandFlatness))
                             {
                                 //Remove overlapping region data only for RF1
                                 if (SweptMode == AcquisitionType.Swept)
                                 {
-                                    RemoveOverlapRegionCorrection(tmp, internalRFPreselRBand.FilterBand);
+                                    RemoveOverlapRegionCorrection(bandFlatness, internalRFPreselRBand.FilterBand);
                                 }
 
-                                tmpRFRelativeFlatness.AddRange(FlatnessPieces.TrimFlatnessData(tmpRFRelativeFlatness, currentReturnRFPreselRBand.FreqRespBand, tmp, internalRFPreselRBand.FreqRespBand));
+                                tmpRFRelativeFlatness.AddRange(FlatnessPieces.TrimFlatnessData(tmpRFRelativeFlatness, currentReturnRFPreselRBand.FreqRespBand, bandFlatness, internalRFPreselRBand.FreqRespBand));
                             }
                         }
                     }
 
                     if (flatnessSignalRouteConfig.DCCoupling == false)
                     {
-                        tmp.Clear();
+                        bandFlatness.Clear();
                         if (flatnessSignalRouteConfig.RfPreselected == true)
                         {
-                            tmp.AddRange(GetRFPreselFlatnessData(attenType, true, preamp, (flatnessSignalRouteConfig.DCCoupling == false), flatnessSignalRouteConfig.LowBandSwitchOff, false, (int)internalRFPreselRBand.FreqRespBand.MixingBand, 98, flatnessSignalRouteConfig.RfPreselSecondInputSelected, flatnessSignalRouteConfig.RfPreselected, (int)internalRFPreselRBand.FilterBand, IFTypes.IFType1, flatnessSignalRouteConfig.UlnpEnabled));
+                            bandFlatness.AddRange(GetRFPreselFlatnessData(attenType, true, preamp, (flatnessSignalRouteConfig.DCCoupling == false), flatnessSignalRouteConfig.LowBandSwitchOff, false, (int)internalRFPreselRBand.FreqRespBand.MixingBand, 98, flatnessSignalRouteConfig.RfPreselSecondInputSelected, flatnessSignalRouteConfig.RfPreselected, (int)internalRFPreselRBand.FilterBand, IFTypes.IFType1, flatnessSignalRouteConfig.UlnpEnabled));
                         }
                         else
                         {
-                            tmp.AddRange(GetRFPreselFlatnessData(attenType, true, preamp, (flatnessSignalRouteConfig.DCCoupling == false), flatnessSignalRouteConfig.LowBandSwitchOff, false, (int)internalRFPreselRBand.FreqRespBand.MixingBand, 98, flatnessSignalRouteConfig.RfPreselSecondInputSelected, flatnessSignalRouteConfig.RfPreselected, (int)RFPresel_BandLockEnum.NotLocked, IFTypes.IFType1, flatnessSignalRouteConfig.UlnpEnabled));
+                            bandFlatness.AddRange(GetRFPreselFlatnessData(attenType, true, preamp, (flatnessSignalRouteConfig.DCCoupling == false), flatnessSignalRouteConfig.LowBandSwitchOff, false, (int)internalRFPreselRBand.FreqRespBand.MixingBand, 98, flatnessSignalRouteConfig.RfPreselSecondInputSelected, flatnessSignalRouteConfig.RfPreselected, (int)RFPresel_BandLockEnum.NotLocked, IFTypes.IFType1, flatnessSignalRouteConfig.UlnpEnabled));
                         }
 
-                        if (FlatnessPieces.VectorIsNonZero(tmp))
+                        if (FlatnessPieces.VectorIsNonZero(bandFlatness))
                         {
                             //Remove overlapping region data only for RF1
                             if (SweptMode == AcquisitionType.Swept)
                             {
-                                RemoveOverlapRegionCorrection(tmp, internalRFPreselRBand.FilterBand);
+                                RemoveOverlapRegionCorrection(bandFlatness, internalRFPreselRBand.FilterBand);
                             }
 
-                            tmpCouplingFlatness.AddRange(FlatnessPieces.TrimFlatnessData(tmpCouplingFlatness, currentReturnRFPreselRBand.FreqRespBand, tmp, internalRFPreselRBand.FreqRespBand));
+                            tmpCouplingFlatness.AddRange(FlatnessPieces.TrimFlatnessData(tmpCouplingFlatness, currentReturnRFPreselRBand.FreqRespBand, bandFlatness, internalRFPreselRBand.FreqRespBand));
                         }
                     }
                     else
                     {
-                        tmp.Clear();
+                        bandFlatness.Clear();
                         if (flatnessSignalRouteConfig.RfPreselected == true)
                         {
-                            tmp.AddRange(GetRFPreselFlatnessData(attenType, true, preamp, (flatnessSignalRouteConfig.DCCoupling == false), flatnessSignalRouteConfig.LowBandSwitchOff, false, (int)internalRFPreselRBand.FreqRespBand.MixingBand, 97, flatnessSignalRouteConfig.RfPreselSecondInputSelected, flatnessSignalRouteConfig.RfPreselected, (int)internalRFPreselRBand.FilterBand, IFTypes.IFType1, flatnessSignalRouteConfig.UlnpEnabled));
+                            bandFlatness.AddRange(GetRFPreselFlatnessData(attenType, true, preamp, (flatnessSignalRouteConfig.DCCoupling == false), flatnessSignalRouteConfig.LowBandSwitchOff, false, (int)internalRFPreselRBand.FreqRespBand.MixingBand, 97, flatnessSignalRouteConfig.RfPreselSecondInputSelected, flatnessSignalRouteConfig.RfPreselected, (int)internalRFPreselRBand.FilterBand, IFTypes.IFType1, flatnessSignalRouteConfig.UlnpEnabled));
                         }
                         else
                         {
-                            tmp.AddRange(GetRFPreselFlatnessData(attenType, true, preamp, (flatnessSignalRouteConfig.DCCoupling == false), flatnessSignalRouteConfig.LowBandSwitchOff, false, (int)internalRFPreselRBand.FreqRespBand.MixingBand, 97, flatnessSignalRouteConfig.RfPreselSecondInputSelected, flatnessSignalRouteConfig.RfPreselected, (int)RFPresel_BandLockEnum.NotLocked, IFTypes.IFType1, flatnessSignalRouteConfig.UlnpEnabled));
+                            bandFlatness.AddRange(GetRFPreselFlatnessData(attenType, true, preamp, (flatnessSignalRouteConfig.DCCoupling == false), flatnessSignalRouteConfig.LowBandSwitchOff, false, (int)internalRFPreselRBand.FreqRespBand.MixingBand, 97, flatnessSignalRouteConfig.RfPreselSecondInputSelected, flatnessSignalRouteConfig.RfPreselected, (int)RFPresel_BandLockEnum.NotLocked, IFTypes.IFType1, flatnessSignalRouteConfig.UlnpEnabled));
                         }
 
                         //Remove overlapping region data only for RF1
-                        if (FlatnessPieces.VectorIsNonZero(tmp))
+                        if (FlatnessPieces.VectorIsNonZero(bandFlatness))
                         {
                             if (SweptMode == AcquisitionType.Swept)
                             {
-                                RemoveOverlapRegionCorrection(tmp, internalRFPreselRBand.FilterBand);
+                                RemoveOverlapRegionCorrection(bandFlatness, internalRFPreselRBand.FilterBand);
                             }
-                            tmpCouplingFlatness.AddRange(FlatnessPieces.TrimFlatnessData(tmpCouplingFlatness, currentReturnRFPreselRBand.FreqRespBand, tmp, internalRFPreselRBand.FreqRespBand));
+                            tmpCouplingFlatness.AddRange(FlatnessPieces.TrimFlatnessData(tmpCouplingFlatness, currentReturnRFPreselRBand.FreqRespBand, bandFlatness, internalRFPreselRBand.FreqRespBand));
                         }
                     }
 
