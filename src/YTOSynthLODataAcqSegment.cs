@@ -468,13 +468,13 @@ namespace HADS
 			if ( 0m > m_HiResNFCompensation )
 			{
 				// taking off 0.5 for long truncation
-				decimal	tmp = m_HiResNFCompensation * NFInfo.TwoRaisedTo80D - 0.5m;
+				decimal	scaledCompensation = m_HiResNFCompensation * NFInfo.TwoRaisedTo80D - 0.5m;
 				Int64	quantizedRes;
 				try
 				{
 					// A checked context can make an oversize cast throw. The catch puts a positive
 					// 1 in its place, which the sign test below rejects.
-					quantizedRes = (Int64)( tmp );
+					quantizedRes = (Int64)( scaledCompensation );
 				}
 				catch ( System.OverflowException )
 				{
@@ -491,11 +491,11 @@ namespace HADS
 			else if ( 0m < m_HiResNFCompensation )
 			{
 				// adding 0.5 for long truncation
-				decimal	tmp = m_HiResNFCompensation * NFInfo.TwoRaisedTo80D + 0.5m;
+				decimal	scaledCompensation = m_HiResNFCompensation * NFInfo.TwoRaisedTo80D + 0.5m;
 				Int64	quantizedRes;
 				try
 				{
-					quantizedRes = (Int64)( tmp );
+					quantizedRes = (Int64)( scaledCompensation );
 				}
 				catch ( System.OverflowException )
 				{
