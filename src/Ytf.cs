@@ -2505,7 +2505,7 @@ namespace HADS
 		private double ComputeFirstSweepTimeDelay(double segmentStartFreqInHz)
 		{
 			// Min time is the dehysteresis pulse width
-			double tmp = this.m_dehysteresisPulseWidthInMilliSecs;
+			double firstSweepDelayInMilliSecs = this.m_dehysteresisPulseWidthInMilliSecs;
 			// The settling table spreads 0..27 GHz over m_postDehysteresisSettlingTimeDataSize
 			// entries, 64 by default. For example, 13.5 GHz gives floor(13.5e9 / 2.7e10 * 64) =
 			// 32. Anything at or above 27 GHz is clamped to the last entry, 63.
@@ -2516,10 +2516,10 @@ namespace HADS
 			}
 
 			// Add the table value to the dehyst pulse width.
-			tmp += this.m_ArrPostDehysteresisSettlingTimeDataInMilliSecs[(int) tableIndex];
+			firstSweepDelayInMilliSecs += this.m_ArrPostDehysteresisSettlingTimeDataInMilliSecs[(int) tableIndex];
 
 			// Convert to seconds.
-			return (tmp/1000.0);
+			return (firstSweepDelayInMilliSecs/1000.0);
 		}
 
 		/// <summary>
