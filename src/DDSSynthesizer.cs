@@ -3583,40 +3583,40 @@ namespace HADS
 
                 // Optional multiplier fields default to 1 when the cal row leaves them empty. A
                 // multiplier of 1 leaves the frequency unchanged downstream.
-                int? tmp = e.Value.LO_Multiplier;
-                if (tmp.HasValue)
+                int? rowValue = e.Value.LO_Multiplier;
+                if (rowValue.HasValue)
                 {
-                    it.LOMultiplier = (int)tmp;
+                    it.LOMultiplier = (int)rowValue;
                 }
                 else
                 {
                     it.LOMultiplier = 1;
                 }
 
-                tmp = e.Value.LO_MultiplierHarmonic;
-                if (tmp.HasValue)
+                rowValue = e.Value.LO_MultiplierHarmonic;
+                if (rowValue.HasValue)
                 {
-                    it.LOMultiplierHarmonic = (int)tmp;
+                    it.LOMultiplierHarmonic = (int)rowValue;
                 }
                 else
                 {
                     it.LOMultiplierHarmonic = 1;
                 }
 
-                tmp = e.Value.FirstLOMultiplier;
-                if (tmp.HasValue)
+                rowValue = e.Value.FirstLOMultiplier;
+                if (rowValue.HasValue)
                 {
-                    it.FirstLOMultiplier = (int)tmp;
+                    it.FirstLOMultiplier = (int)rowValue;
                 }
                 else
                 {
                     it.FirstLOMultiplier = 1;
                 }
 
-                tmp = e.Value.VDubbyaMultiplier;
-                if (tmp.HasValue)
+                rowValue = e.Value.VDubbyaMultiplier;
+                if (rowValue.HasValue)
                 {
-                    it.VDubbyaMultiplier = (int)tmp;
+                    it.VDubbyaMultiplier = (int)rowValue;
                 }
                 else
                 {
@@ -3627,10 +3627,10 @@ namespace HADS
                 // lets older rows without that column still load.
                 try
                 {
-                    tmp = e.Value.LOBand;
-                    if (tmp.HasValue)
+                    rowValue = e.Value.LOBand;
+                    if (rowValue.HasValue)
                     {
-                        it.LOBand = (int)tmp;
+                        it.LOBand = (int)rowValue;
                     }
                     else
                     {
