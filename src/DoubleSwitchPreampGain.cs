@@ -98,10 +98,10 @@ namespace HADS
             if (configurationToSetFor != currentConfigurationSet)
             {
                 // Bit 0 drives the low switch and bit 1 the high switch.
-                int tmp = configurationToSetFor & 1;
-                LowSwitchLatch.Set(tmp);
-                tmp = (configurationToSetFor & 2) >> 1;
-                HighSwitchLatch.Set(tmp);
+                int switchBit = configurationToSetFor & 1;
+                LowSwitchLatch.Set(switchBit);
+                switchBit = (configurationToSetFor & 2) >> 1;
+                HighSwitchLatch.Set(switchBit);
 
                 if (SettlingInMilliSecs > 0.0)
                 {
@@ -155,10 +155,10 @@ namespace HADS
             {
                 if (valuePair.Value == arg)
                 {
-                    int tmp = arg & 1;
-                    LowSwitchLatch.Set(tmp);
-                    tmp = (arg & 2) >> 1;
-                    HighSwitchLatch.Set(tmp);
+                    int switchBit = arg & 1;
+                    LowSwitchLatch.Set(switchBit);
+                    switchBit = (arg & 2) >> 1;
+                    HighSwitchLatch.Set(switchBit);
 
                     if (this.SettlingInMilliSecs > 0.0)
                     {
