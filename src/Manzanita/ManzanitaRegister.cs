@@ -159,8 +159,8 @@ namespace HADS.Manzanita
             value = 0;
             do
             {
-                uint tmp = ((uint)m_buffer[byteIndex--] >> (int)start_mod_8);
-                value |= (tmp << (int)bit);
+                uint shiftedByte = ((uint)m_buffer[byteIndex--] >> (int)start_mod_8);
+                value |= (shiftedByte << (int)bit);
                 bit += 8 - start_mod_8;
                 start_mod_8 = 0;
             } while (bit < width);
@@ -179,8 +179,8 @@ namespace HADS.Manzanita
             value = 0;
             do
             {
-                ulong tmp = ((ulong)m_buffer[byteIndex--] >> (int)start_mod_8);
-                value |= (tmp << (int)bit);
+                ulong shiftedByte = ((ulong)m_buffer[byteIndex--] >> (int)start_mod_8);
+                value |= (shiftedByte << (int)bit);
                 bit += 8 - start_mod_8;
                 start_mod_8 = 0;
             } while (bit < width);
