@@ -807,7 +807,7 @@ namespace HADS.SigAcq
             double maxValue = -999;
             double leftPeakX0, leftPeakX1, leftPeakX2, leftPeakX3, leftMiddle;
             double rightPeakX0, rightPeakX1, rightPeakX2, rightPeakX3, rightMiddle;
-            double tmp0, tmp1, interpolatedResult;
+            double valueAtW0, valueAtW1, interpolatedResult;
             double w0, w1;
             bool bCubic = true;
 
@@ -833,23 +833,23 @@ namespace HADS.SigAcq
                         d2 = -d3 - d1 - d0 + leftPeakX2;
                         w0 = ((-2.0 * d2) + Math.Sqrt(4.0 * d2 * d2 - 12.0 * d3 * d1)) / (6.0 * d3);
                         w1 = ((-2.0 * d2) - Math.Sqrt(4.0 * d2 * d2 - 12.0 * d3 * d1)) / (6.0 * d3);
-                        tmp0 = d3 * w0 * w0 * w0 + d2 * w0 * w0 + d1 * w0 + d0;
-                        tmp1 = d3 * w1 * w1 * w1 + d2 * w1 * w1 + d1 * w1 + d0;
+                        valueAtW0 = d3 * w0 * w0 * w0 + d2 * w0 * w0 + d1 * w0 + d0;
+                        valueAtW1 = d3 * w1 * w1 * w1 + d2 * w1 * w1 + d1 * w1 + d0;
 
                         if (i > fftSize / 2 - 3)                      // interpolation failed 
                             interpolatedResult = leftPeakX1;         // simply keep the original 
                         interpolatedResult = leftPeakX1;
-                        if (w0 > 0 && w0 < 0.5 && (tmp0) > (leftPeakX1))   //left peak
-                            interpolatedResult = tmp0;
-                        if (w1 > 0 && w1 < 0.5 && (tmp1) > (tmp0) && (tmp1) > (leftPeakX1))
-                            interpolatedResult = tmp1;
+                        if (w0 > 0 && w0 < 0.5 && (valueAtW0) > (leftPeakX1))   //left peak
+                            interpolatedResult = valueAtW0;
+                        if (w1 > 0 && w1 < 0.5 && (valueAtW1) > (valueAtW0) && (valueAtW1) > (leftPeakX1))
+                            interpolatedResult = valueAtW1;
                         if (maxValue > interpolatedResult)
                             interpolatedResult = maxValue;
                         maxValue = -999;
-                        if (w0 >= 0.5 && w0 < 1.0 && (tmp0) > (leftPeakX2))   //left peak
-                            maxValue = tmp0;
-                        if (w1 >= 0.5 && w1 < 1.0 && (tmp1) > (tmp0) && (tmp1) > (leftPeakX2))
-                            maxValue = tmp1;
+                        if (w0 >= 0.5 && w0 < 1.0 && (valueAtW0) > (leftPeakX2))   //left peak
+                            maxValue = valueAtW0;
+                        if (w1 >= 0.5 && w1 < 1.0 && (valueAtW1) > (valueAtW0) && (valueAtW1) > (leftPeakX2))
+                            maxValue = valueAtW1;
                         if ((interpolatedResult - leftPeakX1) > 2.0)//upper bound
                             interpolatedResult = leftPeakX1 + 2.0;
                         interpolationPoints[i] = interpolatedResult;
