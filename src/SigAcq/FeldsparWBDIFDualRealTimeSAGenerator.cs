@@ -2063,7 +2063,7 @@ namespace HADS.SigAcq
         private bool RequiredSlicesReceived()
         {
             bool ret = false;
-            long tmp;
+            long requiredSlice;
             if (this.m_RealTimeSAConfig.IsActive(ActiveResults.Histogram) ||
                 this.m_RealTimeSAConfig.IsActive(ActiveResults.Spectrum) ||
                 this.m_RealTimeSAConfig.IsActive(ActiveResults.Spectrogram))
@@ -2100,16 +2100,16 @@ namespace HADS.SigAcq
                 }
 
                 // Unset needs stay at Int64.MinValue, so the larger active need wins.
-                tmp = Math.Max(maxSlice, minSlice);
+                requiredSlice = Math.Max(maxSlice, minSlice);
 
-                if (this.GetMinSwapNumber() >= tmp)
+                if (this.GetMinSwapNumber() >= requiredSlice)
                 {
                     if (this.m_RealTimeSAConfig.IsActive(ActiveResults.PowerVsTime))
                     {
                         // PvT, when active, must also reach its own end slice before waiting
                         // stops.
-                        tmp = this.m_RealTimeSAConfig.PowerVsTimeSliceNumber + this.m_RealTimeSAConfig.NumPowerVsTimeSlicesToReturn - this.m_RealTimeSAConfig.PvTCaptureOffset;
-                        if (this.GetMinPvTSwapNumber() >= tmp)
+                        requiredSlice = this.m_RealTimeSAConfig.PowerVsTimeSliceNumber + this.m_RealTimeSAConfig.NumPowerVsTimeSlicesToReturn - this.m_RealTimeSAConfig.PvTCaptureOffset;
+                        if (this.GetMinPvTSwapNumber() >= requiredSlice)
                         {
                             ret = true;
                         }
@@ -2123,8 +2123,8 @@ namespace HADS.SigAcq
             else
             {
                 // With only PvT active, waiting runs to the PvT end slice.
-                tmp = this.m_RealTimeSAConfig.PowerVsTimeSliceNumber + this.m_RealTimeSAConfig.NumPowerVsTimeSlicesToReturn - this.m_RealTimeSAConfig.PvTCaptureOffset;
-                if (this.GetMinPvTSwapNumber() >= tmp)
+                requiredSlice = this.m_RealTimeSAConfig.PowerVsTimeSliceNumber + this.m_RealTimeSAConfig.NumPowerVsTimeSlicesToReturn - this.m_RealTimeSAConfig.PvTCaptureOffset;
+                if (this.GetMinPvTSwapNumber() >= requiredSlice)
                 {
                     ret = true;
                 }
