@@ -2921,9 +2921,9 @@ namespace HADS.SigAcq
             {
                 // Lengths at or above int.MaxValue are split into a square. For example, 5e9 gives
                 // sqrt of about 70710.7, plus 1 makes 70711, and 70711² is at least 5e9.
-                var tmp = (long)(Math.Sqrt(length) + 1);   // Bumping it by one guarantees we capture at least the requested number of samples
-                m_ReceiverApi.ReceiverApi.Channels[channel].BlocksPerCapture = (int)tmp;
-                m_ReceiverApi.ReceiverApi.Channels[channel].BlockSize = (int)tmp;
+                var squareSide = (long)(Math.Sqrt(length) + 1);   // Bumping it by one guarantees we capture at least the requested number of samples
+                m_ReceiverApi.ReceiverApi.Channels[channel].BlocksPerCapture = (int)squareSide;
+                m_ReceiverApi.ReceiverApi.Channels[channel].BlockSize = (int)squareSide;
             }
         }
 
