@@ -171,9 +171,9 @@ namespace HADS.SigAcq
                     {
                         if (i < spdBytes.Length)
                         {
-                            string[] tmp = spdBytes[i].Split(" ".ToCharArray());
+                            string[] fields = spdBytes[i].Split(" ".ToCharArray());
                             // Throws if a line has no second field or it is not hex.
-                            bytes[i] = Convert.ToByte(tmp[1], 16);
+                            bytes[i] = Convert.ToByte(fields[1], 16);
                         }
                     }
                 }
