@@ -452,18 +452,18 @@ namespace HADS
                         int index;
                         index = supportedNPI.IndexOf(",");
 
-                        string temp = supportedNPI.Substring(index + 1);
-                        index = temp.IndexOf(",");
+                        string headerFromSecondField = supportedNPI.Substring(index + 1);
+                        index = headerFromSecondField.IndexOf(",");
 
-                        string temp1 = temp.Substring(index + 1);
-                        index = temp1.IndexOf(",");
-                        string model = temp1.Substring(0, index);
+                        string headerFromModel = headerFromSecondField.Substring(index + 1);
+                        index = headerFromModel.IndexOf(",");
+                        string model = headerFromModel.Substring(0, index);
 
-                        string temp2 = temp1.Substring(index + 1);
-                        index = temp2.IndexOf(",");
+                        string headerFromSerial = headerFromModel.Substring(index + 1);
+                        index = headerFromSerial.IndexOf(",");
                         // The serial field must be followed by another comma. A header that ends
                         // right after the serial makes Substring(0, -1) throw.
-                        string serialNumber = temp2.Substring(0, index);
+                        string serialNumber = headerFromSerial.Substring(0, index);
 
                         CompatibleSource[] allSources = GetCompatibleSources();
                         for (int i = 0; i < allSources.Length; i++)
