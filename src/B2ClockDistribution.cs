@@ -233,8 +233,8 @@ namespace HADS
                     }
                 }
 
-                // On failure the unlock is reported through m_StatusReporter before throwing, and m_Initialized
-                // stays false.
+                // On failure the unlock is reported through m_StatusReporter before throwing, and
+                // m_Initialized stays false.
                 if (!locked)
                 {
                     m_StatusReporter.SetBBIQ100MHzDcmPllUnlock();

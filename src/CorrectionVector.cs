@@ -1722,8 +1722,8 @@ namespace HADS
             if (sortedAmplitudes.Count == 0)
                 return true;
             //0 amp last freq
-            if (System.Convert.ToDouble(sortedAmplitudes[sortedAmplitudes.Count - 1]) != 0 ||
-                (System.Convert.ToDouble(sortedAmplitudes[0]) != 0))
+            if (sortedAmplitudes[sortedAmplitudes.Count - 1] != 0 ||
+                (sortedAmplitudes[0] != 0))
                 return false;
 
             return true;

@@ -192,7 +192,8 @@ namespace HADS
                 return m_switchPosition;
             }
             // The switch box is set up on every assignment, even when the position does not
-            // change; only the latch write is skipped for an unchanged value, unless m_sync forces it.
+            // change; only the latch write is skipped for an unchanged value, unless m_sync
+            // forces it.
             set 
             {
                 // setup the ULNP switch box

@@ -174,7 +174,7 @@ namespace HADS
                         }
                         break;
 
-                    // Averaging detectors get a fixed offset for each averaging scale; avgType
+                    // Averaging detectors get a fixed offset for each averaging scale; log
                     // averaging in an FFT measurement uses -1.351 instead of -1.049.
                     case DetectorMode.RMSAVG:
                     case DetectorMode.CAvg:

@@ -112,8 +112,8 @@ namespace HADS
                     double flatnessVariation = parms.GetFlatnessVariation(currentBand);
                     double aifAttenInDB = Math.Ceiling(parms.GetAifAtten(bucket, segmentTable));
                     double referenceAifAttenValueInDB = this.m_GainComp.ReferenceAifAttenValueInDB;
-                    // The AIF attenuation is rounded up to whole dB before lookup; aifAttenOffsetInDB is its
-                    // measured offset from the reference setting.
+                    // The AIF attenuation is rounded up to whole dB before lookup; aifAttenOffsetInDB
+                    // is its measured offset from the reference setting.
                     measuredAifAttenInDB = this.m_GainComp.GetMeasuredAifAttenValueInDB((int) aifAttenInDB);
                     aifAttenOffsetInDB = measuredAifAttenInDB - this.m_GainComp.GetMeasuredAifAttenValueInDB((int) referenceAifAttenValueInDB);
                     if (currentBand == MixFreqBandRouteSelectEnum.RFBand0)

@@ -279,8 +279,8 @@ namespace HADS
                     this.PretestTemp = BitConverter.ToInt16(m_EepromData, PRETESTTEMPINDEX);
                     Buffer.BlockCopy(m_EepromData, PRETESTCURRENTINDEX, this.PretestCurrent, 0, 
                         (this.PretestCurrent.Length * 4));
-                    // The offset 32 must equal 4 + 7 × 4. If PretestCurrent changes length, this
-                    // offset must move with it.
+                    // PRETESTVOLTAGEINDEX (32) must equal PRETESTCURRENTINDEX + PRETESTCURRENTLEN × 4
+                    // (4 + 7 × 4). If PretestCurrent changes length, this offset must move with it.
                     Buffer.BlockCopy(m_EepromData, PRETESTVOLTAGEINDEX, this.PretestVoltage, 0, 
                         (this.PretestVoltage.Length * 2));
                 }

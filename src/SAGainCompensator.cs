@@ -2641,7 +2641,7 @@ namespace HADS
                 (null != m_measuredWBAifAttenValueInDB &&
                 attenValue < m_measuredWBAifAttenValueInDB.Count))
             {
-                attenMeasured = (double)m_measuredWBAifAttenValueInDB[attenValue];
+                attenMeasured = m_measuredWBAifAttenValueInDB[attenValue];
             } 
             else if ((m_WBAifSignalRoute is Aif255SignalRoute) && 
                 (dualIFSetting != AIFSignalRouteConfig.DualIFConfiguration.Dual) &&

@@ -56,7 +56,7 @@ namespace HADS
 			{
 				if(direction == EepromCalData.EepromCalDataSyncOptions.FromByteArrayToFields)
 				{
-					DateTime			  = BitConverter.ToUInt64(m_EepromData,2);
+					DateTime			  = BitConverter.ToUInt64(m_EepromData,DATETIMEINDEX);
 					LoPhaseDetSense		  = BitConverter.ToUInt16(m_EepromData,LOPHASEDETSENSEINDEX);
 
 				} else
@@ -64,7 +64,7 @@ namespace HADS
 					// BitConverter uses host byte order, so these bytes are stored as the host
 					// lays them out. The sensitivity is byte-swapped by the caller before it gets
 					// here.
-					Buffer.BlockCopy(BitConverter.GetBytes(DateTime)		  ,0,m_EepromData,2,8);
+					Buffer.BlockCopy(BitConverter.GetBytes(DateTime)		  ,0,m_EepromData,DATETIMEINDEX,8);
 					Buffer.BlockCopy(BitConverter.GetBytes(LoPhaseDetSense)	  ,0,m_EepromData,LOPHASEDETSENSEINDEX,2);
 				}
 			}
@@ -111,7 +111,7 @@ namespace HADS
 			{
 				if(direction == EepromCalData.EepromCalDataSyncOptions.FromByteArrayToFields)
 				{
-					DateTime			  = BitConverter.ToUInt64(m_EepromData,2);
+					DateTime			  = BitConverter.ToUInt64(m_EepromData,DATETIMEINDEX);
 					Nltl300MHzAlcPot	  = m_EepromData[NLTL300MHZALCINDEX];
 					Ref2400MHzAlcPot	  = m_EepromData[REF2400MHZALCINDEX];
 					Nltl2400MHzAlc1Pot    = m_EepromData[NLTL2400MHZALC1INDEX];
@@ -120,7 +120,7 @@ namespace HADS
 					Lo2400MHzAlcPot       = m_EepromData[LO2400MHZALCINDEX];
 				} else
 				{
-					Buffer.BlockCopy(BitConverter.GetBytes(DateTime)		  ,0,m_EepromData,2,8);
+					Buffer.BlockCopy(BitConverter.GetBytes(DateTime)		  ,0,m_EepromData,DATETIMEINDEX,8);
 					// Only the first byte of the 2-byte value is copied. On a little-endian host
 					// that byte is the pot value itself, so a pot stays in the range 0 to 255.
 					Buffer.BlockCopy(BitConverter.GetBytes((Int16)Nltl300MHzAlcPot)	  ,0,m_EepromData,NLTL300MHZALCINDEX,1);

@@ -49,7 +49,6 @@ namespace HADS
         protected LOSegmentTable m_LOSegments;
         protected bool m_SweepAccuracyMode;
         protected AbortHandler m_currentAbortHandler;
-        protected StatusReporter m_StatusReporter;
         protected T2ClockDistribution m_Master10MHzClock;
 
         protected string[] m_Capabilities = new string[CapabilityVal.CapabilityLength] { "", "", "" }; // From the sweep summary file
@@ -263,6 +262,8 @@ namespace HADS
             m_InternalBandFactors = null;
             m_InternalFactorList = null;
             m_newInternalTable = false;
+            // Overrides the base constructor's status reporter: unlock reporting stays off unless a
+            // derived constructor takes the reporter again.
             m_StatusReporter = null;
             m_SpecifyLOFreqs = true;
             m_currentAbortHandler = null;

@@ -438,7 +438,7 @@ namespace HADS
 			byte shiftLengthBits = m_Reader.ReadByte();
 			// The IR length is a single byte, so at most 255 bits (32 bytes) are read. The
 			// overflow check cannot trigger here and only mirrors XSIR2.
-			short shiftLengthBytes = XsvfGetAsNumBytes((int)shiftLengthBits);
+			short shiftLengthBytes = XsvfGetAsNumBytes(shiftLengthBits);
 			PhysicsTrace.Trace(TraceEventType.Verbose, "XsvfHandler.XsvfDoXSIR() - XSIR length = " + shiftLengthBits);
 			if (shiftLengthBytes > XILINXCONFIGEEPROM_MAXBYTES)
 			{
@@ -447,7 +447,7 @@ namespace HADS
 			else
 			{
 				XsvfReadVal(xsvfInfo.Tdi, shiftLengthBytes);
-				err= XsvfShift (ref xsvfInfo.TapState, XTAPSTATE_SHIFTIR, (int) shiftLengthBits, xsvfInfo.Tdi, xsvfInfo.TdoCaptured, null, null, xsvfInfo.EndIR, xsvfInfo.RunTestTime, 0);
+				err= XsvfShift (ref xsvfInfo.TapState, XTAPSTATE_SHIFTIR, shiftLengthBits, xsvfInfo.Tdi, xsvfInfo.TdoCaptured, null, null, xsvfInfo.EndIR, xsvfInfo.RunTestTime, 0);
 			}
 			if (XSVF_ERROR_NONE != err)
 			{
@@ -726,9 +726,9 @@ namespace HADS
 			int exitShift;
 			byte repeatCount = 0;
 			bool compareError = false;
-			// exitShift is zero only when the shift ends in its own start
-			// state; the B and C data-register variants do this to chain several shifts without
-			// leaving Shift-DR. When it is nonzero, the last bit exits the shift state.
+			// exitShift is zero only when the shift ends in its own start state; the B and C
+			// data-register variants do this to chain several shifts without leaving Shift-DR.
+			// When it is nonzero, the last bit exits the shift state.
 			if (startState == endState)
 			{
 				exitShift = 0;

@@ -2335,7 +2335,7 @@ namespace HADS
             {
                 if ((direction > 0) && (volts[j - 1] > volts[j]))
                 {
-                    tempDacs[peakCount] = PeakSRDBiasDAC((int)dacs[j - 1], dacIncrement, ref finalVolt);
+                    tempDacs[peakCount] = PeakSRDBiasDAC(dacs[j - 1], dacIncrement, ref finalVolt);
                     tempVolts[peakCount] = finalVolt;
 
                     if (PhysicsTrace.ConvertTraceLevelToInt(PhysicsTrace.TraceLevel) > 2)

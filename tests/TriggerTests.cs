@@ -112,7 +112,7 @@ namespace HadsTests
                 Assert.Equal(ExtTrigOutGate.None, manager.RequestExtTrigOutGate("OwnerC"));
                 manager.ReleaseExtTrigOutGate("OwnerB", arm);
                 Assert.Equal(ExtTrigOutGate.None, manager.RequestExtTrigOutGate("OwnerC"));
-                // The same for the gates.
+                // Asking again, the owner of the trigger gate keeps it; the freed arm gate goes to the next user.
                 manager.ReleaseExtTrigOutGate("OwnerA", arm);
                 Assert.Equal(ExtTrigOutGate.ExtTrigGate, manager.RequestExtTrigOutGate("OwnerB"));
                 Assert.Equal(ExtTrigOutGate.ExtArmGate, manager.RequestExtTrigOutGate("OwnerC"));

@@ -442,7 +442,7 @@ namespace HADS.SigAcq
 
                 // Points in the output equal the input points divided by the factor and rounded
                 // down. The caller's buffer must hold offset plus this count.
-                int nReturnedPoints = (int)Math.Floor((double)(VectorToDecimate.Points / ratio));
+                int nReturnedPoints = (int)Math.Floor(VectorToDecimate.Points / ratio);
 
                 DspVector ReturnedVector = new DspVector(typeof(double), true, nReturnedPoints);
 
@@ -558,9 +558,7 @@ namespace HADS.SigAcq
 		    if ( this.SimulatedHardware )
 				return true;
 
-            SacqIQConfig iqConfig = config;
-
-            int numPointsPerRecord = iqConfig.AcquisitionPoints;
+            int numPointsPerRecord = config.AcquisitionPoints;
 
             double requestedSampleTime = config.SampleTime;
             double requestedIFBW = config.IfBw;
@@ -581,7 +579,7 @@ m_Scope.DoCommand(":TIMebase:POSition 0.0");
 
             // The scope records only the real channel, so two scope samples are requested for each
             // IQ pair. This count is scaled again below to the scope's actual rate.
-            m_nPoints = iqConfig.AcquisitionPoints*2;
+            m_nPoints = config.AcquisitionPoints*2;
 
             // Automatic sample rate is turned off so that the fixed rates below are used. GetData
             // reads the rate back and relies on it.

@@ -149,7 +149,7 @@ namespace HADS.SigAcq
         {
             if (m_Eye == null) { PerformTest(); }
 
-            var triggerPosition = m_Eye.Count(x => x);
+            var passingPhaseCount = m_Eye.Count(x => x);
 
             // Does the eye pattern wraps around, meaning we will start one phase after the last passing and end on the last passing one?
             var wrapAround = 0;
@@ -165,7 +165,7 @@ namespace HADS.SigAcq
             }
 
             // Every phase passes, so the whole range is valid.
-            if (triggerPosition == m_Eye.Count)
+            if (passingPhaseCount == m_Eye.Count)
             {
                 m_Lower = 0;
                 m_Upper = NumPhases - 1;

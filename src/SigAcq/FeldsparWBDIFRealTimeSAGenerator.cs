@@ -677,8 +677,7 @@ namespace HADS.SigAcq
             {
                 // Operate in automatic mode with modern code, it still polls, but waits for the 'assumed' last event, if it times out, we
                 // can get out of sync, so an inner while loop exits out.
-                //
-                //      If return value was sacqReturnOK, then just exit with a break, otherwise fall down to outer loop and keep trying this.
+                // If return value was sacqReturnOK, then just exit with a break, otherwise fall down to outer loop and keep trying this.
                 while (retval == SacqReturnCODE.sacqReturnOK  && !RequiredSlicesReceived())
                 {
                     if (m_FeldsparWBDIFReceiver.ReceiverApi.ReceiverApi.RTSAPostTriggerComplete())

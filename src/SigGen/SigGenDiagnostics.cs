@@ -79,8 +79,6 @@ namespace HADS.SigGen
         public uint ReadAbus(int id, ushort config, int averageCount,
                              float waitTimeMilliSecond)
         {
-            // Used only as the loop counter of the averaging loop.
-            int i;
             uint value;
             ushort AbusTemp = 0;
             try
@@ -107,7 +105,7 @@ namespace HADS.SigGen
                 SystemTimer.Tarry(0.05);
                 // With averageCount of 0 the loop never runs and the divide below is 0/0, giving
                 // NaN, so callers should pass at least 1.
-                for (i = 0; i < averageCount; i++)
+                for (int i = 0; i < averageCount; i++)
                 {
                     ClearCRFSInterrupt(m_ABUSInterruptReadBit);
 
