@@ -541,9 +541,10 @@ namespace HADS
             {
                 Regex regex = new Regex("^(?<bus>\\d)(?<card>\\w\\w)(?<subaddr>\\w)");
                 // When the suffix does not match the pattern, e.g. a non-digit first character,
-                // Result returns the pattern text rather than throwing, so the search finds no
+                // busNum is null, which no controller suffix equals, so the search finds no
                 // controller.
-                string busNum = regex.Match(suffix).Result("${bus}");
+                Match match = regex.Match(suffix);
+                string busNum = match.Success ? match.Result("${bus}") : null;
                 foreach ( LogicalMeasHW LHWO in m_LogicalHardwareObjects)
                 {
                     lhwo = LHWO as ILBControl;

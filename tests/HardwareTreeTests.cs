@@ -151,6 +151,16 @@ namespace HadsTests
         }
 
         [Fact]
+        public void ABoardSuffixWithNoBusDigitFindsNoController()
+        {
+            HardwareManager hardwareManager = new HardwareManager();
+            hardwareManager.AddHardware(TestHost.Construct(
+                "<Hardware><ILBControl><Name>ILBControl</Name></ILBControl><ILBControl><Name>ILBControl_1</Name></ILBControl></Hardware>"), new StringBuilder());
+
+            Assert.Null(hardwareManager.GetIlbController("A013"));
+        }
+
+        [Fact]
         public void QueuedSettlingIsTheLatestExpirationNotTheSum()
         {
             HadsHardwareSettling settling = HadsHardwareSettling.Instance;
