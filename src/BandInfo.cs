@@ -161,14 +161,14 @@ namespace HADS
 
                 segment.BandBreakIndex = -1; //default to a no band select
 
+                //Store off the original frequency band route
+                MixFreqBandRouteSelectEnum origRfBandRoute = segment.MixFreqBandRoute;
+
                 // Bands are looked up by keys 0..Count-1, which assumes the current table's keys
                 // are contiguous from 0.
                 for (int bandIndex = 0; bandIndex < currentTable.Count; bandIndex++)
                 {
                     BandBreakInfo currentBand = currentTable[bandIndex];
-
-                    //Store off the original frequency band route
-                    MixFreqBandRouteSelectEnum origRfBandRoute = segment.MixFreqBandRoute;
 
                     // The tests are tried in order of preference: whole reference band contained,
                     // then segment plus half a bucket on each side, then start only. A match stops

@@ -226,6 +226,36 @@ namespace HadsTests
         }
 
         [Fact]
+        public void ARemappedSegmentStopsOnTheBandThatKeepsItsOriginalRoute()
+        {
+            // The segment (3-8 GHz, route UWBand1) sits in the normal band 0 to 10 GHz. In the
+            // alternate table band 0 holds only its start (route RFBand0), while bands 1 and 2
+            // both hold it; band 1 gives back the original route UWBand1.
+            BandTableMapper mapper = new BandTableMapper();
+            Synthesizer.InternalTableContainer factors = new Synthesizer.InternalTableContainer();
+            for (int index = 0; index < 3; index++)
+            {
+                factors.Add(index, new Synthesizer.InternalTable { Index = index, RFBand = index });
+            }
+            mapper.AddBand(HADS.SigAcq.SoftwarePreselectionConfig.PreselectorMixerState.Normal,
+                new Dictionary<int, BandBreakInfo> { { 0, new BandBreakInfo { Start = 0, Stop = 10e9 } } }, factors);
+            mapper.AddBand(HADS.SigAcq.SoftwarePreselectionConfig.PreselectorMixerState.MixAlternate,
+                new Dictionary<int, BandBreakInfo>
+                {
+                    { 0, new BandBreakInfo { Start = 0, Stop = 5e9 } },
+                    { 1, new BandBreakInfo { Start = 2e9, Stop = 12e9 } },
+                    { 2, new BandBreakInfo { Start = 3e9, Stop = 20e9 } },
+                }, factors);
+            SweepSegmentInfo segment = Segment(3e9, 8e9, 0, LOMode.SingleSlow);
+            segment.MixFreqBandRoute = MixFreqBandRouteSelectEnum.UWBand1;
+            HADS.SigAcq.SoftwarePreselectionConfig config = new HADS.SigAcq.SoftwarePreselectionConfig();
+            config.ImageShiftType = Keysight.Physics.ImageShiftFrequency.Lower;
+            mapper.RemapSegment(segment, config, 0);
+            Assert.Equal(1, segment.BandBreakIndex);
+            Assert.Equal(MixFreqBandRouteSelectEnum.UWBand1, segment.MixFreqBandRoute);
+        }
+
+        [Fact]
         public void ASlowNarrowTGSweepOnTheVCOSynthesizerSteps()
         {
             HardwareManager hardwareManager = TestHost.Start();
