@@ -38,9 +38,9 @@ namespace HADS
 			// GHz.
 			double VCOFreq = VCOFreqStart + ((VCOFreqStop - VCOFreqStart) / 2.0);
 			
-			// Unlike Rev2, the lowest range depends on LO mode: SynthNonTracking gives 6 and
-			// NormalNonTracking gives 7.
-			if (VCOFreq <= LowEndVCOBreakF1 && loSegment.LOMode == LOMode.SynthNonTracking)
+			// Unlike Rev2, the lowest range depends on LO mode: NormalNonTracking gives 7 and
+			// every other mode gives 6, as in Rev2.
+			if (VCOFreq <= LowEndVCOBreakF1 && loSegment.LOMode != LOMode.NormalNonTracking)
 			{
 				loopGain = 6;
 			}

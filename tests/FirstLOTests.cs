@@ -255,6 +255,27 @@ namespace HadsTests
             Assert.Equal(MixFreqBandRouteSelectEnum.UWBand1, segment.MixFreqBandRoute);
         }
 
+        /// <summary>Reads the loop gain the synthesizer picks for an LO segment.</summary>
+        private class LoopGainProbe : DoubleVCOSynthesizerRev3
+        {
+            public int Gain(LODataAcqSegment loSegment)
+            {
+                return LoopGain(loSegment);
+            }
+        }
+
+        [Fact]
+        public void TheLowestVCORangeTakesItsLoopGainInATrackingLOMode()
+        {
+            // 2.0 GHz at the VCO (IF 0, harmonic 1) is in the lowest range, below 2.1 GHz.
+            DoubleVCOSynthLODataAcqSegment loSegment = new DoubleVCOSynthLODataAcqSegment(401, 0, 1, 1, LOMode.Norm, false);
+            loSegment.DataAcqStart.Freq = 2.0e9;
+            loSegment.DataAcqStop.Freq = 2.0e9;
+            Assert.Equal(6, new LoopGainProbe().Gain(loSegment));
+            loSegment.LOMode = LOMode.NormalNonTracking;
+            Assert.Equal(7, new LoopGainProbe().Gain(loSegment));
+        }
+
         [Fact]
         public void ASlowNarrowTGSweepOnTheVCOSynthesizerSteps()
         {
