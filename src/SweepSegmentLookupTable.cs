@@ -252,8 +252,21 @@ namespace HADS
                     Int32 idxOfCollToStart = m_LookupTable.IndexOfKey(startFreqRange);
                     Int32 idxOfCollToStop = m_LookupTable.IndexOfKey(stopFreqRange);
 
-                    // All ranges between the one holding the start and the one holding the stop
-                    // overlap this segment and must be split again.
+                    // An end that lies in no stored range takes the first (or last) stored range
+                    // inside the segment instead, so that ranges the segment encloses are split too.
+                    if (idxOfCollToStart == -1)
+                    {
+                        idxOfCollToStart = m_LookupTable.Keys.ToList().FindIndex(range =>
+                            range.StartFrequency >= segInfo.StartFreq && range.StopFrequency <= segInfo.StopFreq);
+                    }
+                    if (idxOfCollToStop == -1)
+                    {
+                        idxOfCollToStop = m_LookupTable.Keys.ToList().FindLastIndex(range =>
+                            range.StartFrequency >= segInfo.StartFreq && range.StopFrequency <= segInfo.StopFreq);
+                    }
+
+                    // All ranges between the one holding (or first inside) the start and the one
+                    // holding (or last inside) the stop overlap this segment and must be split again.
                     if (idxOfCollToStart != -1 && idxOfCollToStop != -1)
                     {
                         for (Int32 collIdx = idxOfCollToStart; collIdx <= idxOfCollToStop; ++collIdx)

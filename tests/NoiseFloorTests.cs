@@ -40,6 +40,27 @@ namespace HadsTests
         }
 
         [Fact]
+        public void TheSegmentLookupSplitsTheRangesThatANewSegmentSpans()
+        {
+            SweepSegmentInfo inner = new SweepSegmentInfo { StartFreq = 2e9, StopFreq = 4e9 };
+            SweepSegmentInfo outer = new SweepSegmentInfo { StartFreq = 1e9, StopFreq = 5e9 };
+            SweepSegmentLookupTable table = new SweepSegmentLookupTable();
+            table.SetSegments(new List<SweepSegmentInfo> { inner, outer });
+            Assert.Equal(new[] { outer }, table.GetSegments(1.5e9));
+            Assert.Equal(new[] { outer, inner }, table.GetSegments(3e9));
+            Assert.Equal(new[] { outer }, table.GetSegments(4.5e9));
+
+            // Only the start lies in a stored range, and the segment runs on over a further one.
+            SweepSegmentInfo low = new SweepSegmentInfo { StartFreq = 1e9, StopFreq = 2e9 };
+            SweepSegmentInfo high = new SweepSegmentInfo { StartFreq = 4e9, StopFreq = 6e9 };
+            SweepSegmentInfo wide = new SweepSegmentInfo { StartFreq = 1.5e9, StopFreq = 8e9 };
+            table.SetSegments(new List<SweepSegmentInfo> { low, high, wide });
+            Assert.Equal(new[] { low }, table.GetSegments(1.2e9));
+            Assert.Equal(new[] { wide, high }, table.GetSegments(5e9));
+            Assert.Equal(new[] { wide }, table.GetSegments(7e9));
+        }
+
+        [Fact]
         public void TheStartGivesTheDanlOfEachBucketFromTheNoiseModelRows()
         {
             HardwareManager hardwareManager = TestHost.Start();
