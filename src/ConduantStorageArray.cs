@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Security.Cryptography;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using HADS.SigAcq;
 using Agilent.Common.MemoryManager;
@@ -126,6 +127,8 @@ namespace HADS
                     MD5 md5 = System.Security.Cryptography.MD5.Create();
                     Byte[] hash = md5.ComputeHash(streamdata);
                     BinaryFormatter outer = new BinaryFormatter();
+                    // Others write the user directory too, so the formatter may make a Capture only.
+                    outer.Binder = new CaptureBinder();
                     MemoryStream ms = new MemoryStream(streamdata);
                     Capture cap = outer.Deserialize(ms) as Capture;
                     rtn.Add(cap);
@@ -148,6 +151,21 @@ namespace HADS
         public virtual void ReadCapture(CapturePlaybackSettings settings, CapturePlaybackResults results, ArraySegmentEx<Int32> arraySegment)
         {
            
+        }
+
+        /// <summary>
+        /// Binds the one type a user directory holds, Capture, and refuses any other type it names.
+        /// </summary>
+        private class CaptureBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                if (typeName != typeof(Capture).FullName)
+                {
+                    throw new SerializationException(String.Format("ConduantStorageArray: user directory type {0} is not a capture", typeName));
+                }
+                return typeof(Capture);
+            }
         }
 
     }

@@ -99,6 +99,32 @@ namespace HadsTests
             }
         }
 
+        [Fact]
+        public void ARecorderDirectoryHoldingAnotherTypeMakesNoObject()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                // A user directory that another party wrote: the formatter's name, then a list of
+                // numbers where the capture belongs.
+                MemoryStream stream = new MemoryStream();
+#pragma warning disable SYSLIB0011
+                new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(stream, new List<int> { 1, 2 });
+#pragma warning restore SYSLIB0011
+                byte[] name = System.Text.Encoding.ASCII.GetBytes("BinaryFormatter");
+                byte[] directory = BitConverter.GetBytes(name.Length).Concat(BitConverter.GetBytes((int)stream.Length))
+                    .Concat(name).Concat(stream.ToArray()).ToArray();
+                HwMgr.Devices.NonTransparentBridgeDevice.NamedChannel channel;
+                ConduantStorageArray recorder = TestRecorder(hardwareManager, out channel, Reply(0, new byte[] { 1 }), IntReply(3), IntReply(0),
+                    IntReply(0x1000), IntReply(0x2000), IntReply(0x3000), IntReply(directory.Length), Reply(3, directory), IntReply(0));
+                Assert.Throws<System.Runtime.Serialization.SerializationException>(() => recorder.GetCaptures());
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
         private static SacqIQConfig StreamingConfig(TriggerSource mark1, TriggerSource mark2)
         {
             SacqIQConfig config = new SacqIQConfig();
