@@ -113,7 +113,7 @@ namespace HADS
         {
             List<Capture> rtn = new List<Capture>();
             Setup(null);
-            if (ValidHardware)
+            if (m_Opened)
             {
                 uint length = m_Channel.XLRGetUserDirLength(XlrDeviceHandle);
                 Byte[] buffer = new Byte[length];

@@ -100,6 +100,23 @@ namespace HadsTests
         }
 
         [Fact]
+        public void ARecorderThatRefusesTheOpenHasNoCaptures()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                // The recorder answers the test but refuses the open (result code 5).
+                HwMgr.Devices.NonTransparentBridgeDevice.NamedChannel channel;
+                ConduantStorageArray refused = TestRecorder(hardwareManager, out channel, Reply(0, new byte[] { 1 }), IntReply(3), IntReply(5));
+                Assert.Empty(refused.GetCaptures());
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void ARecorderDirectoryHoldingAnotherTypeMakesNoObject()
         {
             HardwareManager hardwareManager = TestHost.Start();
