@@ -1,4 +1,5 @@
 using System;
+using Agilent.CommonBaseband.HWControl;
 using Agilent.Physics;
 using HADS;
 using HADS.SigAcq;
@@ -182,6 +183,34 @@ namespace HadsTests
             {
                 manager.ReleaseSharedCardCageTriggerLine("Other", SharedCardCageTrigger.Gaz2Trig_1);
                 manager.ReleaseSharedCardCageTriggerLine("Frame", SharedCardCageTrigger.Gaz2Trig_2);
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void TheB2TriggerSynchronizesOptimallyOnlyWhenEveryChannelTakesTheAdcI()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            object basic = SyncScopes.SynchronizeBasic, optimal = SyncScopes.SynchronizeOptimal;
+            try
+            {
+                SyncScopes.SynchronizeBasic = "Basic";
+                SyncScopes.SynchronizeOptimal = "Optimal";
+                B2Trigger trigger = Get<B2Trigger>(hardwareManager, "B2Trigger");
+                Receiver receiver = Get<ReceiverApiWrapper>(hardwareManager, "BBIQReceiverApiWrapper").ReceiverApi;
+                foreach (ReceiverChannel channel in receiver.Channels)
+                    channel.InputDataSelect = ReceiverChannel.DataSelection.AdcI;
+                Assert.True(trigger.SetupTrigger(Config(TriggerSource.Input_1, 0, false), 0, new AbortHandler()));
+                Assert.Equal("Optimal", receiver.SyncScope);
+                // One channel on another input: basic sync for all.
+                receiver.Channels[1].InputDataSelect = ReceiverChannel.DataSelection.Off;
+                Assert.True(trigger.SetupTrigger(Config(TriggerSource.Input_1, 0, false), 0, new AbortHandler()));
+                Assert.Equal("Basic", receiver.SyncScope);
+            }
+            finally
+            {
+                SyncScopes.SynchronizeBasic = basic;
+                SyncScopes.SynchronizeOptimal = optimal;
                 hardwareManager.ShutdownHardware();
             }
         }

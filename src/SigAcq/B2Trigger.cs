@@ -234,7 +234,7 @@ namespace HADS.SigAcq
                 bool allChannelsAdcI = true;
                 for (int index = 0; index < m_ReceiverApi.ReceiverApi.Channels.Length; index++)
                 {
-                    bool channelIsAdcI = m_ReceiverApi.ReceiverApi.Channels[index].InputDataSelect != Agilent.CommonBaseband.HWControl.ReceiverChannel.DataSelection.AdcI;
+                    bool channelIsAdcI = m_ReceiverApi.ReceiverApi.Channels[index].InputDataSelect == Agilent.CommonBaseband.HWControl.ReceiverChannel.DataSelection.AdcI;
 
                     // Any nonzero holdoff forces Armed on every channel, whatever the trigger
                     // mode. A mode not listed in the switch leaves the channel's previous mode in
