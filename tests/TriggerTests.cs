@@ -216,6 +216,36 @@ namespace HadsTests
         }
 
         [Fact]
+        public void TheRealTimeSAReceiverTriggerSetsUpATriggerConfigWithoutSlices()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                LogicalMeasHW[] objects = TestHost.Construct("<Hardware><FeldsparRealTimeSAReceiverTrigger><Name>RtsaReceiverTrigger</Name>"
+                    + "<RxApiWrapper>FeldsparWBDIFReceiverApiWrapper</RxApiWrapper><RTSAReceiver>FeldsparWBDIFReceiver</RTSAReceiver></FeldsparRealTimeSAReceiverTrigger></Hardware>");
+                hardwareManager.AddHardware(objects, new System.Text.StringBuilder());
+                FeldsparRealTimeSAReceiverTrigger trigger = (FeldsparRealTimeSAReceiverTrigger)objects[0];
+                trigger.Bind(hardwareManager);
+                Receiver receiver = Get<ReceiverApiWrapper>(hardwareManager, "FeldsparWBDIFReceiverApiWrapper").ReceiverApi;
+
+                // A plain trigger config (not the real-time SA one) still sets up the magnitude trigger.
+                trigger.SetupInternalTrigger(Config(TriggerSource.MagnitudeTrigger, -20, false), 0, new AbortHandler());
+                Assert.Equal(ReceiverChannel.TriggerSources.Level, receiver.Channels[0].TriggerSource);
+                Assert.True(receiver.RTSA.PvTMagnitudeTrigger);
+                // The external setup gives the caller's trigger delay back.
+                SacqTriggerConfig external = Config(TriggerSource.ExternalA, 1, false);
+                external.TriggerDelaySec = 1e-6;
+                trigger.SetupExternalTrigger(external, 0, new AbortHandler());
+                Assert.Equal(1e-6, external.TriggerDelaySec);
+                Assert.False(receiver.RTSA.PvTMagnitudeTrigger);
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void WithNoTriggerTheSweepIsStartedByTheAutoTrigger()
         {
             HardwareManager hardwareManager = TestHost.Start();

@@ -41,10 +41,9 @@ namespace HADS.SigAcq
 
             base.SetupInternalTrigger(trigConfig, chanIdx, abortHandler);
 
-            // rtTriggerConfig is dereferenced here before the null check further down. So a config
-            // that is not SacqRealTimeSATriggerConfig throws at this line, and the guarded block
-            // below is never reached.
-            m_PretriggerSliceOffset = rtTriggerConfig.PreTriggerSlicesOffset;
+            // A config that is not SacqRealTimeSATriggerConfig has no pre-trigger slice offset, so
+            // the offset goes back to 0.
+            m_PretriggerSliceOffset = rtTriggerConfig != null ? rtTriggerConfig.PreTriggerSlicesOffset : 0;
             // Stale MasterTimeTriggered events are cleared so that the event waits in
             // VerifyTriggerArm and VerifySliceTrigger only see spectrogram swaps from this setup.
             m_ReceiverApi.ReceiverApi.ClearEvents(ReceiverEvents.MasterTimeTriggered);
@@ -98,7 +97,7 @@ namespace HADS.SigAcq
             // the restore below is not in a finally block.
             base.SetupExternalTrigger(trigConfig, chanIdx, abortHandler);
 
-            m_PretriggerSliceOffset = rtTriggerConfig.PreTriggerSlicesOffset;
+            m_PretriggerSliceOffset = rtTriggerConfig != null ? rtTriggerConfig.PreTriggerSlicesOffset : 0;
             m_ReceiverApi.ReceiverApi.ClearEvents(ReceiverEvents.MasterTimeTriggered);
             m_ReceiverApi.ReceiverApi.RTSA.PvTMagnitudeTrigger = false;
 
