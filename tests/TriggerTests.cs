@@ -246,6 +246,31 @@ namespace HadsTests
         }
 
         [Fact]
+        public void TheAuxWidebandTriggerGivesTheLoDitherAlignmentDelayAndTriggerDelayOfItsDriver()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            Keysight.Physics.IVIDriverAdapter.MD2DriverAdapter saved = Keysight.Physics.IVIDriverAdapter.MD2DriverAdapter.Instance;
+            try
+            {
+                Keysight.Physics.IVIDriverAdapter.MD2DriverAdapter.Instance = new Keysight.Physics.IVIDriverAdapter.MD2DriverAdapter
+                    { Connected = true, LODitherAlignmentDelay = 5, LODitherTriggerTDiff = 7 };
+                LogicalMeasHW[] objects = TestHost.Construct("<Hardware><AuxWBDIFReceiver><Name>AuxWBDIFReceiver</Name></AuxWBDIFReceiver>"
+                    + "<AuxWBDIFTrigger><Name>AuxWBDIFTrigger</Name></AuxWBDIFTrigger></Hardware>");
+                hardwareManager.AddHardware(objects, new System.Text.StringBuilder());
+                foreach (LogicalMeasHW lhwo in objects) lhwo.Bind(hardwareManager);
+                objects[0].Init();
+                AuxWBDIFTrigger trigger = (AuxWBDIFTrigger)objects[1];
+                Assert.Equal(5u, trigger.GetLoDitherAlignmentDelayValue());
+                Assert.Equal(7u, trigger.LoDitherTriggerDelaySetting);
+            }
+            finally
+            {
+                Keysight.Physics.IVIDriverAdapter.MD2DriverAdapter.Instance = saved;
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void WithNoTriggerTheSweepIsStartedByTheAutoTrigger()
         {
             HardwareManager hardwareManager = TestHost.Start();

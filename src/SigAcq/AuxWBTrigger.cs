@@ -196,7 +196,7 @@ namespace HADS.SigAcq
         /// <returns>the setting to write to hardware or use in the alignment calculation</returns>
         public UInt32 GetLoDitherAlignmentDelayValue()
         {
-            return m_AuxWBDIFReceiver.DriverAdapter.LODitherTriggerTDiff;
+            return m_AuxWBDIFReceiver.DriverAdapter.LODitherAlignmentDelay;
         }
 
         /// <summary>
@@ -206,7 +206,7 @@ namespace HADS.SigAcq
         {
             get
             {
-         		return m_AuxWBDIFReceiver.DriverAdapter.LODitherAlignmentDelay;
+         		return m_AuxWBDIFReceiver.DriverAdapter.LODitherTriggerTDiff;
  
             }
         }
