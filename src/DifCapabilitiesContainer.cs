@@ -215,11 +215,9 @@ namespace HADS
             set
             {
                 // delete old (if it exists) to guarantee that new value is used
-                if (hashTable.Contains("IFGainStep")) 
+                if (hashTable.Contains("IFGainMultiplier")) 
                 {
-                    // Setting a multiplier removes any stored step, so IFGainStep reads back 0.0
-                    // afterwards; set the multiplier before the step if both are wanted.
-                    hashTable.Remove("IFGainStep");
+                    hashTable.Remove("IFGainMultiplier");
                 }
                 SetValue("IFGainMultiplier", value);
             }

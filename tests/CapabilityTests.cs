@@ -66,6 +66,24 @@ namespace HadsTests
         }
 
         [Fact]
+        public void TheBBIQCapabilityKeepsItsIFGainStepBesideItsMultiplier()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                // The BBIQ generator publishes the B2 board's I gain maximum (8) as the step, then its multiplier (2).
+                HWCapabilitiesContainer capabilities = (HWCapabilitiesContainer)hardwareManager.GetHardware("HWCapabilitiesContainer", null);
+                DifCapabilitiesContainer bbiq = capabilities.GetDifCapabilitiesContainers().Single(d => d.Name == "BBIQ");
+                Assert.Equal(8.0, bbiq.IFGainStep);
+                Assert.Equal(2.0, bbiq.IFGainMultiplier);
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void ACalFileRowChangeReachesTheCapabilityAndReferenceContainers()
         {
             HardwareManager hardwareManager = TestHost.Start();
