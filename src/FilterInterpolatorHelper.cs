@@ -215,10 +215,10 @@ namespace HADS
         }
 
         /// <summary>
-        /// Array parameters are passed by value, so the index arrays rebuilt here never reach the
-        /// caller.
+        /// Rebuilds the index arrays, handed back through the ref parameters, when the zone size
+        /// changed or either array is null.
         /// </summary>
-        static public void SetZoneSize(int newZoneSize, int currentZoneSize, int[] inputZones, int[] inputOffsets, int[] inputIndices, int[] outputZones, int[] outputOffsets, int[] outputIndices)
+        static public void SetZoneSize(int newZoneSize, int currentZoneSize, int[] inputZones, int[] inputOffsets, ref int[] inputIndices, int[] outputZones, int[] outputOffsets, ref int[] outputIndices)
 
         {
 

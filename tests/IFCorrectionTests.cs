@@ -94,6 +94,17 @@ namespace HadsTests
         }
 
         [Fact]
+        public void TheZoneSizeHelperHandsBackTheIndicesItRebuilds()
+        {
+            // Zone size 4: inputs (zone, offset) (0, 0) and (1, 1) are states 0 and 5, outputs (0, 2) and (1, 3) are 2 and 7.
+            int[] inputIndices = null;
+            int[] outputIndices = null;
+            FilterInterpolatorHelper.SetZoneSize(4, 0, new[] { 0, 1 }, new[] { 0, 1 }, ref inputIndices, new[] { 0, 1 }, new[] { 2, 3 }, ref outputIndices);
+            Assert.Equal(new[] { 0, 5 }, inputIndices);
+            Assert.Equal(new[] { 2, 7 }, outputIndices);
+        }
+
+        [Fact]
         public void TheInterpolatorFillsTheUnmeasuredStatesAndFitsItsWeightsFromMeasuredOnes()
         {
             HardwareManager hardwareManager = TestHost.Start();
