@@ -29,8 +29,8 @@ namespace HADS
 
         const int m_MMRXInput_FLATFILE_MAX_POINTS = 50;
         /// <summary>
-        /// Used as the sample rate for building the filters and for the vector delta, before and
-        /// after Init copies in the hardware's MaxSampleRate.
+        /// Used as the sample rate for building the filters and for the vector delta. Init copies
+        /// in the hardware's MaxSampleRate before it builds the filters.
         /// </summary>
         double m_MMRXInput_MAX_SAMPLING_RATE = 625E3;
 
@@ -130,6 +130,7 @@ namespace HADS
 
         public override void Init()
         {
+            m_MMRXInput_MAX_SAMPLING_RATE = m_MMRXInputDigitizerSacqCapability.MaxSampleRate;
 
             //Flatness data
             for (int i = 0; i < m_MMRXInput_NUM_GAIN_RANGE; i++)
@@ -139,8 +140,6 @@ namespace HADS
                 m_ACPathMMRXInputFlatData[i].PrepareFlatnessCorrection(m_MMRXInput_MAX_SAMPLING_RATE);
                 m_DCPathMMRXInputFlatData[i].PrepareFlatnessCorrection(m_MMRXInput_MAX_SAMPLING_RATE);
             }
-
-            m_MMRXInput_MAX_SAMPLING_RATE = m_MMRXInputDigitizerSacqCapability.MaxSampleRate;
         }
 
         #region MMRXInput Flatness
