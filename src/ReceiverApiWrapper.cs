@@ -73,12 +73,12 @@ namespace HADS {
         protected double[] m_ShiftedArray;
         protected double m_FlatnessFilterGain;
 
-        protected bool m_correctionFilterStale = true;
+        protected bool[] m_correctionFilterStale = new bool[] { true, true }; //Order is CH0, CH1
         protected double m_flatBandwidth;
         protected bool m_shapeWindow = false;
         protected double m_FlatnessVideoShift = 0.0;
         protected bool m_rotateSpectrum = false;
-        protected bool m_WindowExtended = false;
+        protected bool[] m_WindowExtended = new bool[2];
         //These might not belong here.
         protected ReceiverInputFilter m_FlatnessInputFilter;
         protected List<ReceiverInputFilter> m_InputFilters;
@@ -189,7 +189,7 @@ namespace HADS {
         public bool ShapeWindow {get { return m_shapeWindow; } set { m_shapeWindow = value; } }
         public double FlatnessVideoShift { get { return m_FlatnessVideoShift; } }
 
-        public bool CorrectionFilterStale { get { return m_correctionFilterStale; } set { m_correctionFilterStale = value; } }
+        public bool CorrectionFilterStale { get { return m_correctionFilterStale[0] || m_correctionFilterStale[1]; } set { m_correctionFilterStale[0] = m_correctionFilterStale[1] = value; } }
 
         public bool RotateSpectrum { get { return m_rotateSpectrum; } set { m_rotateSpectrum = value; } }
 
@@ -207,7 +207,7 @@ namespace HADS {
                 if (!m_FlatnessSet.Equals(value))
                 {
                     m_FlatnessSet.Set(value);
-                    m_correctionFilterStale = true;
+                    m_correctionFilterStale[0] = m_correctionFilterStale[1] = true;
                 }
             }
         }
@@ -440,7 +440,7 @@ namespace HADS {
                 // ComputeFlatness stay aligned.
                 if (values.Length != CorrectionFilterSize * 2) return false;
                 m_FlatnessSet.FlatnessData[channel].Add(values);
-                m_correctionFilterStale = true;
+                m_correctionFilterStale[channel] = true;
                 return true;
             }
             return false;
@@ -451,7 +451,7 @@ namespace HADS {
             if (channel >= 0 && channel < m_FlatnessSet.FlatnessData.Length)
             {
                 m_FlatnessSet.FlatnessData[channel].Remove(values);
-                m_correctionFilterStale = true;
+                m_correctionFilterStale[channel] = true;
                 return true;
             }
             return false;
@@ -466,7 +466,7 @@ namespace HADS {
                 // Same length rule as for flatness pieces.
                 if (values.Length != CorrectionFilterSize*2) return false;
                 m_FlatnessSet.PhaseData[channel].Add(values);
-                m_correctionFilterStale = true;
+                m_correctionFilterStale[channel] = true;
                 return true;
             }
             return false;
@@ -477,7 +477,7 @@ namespace HADS {
             if (channel >= 0 && channel < m_FlatnessSet.PhaseData.Length)
             {
                 m_FlatnessSet.PhaseData[channel].Remove(values);
-                m_correctionFilterStale = true;
+                m_correctionFilterStale[channel] = true;
                 return true;
             }
             return false;
@@ -568,13 +568,13 @@ namespace HADS {
         public bool ApplyFlatness(int sChannel, bool extendWindow)
         {
             uint channel = (uint)sChannel;
-            // Recomputes when the data changed or the window choice differs from the last computed
-            // one.
-            if (m_correctionFilterStale || m_WindowExtended != extendWindow)
+            // Recomputes when this channel's data changed or the window choice differs from the one
+            // last computed for this channel.
+            if (m_correctionFilterStale[channel] || m_WindowExtended[channel] != extendWindow)
             {
                 if (ComputeFlatness(sChannel, extendWindow))
                 {
-                    m_WindowExtended = extendWindow;
+                    m_WindowExtended[channel] = extendWindow;
                     if (m_UseChannelFilterForFlatness)
                     {
                         ReceiverApi.Channels[(int)channel].ChannelFilter.Shape = Agilent.CommonBaseband.HWControl.Filter.FilterShapes.Custom;
@@ -607,9 +607,9 @@ namespace HADS {
                     }
                 }
             }
-            // Stale is cleared even when there was no data and the filter was turned off, so the
-            // next call does nothing until data or the window choice changes.
-            m_correctionFilterStale = false;
+            // Stale is cleared for this channel only, even when there was no data and the filter was
+            // turned off, so its next call does nothing until data or the window choice changes.
+            m_correctionFilterStale[channel] = false;
             return true;
         }
 

@@ -203,6 +203,26 @@ namespace HadsTests
         }
 
         [Fact]
+        public void ApplyingChannel0FlatnessLeavesChannel1ToBeComputedOnItsOwnCall()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                ReceiverApiWrapper receiver = (ReceiverApiWrapper)hardwareManager.GetHardware("FeldsparWBDIFReceiverApiWrapper", null);
+                Assert.True(receiver.AddFlatnessCorrection(0, Enumerable.Repeat(0.1, receiver.CorrectionFilterSize * 2).ToArray()));
+                Assert.True(receiver.AddFlatnessCorrection(1, Enumerable.Repeat(0.5, receiver.CorrectionFilterSize * 2).ToArray()));
+                receiver.ApplyFlatness(0, false);
+                receiver.ApplyFlatness(1, false);
+                Assert.Equal(0.5, receiver.FlatnessVideoShift, 9);
+                Assert.Equal(Agilent.CommonBaseband.HWControl.Filter.FilterShapes.Custom, receiver.FlatnessInputFilter.GetShape(1));
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void TheRfFlatnessReachesTheReceiverOnlyWhileCompensationIsOn()
         {
             HardwareManager hardwareManager = TestHost.Start();
