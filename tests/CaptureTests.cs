@@ -152,6 +152,15 @@ namespace HadsTests
         }
 
         [Fact]
+        public void ADeepCopyIntoAFreshADCResultTakesTheSourceSignal()
+        {
+            SacqADCResult source = new SacqADCResult { Signal = new ADCSignal() };
+            SacqADCResult copy = new SacqADCResult();
+            copy.copyFrom(source, SacqCopyType.Deep);
+            Assert.Same(source.Signal, copy.Signal);
+        }
+
+        [Fact]
         public void ADCWordsAreUnpackedByRateAndRotatedToThePreTrigger()
         {
             HardwareManager hardwareManager = TestHost.Start();

@@ -28,6 +28,20 @@ namespace HadsTests
         };
 
         [Fact]
+        public void ADeepCopyIntoAFreshResultWithNoSignalOfItsOwnTakesTheSourceSignal()
+        {
+            SacqReceiverChannelPowerAccResult powerSource = new SacqReceiverChannelPowerAccResult { ReceiverSignal = new Agilent.SAPhysics.DSPSignal.TimeRecordSignal() };
+            SacqReceiverChannelPowerAccResult powerCopy = new SacqReceiverChannelPowerAccResult();
+            powerCopy.copyFrom(powerSource, SacqCopyType.Deep);
+            Assert.Same(powerSource.ReceiverSignal, powerCopy.ReceiverSignal);
+
+            SacqListSeqResult listSource = new SacqListSeqResult { Acquisitions = new SacqListSeqAcqResult[0], Signal = new Agilent.SAPhysics.DSPSignal.TimeRecordSignal() };
+            SacqListSeqResult listCopy = new SacqListSeqResult();
+            listCopy.copyFrom(listSource, SacqCopyType.Deep);
+            Assert.Same(listSource.Signal, listCopy.Signal);
+        }
+
+        [Fact]
         public void AFrequencyCountFromTheStartGivesTheCountedIfFrequency()
         {
             HardwareManager hardwareManager = TestHost.Start();

@@ -30,9 +30,13 @@ namespace HADS.SigAcq
                     switch (copyType)
                     {
                         case SacqCopyType.Deep:
-                            // A deep copy writes into the existing signal, so m_Signal must
-                            // already be allocated before this call.
-                            if (!m_Signal.CopyFrom(adcSource.m_Signal))
+                            // A deep copy writes into the existing signal; with no signal of its
+                            // own the result falls back to sharing the source signal.
+                            if (m_Signal == null)
+                            {
+                                m_Signal = adcSource.m_Signal;
+                            }
+                            else if (!m_Signal.CopyFrom(adcSource.m_Signal))
                             {
                                 PhysicsTrace.Trace(TraceEventType.Critical, "SacqIQResult::copyFrom IQSignal copy returned error.");
                             }

@@ -50,9 +50,13 @@ namespace HADS.SigAcq
 			        {
 			            case SacqCopyType.Deep:
 
-			                // A deep copy needs an existing m_Signal; unlike the IQ result there
-			                // is no fallback to sharing.
-			                if (!m_Signal.CopyFrom(src.m_Signal))
+			                // A deep copy writes into the existing m_Signal; as in the IQ result,
+			                // with no signal of its own it falls back to sharing the source signal.
+			                if (m_Signal == null)
+			                {
+			                    m_Signal = src.m_Signal;
+			                }
+			                else if (!m_Signal.CopyFrom(src.m_Signal))
 			                {
 			                    PhysicsTrace.Trace(System.Diagnostics.TraceEventType.Critical, "SacqIQResult::copyFrom IQSignal copy returned error.");
 			                }

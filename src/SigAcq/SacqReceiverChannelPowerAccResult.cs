@@ -21,7 +21,8 @@ namespace HADS.SigAcq
 
         /// <summary>
         /// ShallowNoSignal keeps this signal and copies only base fields; DeepSignal copies samples
-        /// into the existing buffer; anything else shares the source buffer.
+        /// into the existing buffer, or shares the source buffer when this result has none yet;
+        /// anything else shares the source buffer.
         /// </summary>
         public virtual void copyFrom(SacqBaseReceiverChannelResult source, SacqCopyType copyType)
         {
@@ -30,10 +31,10 @@ namespace HADS.SigAcq
             {
                 if (copyType != SacqCopyType.ShallowNoSignal)
                 {
-                    // A deep copy needs a signal of our own to copy into; with a null source
-                    // signal this falls to the reference branch and this result ends up with a
-                    // null signal.
-                    if ((copyType == SacqCopyType.Deep) && (castSource.m_ReceiverSignal != null))
+                    // A deep copy needs a signal of our own to copy into; without one it falls to
+                    // the reference branch and shares the source signal. With a null source signal
+                    // it does so too, and this result ends up with a null signal.
+                    if ((copyType == SacqCopyType.Deep) && (castSource.m_ReceiverSignal != null) && (m_ReceiverSignal != null))
                     {
                         // A failed copy is only traced; base fields are still copied below.
                         if (!m_ReceiverSignal.CopyFrom(castSource.m_ReceiverSignal))
