@@ -152,6 +152,21 @@ namespace HadsTests
         }
 
         [Fact]
+        public void AFirstEarlyConfigureWithAConfigOfAnotherTypeIsRefused()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                Assert.False(((SacqGenerator)hardwareManager.GetHardware("SacqIQGenerator", null)).EarlyConfigure(new SacqADCConfig(), new SacqADCResult()));
+                Assert.False(((SacqGenerator)hardwareManager.GetHardware("SacqAdcGenerator", null)).EarlyConfigure(new SacqBucketConfig(), new SacqBucketResult()));
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void ADeepCopyIntoAFreshADCResultTakesTheSourceSignal()
         {
             SacqADCResult source = new SacqADCResult { Signal = new ADCSignal() };

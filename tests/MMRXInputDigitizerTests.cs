@@ -93,6 +93,21 @@ namespace HadsTests
         }
 
         [Fact]
+        public void AFirstEarlyConfigureWithAConfigOfAnotherTypeIsRefused()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                SacqMMRXInputDigitizerGenerator generator = Get<SacqMMRXInputDigitizerGenerator>(hardwareManager, "SacqMMRXInputDigitizerGenerator");
+                Assert.False(generator.EarlyConfigure(new SacqADCConfig(), new SacqADCResult()));
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void TheGeneratorLimitsPointsAndRefusesBadRequestsAndReportsOverloadAndDataLoss()
         {
             HardwareManager hardwareManager = TestHost.Start();

@@ -83,6 +83,21 @@ namespace HadsTests
         }
 
         [Fact]
+        public void AFirstEarlyConfigureWithAConfigOfAnotherTypeIsRefused()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                SacqGenerator generator = (SacqGenerator)hardwareManager.GetHardware("SacqBucketGenerator", null);
+                Assert.False(generator.EarlyConfigure(new SacqADCConfig(), new SacqADCResult()));
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void ABucketAcquisitionOfAToneFillsTheTraceInDBm()
         {
             HardwareManager hardwareManager = TestHost.Start();

@@ -215,7 +215,7 @@ namespace HADS.SigAcq
             if (m_FeldsparWBDIFTrigger != null)
             {
                 // Call trigger shutdown in case we were running a lock trigger and are not doing another DIGRF LOCK sweep
-                m_FeldsparWBDIFTrigger.ShutdownTrigger(IQConfig.TriggerConfig);
+                m_FeldsparWBDIFTrigger.ShutdownTrigger(config.TriggerConfig);
             }
 
             for (int i = 0; i < m_FeldsparWBDIFReceiver.Count; i++)

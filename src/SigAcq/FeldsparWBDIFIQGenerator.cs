@@ -379,7 +379,7 @@ namespace HADS.SigAcq
             try
             {
                 // A config or result of the wrong type makes this report failure, but the trigger
-                // shutdown and state restore below still run.
+                // shutdown and state restore below still run; the HB1 event is then not processed.
                 this.SetConfig(config);
                 this.SetResult(result);
             }
@@ -393,7 +393,7 @@ namespace HADS.SigAcq
             {
                 // An old trigger is shut down before reconfiguring, so a stale trigger setup
                 // cannot affect this measurement.
-                m_FeldsparWBDIFTrigger.ShutdownTrigger(IQConfig.TriggerConfig);
+                m_FeldsparWBDIFTrigger.ShutdownTrigger(config.TriggerConfig);
             }
 
             // Hardware state changed by earlier debug hooks is restored before the new
@@ -402,7 +402,7 @@ namespace HADS.SigAcq
 
             //HARDBOP
             // HB1
-            if (IQConfig.HardbopControl != null
+            if (returnOk && IQConfig.HardbopControl != null
                 && IQConfig.HardbopControl.IsSubscribed(FeldsparHardbopControl.HardbopEventType.eHB1))
             {
                 ProcessHardbopEvent(FeldsparHardbopControl.HardbopEventType.eHB1);

@@ -133,7 +133,7 @@ namespace HADS.SigAcq
 
         /// <summary>
         /// Keeps the config and result for later stages. A failed cast returns false but still
-        /// reaches the code below, which dereferences m_Config.
+        /// reaches the code below, which reads the trigger config of the config passed in.
         /// </summary>
         public override bool EarlyConfigure(SacqBaseConfig config, SacqBaseResult result)
         {
@@ -150,14 +150,14 @@ namespace HADS.SigAcq
             if (m_B2Trigger != null)
             {
                 // Only early shutdown if we are aborting
-                if (m_Config.TriggerConfig.TriggerHoldoff == 0 )
+                if (config.TriggerConfig.TriggerHoldoff == 0 )
                 {
-                    m_B2Trigger.ShutdownTrigger(m_Config.TriggerConfig);
+                    m_B2Trigger.ShutdownTrigger(config.TriggerConfig);
                 }
             }
             if (m_B2Receiver != null)
             {
-                if (m_Config.TriggerConfig.TriggerHoldoff == 0)
+                if (config.TriggerConfig.TriggerHoldoff == 0)
                 {
                     // If we are at start of sweep or if are going to abort (holdoff ==0 )
                     m_B2Receiver.Stop();

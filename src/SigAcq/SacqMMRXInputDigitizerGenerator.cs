@@ -100,7 +100,7 @@ namespace HADS.SigAcq
 
         /// <summary>
         /// A failed cast only makes the return false, and the fields may then be null or stale, so
-        /// m_Config.TriggerConfig below can throw.
+        /// the trigger is shut down with the trigger config of the config passed in.
         /// </summary>
         public override bool EarlyConfigure(SacqBaseConfig config, SacqBaseResult result)
         {
@@ -119,7 +119,7 @@ namespace HADS.SigAcq
             // Stops any earlier trigger and receiver activity before the new settings are applied.
             if (m_MMRXInputDigitizerTrigger != null)
             {
-                m_MMRXInputDigitizerTrigger.ShutdownTrigger(m_Config.TriggerConfig);
+                m_MMRXInputDigitizerTrigger.ShutdownTrigger(config.TriggerConfig);
             }
             if (m_MMRXInputDigitizerReceiver != null)
             {

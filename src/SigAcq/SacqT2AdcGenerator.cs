@@ -114,15 +114,15 @@ namespace HADS.SigAcq
             }
             catch (InvalidCastException)
             {
-                // After a failed cast, m_Config keeps its earlier value, or stays null, and is
-                // still used below.
+                // After a failed cast, m_Config keeps its earlier value, or stays null, so the
+                // shutdown below takes the trigger config of the config passed in.
                 bResult = false;
             }
 
             if (m_FeldsparT2Trigger != null)
             {
                 // Stops any trigger left from a previous acquisition before the new setup starts.
-                m_FeldsparT2Trigger.ShutdownTrigger(m_Config.TriggerConfig);
+                m_FeldsparT2Trigger.ShutdownTrigger(config.TriggerConfig);
             }
 
             if (m_BusCtrl != null)

@@ -250,8 +250,8 @@ namespace HADS.SigAcq
 			if (m_ToronadoTrigger != null)
 			{
 				// Any trigger still armed from a previous acquisition is shut down before this one
-				// is configured. This line uses m_Config even if the cast above failed.
-				m_ToronadoTrigger.ShutdownTrigger(m_Config.TriggerConfig);
+				// is configured, with the trigger config passed in even if the cast above failed.
+				m_ToronadoTrigger.ShutdownTrigger(config.TriggerConfig);
 			}
 			if (m_BusCtrl != null)
 			{

@@ -487,7 +487,7 @@ namespace HADS.SigAcq
             try
             {
                 // A bad config type is reported as false, but the trigger shutdown below still
-                // runs with the previous IQConfig.
+                // runs, with the trigger config of the config passed in.
                 SetConfig(config);
                 SetResult(result);
             }
@@ -498,7 +498,7 @@ namespace HADS.SigAcq
 
             if (m_FeldsparT2Trigger != null)
 			{
-				m_FeldsparT2Trigger.ShutdownTrigger(IQConfig.TriggerConfig);
+				m_FeldsparT2Trigger.ShutdownTrigger(config.TriggerConfig);
 			}
         	if (m_BusCtrl != null)
             {

@@ -164,11 +164,11 @@ namespace HADS.SigAcq
             catch (InvalidCastException) { success = false; }
 
             // Prepare hardware
-            if (m_ToronadoTrigger != null) m_ToronadoTrigger.ShutdownTrigger(m_Config.TriggerConfig);
+            if (m_ToronadoTrigger != null) m_ToronadoTrigger.ShutdownTrigger(config.TriggerConfig);
             if (m_ToronadoGate != null)
             {
                 m_ToronadoGate.ShutdownGate();
-                m_ToronadoGate.EarlyConfigure(m_Config.GateConfig);
+                m_ToronadoGate.EarlyConfigure(config.GateConfig);
             }
 
             // Syncs the bus so the shutdown and gate writes reach the hardware before configuring

@@ -360,9 +360,10 @@ namespace HADS.SigAcq {
         success = false;
       }
 
-      // If the cast failed, m_Config may still be null or from a previous call when used here.
+      // If the cast failed, m_Config may still be null or from a previous call, so the trigger
+      // config of the config passed in is used here.
       if (null != m_ToronadoTrigger) {
-        m_ToronadoTrigger.ShutdownTrigger(m_Config.TriggerConfig);
+        m_ToronadoTrigger.ShutdownTrigger(config.TriggerConfig);
       }
       if (null != m_BusCtrl) {
         m_BusCtrl.SyncIo();

@@ -82,8 +82,8 @@ namespace HADS.SigAcq
             if (m_ToronadoTrigger != null)
             {
                 // If the cast above failed, m_Config keeps its previous value, or null on first
-                // use, and this call dereferences it anyway.
-                m_ToronadoTrigger.ShutdownTrigger(m_Config.TriggerConfig);
+                // use, so the trigger config of the config passed in is used.
+                m_ToronadoTrigger.ShutdownTrigger(config.TriggerConfig);
             }
 
             if (m_BusCtrl != null)

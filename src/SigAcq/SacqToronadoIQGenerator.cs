@@ -234,8 +234,8 @@ namespace HADS.SigAcq
         }
 
         /// <summary>
-        /// Casts the generic config and result; on a failed cast status is false, but m_Config is
-        /// still dereferenced below, so callers must pass IQ types.
+        /// Casts the generic config and result; a failed cast returns false at once, as m_Config and
+        /// m_Result are then null or left from an earlier call.
         /// </summary>
         public override bool EarlyConfigure(SacqBaseConfig config, SacqBaseResult result)
         {
@@ -247,7 +247,7 @@ namespace HADS.SigAcq
             }
             catch (InvalidCastException)
             {
-                status = false;
+                return false;
             }
 
             if (m_ToronadoWideBandIQCreator != null && 
