@@ -519,9 +519,9 @@ namespace HADS
 
             // Count = (DifTos_dB - (UserGain + IQNetGain) - SignalStrength - 9.542) / 0.005879492.
             // For example, a 0.5 dB difference before the overrange term gives (0.5 - 9.542) /
-            // 0.005879492 ≈ -1538 counts. A negative result is cast straight to uint, so it is
-            // written in two's-complement form.
-            m_toronadoDigitalIF.PreVbwMuxOffset1 = (uint)preVbwMuxOffSetFixedVal;
+            // 0.005879492 ≈ -1538 counts. The count is taken as an int first, so a negative result
+            // is written in two's-complement form.
+            m_toronadoDigitalIF.PreVbwMuxOffset1 = (uint)(int)preVbwMuxOffSetFixedVal;
 
         }
         /// <summary>

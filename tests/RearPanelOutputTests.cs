@@ -140,6 +140,25 @@ namespace HadsTests
         }
 
         [Fact]
+        public void AnAmDemodWhoseGainLeavesANegativeOffsetWritesItInTwosComplement()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                // (0 - (40 - 47.142) - 0 - 9.542) / 0.005879492 = -408 counts.
+                ToronadoAnalogDemodControl demod = Get<ToronadoAnalogDemodControl>(hardwareManager, "ToronadoAnalogDemodControl");
+                demod.AnalogDemodType = DemodType.AM;
+                demod.UserGain = 40;
+                demod.StartDemod();
+                Assert.Equal(unchecked((uint)-408), (uint)Latch(hardwareManager, "DifSelPreVbwPreVbwOffset1"));
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void TheT2MessengerFifoIsResetOnlyWhenEnabledAndFullAndDisablingMutesTheBuses()
         {
             HardwareManager hardwareManager = TestHost.Start();
