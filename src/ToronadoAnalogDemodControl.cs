@@ -1612,10 +1612,10 @@ namespace HADS
         {
             double val = 0;
             int sign = 1;
-            // The value is a 16-bit fraction of a cycle. Codes at 0xF000 and above are read as
+            // The value is a 16-bit fraction of a cycle. Codes at 0x8000 and above are read as
             // negative by two's complement, and the bits are weighted 2^-16 up to 2^-1.
             arg &= 0xFFFF;
-            if ((arg >= 0xF000))
+            if ((arg >= 0x8000))
             {
                 arg = arg - 1;
                 arg = ~arg;
