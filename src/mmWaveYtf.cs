@@ -1006,11 +1006,11 @@ namespace HADS
             foreach (Int32 latchIndex in newDelayCompValues.Keys)
             {
                 delayCompLatch = m_DelayCoeffIndexLatchMapping[latchIndex];
-                // A latch is written only when the new table differs from what is cached. This
-                // method does not update m_CurrentDelayCoefficients, so later compares still see
-                // the previous cached values.
+                // A latch is written only when the new table differs from what is cached, and the
+                // cache then takes the written value, so later compares see what the latch holds.
                 if ((m_CurrentDelayCoefficients[latchIndex] != newDelayCompValues[latchIndex]) && (delayCompLatch != null) && (delayCompLatch.Bound))
                 {
+                    m_CurrentDelayCoefficients[latchIndex] = newDelayCompValues[latchIndex];
                     delayCompLatch.Set(newDelayCompValues[latchIndex]);
                     if ((latchIndex >= 6) && (latchIndex < 10))
                     {

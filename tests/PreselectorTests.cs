@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Agilent.Physics;
+using Agilent.SAPhysics.AlignData;
+using Agilent.SAPhysics.AlignData.CalFiles;
 using HADS;
 using Xunit;
 
@@ -138,6 +140,30 @@ namespace HadsTests
             }
             finally
             {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void SwitchingBackToTheOriginalDelayCoefficientsRestoresARampThatTheAlignedTableChanged()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            BasicCalFile aligned = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("CobaltYtfAlignedDelayComp");
+            try
+            {
+                // The sweep programs the band 2 ramp (22) from the original table; the aligned
+                // table's 40 replaces it, and going back to the original table puts 22 back.
+                TestHost.Run(hardwareManager, "Preselector.BandLock=-1", "Preselector.UserSpanInHz=4.2e9", "Preselector.PreviewFullSweep(@ytf)",
+                             "Preselector.InitializeFullSweep(@ytf)", "Preselector.SetupSweep(@ytf[1])");
+                aligned.SetValue(12, 40, true);
+                aligned.SetValue(2, 1, true);
+                Assert.Equal(40ul, Latch(hardwareManager, "YtfDelayCompBand2Ramp"));
+                aligned.SetValue(2, 0, true);
+                Assert.Equal(22ul, Latch(hardwareManager, "YtfDelayCompBand2Ramp"));
+            }
+            finally
+            {
+                aligned.Refresh();
                 hardwareManager.ShutdownHardware();
             }
         }
