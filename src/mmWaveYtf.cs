@@ -758,11 +758,11 @@ namespace HADS
         protected override double clampPreselectorSweepRate(Double sweepRate, Boolean accyMode, Boolean gatedMode, Double stopFrequency)
         {
             double clampedSweepRate = sweepRate;
-            // Above 49 GHz, when not in accuracy mode, the rate is set to 300 GHz/s whatever was
-            // requested, so lower requests are raised too.
+            // Above 49 GHz, when not in accuracy mode, the rate is limited to 300 GHz/s; lower
+            // rates are kept.
             if (!(accyMode) && stopFrequency > 49E9)
             {
-                clampedSweepRate = 300E9; // not in accy mode so limit to allowed 300GHz/sec
+                clampedSweepRate = Math.Min(sweepRate, 300E9); // not in accy mode so limit to allowed 300GHz/sec
             }
             return clampedSweepRate;
         }

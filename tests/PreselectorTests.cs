@@ -169,6 +169,25 @@ namespace HadsTests
         }
 
         [Fact]
+        public void ASlowerBandRateAbove49GHzIsKeptRatherThanRaisedTo300GHzPerSecond()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            BasicCalFile rates = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("MaximumSweepRateMMWave");
+            try
+            {
+                // Row 7 is band 6 in normal mode: 200 GHz/s stays 200 above 49 GHz.
+                rates.SetValue(7, 200, true);
+                Preselector ytf = (Preselector)hardwareManager.GetHardware("Preselector", null);
+                Assert.Equal(200e9, ytf.GetMaximumSweepRate(6, false, false, 50e9, true));
+            }
+            finally
+            {
+                rates.Refresh();
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void TheSweepRateLimitIsClampedAbove49GHzOutsideAccuracyModeAndAbsentWhenNotPreselected()
         {
             HardwareManager hardwareManager = TestHost.Start();
