@@ -665,8 +665,11 @@ namespace HADS
 		/// <returns>successIndicator == 0 ? Success: Failure;</returns>
 		private int XsvfDoXCOMMENT (XsvfInfo pXsvfInfo)
 		{
-			// No bytes are read here, so any text that follows the command in the file is read
-			// next as a command byte.
+			// The comment text runs up to and including its zero byte; it is skipped, so the next
+			// command byte is read after it.
+			while (0 != m_Reader.ReadByte())
+			{
+			}
 			pXsvfInfo.ErrorCode = XSVF_ERROR_NONE;
 
 			return pXsvfInfo.ErrorCode;

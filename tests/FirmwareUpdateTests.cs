@@ -66,6 +66,22 @@ namespace HadsTests
         }
 
         [Fact]
+        public void AnXsvfCommentIsSkippedWithItsTextUpToTheZeroByte()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                FPGAUpdate fpga = (FPGAUpdate)hardwareManager.GetHardware("FpgaUpdate_1A03", null);
+                // XCOMMENT "hi", then XCOMPLETE.
+                fpga.UpdateAssembly(Xsvf(0x16, (byte)'h', (byte)'i', 0x00, 0x00));
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public async Task XsvfFailuresThrowTheirErrorAndLeaveTheBusFree()
         {
             HardwareManager hardwareManager = TestHost.Start();
