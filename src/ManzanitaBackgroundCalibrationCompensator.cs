@@ -138,7 +138,8 @@ namespace HADS
         }
 
         /// <summary>
-        /// Null when Bind finds no "ManzanitaAdc". Synchronize then does nothing.
+        /// Null when Bind finds no "ManzanitaAdc". Synchronize and the cal-file handler then do
+        /// nothing.
         /// </summary>
         private ManzanitaAdc m_manzanita;
         BasicCalFile m_calFile;
@@ -548,7 +549,7 @@ namespace HADS
         public override void Bind(HardwareManager hwMgr)
         {
             // The "as" cast leaves this null if the hardware is missing or has another type.
-            // Synchronize checks for null before touching it.
+            // Synchronize and the cal-file handler check for null before touching it.
             m_manzanita = hwMgr.GetHardware("ManzanitaAdc") as ManzanitaAdc;
             m_calFile = (BasicCalFile)Agilent.SAPhysics.AlignData.AlignDataFactory.Instance.GetCalFile("Aif255AdcBackgroundCalibration"); 
         }
@@ -799,8 +800,8 @@ namespace HADS
             int start = ApparentOffset();
             // Writes to another gear's slot set, or to the defaults while they are not active, are
             // ignored here. They reach the hardware only after a later Synchronize selects that
-            // set.
-            if (subIndex != start)
+            // set. Without a converter every write stays in the cal file only.
+            if (subIndex != start || m_manzanita == null)
             {
                 return;
             }

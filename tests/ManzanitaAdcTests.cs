@@ -181,6 +181,28 @@ namespace HadsTests
         }
 
         [Fact]
+        public void WithoutAConverterABackgroundCalibrationParameterIsKeptInTheCalFileOnly()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            // A compensator bound where there is no converter, beside the started one.
+            ManzanitaBackgroundCalibrationCompensator background = (ManzanitaBackgroundCalibrationCompensator)TestHost.Construct(
+                "<Hardware><ManzanitaBackgroundCalibrationCompensator><Name>Background</Name></ManzanitaBackgroundCalibrationCompensator></Hardware>")[0];
+            background.Bind(new HardwareManager());
+            background.Init();
+            uint intMaxGain = background.IntMaxGain;
+            try
+            {
+                background.IntMaxGain = intMaxGain + 1;
+                Assert.Equal(intMaxGain + 1, background.IntMaxGain);
+            }
+            finally
+            {
+                background.IntMaxGain = intMaxGain;
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void TheTestPointSelectsItsTestBusAndReadsTheDualVoltmeter()
         {
             HardwareManager hardwareManager = TestHost.Start();
