@@ -412,8 +412,10 @@ namespace HADS
         /// </summary>
         public override void Init()
         {
-            this.SetupInterruptRegister();
+            // The report starts clear, so the setup below can report an over-temperature that
+            // is already latched.
             this.m_StatusReporter.SetModuleOverTemperatureStatus(false);
+            this.SetupInterruptRegister();
         }
 
         public virtual void SetupInterruptRegister()

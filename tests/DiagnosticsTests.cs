@@ -106,6 +106,30 @@ namespace HadsTests
         }
 
         [Fact]
+        public void AnOverTemperatureLatchedBeforeInitStaysReported()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            // Every latch of the Rev2 diagnostics on one spare latch, its interrupt status on another.
+            string latches = string.Concat(typeof(SAFecDiagnosticsEconUWRev2).GetFields().Where(f => f.FieldType == typeof(Latch)).Select(f =>
+                "<" + f.Name + "><Name>" + (f.Name == "InterruptsStatusLatch" ? "FecDiagSelCsTemperature" : "FecDiagPsControl") + "</Name></" + f.Name + ">"));
+            SAFecDiagnosticsEconUWRev2 diagnostics = (SAFecDiagnosticsEconUWRev2)TestHost.Construct(
+                "<Hardware><SAFecDiagnosticsEconUWRev2><Name>Rev2</Name>" + latches + "</SAFecDiagnosticsEconUWRev2></Hardware>")[0];
+            try
+            {
+                diagnostics.Bind(hardwareManager);
+                hardwareManager.GetLatch("FecDiagSelCsTemperature").Set((byte)0x02);
+                diagnostics.Init();
+                Assert.True(StatusReporter.Instance.GetModuleOverTemperatureStatus());
+            }
+            finally
+            {
+                StatusReporter.Instance.SetModuleOverTemperatureStatus(false);
+                diagnostics.Shutdown();
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void RelayStatisticsListInAFixedOrderAndEachCardGroupZeroesItsOwnCounters()
         {
             HardwareManager hardwareManager = TestHost.Start();
