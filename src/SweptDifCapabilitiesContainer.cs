@@ -240,7 +240,7 @@ namespace HADS
                     trig = TriggerSource.External2;
                     break;
                 case GateSource.ExtRF:
-                    trig = TriggerSource.ContinuousWave;
+                    trig = TriggerSource.RFWBBurst;
                     break;
                 case GateSource.LO:
                     trig = TriggerSource.Lo;

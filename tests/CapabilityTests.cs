@@ -194,6 +194,26 @@ namespace HadsTests
         }
 
         [Fact]
+        public void AnExternalRFGateTakesTheSweptLatencyOfTheRFBurstTrigger()
+        {
+            HardwareManager hardwareManager = TestHost.Start("hardware.T2.xml");
+            BasicCalFile latencies = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("SweptTriggerLatency");
+            var shipped = latencies.GetTable();
+            try
+            {
+                // Row 3 of the T2 trigger's swept latencies is the RF burst trigger's.
+                latencies.SetValue(3, 2e-6, true);
+                HWCapabilitiesContainer capabilities = (HWCapabilitiesContainer)hardwareManager.GetHardware("HWCapabilitiesContainer", null);
+                Assert.Equal(2e-6, capabilities.GetSweptDifCapabilityContainer().getSweptTrigLatency(GateSource.ExtRF, PeriodTrigSyncSource.RFBurst));
+            }
+            finally
+            {
+                latencies.CopyFrom(shipped);
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void UsbDevicesKeepTheFirstRegistrationAndSkipEmptyEntries()
         {
             HardwareManager hardwareManager = TestHost.Start();
