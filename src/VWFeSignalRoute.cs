@@ -5,8 +5,7 @@ namespace HADS
 {
     /// <summary>
     /// Selects the coaxial or waveguide front-end input and routes the IF and LO multiplier chain
-    /// for each sweep segment. Every bound part may be absent; each use is guarded by a null check,
-    /// with one exception in SetIFSwitchRoute.
+    /// for each sweep segment. Every bound part may be absent; each use is guarded by a null check.
     /// </summary>
     public class VWFeSignalRoute : LogicalMeasHW
     {
@@ -192,9 +191,7 @@ namespace HADS
 
         void SetIFSwitchRoute(SweepSegmentInfo segment)
         {
-            // The guard tests the IF amplifier route, yet the switch written below is
-            // m_internalIFSwitchSelection, which this check does not cover.
-            if (null != m_ifSwitchAmplifierRoute)
+            if (null != m_internalIFSwitchSelection)
             {
                 if (CurrentInput == FrontEndInputSelectionEnum.CoaxialInput)
                 {

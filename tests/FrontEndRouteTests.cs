@@ -124,6 +124,31 @@ namespace HadsTests
         }
 
         [Fact]
+        public void AVWRouteWithAnIFAmplifierRouteButNoInternalIFSwitchStillSetsItsWaveguideInput()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                // The V/W route, its IF amplifier route and its input switch (on the example's DC
+                // switch latch); the hardware has no internal IF switch.
+                LogicalMeasHW[] objects = TestHost.Construct("<Hardware><VWFeSignalRoute><Name>VWFeSignalRoute</Name></VWFeSignalRoute>"
+                    + "<IFSwitchAmplifierRoute><Name>IFSwitchAmplifierRoute</Name></IFSwitchAmplifierRoute>"
+                    + "<BasicSwitch><Name>VWFrontEndSwitch</Name><SwitchLatch><Name>DCSwitch</Name></SwitchLatch></BasicSwitch></Hardware>");
+                hardwareManager.AddHardware(objects, new System.Text.StringBuilder());
+                objects[2].Bind(hardwareManager);
+                VWFeSignalRoute route = (VWFeSignalRoute)objects[0];
+                route.Bind(hardwareManager);
+
+                route.SetupSignalRoute(Segment(MixFreqBandRouteSelectEnum.UWBand1, PreAmpMode.Off));
+                Assert.Equal(BasicSwitch.PositionEnum.Closed, ((BasicSwitch)objects[2]).SwitchPosition);
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void AHopRamListNeedsTwoEntriesAndAPlainEntryMakesItAttenuatorOnly()
         {
             HardwareManager hardwareManager = TestHost.Start();
