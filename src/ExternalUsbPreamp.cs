@@ -1086,10 +1086,13 @@ namespace HADS
                 if (m_OLMonitorThread != null)
                 {
                     // Stop waits one second for the loop to exit on its own. After that it signals
-                    // the cancel event and waits with no time limit.
+                    // the cancel event, releases a wait in the event latch call (which does not see
+                    // the cancel event) and waits with no time limit.
                     if ((m_OLMonitorThread.ThreadState & System.Threading.ThreadState.Unstarted) == 0 && !m_OLMonitorThread.Join(1000))
                     {
                         cancel.Set();
+                        if (m_OverloadEventLatch != null)
+                            m_OverloadEventLatch.Ctrl(SrqnCmdCodes.Off_Queue_Active);
                         m_OLMonitorThread.Join();
                     }
                 }

@@ -111,5 +111,26 @@ namespace HadsTests
                 hardwareManager.ShutdownHardware();
             }
         }
+
+        [Fact]
+        public void StoppingThePreampOverloadMonitorEndsItsWaitForAnOverloadEvent()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                Latch eventLatch = new Latch("UsbPaOverloadEvent");
+                eventLatch.Bind(hardwareManager);
+                ExternalUsbPreampOLMonitor monitor = new ExternalUsbPreampOLMonitor();
+                monitor.OLEventLatch = eventLatch;
+                monitor.Start();
+
+                // No overload event comes, so the monitor waits in the event latch call.
+                Assert.True(System.Threading.Tasks.Task.Run(monitor.Stop).Wait(5000));
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
     }
 }
