@@ -246,7 +246,7 @@ namespace HADS
                     trig = TriggerSource.Lo;
                     break;
                 case GateSource.Periodic:
-                    trig = TriggerSource.Period;
+                    trig = TriggerSource.Periodic;
                     break;
                 default:
                     break;

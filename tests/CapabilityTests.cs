@@ -194,17 +194,20 @@ namespace HadsTests
         }
 
         [Fact]
-        public void AnExternalRFGateTakesTheSweptLatencyOfTheRFBurstTrigger()
+        public void ExternalRFAndPeriodicGatesTakeTheSweptLatenciesOfTheRFBurstAndPeriodicTriggers()
         {
             HardwareManager hardwareManager = TestHost.Start("hardware.T2.xml");
             BasicCalFile latencies = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("SweptTriggerLatency");
             var shipped = latencies.GetTable();
             try
             {
-                // Row 3 of the T2 trigger's swept latencies is the RF burst trigger's.
+                // Row 3 of the T2 trigger's swept latencies is the RF burst trigger's, row 4 the
+                // periodic trigger's synced to an external source.
                 latencies.SetValue(3, 2e-6, true);
+                latencies.SetValue(4, 3e-6, true);
                 HWCapabilitiesContainer capabilities = (HWCapabilitiesContainer)hardwareManager.GetHardware("HWCapabilitiesContainer", null);
                 Assert.Equal(2e-6, capabilities.GetSweptDifCapabilityContainer().getSweptTrigLatency(GateSource.ExtRF, PeriodTrigSyncSource.RFBurst));
+                Assert.Equal(3e-6, capabilities.GetSweptDifCapabilityContainer().getSweptTrigLatency(GateSource.Periodic, PeriodTrigSyncSource.ExtSrc));
             }
             finally
             {
