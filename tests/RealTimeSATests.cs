@@ -394,5 +394,17 @@ namespace HadsTests
             Assert.Equal(new long[] { 10, 15, 115 }, new[] { found[6].Start, found[6].End, found[6].Slice });
             Assert.Same(late, found[6].Info);
         }
+
+        [Fact]
+        public void ASliceBelowEveryRecordedTriggerTimeFindsNoTrigger()
+        {
+            SliceTimeInfo times = new SliceTimeInfo();
+            times.SetMode(true, false);
+            times.SetSliceTime(SliceTimeInfo.SliceType.Spectrogram, 3, 1000);
+            Assert.Equal(3ul, times.FindTrigger(SliceTimeInfo.SliceType.Spectrogram, 5));
+            // Slice 2 is below slice 3, and no PvT time is kept: no trigger is found for either.
+            Assert.Equal(ulong.MaxValue, times.FindTrigger(SliceTimeInfo.SliceType.Spectrogram, 2));
+            Assert.Equal(ulong.MaxValue, times.FindTrigger(SliceTimeInfo.SliceType.PvT, 5));
+        }
     }
 }

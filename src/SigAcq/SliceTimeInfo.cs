@@ -121,7 +121,8 @@ namespace HADS.SigAcq
             return (timeList != null && timeList.ContainsKey(sliceNum) && timeList[sliceNum].IsFirstSlice);
         }
         /// <summary>
-        /// Returns the previous slice for which a time is available.
+        /// Returns the previous slice for which a time is available, or UInt64.MaxValue when no
+        /// slice at or below sliceNum has one (no trigger is found).
         /// </summary>
         /// <param name="which">Spec or PvT</param>
         /// <param name="sliceNum">The slice whose time is to be looked up</param>
@@ -154,11 +155,11 @@ namespace HADS.SigAcq
             int i = Array.BinarySearch(keyList, sliceNum);
             // A negative result is the complement of the insertion point, and one less is the key
             // just below. If sliceNum is below every key, or the list is empty, the index becomes
-            // -1 and the access throws IndexOutOfRangeException.
+            // -1 and no trigger is found.
             if (i < 0)
             {
                 i = ~(i) - 1;
-                return keyList[i];
+                return i < 0 ? UInt64.MaxValue : keyList[i];
             }
             // An exact hit was already returned above from the sorted list, so this is reached
             // only if the cache does not match the list.
