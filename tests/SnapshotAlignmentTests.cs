@@ -150,5 +150,26 @@ namespace HadsTests
                 hardwareManager.ShutdownHardware();
             }
         }
+
+        [Fact]
+        public void AnRbwAlignmentThatMeasuresOnlyAtSegmentStartsAddsTheReferencePathDeltaOnTheOtherSegments()
+        {
+            HardwareManager hardwareManager = Start("hardware.T2.xml");
+            try
+            {
+                LogicalMeasHW alignment = TestHost.Construct("<Hardware><ResBwSwitchingGainEconUW><Name>ResBwSwitchingGainEconUW</Name>"
+                    + "<ml_IntSwpEnable><Name>DifTrgIntSwpEnable</Name></ml_IntSwpEnable></ResBwSwitchingGainEconUW></Hardware>")[0];
+                hardwareManager.AddHardware(new[] { alignment }, new System.Text.StringBuilder());
+                alignment.Bind(hardwareManager);
+                // A 10 kHz narrowband sweep not at a segment start: its (not yet measured) delta plus
+                // the current reference path gain delta (0.12 dB, from row 3 of AifPathGains).
+                Run(hardwareManager, BucketPreAlign[0], BucketPreAlign[1], "GainCompensator.IFType=NarrowBand", "@alignBucketConfig.StartSegment=false");
+                Assert.Equal(0.12, Math.Round(double.Parse(Run(hardwareManager, "ResBwSwitchingGainEconUW.getGainError(@abort)")[0]), 4));
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
     }
 }

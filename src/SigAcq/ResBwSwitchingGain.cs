@@ -66,8 +66,8 @@ namespace HADS.SigAcq
     public int CalFileOffsetIndex;
 
     /// <summary>
-    /// When set, only start segments measure; other segments return the cached delta so a sweep is
-    /// not interrupted mid-way.
+    /// When set, only start segments measure; other segments return the cached delta (plus the
+    /// current reference path gain delta) so a sweep is not interrupted mid-way.
     /// </summary>
     protected bool nedFirSegCheck;
 
@@ -166,11 +166,12 @@ namespace HADS.SigAcq
         bwInfo = new BandwidthInfo(sm_AlignInterval);
       }
 
-      // Non-start segments never measure; a brand-new entry here returns its default delta.
+      // Non-start segments never measure; a brand-new entry here returns its default delta. The
+      // current reference path gain delta is added as on every other path.
       if (nedFirSegCheck && (!currentConfig.StartSegment))
       {
 
-        return bwInfo.Delta; //returning the saved value.
+        return bwInfo.Delta + m_GainCompensator.GetCurrentAifRefPathGainDelta(); //returning the saved value.
       }
 
       // Every setting changed from here on is saved first and restored in finally, even when the
