@@ -228,11 +228,16 @@ namespace HADS
 
             double externalLossError = m_IFMuxSigRt.GetAuxIFOutAttenErr();
 
+            // Without the settings row (cal file missing or not yet loaded) there is no table to
+            // step through, so the DAC is left at its reset (maximum) value, as Init leaves it.
+            if (nPts == 0 || nSections == 0)
+            {
+                ResetRFBurstTriggerDac();
+                return;
+            }
 
             // Table position counted down from dacMin in steps of nPts dB. Example: level -20,
-            // feGain 10, dacMin 0, externalLossError 0, nPts 1 gives steps = 10. If nPts is still
-            // 0 because the settings row has not loaded, this divides by zero and steps comes out
-            // infinite or NaN.
+            // feGain 10, dacMin 0, externalLossError 0, nPts 1 gives steps = 10.
             double steps = (level + feGain - dacMin - externalLossError) / nPts * -1; ;
          
             // Below the table, the interpolation uses the first two entries, so steps under 0

@@ -246,6 +246,36 @@ namespace HadsTests
         }
 
         [Fact]
+        public void WithoutItsTriggerModeCalDataTheRFBurstTriggerLeavesItsLevelDacAtTheMaximum()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                LogicalMeasHW[] objects = TestHost.Construct("<Hardware><Dac12Bit><Name>IFMuxRFBurstTrigLevelDac</Name><DacLatch><Name>LO2SweptPowerControlDac</Name></DacLatch></Dac12Bit>"
+                    + "<IFMuxSignalRoute><Name>IFMuxSignalRoute</Name><m_IFMuxArbIFVcoFreq><Name>BctGainDac</Name></m_IFMuxArbIFVcoFreq></IFMuxSignalRoute>"
+                    + "<RFBurstTrigger><Name>RFBurstTrigger</Name><m_BctTriggerDacReadBack><Name>BctTriggerDac</Name></m_BctTriggerDacReadBack>"
+                    + "<m_RelBctTriggerEnable><Name>BctTriggerDac</Name></m_RelBctTriggerEnable><m_RelBctTriggerLevel><Name>BctTriggerDac</Name></m_RelBctTriggerLevel>"
+                    + "<m_RelBctTriggerPeakHoldTime><Name>BctTriggerDac</Name></m_RelBctTriggerPeakHoldTime>"
+                    + "<m_RelBctTriggerPeakHoldClear><Name>BctTriggerDac</Name></m_RelBctTriggerPeakHoldClear></RFBurstTrigger></Hardware>");
+                hardwareManager.AddHardware(objects, new System.Text.StringBuilder());
+                foreach (LogicalMeasHW lhwo in objects) lhwo.Bind(hardwareManager);
+                RFBurstTrigger trigger = (RFBurstTrigger)objects[2];
+
+                // No IFMuxRFBurst*TriggerMode cal file: no table to step through, at -20 dBm or +20 dBm.
+                trigger.RFBurstTriggerDac = 100;
+                trigger.SetRFBurstTriggerLevel(-20);
+                Assert.Equal(4095, trigger.RFBurstTriggerDac);
+                trigger.RFBurstTriggerDac = 100;
+                trigger.SetRFBurstTriggerLevel(20);
+                Assert.Equal(4095, trigger.RFBurstTriggerDac);
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void TheAuxWidebandTriggerGivesTheLoDitherAlignmentDelayAndTriggerDelayOfItsDriver()
         {
             HardwareManager hardwareManager = TestHost.Start();
