@@ -695,8 +695,9 @@ namespace HADS
         {
             bool[] result = new bool[this.correctionValues.Length];
 
-            // Only slots 0 to 6 are loaded in this loop.
-            for (int count = 0; count < 7; count++)
+            // The standard slots 0 to 7 are loaded in this loop, slot 7 being the external mixer
+            // bands'.
+            for (int count = 0; count < s_StandardBandCount; count++)
             {
                 StringBuilder tableName = new StringBuilder();
 

@@ -55,6 +55,29 @@ namespace HadsTests
         }
 
         [Fact]
+        public void AnExternalMixerBandTakesItsCorrectionFromTheBand7Table()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            Agilent.SAPhysics.AlignData.CalFiles.BasicCalFile band7 = (Agilent.SAPhysics.AlignData.CalFiles.BasicCalFile)
+                Agilent.SAPhysics.AlignData.AlignDataFactory.Instance.GetCalFile("WBDIFRfToIfFlatness_Band7");
+            try
+            {
+                // One point: 4 GHz, one term of 0.5 dB, flat over the IF.
+                band7.SetValue(0, 4e9, true);
+                band7.SetValue(1, 1, true);
+                band7.SetValue(2, 0.5, true);
+                WidebandRFtoIFCompensator rfToIf = (WidebandRFtoIFCompensator)hardwareManager.GetHardware("FeldsparWDIFRFtoIFCompensator", null);
+                Assert.True(rfToIf.Apply(5.1e9, MixFreqBandRouteSelectEnum.ExMxBandX1, new ArraySegment<double>(Points)));
+                Assert.Equal(0.5, rfToIf.RfIfCorrection[2], 9);
+            }
+            finally
+            {
+                band7.CopyFrom(new System.Collections.Generic.Dictionary<int, double>());
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void ThePhaseCorrectionIsTheInterpolatedFilterResponseAndAReversedOneIsMirroredAndNegated()
         {
             HardwareManager hardwareManager = TestHost.Start();
