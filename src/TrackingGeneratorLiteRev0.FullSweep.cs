@@ -19,8 +19,8 @@ namespace HADS
         /// Turns each sweep segment's internal TG segments into a flat list of hardware segments,
         /// then programs the controller with that list. A swept segment is cut at every calibration
         /// frequency strictly inside its range. A fixed-frequency segment stays whole. Any
-        /// exception raised inside, including the calibration consistency checks below, is caught
-        /// here and goes no further than this method, so the controller is then not programmed.
+        /// exception raised inside, including the calibration consistency checks below, is passed on
+        /// to the caller, and the controller is then not programmed.
         /// </summary>
         public override void InitializeFullSweep(IList<SweepSegmentInfo> segments)
         {
@@ -816,6 +816,7 @@ namespace HADS
             }
             catch (Exception)
             {
+                throw;
             }
 
 

@@ -111,6 +111,29 @@ namespace HadsTests
         }
 
         [Fact]
+        public void LimitTablesOfDifferentLengthFailTheSweepSetUpInsteadOfLeavingTheSegmentTableUnloaded()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            Agilent.SAPhysics.AlignData.CalFiles.BasicCalFile lower = (Agilent.SAPhysics.AlignData.CalFiles.BasicCalFile)
+                Agilent.SAPhysics.AlignData.AlignDataFactory.Instance.GetCalFile("TGCalDataOfRFBand0AttBand2LowerLimit");
+            try
+            {
+                // The lower limit counts two points, the upper three.
+                lower.SetValue(0, 2, true);
+                TestHost.Run(hardwareManager, "DoubleVCOSynthesizer_1C10.TGState=True", "DoubleVCOSynthesizer_1C10.PreviewFullSweep(@tg)");
+                TestHost.Run(hardwareManager, s_Level);
+                TestHost.Run(hardwareManager, "TrackingGenerator.PreviewFullSweep(@tg)");
+                System.Exception error = Assert.ThrowsAny<System.Exception>(() => TestHost.Run(hardwareManager, "TrackingGenerator.InitializeFullSweep(@tg)"));
+                Assert.Contains("different length", error.Message);
+            }
+            finally
+            {
+                lower.SetValue(0, 3, true);
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void AttenuationBridgeAndRFOffRouteTheOutput()
         {
             HardwareManager hardwareManager = TestHost.Start();
