@@ -245,6 +245,44 @@ namespace HadsTests
             }
         }
 
+        /// <summary>An abort handler whose abort event is set; it counts the events handed out and not given back.</summary>
+        private class CountingAbortHandler : AbortHandler
+        {
+            public int Held;
+            private readonly System.Threading.AutoResetEvent m_Event = new System.Threading.AutoResetEvent(true);
+            public override System.Threading.AutoResetEvent getAbortEvent(ref bool abortFlag) { Held++; return m_Event; }
+            public override void releaseAbortEvent() { Held--; }
+        }
+
+        [Fact]
+        public void AnAbortedPreTriggerSearchOfTheRealTimeSAReceiverTriggerGivesItsAbortEventBack()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                LogicalMeasHW[] objects = TestHost.Construct("<Hardware><FeldsparRealTimeSAReceiverTrigger><Name>RtsaReceiverTrigger</Name>"
+                    + "<RxApiWrapper>FeldsparWBDIFReceiverApiWrapper</RxApiWrapper><RTSAReceiver>FeldsparWBDIFReceiver</RTSAReceiver></FeldsparRealTimeSAReceiverTrigger></Hardware>");
+                hardwareManager.AddHardware(objects, new System.Text.StringBuilder());
+                FeldsparRealTimeSAReceiverTrigger trigger = (FeldsparRealTimeSAReceiverTrigger)objects[0];
+                trigger.Bind(hardwareManager);
+                Receiver receiver = Get<ReceiverApiWrapper>(hardwareManager, "FeldsparWBDIFReceiverApiWrapper").ReceiverApi;
+
+                // A pre-trigger of one slice, auto swapping, no FMT: the trigger came, and the search
+                // for its slice is aborted. Every abort event taken is given back.
+                receiver.Channels[0].TriggerFMTCondition = ReceiverChannel.TriggerConditionsForFMT.TriggerDisabled;
+                receiver.RTSA.AutoSwapping = true;
+                receiver.RTSA.TriggerDelaySlices = -1;
+                receiver.RaiseEvent(ReceiverEvents.ADCTriggered);
+                CountingAbortHandler abort = new CountingAbortHandler();
+                Assert.Equal(SacqReturnCODE.sacqReturnABORTED, trigger.VerifyTrigger(abort, 0, 1000));
+                Assert.Equal(0, abort.Held);
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
         [Fact]
         public void WithoutItsTriggerModeCalDataTheRFBurstTriggerLeavesItsLevelDacAtTheMaximum()
         {

@@ -347,6 +347,10 @@ namespace HADS.SigAcq
                 {
                     returnCode = SacqReturnCODE.sacqReturnTRIGGER_TIMEOUT;
                 }
+                finally
+                {
+                    abortHandler.releaseAbortEvent();
+                }
             }
 
             return returnCode;
