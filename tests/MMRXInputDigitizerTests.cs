@@ -160,6 +160,46 @@ namespace HadsTests
             }
         }
 
+        /// <summary>An abort handler that reports an abort at its first fetch of the abort event only.</summary>
+        private class AbortAtFirstFetch : AbortHandler
+        {
+            private bool m_Fetched;
+            public override System.Threading.AutoResetEvent getAbortEvent(ref bool abortFlag)
+            {
+                System.Threading.AutoResetEvent abortEvent = base.getAbortEvent(ref abortFlag);
+                abortFlag = !m_Fetched;
+                m_Fetched = true;
+                return abortEvent;
+            }
+        }
+
+        [Fact]
+        public void AnEntryWithoutDataFailsTheRetrievalThoughTheLastEntryGotItsData()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                SacqMMRXInputDigitizerGenerator generator = Get<SacqMMRXInputDigitizerGenerator>(hardwareManager, "SacqMMRXInputDigitizerGenerator");
+                AbortHandler abort = new AbortHandler();
+                SacqMMRXInputDigitizerConfig config, second;
+                SacqMMRXInputDigitizerResult result = Request(4, 4, out config), other = Request(4, 4, out second);
+                config.MMRXInputDigitizerConfigArray = new[] { config.MMRXInputDigitizerConfigArray[0], second.MMRXInputDigitizerConfigArray[0] };
+                result.MMRXInputDigitizerResultArray = new[] { result.MMRXInputDigitizerResultArray[0], other.MMRXInputDigitizerResultArray[0] };
+                Assert.True(generator.EarlyConfigure(config, result));
+                Assert.True(generator.LateConfigure(abort));
+                Assert.Equal(SacqReturnCODE.sacqReturnOK, generator.SetupTrigger(abort));
+
+                // The first entry's read is aborted before it starts; the second one reads its samples.
+                Assert.False(generator.AutoRetrieval(new AbortAtFirstFetch()));
+                Assert.Equal(Sine.Take(4), (float[])result.MMRXInputDigitizerResultArray[1].ReceiverSignal.Data.Buffer);
+                generator.DoneWithHw();
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
         [Fact]
         public void TheThermometerReadsItsTenBitWindowAndNothingWhenNoReplyCame()
         {

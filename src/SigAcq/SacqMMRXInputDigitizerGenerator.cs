@@ -272,9 +272,8 @@ namespace HADS.SigAcq
 
                         if (m_MMRXInputDigitizerReceiver != null)
                         {
-                            // status is overwritten on every pass, so only the last entry's
-                            // GetData result is returned.
-                            status = m_MMRXInputDigitizerReceiver.GetData(m_Result.MMRXInputDigitizerResultArray[i], m_Result.MMRXInputDigitizerResultArray[i].AcquiredPoints, true, abortHandler);
+                            // A failed GetData of any entry is kept in status.
+                            status &= m_MMRXInputDigitizerReceiver.GetData(m_Result.MMRXInputDigitizerResultArray[i], m_Result.MMRXInputDigitizerResultArray[i].AcquiredPoints, true, abortHandler);
                         }
                     }
                 }
