@@ -274,6 +274,27 @@ namespace HadsTests
             }
         }
 
+        [Fact]
+        public void AFailedDeepCaptureReadReportsNoSamplesInsteadOfThoseOfTheLastRead()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                // A read of 8 samples of channel A, then one that fails (no output buffer: the read throws).
+                SacqB2BBIQGenerator generator = (SacqB2BBIQGenerator)hardwareManager.GetHardware("SacqB2BBIQGenerator", null);
+                TestHost.Run(hardwareManager, "BBIQReceiverApiWrapper.ReceiverApi.Channels[0].Put(<data/bbiq-iq.txt)");
+                CapturePlaybackResults results = new CapturePlaybackResults();
+                generator.ReadData(new CapturePlaybackSettings(0, 0, 8, default, 1.0, new double[16], null, null, null, null, null, new AbortHandler()), results);
+                Assert.Equal(8, results.SamplesRead);
+                generator.ReadData(new CapturePlaybackSettings(0, 0, 8, default, 1.0, null, null, null, null, null, null, new AbortHandler()), results);
+                Assert.Equal(0, results.SamplesRead);
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
         private class RoundedComparer : System.Collections.Generic.IEqualityComparer<double>
         {
             public bool Equals(double a, double b) { return Math.Abs(a - b) < 1e-12; }

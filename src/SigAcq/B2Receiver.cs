@@ -708,15 +708,19 @@ namespace HADS.SigAcq
                 // release abort handler
                 settings.AbortHandler.releaseAbortEvent();
 
-                // Results are written only on success. A failure leaves SamplesRead and OverRange
-                // as they were, and the caller gets no exception, because it was traced and caught
-                // above.
+                // The caller gets no exception, because it was traced and caught above. A failure
+                // reports no samples read and no over range, not the results of an earlier read.
                 if (success)
                 {
                     results.SamplesRead = sampleCount;
                     // OverRange is taken from the flag that ScaleData fills through its ref
                     // argument. The acquisition abort flag is not used here.
                     results.OverRange = scaleAborted;
+                }
+                else
+                {
+                    results.SamplesRead = 0;
+                    results.OverRange = false;
                 }
             }
         }
