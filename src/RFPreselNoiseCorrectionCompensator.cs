@@ -324,8 +324,9 @@ namespace HADS
                 rf2RMSCalFile.ItemChanged += new BasicCalFile.ItemChangedEventHandler(RFPreselRF2NFEOffsetRMSDetectorRowChanged);
             }
 
-            // Loading is attempted even if a cal file lookup returned null. Any exception is
-            // caught and left, so the arrays may stay null or partly filled.
+            // Loading is attempted even if a cal file lookup returned null. Without the RF1 QPD file
+            // the arrays stay null for LoadOffsetValuesforNegativePolarity; a load that fails after
+            // they were made fails Init with its cause, so partly filled arrays are not passed off.
             try
             {
                 int numEntries = rf1QPDCalFile.Indices.Count;
@@ -344,7 +345,8 @@ namespace HADS
             }
             catch (Exception ex)
             {
-                string message = ex.Message;
+                if (m_RFPreselQPDOffsetValuesRF1 != null)
+                    throw new Exception("Unable to load the RF presel NFE offset cal files: " + ex.Message, ex);
             }
         }
 
