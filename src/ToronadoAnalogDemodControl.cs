@@ -941,9 +941,9 @@ namespace HADS
                 // DeEmphasis of 0 makes it infinite.
                 double deemphasisTimeConstant = 1/(2 * Math.PI * DeEmphasis);		// Deemph
                 uint decRatio = m_toronadoDigitalIF.DecRatio; // resulting decimation ratio
-                // The integer part of log2 minus 1; a result that falls below 0 wraps around when
-                // cast to uint.
-                uint lpFixedVal = (uint)Math.Log(((0.5 * ToronadoDigitalIf.SampleClockRate) / (Math.PI * lpfFreqReq * decRatio)), (double)2)-1;
+                // The integer part of log2 minus 1, kept at 0 (the widest) when the corner is too
+                // high for it, as with LPF Full.
+                uint lpFixedVal = (uint)Math.Max(Math.Log(((0.5 * ToronadoDigitalIf.SampleClockRate) / (Math.PI * lpfFreqReq * decRatio)), (double)2)-1, 0);
                 // deemphasis mode
                 m_toronadoDigitalIF.SetVideoBandwidth(deemphasisTimeConstant, 1, 1, VBWAverageType.VBW_LINEAR, true);
                 m_toronadoDigitalIF.FreqDetBW = lpFixedVal;

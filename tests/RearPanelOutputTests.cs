@@ -159,6 +159,27 @@ namespace HadsTests
         }
 
         [Fact]
+        public void AnFmDemodWithDeEmphasisAndAFullLowpassLeavesTheDetectorBandwidthAtZero()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                // log2(15 MHz / (pi x 5 MHz)) - 1 is below 0, so the widest setting.
+                ToronadoAnalogDemodControl demod = Get<ToronadoAnalogDemodControl>(hardwareManager, "ToronadoAnalogDemodControl");
+                demod.AnalogDemodType = DemodType.FM;
+                demod.LPF = LPF.Full;
+                demod.DeEmphasisEnable = true;
+                demod.DeEmphasis = 75e-6;
+                demod.StartDemod();
+                Assert.Equal(0ul, Latch(hardwareManager, "DifFreqOffFreqDetBw"));
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void TheT2MessengerFifoIsResetOnlyWhenEnabledAndFullAndDisablingMutesTheBuses()
         {
             HardwareManager hardwareManager = TestHost.Start();
