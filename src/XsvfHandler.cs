@@ -174,8 +174,8 @@ namespace HADS
 			if (m_XsvfInfo != null)
 			{
 				// remove .NET stream object and cause use of the underlying source file to be closed
-				m_Reader.Close();
-				m_InStream.Close();
+				m_Reader?.Close();
+				m_InStream?.Close();
 			
 				// deallocate memory allocated from within the free store
 				m_XsvfInfo.TdoMask.Val = null;

@@ -82,6 +82,25 @@ namespace HadsTests
         }
 
         [Fact]
+        public void AMissingXsvfFileFailsTheUpdateAndItsHandlerIsFinalizedQuietly()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                FPGAUpdate fpga = (FPGAUpdate)hardwareManager.GetHardware("FpgaUpdate_1A03", null);
+                string missing = Path.Combine(Path.GetTempPath(), "hads-test-missing.xsvf");
+                Assert.Throws<FileNotFoundException>(() => fpga.UpdateAssembly(missing));
+                // The half-made handler's finalizer runs with no reader to close.
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public async Task XsvfFailuresThrowTheirErrorAndLeaveTheBusFree()
         {
             HardwareManager hardwareManager = TestHost.Start();
