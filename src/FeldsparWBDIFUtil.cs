@@ -378,7 +378,8 @@ namespace HADS
                 cmdChannel = devInfo.OpenNewChannel(cmdBuffer, true);
 
                 // read reply from pipe
-                readReply(cmdChannel, reply, timeout, ref returnStatus);
+                if (!readReply(cmdChannel, reply, timeout, ref returnStatus))
+                    return -1;
             }
             catch
             {

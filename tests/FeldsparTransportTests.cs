@@ -190,6 +190,24 @@ namespace HadsTests
         }
 
         [Fact]
+        public void AShellCommandWhoseReplyDoesNotEndInTimeFails()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                FeldsparWBDIFUtil util = (FeldsparWBDIFUtil)hardwareManager.GetHardware("FeldsparWBDIFUtil", null);
+                // The card names a pipe and sends part of the output, but the command does not exit.
+                Bridge().CardChannel("hostShell-control").CardWrite("pipeSlow\n");
+                Bridge().CardChannel("pipeSlow").CardWrite("20");
+                Assert.Equal(-1, util.SendCommand("/bin/slow", new StringBuilder(), 100));
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void FilesGoToTheCardWholeInBlocksAndAFileSentWithEndOfMessageWaitsForTheCopy()
         {
             HardwareManager hardwareManager = TestHost.Start();
