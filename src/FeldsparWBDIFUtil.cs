@@ -464,7 +464,8 @@ namespace HADS
                     devInfo.WriteIobToDevice(cmdChannel, 1, 100);
 
                     StringBuilder reply = new StringBuilder();
-                    readReply(cmdChannel, reply, 100000, ref returnStatus);
+                    if (!readReply(cmdChannel, reply, 100000, ref returnStatus) || returnStatus != 0)
+                        return false;
                 }
                 catch
                 {

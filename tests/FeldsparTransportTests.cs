@@ -233,6 +233,24 @@ namespace HadsTests
         }
 
         [Fact]
+        public void AFileTheCardFailsToWriteIsNotReportedAsSent()
+        {
+            HardwareManager hardwareManager = TestHost.Start();
+            try
+            {
+                FeldsparWBDIFUtil util = (FeldsparWBDIFUtil)hardwareManager.GetHardware("FeldsparWBDIFUtil", null);
+                // The card names a pipe whose copy exits with status 1 (the write failed).
+                Bridge().CardChannel("pipeFull").CardExit(1);
+                Bridge().CardChannel("hostShell-control").CardWrite("pipeFull\n");
+                Assert.False(util.SendFile(Path.Combine(TestHost.Dir, "firmware", "fpga.xsvf"), "/tmp/fpga.bit"));
+            }
+            finally
+            {
+                hardwareManager.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void TheSyslogRelayTakesWholeRecordsOffTheChannelWhereTheSystemHasNoEventLog()
         {
             // The relay runs for the first card utility of the process; this start's is made the first.
