@@ -215,18 +215,26 @@ namespace HadsTests
             }
         }
 
+        /// <summary>Adds and binds a real-time SA receiver trigger on the wideband receiver, whose receiver it gives back.</summary>
+        private static FeldsparRealTimeSAReceiverTrigger RtsaTrigger(HardwareManager hardwareManager, out Receiver receiver)
+        {
+            LogicalMeasHW[] objects = TestHost.Construct("<Hardware><FeldsparRealTimeSAReceiverTrigger><Name>RtsaReceiverTrigger</Name>"
+                + "<RxApiWrapper>FeldsparWBDIFReceiverApiWrapper</RxApiWrapper><RTSAReceiver>FeldsparWBDIFReceiver</RTSAReceiver></FeldsparRealTimeSAReceiverTrigger></Hardware>");
+            hardwareManager.AddHardware(objects, new System.Text.StringBuilder());
+            FeldsparRealTimeSAReceiverTrigger trigger = (FeldsparRealTimeSAReceiverTrigger)objects[0];
+            trigger.Bind(hardwareManager);
+            receiver = Get<ReceiverApiWrapper>(hardwareManager, "FeldsparWBDIFReceiverApiWrapper").ReceiverApi;
+            return trigger;
+        }
+
         [Fact]
         public void TheRealTimeSAReceiverTriggerSetsUpATriggerConfigWithoutSlices()
         {
             HardwareManager hardwareManager = TestHost.Start();
             try
             {
-                LogicalMeasHW[] objects = TestHost.Construct("<Hardware><FeldsparRealTimeSAReceiverTrigger><Name>RtsaReceiverTrigger</Name>"
-                    + "<RxApiWrapper>FeldsparWBDIFReceiverApiWrapper</RxApiWrapper><RTSAReceiver>FeldsparWBDIFReceiver</RTSAReceiver></FeldsparRealTimeSAReceiverTrigger></Hardware>");
-                hardwareManager.AddHardware(objects, new System.Text.StringBuilder());
-                FeldsparRealTimeSAReceiverTrigger trigger = (FeldsparRealTimeSAReceiverTrigger)objects[0];
-                trigger.Bind(hardwareManager);
-                Receiver receiver = Get<ReceiverApiWrapper>(hardwareManager, "FeldsparWBDIFReceiverApiWrapper").ReceiverApi;
+                Receiver receiver;
+                FeldsparRealTimeSAReceiverTrigger trigger = RtsaTrigger(hardwareManager, out receiver);
 
                 // A plain trigger config (not the real-time SA one) still sets up the magnitude trigger.
                 trigger.SetupInternalTrigger(Config(TriggerSource.MagnitudeTrigger, -20, false), 0, new AbortHandler());
@@ -260,12 +268,8 @@ namespace HadsTests
             HardwareManager hardwareManager = TestHost.Start();
             try
             {
-                LogicalMeasHW[] objects = TestHost.Construct("<Hardware><FeldsparRealTimeSAReceiverTrigger><Name>RtsaReceiverTrigger</Name>"
-                    + "<RxApiWrapper>FeldsparWBDIFReceiverApiWrapper</RxApiWrapper><RTSAReceiver>FeldsparWBDIFReceiver</RTSAReceiver></FeldsparRealTimeSAReceiverTrigger></Hardware>");
-                hardwareManager.AddHardware(objects, new System.Text.StringBuilder());
-                FeldsparRealTimeSAReceiverTrigger trigger = (FeldsparRealTimeSAReceiverTrigger)objects[0];
-                trigger.Bind(hardwareManager);
-                Receiver receiver = Get<ReceiverApiWrapper>(hardwareManager, "FeldsparWBDIFReceiverApiWrapper").ReceiverApi;
+                Receiver receiver;
+                FeldsparRealTimeSAReceiverTrigger trigger = RtsaTrigger(hardwareManager, out receiver);
 
                 // A pre-trigger of one slice, auto swapping, no FMT: the trigger came, and the search
                 // for its slice is aborted. Every abort event taken is given back.
